@@ -1,0 +1,9 @@
+using TelreVo.Game.Shared;
+
+namespace TelreVo.Game.ServiceModel.Dtos
+{
+	/// <summary>
+	/// Empty request type; its class name picks the operation.
+	/// </summary>
+	public class Ping {}
+}

@@ -1,0 +1,10 @@
+namespace TelreVo.Game.ServiceModel.Dtos
+{
+	public class ReferredByLineResponseDto 
+	{
+		/// <summary>
+		/// Returns only the operation status.
+		/// </summary>
+		public OperationStatus status { get; set; }
+	}
+}

@@ -1,0 +1,10 @@
+namespace TelreVo.Game.ServiceModel.Dtos
+{
+	public class SendFriendRequestResponseDto 
+	{
+		/// <summary>
+		/// Returns only the operation status.
+		/// </summary>
+		public OperationStatus Status { get; set; }
+	}
+}

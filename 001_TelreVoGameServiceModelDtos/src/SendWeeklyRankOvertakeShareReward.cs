@@ -1,0 +1,9 @@
+namespace TelreVo.Game.ServiceModel.Dtos
+{
+    /// <summary>
+    /// Empty request; its class name picks the operation.
+    /// </summary>
+    public class SendWeeklyRankOvertakeShareReward
+    {
+    }
+}

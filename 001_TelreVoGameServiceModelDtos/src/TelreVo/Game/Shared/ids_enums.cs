@@ -1,0 +1,463 @@
+namespace TelreVo.Game.Shared
+{
+	
+	/// <summary>
+	/// NULL (0) is the default value of the enum, and COUNT is one past the last real id, so valid
+	/// missions are 1..COUNT-1. Ids look like shared values between server and client, so existing
+	/// numbers should keep their values; add new ones before COUNT.
+	/// </summary>
+	public enum eMissionId
+	{
+		NULL = 0,
+		GMS_DAILY_MISSION_001 = 1,
+		
+		GMS_DAILY_MISSION_002 = 2,
+		
+		GMS_DAILY_MISSION_003 = 3,
+		
+		GMS_DAILY_MISSION_004 = 4,
+		
+		GMS_DAILY_MISSION_005 = 5,
+		
+		GMS_DAILY_MISSION_006 = 6,
+		
+		GMS_DAILY_MISSION_007 = 7,
+		
+		GMS_DAILY_MISSION_008 = 8,
+		
+		GMS_DAILY_MISSION_009 = 9,
+		
+		GMS_DAILY_MISSION_010 = 10,
+		
+		GMS_DAILY_MISSION_011 = 11,
+		
+		GMS_DAILY_MISSION_012 = 12,
+		
+		GMS_DAILY_MISSION_013 = 13,
+		
+		GMS_DAILY_MISSION_014 = 14,
+		
+		GMS_DAILY_MISSION_015 = 15,
+		
+		GMS_DAILY_MISSION_016 = 16,
+		
+		GMS_DAILY_MISSION_017 = 17,
+		
+		GMS_DAILY_MISSION_018 = 18,
+		
+		GMS_DAILY_MISSION_019 = 19,
+		
+		GMS_DAILY_MISSION_020 = 20,
+		
+		/// <summary>
+		/// 20 missions plus NULL gives 21.
+		/// </summary>
+		COUNT = 21,
+		
+	}
+	
+	/// <summary>
+	/// MTT_NONE is a real value (1), separate from NULL (0), so "no trigger" and "unset" can be
+	/// told apart.
+	/// </summary>
+	public enum eMovementTriggerType
+	{
+		NULL = 0,
+		MTT_NONE = 1,
+		MTT_AUTO = 2,
+		COUNT = 3,
+		
+	}
+	
+	/// <summary>
+	/// This enum has no COUNT entry, so code cannot loop over its values by a bound the way it can
+	/// with the others.
+	/// </summary>
+	public enum ePlatform
+	{
+		Unknown = 0,
+		iOS = 1,
+		Android = 2,
+	}
+	
+	public enum eRankingId
+	{
+		NULL = 0,
+		GRK_FRIEND = 1,
+		
+		GRK_WORLD = 2,
+		
+		GRK_CANDY_FRIEND = 3,
+		
+		GRK_CANDY_WORLD = 4,
+		
+		/// <summary>
+		/// The candy rankings follow the same friend/world pairing as ids 1 and 2.
+		/// </summary>
+		COUNT = 5,
+		
+	}
+	
+	public enum eRewardPackId
+	{
+		NULL = 0,
+		GRP_AREA01_REWARD_000 = 1,
+		
+		GRP_AREA01_REWARD_001 = 2,
+		
+		GRP_AREA01_REWARD_002 = 3,
+		
+		GRP_AREA01_REWARD_003 = 4,
+		
+		GRP_AREA02_REWARD_000 = 5,
+		
+		GRP_AREA02_REWARD_001 = 6,
+		
+		GRP_AREA02_REWARD_002 = 7,
+		
+		GRP_AREA02_REWARD_003 = 8,
+		
+		GRP_AREA03_REWARD_000 = 9,
+		
+		GRP_AREA03_REWARD_001 = 10,
+		
+		GRP_AREA03_REWARD_002 = 11,
+		
+		GRP_AREA03_REWARD_003 = 12,
+		
+		/// <summary>
+		/// The multiplayer box ids are not grouped in stage order or tier order: stages run from 08
+		/// down to 01 and tiers swap within some stages (for example STAGE10 has SILVER at 19
+		/// before BRONZE at 20). Find an id by its name, not by computing an offset from a stage or
+		/// tier.
+		/// </summary>
+		GRP_MULTIPLAYER00_STAGE08_WOOD_BOX_000 = 13,
+		
+		GRP_MULTIPLAYER00_STAGE08_BRONZE_BOX_000 = 14,
+		
+		GRP_MULTIPLAYER00_STAGE08_SILVER_BOX_000 = 15,
+		
+		GRP_MULTIPLAYER00_STAGE08_GOLD_BOX_000 = 16,
+		
+		GRP_MULTIPLAYER00_STAGE08_DIAMOND_BOX_000 = 17,
+		
+		GRP_MULTIPLAYER00_STAGE10_WOOD_BOX_000 = 18,
+		
+		GRP_MULTIPLAYER00_STAGE10_SILVER_BOX_000 = 19,
+		
+		GRP_MULTIPLAYER00_STAGE10_BRONZE_BOX_000 = 20,
+		
+		GRP_MULTIPLAYER00_STAGE10_GOLD_BOX_000 = 21,
+		
+		GRP_MULTIPLAYER00_STAGE10_DIAMOND_BOX_000 = 22,
+		
+		GRP_MULTIPLAYER00_STAGE09_WOOD_BOX_000 = 23,
+		
+		GRP_MULTIPLAYER00_STAGE09_BRONZE_BOX_000 = 24,
+		
+		GRP_MULTIPLAYER00_STAGE09_SILVER_BOX_000 = 25,
+		
+		GRP_MULTIPLAYER00_STAGE09_DIAMOND_BOX_000 = 26,
+		
+		GRP_MULTIPLAYER00_STAGE09_GOLD_BOX_000 = 27,
+		
+		GRP_MULTIPLAYER00_STAGE07_WOOD_BOX_000 = 28,
+		
+		GRP_MULTIPLAYER00_STAGE07_BRONZE_BOX_000 = 29,
+		
+		GRP_MULTIPLAYER00_STAGE07_SILVER_BOX_000 = 30,
+		
+		GRP_MULTIPLAYER00_STAGE07_GOLD_BOX_000 = 31,
+		
+		GRP_MULTIPLAYER00_STAGE07_DIAMOND_BOX_000 = 32,
+		
+		GRP_MULTIPLAYER00_STAGE06_BRONZE_BOX_000 = 33,
+		
+		GRP_MULTIPLAYER00_STAGE06_WOOD_BOX_000 = 34,
+		
+		GRP_MULTIPLAYER00_STAGE06_SILVER_BOX_000 = 35,
+		
+		GRP_MULTIPLAYER00_STAGE06_GOLD_BOX_000 = 36,
+		
+		GRP_MULTIPLAYER00_STAGE06_DIAMOND_BOX_000 = 37,
+		
+		GRP_MULTIPLAYER00_STAGE05_WOOD_BOX_000 = 38,
+		
+		GRP_MULTIPLAYER00_STAGE05_BRONZE_BOX_000 = 39,
+		
+		GRP_MULTIPLAYER00_STAGE05_GOLD_BOX_000 = 40,
+		
+		GRP_MULTIPLAYER00_STAGE05_SILVER_BOX_000 = 41,
+		
+		GRP_MULTIPLAYER00_STAGE05_DIAMOND_BOX_000 = 42,
+		
+		GRP_MULTIPLAYER00_STAGE04_WOOD_BOX_000 = 43,
+		
+		GRP_MULTIPLAYER00_STAGE04_BRONZE_BOX_000 = 44,
+		
+		GRP_MULTIPLAYER00_STAGE04_SILVER_BOX_000 = 45,
+		
+		GRP_MULTIPLAYER00_STAGE04_GOLD_BOX_000 = 46,
+		
+		GRP_MULTIPLAYER00_STAGE03_WOOD_BOX_000 = 47,
+		
+		GRP_MULTIPLAYER00_STAGE04_DIAMOND_BOX_000 = 48,
+		
+		GRP_MULTIPLAYER00_STAGE03_BRONZE_BOX_000 = 49,
+		
+		GRP_MULTIPLAYER00_STAGE03_SILVER_BOX_000 = 50,
+		
+		GRP_MULTIPLAYER00_STAGE03_GOLD_BOX_000 = 51,
+		
+		GRP_MULTIPLAYER00_STAGE03_DIAMOND_BOX_000 = 52,
+		
+		GRP_MULTIPLAYER00_STAGE02_WOOD_BOX_000 = 53,
+		
+		GRP_MULTIPLAYER00_STAGE02_SILVER_BOX_000 = 54,
+		
+		GRP_MULTIPLAYER00_STAGE02_BRONZE_BOX_000 = 55,
+		
+		GRP_MULTIPLAYER00_STAGE02_GOLD_BOX_000 = 56,
+		
+		GRP_MULTIPLAYER00_STAGE02_DIAMOND_BOX_000 = 57,
+		
+		GRP_MULTIPLAYER00_STAGE01_WOOD_BOX_000 = 58,
+		
+		GRP_MULTIPLAYER00_STAGE01_BRONZE_BOX_000 = 59,
+		
+		GRP_MULTIPLAYER00_STAGE01_SILVER_BOX_000 = 60,
+		
+		GRP_MULTIPLAYER00_STAGE01_DIAMOND_BOX_000 = 61,
+		
+		GRP_MULTIPLAYER00_STAGE01_GOLD_BOX_000 = 62,
+		
+		/// <summary>
+		/// Within an area, MIDBOSS and BOSS entries sit between NORMAL stages, so stage number and
+		/// id are not in a fixed ratio.
+		/// </summary>
+		GRP_AREA01_NORMAL_STAGE01_TREASUREBOX_000 = 63,
+		
+		GRP_AREA01_NORMAL_STAGE02_TREASUREBOX_000 = 64,
+		
+		GRP_AREA01_MIDBOSS_STAGE01_TREASUREBOX_000 = 65,
+		
+		GRP_AREA01_NORMAL_STAGE03_TREASUREBOX_000 = 66,
+		
+		GRP_AREA01_NORMAL_STAGE04_TREASUREBOX_000 = 67,
+		
+		GRP_AREA01_NORMAL_STAGE05_TREASUREBOX_000 = 68,
+		
+		GRP_AREA01_NORMAL_STAGE06_TREASUREBOX_000 = 69,
+		
+		GRP_AREA01_NORMAL_STAGE07_TREASUREBOX_000 = 70,
+		
+		GRP_AREA01_BOSS_STAGE01_TREASUREBOX_000 = 71,
+		
+		GRP_AREA02_NORMAL_STAGE01_TREASUREBOX_000 = 72,
+		
+		GRP_AREA02_NORMAL_STAGE02_TREASUREBOX_000 = 73,
+		
+		GRP_AREA02_NORMAL_STAGE03_TREASUREBOX_000 = 74,
+		
+		GRP_AREA02_MIDBOSS_STAGE01_TREASUREBOX_000 = 75,
+		
+		GRP_AREA02_NORMAL_STAGE04_TREASUREBOX_000 = 76,
+		
+		GRP_AREA02_NORMAL_STAGE05_TREASUREBOX_000 = 77,
+		
+		GRP_AREA02_NORMAL_STAGE06_TREASUREBOX_000 = 78,
+		
+		GRP_AREA02_NORMAL_STAGE07_TREASUREBOX_000 = 79,
+		
+		GRP_AREA02_NORMAL_STAGE08_TREASUREBOX_000 = 80,
+		
+		GRP_AREA02_BOSS_STAGE01_TREASUREBOX_000 = 81,
+		
+		GRP_AREA03_NORMAL_STAGE01_TREASUREBOX_000 = 82,
+		
+		GRP_AREA03_NORMAL_STAGE02_TREASUREBOX_000 = 83,
+		
+		GRP_AREA03_MIDBOSS_STAGE01_TREASUREBOX_000 = 84,
+		
+		GRP_AREA03_NORMAL_STAGE03_TREASUREBOX_000 = 85,
+		
+		GRP_AREA03_NORMAL_STAGE04_TREASUREBOX_000 = 86,
+		
+		GRP_AREA03_NORMAL_STAGE05_TREASUREBOX_000 = 87,
+		
+		GRP_AREA03_NORMAL_STAGE06_TREASUREBOX_000 = 88,
+		
+		GRP_AREA03_NORMAL_STAGE07_TREASUREBOX_000 = 89,
+		
+		GRP_AREA03_NORMAL_STAGE08_TREASUREBOX_000 = 90,
+		
+		GRP_AREA03_NORMAL_STAGE09_TREASUREBOX_000 = 91,
+		
+		GRP_AREA03_BOSS_STAGE01_TREASUREBOX_000 = 92,
+		
+		/// <summary>
+		/// AREA04 rewards come after all the treasure boxes rather than next to AREA03_REWARD_003,
+		/// so area reward ids are not one contiguous block; AREA01 starts at 1, but AREA04 starts
+		/// at 93.
+		/// </summary>
+		GRP_AREA04_REWARD_000 = 93,
+		
+		GRP_AREA04_REWARD_001 = 94,
+		
+		GRP_AREA04_REWARD_002 = 95,
+		
+		GRP_AREA04_REWARD_003 = 96,
+		
+		/// <summary>
+		/// COUNT is one past the last id (96 + 1 = 97). A new entry has to take 97 and move COUNT
+		/// up, or code sized or bounded by COUNT will miss it.
+		/// </summary>
+		COUNT = 97,
+		
+	}
+	
+	public enum eShopId
+	{
+		NULL = 0,
+		SHP_STAGE_BLOCK_SPAWN_FRIEND_SKILL = 1,
+		
+		SHP_STAGE_BLOCK_SPAWN_VERTICAL_BOMB = 2,
+		
+		SHP_STAGE_BLOCK_SPAWN_LOAD_BOMB = 3,
+		
+		SHP_STAGE_BLOCK_SPAWN_SCORE = 4,
+		
+		SHP_STAGE_BLOCK_SPAWN_ELIXIR = 5,
+		
+		SHP_STAGE_BLOCK_SPAWN_BOMB = 6,
+		
+		SHP_STAGE_BLOCK_SPAWN_TIME_STOP = 7,
+		
+		SHP_STAGE_BLOCK_SPAWN_RESCUE_BOMB = 8,
+		
+		SHP_STAGE_BLOCK_SPAWN_SIX_SPECIAL = 9,
+		
+		SHP_STAGE_BLOCK_SPAWN_RAINBOW = 10,
+		
+		SHP_STAGE_BLOCK_SUPER_SEVEN = 11,
+		
+		SHP_STAGE_BOOST_CHAR_XP_PERCENT = 12,
+		
+		SHP_STAGE_BLOCK_SPAWN_SUPER_BOMB = 13,
+		
+		SHP_CONTINUE_NORMAL_ELIXIR = 14,
+		
+		SHP_CONTINUE_PREMIUM_ELIXIR_PLUS_SPELL = 15,
+		
+		SHP_CONTINUE_MP_PREMIUM_ELIXIR_PLUS_SPELL = 16,
+		
+		SHP_DIAMOND_PACK_000 = 17,
+		
+		SHP_DIAMOND_PACK_001 = 18,
+		
+		SHP_DIAMOND_PACK_002 = 19,
+		
+		SHP_DIAMOND_PACK_003 = 20,
+		
+		SHP_DIAMOND_PACK_004 = 21,
+		
+		SHP_DIAMOND_PACK_005 = 22,
+		
+		SHP_COIN_PACK_000 = 23,
+		
+		SHP_COIN_PACK_001 = 24,
+		
+		SHP_COIN_PACK_002 = 25,
+		
+		SHP_COIN_PACK_003 = 26,
+		
+		SHP_ELIXIR_PACK_000 = 27,
+		
+		SHP_ELIXIR_PACK_001 = 28,
+		
+		SHP_ELIXIR_PACK_002 = 29,
+		
+		/// <summary>
+		/// The multiplayer normal continue is at 30, away from the other continue items at 14–16,
+		/// so continue items are not a contiguous range.
+		/// </summary>
+		SHP_CONTINUE_MP_NORMAL_ELIXIR = 30,
+		
+		SHP_STAGE_BLOCK_SPAWN_LEGEND_BOMB = 31,
+		
+		SHP_STAGE_BLOCK_SPAWN_LOAD_LEGEND_BOMB = 32,
+		
+		SHP_EVENT01_ITEM_000_01 = 33,
+		
+		SHP_EVENT01_ITEM_000_02 = 34,
+		
+		SHP_EVENT01_ITEM_000_03 = 35,
+		
+		SHP_EVENT01_ITEM_000_04 = 36,
+		
+		SHP_EVENT01_ITEM_001_01 = 37,
+		
+		SHP_EVENT01_ITEM_001_02 = 38,
+		
+		SHP_EVENT01_ITEM_001_03 = 39,
+		
+		SHP_EVENT01_ITEM_001_04 = 40,
+		
+		SHP_EVENT01_ITEM_002_01 = 41,
+		
+		SHP_EVENT01_ITEM_002_02 = 42,
+		
+		SHP_EVENT01_ITEM_002_03 = 43,
+		
+		SHP_EVENT01_ITEM_002_04 = 44,
+		
+		SHP_EVENT01_ITEM_003_01 = 45,
+		
+		SHP_EVENT01_ITEM_003_02 = 46,
+		
+		SHP_EVENT01_ITEM_003_03 = 47,
+		
+		SHP_EVENT01_ITEM_003_04 = 48,
+		
+		SHP_BOOST_SCORE_VALUE = 49,
+		
+		SHP_BOOST_COIN_ELIXIR_PERCENT = 50,
+		
+		SHP_BOOST_LUCKY_BOMB_PERCENT = 51,
+		
+		SHP_BOOST_ELEMENT_WEAKNESS_TARGET_BONUS = 52,
+		
+		SHP_BOOST_NOTHING_FAVORITE_COUNT_REWARD = 53,
+		
+		/// <summary>
+		/// 53 items plus NULL gives 54.
+		/// </summary>
+		COUNT = 54,
+		
+	}
+	
+	public enum eShop_CategoryId
+	{
+		/// <summary>
+		/// SCT_NULL is the default value of this enum, so an unset category field reads as
+		/// SCT_NULL, not NULL.
+		/// </summary>
+		SCT_NULL = 0,
+		SCT_SPECIAL = 1,
+		SCT_RESOURCES = 2,
+		SCT_DECORATIONS = 3,
+		SCT_TROOP = 4,
+		SCT_DEFENSES = 5,
+		SCT_IMMUNITY = 6,
+		SCT_GUILD_SHOP = 7,
+		COUNT = 8,
+		/// <summary>
+		/// Unlike the other enums, NULL here comes after COUNT (value 9), so SCT_NULL at 0 is the
+		/// zero value and NULL lies outside the 0..COUNT-1 range that a loop bounded by COUNT would
+		/// visit.
+		/// </summary>
+		NULL = 9,
+		
+	}
+	
+}
