@@ -1,0 +1,9 @@
+// Stand-in for the Unity engine: CharacterInfo.
+namespace UnityEngine
+{
+	public struct CharacterInfo
+	{
+		public int index;
+		public float width;
+	}
+}

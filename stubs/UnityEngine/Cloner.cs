@@ -1,0 +1,160 @@
+// Stand-in for the Unity engine: Instantiate's copy of a hierarchy, with references inside it pointed at the clones.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+
+namespace UnityEngine
+{
+	internal static class Cloner
+	{
+		static readonly object Skip = new object();
+		const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+		internal static Object Clone(Object original)
+		{
+			if (original == null)
+				throw new ArgumentException("The Object you want to instantiate is null.");
+			Dictionary<object, object> map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
+			GameObject go = original is Component ? ((Component)original).gameObject : original as GameObject;
+			if (go == null)
+			{
+				Object copy = (Object)Create(original.GetType());
+				map[original] = copy;
+				CopyFields(original, copy, map, 0);
+				copy.name = original.name + "(Clone)";
+				return copy;
+			}
+			GameObject root = CloneTree(go, null, map);
+			foreach (KeyValuePair<object, object> p in new List<KeyValuePair<object, object>>(map))
+				if (p.Key is Component && !(p.Key is Transform))
+					CopyFields(p.Key, p.Value, map, 0);
+			root.name = go.name + "(Clone)";
+			return (Object)map[original];
+		}
+
+		// Sends Awake and OnEnable to the clone's behaviours, as Instantiate does once the copy is made.
+		internal static void Awaken(Object clone)
+		{
+			GameObject go = clone is Component ? ((Component)clone).gameObject : clone as GameObject;
+			if (go != null)
+				Loop.Refresh(go);
+		}
+
+		static GameObject CloneTree(GameObject src, Transform parent, Dictionary<object, object> map)
+		{
+			GameObject dst = new GameObject(src.name);
+			dst.m_ActiveSelf = src.m_ActiveSelf;
+			dst.layer = src.layer;
+			dst.tag = src.tag;
+			Transform st = src.m_Transform, t = dst.m_Transform;
+			t.m_LocalPosition = st.m_LocalPosition;
+			t.m_LocalRotation = st.m_LocalRotation;
+			t.m_LocalScale = st.m_LocalScale;
+			if (parent != null)
+			{
+				t.m_Parent = parent;
+				parent.m_Children.Add(t);
+			}
+			map[src] = dst;
+			map[st] = t;
+			foreach (Component c in src.m_Components)
+			{
+				if (c is Transform || c.m_Destroyed)
+					continue;
+				Component n = (Component)Create(c.GetType());
+				n.m_GameObject = dst;
+				dst.m_Components.Add(n);
+				map[c] = n;
+			}
+			foreach (Transform child in st.m_Children)
+				CloneTree(child.m_GameObject, t, map);
+			foreach (Component c in dst.m_Components)
+				if (c is MonoBehaviour && !dst.m_IsAsset)
+					Loop.AddBehaviour((MonoBehaviour)c);
+			return dst;
+		}
+
+		static object Create(Type type)
+		{
+			try
+			{
+				return Activator.CreateInstance(type, true);
+			}
+			catch (Exception)
+			{
+				return RuntimeHelpers.GetUninitializedObject(type);
+			}
+		}
+
+		static bool IsEngine(Type t) { return t.Assembly == typeof(Cloner).Assembly; }
+
+		// Copies the fields Unity would serialize: public or [SerializeField] ones of the game's classes,
+		// all but [NonSerialized] ones of the engine's own.
+		static void CopyFields(object src, object dst, Dictionary<object, object> map, int depth)
+		{
+			for (Type t = src.GetType(); t != null && t != typeof(Component) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
+			{
+				bool engine = IsEngine(t);
+				foreach (FieldInfo f in t.GetFields(Fields))
+				{
+					if (f.IsStatic || f.IsNotSerialized || f.IsLiteral)
+						continue;
+					if (!engine && (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))))
+						continue;
+					object v = Copy(f.GetValue(src), map, depth, engine);
+					if (v != Skip)
+						f.SetValue(dst, v);
+				}
+			}
+		}
+
+		static object Copy(object value, Dictionary<object, object> map, int depth, bool engine)
+		{
+			if (value == null)
+				return null;
+			Object o = value as Object;
+			if (o != null)
+			{
+				object clone;
+				return map.TryGetValue(o, out clone) ? clone : o;
+			}
+			Type t = value.GetType();
+			if (t.IsValueType || value is string)
+				return value;
+			if (depth > 8 || value is Delegate)
+				return engine ? value : Skip;
+			if (t.IsArray && t.GetArrayRank() == 1)
+			{
+				Array a = (Array)value;
+				Array n = Array.CreateInstance(t.GetElementType(), a.Length);
+				for (int i = 0; i < a.Length; i++)
+				{
+					object e = Copy(a.GetValue(i), map, depth + 1, engine);
+					n.SetValue(e == Skip ? null : e, i);
+				}
+				return n;
+			}
+			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+			{
+				IList n = (IList)Activator.CreateInstance(t);
+				foreach (object e in (IList)value)
+				{
+					object c = Copy(e, map, depth + 1, engine);
+					n.Add(c == Skip ? null : c);
+				}
+				return n;
+			}
+			if (t.IsDefined(typeof(SerializableAttribute), false) && t.Namespace != null && t.Namespace.StartsWith("System"))
+				return engine ? value : Skip;
+			if (t.IsDefined(typeof(SerializableAttribute), false))
+			{
+				object n = Create(t);
+				CopyFields(value, n, map, depth + 1);
+				return n;
+			}
+			return engine ? value : Skip;
+		}
+	}
+}
