@@ -6,9 +6,7 @@ using UnityEngine;
 using TelreVo.Game.Shared;
 using TelreVo.Game.ServiceModel.Dtos;
 using TelreVo.Game;
-using TelreVo.Game.Unity3D.GUI;
 using TelreVo.Net;
-using TelreVo.Unity3D;
 
 /// <summary>
 /// Shows the player's main avatar at its map node and friends' avatars stacked per event area; a

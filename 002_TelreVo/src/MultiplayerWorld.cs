@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using TelreVo;
 using TelreVo.Game.ServiceModel.Dtos;
 using TelreVo.Game.Shared;
-using TelreVo.GUI.Menu;
 using TelreVo.Math;
 using UnityEngine;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using TelreVo;
 using TelreVo.Game.Shared;
 using TelreVo.Game.ServiceModel.Dtos;
-using TelreVo.Helper;
 using TelreVo.Net;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using TelreVo.UI;
 
 public class PushNotificationWrapper : MonoBehaviour
 {

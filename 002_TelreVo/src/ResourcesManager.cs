@@ -9,8 +9,6 @@ using System.Runtime.InteropServices;
 using System.Text;
 using Ionic.Zip;
 using ProtoBuf;
-using Web;
-using Web.Rest;
 using TelreVo.Game.Shared;
 using TelreVo.Game.ServiceModel.Dtos;
 

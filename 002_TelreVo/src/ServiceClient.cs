@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using TelreVo;
 using TelreVo.Net;
-using TelreVo.Unity;
-using TelreVo.Unity.UI;
 using JsonFx.Json;
 using TelreVo.Game.ServiceModel;
 using TelreVo.Game.ServiceModel.Dtos;

@@ -3,7 +3,6 @@ using UnityEngine;
 using System.Collections.Generic;
 
 using TelreVo;
-using TelreVo.Io;
 using TelreVo.Game.Shared;
 
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using TelreVo;
-using TelreVo.GameData;
 using TelreVo.Game.Shared;
 using TelreVo.Game.ServiceModel.Dtos;
 

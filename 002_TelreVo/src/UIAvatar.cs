@@ -1,7 +1,6 @@
 using UnityEngine;
 using TelreVo;
 using TelreVo.Game.Shared;
-using ElasticEasingApi.Elastic;
 using System;
 
 /// <summary>

@@ -1,10 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using TelreVo.Game.Dto;
 using TelreVo.Game.ServiceModel.Dtos;
 using TelreVo.Game.Shared;
-using TelreVo.UI.Helpers;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using UnityEngine;
 using TelreVo;
 using TelreVo.Game.ServiceModel.Dtos;
-using TFW;
 
 public class UIClaimCode : UIPanel
 {

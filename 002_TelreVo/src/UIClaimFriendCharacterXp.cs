@@ -3,13 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using TelreVo;
-using TelreVo.Data;
 using TelreVo.Game;
 using TelreVo.Game.ServiceModel.Dtos;
-using TelreVo.Game.ServiceModel.Operations;
 using TelreVo.Game.Shared;
 using TelreVo.Net;
-using TelreVo.Scenes;
 
 /// <summary>
 /// Plays the experience friends gave to the first lunch-box selection: characters appear, gauges

@@ -1,7 +1,6 @@
 using TelreVo;
 using TelreVo.Game;
 using TelreVo.Game.ServiceModel.Dtos;
-using TelreVo.Game.ServiceModel.Operations;
 using TelreVo.Game.Shared;
 using TelreVo.Net;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using TelreVo;
-using TelreVo.Character;
 using TelreVo.Game.Shared;
 
 /// <summary>

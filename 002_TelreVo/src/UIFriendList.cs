@@ -1,10 +1,8 @@
 using UnityEngine;
 using System.Collections.Generic;
 using TelreVo;
-using TelreVo.Game.AssetBundles;
 using TelreVo.Game.Shared;
 using TelreVo.Game.ServiceModel.Dtos;
-using TelreVo.UI;
 using TelreVo.Net;
 
 /// <summary>

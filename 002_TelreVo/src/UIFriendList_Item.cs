@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using TelreVo;
-using TelreVo.Game.AssetBundles;
 using TelreVo.Game.ServiceModel;
 using TelreVo.Game.ServiceModel.Dtos;
 using TelreVo.Game.Shared;

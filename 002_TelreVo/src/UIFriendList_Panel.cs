@@ -2,10 +2,8 @@ using UnityEngine;
 using System.Collections.Generic;
 using TelreVo;
 using TelreVo.Game.Shared;
-using TelreVo.UI;
 using TelreVo.Game.ServiceModel;
 using TelreVo.Game.ServiceModel.Dtos;
-using UITemplates;
 
 /// <summary>
 /// Scrolling list of friends followed by a last row and a hint row, so it holds friends.Count + 2

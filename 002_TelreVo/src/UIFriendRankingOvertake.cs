@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using TelreVo;
 using TelreVo.Game.ServiceModel;
 using TelreVo.Game.ServiceModel.Dtos;
-using TelreVo.Game.Contracts;
 using TelreVo.Game.Shared;
 using TelreVo.Math;
 using UnityEngine;

@@ -3,7 +3,6 @@ using TelreVo;
 using TelreVo.Game.Shared;
 using TelreVo.Net;
 using TelreVo.Game.ServiceModel.Dtos;
-using TelreVo.UI;
 
 /// <summary>
 /// Popup answering a friend request from a player who blocks the requester. It shows only while

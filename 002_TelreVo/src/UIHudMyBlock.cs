@@ -1,4 +1,3 @@
-using UIExtension;
 using UnityEngine;
 using TelreVo;
 using TelreVo.Game.Shared;

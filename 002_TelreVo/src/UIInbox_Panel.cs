@@ -4,7 +4,6 @@ using TelreVo;
 using TelreVo.Game.ServiceModel.Dtos;
 using TelreVo.Net;
 using TelreVo.Game.Shared;
-using Assets.Scripts.Common.Scene.Data.World_Data;
 
 /// <summary>
 /// List panel for the mailbox; each message in the fetched inbox becomes one UIInbox_Item entity,

@@ -1,4 +1,3 @@
-using ClientServiceModel;
 using UnityEngine;
 using System;
 using System.Collections.Generic;

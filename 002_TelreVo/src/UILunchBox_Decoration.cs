@@ -1,6 +1,5 @@
 using UnityEngine;
 using TelreVo.Game.Shared;
-using TelreVo.Game.ClientView;
 
 public class UILunchBox_Decoration : UIButton
 {

@@ -1,4 +1,3 @@
-using UIExtension;
 using UnityEngine;
 using TelreVo.Game.Shared;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using exSpine;
 
 /// <summary>
 /// Static front end for native pop-ups; only one dialog's callback and labels are held at a time,

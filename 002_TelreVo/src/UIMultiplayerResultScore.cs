@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using EZ;
 using TelreVo;
 using TelreVo.Game.Shared;
 using TelreVo.Multiplayer;

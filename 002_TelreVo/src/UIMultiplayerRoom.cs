@@ -4,7 +4,6 @@ using TelreVo.Multiplayer;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using TelreVo.Game.ServiceModel.Services;
 using UnityEngine;
 
 /// <summary>

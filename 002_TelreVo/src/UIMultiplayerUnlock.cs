@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using TelreVo.Game.Shared;
 using TelreVo.Game.ServiceModel.Dtos;
-using TelreVo.Game.Inventory;
 
 /// <summary>
 /// Popup shown once multiplayer unlocks; on OK it hides itself, pans the map camera to the

@@ -1,4 +1,3 @@
-using LitJson;
 using TelreVo;
 using TelreVo.Game.ServiceModel;
 using TelreVo.Game.ServiceModel.Dtos;

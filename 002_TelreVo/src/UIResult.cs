@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using TelreVo;
-using TelreVo.Campaign;
 using TelreVo.Game.ServiceModel.Dtos;
 using TelreVo.Game.Shared;
 

@@ -4,7 +4,6 @@ using TelreVo.Game.ServiceModel;
 using TelreVo.Game.ServiceModel.Dtos;
 using TelreVo.Game.Shared;
 using TelreVo.Net;
-using LitJson;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using TelreVo;
-using TelreVo.Collections;
 using TelreVo.Game.ServiceModel;
 using TelreVo.Game.ServiceModel.Dtos;
 using TelreVo.Game.Shared;

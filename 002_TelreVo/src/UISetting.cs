@@ -6,7 +6,6 @@ using TelreVo;
 using TelreVo.Game;
 using TelreVo.Game.Shared;
 using TelreVo.Multiplayer;
-using TelreVo.Game.ServiceModel.Requests;
 using UnityEngine;
 
 public class UISetting : UIPause

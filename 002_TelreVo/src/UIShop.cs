@@ -1,11 +1,7 @@
 using TelreVo;
 using TelreVo.Extensions;
-using TelreVo.Game.Client;
-using TelreVo.Game.Client.BoosterData;
-using TelreVo.Game.Client.BoosterData.DailyTicket;
 using TelreVo.Game.ServiceModel.Dtos;
 using TelreVo.Game.Shared;
-using TelreVo.Game.Shared.BoosterData;
 using TelreVo.Game.Shared.ShopData;
 using TelreVo.Net;
 using TelreVo.Purchase;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using TelreVo.Game.ServiceModel.Dtos;
-using DrasaVan.Services.Audio;
 
 /// <summary>
 /// Stage-start cover that tears open across the goal screen, then slides the top and bottom halves

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using DrasaVan.Services.Audio;
 using TelreVo.Game.ServiceModel.Dtos;
 
 /// <summary>

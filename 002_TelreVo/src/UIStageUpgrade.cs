@@ -1,5 +1,4 @@
 using UnityEngine;
-using DrasaVan.Services.Audio;
 
 /// <summary>
 /// Star upgrade panel whose text and icon row depend on the current star count.

@@ -1,4 +1,3 @@
-using TelreVo.Crew;
 using Store;
 using System;
 using System.Collections;

@@ -1,7 +1,5 @@
-using Colorful;
 using TelreVo.Game.ServiceModel.Dtos;
 using TelreVo.Game.Shared;
-using TelreVo.Pandora;
 using Ionic.Zlib;
 using LumenWorks.Framework.IO.Csv;
 using System;

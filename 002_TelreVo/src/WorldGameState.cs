@@ -1,5 +1,4 @@
 using System;
-using TelreVo.InputDispatcher;
 using TelreVo.Game.ServiceModel.Dtos;
 using UnityEngine;
 

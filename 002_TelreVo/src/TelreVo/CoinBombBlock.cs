@@ -1,6 +1,5 @@
 using TelreVo.Game.Shared;
 using UnityEngine;
-using Vectrosity;
 
 namespace TelreVo
 {

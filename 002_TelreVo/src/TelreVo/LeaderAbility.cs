@@ -1,5 +1,4 @@
 using UnityEngine;
-using TelreVo.Game.Shared.Util;
 using TelreVo;
 
 namespace TelreVo

@@ -1,6 +1,4 @@
 using TelreVo.Game.Shared;
-using BloomCore;
-using BloomUtils;
 using UnityEngine;
 
 namespace TelreVo

@@ -1,4 +1,3 @@
-using BloomUtils;
 using TelreVo.Game.Shared;
 using UnityEngine;
 

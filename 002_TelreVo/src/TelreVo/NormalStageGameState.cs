@@ -1,8 +1,6 @@
 #pragma warning disable 0219, 168
 using UnityEngine;
-using PowerUI;
 using TelreVo.Game.Shared;
-using TelreVo.UI.Shared;
 
 using DStageData = TelreVo.Game.ServiceModel.Dtos.StageData;
 using Store.Model;

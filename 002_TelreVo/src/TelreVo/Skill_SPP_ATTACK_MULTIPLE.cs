@@ -4,7 +4,6 @@ namespace TelreVo
     using System.Collections.Generic;
     using TelreVo.Game.Shared;
     using UnityEngine;
-    using TelreVo.Game.Shared.Util;
 
     public class Skill_SPP_ATTACK_MULTIPLE : Skill
     {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Store.Model;
 using UnityEngine;
 using TelreVo.Game.Shared;
-using TelreVo.Modules.GameModule.Server;
 
 namespace TelreVo
 {

@@ -1,4 +1,3 @@
-using Dream;
 using TelreVo.Game.Shared;
 using UnityEngine;
 

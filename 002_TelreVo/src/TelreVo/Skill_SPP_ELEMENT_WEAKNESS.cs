@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Dream;
 using TelreVo.Game.Shared;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using TelreVo.Game.Shared;
-using TelreVo.Game.Shared.Math;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

@@ -1,7 +1,6 @@
 using System.Collections;
 using UnityEngine;
 using TelreVo.Game.Shared;
-using TelreVo.Game.ServiceModel.Messages;
 using TelreVo.Game.ServiceModel.Dtos;
 using TelreVo.Multiplayer;
 using NetworkPlayer = TelreVo.Multiplayer.NetworkPlayer;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using TelreVo.Game.Shared;
 using TelreVo.Multiplayer;
-using TelreVo.Utils;
 using CharacterId = TelreVo.Game.Shared.eCharacterId;
 using ElementTypeId = TelreVo.Game.Shared.eElementTypeId;
 using UnityEngine;

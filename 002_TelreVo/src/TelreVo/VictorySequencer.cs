@@ -1,4 +1,3 @@
-using TelreVo.Game.Constants;
 using UnityEngine;
 namespace TelreVo
 {

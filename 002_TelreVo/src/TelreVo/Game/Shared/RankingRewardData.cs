@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using ProtoBuf;
 
-using TelreVo.Game.ProtoShop;
 
 using TelreVo.Game.Shared;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using ProtoBuf;
 
 using TelreVo;
-using TelreVo.Game.ProtoShop;
 using LumenWorks.Framework.IO.Csv;
 
 namespace TelreVo.Game.Shared

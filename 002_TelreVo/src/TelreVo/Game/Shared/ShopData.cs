@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using ProtoBuf;
 
-using TelreVo.Game.ProtoShop;
 using TelreVo.Game;
 using TelreVo;
 using LumenWorks.Framework.IO.Csv;
