@@ -23,7 +23,7 @@ public class BlockDestroyDetonator : BombDetonator
         TelreVo.Group detonatedBlockGroup = new TelreVo.Group();
         // Exposed so callers can inspect the group this detonator built after Detonate runs.
         detonateGroup = detonatedBlockGroup;
-        detonatedBlockGroup.id = TelreVo.Game.Shared.BlockId.A;
+        detonatedBlockGroup.id = TelreVo.Game.Shared.BlockId.NULL;
         detonatedBlockGroup.blocks = new List<TelreVo.BlockInfo>(64);
         detonatedBlockGroup.DetonatedSlots = new List<TelreVo.Slot>();
         TelreVo.BlockInfo detonationBlockInfo = null;

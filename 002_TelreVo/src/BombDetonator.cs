@@ -56,7 +56,7 @@ public class BombDetonator : TelreVo.BlockDetonator
         TelreVo.HexCoord hc = TelreVo.HexUtils.WorldToHex(slot.Position);
         TelreVo.Slot centerSlot = board.GetSlot(hc);
         TelreVo.Group detonatedBlockGroup = new TelreVo.Group();
-        detonatedBlockGroup.id = TelreVo.Game.Shared.BlockId.A;
+        detonatedBlockGroup.id = TelreVo.Game.Shared.BlockId.NULL;
         detonatedBlockGroup.blocks = new List<TelreVo.BlockInfo>(64);
         detonatedBlockGroup.DetonatedSlots = new List<TelreVo.Slot>();
         detonatedBlockGroup.DetonaterId = slot.block.Id;

@@ -13,8 +13,8 @@ using Random = UnityEngine.Random;
     /// </summary>
     public static class BombHelper
     {
-        public static BlockId PreRolledBombId = BlockId.NONE;
-        public static BlockType PreRolledBombType = BlockType.NONE;
+        public static BlockId PreRolledBombId = BlockId.NULL;
+        public static BlockType PreRolledBombType = BlockType.NULL;
 
         #region Unlock
 
@@ -27,27 +27,27 @@ using Random = UnityEngine.Random;
             new[]
             {
                 (int) GameDefinitions.DEF_BLOCK_LOAD_LEGEND_BOMB_REQ_COLOR_COUNT,
-                (int) BlockId.LOAD_LEGEND_BOMB
+                (int) BlockId.BBS_LOAD_LEGEND_BOMB
             },
             new[]
             {
                 (int) GameDefinitions.DEF_BLOCK_LOAD_MIRACLE_BOMB_REQ_COLOR_COUNT,
-                (int) BlockId.LOAD_MIRACLE_BOMB
+                (int) BlockId.BBS_LOAD_MIRACLE_BOMB
             },
             new[]
             {
                 (int) GameDefinitions.DEF_BLOCK_LOAD_ULTRA_BOMB_REQ_COLOR_COUNT,
-                (int) BlockId.LOAD_ULTRA_BOMB
+                (int) BlockId.BBS_LOAD_ULTRA_BOMB
             },
             new[]
             {
                 (int) GameDefinitions.DEF_BLOCK_LOAD_SUPER_BOMB_REQ_COLOR_COUNT,
-                (int) BlockId.LOAD_SUPER_BOMB
+                (int) BlockId.BBS_LOAD_SUPER_BOMB
             },
             new[]
             {
                 (int) GameDefinitions.DEF_BLOCK_LOAD_BOMB_REQ_COLOR_COUNT,
-                (int) BlockId.LOAD_BOMB
+                (int) BlockId.BBS_LOAD_BOMB
             }
         };
 
@@ -79,96 +79,96 @@ using Random = UnityEngine.Random;
         /// </summary>
         public static List<BlockId> BombLevelIds = new List<BlockId>
         {
-            BlockId.BOMB,
-            BlockId.CROSS_BOMB,
-            BlockId.SUPER_BOMB,
-            BlockId.ULTRA_BOMB,
-            BlockId.LEGEND_BOMB
+            BlockId.BBS_BOMB,
+            BlockId.BBS_CROSS_BOMB,
+            BlockId.BBS_SUPER_BOMB,
+            BlockId.BBS_ULTRA_BOMB,
+            BlockId.BBS_LEGEND_BOMB
         };
 
         public static List<BlockId> RouletteBombLevelIds = new List<BlockId>
         {
-            BlockId.ROULETTE_BOMB,
-            BlockId.NUKE_BOMB,
-            BlockId.ROULETTE_SUPER_BOMB,
-            BlockId.ROULETTE_ULTRA_BOMB,
-            BlockId.ROULETTE_LEGEND_BOMB
+            BlockId.BBS_ROULETTE_BOMB,
+            BlockId.BBS_ROULETTE_CROSS_BOMB,
+            BlockId.BBS_ROULETTE_SUPER_BOMB,
+            BlockId.BBS_ROULETTE_ULTRA_BOMB,
+            BlockId.BBS_ROULETTE_LEGEND_BOMB
         };
 
         public static List<BlockId> LoadBombLevelIds = new List<BlockId>
         {
-            BlockId.LOAD_BOMB,
-            BlockId.LOAD_SUPER_BOMB,
-            BlockId.LOAD_ULTRA_BOMB,
-            BlockId.LOAD_MIRACLE_BOMB,
-            BlockId.LOAD_LEGEND_BOMB
+            BlockId.BBS_LOAD_BOMB,
+            BlockId.BBS_LOAD_SUPER_BOMB,
+            BlockId.BBS_LOAD_ULTRA_BOMB,
+            BlockId.BBS_LOAD_MIRACLE_BOMB,
+            BlockId.BBS_LOAD_LEGEND_BOMB
         };
 
         public static List<BlockId> CoinBombLevelIds = new List<BlockId>
         {
-            BlockId.COIN_BOMB,
-            BlockId.COIN_BANANA_CROSS,
-            BlockId.COIN_SUPER_BOMB,
-            BlockId.COIN_ULTRA_BOMB,
-            BlockId.COIN_BOMB_LEGEND
+            BlockId.BBS_COIN_BOMB,
+            BlockId.BBS_COIN_CROSS_BOMB,
+            BlockId.BBS_COIN_SUPER_BOMB,
+            BlockId.BBS_COIN_ULTRA_BOMB,
+            BlockId.BBS_COIN_LEGEND_BOMB
         };
 
         public static List<BlockId> ElixirBombLevelIds = new List<BlockId>
         {
-            BlockId.ELIXIR_BOMB,
-            BlockId.ELIXIR_NUKE_BOMB,
-            BlockId.ELIXIR_SUPER_BOMB,
-            BlockId.ELIXIR_ULTRA_BOMB,
-            BlockId.ELIXIR_LEGEND_BOMB
+            BlockId.BBS_ELIXIR_BOMB,
+            BlockId.BBS_ELIXIR_CROSS_BOMB,
+            BlockId.BBS_ELIXIR_SUPER_BOMB,
+            BlockId.BBS_ELIXIR_ULTRA_BOMB,
+            BlockId.BBS_ELIXIR_LEGEND_BOMB
         };
 
         public static List<BlockId> CoinElixirBombLevelIds = new List<BlockId>
         {
-            BlockId.COIN_ELIXIR_BOMB,
-            BlockId.COIN_ELIXIR_NUKE_BOMB,
-            BlockId.COIN_ELIXIR_SUPER_BOMB,
-            BlockId.COIN_ELIXIR_ULTRA_BOMB,
-            BlockId.COIN_ELIXIR_LEGEND_BOMB
+            BlockId.BBS_COIN_ELIXIR_BOMB,
+            BlockId.BBS_COIN_ELIXIR_CROSS_BOMB,
+            BlockId.BBS_COIN_ELIXIR_SUPER_BOMB,
+            BlockId.BBS_COIN_ELIXIR_ULTRA_BOMB,
+            BlockId.BBS_COIN_ELIXIR_LEGEND_BOMB
         };
 
         public static List<BlockId> MyBlockBombLevelIds = new List<BlockId>
         {
-            BlockId.MYBLOCK_BOMB,
-            BlockId.MYBLOCK_NUKE_BOMB,
-            BlockId.MYBLOCK_SUPER_BOMB,
-            BlockId.MYBLOCK_ULTRA_BOMB,
-            BlockId.MYBLOCK_LEGEND_BOMB
+            BlockId.BBS_MYBLOCK_BOMB,
+            BlockId.BBS_MYBLOCK_CROSS_BOMB,
+            BlockId.BBS_MYBLOCK_SUPER_BOMB,
+            BlockId.BBS_MYBLOCK_ULTRA_BOMB,
+            BlockId.BBS_MYBLOCK_LEGEND_BOMB
         };
 
         public static List<BlockId> MultiplayerRescueBombLevelIds = new List<BlockId>
         {
-            BlockId.MULTIPLAYER_RESCUE_BOMB,
-            BlockId.MULTIPLAYER_RESCUE_NUKE_BOMB,
-            BlockId.MULTIPLAYER_RESCUE_SUPER_BOMB,
-            BlockId.MULTIPLAYER_RESCUE_ULTRA_BOMB,
-            BlockId.MULTIPLAYER_RESCUE_LEGEND_BOMB
+            BlockId.BBS_RESCUE_BOMB,
+            BlockId.BBS_RESCUE_CROSS_BOMB,
+            BlockId.BBS_RESCUE_SUPER_BOMB,
+            BlockId.BBS_RESCUE_ULTRA_BOMB,
+            BlockId.BBS_RESCUE_LEGEND_BOMB
         };
 
         public static List<BlockId> PoisionElixirBombLevelIds = new List<BlockId>
         {
-            BlockId.POISON_ELIXIR_BOMB,
-            BlockId.POISON_ELIXIR_NUKE_BOMB,
-            BlockId.POISON_ELIXIR_SUPER_BOMB,
-            BlockId.POISON_ELIXIR_ULTRA_BOMB,
-            BlockId.POISON_ELIXIR_LEGEND_BOMB
+            BlockId.BBS_POISON_ELIXIR_BOMB,
+            BlockId.BBS_POISON_ELIXIR_CROSS_BOMB,
+            BlockId.BBS_POISON_ELIXIR_SUPER_BOMB,
+            BlockId.BBS_POISON_ELIXIR_ULTRA_BOMB,
+            BlockId.BBS_POISON_ELIXIR_LEGEND_BOMB
         };
 
         public static List<BlockId> VerticalBombLevelIds = new List<BlockId>
         {
-            BlockId.VERTICAL_BOMB,
-            BlockId.VERTICAL_SUPER_BOMB,
-            BlockId.VERTICAL_ULTRA_BOMB,
-            BlockId.VERTICAL_LEGEND_BOMB
+            BlockId.BBS_VERTICAL_BOMB,
+            BlockId.BBS_VERTICAL_SUPER_BOMB,
+            BlockId.BBS_VERTICAL_ULTRA_BOMB,
+            BlockId.BBS_VERTICAL_LEGEND_BOMB
         };
 
         public static List<BlockId> FeverBombLevelIds = new List<BlockId>
         {
-            BlockId.FEVER_BOMB
+            BlockId.BBS_FEVER_TIME
         };
 
         #endregion
@@ -181,19 +181,19 @@ using Random = UnityEngine.Random;
         /// </summary>
         public static BlockId GetBombForBlockCount(int blockCount)
         {
-            if (blockCount < GameDefinitions.DEF_MIN_JET_SIZE_SPAWN_BOMB) return BlockId.NONE;
+            if (blockCount < GameDefinitions.DEF_MIN_JET_SIZE_SPAWN_BOMB) return BlockId.NULL;
             if (blockCount >=
                 GameDefinitions.DEF_MIN_JET_SIZE_SPAWN_LEGEND_BOMB)
-                return BlockId.LEGEND_BOMB;
+                return BlockId.BBS_LEGEND_BOMB;
             if (blockCount >=
                 GameDefinitions.DEF_MIN_JET_SIZE_SPAWN_ULTRA_BOMB)
-                return BlockId.ULTRA_BOMB;
+                return BlockId.BBS_ULTRA_BOMB;
             if (blockCount >=
                 GameDefinitions.DEF_MIN_JET_SIZE_SPAWN_SUPER_BOMB)
-                return BlockId.SUPER_BOMB;
+                return BlockId.BBS_SUPER_BOMB;
             return blockCount >= GameDefinitions.DEF_MIN_JET_SIZE_SPAWN_CROSS_BOMB
-                ? BlockId.CROSS_BOMB
-                : BlockId.BOMB;
+                ? BlockId.BBS_CROSS_BOMB
+                : BlockId.BBS_BOMB;
         }
 
         /// <summary>
@@ -204,37 +204,37 @@ using Random = UnityEngine.Random;
         {
             switch (type)
             {
-                case BlockType.BOMB:
+                case BlockType.BTY_BOMB:
                     return BombLevelIds;
 
-                case BlockType.COIN_BOMB:
+                case BlockType.BTY_COIN_BOMB:
                     return CoinBombLevelIds;
 
-                case BlockType.ELIXIR_BOMB:
+                case BlockType.BTY_ELIXIR_BOMB:
                     return ElixirBombLevelIds;
 
-                case BlockType.LOAD_BOMB:
+                case BlockType.BTY_LOAD_BOMB:
                     return LoadBombLevelIds;
 
-                case BlockType.ROULETTE_BOMB:
+                case BlockType.BTY_ROULETTE_BOMB:
                     return RouletteBombLevelIds;
 
-                case BlockType.COIN_ELIXIR_BOMB:
+                case BlockType.BTY_COIN_ELIXIR_BOMB:
                     return CoinElixirBombLevelIds;
 
-                case BlockType.MYBLOCK_BOMB:
+                case BlockType.BTY_MYBLOCK_BOMB:
                     return MyBlockBombLevelIds;
 
-                case BlockType.MULTIPLAYER_RESCUE_BOMB:
+                case BlockType.BTY_RESCUE_BOMB:
                     return MultiplayerRescueBombLevelIds;
 
-                case BlockType.POISON_ELIXIR_BOMB:
+                case BlockType.BTY_POISON_ELIXIR_BOMB:
                     return PoisionElixirBombLevelIds;
 
-                case BlockType.VERTICAL_BOMB:
+                case BlockType.BTY_VERTICAL_BOMB:
                     return VerticalBombLevelIds;
 
-                case BlockType.FEVER_BOMB:
+                case BlockType.BTY_FEVER_TIME:
                     return FeverBombLevelIds;
 
                 default:
@@ -252,7 +252,7 @@ using Random = UnityEngine.Random;
             int lv_up_amt,
             out BlockId extra_bomb_id)
         {
-            extra_bomb_id = BlockId.NONE;
+            extra_bomb_id = BlockId.NULL;
             int currentTierIndex = bomb_Levels.IndexOf(bomb_id);
             // Ids that are not in the list come back unchanged, with no extra bomb.
             if (currentTierIndex < 0)
@@ -270,31 +270,31 @@ using Random = UnityEngine.Random;
 
         public static BlockType GetBlockType(BlockId bombId)
         {
-            var blockType = BlockType.NONE;
+            var blockType = BlockType.NULL;
             // Lists are checked in this order, so an id present in two lists maps to the first one
             // matched.
             if (BombLevelIds.Exists((BlockId p) => p == bombId))
-                blockType = BlockType.BOMB;
+                blockType = BlockType.BTY_BOMB;
             else if (CoinBombLevelIds.Exists((BlockId p) => p == bombId))
-                blockType = BlockType.COIN_BOMB;
+                blockType = BlockType.BTY_COIN_BOMB;
             else if (ElixirBombLevelIds.Exists((BlockId p) => p == bombId))
-                blockType = BlockType.ELIXIR_BOMB;
+                blockType = BlockType.BTY_ELIXIR_BOMB;
             else if (LoadBombLevelIds.Exists((BlockId p) => p == bombId))
-                blockType = BlockType.LOAD_BOMB;
+                blockType = BlockType.BTY_LOAD_BOMB;
             else if (RouletteBombLevelIds.Exists((BlockId p) => p == bombId))
-                blockType = BlockType.ROULETTE_BOMB;
+                blockType = BlockType.BTY_ROULETTE_BOMB;
             else if (CoinElixirBombLevelIds.Exists((BlockId p) => p == bombId))
-                blockType = BlockType.COIN_ELIXIR_BOMB;
+                blockType = BlockType.BTY_COIN_ELIXIR_BOMB;
             else if (MyBlockBombLevelIds.Exists((BlockId p) => p == bombId))
-                blockType = BlockType.MYBLOCK_BOMB;
+                blockType = BlockType.BTY_MYBLOCK_BOMB;
             else if (MultiplayerRescueBombLevelIds.Exists((BlockId p) => p == bombId))
-                blockType = BlockType.MULTIPLAYER_RESCUE_BOMB;
+                blockType = BlockType.BTY_RESCUE_BOMB;
             else if (PoisionElixirBombLevelIds.Exists((BlockId p) => p == bombId))
-                blockType = BlockType.POISON_ELIXIR_BOMB;
+                blockType = BlockType.BTY_POISON_ELIXIR_BOMB;
             else if (VerticalBombLevelIds.Exists((BlockId p) => p == bombId))
-                blockType = BlockType.VERTICAL_BOMB;
+                blockType = BlockType.BTY_VERTICAL_BOMB;
             else if (FeverBombLevelIds.Exists((BlockId p) => p == bombId))
-                blockType = BlockType.FEVER_BOMB;
+                blockType = BlockType.BTY_FEVER_TIME;
             return blockType;
         }
 
@@ -305,15 +305,15 @@ using Random = UnityEngine.Random;
         {
             switch (bombId)
             {
-                case BlockId.BOMB:
-                    return BlockId.SUPER_BOMB;
+                case BlockId.BBS_BOMB:
+                    return BlockId.BBS_SUPER_BOMB;
 
-                case BlockId.CROSS_BOMB:
-                    return BlockId.COIN_ULTRA_BOMB;
+                case BlockId.BBS_CROSS_BOMB:
+                    return BlockId.BBS_COIN_ULTRA_BOMB;
 
-                case BlockId.SUPER_BOMB:
-                case BlockId.ULTRA_BOMB:
-                    return BlockId.LEGEND_BOMB;
+                case BlockId.BBS_SUPER_BOMB:
+                case BlockId.BBS_ULTRA_BOMB:
+                    return BlockId.BBS_LEGEND_BOMB;
 
                 default:
                     return bombId;
@@ -327,18 +327,18 @@ using Random = UnityEngine.Random;
             for (var i = 0; i < LoadBombUnlockReq.Length; i++)
                 if (uniqueColor >= LoadBombUnlockReq[i][0])
                     return (BlockId) LoadBombUnlockReq[i][1];
-            return BlockId.NONE;
+            return BlockId.NULL;
         }
 
         public static bool IsBomb(BlockType block_type)
         {
-            return block_type == BlockType.BOMB || block_type == BlockType.ROULETTE_BOMB ||
-                   block_type == BlockType.COIN_BOMB || block_type == BlockType.ELIXIR_BOMB ||
-                   block_type == BlockType.MULTIPLAYER_RESCUE_BOMB || block_type == BlockType.VERTICAL_BOMB ||
-                   block_type == BlockType.TIME_BOMB || block_type == BlockType.STICKY_BOMB ||
-                   block_type == BlockType.COIN_ELIXIR_BOMB ||
-                   block_type == BlockType.LOAD_BOMB || block_type == BlockType.COIN_BANANA_ULTRA ||
-                   block_type == BlockType.ARMORED_BOMB;
+            return block_type == BlockType.BTY_BOMB || block_type == BlockType.BTY_ROULETTE_BOMB ||
+                   block_type == BlockType.BTY_COIN_BOMB || block_type == BlockType.BTY_ELIXIR_BOMB ||
+                   block_type == BlockType.BTY_RESCUE_BOMB || block_type == BlockType.BTY_VERTICAL_BOMB ||
+                   block_type == BlockType.BTY_TIME_STOP || block_type == BlockType.BTY_CROSS_BOMB ||
+                   block_type == BlockType.BTY_COIN_ELIXIR_BOMB ||
+                   block_type == BlockType.BTY_LOAD_BOMB || block_type == BlockType.BTY_STRAIGHT_CROSS_BOMB ||
+                   block_type == BlockType.BTY_RANDOM_BOMB;
         }
 
         public static bool IsAnyBomb(BlockId id)
@@ -351,85 +351,85 @@ using Random = UnityEngine.Random;
 
         public static bool IsBomb(BlockId id)
         {
-            return id == BlockId.BOMB || id == BlockId.ROULETTE_BOMB ||
-                   id == BlockId.COIN_BOMB || id == BlockId.MYBLOCK_BOMB ||
-                   id == BlockId.VERTICAL_BOMB || id == BlockId.MULTIPLAYER_RESCUE_BOMB ||
-                   id == BlockId.ELIXIR_BOMB ||
-                   id == BlockId.COIN_ELIXIR_BOMB ||
-                   id == BlockId.LOAD_BOMB ||
-                   id == BlockId.POISON_ELIXIR_BOMB;
+            return id == BlockId.BBS_BOMB || id == BlockId.BBS_ROULETTE_BOMB ||
+                   id == BlockId.BBS_COIN_BOMB || id == BlockId.BBS_MYBLOCK_BOMB ||
+                   id == BlockId.BBS_VERTICAL_BOMB || id == BlockId.BBS_RESCUE_BOMB ||
+                   id == BlockId.BBS_ELIXIR_BOMB ||
+                   id == BlockId.BBS_COIN_ELIXIR_BOMB ||
+                   id == BlockId.BBS_LOAD_BOMB ||
+                   id == BlockId.BBS_POISON_ELIXIR_BOMB;
         }
 
         public static bool IsSuperBomb(BlockId id)
         {
-            return id == BlockId.SUPER_BOMB || id == BlockId.ROULETTE_SUPER_BOMB ||
-                   id == BlockId.COIN_SUPER_BOMB || id == BlockId.MYBLOCK_SUPER_BOMB ||
-                   id == BlockId.VERTICAL_SUPER_BOMB || id == BlockId.MULTIPLAYER_RESCUE_SUPER_BOMB ||
-                   id == BlockId.ELIXIR_SUPER_BOMB || id == BlockId.COIN_ELIXIR_SUPER_BOMB ||
-                   id == BlockId.LOAD_SUPER_BOMB ||
-                   id == BlockId.POISON_ELIXIR_SUPER_BOMB;
+            return id == BlockId.BBS_SUPER_BOMB || id == BlockId.BBS_ROULETTE_SUPER_BOMB ||
+                   id == BlockId.BBS_COIN_SUPER_BOMB || id == BlockId.BBS_MYBLOCK_SUPER_BOMB ||
+                   id == BlockId.BBS_VERTICAL_SUPER_BOMB || id == BlockId.BBS_RESCUE_SUPER_BOMB ||
+                   id == BlockId.BBS_ELIXIR_SUPER_BOMB || id == BlockId.BBS_COIN_ELIXIR_SUPER_BOMB ||
+                   id == BlockId.BBS_LOAD_SUPER_BOMB ||
+                   id == BlockId.BBS_POISON_ELIXIR_SUPER_BOMB;
         }
 
         public static bool IsUltraBomb(BlockId id)
         {
-            return id == BlockId.ULTRA_BOMB || id == BlockId.ROULETTE_ULTRA_BOMB ||
-                   id == BlockId.COIN_ULTRA_BOMB || id == BlockId.MYBLOCK_ULTRA_BOMB ||
-                   id == BlockId.VERTICAL_ULTRA_BOMB ||
-                   id == BlockId.MULTIPLAYER_RESCUE_ULTRA_BOMB ||
-                   id == BlockId.ELIXIR_ULTRA_BOMB || id == BlockId.COIN_ELIXIR_ULTRA_BOMB ||
-                   id == BlockId.LOAD_ULTRA_BOMB ||
-                   id == BlockId.POISON_ELIXIR_ULTRA_BOMB;
+            return id == BlockId.BBS_ULTRA_BOMB || id == BlockId.BBS_ROULETTE_ULTRA_BOMB ||
+                   id == BlockId.BBS_COIN_ULTRA_BOMB || id == BlockId.BBS_MYBLOCK_ULTRA_BOMB ||
+                   id == BlockId.BBS_VERTICAL_ULTRA_BOMB ||
+                   id == BlockId.BBS_RESCUE_ULTRA_BOMB ||
+                   id == BlockId.BBS_ELIXIR_ULTRA_BOMB || id == BlockId.BBS_COIN_ELIXIR_ULTRA_BOMB ||
+                   id == BlockId.BBS_LOAD_ULTRA_BOMB ||
+                   id == BlockId.BBS_POISON_ELIXIR_ULTRA_BOMB;
         }
 
         public static bool IsLegendBomb(BlockId id)
         {
-            return id == BlockId.LEGEND_BOMB || id == BlockId.ROULETTE_LEGEND_BOMB ||
-                   id == BlockId.COIN_BOMB_LEGEND || id == BlockId.MYBLOCK_LEGEND_BOMB ||
-                   id == BlockId.VERTICAL_LEGEND_BOMB || id == BlockId.MULTIPLAYER_RESCUE_LEGEND_BOMB ||
-                   id == BlockId.ELIXIR_LEGEND_BOMB || id == BlockId.COIN_ELIXIR_LEGEND_BOMB ||
-                   id == BlockId.LOAD_LEGEND_BOMB ||
-                   id == BlockId.POISON_ELIXIR_LEGEND_BOMB;
+            return id == BlockId.BBS_LEGEND_BOMB || id == BlockId.BBS_ROULETTE_LEGEND_BOMB ||
+                   id == BlockId.BBS_COIN_LEGEND_BOMB || id == BlockId.BBS_MYBLOCK_LEGEND_BOMB ||
+                   id == BlockId.BBS_VERTICAL_LEGEND_BOMB || id == BlockId.BBS_RESCUE_LEGEND_BOMB ||
+                   id == BlockId.BBS_ELIXIR_LEGEND_BOMB || id == BlockId.BBS_COIN_ELIXIR_LEGEND_BOMB ||
+                   id == BlockId.BBS_LOAD_LEGEND_BOMB ||
+                   id == BlockId.BBS_POISON_ELIXIR_LEGEND_BOMB;
         }
 
         public static bool IsCrossBomb(BlockId id)
         {
-            return id == BlockId.CROSS_BOMB || id == BlockId.NUKE_BOMB || id == BlockId.COIN_BANANA_CROSS ||
-                   id == BlockId.MULTIPLAYER_RESCUE_NUKE_BOMB ||
-                   id == BlockId.POISON_ELIXIR_NUKE_BOMB ||
-                   id == BlockId.MYBLOCK_NUKE_BOMB ||
-                   id == BlockId.ELIXIR_NUKE_BOMB ||
-                   id == BlockId.LOAD_MIRACLE_BOMB ||
-                   id == BlockId.COIN_ELIXIR_NUKE_BOMB;
+            return id == BlockId.BBS_CROSS_BOMB || id == BlockId.BBS_ROULETTE_CROSS_BOMB || id == BlockId.BBS_COIN_CROSS_BOMB ||
+                   id == BlockId.BBS_RESCUE_CROSS_BOMB ||
+                   id == BlockId.BBS_POISON_ELIXIR_CROSS_BOMB ||
+                   id == BlockId.BBS_MYBLOCK_CROSS_BOMB ||
+                   id == BlockId.BBS_ELIXIR_CROSS_BOMB ||
+                   id == BlockId.BBS_LOAD_MIRACLE_BOMB ||
+                   id == BlockId.BBS_COIN_ELIXIR_CROSS_BOMB;
         }
 
         public static bool IsVerticalBomb(BlockId id)
         {
-            return id == BlockId.VERTICAL_BOMB || id == BlockId.VERTICAL_SUPER_BOMB ||
-                   id == BlockId.VERTICAL_ULTRA_BOMB || id == BlockId.VERTICAL_LEGEND_BOMB;
+            return id == BlockId.BBS_VERTICAL_BOMB || id == BlockId.BBS_VERTICAL_SUPER_BOMB ||
+                   id == BlockId.BBS_VERTICAL_ULTRA_BOMB || id == BlockId.BBS_VERTICAL_LEGEND_BOMB;
         }
 
         public static bool IsNormalBombBlockId(BlockId id)
         {
-            return id == BlockId.BOMB ||
-                   id == BlockId.CROSS_BOMB ||
-                   id == BlockId.SUPER_BOMB ||
-                   id == BlockId.ULTRA_BOMB ||
-                   id == BlockId.LEGEND_BOMB ||
+            return id == BlockId.BBS_BOMB ||
+                   id == BlockId.BBS_CROSS_BOMB ||
+                   id == BlockId.BBS_SUPER_BOMB ||
+                   id == BlockId.BBS_ULTRA_BOMB ||
+                   id == BlockId.BBS_LEGEND_BOMB ||
                    IsVerticalBomb(id);
         }
 
         public static bool IsCoinBombBlockId(BlockId id)
         {
-            return id == BlockId.COIN_BOMB ||
-                   id == BlockId.COIN_BANANA_CROSS ||
-                   id == BlockId.COIN_SUPER_BOMB ||
-                   id == BlockId.COIN_ULTRA_BOMB ||
-                   id == BlockId.COIN_BOMB_LEGEND;
+            return id == BlockId.BBS_COIN_BOMB ||
+                   id == BlockId.BBS_COIN_CROSS_BOMB ||
+                   id == BlockId.BBS_COIN_SUPER_BOMB ||
+                   id == BlockId.BBS_COIN_ULTRA_BOMB ||
+                   id == BlockId.BBS_COIN_LEGEND_BOMB;
         }
 
         public static bool IsNonDetonateableBomb(BlockType bt)
         {
-            return bt == BlockType.TOWER || bt == BlockType.ARMORED_BOMB || bt == BlockType.BOMB_FACTORY;
+            return bt == BlockType.BTY_LOCK || bt == BlockType.BTY_RANDOM_BOMB || bt == BlockType.BTY_COIN_BAG;
         }
 
         #endregion

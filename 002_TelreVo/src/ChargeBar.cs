@@ -21,7 +21,7 @@ public class ChargeBar : MonoBehaviour
 
         gauge.bar.width = 600f;
         // Gauge runs from 0 to 100, so SetValue expects charge in that range.
-        gauge.Initialize(100.0f, false, 0.0f, eElementTypeId.NONE, touch.transform);
+        gauge.Initialize(100.0f, false, 0.0f, eElementTypeId.NULL, touch.transform);
     }
 
     public void SetValue(float charge)

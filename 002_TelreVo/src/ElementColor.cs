@@ -91,11 +91,11 @@ public class ElementColor
 		string result = string.Empty;
 		switch(ele_type)
 		{
-			case eElementTypeId.Blue: result = baseName + "blue"; break;
-			case eElementTypeId.Green: result = baseName + "green"; break;
-			case eElementTypeId.Red: result = baseName + "red"; break;
-			case eElementTypeId.Orange: result = baseName + "orange"; break;
-			case eElementTypeId.Purple: result = baseName + "purple"; break;
+			case eElementTypeId.ETY_WATER: result = baseName + "blue"; break;
+			case eElementTypeId.ETY_TREE: result = baseName + "green"; break;
+			case eElementTypeId.ETY_FIRE: result = baseName + "red"; break;
+			case eElementTypeId.ETY_LIGHT: result = baseName + "orange"; break;
+			case eElementTypeId.ETY_DARK: result = baseName + "purple"; break;
 		}
 		return result;
 	}

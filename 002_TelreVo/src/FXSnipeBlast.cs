@@ -58,7 +58,7 @@ public class FXSnipeBlast : MonoBehaviour
     {
         switch (element)
         {
-            case eElementTypeId.Fire:
+            case eElementTypeId.ETY_FIRE:
                 // Each layer is optional and skipped when unassigned; main is not checked and must
                 // be assigned, since Play is called on it.
                 if (dots_l != null) dots_l.startColor = Fire_dots_l;
@@ -68,7 +68,7 @@ public class FXSnipeBlast : MonoBehaviour
                 if (Array01_up != null) Array01_up.startColor = Fire_Array01_up;
                 if (block_glow1 != null) block_glow1.startColor = Fire_block_glow1;
                 break;
-            case eElementTypeId.Water:
+            case eElementTypeId.ETY_WATER:
                 if (dots_l != null) dots_l.startColor = Water_dots_l;
                 if (dots_r != null) dots_r.startColor = Water_dots_r;
                 if (main_bolt_a != null) main_bolt_a.startColor = Water_main_bolt_a;
@@ -76,7 +76,7 @@ public class FXSnipeBlast : MonoBehaviour
                 if (Array01_up != null) Array01_up.startColor = Water_Array01_up;
                 if (block_glow1 != null) block_glow1.startColor = Water_block_glow1;
                 break;
-            case eElementTypeId.Tree:
+            case eElementTypeId.ETY_TREE:
                 if (dots_l != null) dots_l.startColor = Tree_dots_l;
                 if (dots_r != null) dots_r.startColor = Tree_dots_r;
                 if (main_bolt_a != null) main_bolt_a.startColor = Tree_main_bolt_a;
@@ -84,7 +84,7 @@ public class FXSnipeBlast : MonoBehaviour
                 if (Array01_up != null) Array01_up.startColor = Tree_Array01_up;
                 if (block_glow1 != null) block_glow1.startColor = Tree_block_glow1;
                 break;
-            case eElementTypeId.Dark:
+            case eElementTypeId.ETY_DARK:
                 if (dots_l != null) dots_l.startColor = Dark_dots_l;
                 if (dots_r != null) dots_r.startColor = Dark_dots_r;
                 if (main_bolt_a != null) main_bolt_a.startColor = Dark_main_bolt_a;

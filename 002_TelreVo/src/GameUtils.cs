@@ -99,7 +99,7 @@ public class GameUtils
 				// Slot index packs column and row as q*MaxRows + r; slots with no stage entry
 				// count as active.
 				StageSlotResource slotData = stageData.Slots.Find(s_r => s_r.SlotIndex == (q * HexUtils.MaxRows + r));
-				if(slotData != null && slotData.BlockType == BlockType.NoBlock)
+				if(slotData != null && slotData.BlockType == BlockType.NULL)
 					continue;
 				
 				result.Add(slot);
@@ -139,11 +139,11 @@ public class GameUtils
 	{
 		switch(type)
 		{
-			case BlockType.Snipe:
-			case BlockType.Missile:
-			case BlockType.ComboPlus:
-			case BlockType.Raid:
-			case BlockType.RaidPlus:
+			case BlockType.BTY_BLACK_HOLE:
+			case BlockType.BTY_MISSILE_BLOCK:
+			case BlockType.BTY_SUPER_BLOCK:
+			case BlockType.BTY_CORE_TAP_BLOCK:
+			case BlockType.BTY_LOCK_TAP:
 				return false;
 			default:
 				return true;

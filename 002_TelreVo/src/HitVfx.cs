@@ -42,23 +42,23 @@ public class HitVfx : MonoBehaviour
         int prop = Shader.PropertyToID("DistortionAmount");
         switch (element)
         {
-            case eElementTypeId.fire:
+            case eElementTypeId.ETY_FIRE:
                 face.material = BoardVfx.Instance.stageMonsterMatFire;
                 face.material.SetFloat(prop, 1f);
                 break;
-            case eElementTypeId.water:
+            case eElementTypeId.ETY_WATER:
                 face.material = BoardVfx.Instance.stageMonsterMatWater;
                 face.material.SetFloat(prop, 1f);
                 break;
-            case eElementTypeId.dark:
+            case eElementTypeId.ETY_DARK:
                 face.material = BoardVfx.Instance.stageMonsterMatDark;
                 face.material.SetFloat(prop, 1f);
                 break;
-            case eElementTypeId.tree:
+            case eElementTypeId.ETY_TREE:
                 face.material = BoardVfx.Instance.stageMonsterMatTree;
                 face.material.SetFloat(prop, 1f);
                 break;
-            case eElementTypeId.light:
+            case eElementTypeId.ETY_LIGHT:
                 face.material = BoardVfx.Instance.stageMonsterMatLight;
                 face.material.SetFloat(prop, 1f);
                 break;
@@ -73,7 +73,7 @@ public class HitVfx : MonoBehaviour
     {
         switch (element)
         {
-            case eElementTypeId.fire:
+            case eElementTypeId.ETY_FIRE:
                 time += dt;
                 time = time >= 1f ? 0 : time;
                 int prop = Shader.PropertyToID("DistortionAmount");
@@ -90,11 +90,11 @@ public class HitVfx : MonoBehaviour
     {
         switch (element)
         {
-            case eElementTypeId.fire:
-            case eElementTypeId.tree:
-            case eElementTypeId.water:
-            case eElementTypeId.dark:
-            case eElementTypeId.light:
+            case eElementTypeId.ETY_FIRE:
+            case eElementTypeId.ETY_TREE:
+            case eElementTypeId.ETY_WATER:
+            case eElementTypeId.ETY_DARK:
+            case eElementTypeId.ETY_LIGHT:
                 face.material = BoardVfx.Instance.stageMonsterMat;
                 break;
         }
@@ -156,10 +156,10 @@ public class HitVfx : MonoBehaviour
         {
             switch (elementId)
             {
-                case eElementTypeId.tree:
-                case eElementTypeId.water:
-                case eElementTypeId.dark:
-                case eElementTypeId.light:
+                case eElementTypeId.ETY_TREE:
+                case eElementTypeId.ETY_WATER:
+                case eElementTypeId.ETY_DARK:
+                case eElementTypeId.ETY_LIGHT:
                     pos = particleFace.transform.localPosition;
                     break;
             }
@@ -185,7 +185,7 @@ public class HitVfx : MonoBehaviour
     {
         if (particleFace != null)
         {
-            if (elementId == eElementTypeId.light || elementId == eElementTypeId.dark || elementId == eElementTypeId.water || elementId == eElementTypeId.tree)
+            if (elementId == eElementTypeId.ETY_LIGHT || elementId == eElementTypeId.ETY_DARK || elementId == eElementTypeId.ETY_WATER || elementId == eElementTypeId.ETY_TREE)
             {
                 // Shakes the particle face by up to ±8 units on each axis every tick to make it
                 // jitter.
@@ -298,7 +298,7 @@ public class HitVfx : MonoBehaviour
     {
         if (particleFace != null)
         {
-            if (elementId == eElementTypeId.light || elementId == eElementTypeId.dark || elementId == eElementTypeId.water || elementId == eElementTypeId.tree)
+            if (elementId == eElementTypeId.ETY_LIGHT || elementId == eElementTypeId.ETY_DARK || elementId == eElementTypeId.ETY_WATER || elementId == eElementTypeId.ETY_TREE)
             {
                 pos.x = 0;
                 pos.y = 0;

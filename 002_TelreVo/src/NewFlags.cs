@@ -103,7 +103,7 @@ public class NewFlags
                 Characters.Add(charId);
                 // highlight new element type
                 TelreVo.Game.Shared.eElementTypeId elementType = GameData.Instance.CharacterData.GetCharacterElementType(charId);
-                if (elementType != eElementTypeId.NONE) {
+                if (elementType != eElementTypeId.NULL) {
                     ElementTypes[(int)elementType] = true;
                 }
             }

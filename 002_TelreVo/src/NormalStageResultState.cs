@@ -154,7 +154,7 @@ public class NormalStageResultState : GameState {
         IList<eElementTypeId> elementTypes = EnumUtils.GetValues<eElementTypeId>();
         foreach (var elementTypeId in elementTypes)
         {
-            if (elementTypeId == eElementTypeId.TREASURE || eElementTypeId.NONE == elementTypeId)
+            if (elementTypeId == eElementTypeId.COUNT || eElementTypeId.NULL == elementTypeId)
             {
                 continue;
             }

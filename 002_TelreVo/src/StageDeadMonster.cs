@@ -68,7 +68,7 @@ public class StageDeadMonster : StageElement
         this.PersistOnStageDone = true;
         this.AutoRemoveByTick = false;
 
-        deathByElement = eElementTypeId.NONE;
+        deathByElement = eElementTypeId.NULL;
 
         if (particleSystem != null)
         {
@@ -104,11 +104,11 @@ public class StageDeadMonster : StageElement
     {
         switch (weakAgainstElement)
         {
-            case eElementTypeId.FIRE:
+            case eElementTypeId.ETY_FIRE:
                 sprite.material = BoardVfx.Instance.stageMonsterMatFire;
                 break;
 
-            case eElementTypeId.TREE:
+            case eElementTypeId.ETY_TREE:
                 sprite.material = BoardVfx.Instance.stageMonsterMatTree;
                 break;
         }
@@ -128,7 +128,7 @@ public class StageDeadMonster : StageElement
             return TickBoss(dt);
         }
 
-        if (deathByElement == eElementTypeId.LIGHTNING)
+        if (deathByElement == eElementTypeId.ETY_LIGHT)
         {
             return TickLightning(dt);
         }

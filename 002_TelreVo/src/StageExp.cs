@@ -44,7 +44,7 @@ public class StageExp
         {
             TelreVo.BlockDesc block = stageLogic.DropBlocks[i];
             // Distraction blocks have no hero and are never counted.
-            if (block.Id == TelreVo.Game.Shared.BlockId.DistractionBlock) { continue; }
+            if (block.Id == TelreVo.Game.Shared.BlockId.BBS_COIN) { continue; }
 
             TelreVo.Game.Shared.eElementTypeId element = TelreVo.StageLogic.GetElementFromBlockId(block.Id);
 
@@ -71,7 +71,7 @@ public class StageExp
 
     public void IncrementBlockRemoved(TelreVo.Block block, bool main, int id)
     {
-        if (block.Id == TelreVo.Game.Shared.BlockId.DistractionBlock) { return; }
+        if (block.Id == TelreVo.Game.Shared.BlockId.BBS_COIN) { return; }
 
         if( main )
         {

@@ -175,7 +175,7 @@ public class StageScore
 
 	public static int CalculateBlockScore(BlockId blockId, float multiplier)
 	{
-		if (blockId == BlockId.NONE) {
+		if (blockId == BlockId.NULL) {
 			return 0;
 		}
 		StageCharacter hero = CharacterPool.Instance.GetHeroTemplate(blockId, CharacterRole.Main);

@@ -115,7 +115,7 @@ public class TutorialStage3 : MultiStepTutorial
 			if (slot == null || slot.isLocked || slot.block == null)
 				continue;
 
-			if (slot.block.ElementType() == eElementTypeId.WATER)
+			if (slot.block.ElementType() == eElementTypeId.ETY_WATER)
 			{
 				controller.mask.AddUnMaskedBlock(slot.hc.q, slot.hc.r);
 			}

@@ -342,19 +342,19 @@ public class UICharacterIcon : UIClippingSpriteWrapper {
 
 			string name = string.Empty;
 			switch (elementType) {
-			case eElementTypeId.Dark:
+			case eElementTypeId.ETY_DARK:
 				name = "dark";
 				break;
-			case eElementTypeId.Fire:
+			case eElementTypeId.ETY_FIRE:
 				name = "fire";
 				break;
-			case eElementTypeId.Light:
+			case eElementTypeId.ETY_LIGHT:
 				name = "light";
 				break;
-			case eElementTypeId.Tree:
+			case eElementTypeId.ETY_TREE:
 				name = "tree";
 				break;
-			case eElementTypeId.Water:
+			case eElementTypeId.ETY_WATER:
 				name = "water";
 				break;
 			}

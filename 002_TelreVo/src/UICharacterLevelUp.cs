@@ -201,7 +201,7 @@ public class UICharacterLevelUp : UIPanel
         {
             var friend = Friends.SelectedFriendBlock;
             var p = new LunchBoxParam();
-            p.elementId = eElementTypeId.UNKNOWN;
+            p.elementId = eElementTypeId.NULL;
 
             // main character
             p.mainCharaId = friend.Dto.MainCharacter.Id;
@@ -356,7 +356,7 @@ public class UICharacterLevelUp : UIPanel
             var hasSub = false;
 
             // non block friend
-            if (item.element == eElementTypeId.UNKNOWN && Friends.HasFriendBlock)
+            if (item.element == eElementTypeId.NULL && Friends.HasFriendBlock)
             {
                 hasSub = Friends.SelectedFriendBlock.Dto.SubCharacter != null && Friends.SelectedFriendBlock.Dto.SubCharacter.Id == lunchbox.subCharaId;
             }
@@ -374,7 +374,7 @@ public class UICharacterLevelUp : UIPanel
             // Boxes stay hidden until the shrink callback in OnShow turns them on together.
             item.lunchBox.gameObject.SetActive(false);
 
-            if (item.element == eElementTypeId.UNKNOWN)
+            if (item.element == eElementTypeId.NULL)
             {
                 item.lunchBox.bg0.gameObject.SetActive(false);
                 item.lunchBox.bg1.gameObject.SetActive(false);
@@ -386,7 +386,7 @@ public class UICharacterLevelUp : UIPanel
         // would stay empty; it is hidden instead.
         if (!Friends.HasFriendBlock)
         {
-            var item = bentos.Find(e => e.element == eElementTypeId.UNKNOWN);
+            var item = bentos.Find(e => e.element == eElementTypeId.NULL);
             if (item != null)
             {
                 item.gameObject.SetActive(false);
@@ -454,7 +454,7 @@ public class UICharacterLevelUp : UIPanel
         for (int i = 0; i < stage.Logic.DropBlocks.Count; i++)
         {
             var block = stage.Logic.DropBlocks[i];
-            if (block.Id == BlockId.kRESCUED_AWARD)
+            if (block.Id == BlockId.BBS_FRIEND)
                 continue;
             
             var hasElementMain = HaveElementMainInInventory(block.Id);
@@ -964,7 +964,7 @@ public class UICharacterLevelUp : UIPanel
     private eElementTypeId GetCharacterElement(eCharacterId charaId, CharacterRole role)
     {
         // Returns UNKNOWN with no stage, even though the lookup below does not use the stage.
-        if (Stage.Current == null) return eElementTypeId.UNKNOWN;
+        if (Stage.Current == null) return eElementTypeId.NULL;
         var allCharDesc = CharacterPool.Instance.heroTemplates.Values;
         foreach (var charSet in allCharDesc)
         {
@@ -972,7 +972,7 @@ public class UICharacterLevelUp : UIPanel
                 return charSet[(int)role].ElementType;
         }
 
-        return eElementTypeId.UNKNOWN;
+        return eElementTypeId.NULL;
     }
 
     private eCharacterId GetReplacementCharacter(eElementTypeId element, CharacterRole role)

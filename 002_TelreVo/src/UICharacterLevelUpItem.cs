@@ -162,7 +162,7 @@ public class UICharacterLevelUpItem : MonoBehaviour
     public void SetInitialVisibility(bool didHaveSub) {
         // A Friend slot shows no gauges at all; it only hides the backgrounds, the flag and the
         // pickers of characters not in the inventory.
-        if (Shared.eElementTypeId.Friend == element) {
+        if (Shared.eElementTypeId.NULL == element) {
             SetFriendInitialVisibility();
             return;
         }

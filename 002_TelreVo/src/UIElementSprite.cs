@@ -27,27 +27,27 @@ public class UIElementSprite : MonoBehaviour
 
 		switch(elementType)
 		{
-			case eElementTypeId.Dark:
+			case eElementTypeId.ETY_DARK:
 			{
 				Purple.gameObject.SetActive(true);
 				break;
 			}
-			case eElementTypeId.Fire:
+			case eElementTypeId.ETY_FIRE:
 			{
 				Red.gameObject.SetActive(true);
 				break;
 			}
-			case eElementTypeId.Light:
+			case eElementTypeId.ETY_LIGHT:
 			{
 				Yellow.gameObject.SetActive(true);
 				break;
 			}
-			case eElementTypeId.Tree:
+			case eElementTypeId.ETY_TREE:
 			{
 				Green.gameObject.SetActive(true);
 				break;
 			}
-			case eElementTypeId.Water:
+			case eElementTypeId.ETY_WATER:
 			{
 				Blue.gameObject.SetActive(true);
 				break;

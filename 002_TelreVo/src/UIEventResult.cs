@@ -73,7 +73,7 @@ public class UIEventResult : UIPanel
         // counting from 90.
         prevCurrentCandy = totalCandy - candyEarned;
 
-        ribbonSprite.color = ElementColor.GetHSLColor(eElementTypeId.Heart);
+        ribbonSprite.color = ElementColor.GetHSLColor(eElementTypeId.ETY_FIRE);
 
         currentState = State.START;
 

@@ -29,7 +29,7 @@ public class UIEventSelectStage_Item : UIEntity
         eventAreaId = areaId;
 
         stageRankButton.AddUniqueEventHandler(OnStageRankButtonClicked);
-        ribbonSprite.color = ElementColor.GetHSLColor(TelreVo.Game.Shared.eElementTypeId.Heart);
+        ribbonSprite.color = ElementColor.GetHSLColor(TelreVo.Game.Shared.eElementTypeId.ETY_FIRE);
         
         graphicMaxCandy.SetNumber(maxCandy.ToString());
         var localization = GameData.Instance.Localization;

@@ -356,8 +356,8 @@ public class UIFriendBlockSelection_Item : UIButton, ISocialEntity
         }
         parentPanel.iceBlock.renderer.enabled = true;
 
-        parentPanel.iceBlock.color = GameConfig.Instance.GetBlockIdColor(BlockId.BLOCK_INDEX_ICE_BLOCK);
-        mainCharacter.sprite.color = GameConfig.Instance.GetElementFaceColor(BlockId.BLOCK_INDEX_ICE_BLOCK);
+        parentPanel.iceBlock.color = GameConfig.Instance.GetBlockIdColor(BlockId.BBS_FRIEND);
+        mainCharacter.sprite.color = GameConfig.Instance.GetElementFaceColor(BlockId.BBS_FRIEND);
 
         yield return new WaitForSeconds(1f);
     }

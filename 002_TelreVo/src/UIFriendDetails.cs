@@ -203,7 +203,7 @@ public class UIFriendDetails : UIPanel
         btnLikeClaimReward.AddUniqueEventHandler(LikeToClaimRewardClicked);
         btnUnlike.AddUniqueEventHandler(UnlikeClicked);
 
-		elementPair.SetElement(eElementTypeId.None, friend.Dto.MainCharacter, friend.Dto.SubCharacter, true);
+		elementPair.SetElement(eElementTypeId.NULL, friend.Dto.MainCharacter, friend.Dto.SubCharacter, true);
 		elementPair.EnablePickup(false);
 		elementPair.SetDecorations(friend.Dto.DecorationSelection);
 		elementPair.SetDecorationMode(false);
@@ -212,7 +212,7 @@ public class UIFriendDetails : UIPanel
 		
 		LoadLikeStatus();
 		
-		eElementTypeId eType = eElementTypeId.None;
+		eElementTypeId eType = eElementTypeId.NULL;
 		if(friend.Dto.MainCharacter != null && friend.Dto.MainCharacter.Id != eCharacterId.None)
 		{
 			CharacterProperties character = GameData.Instance.CharacterData.GetProperties(friend.Dto.MainCharacter.Id);
@@ -954,7 +954,7 @@ public class UIFriendDetails : UIPanel
 		var title = local.Get(eLocalizationId.I2_SOCIAL_127);
 		var content = local.GetWithArgs(eLocalizationId.I2_SOCIAL_132,friend.Dto.Name);
 		
-		var element_type = eElementTypeId.None;
+		var element_type = eElementTypeId.NULL;
 		if(friend.Dto.MainCharacter != null && friend.Dto.MainCharacter.Id != eCharacterId.None)
 		{
 			CharacterProperties character = GameData.Instance.CharacterData.GetProperties(friend.Dto.MainCharacter.Id);

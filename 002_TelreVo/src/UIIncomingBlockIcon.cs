@@ -94,7 +94,7 @@ public class UIIncomingBlockIcon : MonoBehaviour
                 ++editorQueueCount;
 
                 // jet은 화면에 표시된지 않는다
-                if (b.Type == BlockType.Jet)
+                if (b.Type == BlockType.BTY_JET_PAINT)
                 {
                     // draw nothing...
                     continue;

@@ -22,7 +22,7 @@ public class UIJetRewardPack : MonoBehaviour
     {
         Clear();
 
-        Id = BlockId.Coin;
+        Id = BlockId.BBS_COIN;
        
         CoinAmount = amount;
 

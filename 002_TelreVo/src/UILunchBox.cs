@@ -478,8 +478,8 @@ public class UILunchBox : UIPanel
 		UICharacterBubbleHint.eHelpColor h = UICharacterBubbleHint.eHelpColor.GOLD;
 		switch (selectedElementType)
 		{
-			case eElementTypeId.AIR:
-			case eElementTypeId.ANIMAL:
+			case eElementTypeId.ETY_LIGHT:
+			case eElementTypeId.ETY_TREE:
 				c = UITextMeshShadow.SkinColor.BrownNoShadow;
 				h = UICharacterBubbleHint.eHelpColor.BROWN;
 				break;

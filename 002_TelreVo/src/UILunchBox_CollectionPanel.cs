@@ -16,7 +16,7 @@ public class UILunchBox_CollectionPanel : UIGrid
 	[System.NonSerialized]
 	public UILunchBox.DisplayOption CurDisplayOption;
 	[System.NonSerialized]
-	public eElementTypeId DisplayElementType = eElementTypeId.undefined;
+	public eElementTypeId DisplayElementType = eElementTypeId.NULL;
 
 	// Temporary class to save some data to create item
 	private class ItemData

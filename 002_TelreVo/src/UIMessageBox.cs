@@ -205,7 +205,7 @@ public class UIMessageBox : UIPanel
         var msgBox = GuiManager.Instance.OpenUIPanel(eGUI_Id.GUI_MESSAGE_BOX, eGUI_Control.GUI_KEEP_PREVIOUS_ACTIVE) as UIMessageBox;
         if (msgBox != null)
         {
-            msgBox._Show(strTitle, strText, delay_callback, okCallback, cancelCallback, closeCallback, strOkay, strCancel, keepActive, false, string.Empty, string.Empty, eElementTypeId.NoElement);
+            msgBox._Show(strTitle, strText, delay_callback, okCallback, cancelCallback, closeCallback, strOkay, strCancel, keepActive, false, string.Empty, string.Empty, eElementTypeId.NULL);
         }
 
         return msgBox;
@@ -220,7 +220,7 @@ public class UIMessageBox : UIPanel
         string strOkay = "",
         string strCancel = "",
         bool keepActive = false,
-        eElementTypeId elementType = eElementTypeId.NoElement)
+        eElementTypeId elementType = eElementTypeId.NULL)
     {
         if (GuiManager.Instance == null)
         {
@@ -286,7 +286,7 @@ public class UIMessageBox : UIPanel
             // Set before _Show, which does not touch the gacha button or the OK button's
             // visibility.
             msgBox.SetGachaButton(isHeroGacha, charId);
-            msgBox._Show(strTitle, strText, delay_callback, okCallback, cancelCallback, closeCallback, strOkay, strCancel, keepActive, false, string.Empty, string.Empty, eElementTypeId.NoElement);
+            msgBox._Show(strTitle, strText, delay_callback, okCallback, cancelCallback, closeCallback, strOkay, strCancel, keepActive, false, string.Empty, string.Empty, eElementTypeId.NULL);
         }
 
         return msgBox;
@@ -308,7 +308,7 @@ public class UIMessageBox : UIPanel
             msgBox.btnOkay.SetActive(false);
             // Moves the text lower to fill the space left by the hidden OK button.
             msgBox.text.transform.localPosition = new Vector3(0, -45, -1);
-            msgBox._Show(strTitle, strText, delay_callback, null, null, closeCallback, string.Empty, string.Empty, false, false, string.Empty, string.Empty, eElementTypeId.NoElement);
+            msgBox._Show(strTitle, strText, delay_callback, null, null, closeCallback, string.Empty, string.Empty, false, false, string.Empty, string.Empty, eElementTypeId.NULL);
         }
 
         return msgBox;
@@ -321,7 +321,7 @@ public class UIMessageBox : UIPanel
 
     public void _Show(string strTitle, string strText, string strUnicode, string strOkay)
     {
-        _Show(strTitle, strText, false, () => { }, null, null, strOkay, string.Empty, false, false, string.Empty, string.Empty, eElementTypeId.NoElement);
+        _Show(strTitle, strText, false, () => { }, null, null, strOkay, string.Empty, false, false, string.Empty, string.Empty, eElementTypeId.NULL);
         unicodeText.SetActive(true);
         unicodeText.SetText(strUnicode);
     }
@@ -331,7 +331,7 @@ public class UIMessageBox : UIPanel
         bool delay_callback,
         OnOKHandler okCallback, OnOKHandler cancelCallback, OnOKHandler closeCallback,
         string strOkay, string strCancel, bool keepActive,
-        bool isShowPicture, string facebookProfilePictureId,string playerName = "",eElementTypeId elementType = eElementTypeId.NoElement)
+        bool isShowPicture, string facebookProfilePictureId,string playerName = "",eElementTypeId elementType = eElementTypeId.NULL)
     {
         _strTitle = strTitle;
         _strText = strText;
@@ -366,8 +366,8 @@ public class UIMessageBox : UIPanel
 
             if (elementBorder != null)
             {            
-                // elementType == eElementTypeId.NoElement doesn't count    
-                if(elementType != eElementTypeId.NoElement)
+                // elementType == eElementTypeId.NULL doesn't count    
+                if(elementType != eElementTypeId.NULL)
                     elementBorder.color = ElementColor.GetElementColor(elementType);
             }
         }

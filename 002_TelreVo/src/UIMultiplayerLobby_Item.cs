@@ -140,7 +140,7 @@ public class UIMultiplayerLobby_Item : UIEntity
 			charMain.gameObject.SetActive(false);
 			charSub.gameObject.SetActive(false);
 			
-			Element = eElementTypeId.Invalid;
+			Element = eElementTypeId.NULL;
 			
 			bubbleOK.SetActive(false);
 			bubbleX.SetActive(false);

@@ -303,7 +303,7 @@ public class UIMultiplayerRocket : UIEntity {
             if (charSub != null) {
                 charSub.gameObject.SetActive(false);
             }
-            Element = eElementTypeId.Neutral1;
+            Element = eElementTypeId.NULL;
             bubbleDot.SetActive(false);
             bubbleOK.SetActive(false);
             bubbleX.SetActive(false);

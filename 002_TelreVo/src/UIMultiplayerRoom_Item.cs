@@ -27,7 +27,7 @@ public class UIMultiplayerRoom_Item : UIEntity{
 	
 	public void Initialize(NetworkPlayer host)
 	{
-		var elementColor = ElementColor.GetElementColor(eElementTypeId.GROUND);
+		var elementColor = ElementColor.GetElementColor(eElementTypeId.ETY_TREE);
 		this.host = host;
 		isLocked = host.HasPasscode();
 		

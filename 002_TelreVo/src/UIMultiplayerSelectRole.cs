@@ -23,11 +23,11 @@ public class UIMultiplayerSelectRole : UIPanel
 		clipper.Add(bossSprite.gameObject);
 		
 		eElementTypeId[] fromTheTop = new eElementTypeId[]{
-			eElementTypeId.GROUND, 
-			eElementTypeId.FIRE, 
-			eElementTypeId.LIGHT,
-			eElementTypeId.WATER,
-			eElementTypeId.WIND
+			eElementTypeId.ETY_TREE, 
+			eElementTypeId.ETY_FIRE, 
+			eElementTypeId.ETY_LIGHT,
+			eElementTypeId.ETY_WATER,
+			eElementTypeId.ETY_DARK
 		};
 		
 		rocketArray = new UIMultiplayerRocket[transformArray.Length];

@@ -40,7 +40,7 @@ public class UIMultiplayerUnlock : UIPanel
         // the end.
         for(int i = 0, size = 6; i < size; ++i){
             eElementTypeId elementTypeId = (eElementTypeId)i;
-            if(eElementTypeId.none == elementTypeId || elementTypeId == mainHero){
+            if(eElementTypeId.NULL == elementTypeId || elementTypeId == mainHero){
                 continue;
             }
             uiPosIndexByElementId[plusIdx] = elementTypeId;

@@ -957,19 +957,19 @@ public class UITextIcon : UIEntity
 
                             switch (selectedLunchBoxSkill.ElementType)
                             {
-                                case TelreVo.Game.Shared.eElementTypeId.Fire:
+                                case TelreVo.Game.Shared.eElementTypeId.ETY_FIRE:
                                     bgInfo = atlas.GetTextureInfoByName("icon_bento_red");
                                     break;
-                                case TelreVo.Game.Shared.eElementTypeId.Light:
+                                case TelreVo.Game.Shared.eElementTypeId.ETY_LIGHT:
                                     bgInfo = atlas.GetTextureInfoByName("icon_bento_blue");
                                     break;
-                                case TelreVo.Game.Shared.eElementTypeId.Grass:
+                                case TelreVo.Game.Shared.eElementTypeId.ETY_TREE:
                                     bgInfo = atlas.GetTextureInfoByName("icon_bento_green");
                                     break;
-                                case TelreVo.Game.Shared.eElementTypeId.Dark:
+                                case TelreVo.Game.Shared.eElementTypeId.ETY_DARK:
                                     bgInfo = atlas.GetTextureInfoByName("icon_bento_purple");
                                     break;
-                                case TelreVo.Game.Shared.eElementTypeId.Water:
+                                case TelreVo.Game.Shared.eElementTypeId.ETY_WATER:
                                     bgInfo = atlas.GetTextureInfoByName("icon_bento_yellow");
                                     break;
                             }

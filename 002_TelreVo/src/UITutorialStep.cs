@@ -161,7 +161,7 @@ public abstract class UITutorialStep
 
             if (s.SlotIndex < 0 || s.SlotIndex >= gameSlots.Length)
                 continue;
-            if (s.BlockType == BlockType.None)
+            if (s.BlockType == BlockType.NULL)
                 continue;
 
             Slot slot = gameSlots[s.SlotIndex];

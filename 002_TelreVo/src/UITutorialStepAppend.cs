@@ -461,7 +461,7 @@ public class UITutorialStepAppend : UITutorialStep
                 HeroBlock heroBlock = blockFrom as HeroBlock;
                 // The dragged block is assumed to be a HeroBlock and is turned into a diamond so
                 // it joins the group.
-                heroBlock.ChangeTo(BlockId.DIAMOND, heroBlock.Props);
+                heroBlock.ChangeTo(BlockId.BBS_LIGHT, heroBlock.Props);
                 slotTo = Stage.Current.Board.GetSlot(3, 4);
                 miniscreenAnimation.Play("TutorialAnimAppend");
                 break;
@@ -472,7 +472,7 @@ public class UITutorialStepAppend : UITutorialStep
                 enableSlotSelect = enableSlotSelectPhase2;
                 blockFrom = Stage.Current.Board.GetSlot(5, 4).block;
                 heroBlock = blockFrom as HeroBlock;
-                heroBlock.ChangeTo(BlockId.DIAMOND, heroBlock.Props);
+                heroBlock.ChangeTo(BlockId.BBS_LIGHT, heroBlock.Props);
                 slotTo = Stage.Current.Board.GetSlot(4, 3);
                 miniscreenAnimation.Play("TutorialAnimAppendPart2");
                 break;

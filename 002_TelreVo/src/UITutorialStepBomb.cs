@@ -126,7 +126,7 @@ public class UITutorialStepBomb : UITutorialStep
     {
         // Only a match that includes a Fever block completes the step, and any other match leaves
         // it incomplete.
-        complete = group.blocks.Exists(bi => bi.type == BlockType.Fever);
+        complete = group.blocks.Exists(bi => bi.type == BlockType.BTY_FEVER_TIME);
         if (complete)
         {
             if (finger != null)
@@ -166,7 +166,7 @@ public class UITutorialStepBomb : UITutorialStep
                 continue;
             }
 
-            if (slotResource.BlockType == BlockType.None)
+            if (slotResource.BlockType == BlockType.NULL)
             {
                 continue;
             }
@@ -179,7 +179,7 @@ public class UITutorialStepBomb : UITutorialStep
             Block block = null;
             if (slot.hc == enableSlotSelect[0])
             {
-                block = BlockPool.Instance.Allocate(BlockType.Fever, BlockId.FEVER_BOMB, Vector3.zero);
+                block = BlockPool.Instance.Allocate(BlockType.BTY_FEVER_TIME, BlockId.BBS_FEVER_TIME, Vector3.zero);
             }
             else
             {

@@ -854,19 +854,19 @@ namespace TelreVo
 			// if RandomElement - replace with an element
 			BlockId result = id;
 
-			if (id == BlockId.MyFriendEmoji)
+			if (id == BlockId.BBS_MYBLOCK)
 			{
 				result = Stage.Current.MyBlockId;
 			}
-			else if (id == BlockId.RandomElement)
+			else if (id == BlockId.BBS_RANDOM)
 			{
 				BlockDesc blockDesc = Stage.Current.Logic.GetRandomDropBlock();
 				result = blockDesc.Id;
 			}
-			else if ((id == BlockId.RandomFire) ||
-					 (id == BlockId.RandomWater) ||
-					 (id == BlockId.RandomNature) ||
-					 (id == BlockId.RandomDark))
+			else if ((id == BlockId.BBS_FIXED_RANDOM_1) ||
+					 (id == BlockId.BBS_FIXED_RANDOM_2) ||
+					 (id == BlockId.BBS_FIXED_RANDOM_3) ||
+					 (id == BlockId.BBS_FIXED_RANDOM_4))
 			{
 				BlockDesc blockDesc = Stage.Current.Logic.GetFixedRandomBlock(id);
 				result = blockDesc.Id;
@@ -881,11 +881,11 @@ namespace TelreVo
 			{
 			switch (Id)
 			{
-			case BlockId.Fire1: breakElementFxRef = BoardVfx.Instance.fxBreakFire; break;
-			case BlockId.Water1: breakElementFxRef = BoardVfx.Instance.fxBreakWater; break;
-			case BlockId.Nature1: breakElementFxRef = BoardVfx.Instance.fxBreakNature; break;
-			case BlockId.Dark1: breakElementFxRef = BoardVfx.Instance.fxBreakDark; break;
-			case BlockId.Light1: breakElementFxRef = BoardVfx.Instance.fxBreakLight; break;
+			case BlockId.BBS_FIRE: breakElementFxRef = BoardVfx.Instance.fxBreakFire; break;
+			case BlockId.BBS_WATER: breakElementFxRef = BoardVfx.Instance.fxBreakWater; break;
+			case BlockId.BBS_TREE: breakElementFxRef = BoardVfx.Instance.fxBreakNature; break;
+			case BlockId.BBS_DARK: breakElementFxRef = BoardVfx.Instance.fxBreakDark; break;
+			case BlockId.BBS_LIGHT: breakElementFxRef = BoardVfx.Instance.fxBreakLight; break;
 			}
 			}
 			catch (Exception)

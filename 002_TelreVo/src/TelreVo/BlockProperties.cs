@@ -15,7 +15,7 @@ namespace TelreVo
 			{
 				// When the type has no properties class, the BASIC properties are created with the
 				// same json instead.
-				result = BlockProperties.CreateByType(BlockType.BASIC, json);
+				result = BlockProperties.CreateByType(BlockType.NULL, json);
 			}
 
 			return result;
@@ -23,7 +23,7 @@ namespace TelreVo
 
 		public static BlockProperties CreateByType(BlockType blockType, string json)
 		{
-			// The class is looked up by name. BlockType.BASIC resolves to "BlockProps_BASIC".
+			// The class is looked up by name. BlockType.NULL resolves to "BlockProps_BASIC".
 			return (BlockProperties)CreateById(string.Format("BlockProps_{0}", blockType), json);
 		}
 	}

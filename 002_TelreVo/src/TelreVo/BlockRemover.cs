@@ -177,7 +177,7 @@ namespace TelreVo
                         // out of the clear list, so Tick never clears them. Each later detonator
                         // is staggered by DelayBetweenDetonators: with the defaults, 0.5s, then
                         // 0.75s, then 1.0s.
-                        if (detonatorComp != null && !detonatorComp.HasDetonated && group.id == BlockId.Unknown)
+                        if (detonatorComp != null && !detonatorComp.HasDetonated && group.id == BlockId.NULL)
                         {
                             blockInfo.slot.isLocked = false;
                             blockInfo.block.Detonator.Detonate(blockInfo.slot, detonateDelay);
@@ -272,7 +272,7 @@ namespace TelreVo
 
         public BlockId ActiveId
         {
-            get { return activeGroup != null ? activeGroup.id : BlockId.Unknown; }
+            get { return activeGroup != null ? activeGroup.id : BlockId.NULL; }
         }
 
         public void Reset()
@@ -399,7 +399,7 @@ namespace TelreVo
                     }
                     else
                     {
-                        if (blockInfo.type == BlockType.Main)
+                        if (blockInfo.type == BlockType.BTY_HERO)
                         {
                             activeGroup.ClearedBlockCount++;
                             activeGroup.ClearedMainBlockCount++;
@@ -553,7 +553,7 @@ namespace TelreVo
             }
 
             // An emptied group that has a real id is left active and not freed.
-            if (activeGroup.blocks.Count == 0 && activeGroup.id != BlockId.Unknown)
+            if (activeGroup.blocks.Count == 0 && activeGroup.id != BlockId.NULL)
             {
                 return;
             }
@@ -743,7 +743,7 @@ namespace TelreVo
                 return 0;
             }
 
-            if (group.id == BlockId.Unknown)
+            if (group.id == BlockId.NULL)
             {
                 return 0;
             }
@@ -877,7 +877,7 @@ namespace TelreVo
 
         bool HasPotentialMatches(Group group, Board board)
         {
-            if (group.id == BlockId.Unknown)
+            if (group.id == BlockId.NULL)
             {
                 return false;
             }
@@ -902,7 +902,7 @@ namespace TelreVo
 
         bool HasPotentialMatchDestination(Group group, Board board, Block source)
         {
-            if (group.id == BlockId.Unknown)
+            if (group.id == BlockId.NULL)
             {
                 return false;
             }
@@ -1027,7 +1027,7 @@ namespace TelreVo
         void UpdateBlockConnections(Group group)
         {
             if (IsDetonator ||
-                group.id == BlockId.Unknown)
+                group.id == BlockId.NULL)
             {
                 return;
             }

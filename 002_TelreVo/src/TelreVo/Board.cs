@@ -396,25 +396,25 @@ public class Board {
         List<Block> blocks = new List<Block>(Slots.Length);
         for (int i = 0; i < Slots.Length; ++i) {
             Slot slot = Slots[i];
-            if (null == slot || slot.isLocked || null == slot.block || slot.block.Type == TelreVo.Game.Shared.BlockType.None)
+            if (null == slot || slot.isLocked || null == slot.block || slot.block.Type == TelreVo.Game.Shared.BlockType.NULL)
                 continue;
             switch (slot.block.Id) {
-            case TelreVo.Game.Shared.BlockId.Fire:
+            case TelreVo.Game.Shared.BlockId.BBS_FIRE:
                 fireBlocks.Add(slot.block);
                 break;
-            case TelreVo.Game.Shared.BlockId.Water:
+            case TelreVo.Game.Shared.BlockId.BBS_WATER:
                 waterBlocks.Add(slot.block);
                 break;
-            case TelreVo.Game.Shared.BlockId.Tree:
+            case TelreVo.Game.Shared.BlockId.BBS_TREE:
                 treeBlocks.Add(slot.block);
                 break;
-            case TelreVo.Game.Shared.BlockId.Dark:
+            case TelreVo.Game.Shared.BlockId.BBS_DARK:
                 darkBlocks.Add(slot.block);
                 break;
-            case TelreVo.Game.Shared.BlockId.Natural:
+            case TelreVo.Game.Shared.BlockId.BBS_LIGHT:
                 lightBlocks.Add(slot.block);
                 break;
-            case TelreVo.Game.Shared.BlockId.Friend:
+            case TelreVo.Game.Shared.BlockId.BBS_FRIEND:
                 friendBlocks.Add(slot.block);
                 break;
             default:
@@ -1445,7 +1445,7 @@ public class Board {
         Board board = this;
         List<Group> groups = new List<Group>();
         Group group = new Group();
-        group.id = TelreVo.Game.Shared.BlockId.None;
+        group.id = TelreVo.Game.Shared.BlockId.NULL;
         group.blocks = new List<BlockInfo>(15);   // Maximum clear diameter = 5, 2*5*5/2-5
 
         for (int i = 0; i < hexCoords.Count; ++i) {
@@ -1466,7 +1466,7 @@ public class Board {
             if (!block.IsInPlace)
                 continue;
 
-            if (block.Type == TelreVo.Game.Shared.BlockType.Hero) {
+            if (block.Type == TelreVo.Game.Shared.BlockType.BTY_HERO) {
                 HeroBlock heroBlock = (HeroBlock)block;
                 heroBlock.EnableAttack = bHeroEnableAttack;
             }
@@ -1992,8 +1992,8 @@ public class Board {
                 if (null == slot || null == slot.block || slot.block.Detonator != null || !slot.block.IsMatchingEnabled)
                     continue;
 
-                if (slot.block.Type != TelreVo.Game.Shared.BlockType.Hero && slot.block.Type != TelreVo.Game.Shared.BlockType.HP
-                    && slot.block.Type != TelreVo.Game.Shared.BlockType.Friendship)
+                if (slot.block.Type != TelreVo.Game.Shared.BlockType.BTY_HERO && slot.block.Type != TelreVo.Game.Shared.BlockType.BTY_ELIXIR_BLOCK
+                    && slot.block.Type != TelreVo.Game.Shared.BlockType.BTY_FRIEND_SKILL_ACTIVATE)
                     continue;
                 slot.block.AddMatchStreakBonus(bonus, true, false /*for tutorial only*/);
 
@@ -2023,7 +2023,7 @@ public class Board {
     public void SetHintOverride(TelreVo.Game.Shared.eElementTypeId element) {
         hintSlots.Clear();
         HintHighlightOverride = element;
-        if (element == TelreVo.Game.Shared.eElementTypeId.None) {
+        if (element == TelreVo.Game.Shared.eElementTypeId.NULL) {
             // Show regular hints.
             hintTimer = 0;
             return;
@@ -2045,10 +2045,10 @@ public class Board {
     void UpdateHint(float dt) {
         // The hint countdown is held at 2 s while the board is busy, dragging, or showing an
         // override. Hints therefore appear only after 2 idle seconds.
-        if (!IsIdle || InputState == BoardInputState.Drag || HintHighlightOverride != TelreVo.Game.Shared.eElementTypeId.None)
+        if (!IsIdle || InputState == BoardInputState.Drag || HintHighlightOverride != TelreVo.Game.Shared.eElementTypeId.NULL)
             hintTimer = 2;
         // Keeps showing the gold hint
-        if (HintHighlightOverride != TelreVo.Game.Shared.eElementTypeId.None) {
+        if (HintHighlightOverride != TelreVo.Game.Shared.eElementTypeId.NULL) {
             hintFlashCount = 3;
         }
 
@@ -2181,7 +2181,7 @@ public class Board {
             }
         });
         // The None id never flashes.
-        enableFlash[(int)TelreVo.Game.Shared.BlockId.None] = false;
+        enableFlash[(int)TelreVo.Game.Shared.BlockId.NULL] = false;
 
         for (int i = 0; i < Slots.Length; ++i) {
             Slot slot = Slots[i];
@@ -2416,7 +2416,7 @@ public class Board {
     }
 
     void HighlightSameBlockType(TelreVo.Game.Shared.BlockId element) {
-        if (element == TelreVo.Game.Shared.BlockId.None) {
+        if (element == TelreVo.Game.Shared.BlockId.NULL) {
             for (int i = 0; i < this.Slots.Length; ++i) {
                 if (Slots[i].block == null) continue;
                 Slots[i].block.EnableGlow(false);
@@ -2590,7 +2590,7 @@ public class Board {
         Hud.Instance.dragHint.Release();
         MarkedAsScaleHighlighted.Clear();
         Hud.Instance.ReleaseFingerHint();
-        SetHintOverride(TelreVo.Game.Shared.eElementTypeId.None);
+        SetHintOverride(TelreVo.Game.Shared.eElementTypeId.NULL);
         BoardHintHelper.EnableSnap = true;
 
         for (int i = 0; i < Stage.Current.Board.Slots.Length; ++i) {

@@ -12,7 +12,7 @@ namespace TelreVo
         /// Parameterless constructor used for the plain bomb; subclasses pass their own block type
         /// through the other constructor.
         /// </summary>
-        public BombBlock() : base(BlockType.BTY_BOMB_BLOCK)
+        public BombBlock() : base(BlockType.BTY_BOMB)
         {}
 
         public BombBlock(BlockType type) : base(type)
@@ -62,55 +62,55 @@ namespace TelreVo
         {
             switch (id)
             {
-                case BlockId.BOMB_BLOCK_LV1:
-                case BlockId.BOMB_BLOCK_LV2:
-                case BlockId.BOMB_BLOCK_LV3:
-                case BlockId.BOMB_BLOCK_L3_LV1:
-                case BlockId.BOMB_BLOCK_L3_LV2:
-                case BlockId.BOMB_BLOCK_COIN_LV1:
-                case BlockId.BOMB_BLOCK_COIN_BTY_SHOP1:
-                case BlockId.BOMB_BLOCK_COIN_BTY_SHOP2:
-                case BlockId.BOMB_BLOCK_COIN_WEEKEND_EVENT:
+                case BlockId.BBS_BOMB:
+                case BlockId.BBS_ROULETTE_BOMB:
+                case BlockId.BBS_VERTICAL_BOMB:
+                case BlockId.BBS_MYBLOCK_BOMB:
+                case BlockId.BBS_RESCUE_BOMB:
+                case BlockId.BBS_COIN_BOMB:
+                case BlockId.BBS_ELIXIR_BOMB:
+                case BlockId.BBS_COIN_ELIXIR_BOMB:
+                case BlockId.BBS_LOAD_BOMB:
                     return 0;
 
-                case BlockId.BOMB_BLOCK_LV4:
-                case BlockId.DIAMOND_BLOCK_LV1:
-                case BlockId.BOMB_BLOCK_ELIXIR_LV1:
-                case BlockId.BOMB_BLOCK_L5_LV1:
-                case BlockId.BOMB_BLOCK_GOLD_LV1:
-                case BlockId.BOMB_BLOCK_COIN_ELIXIR_LV1:
-                case BlockId.BOMB_BLOCK_ELIXIR_GOLD_LV1:
-                case BlockId.BOMB_BLOCK_DIAMOND_GOLD_LV1:
-                case BlockId.BOMB_BLOCK_COIN_ELIXIR_WEEKEND_EVENT:
+                case BlockId.BBS_CROSS_BOMB:
+                case BlockId.BBS_ROULETTE_CROSS_BOMB:
+                case BlockId.BBS_ELIXIR_CROSS_BOMB:
+                case BlockId.BBS_MYBLOCK_CROSS_BOMB:
+                case BlockId.BBS_COIN_CROSS_BOMB:
+                case BlockId.BBS_COIN_ELIXIR_CROSS_BOMB:
+                case BlockId.BBS_POISON_ELIXIR_CROSS_BOMB:
+                case BlockId.BBS_RESCUE_CROSS_BOMB:
+                case BlockId.BBS_LOAD_MIRACLE_BOMB:
                     return 1;
-                case BlockId.BOMB_BLOCK_LV1_2:
-                case BlockId.DIAMOND_BLOCK_LV2:
-                case BlockId.BOMB_BLOCK_ELIXIR_LV2:
-                case BlockId.BOMB_BLOCK_L5_LV2:
-                case BlockId.BOMB_BLOCK_GOLD_LV2:
-                case BlockId.BOMB_BLOCK_COIN_ELIXIR_LV2:
-                case BlockId.BOMB_BLOCK_ELIXIR_GOLD_LV2:
-                case BlockId.BOMB_BLOCK_DIAMOND_GOLD_LV2:
-                case BlockId.BOMB_BLOCK_COIN_ELIXIR_WEEKEND_EVENT_LV2:
+                case BlockId.BBS_SUPER_BOMB:
+                case BlockId.BBS_ROULETTE_SUPER_BOMB:
+                case BlockId.BBS_ELIXIR_SUPER_BOMB:
+                case BlockId.BBS_MYBLOCK_SUPER_BOMB:
+                case BlockId.BBS_COIN_SUPER_BOMB:
+                case BlockId.BBS_COIN_ELIXIR_SUPER_BOMB:
+                case BlockId.BBS_POISON_ELIXIR_SUPER_BOMB:
+                case BlockId.BBS_RESCUE_SUPER_BOMB:
+                case BlockId.BBS_LOAD_SUPER_BOMB:
                     return 2;
-                case BlockId.BOMB_BLOCK_LV1_3:
-                case BlockId.DIAMOND_BLOCK_LV3:
-                case BlockId.BOMB_BLOCK_ELIXIR_LV3:
-                case BlockId.BOMB_BLOCK_L5_LV3:
-                case BlockId.BOMB_BLOCK_GOLD_LV3:
-                case BlockId.BOMB_BLOCK_COIN_ELIXIR_LV3:
-                case BlockId.BOMB_BLOCK_ELIXIR_GOLD_LV3:
-                case BlockId.BOMB_BLOCK_DIAMOND_GOLD_LV3:
-                case BlockId.BOMB_BLOCK_COIN_ELIXIR_WEEKEND_EVENT_LV3:
+                case BlockId.BBS_ULTRA_BOMB:
+                case BlockId.BBS_ROULETTE_ULTRA_BOMB:
+                case BlockId.BBS_ELIXIR_ULTRA_BOMB:
+                case BlockId.BBS_MYBLOCK_ULTRA_BOMB:
+                case BlockId.BBS_COIN_ULTRA_BOMB:
+                case BlockId.BBS_COIN_ELIXIR_ULTRA_BOMB:
+                case BlockId.BBS_POISON_ELIXIR_ULTRA_BOMB:
+                case BlockId.BBS_RESCUE_ULTRA_BOMB:
+                case BlockId.BBS_LOAD_ULTRA_BOMB:
                     return 3;
-                case BlockId.BOMB_BLOCK_LV1_4:
-                case BlockId.BOMB_BLOCK_ELIXIR_LV4:
-                case BlockId.BOMB_BLOCK_L5_LV4:
-                case BlockId.BOMB_BLOCK_GOLD_LV4:
-                case BlockId.BOMB_BLOCK_COIN_ELIXIR_LV4:
-                case BlockId.BOMB_BLOCK_ELIXIR_GOLD_LV4:
-                case BlockId.BOMB_BLOCK_DIAMOND_GOLD_LV4:
-                case BlockId.BOMB_BLOCK_COIN_ELIXIR_WEEKEND_EVENT_LV4:
+                case BlockId.BBS_LEGEND_BOMB:
+                case BlockId.BBS_ELIXIR_LEGEND_BOMB:
+                case BlockId.BBS_MYBLOCK_LEGEND_BOMB:
+                case BlockId.BBS_COIN_LEGEND_BOMB:
+                case BlockId.BBS_COIN_ELIXIR_LEGEND_BOMB:
+                case BlockId.BBS_POISON_ELIXIR_LEGEND_BOMB:
+                case BlockId.BBS_RESCUE_LEGEND_BOMB:
+                case BlockId.BBS_LOAD_LEGEND_BOMB:
                     return 4;
                 // Unlisted ids fall back to -1 and keep the current sprite.
                 default:

@@ -66,7 +66,7 @@ namespace TelreVo
 
 		private bool CheckCoinVisualType(Slot s, eCoinVisualType visual_type)
 		{
-			if (s == null || s.block == null || s.block.Type != BlockType.COIN)
+			if (s == null || s.block == null || s.block.Type != BlockType.BTY_COIN)
 			{
 				return false;
 			}

@@ -217,10 +217,10 @@ namespace TelreVo
 
 			if (monsterTemplates.TryGetValue(hash,  out monsterTemplate) == false)
 			{ 
-				// Monster templates always use role None and BlockId.A, since block ids only
+				// Monster templates always use role None and BlockId.NULL, since block ids only
 				// matter for heroes.
 				monsterTemplate = LoadCharacterTemplate(baseMonsterTemplate, characterId, level, skillLevel, isBoss,
-				                                        monsterTemplatesParentTransform, CharacterRole.None, BlockId.A);
+				                                        monsterTemplatesParentTransform, CharacterRole.None, BlockId.NULL);
 				
 				monsterTemplates.Add(hash, monsterTemplate);
 			}

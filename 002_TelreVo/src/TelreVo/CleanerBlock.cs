@@ -54,7 +54,7 @@ namespace TelreVo
         private Transform cachedSpriteTransform;
         private GameObject vacuumFx;
 
-        public CleanerBlock() : base(BlockType.BTY_CLEANER_BLOCK)
+        public CleanerBlock() : base(BlockType.BTY_CLEANER)
         {}
 
         private static readonly Vector3 idleMinScale = new Vector3(0.85f, 0.85f, 1f);
@@ -62,7 +62,7 @@ namespace TelreVo
         public override void Initialize(BlockId id, BlockProperties props)
         {
             // Every cleaner variant is forced to the same id.
-            id = BlockId.BTY_CLEANER_BLOCK;
+            id = BlockId.BBS_CLEANER;
 
             base.Initialize(id, props);
 

@@ -11,7 +11,7 @@ namespace TelreVo
     {
         private GameObject fxIdle;
 
-        public CoinBombBlock() : base(BlockType.BTY_COIN_BOMB_BLOCK)
+        public CoinBombBlock() : base(BlockType.BTY_COIN_BOMB)
         {}
 
         public override void Initialize(BlockId id, BlockProperties props)

@@ -8,7 +8,7 @@ namespace TelreVo
     /// </summary>
     public class CoinElixirBombBlock : BombBlock
     {
-        public CoinElixirBombBlock() : base(BlockType.BTY_COIN_ELIXIR_BOMB_BLOCK)
+        public CoinElixirBombBlock() : base(BlockType.BTY_COIN_ELIXIR_BOMB)
         { }
 
         public override void Initialize(BlockId id, BlockProperties props)
@@ -36,7 +36,7 @@ namespace TelreVo
                 var b = group.blocks[i].block;
 
                 // Only BTY_NORMAL_A blocks in the group receive the time reward.
-                if (b.Type == BlockType.BTY_NORMAL_A)
+                if (b.Type == BlockType.BTY_HERO)
                 {
                     // 추가 매치스트릭 보상 포함
                     b.elixirRewardOnRemoved = amount * (b.MatchStreakBonus + 1);

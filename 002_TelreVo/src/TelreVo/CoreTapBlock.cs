@@ -43,7 +43,7 @@ namespace TelreVo
             this.reqJetCount = reqJetCount;
 
             // base
-            base.Initialize(BlockId.BLID_BTY_CORE_TAP_BLOCK, new BlockProps_BTY_CORE_TAP_BLOCK());
+            base.Initialize(BlockId.BBS_CORE_TAP, new BlockProps_BTY_CORE_TAP_BLOCK());
 
             // Goo 할당
             if (AllocateGoo() == false)
@@ -183,7 +183,7 @@ namespace TelreVo
                     // 새로운 Block 할당 // Gimmick slot 할당
                     BlockPool.Instance.Free(slot.block);
 
-                    var lockTapBlock = (LockTapBlock)BlockPool.Instance.Allocate(BlockType.BTY_LOCK_TAP_BLOCK, BlockId.BLID_BTY_LOCK_TAP_BLOCK_28, slot.Position);
+                    var lockTapBlock = (LockTapBlock)BlockPool.Instance.Allocate(BlockType.BTY_LOCK_TAP, BlockId.BBS_LOCK, slot.Position);
                     lockTapBlock.IsInPlace = true;
                     lockTapBlock.InitializeMoveToPosition(presentBlock, reqJetCount, autoClearDuration, position, true);
                     lockTapBlock.SetActive(true);
@@ -356,7 +356,7 @@ namespace TelreVo
             // block may be used after this line.
             BlockPool.Instance.Free(this);
 
-            var bandaidBlock = (LockTapBlock)BlockPool.Instance.Allocate(BlockType.BTY_LOCK_TAP_BLOCK, BlockId.BLID_BTY_LOCK_TAP_BLOCK_85, slot.Position, null, true);
+            var bandaidBlock = (LockTapBlock)BlockPool.Instance.Allocate(BlockType.BTY_LOCK_TAP, BlockId.BBS_LOCK_TAP, slot.Position, null, true);
 
             bandaidBlock.Slot = slot;
             bandaidBlock.SetCriticalTap(Monster);

@@ -25,7 +25,7 @@ namespace TelreVo
 		public DamageMetadata()
 		{
             EnableDamageLabel = true;
-            BlockType = BlockType.BTY_UNKNOWN;
+            BlockType = BlockType.NULL;
         }
 	}
 }

@@ -300,7 +300,7 @@ namespace TelreVo
             }
 
             dragInfos.Clear();
-            Id = Game.Shared.BlockId.A;
+            Id = Game.Shared.BlockId.NULL;
             this.ReleaseCharge();
             this.MatchHoldDuration = 0;
             outline.Enable(false);

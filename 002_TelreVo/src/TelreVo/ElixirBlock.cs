@@ -27,7 +27,7 @@ namespace TelreVo
         int loadCount = 0;
 
         public ElixirBlock()
-            : base(BlockType.BTY_ELIXIR)
+            : base(BlockType.BTY_ELIXIR_BLOCK)
         {
         }
 
@@ -43,7 +43,7 @@ namespace TelreVo
 
             // The bar's maximum is ReqBombCount - 1 and it starts empty; each swap removal adds
             // one.
-            bombBar.Initialize(ReqBombCount - 1, false, 0, eElementTypeId.COMM14, null, true);
+            bombBar.Initialize(ReqBombCount - 1, false, 0, eElementTypeId.NULL, null, true);
             bombBar.SetHealth(0);
         }
 
@@ -125,7 +125,7 @@ namespace TelreVo
             for (int i = 1; i < group.blocks.Count; ++i)
             {
                 var block = group.blocks[i].block;
-                if (block.Type == BlockType.BTY_POWER) 
+                if (block.Type == BlockType.BTY_ELIXIR_BLOCK) 
                 {
                     block.elixirRewardOnRemoved = reward * (block.MatchStreakBonus + 1);
                 }

@@ -9,7 +9,7 @@ namespace TelreVo
     public class EmptyBlock : Block
     {
         public EmptyBlock()
-            :base(BlockType.BTY_EMPTY)
+            :base(BlockType.NULL)
         {
         }
 

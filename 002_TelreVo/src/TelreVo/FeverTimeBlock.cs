@@ -16,7 +16,7 @@ namespace TelreVo
         /// </summary>
         public override void Initialize(BlockId id, BlockProperties props)
         {
-            base.Initialize(BlockId.BLID_BTY_BOMB_3, props);
+            base.Initialize(BlockId.BBS_FEVER_TIME, props);
 
             Detonator.radius = 1;
 

@@ -45,7 +45,7 @@ namespace TelreVo
         Vector3 lastIntroStatePostion;
 
         public FriendSkillBlock()
-            :base(BlockType.BTY_FRIEND_SKILL)
+            :base(BlockType.BTY_FRIEND_SKILL_ACTIVATE)
         {
         }
 
@@ -109,7 +109,7 @@ namespace TelreVo
         {
             introState = IntroState.FlyUp;
 
-            var hero = CharacterPool.Instance.GetHeroTemplate(BlockId.BLID_BTY_FRIEND_SKILL, CharacterRole.Main);
+            var hero = CharacterPool.Instance.GetHeroTemplate(BlockId.BBS_FRIEND, CharacterRole.Main);
 
             // A rented egg is drawn into the sprite directly, since it cannot be set up by
             // character id and skill level.

@@ -483,11 +483,11 @@ namespace TelreVo {
 
 			var elementTypes = new List<Game.Shared.eElementTypeId>()
 			{
-				Game.Shared.eElementTypeId.Light,
-				Game.Shared.eElementTypeId.Dark,
-				Game.Shared.eElementTypeId.Fire,
-				Game.Shared.eElementTypeId.Water,
-				Game.Shared.eElementTypeId.Earth
+				Game.Shared.eElementTypeId.ETY_LIGHT,
+				Game.Shared.eElementTypeId.ETY_DARK,
+				Game.Shared.eElementTypeId.ETY_FIRE,
+				Game.Shared.eElementTypeId.ETY_WATER,
+				Game.Shared.eElementTypeId.ETY_TREE
 			};
 			// One random element is shared by the main and sub picks so both helpers have the same
 			// element.

@@ -84,17 +84,17 @@ namespace TelreVo
         {
             switch (blockId)
             {
-            case BlockId.Fire:
+            case BlockId.BBS_FIRE:
                return elementFaceColors[0];
-            case BlockId.Ice:
+            case BlockId.BBS_WATER:
                return elementFaceColors[1];
-            case BlockId.Wind:
+            case BlockId.BBS_TREE:
                return elementFaceColors[2];
-            case BlockId.Earth:
+            case BlockId.BBS_FRIEND:
                return elementFaceColors[3];
-            case BlockId.Thunder:
+            case BlockId.BBS_LIGHT:
                return elementFaceColors[4];
-            case BlockId.Dark:
+            case BlockId.BBS_DARK:
                return elementFaceColors[5];
             default:
                return Color.white;

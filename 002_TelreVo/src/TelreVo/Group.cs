@@ -221,7 +221,7 @@ public class Group
 	private void IncrementSubSpawnCount(StageHero sub)
 	{
 		// is special groupsjet block?
-		if(id == BlockId.BlockIdSpecialGroupsJetBlock)
+		if(id == BlockId.NULL)
 			return;
 
 		// is rental egg
@@ -278,11 +278,11 @@ public class Group
 				continue;
 
 			eElementTypeId elementType = block.ElementType();
-			if(elementType != eElementTypeId.NONE)
+			if(elementType != eElementTypeId.NULL)
 				return elementType;
 		}
 
-		return eElementTypeId.NONE;
+		return eElementTypeId.NULL;
 	}
 
 	private void SetBlockDelay(float delay)
@@ -330,7 +330,7 @@ public class Group
 		}
 		
 		// not a requested case?
-		if(!StageLogic.IsElementBlockId(id) && id != BlockId.EMPTY)
+		if(!StageLogic.IsElementBlockId(id) && id != BlockId.NULL)
 		{
 			return;
 		}
@@ -339,7 +339,7 @@ public class Group
 		if(Targets == null || Targets.Count == 0 )
 			ChooseTargets();
 		
-		if(id == BlockId.EMPTY)
+		if(id == BlockId.NULL)
 		{
 			return;
 		}
@@ -533,7 +533,7 @@ public class Group
 		// find first hero block.
 		for(int index = 0; index < blocks.Count; ++index)
 		{
-			if(blocks[index].type == BlockType.Hero)
+			if(blocks[index].type == BlockType.BTY_HERO)
 			{
 				firstHeroBlockIndex = index;
 				break;
@@ -549,7 +549,7 @@ public class Group
 		for(int index = firstHeroBlockIndex + 1; index < blocks.Count; ++index)
 		{
 			BlockInfo bi = blocks[index];
-			if(bi.type != BlockType.Hero)
+			if(bi.type != BlockType.BTY_HERO)
 				continue;
 
 			float testDist2 = (bi.block.Position - nearest.Position).sqrMagnitude;
@@ -702,7 +702,7 @@ public class Group
 	public void AccumulateSnipeBonusScore(int snipeCount)
 	{
 		float baseAvg = 0f;
-		if(id == BlockId.EMPTY)
+		if(id == BlockId.NULL)
 		{
 			for(int index = 0; index < blocks.Count; ++index)
 			{
@@ -1086,38 +1086,38 @@ public class Group
 		int legnd = 0;
 		for(int i = 0; i < blocks.Count; ++i)
 		{
-			if(blocks[i].block == null || blocks[i].block.ElementType() == eElementTypeId.NONE)
+			if(blocks[i].block == null || blocks[i].block.ElementType() == eElementTypeId.NULL)
 				continue;
 			legnd += 1 + blocks[i].block.MatchStreakBonus;
 		}
 		legnd++;
 
 		coin = 0;
-		block = BlockId.EMPTY;
+		block = BlockId.NULL;
 
 		if(legnd >= GameDefinitions.DEF_MIN_JET_SIZE_SPAWN_LEGEND_BOMB)
 		{
-			block = BlockId.SpecialNewLeengendBomb;
+			block = BlockId.BBS_LEGEND_BOMB;
 			coin = (legnd - 5) - 1;
 		}
 		else if(legnd >= GameDefinitions.DEF_MIN_JET_SIZE_SPAWN_ULTRA_BOMB)
 		{
-			block = BlockId.SpecialNewUltra;
+			block = BlockId.BBS_ULTRA_BOMB;
 			coin = (legnd - 5) - 1;
 		}
 		else if(legnd >= GameDefinitions.DEF_MIN_JET_SIZE_SPAWN_CROSS_BOMB)
 		{
-			block = BlockId.SpecialCrossBomb;
+			block = BlockId.BBS_CROSS_BOMB;
 			coin = (legnd - 5) - 1;
 		}
 		else if(legnd >= GameDefinitions.DEF_MIN_JET_SIZE_SPAWN_SUPER_BOMB)
 		{
-			block = BlockId.SpecialSuperBomb;
+			block = BlockId.BBS_SUPER_BOMB;
 			coin = (legnd - 5) - 1;
 		}
 		else if(legnd >= GameDefinitions.DEF_MIN_JET_SIZE_SPAWN_BOMB)
 		{
-			block = BlockId.SpecialBomb;
+			block = BlockId.BBS_BOMB;
 			coin = (legnd - 5) - 1;
 		}
 		else if(legnd >= 5)
@@ -1132,15 +1132,15 @@ public class Group
 	/// </summary>
 	public eElementTypeId ElementType()
 	{
-		if(id == BlockId.EMPTY)
-			return eElementTypeId.NONE;
+		if(id == BlockId.NULL)
+			return eElementTypeId.NULL;
 		
 		eElementTypeId result = StageLogic.GetElementFromBlockId(id);
-		if(result == eElementTypeId.NONE)
+		if(result == eElementTypeId.NULL)
 		{
 			for(int i = 0; i < blocks.Count; ++i)
 			{
-				if(blocks[i].block != null && blocks[i].block.ElementType() != eElementTypeId.NONE)
+				if(blocks[i].block != null && blocks[i].block.ElementType() != eElementTypeId.NULL)
 				{
 					result = blocks[i].block.ElementType();
 					break;

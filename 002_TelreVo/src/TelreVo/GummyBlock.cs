@@ -8,7 +8,7 @@ namespace TelreVo
     public class GummyBlock : Block
     {
         public GummyBlock()
-            : base(BlockType.BTY_GUMMY)
+            : base(BlockType.BTY_GUMMY_BLOCK)
         {
         }
 

@@ -36,7 +36,7 @@ namespace TelreVo
 		public SpriteRenderer CrackedIce;
 		
 		public HeroBlock()
-			: base(BlockType.Hero)
+			: base(BlockType.BTY_HERO)
 		{
 			IsSuperiorAttack = false;
 			InvincibleAttackFlag = false;
@@ -420,7 +420,7 @@ namespace TelreVo
 		{
 			var stage = Stage.Current;
 			stage.IncrementElementHeroAttackCount(ElementType(), CharacterRole.Sub);
-			if (Id == BlockId.Friend)
+			if (Id == BlockId.BBS_FRIEND)
 				stage.IncrementFriendHeroAttackCount(CharacterRole.Sub);
 		}
 
@@ -428,7 +428,7 @@ namespace TelreVo
 		{
 			var stage = Stage.Current;
 			stage.IncrementElementHeroAttackCount(ElementType(), CharacterRole.Main);
-			if (Id == BlockId.Friend)
+			if (Id == BlockId.BBS_FRIEND)
 				stage.IncrementFriendHeroAttackCount(CharacterRole.Main);
 		}
 
@@ -565,19 +565,19 @@ namespace TelreVo
 			base.InitializeVfx();
 			switch (Hero.ElementType)
 			{
-				case eElementTypeId.Fire:
+				case eElementTypeId.ETY_FIRE:
 					breakElementFxRef = BoardVfx.Instance.fxBreakFire;
 					break;
-				case eElementTypeId.Water:
+				case eElementTypeId.ETY_WATER:
 					breakElementFxRef = BoardVfx.Instance.fxBreakWater;
 					break;
-				case eElementTypeId.Forest:
+				case eElementTypeId.ETY_TREE:
 					breakElementFxRef = BoardVfx.Instance.fxBreakNature;
 					break;
-				case eElementTypeId.Dark:
+				case eElementTypeId.ETY_DARK:
 					breakElementFxRef = BoardVfx.Instance.fxBreakDark;
 					break;
-				case eElementTypeId.Light:
+				case eElementTypeId.ETY_LIGHT:
 					breakElementFxRef = BoardVfx.Instance.fxBreakLight;
 					break;
 			}

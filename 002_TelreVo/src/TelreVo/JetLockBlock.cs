@@ -11,7 +11,7 @@ namespace TelreVo
 	{
 		public Sprite[] sprites;
 		public JetLockBlock()
-			: base(BlockType.JetLock)
+			: base(BlockType.BTY_JET_LOCK_BLOCK)
 		{
 
 		}

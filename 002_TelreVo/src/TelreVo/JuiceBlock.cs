@@ -6,7 +6,7 @@ namespace TelreVo
 	public class JuiceBlock : BombBlock
 	{
 		public JuiceBlock()
-			: base(BlockType.Juice)
+			: base(BlockType.BTY_SCORE)
 		{
 
 		}

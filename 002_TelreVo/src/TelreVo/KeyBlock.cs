@@ -11,7 +11,7 @@ namespace TelreVo
 	public class KeyBlock : BombBlock
 	{
 		public KeyBlock()
-			: base(BlockType.Key)
+			: base(BlockType.BTY_KEY)
 		{
 
 		}
@@ -58,7 +58,7 @@ namespace TelreVo
 
 		private SecretDoorBlock GetDoor(Slot ns)
 		{
-			if (null != ns && null != ns.block && ns.block.Type == BlockType.SecretDoor)
+			if (null != ns && null != ns.block && ns.block.Type == BlockType.BTY_SECRET_DOOR)
 				return ns.block as SecretDoorBlock;
 			return null;
 		}

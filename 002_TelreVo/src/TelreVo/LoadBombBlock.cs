@@ -8,7 +8,7 @@ namespace TelreVo
 	/// </summary>
 	public class LoadBombBlock : BombBlock
 	{
-		public LoadBombBlock() : base(BlockType.BTY_LOADED_BOMB) { }
+		public LoadBombBlock() : base(BlockType.BTY_LOAD_BOMB) { }
 		
 		public override void Initialize(BlockId id, BlockProperties props)
 		{
@@ -42,7 +42,7 @@ namespace TelreVo
 			if(null == block )
 				return false;
 
-			if (!StageLogic.IsElementBlockId (block.Id) && block.Type != BlockType.BTY_CONVERT) {
+			if (!StageLogic.IsElementBlockId (block.Id) && block.Type != BlockType.BTY_CHANGE_TO_MYBLOCK) {
 				return false;
 			}
 			
@@ -83,19 +83,19 @@ namespace TelreVo
 		int GetLoadAmount( ) {
 			// Ids not listed here give 0, so the bonus call still runs but adds nothing.
 			switch (Id) {
-			case BlockId.BOMB1x1:
+			case BlockId.BBS_LOAD_BOMB:
 				return (int)GameDefinitions.DEF_BLOCK_LOAD_BOMB_LOAD_AMT;
 				
-			case BlockId.SUPER_BOMB_1x1:
+			case BlockId.BBS_LOAD_SUPER_BOMB:
 				return (int)GameDefinitions.DEF_BLOCK_LOAD_SUPER_BOMB_LOAD_AMT;
 				
-			case BlockId.ULTRA_BOMB_1x1:
+			case BlockId.BBS_LOAD_ULTRA_BOMB:
 				return (int)GameDefinitions.DEF_BLOCK_LOAD_ULTRA_BOMB_LOAD_AMT;
 				
-			case BlockId.MIRACLE_BOMB_1x1:
+			case BlockId.BBS_LOAD_MIRACLE_BOMB:
 				return (int)GameDefinitions.DEF_BLOCK_LOAD_MIRACLE_BOMB_LOAD_AMT;
 				
-			case BlockId.LEGEND_BOMB_1x1:
+			case BlockId.BBS_LOAD_LEGEND_BOMB:
 				return (int)GameDefinitions.DEF_BLOCK_LOAD_LEGEND_BOMB_LOAD_AMT;
 
 			default:

@@ -124,7 +124,7 @@ namespace TelreVo {
 
 		// 각종 아이템들로 
 		public string Get(eElementTypeId eleTypeId) {
-			if (eleTypeId == eElementTypeId.None) return string.Empty;
+			if (eleTypeId == eElementTypeId.NULL) return string.Empty;
 			return Get("MSG_NAME_" + eleTypeId.ToString());
 		}
 

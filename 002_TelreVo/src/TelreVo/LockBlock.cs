@@ -66,7 +66,7 @@ namespace TelreVo
 			LockedBlock.Position = Position;
 			LockedBlock.SetConnections(0);
 			
-			Initialize( BlockId.BOMB_LOCK, new BlockProps_BTY_LOCK
+			Initialize( BlockId.BBS_LOCK, new BlockProps_BTY_LOCK
 			           {
 				ReqJetCount = reqJetCount,
 				TimeReduction = 3f,
@@ -86,7 +86,7 @@ namespace TelreVo
 			JetsLeft = lockProps.ReqJetCount;
 			MaxRequiredJetCount = JetsLeft;
 			timer = lockProps.AutoClearDuration;
-			base.Initialize( BlockId.BOMB_LOCK, props );
+			base.Initialize( BlockId.BBS_LOCK, props );
 
 			LockedBlock = InitializeLockedBlock( );
 			// The lock takes the held block's Id so groups of that id treat it as a member.
@@ -179,9 +179,9 @@ namespace TelreVo
 		
 		private bool OnGroupMatched( Group group )
 		{
-			// Returns true in all paths. Groups of another id are ignored, but BlockId.NONE groups
+			// Returns true in all paths. Groups of another id are ignored, but BlockId.NULL groups
 			// still count.
-			if( group.id != this.Id && group.id != BlockId.NONE ) return true;
+			if( group.id != this.Id && group.id != BlockId.NULL ) return true;
 			if( !group.Contains( this ) ) return true;
 			
 			unlockGroup = group;

@@ -77,7 +77,7 @@ namespace TelreVo
 
         public SpriteRenderer[] chains;
 
-        public LockTapBlock() : base(BlockType.LockTap)
+        public LockTapBlock() : base(BlockType.BTY_LOCK_TAP)
         {
         }
 
@@ -181,7 +181,7 @@ namespace TelreVo
 
                 if (null == slot ||
                     null == slot.block ||
-                    slot.block.Type != BlockType.LockTap)
+                    slot.block.Type != BlockType.BTY_LOCK_TAP)
                 {
                     continue;
                 }
@@ -207,7 +207,7 @@ namespace TelreVo
 
                 if (null == slot ||
                     null == slot.block ||
-                    slot.block.Type != BlockType.LockTap)
+                    slot.block.Type != BlockType.BTY_LOCK_TAP)
                 {
                     continue;
                 }
@@ -241,7 +241,7 @@ namespace TelreVo
                         Block block = g.blocks[k].block;
 
                         if (null == block ||
-                            block.Type != BlockType.LockTap)
+                            block.Type != BlockType.BTY_LOCK_TAP)
                         {
                             continue;
                         }
@@ -300,7 +300,7 @@ namespace TelreVo
             };
 
             sprite.gameObject.SetActive(true);
-            Initialize(BlockId.LockTap, props);
+            Initialize(BlockId.BBS_LOCK_TAP, props);
 
             InitializeBigCenterBlock(Slot.hc);
             // If any ring tile is unusable, the big lock unsubscribes and reports failure. The
@@ -345,7 +345,7 @@ namespace TelreVo
 
             InitializeChains(false);
 
-            Initialize(BlockId.LockTap, props);
+            Initialize(BlockId.BBS_LOCK_TAP, props);
 
             IsChild = true;
 
@@ -399,7 +399,7 @@ namespace TelreVo
             sprite.gameObject.SetActive(true);
 
             InitializeChains();
-            Initialize(BlockId.LockTap, props);
+            Initialize(BlockId.BBS_LOCK_TAP, props);
             UpdateScale();
             SetActive(false);
 
@@ -453,7 +453,7 @@ namespace TelreVo
 
             // The base is always initialised as BombDear. Id is then replaced with the locked
             // block's colour so that matches line up.
-            base.Initialize(BlockId.BombDear, props);
+            base.Initialize(BlockId.BBS_LOCK_TAP, props);
 
             LockedBlock = InitializeLockedBlock();
             if (null != LockedBlock)
@@ -783,9 +783,9 @@ namespace TelreVo
                 return true;
             }
 
-            // Only a group of this block's colour, or a colourless group (BlockId.None), can hit
+            // Only a group of this block's colour, or a colourless group (BlockId.NULL), can hit
             // the lock.
-            if (group.id != Id && group.id != BlockId.None)
+            if (group.id != Id && group.id != BlockId.NULL)
             {
                 return true;
             }
@@ -1695,7 +1695,7 @@ namespace TelreVo
                 for (int i = 0; i < radius; ++i)
                 {
                     Slot newSlot = board.GetSlot(start);
-                    LockTapBlock newBlock = BlockPool.Instance.Allocate(BlockType.LockTap, BlockId.BombDear, newSlot.Position, null, false) as LockTapBlock;
+                    LockTapBlock newBlock = BlockPool.Instance.Allocate(BlockType.BTY_LOCK_TAP, BlockId.BBS_LOCK_TAP, newSlot.Position, null, false) as LockTapBlock;
                     newBlock.IsInPlace = true;
                     newBlock.InitializeAsChild(newSlot.block, fromPos, originalLockPos);
                     newSlot.block = newBlock;
@@ -1805,7 +1805,7 @@ namespace TelreVo
             for (int i = 0; i < Children.Count; ++i)
             {
                 LockTapBlock block = Children[i];
-                if (group.id != block.Id && group.id != BlockId.None)
+                if (group.id != block.Id && group.id != BlockId.NULL)
                 {
                     continue;
                 }
@@ -2156,7 +2156,7 @@ namespace TelreVo
 
                 if (null == slot ||
                     null == slot.block ||
-                    slot.block.Type != BlockType.LockTap)
+                    slot.block.Type != BlockType.BTY_LOCK_TAP)
                 {
                     continue;
                 }

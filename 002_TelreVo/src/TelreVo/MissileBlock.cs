@@ -109,7 +109,7 @@ namespace TelreVo
 
                 if( null == slot ||
                     null == slot.block ||
-                    slot.block.Type != BlockType.BTY_COIN_JAR )
+                    slot.block.Type != BlockType.BTY_COIN_BAG )
                 {
                     continue;
                 }

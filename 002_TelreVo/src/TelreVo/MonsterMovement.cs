@@ -239,8 +239,8 @@ namespace TelreVo {
 				!slot.isLocked && 
 				slot.block != null &&
 				slot.block.IsInPlace &&
-				slot.block.Type != BlockType.COCONUT_G &&
-				slot.block.Type != BlockType.FIRE_BARREL &&
+				slot.block.Type != BlockType.BTY_CHAMPAGNE_BLOCK &&
+				slot.block.Type != BlockType.BTY_MISSILE_BLOCK &&
 				Stage.Current.Logic.FindMonsterByHexCoord (InPlaceHexCoord) == null;
 		}
 
@@ -565,7 +565,7 @@ namespace TelreVo {
 			// i advances past skipped slots too, so each slot is looked at once per sequence.
 			for (; destroyedBlocks < numBlocks && i < tmpIndices.Length; ) {
 				Slot slot = board.Slots[ tmpIndices[i++] ];
-				if (null == slot || slot.isLocked || null == slot.block || !slot.block.IsInPlace || slot.block.IsLocked || slot.block.Type != BlockType.BASIC)
+				if (null == slot || slot.isLocked || null == slot.block || !slot.block.IsInPlace || slot.block.IsLocked || slot.block.Type != BlockType.BTY_HERO)
 					continue;
 
 				destroyedBlocks++;

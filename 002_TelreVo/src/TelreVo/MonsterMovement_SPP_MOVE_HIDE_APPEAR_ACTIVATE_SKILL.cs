@@ -187,7 +187,7 @@ namespace TelreVo
 			AudioUtils.FireCustomEvent("BlockConnect");
 			foreach (var slot in Stage.Current.Board.Slots)
 			{
-				if (null == slot || slot.isLocked || null == slot.block || slot.block.Type != global::TelreVo.Game.Shared.BlockType.Basic)
+				if (null == slot || slot.isLocked || null == slot.block || slot.block.Type != global::TelreVo.Game.Shared.BlockType.BTY_HERO)
 					continue;
 
                 if (slot.block.IsFlashing())

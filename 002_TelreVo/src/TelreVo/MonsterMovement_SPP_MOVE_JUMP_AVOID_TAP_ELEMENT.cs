@@ -173,7 +173,7 @@ namespace TelreVo
 
             // Stay calm when nothing is dragged, the dragged group is not an element, or the
             // monster rides the dragged group itself; otherwise hop nervously.
-            if (null == Monster.ParentBlock || BlockId.None == Stage.Current.Board.dragGroup.Id || false == StageLogic.IsElementBlockId(Stage.Current.Board.dragGroup.Id) || Stage.Current.Board.dragGroup.Id == Monster.ParentBlock.Id)
+            if (null == Monster.ParentBlock || BlockId.NULL == Stage.Current.Board.dragGroup.Id || false == StageLogic.IsElementBlockId(Stage.Current.Board.dragGroup.Id) || Stage.Current.Board.dragGroup.Id == Monster.ParentBlock.Id)
             {
                 if (false == Monster.faceAnimator.isPlaying)
                 {
@@ -483,8 +483,8 @@ namespace TelreVo
                             null != slot.block &&
                             slot.block.Id != excludeBlockId &&
                             slot.block.IsInPlace &&
-                            BlockType.GachaMoving != slot.block.Type &&
-                            BlockType.ElementPlus != slot.block.Type &&
+                            BlockType.BTY_LOCK_TAP_SLIDE != slot.block.Type &&
+                            BlockType.BTY_LOCK_TAP_MAGNET != slot.block.Type &&
                             null == Stage.Current.Logic.FindMonsterByHexCoord(start))
                         {
                             movement.direction = newRotation;

@@ -291,8 +291,8 @@ namespace TelreVo
 
             if (null != block)
             {
-                if (BlockType.GachaMoving == block.Type ||
-                    BlockType.ElementPlus == block.Type)
+                if (BlockType.BTY_LOCK_TAP_SLIDE == block.Type ||
+                    BlockType.BTY_LOCK_TAP_MAGNET == block.Type)
                     return null;
             }
 

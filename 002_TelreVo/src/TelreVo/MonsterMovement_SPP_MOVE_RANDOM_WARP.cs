@@ -282,7 +282,7 @@ namespace TelreVo
 			StageUtils.ProcessRandomBlocks((block) =>
 			{
 				// Cannot warp to slot where exists object that inhibits monster movement.
-				if (BlockType.STONE == block.Type || BlockType.BASTION == block.Type)
+				if (BlockType.BTY_LOCK == block.Type || BlockType.BTY_BIG_BLOCK == block.Type)
 				{
 					return false;
 				}

@@ -250,7 +250,7 @@ namespace TelreVo
 			{
 				Group g = groups[i];
 
-				if (BlockType.NONE == g.id)
+				if (BlockId.NULL == g.id)
 				{
 					continue;
 				}
@@ -288,7 +288,7 @@ namespace TelreVo
 			}
 
 			// Only groups with id NONE count as bomb hits here.
-			if(BlockType.NONE != group.id)
+			if(BlockId.NULL != group.id)
 			{
 				return true;
 			}

@@ -159,7 +159,7 @@ namespace TelreVo
                             // With allSlots false, only unlocked slots qualify, and only when they
                             // hold an unlocked HERO block that is in place and can detonate. With
                             // allSlots true, every existing slot is taken.
-                            if (allSlots || !slot.isLocked && null != slot.block && !slot.block.IsLocked && slot.block.Type == BlockType.HERO && slot.block.IsInPlace && slot.block.CanDetonate)
+                            if (allSlots || !slot.isLocked && null != slot.block && !slot.block.IsLocked && slot.block.Type == BlockType.BTY_HERO && slot.block.IsInPlace && slot.block.CanDetonate)
                             {
                                 tmpSlots.Add(slot);
                             }
@@ -197,7 +197,7 @@ namespace TelreVo
             {
                 return;
             }
-            if (block.Type == BlockType.HERO)
+            if (block.Type == BlockType.BTY_HERO)
             {
                 ((HeroBlock)block).EnableAttack = false;
             }
@@ -587,7 +587,7 @@ namespace TelreVo
             // trying indefinitely.
             StageUtils.ProcessRandomBlocks(delegate(Block block) 
             {
-                if (block.Type != BlockType.HERO || null != block.FireFx)
+                if (block.Type != BlockType.BTY_HERO || null != block.FireFx)
                 {
                     return false;
                 }
@@ -835,7 +835,7 @@ namespace TelreVo
         private void DestroyBlock()
         {
             Slot slot = Stage.Current.Board.GetSlot(HexUtils.WorldToHex(Monster.Position));
-            if (null == slot || slot.isLocked || null == slot.block || !slot.block.IsInPlace || slot.block.Type != BlockType.HERO || slot.block.IsLocked)
+            if (null == slot || slot.isLocked || null == slot.block || !slot.block.IsInPlace || slot.block.Type != BlockType.BTY_HERO || slot.block.IsLocked)
             {
                 return;
             }
@@ -1078,7 +1078,7 @@ namespace TelreVo
             }
             StageUtils.ProcessRandomBlocks(delegate(Block block)
             {
-                if (block.Type != BlockType.HERO)
+                if (block.Type != BlockType.BTY_HERO)
                 {
                     return false;
                 }
@@ -1096,7 +1096,7 @@ namespace TelreVo
                 ObjectPool.Instance.ReleaseObject(projectileFx);
                 // The hero block is wrapped inside a jet lock block. The lock takes over the slot
                 // and its connections are cleared.
-                JetLockBlock lockBlock = (JetLockBlock)BlockPool.Instance.Allocate(BlockType.JET_LOCK, BlockId.JET_LOCK, toSlot.Position);
+                JetLockBlock lockBlock = (JetLockBlock)BlockPool.Instance.Allocate(BlockType.BTY_JET_LOCK_BLOCK, BlockId.BBS_JET_LOCK_BLOCK, toSlot.Position);
                 lockBlock.Initialize(reqJetCount);
                 lockBlock.Position = projectile.ToSlot.Position;
                 lockBlock.SetBlock(projectile.ToSlot.block);

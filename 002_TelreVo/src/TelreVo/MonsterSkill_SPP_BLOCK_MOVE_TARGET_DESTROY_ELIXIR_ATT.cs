@@ -82,7 +82,7 @@ namespace TelreVo
             var slot = Stage.Current.Board.GetSlot(hexIndex);
             // Only unlocked, in-place NORMAL blocks on unlocked slots are destroyed, so a block
             // still falling or already claimed is skipped.
-            if (null == slot || slot.isLocked || null == slot.block || !slot.block.IsInPlace || slot.block.Type != BlockType.NORMAL || slot.block.IsLocked)
+            if (null == slot || slot.isLocked || null == slot.block || !slot.block.IsInPlace || slot.block.Type != BlockType.BTY_HERO || slot.block.IsLocked)
                 return;
 
             // kill

@@ -81,7 +81,7 @@ namespace TelreVo
             if (null == slot || slot.isLocked || null == slot.block || slot.block.IsLocked)
                 return;
 
-            if (slot.block.Type != BlockType.NORMAL)
+            if (slot.block.Type != BlockType.BTY_HERO)
                 return;
 
             bool forceCreate = false;

@@ -192,7 +192,7 @@ namespace TelreVo {
             Slot slot = Stage.Current.Board.GetSlot(searchHc);
             // Lock blocks that can still take jets and are idle count as targets, as do unlocked
             // normal blocks sitting in place that can detonate.
-            if (slot != null && slot.block != null && slot.block.Type == TelreVo.Game.Shared.BlockType.Lock) {
+            if (slot != null && slot.block != null && slot.block.Type == TelreVo.Game.Shared.BlockType.BTY_LOCK) {
                 LockBlock lockBlock = slot.block as LockBlock;
 
                 if (lockBlock.JetsLeft < lockBlock.MaxRequiredJetCount && lockBlock.state == Block.eState.IDLE) {
@@ -200,7 +200,7 @@ namespace TelreVo {
                 } else {
                     return null;
                 }
-            } else if (slot != null && !slot.isLocked && slot.block != null && slot.block.Type == TelreVo.Game.Shared.BlockType.Normal && slot.block.IsInPlace && slot.block.CanDetonate && !slot.block.IsLocked) {
+            } else if (slot != null && !slot.isLocked && slot.block != null && slot.block.Type == TelreVo.Game.Shared.BlockType.BTY_HERO && slot.block.IsInPlace && slot.block.CanDetonate && !slot.block.IsLocked) {
                 return slot;
             }
             else {
@@ -239,8 +239,8 @@ namespace TelreVo {
         /// </summary>
         private void SpawnLockBlock(Slot toSlot) {
             LockBlock block = BlockPool.Instance.Allocate(
-                TelreVo.Game.Shared.BlockType.Lock,
-                TelreVo.Game.Shared.BlockId.LockBlockAutoFull,
+                TelreVo.Game.Shared.BlockType.BTY_LOCK,
+                TelreVo.Game.Shared.BlockId.BBS_LOCK,
                 Monster.Position
             ) as LockBlock;
             // 날라가는 동안은 board에서는 없도록. slot이 null (monster도 마찬가지)
@@ -259,7 +259,7 @@ namespace TelreVo {
 
                 // Landing on a lock block adds one jet to it and discards the thrown block instead
                 // of stacking.
-                if (placeBlock.Type == TelreVo.Game.Shared.BlockType.Lock) {
+                if (placeBlock.Type == TelreVo.Game.Shared.BlockType.BTY_LOCK) {
                     LockBlock lockBlock = placeBlock as LockBlock;
 
                     lockBlock.IncreaseJetCount(1, projectile.from);

@@ -99,7 +99,7 @@ namespace TelreVo {
 
                     Block block = slot.block;
                     // 장물, 아이템, 벽돌... 으로 뚫지 못하는 것들은 제외
-                    if (block != null && block.Type != BlockType.Normal) {
+                    if (block != null && block.Type != BlockType.BTY_HERO) {
                         continue;
                     }
                     return slot;

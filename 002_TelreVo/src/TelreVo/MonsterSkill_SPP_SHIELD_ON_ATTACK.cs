@@ -219,7 +219,7 @@ namespace TelreVo {
 
             StageUtils.ProcessRandomBlocks(
                 (block) => {
-                    if (block.Type == BlockType.Block || block.Type == BlockType.SparBox) {
+                    if (block.Type == BlockType.BTY_LOCK || block.Type == BlockType.BTY_JET_LOCK_BLOCK) {
                         return false;
                     }
 

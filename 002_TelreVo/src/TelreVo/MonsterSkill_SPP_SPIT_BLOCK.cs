@@ -100,7 +100,7 @@ namespace TelreVo {
                 // its ring of neighbours, and cells held by monsters or their movement.
                 if (null == slot ||
                     slot.isLocked ||
-                    (null != slot.block && (slot.block.IsLocked || slot.block.Type != BlockType.Normal)) ||
+                    (null != slot.block && (slot.block.IsLocked || slot.block.Type != BlockType.BTY_HERO)) ||
                     HexUtils.IsInRadius(monsterHc, 1, slot.hc) ||
                     slot.IsOccupiedByMonsterMovement ||
                     Stage.Current.Logic.FindMonsterByHexCoord(slot.hc) != null

@@ -211,7 +211,7 @@ namespace TelreVo
             StageUtils.ProcessRandomBlocks(delegate(Block block)
             {
                 if (block.IsLocked
-                    || block.Type == BlockType.JellyLoot || block.Type == BlockType.JellyLootFixed)
+                    || block.Type == BlockType.BTY_GUMMY_BLOCK || block.Type == BlockType.BTY_MINI_BLOCK)
                 {
                     return false;
                 }

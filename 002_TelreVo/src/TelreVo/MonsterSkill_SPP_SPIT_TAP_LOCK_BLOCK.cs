@@ -311,7 +311,7 @@ namespace TelreVo {
             StageUtils.ProcessRandomBlocks(delegate (Block block) {
                 // Returning true stops the random scan at the first eligible element block;
                 // magnets, tap blocks and locked blocks are skipped.
-                if (block.Type == BlockType.MAGNET_C || block.Type == BlockType.LOCK_TAP || block.IsLocked || block.Type == BlockType.CORE_FIXED_TAP || !StageLogic.IsElementBlockId(block.Id)) return false;
+                if (block.Type == BlockType.BTY_LOCK_TAP_MAGNET || block.Type == BlockType.BTY_LOCK_TAP || block.IsLocked || block.Type == BlockType.BTY_CORE_TAP_BLOCK || !StageLogic.IsElementBlockId(block.Id)) return false;
                 availableElement = block.Slot;
                 return true;
             });
@@ -326,8 +326,8 @@ namespace TelreVo {
                 return null;
 
             Block block = slot.block;
-            if (block.Type == BlockType.MAGNET_C || block.Type == BlockType.LOCK_TAP
-                || block.Type == BlockType.CORE_FIXED_TAP || !StageLogic.IsElementBlockId(block.Id))
+            if (block.Type == BlockType.BTY_LOCK_TAP_MAGNET || block.Type == BlockType.BTY_LOCK_TAP
+                || block.Type == BlockType.BTY_CORE_TAP_BLOCK || !StageLogic.IsElementBlockId(block.Id))
                 return null;
 
             return slot;
@@ -355,7 +355,7 @@ namespace TelreVo {
 
             // The new tap block takes over the slot; the original block is passed to
             // InitializeBig, which decides if it can be wrapped.
-            LockTapBlock block = (LockTapBlock)BlockPool.Instance.Allocate(BlockType.LOCK_TAP, BlockId.LOCK, slot.Position, null, false, null);
+            LockTapBlock block = (LockTapBlock)BlockPool.Instance.Allocate(BlockType.BTY_LOCK_TAP, BlockId.BBS_LOCK_TAP, slot.Position, null, false, null);
             block.Slot = slot;
             block.Position = slot.Position;
 
@@ -454,7 +454,7 @@ namespace TelreVo {
             Slot slot = GetSlot(hc);
             if (null == slot) return;
 
-            LockTapBlock block = (LockTapBlock)BlockPool.Instance.Allocate(BlockType.LOCK_TAP, BlockId.LOCK, slot.Position, null, false, null);
+            LockTapBlock block = (LockTapBlock)BlockPool.Instance.Allocate(BlockType.BTY_LOCK_TAP, BlockId.BBS_LOCK_TAP, slot.Position, null, false, null);
             block.Slot = slot;
             block.Position = slot.Position;
 
@@ -481,7 +481,7 @@ namespace TelreVo {
                 return false;
             }
 
-            CoreTapBlock block = (CoreTapBlock)BlockPool.Instance.Allocate(BlockType.CORE_TAP, BlockId.CORE, slot.Position, null, false, null);
+            CoreTapBlock block = (CoreTapBlock)BlockPool.Instance.Allocate(BlockType.BTY_CORE_TAP_BLOCK, BlockId.BBS_CORE_TAP, slot.Position, null, false, null);
             block.Slot = slot;
             block.Position = slot.Position;
 

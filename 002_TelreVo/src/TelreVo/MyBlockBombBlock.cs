@@ -13,7 +13,7 @@ namespace TelreVo
         BlockDetonator.Pattern pattern;
         private List<Slot> slotsInRange = new List<Slot>();
 
-        public MyBlockBombBlock() : base(Game.Shared.BlockType.BTY_MY_BLOCK)
+        public MyBlockBombBlock() : base(Game.Shared.BlockType.BTY_MYBLOCK_BOMB)
         {
         }
 
@@ -111,7 +111,7 @@ namespace TelreVo
             }
 
             if (!StageLogic.IsElementBlockId(block.Id) &&
-                block.Type != Game.Shared.BlockType.BTY_COIN_BLOCK)
+                block.Type != Game.Shared.BlockType.BTY_COIN)
             {
                 return false;
             }

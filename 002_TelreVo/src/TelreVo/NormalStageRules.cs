@@ -97,7 +97,7 @@ namespace TelreVo
 
          // or if the last swapped element is not a bomb, let's see how it works out...
          if(stage.Board.lastTouchBlock != null &&
-            stage.Board.lastTouchBlock.Type != Game.Shared.BlockType.Bomb)
+            stage.Board.lastTouchBlock.Type != Game.Shared.BlockType.BTY_BOMB)
          {
             return true;
          }

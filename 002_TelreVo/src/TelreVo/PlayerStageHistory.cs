@@ -66,10 +66,10 @@ namespace TelreVo
          }
          BlockId[] bombs =
          {
-            BlockId.ColorBomb,
-            BlockId.HorizontalBomb,
-            BlockId.VerticalBomb,
-            BlockId.SquareBomb,
+            BlockId.BBS_MYBLOCK_BOMB,
+            BlockId.BBS_CROSS_BOMB,
+            BlockId.BBS_VERTICAL_BOMB,
+            BlockId.BBS_BOMB,
          };
          foreach (BlockId bomb in bombs)
          {
@@ -176,10 +176,10 @@ namespace TelreVo
          // Only the four bomb kinds seeded in Initialize are counted.
          switch (bombType)
          {
-         case BlockId.ColorBomb:
-         case BlockId.HorizontalBomb:
-         case BlockId.VerticalBomb:
-         case BlockId.SquareBomb:
+         case BlockId.BBS_MYBLOCK_BOMB:
+         case BlockId.BBS_CROSS_BOMB:
+         case BlockId.BBS_VERTICAL_BOMB:
+         case BlockId.BBS_BOMB:
             string bombIdString = bombType.ToString();
             HistoryHelper.AddHistoryValue(changedHistoryItems, eUnlockRequireType.CountBombSpawn, bombIdString, 1, 0);
             break;

@@ -17,7 +17,7 @@ namespace TelreVo
     {
         public SpriteRenderer elixir;
         
-        public PoisonElixirBlock() : base( BlockType.BTY_POISON_ELIXIR )
+        public PoisonElixirBlock() : base( BlockType.BTY_POISON_ELIXIR_BLOCK )
         {
         }
 

@@ -26,15 +26,15 @@ namespace TelreVo
         /// exclusive upper bound.
         /// </summary>
         static BombDef[] bombDefs = new BombDef[]{
-		    new BombDef(BlockType.BOMB_TNT, BlockId.BOMB_TNT),
-		    new BombDef(BlockType.BOMB_COL, BlockId.BOMB_ROULETTE_TNT),
-		    new BombDef(BlockType.BOMB_ROULETTE, BlockId.BOMB_ROULETTE),
-		    new BombDef(BlockType.CAT_BOMB, BlockId.CAT_BOMB),
-		    new BombDef(BlockType.BOMB_UTILITY_MGT, BlockId.BOMB_MAGNET_3x3),
-		    new BombDef(BlockType.CRATE_BOMB, BlockId.CRATE_BOMB),
-		    new BombDef(BlockType.BOMB_UTILITY_ROTATE, BlockId.BOMB_MAGNET_ROTATE),
-		    new BombDef(BlockType.EYEGUY_BOMB, BlockId.EYEGUY_BOMB),
-		    new BombDef(BlockType.BOMB_SUGAR_BOY, BlockId.BOMB_SUGAR_BOY),
+		    new BombDef(BlockType.BTY_BOMB, BlockId.BBS_BOMB),
+		    new BombDef(BlockType.BTY_ROULETTE_BOMB, BlockId.BBS_ROULETTE_BOMB),
+		    new BombDef(BlockType.BTY_VERTICAL_BOMB, BlockId.BBS_VERTICAL_BOMB),
+		    new BombDef(BlockType.BTY_COIN_BOMB, BlockId.BBS_COIN_BOMB),
+		    new BombDef(BlockType.BTY_LOAD_BOMB, BlockId.BBS_LOAD_BOMB),
+		    new BombDef(BlockType.BTY_CROSS_BOMB, BlockId.BBS_CROSS_BOMB),
+		    new BombDef(BlockType.BTY_ELIXIR_BOMB, BlockId.BBS_ELIXIR_BOMB),
+		    new BombDef(BlockType.BTY_MYBLOCK_BOMB, BlockId.BBS_MYBLOCK_BOMB),
+		    new BombDef(BlockType.BTY_RESCUE_BOMB, BlockId.BBS_RESCUE_BOMB),
 		};
 
         static readonly Vector3 idleMinScale = new Vector3(0.85f, 0.85f, 1.0f);
@@ -46,7 +46,7 @@ namespace TelreVo
         float detonateTimer;
 
 
-        public RandomBombBlock() : base(BlockType.RANDOM_BOMB)
+        public RandomBombBlock() : base(BlockType.BTY_RANDOM_BOMB)
 		{
 		}
 

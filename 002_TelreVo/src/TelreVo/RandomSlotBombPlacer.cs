@@ -66,7 +66,7 @@ public class RandomSlotBombPlacer
 		spawnedBombs = 0;
 
 		group = new Group();
-		group.id = BlockId.NONE;
+		group.id = BlockId.NULL;
 		group.blocks = new List<BlockInfo>(64);
 
 		state = State.SelectBlock;
@@ -128,7 +128,7 @@ public class RandomSlotBombPlacer
 		// condition above.
 		Slot slot = selectedSlots[spawnIndex++];
 		
-		var block = Stage.Current.Logic.SpawnBomb(BlockType.BOMB, BlockId.LUCKY, slot);
+		var block = Stage.Current.Logic.SpawnBomb(BlockType.BTY_BOMB, BlockId.BBS_BOMB, slot);
 
 		// Unlocks the slot so the new bomb is not skipped as locked by later scans.
 		slot.isLocked = false;
@@ -191,7 +191,7 @@ public class RandomSlotBombPlacer
 			slot = Stage.Current.Board.Slots[slotIndices[currentIndex++]];
 			// Skips empty, locked and non-BASIC slots, so special blocks and bombs are never
 			// picked.
-			if (null == slot || slot.isLocked || null == slot.block || slot.block.Type != BlockType.BASIC)
+			if (null == slot || slot.isLocked || null == slot.block || slot.block.Type != BlockType.BTY_HERO)
 			{
 				slot = null;
 				continue;
@@ -244,7 +244,7 @@ public class SkillBonusBombPlacer
 		slotIndices = new int[HexUtils.Columns * HexUtils.MaxRows];
 		StageUtils.GetShuffledIndices(Stage.Current, 0, ref slotIndices);
 
-		rewardBomb = BlockId.SKILL;
+		rewardBomb = BlockId.BBS_BOMB;
 		// Dry run that counts every eligible slot with no cap. Only currentIndex needs resetting
 		// afterwards.
 		var slot = GetNextSlot();
@@ -262,11 +262,11 @@ public class SkillBonusBombPlacer
 		// 스킬랭크에 따른 숨겨진 스킬구슬
 		if (rank == 2)
 		{
-			rewardBomb = BlockId.SKILL2;
+			rewardBomb = BlockId.BBS_SUPER_BOMB;
 		}
 		else if( rank == 3)
 		{
-			rewardBomb = BlockId.SKILL3;
+			rewardBomb = BlockId.BBS_ULTRA_BOMB;
 		}
 
 		state = State.SelectBlock;
@@ -335,7 +335,7 @@ public class SkillBonusBombPlacer
 
 		Slot slot = selectedSlots[spawnIndex++];
 		
-		var block = Stage.Current.Logic.SpawnBomb(BlockType.SKILL, rewardBomb, slot);
+		var block = Stage.Current.Logic.SpawnBomb(BlockType.BTY_BOMB, rewardBomb, slot);
 
 		slot.isLocked = false;
 
@@ -355,7 +355,7 @@ public class SkillBonusBombPlacer
 		while (currentIndex < HexUtils.Columns * HexUtils.MaxRows)
 		{
 			slot = Stage.Current.Board.Slots[slotIndices[currentIndex++]];
-			if (null == slot || slot.isLocked || null == slot.block || slot.block.Type != BlockType.BASIC)
+			if (null == slot || slot.isLocked || null == slot.block || slot.block.Type != BlockType.BTY_HERO)
 			{
 				slot = null;
 				continue;

@@ -39,7 +39,7 @@ namespace TelreVo
         bool isSwap;
 
         //BLOCK INTERFACE======================================================================BLOCK INTERFACE===
-        public RouletteBombBlock() : base(BlockType.BOMB_COL) { }
+        public RouletteBombBlock() : base(BlockType.BTY_ROULETTE_BOMB) { }
 
 		protected override void Awake()
 		{
@@ -104,11 +104,11 @@ namespace TelreVo
 		{
 			switch( id )
             {
-				case BlockId.BOMB_ROULETTE_TNT: return 0;
-				case BlockId.BOMB_ROULETTE_TNT_PLUS: return 1;
-				case BlockId.BOMB_ROULETTE_COL: return 2;
-				case BlockId.BOMB_ROULETTE_ROW: return 3;
-				case BlockId.BOMB_ROULETTE_ROW_COL: return 4;
+				case BlockId.BBS_ROULETTE_BOMB: return 0;
+				case BlockId.BBS_ROULETTE_CROSS_BOMB: return 1;
+				case BlockId.BBS_ROULETTE_SUPER_BOMB: return 2;
+				case BlockId.BBS_ROULETTE_ULTRA_BOMB: return 3;
+				case BlockId.BBS_ROULETTE_LEGEND_BOMB: return 4;
 			}
 			return -1;
 		}
@@ -279,13 +279,13 @@ namespace TelreVo
 		{
 			switch( id )
             {
-				case BlockId.BLOCK_01: return 0;
-				case BlockId.BLOCK_02: return 1;
-				case BlockId.BLOCK_03: return 2;
-				case BlockId.BLOCK_04: return 3;
-				case BlockId.BLOCK_05: return 4;
+				case BlockId.BBS_FIRE: return 0;
+				case BlockId.BBS_TREE: return 1;
+				case BlockId.BBS_WATER: return 2;
+				case BlockId.BBS_DARK: return 3;
+				case BlockId.BBS_LIGHT: return 4;
 								
-				case BlockId.BLOCK_28: return 5;
+				case BlockId.BBS_LOCK: return 5;
 
 			}
 			return 0;
@@ -312,7 +312,7 @@ namespace TelreVo
                 if (slot == null || !slot.isLocked || slot.block == null || slot.block.Id != detonationId || slot.block.IsLocked )
                     continue;
 
-                logic.SpawnBomb(BlockType.BOMB_TNT, regularBombId, slot);
+                logic.SpawnBomb(BlockType.BTY_BOMB, regularBombId, slot);
 				slot.isLocked = true;
 				slot.block.CanSelect = false;
                 slot.block.CanDrag = false;
@@ -338,13 +338,13 @@ namespace TelreVo
         {
 			switch( rouletteId )
             {
-				case BlockId.BOMB_ROULETTE_TNT: return BlockId.BOMB_TNT;
-				case BlockId.BOMB_ROULETTE_TNT_PLUS: return BlockId.BOMB_TNT_PLUS;
-				case BlockId.BOMB_ROULETTE_COL: return BlockId.BOMB_COL;
-				case BlockId.BOMB_ROULETTE_ROW: return BlockId.BOMB_ROW;
-				case BlockId.BOMB_ROULETTE_ROW_COL: return BlockId.BOMB_ROW_COL;
+				case BlockId.BBS_ROULETTE_BOMB: return BlockId.BBS_BOMB;
+				case BlockId.BBS_ROULETTE_CROSS_BOMB: return BlockId.BBS_CROSS_BOMB;
+				case BlockId.BBS_ROULETTE_SUPER_BOMB: return BlockId.BBS_SUPER_BOMB;
+				case BlockId.BBS_ROULETTE_ULTRA_BOMB: return BlockId.BBS_ULTRA_BOMB;
+				case BlockId.BBS_ROULETTE_LEGEND_BOMB: return BlockId.BBS_LEGEND_BOMB;
 			}
-            return BlockId.BOMB_TNT;
+            return BlockId.BBS_BOMB;
         }
 	}
 }

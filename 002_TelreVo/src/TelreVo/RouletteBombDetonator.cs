@@ -30,7 +30,7 @@ namespace TelreVo
             RouletteBombBlock bomb = (RouletteBombBlock)centerSlot.block;
             bomb.ClearPriority = 0;
             Group group = new Group();
-            group.id = Game.Shared.BlockId.A;
+            group.id = Game.Shared.BlockId.NULL;
             group.blocks = new List<BlockInfo>(64);
             group.DetonatedSlots = new List<Slot>();
             group.blocks.Add(new BlockInfo(centerSlot, 0.2f));

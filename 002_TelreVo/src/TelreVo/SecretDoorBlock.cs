@@ -30,7 +30,7 @@ namespace TelreVo
         /// </summary>
         public static bool TriggerExplode { get; set; }
 
-        public SecretDoorBlock( ) : base( BlockType.SECRET_DOOR ) { }
+        public SecretDoorBlock( ) : base( BlockType.BTY_SECRET_DOOR ) { }
 
 		protected override void Awake ()
         {
@@ -194,7 +194,7 @@ namespace TelreVo
             if( null == slot )
                 return;
 
-            var block = ( SecretDoorBlock )BlockPool.Instance.Allocate(BlockType.SECRET_DOOR, BlockId.INVALID, slot.Position);
+            var block = ( SecretDoorBlock )BlockPool.Instance.Allocate(BlockType.BTY_SECRET_DOOR, BlockId.NULL, slot.Position);
             block.doorLeft.transform.localPosition = doorLeft.transform.localPosition;
             block.doorRight.transform.localPosition = doorRight.transform.localPosition;
             block.Explode(0.5f);

@@ -23,7 +23,7 @@ namespace TelreVo
 			get { return (BlockProps_BTY_SECRET_STAIRS)Props; }
 		}
 		private bool LeadsToSecretStage {
-			get { return Id == BlockId.BTY_GOING_DOWN; }
+			get { return Id == BlockId.BBS_SECRET_STAIRS_DOWN; }
 		}
 
 		private bool addGimmickScore = false;

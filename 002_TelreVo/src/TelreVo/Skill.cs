@@ -163,7 +163,7 @@ namespace TelreVo
                 skill.VisualElementTemplate[1] = new GameObject[6];
                 for (int k = 0; k < 6; ++k)
                 {
-                    skill.VisualElementTemplate[1][k] = LoadElementVisual(eElementTypeId.ESPER, 1);
+                    skill.VisualElementTemplate[1][k] = LoadElementVisual(eElementTypeId.NULL, 1);
                 }
 
                 // A missing element visual for a higher rank reuses the one from the rank below.
@@ -186,7 +186,7 @@ namespace TelreVo
 
             // Friend skills belong to OTHER_BLOCK. Otherwise the owner is the local player's block
             // on the current stage.
-            skill.SkillOwnerBlockId = isFriendSkill ? BlockId.OTHER_BLOCK : Stage.Current.MyBlockId;
+            skill.SkillOwnerBlockId = isFriendSkill ? BlockId.BBS_FRIEND : Stage.Current.MyBlockId;
 			skill.IsFriendSkill = isFriendSkill;
 			skill.SkillOwner = CharacterPool.Instance.GetHeroTemplate(skill.SkillOwnerBlockId, CharacterRole.Main);
 

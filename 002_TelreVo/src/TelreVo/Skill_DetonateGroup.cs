@@ -39,7 +39,7 @@ namespace TelreVo
 		
 			List<Group> groupList = new List<Group>();
 			Group group = new Group();
-			group.id = BlockId.NONE;
+			group.id = BlockId.NULL;
 			group.blocks = new List<BlockInfo>(15);
 			for(int i = 0; i<detonateCoordList.Count; ++i)
 			{
@@ -56,7 +56,7 @@ namespace TelreVo
 				}
 
 				Block block = slot.block;
-				if(null == block || block.Type == BlockType.Empty)
+				if(null == block || block.Type == BlockType.NULL)
 				{
 					continue;
 				}

@@ -246,7 +246,7 @@ namespace TelreVo
 						// board.
 						if ( BombHelper.IsBomb( block.Type ) ||
 								BombHelper.IsNonDetonateableBomb( block.Type ) ||
-								block.Type == BlockType.None ||
+								block.Type == BlockType.NULL ||
 								block.IsLocked )
 							continue;
 
@@ -278,14 +278,14 @@ namespace TelreVo
 		private void ClearElements2()
 		{
 			Group overall = new Group();
-			overall.id = BlockId.None;
+			overall.id = BlockId.NULL;
 			overall.blocks = new List<BlockInfo>(1);
 
 			for ( int i = 0; i < toClearBlocks.Count; i++ )
 			{
 				Block block = toClearBlocks[i];
 
-				if ( block.Type == BlockType.Hero )
+				if ( block.Type == BlockType.BTY_HERO )
 				{
 					Slot slot = block.Slot;
 

@@ -118,7 +118,7 @@ namespace TelreVo
 					// with the same position.
 					BlockPool.Instance.Free( block );
 					
-					var newBlock = BlockPool.Instance.Allocate( BlockType.Hero, SkillOwnerBlockId, position, null, true, slot );
+					var newBlock = BlockPool.Instance.Allocate( BlockType.BTY_HERO, SkillOwnerBlockId, position, null, true, slot );
 					slot.block = newBlock;
 					newBlock.ConnectionLayer = 1;
                     newBlock.wasSkillModified = true;

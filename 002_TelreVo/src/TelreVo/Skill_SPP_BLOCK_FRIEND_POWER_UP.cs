@@ -18,7 +18,7 @@ namespace TelreVo
                 if (b == null || !b.CanDetonate || !b.IsInPlace || b.IsLocked) { continue; }
 
                 // Check if block is of friend type
-                if (b.Id != BlockId.Friend) { continue; }
+                if (b.Id != BlockId.BBS_FRIEND) { continue; }
 
                 HeroBlock hb = b as HeroBlock;
                 // Friend blocks that are not HeroBlocks carry no hero, so they are skipped.

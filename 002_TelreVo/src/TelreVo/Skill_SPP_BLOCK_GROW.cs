@@ -149,7 +149,7 @@ namespace TelreVo
 					Slot slot = Stage.Current.Board.GetSlot(q, r);
 					if (SkillOwnerBlockId == slot.block.Id)
 					{
-						if (slot.block.Type == BlockType.Hero)
+						if (slot.block.Type == BlockType.BTY_HERO)
 						{
 							blockHeros.Add(slot.block);
 						}
@@ -192,7 +192,7 @@ namespace TelreVo
 
 			selectedBlock = blockHeros[index];
 
-			if (selectedBlock.Type == BlockType.Hero)
+			if (selectedBlock.Type == BlockType.BTY_HERO)
 			{
 				selectedHero = (selectedBlock as HeroBlock).Hero;
 			}
@@ -225,7 +225,7 @@ namespace TelreVo
 			pendingRemove.Clear ();
 
 			group = new Group ();
-			group.id = BlockId.None;
+			group.id = BlockId.NULL;
 			group.blocks = new List<BlockInfo> (1);
 			
 			AddToGroup( group, selectedHero.ParentBlock.Slot.hc );
@@ -234,7 +234,7 @@ namespace TelreVo
 			group.ChooseTargets ();
 
 			List<StageCharacter> targets = group.Targets;
-			if (selectedBlock.Type != BlockType.Hero)
+			if (selectedBlock.Type != BlockType.BTY_HERO)
 			{
 				// Only a new hero is given its attack and added to Stage.Current.Heroes here; a
 				// hero block already on the board already has one.
@@ -245,7 +245,7 @@ namespace TelreVo
 			for (int i = 0; i < radius; i++)
 			{
 				group = new Group ();
-				group.id = BlockId.None;
+				group.id = BlockId.NULL;
 				group.blocks = new List<BlockInfo> (neighbours [i].Count);
 				group.Targets = targets;
 

@@ -232,7 +232,7 @@ namespace TelreVo
 					// A crate also locks all of its neighbours, and those do not use up slotCount.
 					switch (slot.block.Type)
 					{
-						case Game.Shared.BlockType.Crate:
+						case Game.Shared.BlockType.BTY_SUPER_BLOCK:
 							{
 								List<HexCoord> _neighbours = HexUtils.GetNeighbours(slot.hc, 1, true);
 								for (int i = 0; i < _neighbours.Count; ++i)
@@ -279,7 +279,7 @@ namespace TelreVo
 			if (null == slot ||
 				slot.isLocked ||
 				null == slot.block ||
-				slot.block.Type == Game.Shared.BlockType.None ||
+				slot.block.Type == Game.Shared.BlockType.NULL ||
 				lockSlots.Contains(slot))
 			{
 				return false;

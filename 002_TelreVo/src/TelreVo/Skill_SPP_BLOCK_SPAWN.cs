@@ -114,7 +114,7 @@ namespace TelreVo
 				blockList.RemoveAt(randIndex);
 
 				// Queens and blocks sitting under a stage element are never converted.
-				if (b.Type == BlockType.Queen)
+				if (b.Type == BlockType.BTY_HERO)
 				{
 					continue;
 				}
@@ -142,7 +142,7 @@ namespace TelreVo
 					var b = blocks[randIndex];
 					blocks.RemoveAt(randIndex);
 
-					if (b.Type == BlockType.Queen)
+					if (b.Type == BlockType.BTY_HERO)
 					{
 						continue;
 					}
@@ -196,11 +196,11 @@ namespace TelreVo
 			// the target list empty.
 			switch (this.blockId)
 			{
-				case BlockId.VineBomb_1:
-				case BlockId.VineBomb_2:
-				case BlockId.VineBomb_3:
-				case BlockId.RockBomb_0:
-					this.blockType = BlockType.ElementBomb;
+				case BlockId.BBS_CROSS_BOMB:
+				case BlockId.BBS_SUPER_BOMB:
+				case BlockId.BBS_ULTRA_BOMB:
+				case BlockId.BBS_BOMB:
+					this.blockType = BlockType.BTY_BOMB;
 					break;
 				default:
 					{

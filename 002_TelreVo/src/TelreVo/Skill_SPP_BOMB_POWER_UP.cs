@@ -104,17 +104,17 @@ namespace TelreVo
 				// candidate only if CanChange passes.
 				switch (slot.block.Type)
 				{
-					case BlockType.Bomb:
-					case BlockType.ButterflyCrystal:
-					case BlockType.QueenNuke:
+					case BlockType.BTY_BOMB:
+					case BlockType.BTY_COIN_BOMB:
+					case BlockType.BTY_CROSS_BOMB:
 
-					case BlockType.Firework:
-					case BlockType.PaintJob:
+					case BlockType.BTY_ROULETTE_BOMB:
+					case BlockType.BTY_LOAD_BOMB:
 
-					case BlockType.BombSpawn:
+					case BlockType.BTY_ELIXIR_BOMB:
 
-					case BlockType.RainbowBomb:
-					case BlockType.LineBomb:
+					case BlockType.BTY_MYBLOCK_BOMB:
+					case BlockType.BTY_VERTICAL_BOMB:
 						bombableList.Add(slot.block);
 						break;
 					default:
@@ -173,7 +173,7 @@ namespace TelreVo
 			// The slot is captured before removal because RemoveBlock may free the block.
 			RemoveBlock(block);
 
-			SpawnBomb(slot, BlockType.Bomb, newBombId);
+			SpawnBomb(slot, BlockType.BTY_BOMB, newBombId);
 		}
 
 		private void SpawnBomb(Slot slot, BlockType blockType, BlockId blockId)
@@ -227,7 +227,7 @@ namespace TelreVo
 		private void RemoveBlock(Block block)
 		{
 			// Towers are freed directly; other blocks go through a BlockRemover group.
-			if (block.Type == BlockType.Tower)
+			if (block.Type == BlockType.BTY_LOCK)
 			{
 				BlockPool.Instance.Free(block);
 			}

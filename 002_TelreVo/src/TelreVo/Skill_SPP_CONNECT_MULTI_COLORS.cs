@@ -55,7 +55,7 @@ namespace TelreVo
             blockHintBackground.transform.parent = AnchorTransforms[(int)FluidUICamera.Anchor.BottomCenter];
             if (template == null)
             {
-                template = BlockPool.Instance.Load(BlockType.BlockType_Base);
+                template = BlockPool.Instance.Load(BlockType.BTY_HERO);
             }
 
             blockImages = new SpriteRenderer[blockCount];

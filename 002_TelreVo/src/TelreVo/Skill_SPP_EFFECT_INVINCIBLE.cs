@@ -28,7 +28,7 @@ namespace TelreVo
 
 		void OnBlockRemoved (Group group, Block block, DamageMetadata meta)
 		{
-			if (block != null && block.Type == BlockType.Hero)
+			if (block != null && block.Type == BlockType.BTY_HERO)
 			{
 				HeroBlock hero = block as HeroBlock;
 				if (hero != null)

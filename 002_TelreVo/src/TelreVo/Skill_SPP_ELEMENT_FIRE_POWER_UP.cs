@@ -28,7 +28,7 @@ namespace TelreVo
                 if (block.CanDetonate == false || block.IsInPlace == false || block.IsLocked)
                     continue;
 
-				if (block.Id != BlockId.FIRE)
+				if (block.Id != BlockId.BBS_FIRE)
 					continue;
 
                 var heroBlock = block as HeroBlock;

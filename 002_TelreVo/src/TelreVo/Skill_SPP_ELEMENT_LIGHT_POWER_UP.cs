@@ -27,7 +27,7 @@ namespace TelreVo
                 if (block.CanDetonate == false || block.IsInPlace == false || block.IsLocked)
                     continue;
 
-				if (block.Id != BlockId.LIGHT)
+				if (block.Id != BlockId.BBS_LIGHT)
 					continue;
 
                 var heroBlock = block as HeroBlock;

@@ -160,21 +160,21 @@ namespace TelreVo
             AftermathReset();
             foreach (var slot in Stage.Current.Board.Slots)
             {
-                if (null == slot || slot.isLocked || null == slot.block || slot.block.Type != BlockType.rb)
+                if (null == slot || slot.isLocked || null == slot.block || slot.block.Type != BlockType.BTY_HERO)
                 {
                     continue;
                 }
 
                 // Flowers are outlined too, but only mushrooms and trees need relabeling to
                 // flower.
-                if (slot.block.Id == BlockId.flower || slot.block.Id == BlockId.mushroom || slot.block.Id == BlockId.tree)
+                if (slot.block.Id == BlockId.BBS_FIRE || slot.block.Id == BlockId.BBS_DARK || slot.block.Id == BlockId.BBS_TREE)
                 {
                     affectedBlocks.Add(slot.block);
                 }
 
-                if (slot.block.Id == BlockId.mushroom || slot.block.Id == BlockId.tree)
+                if (slot.block.Id == BlockId.BBS_DARK || slot.block.Id == BlockId.BBS_TREE)
                 {
-                    slot.block.Id2 = BlockId.flower;
+                    slot.block.Id2 = BlockId.BBS_FIRE;
                 }
             }
 

@@ -161,20 +161,20 @@ namespace TelreVo
             AftermathReset();
             foreach (var slot in Stage.Current.Board.Slots)
             {
-                if (null == slot || slot.isLocked || null == slot.block || slot.block.Type != BlockType.rb)
+                if (null == slot || slot.isLocked || null == slot.block || slot.block.Type != BlockType.BTY_HERO)
                 {
                     continue;
                 }
                 
                 // Syringes are outlined too, but only tang blocks need relabeling to syringe.
-                if (slot.block.Id == BlockId.tang || slot.block.Id == BlockId.syringe)
+                if (slot.block.Id == BlockId.BBS_WATER || slot.block.Id == BlockId.BBS_LIGHT)
                 {
                     affectedBlocks.Add(slot.block);
                 }
 
-                if (slot.block.Id == BlockId.tang)
+                if (slot.block.Id == BlockId.BBS_WATER)
                 {
-                    slot.block.Id2 = BlockId.syringe;
+                    slot.block.Id2 = BlockId.BBS_LIGHT;
                 }
             }
 

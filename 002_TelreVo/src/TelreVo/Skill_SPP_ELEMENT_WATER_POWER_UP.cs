@@ -28,7 +28,7 @@ namespace TelreVo
                 if (block.CanDetonate == false || block.IsInPlace == false || block.IsLocked)
                     continue;
 
-				if (block.Id != BlockId.WATER)
+				if (block.Id != BlockId.BBS_WATER)
 					continue;
 
                 var heroBlock = block as HeroBlock;

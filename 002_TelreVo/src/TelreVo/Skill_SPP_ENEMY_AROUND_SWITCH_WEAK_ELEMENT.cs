@@ -133,7 +133,7 @@ namespace TelreVo
                 var position = p.block.Position;
                 BlockPool.Instance.Free(p.block);
 
-                Block block = BlockPool.Instance.Allocate(BlockType.Option, p.convertTo, position, null, true, slot);
+                Block block = BlockPool.Instance.Allocate(BlockType.BTY_HERO, p.convertTo, position, null, true, slot);
                 slot.block = block;
                 block.ConnectionLayer = 1;
                 block.wasSkillModified = true;
@@ -198,16 +198,16 @@ namespace TelreVo
                 {
                     switch ((eElementTypeId)element)
                     {
-                        case eElementTypeId.Fire: return BlockId.Red;
-                        case eElementTypeId.Water: return BlockId.Blue;
-                        case eElementTypeId.Nature: return BlockId.Green;
-                        case eElementTypeId.Light: return BlockId.Yellow;
-                        case eElementTypeId.Dark: return BlockId.Pink;
+                        case eElementTypeId.ETY_FIRE: return BlockId.BBS_FIRE;
+                        case eElementTypeId.ETY_WATER: return BlockId.BBS_WATER;
+                        case eElementTypeId.ETY_TREE: return BlockId.BBS_TREE;
+                        case eElementTypeId.ETY_LIGHT: return BlockId.BBS_LIGHT;
+                        case eElementTypeId.ETY_DARK: return BlockId.BBS_DARK;
                     }
                 }
             }
 
-            return BlockId.Red;
+            return BlockId.BBS_FIRE;
         }
 
         protected override void ActivateFunction()

@@ -31,7 +31,7 @@ namespace TelreVo
 
         public Skill_SPP_JET_AOE_ATTACK(SkillProperties props, int level) : base (props, level)
         {
-            bombTemplate = BlockPool.Instance.FindTemplate(BlockType.Bomb) as BombBlock;
+            bombTemplate = BlockPool.Instance.FindTemplate(BlockType.BTY_BOMB) as BombBlock;
         }
 
         public override void Tick(float dt)

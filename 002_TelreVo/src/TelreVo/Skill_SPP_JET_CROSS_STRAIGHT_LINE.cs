@@ -151,7 +151,7 @@ namespace TelreVo
                     {
 						List<Group> groups = new List<Group>();
 						Group g = new Group();
-						g.id = BlockId.CyanMushroom;
+						g.id = BlockId.NULL;
 						g.blocks = new List<BlockInfo>(1);
 						// A random priority of at least 2 keeps this block behind the single entry
 						// below, which has priority 1.

@@ -92,7 +92,7 @@ namespace TelreVo
             if (null==destroyGroup)
             {
                 destroyGroup = new Group();
-                destroyGroup.id = BlockId.Ghost;
+                destroyGroup.id = BlockId.NULL;
                 destroyGroup.blocks = new List<BlockInfo>();
 
                 // The list is walked backwards because each block is removed from it while

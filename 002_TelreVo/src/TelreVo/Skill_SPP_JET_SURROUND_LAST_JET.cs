@@ -39,7 +39,7 @@ namespace TelreVo
             Stage.Current.Board.MatchGroupsJetEvent += OnMatchGroupsJet;
 
             if (template==null)
-                template = BlockPool.Instance.Load(BlockType.Bomb) as BombBlock;
+                template = BlockPool.Instance.Load(BlockType.BTY_BOMB) as BombBlock;
 
             bombTime = 0;
 

@@ -27,7 +27,7 @@ namespace TelreVo
 			for(int i=0; i<shuffleIndex.Length; ++i)
 			{
 				Slot s = Stage.Current.Board.Slots[shuffleIndex[i]];
-				if(null == s || s.isLocked || null == s.block || s.block.Type != BlockType.EGG)
+				if(null == s || s.isLocked || null == s.block || s.block.Type != BlockType.BTY_HERO)
 				{
 					continue; // skip
 				}

@@ -249,7 +249,7 @@ namespace TelreVo
             BlockId blockId = group.id;
             // A Jet group takes its hero type from the first special block it contains; if there
             // is none, the match does not trigger the snipe.
-            if (blockId == BlockId.Jet)
+            if (blockId == BlockId.NULL)
             {
                 for (int i = 0; i < group.blocks.Count; i++)
                 {
@@ -259,23 +259,23 @@ namespace TelreVo
                     }
 
                     switch(block.Id2) {
-                    case BlockId.Rock:
-                    case BlockId.Log:
-                    case BlockId.Pearl:
-                    case BlockId.Wall:
-                    case BlockId.Crog:
-                    case BlockId.Electric:
+                    case BlockId.BBS_FIRE:
+                    case BlockId.BBS_TREE:
+                    case BlockId.BBS_WATER:
+                    case BlockId.BBS_FRIEND:
+                    case BlockId.BBS_DARK:
+                    case BlockId.BBS_LIGHT:
                         blockId = block.Id2;
                         break;
                     default:
                         continue;
                     }
-                    if (blockId != BlockId.Jet) {
+                    if (blockId != BlockId.NULL) {
                         break;
                     }
                 }
             }
-            if (blockId == BlockId.Jet)
+            if (blockId == BlockId.NULL)
             {
                 return;
             }

@@ -228,7 +228,7 @@ namespace TelreVo {
 				if(slots[i].isLocked) continue;
 				Block block = slots[i].block;
 				if(block == null) continue;
-				if(block.Type != BlockType.Normal) continue;
+				if(block.Type != BlockType.BTY_HERO) continue;
 				if(block.IsLocked) continue;
 
 				if(withVfx) {
@@ -257,11 +257,11 @@ namespace TelreVo {
 			// The old block is freed first so the coin can take the same id, position and in-place
 			// state in the same slot.
 			situated.FreeBlock();
-			BlockProps_BTY_COIN props = BlockProperties.Create(BlockType.Coin, null) as BlockProps_BTY_COIN;
+			BlockProps_BTY_COIN props = BlockProperties.Create(BlockType.BTY_COIN, null) as BlockProps_BTY_COIN;
 			// Rank 3 shows red coins. Every other rank shows gold coins.
 			props.Type = (Rank == 3) ? eCoinVisualType.RED : eCoinVisualType.GOLD;
 
-			block = BlockPool.Instance.Allocate(BlockType.Coin, id, position, props,
+			block = BlockPool.Instance.Allocate(BlockType.BTY_COIN, id, position, props,
 			                                    true, // add collider
 			                                    situated);
 			block.IsInPlace = inPlace;

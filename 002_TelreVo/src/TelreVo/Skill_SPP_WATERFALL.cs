@@ -493,7 +493,7 @@ namespace TelreVo
 							continue;
 						}
 						Slot s = Stage.Current.Board.GetSlot(c);
-						if(s == null || s.block == null || s.block.Type == BlockType.NONE || !s.block.CanDetonate)
+						if(s == null || s.block == null || s.block.Type == BlockType.NULL || !s.block.CanDetonate)
 						{
 							continue;
 						}

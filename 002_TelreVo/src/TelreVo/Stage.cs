@@ -1000,8 +1000,8 @@ namespace TelreVo
             toStage.LeaderAbility = fromStage.LeaderAbility;
             toStage.Logic = fromStage.Logic;
             toStage.Logic.DropBlocks.Clear();
-            toStage.Logic.AddDropBlock(BlockType.Normal, fromStage.MyBlockId);
-            toStage.Logic.AddDropBlock(BlockType.Normal, BlockId.Friends);
+            toStage.Logic.AddDropBlock(BlockType.BTY_HERO, fromStage.MyBlockId);
+            toStage.Logic.AddDropBlock(BlockType.BTY_HERO, BlockId.BBS_FRIEND);
             FillDropBlocks(toStage);
 			toStage.Progression = fromStage.Progression;
             toStage.Properties.StarstickUnlock = fromStage.Properties.StarstickUnlock;
@@ -1316,7 +1316,7 @@ namespace TelreVo
             
             float jetDelay = 0.2f;
             
-            if (blockType == BlockType.Lucky)
+            if (blockType == BlockType.BTY_LUCKY)
             {
                 ObjectPool.Instance.SpawnObject(Hud.Instance.LuckySprite, position - Vector3.forward * 10);
                 jetDelay = 0.8f;
@@ -1442,8 +1442,8 @@ namespace TelreVo
             logicProc.Initialize(stage);
 
             SetupMyBlockId(stage);
-            logicProc.AddDropBlock(BlockType.Normal, stage.MyBlockId);
-            logicProc.AddDropBlock(BlockType.Normal, BlockId.Friends);
+            logicProc.AddDropBlock(BlockType.BTY_HERO, stage.MyBlockId);
+            logicProc.AddDropBlock(BlockType.BTY_HERO, BlockId.BBS_FRIEND);
             FillDropBlocks(stage);
 
             LoadMonsters(stage);
@@ -1479,13 +1479,13 @@ namespace TelreVo
                 {
                     eElementTypeId elementType = GameData.Instance.CharacterData.GetCharacterElementType(playerList[i].PlayerDto.MainHero.Id);
                     var blockId = StageLogic.GetBlockIdFromElement(elementType);
-                    if (blockId == BlockId.Null)
+                    if (blockId == BlockId.NULL)
                         continue;
 
                     if (logicProc.DropBlocks.Find((b) => (b.Id == blockId)) != null)
                         continue;
 
-                    logicProc.AddDropBlock(BlockType.Normal, blockId);
+                    logicProc.AddDropBlock(BlockType.BTY_HERO, blockId);
                     fillCount--;
                     fillPlayersElements--;
                     break; 
@@ -1510,7 +1510,7 @@ namespace TelreVo
                 if (logicProc.DropBlocks.Find((b) => (b.Id == blockId)) != null)
                     continue;
 
-                logicProc.AddDropBlock(BlockType.Normal, blockId);
+                logicProc.AddDropBlock(BlockType.BTY_HERO, blockId);
                 fillCount--;
             }
             logicProc.InitializeFixedRandomBlocks();
@@ -1527,8 +1527,8 @@ namespace TelreVo
             logicProc.Initialize(stage);
 
             SetupMyBlockId(stage);
-            logicProc.AddDropBlock(BlockType.Normal, stage.MyBlockId);
-            logicProc.AddDropBlock(BlockType.Normal, BlockId.Friends);
+            logicProc.AddDropBlock(BlockType.BTY_HERO, stage.MyBlockId);
+            logicProc.AddDropBlock(BlockType.BTY_HERO, BlockId.BBS_FRIEND);
             FillDropBlocks(stage);
             LoadMonsters(stage);
         }
@@ -1544,11 +1544,11 @@ namespace TelreVo
             for (int i = 0; i < stage.Properties.MaxBlockIds; i++)
             {
                 BlockId blockId = stage.Properties.BlockIdPriorityList[i];
-                if (blockId == BlockId.Friends) continue;
-                logicProc.AddDropBlock(BlockType.Bonus, blockId);
+                if (blockId == BlockId.BBS_FRIEND) continue;
+                logicProc.AddDropBlock(BlockType.BTY_HERO, blockId);
             }
             
-            stage.MyBlockId = BlockId.Null;
+            stage.MyBlockId = BlockId.NULL;
 
             stage.LeaderAbility = new LeaderAbility();
         }
@@ -1575,7 +1575,7 @@ namespace TelreVo
             LoadHeroesForMultiplayerStage(stage);
 
             SetupMyBlockId(stage);
-            logicProc.AddDropBlock(BlockType.Normal, stage.MyBlockId);
+            logicProc.AddDropBlock(BlockType.BTY_HERO, stage.MyBlockId);
             FillMultiplayerGameplayerBlocks(stage);
             FillDropBlocks(stage);
 
@@ -1584,7 +1584,7 @@ namespace TelreVo
 
 		private static void SetupMyBlockId(Stage stage)
 		{
-			stage.MyBlockId = BlockId.Null;
+			stage.MyBlockId = BlockId.NULL;
 			
 			var sortedHeroes = Player.Instance.UserState.GetLunchBoxItems();
             var dominantElement = sortedHeroes[0].Element;
@@ -1778,10 +1778,10 @@ namespace TelreVo
             }
 
             CharacterPool pool = CharacterPool.Instance;
-            pool.LoadHeroTemplate(CharacterRole.Main, mainFriendBlockId, BlockId.Friends, mainFriendBlockLevel, mainFriendBlockSkillLevel);
-            pool.LoadHeroTemplate(CharacterRole.Sub, subFriendBlockId, BlockId.Friends, subFriendBlockLevel, subFriendBlockSkillLevel);
+            pool.LoadHeroTemplate(CharacterRole.Main, mainFriendBlockId, BlockId.BBS_FRIEND, mainFriendBlockLevel, mainFriendBlockSkillLevel);
+            pool.LoadHeroTemplate(CharacterRole.Sub, subFriendBlockId, BlockId.BBS_FRIEND, subFriendBlockLevel, subFriendBlockSkillLevel);
             
-            var characterTemplate = CharacterPool.Instance.GetHeroTemplate(BlockId.Friends, CharacterRole.Main);
+            var characterTemplate = CharacterPool.Instance.GetHeroTemplate(BlockId.BBS_FRIEND, CharacterRole.Main);
 			if (null != characterTemplate)
             {
                 Skill friendBlockSkill = stage.CreateBlockSkill(characterTemplate.CharProps.skillId, characterTemplate.skillLevel);

@@ -238,7 +238,7 @@ namespace TelreVo
 		
 		private void InitializeRentalEggState(eCharacterId characterId, CharacterRole role, BlockId blockId)
 		{
-			if (blockId == BlockId.RENTAL_EGG)
+			if (blockId == BlockId.BBS_FRIEND)
 			{
 				this.IsRentalEgg = !Friends.IsFriendCharacter(characterId);
 			}
@@ -362,19 +362,19 @@ namespace TelreVo
 				{
 					switch (ElementType)
 					{
-						case eElementTypeId.Fire:
+						case eElementTypeId.ETY_FIRE:
 							AudioUtils.FireCustomEvent("attFire");
 							break;
-						case eElementTypeId.Water:
+						case eElementTypeId.ETY_WATER:
 							AudioUtils.FireCustomEvent("attWater");
 							break;
-						case eElementTypeId.Nature:
+						case eElementTypeId.ETY_TREE:
 							AudioUtils.FireCustomEvent("attTree");
 							break;
-						case eElementTypeId.Light:
+						case eElementTypeId.ETY_LIGHT:
 							AudioUtils.FireCustomEvent("attLight");
 							break;
-						case eElementTypeId.Dark:
+						case eElementTypeId.ETY_DARK:
 							AudioUtils.FireCustomEvent("attDark");
 							break;
 						default:
@@ -485,11 +485,11 @@ namespace TelreVo
 			
 			switch (target.monster.weakAgainstElement)
 			{
-				case eElementTypeId.Fire:		return BoardVfx.Instance.fxHitImpactFire;
-				case eElementTypeId.Water:		return BoardVfx.Instance.fxHitImpactWater;
-				case eElementTypeId.Light:		return BoardVfx.Instance.fxHitImpactLight;
-				case eElementTypeId.Dark:		return BoardVfx.Instance.fxHitImpactDark;
-				case eElementTypeId.Nature:		return BoardVfx.Instance.fxHitImpactNature;
+				case eElementTypeId.ETY_FIRE:		return BoardVfx.Instance.fxHitImpactFire;
+				case eElementTypeId.ETY_WATER:		return BoardVfx.Instance.fxHitImpactWater;
+				case eElementTypeId.ETY_LIGHT:		return BoardVfx.Instance.fxHitImpactLight;
+				case eElementTypeId.ETY_DARK:		return BoardVfx.Instance.fxHitImpactDark;
+				case eElementTypeId.ETY_TREE:		return BoardVfx.Instance.fxHitImpactNature;
 				default:						return BoardVfx.Instance.fxNormalAttackEnd;
 			}
 		}

@@ -87,7 +87,7 @@ namespace TelreVo
 			{
 				if (!IsKey)
 				{
-                    BlockType blockType = BlockType.BTY_SECRET_DOOR_V2;
+                    BlockType blockType = BlockType.BTY_SECRET_DOOR;
                     var blockProps = BlockProperties.Create(blockType) as BlockProps_BTY_SECRET_DOOR;
                     blockProps.StageId = ToStageId;
 
@@ -107,7 +107,7 @@ namespace TelreVo
 				}
 				else
 				{
-                    BlockType blockType = BlockType.BTY_SECRET_DOOR_KEY_V2;
+                    BlockType blockType = BlockType.BTY_KEY;
                     var blockProps = BlockProperties.Create(blockType);
 
                     var key = BlockPool.Instance.Allocate(blockType, 0, slot.Position, blockProps);

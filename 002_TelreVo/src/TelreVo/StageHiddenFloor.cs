@@ -121,7 +121,7 @@ namespace TelreVo
                     slot = Stage.Current.Board.GetSlot(HexUtils.WorldToHex(this.transform.position));
                     // A placeholder block fills and locks the slot while the glow plays, so the
                     // cell stays occupied until Tick frees it.
-                    fakeBlock = BlockPool.Instance.Allocate(BlockType.NORMAL, BlockId.RED, slot.Position);
+                    fakeBlock = BlockPool.Instance.Allocate(BlockType.BTY_HERO, BlockId.BBS_FIRE, slot.Position);
 
                     slot.isLocked = true;
                     slot.block = fakeBlock;

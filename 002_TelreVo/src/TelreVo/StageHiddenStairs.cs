@@ -114,7 +114,7 @@ namespace TelreVo
             }
 
             BlockType type = BlockType.BTY_SECRET_STAIRS;
-            BlockId id = BlockId.BTY_SECRET_STAIRS;
+            BlockId id = BlockId.BBS_SECRET_STAIRS_UP;
 
             BlockProps_BTY_SECRET_STAIRS props = (BlockProps_BTY_SECRET_STAIRS)BlockProperties.Create(type);
 

@@ -169,7 +169,7 @@ public class StageLogic
 		stage.PlayTimer.Pause(true);
 
 		ForcePlayTimerCountdown = stage.ForcePlayTimerCountdown;
-		lastMatchedDragBlockId = BlockId.INVALID;
+		lastMatchedDragBlockId = BlockId.NULL;
 		MinMatchBlockCount = 4;
 		SpawnedStarStickCount = 0;
 		PendingSpawnStarStickCount = 0;
@@ -246,7 +246,7 @@ public class StageLogic
 		Board board = Stage.Current.Board;
 		board.SetRemoverNoWait(true);
 
-		ReplaceWithExtraBlock(null, false, BlockType.Special, BlockId.Special_CoinBomb);
+		ReplaceWithExtraBlock(null, false, BlockType.BTY_BOMB, BlockId.BBS_BOMB);
 
 		Stage.Current.SkillBar.Skill.SetSkillLock(true, Skill.SkillLockSource.Fever);
 		Stage.Current.CancelAllSkills();
@@ -315,50 +315,50 @@ public class StageLogic
 
 	public static bool IsElementBlockId(BlockId id)
 	{
-		return id == BlockId.Element_Fire ||
-				id == BlockId.Element_Green ||
-				id == BlockId.Element_Water ||
-				id == BlockId.Special_Friend ||
-				id == BlockId.Element_Earth ||
-				id == BlockId.Element_Evil;
+		return id == BlockId.BBS_FIRE ||
+				id == BlockId.BBS_TREE ||
+				id == BlockId.BBS_WATER ||
+				id == BlockId.BBS_FRIEND ||
+				id == BlockId.BBS_LIGHT ||
+				id == BlockId.BBS_DARK;
 	}
 
 	public static BlockId GetBlockIdFromElement(eElementTypeId element)
 	{
 		switch (element) {
-			case eElementTypeId.Fire:
-				return BlockId.Element_Fire;
-			case eElementTypeId.Earth:
-				return BlockId.Element_Earth;
-			case eElementTypeId.Water:
-				return BlockId.Element_Water;
-			case eElementTypeId.Darkness:
-				return BlockId.Element_Evil;
-			case eElementTypeId.Wind:
-				return BlockId.Element_Green;
+			case eElementTypeId.ETY_FIRE:
+				return BlockId.BBS_FIRE;
+			case eElementTypeId.ETY_LIGHT:
+				return BlockId.BBS_LIGHT;
+			case eElementTypeId.ETY_WATER:
+				return BlockId.BBS_WATER;
+			case eElementTypeId.ETY_DARK:
+				return BlockId.BBS_DARK;
+			case eElementTypeId.ETY_TREE:
+				return BlockId.BBS_TREE;
 			default:
-				return BlockId.INVALID;
+				return BlockId.NULL;
 		}
 	}
 
 	public static eElementTypeId GetElementFromBlockId(BlockId id)
 	{
 		switch (id) {
-			case BlockId.Element_Fire:
-				return eElementTypeId.Fire;
-			case BlockId.Element_Green:
-				return eElementTypeId.Wind;
-			case BlockId.Element_Water:
-				return eElementTypeId.Water;
-			case BlockId.Element_Evil:
-				return eElementTypeId.Darkness;
-			case BlockId.Element_Earth:
-				return eElementTypeId.Earth;
-			case BlockId.Special_Friend:
+			case BlockId.BBS_FIRE:
+				return eElementTypeId.ETY_FIRE;
+			case BlockId.BBS_TREE:
+				return eElementTypeId.ETY_TREE;
+			case BlockId.BBS_WATER:
+				return eElementTypeId.ETY_WATER;
+			case BlockId.BBS_DARK:
+				return eElementTypeId.ETY_DARK;
+			case BlockId.BBS_LIGHT:
+				return eElementTypeId.ETY_LIGHT;
+			case BlockId.BBS_FRIEND:
 				StageCharacter hero = CharacterPool.Instance.heroTemplates[id][0];
 				return hero.ElementType;
 			default:
-				return eElementTypeId.Unknown;
+				return eElementTypeId.NULL;
 		}
 	}
 
@@ -854,7 +854,7 @@ public class StageLogic
 
 		EnableForcePlayTimerCountdown(toStage.ForcePlayTimerCountdown);
 		toStage.PlayTimer.Pause(!ForcePlayTimerCountdown);
-		lastMatchedDragBlockId = BlockId.INVALID;
+		lastMatchedDragBlockId = BlockId.NULL;
 		UnregisterCallbacks(fromStage);
 		RegisterCallbacks(toStage);
 
@@ -1008,7 +1008,7 @@ public class StageLogic
 			}
 
 			BlockType type = slot.block.Type;
-			if (type == BlockType.Powerup_Free || type == BlockType.ChargeRandom) {
+			if (type == BlockType.BTY_LUCKY || type == BlockType.BTY_RANDOM_BOMB) {
 				continue;
 			}
 
@@ -1095,7 +1095,7 @@ public class StageLogic
 			BlockType type = slot.block.Type;
 			// Present boxes, chains, unlocked chargers and multiplayer locks always count as
 			// playable.
-			if (type == BlockType.Powerup_PresentBox || type == BlockType.Chain || type == BlockType.ChargeUnlocked || type == BlockType.Special_MultiplayerLock)
+			if (type == BlockType.BTY_PRESENT_BLOCK || type == BlockType.BTY_LOCK || type == BlockType.BTY_MYSKILL || type == BlockType.BTY_JET_LOCK_BLOCK)
 				return true;
 
 			BlockId id = slot.block.Id;
@@ -1176,7 +1176,7 @@ public class StageLogic
 				continue;
 			}
 
-			if (slotResource.BlockType == BlockType.INVALID) {
+			if (slotResource.BlockType == BlockType.NULL) {
 				continue;
 			}
 			slot.block = pool.Allocate(slotResource.BlockType, slotResource.BlockId, slot.Position, BlockProperties.Create(slotResource.BlockType, slotResource.BlockPropsJson), true, slot);
@@ -1384,7 +1384,7 @@ public class StageLogic
 			}
 
 			++stage.TotalBlocksDropped;
-			if (slot.block.Id == BlockId.Special_Friend) {
+			if (slot.block.Id == BlockId.BBS_FRIEND) {
 				++FriendBlockDropCount;
 			}
 		}
@@ -1441,7 +1441,7 @@ public class StageLogic
 				slot.block.gameObject.SetActive(true);
 
 				++stage.TotalBlocksDropped;
-				if (slot.block.Id == BlockId.Special_Friend) {
+				if (slot.block.Id == BlockId.BBS_FRIEND) {
 					++FriendBlockDropCount;
 				}
 
@@ -1484,7 +1484,7 @@ public class StageLogic
 		}
 
 		if (IsFeverTime && BombHelper.IsAnyBomb(group.DetonaterId)) {
-			ReplaceWithExtraBlock(group, false, BlockType.Special, BlockId.Special_CoinBomb);
+			ReplaceWithExtraBlock(group, false, BlockType.BTY_BOMB, BlockId.BBS_BOMB);
 		}
 
 		UpdateJetDamage(group);
@@ -1499,7 +1499,7 @@ public class StageLogic
 		stage.TotalBlocksCleared += removedCount;
 		stage.CurrentBlocksCleared += removedCount;
 
-		if (BlockId.INVALID == group.id) {
+		if (BlockId.NULL == group.id) {
 			// Id-less groups charge the skill bar by blocks removed times the leader multiplier.
 			float multiplier = Stage.Current.LeaderAbility.GetMultiplierValue(eSkillPartId.ConvertChargeToGaugeUp);
 			Stage.Current.SkillBar.Charge(removedCount * multiplier);
@@ -1594,9 +1594,9 @@ public class StageLogic
 		if (BombHelper.IsCoinBombBlockId(props.BlockRewardId)) {
 			int moreBombCount = 0;
 
-			BlockType type = BlockType.CoinBomb;
+			BlockType type = BlockType.BTY_COIN_BOMB;
 			BlockId id = props.BlockRewardId;
-			BlockId extraId = BlockId.INVALID;
+			BlockId extraId = BlockId.NULL;
 			Stage.Current.SpawnCoinBombFeedback(type, id, Vector3.forward * UIDepthDefinition.BombHint, Stage.Current.CurrentBlocksCleared, moreBombCount, extraId);
 		}
 	}
@@ -1617,44 +1617,44 @@ public class StageLogic
 
 	void CheckShouldSpawnBomb(BlockId blockId, out BlockId bomb, out BlockType type)
 	{
-		bomb = BlockId.INVALID;
-		type = BlockType.INVALID;
+		bomb = BlockId.NULL;
+		type = BlockType.NULL;
 
 
-		BlockType typeFlag = BlockType.Special;
+		BlockType typeFlag = BlockType.BTY_BOMB;
 		BlockId idFlag = blockId;
 
 		// In multiplayer a successful rescue roll swaps the bomb for an attacker present of
 		// matching level. Any other id becomes Attacker4. Single player only marks the type as
 		// lucky and keeps the id.
 		if (Stage.Current.IsMultiplayer) {
-			BlockId replaceSeven = BlockId.Special_Attacker4Present;
+			BlockId replaceSeven = BlockId.BBS_RESCUE_BOMB;
 			switch (idFlag) {
-				case BlockId.Special_CoinBomb:
-					replaceSeven = BlockId.Special_Attacker4Present;
+				case BlockId.BBS_BOMB:
+					replaceSeven = BlockId.BBS_RESCUE_BOMB;
 					break;
-				case BlockId.Special_SugarBomb:
-					replaceSeven = BlockId.Special_Attacker5Present;
+				case BlockId.BBS_CROSS_BOMB:
+					replaceSeven = BlockId.BBS_RESCUE_CROSS_BOMB;
 					break;
-				case BlockId.Special_GlowBomb:
-					replaceSeven = BlockId.Special_Attacker6Present;
+				case BlockId.BBS_SUPER_BOMB:
+					replaceSeven = BlockId.BBS_RESCUE_SUPER_BOMB;
 					break;
-				case BlockId.Special_RainbowBomb:
-					replaceSeven = BlockId.Special_Attacker7Present;
+				case BlockId.BBS_ULTRA_BOMB:
+					replaceSeven = BlockId.BBS_RESCUE_ULTRA_BOMB;
 					break;
-				case BlockId.Special_RouletteBomb:
-					replaceSeven = BlockId.Special_Attacker8Present;
+				case BlockId.BBS_LEGEND_BOMB:
+					replaceSeven = BlockId.BBS_RESCUE_LEGEND_BOMB;
 					break;
 			}
 			bool spawnRescueBlock = ShouldSpawnRescueBlock();
 			if (spawnRescueBlock) {
-				typeFlag = BlockType.RescueBlock;
+				typeFlag = BlockType.BTY_RESCUE_BOMB;
 				idFlag = replaceSeven;
 			}
 		} else {
 			bool spawnLuckyBlock = ShouldSpawnLuckyBlock();
 			if (spawnLuckyBlock) {
-				typeFlag = BlockType.LuckyEffect;
+				typeFlag = BlockType.BTY_LUCKY;
 				++Stage.Current.LuckyBlockAppearCount;
 			}
 		}
@@ -1671,10 +1671,10 @@ public class StageLogic
 		blocks.PropsJson = string.Empty;
 		props.Block = blocks;
 		props.BlockDropPercent = 100;
-		Block block = BlockPool.Instance.Allocate(BlockType.Powerup_PresentBox, BlockId.Special_EmptyPresentBox, Vector3.zero, props);
+		Block block = BlockPool.Instance.Allocate(BlockType.BTY_PRESENT_BLOCK, BlockId.BBS_PRESENT_BLOCK, Vector3.zero, props);
 		Color c = block.sprite.color;
 		block.sprite.color = c;
-		block.Initialize(BlockId.Special_EmptyPresentBox, props);
+		block.Initialize(BlockId.BBS_PRESENT_BLOCK, props);
 		return block;
 	}
 
@@ -1710,7 +1710,7 @@ public class StageLogic
 
 	void CheckShouldSpawnLegendSpice(Group group)
 	{
-		if (group.legendSpiceBoost == 0 || BlockId.INVALID == group.id || group.id == BlockId.Special_Friend) {
+		if (group.legendSpiceBoost == 0 || BlockId.NULL == group.id || group.id == BlockId.BBS_FRIEND) {
 			return;
 		}
 
@@ -1753,20 +1753,20 @@ public class StageLogic
 			return;
 		}
 		BlockId bombId = group.id;
-		BlockId rouletteBombId = BlockId.Special_PrefixCoinBomb;
-		if (bombId == BlockId.Special_SugarBomb) {
-			rouletteBombId = BlockId.Special_PrefixSugarBomb;
-		} else if (bombId == BlockId.Special_RouletteBomb) {
-			rouletteBombId = BlockId.Special_PrefixRouletteBomb;
-		} else if (bombId == BlockId.Special_RainbowBomb) {
-			rouletteBombId = BlockId.Special_PrefixRainbowBomb;
-		} else if (bombId == BlockId.Special_GlowBomb) {
-			rouletteBombId = BlockId.Special_PrefixGlowBomb;
-		} else if (bombId == BlockId.Special_CoinBomb) {
-			rouletteBombId = BlockId.Special_PrefixCoinBomb;
+		BlockId rouletteBombId = BlockId.BBS_ROULETTE_BOMB;
+		if (bombId == BlockId.BBS_CROSS_BOMB) {
+			rouletteBombId = BlockId.BBS_ROULETTE_CROSS_BOMB;
+		} else if (bombId == BlockId.BBS_LEGEND_BOMB) {
+			rouletteBombId = BlockId.BBS_ROULETTE_LEGEND_BOMB;
+		} else if (bombId == BlockId.BBS_ULTRA_BOMB) {
+			rouletteBombId = BlockId.BBS_ROULETTE_ULTRA_BOMB;
+		} else if (bombId == BlockId.BBS_SUPER_BOMB) {
+			rouletteBombId = BlockId.BBS_ROULETTE_SUPER_BOMB;
+		} else if (bombId == BlockId.BBS_BOMB) {
+			rouletteBombId = BlockId.BBS_ROULETTE_BOMB;
 		}
-		BlockId extraBombId = BlockId.INVALID;
-		SpawnBombEx(BlockType.RouletteBomb, rouletteBombId, group, 0, extraBombId);
+		BlockId extraBombId = BlockId.NULL;
+		SpawnBombEx(BlockType.BTY_ROULETTE_BOMB, rouletteBombId, group, 0, extraBombId);
 	}
 
 	void SpawnBombEx(BlockType type, BlockId id, Group group, int more_bomb_count, BlockId extra_bomb_id)
@@ -1775,7 +1775,7 @@ public class StageLogic
 		for (int i = 0; i < more_bomb_count; i++) {
 			SpawnBomb(type, id, group);
 		}
-		if (extra_bomb_id != BlockId.INVALID) {
+		if (extra_bomb_id != BlockId.NULL) {
 			SpawnBomb(type, extra_bomb_id, group);
 		}
 		return;
@@ -1815,7 +1815,7 @@ public class StageLogic
 				}
 			}
 		}
-		if (extra_bomb_id != BlockId.INVALID) {
+		if (extra_bomb_id != BlockId.NULL) {
 			Block extra_bomb = CreateBomb(type, extra_bomb_id);
 			if (null != extra_bomb) {
 				int col = AddPendingBlockToRandomColumn(extra_bomb);
@@ -2042,7 +2042,7 @@ public class StageLogic
 					continue;
 				}
 
-				if (neighbour.block.Type != BlockType.Normal && neighbour.block.Type != BlockType.ChargerNormal) {
+				if (neighbour.block.Type != BlockType.BTY_HERO && neighbour.block.Type != BlockType.BTY_HERO) {
 					continue;
 				}
 
@@ -2070,7 +2070,7 @@ public class StageLogic
 				continue;
 			}
 
-			if (neighbour.block.Type != BlockType.Normal && neighbour.block.Type != BlockType.ChargerNormal)
+			if (neighbour.block.Type != BlockType.BTY_HERO && neighbour.block.Type != BlockType.BTY_HERO)
 			{
 				continue;
 			}
@@ -2083,7 +2083,7 @@ public class StageLogic
 	bool UpdateJetDamage(Group group)
 	{
 		bool containsTouchBlock = group.Contains(Stage.Current.Board.lastTouchBlock);
-		if (BlockId.INVALID == group.id) {
+		if (BlockId.NULL == group.id) {
 			containsTouchBlock = !group.isAutoMatch;
 		}
 
@@ -2187,16 +2187,16 @@ public class StageLogic
 	{
 		// Charged, id-less and auto-match groups get no jet reward. A group already given a bomb
 		// gets coins instead, if it is big enough.
-		if (group.WasCharged || BlockId.INVALID == group.id || group.isAutoMatch) {
+		if (group.WasCharged || BlockId.NULL == group.id || group.isAutoMatch) {
 			return;
 		}
 
 		int blockCount = group.blocks.Count;
 
 		BlockId bombReward = BombHelper.GetBombForBlockCount(group.blocks.Count);
-		if (BlockId.INVALID != bombReward && !group.AwardedBomb) {
+		if (BlockId.NULL != bombReward && !group.AwardedBomb) {
 			group.AwardedBomb = true;
-			ReplaceWithExtraBlock(group, true, BlockType.Special, bombReward);
+			ReplaceWithExtraBlock(group, true, BlockType.BTY_BOMB, bombReward);
 			AudioUtils.FireCustomEvent("GachaStart01");
 		} else if (blockCount >= MinBlocksRemovedForCoins) {
 			HexCoord hc = group.blocks[group.blocks.Count - 1].hc;
@@ -2219,10 +2219,10 @@ public class StageLogic
 		}
 
 		// A bomb rolled ahead of time wins over a fresh roll, and is used once only.
-		if (BlockId.INVALID != BombHelper.PreRolledBombId && BlockType.INVALID != BombHelper.PreRolledBombType) {
+		if (BlockId.NULL != BombHelper.PreRolledBombId && BlockType.NULL != BombHelper.PreRolledBombType) {
 			SpawnNeighbourBomb(group, 0, BombHelper.PreRolledBombType, BombHelper.PreRolledBombId);
-			BombHelper.PreRolledBombId = BlockId.INVALID;
-			BombHelper.PreRolledBombType = BlockType.INVALID;
+			BombHelper.PreRolledBombId = BlockId.NULL;
+			BombHelper.PreRolledBombType = BlockType.NULL;
 			DidSpawnChargeReward = true;
 			return;
 		}
@@ -2232,7 +2232,7 @@ public class StageLogic
 
 		bool isActivated = GetLeaderAbility(ref bomb);
 
-		if (BlockId.INVALID != bomb) {
+		if (BlockId.NULL != bomb) {
 			bomb = CheckBombUpgrade(bomb);
 			BlockType type;
 			if (!isActivated) {
@@ -2256,7 +2256,7 @@ public class StageLogic
 
 		bool isActivated = GetLeaderAbility(ref bomb);
 
-		if (BlockId.INVALID != bomb) {
+		if (BlockId.NULL != bomb) {
 			bomb = CheckBombUpgrade(bomb);
 			BlockType type;
 			if (!isActivated) {
@@ -2276,7 +2276,7 @@ public class StageLogic
 		// main ones gives 3 attackers.
 		int additionalBlocks = group.blocks.Count - group.ClearedBlockCount;
 		int startIndex = group.ClearedMainBlockCount;
-		additionalBlocks = Mathf.Min(additionalBlocks, group.CountBlockType(BlockType.Normal, startIndex));
+		additionalBlocks = Mathf.Min(additionalBlocks, group.CountBlockType(BlockType.BTY_HERO, startIndex));
 
 		if (additionalBlocks == 0) {
 			return;
@@ -2290,7 +2290,7 @@ public class StageLogic
 
 		for (int i = startIndex; i < group.blocks.Count; ++i) {
 			Block e = group.blocks[i].block;
-			if (e.Type != BlockType.Normal) {
+			if (e.Type != BlockType.BTY_HERO) {
 				continue;
 			}
 
@@ -2436,11 +2436,11 @@ public class StageLogic
 		for (int i = 0; i < Stage.Current.Board.activeSlots.Count; ++i) {
 			Slot slot = Stage.Current.Board.activeSlots[i];
 			// Ice-chained blocks and power-chained blocks do not stop the board counting as empty.
-			if (slot != null && slot.block != null && (slot.block.Id == BlockId.Chained_Ice || slot.block.Id == BlockId.OneMatchPowerChainedBlock)) {
+			if (slot != null && slot.block != null && (slot.block.Id == BlockId.BBS_LOCK || slot.block.Id == BlockId.BBS_JET_LOCK_BLOCK)) {
 				continue;
 			}
 			// Hidden blocks and slots marked as counted-empty also leave the board empty.
-			if (slot != null && slot.block != null && slot.block.Type != BlockType.Hidden && !slot.IsCountedAsEmpty) {
+			if (slot != null && slot.block != null && slot.block.Type != BlockType.BTY_SECRET_STAIRS && !slot.IsCountedAsEmpty) {
 				return false;
 			}
 		}
@@ -2506,7 +2506,7 @@ public class StageLogic
 		if (lastMatchedDragBlockId != board.dragGroup.Id) {
 			board.ClearRemoverIdle();
 		}
-		lastMatchedDragBlockId = BlockId.INVALID;
+		lastMatchedDragBlockId = BlockId.NULL;
 
 		if (didMatch) {
 			PlayerMatchSuccessCount++;
@@ -2559,9 +2559,9 @@ public class StageLogic
 			int blockCount = group.blocks.Count;
 			if (!group.AwardedBomb && blockCount >= GameDefinitions.DEF_MIN_JET_SIZE_SPAWN_BOMB) {
 				BlockId bombReward = BombHelper.GetBombForBlockCount(group.blocks.Count);
-				if (BlockId.INVALID != bombReward) {
+				if (BlockId.NULL != bombReward) {
 					group.AwardedBomb = true;
-					ReplaceWithExtraBlock(group, true, BlockType.Special, bombReward);
+					ReplaceWithExtraBlock(group, true, BlockType.BTY_BOMB, bombReward);
 					AudioUtils.FireCustomEvent("GachaStart01");
 				}
 			} else if (blockCount >= MinBlocksRemovedForCoins) {
@@ -2596,7 +2596,7 @@ public class StageLogic
 
 	private void UpdateBlockCountFx(Group group)
 	{
-		if (BlockId.INVALID == group.id) {
+		if (BlockId.NULL == group.id) {
 			return;
 		}
 
@@ -2733,7 +2733,7 @@ public class StageLogic
 					if (neighbourSlot == null || neighbourSlot.isLocked || neighbourSlot.block == null) {
 						continue;
 					}
-					if (neighbourSlot.block.Type != BlockType.Normal && !BombHelper.IsAnyBomb(neighbourSlot.block.Id) && neighbourSlot.block.Type != BlockType.ChargerNormal) {
+					if (neighbourSlot.block.Type != BlockType.BTY_HERO && !BombHelper.IsAnyBomb(neighbourSlot.block.Id) && neighbourSlot.block.Type != BlockType.BTY_HERO) {
 						continue;
 					}
 					// Id-based bomb blocks pass the filter above, but anything whose type is
@@ -2754,7 +2754,7 @@ public class StageLogic
 			if (tmp == null || tmp.block == null || tmp.isLocked) {
 				continue;
 			}
-			if (tmp.block.Type != BlockType.Normal && !BombHelper.IsAnyBomb(tmp.block.Id) && tmp.block.Type != BlockType.ChargerNormal) {
+			if (tmp.block.Type != BlockType.BTY_HERO && !BombHelper.IsAnyBomb(tmp.block.Id) && tmp.block.Type != BlockType.BTY_HERO) {
 				continue;
 			}
 			if (BombHelper.IsBomb(tmp.block.Type)) {
@@ -2826,7 +2826,7 @@ public class StageLogic
 					continue;
 				}
 
-				if (neighbour.block.Type != BlockType.Normal) {
+				if (neighbour.block.Type != BlockType.BTY_HERO) {
 					continue;
 				}
 
@@ -2854,7 +2854,7 @@ public class StageLogic
 		if (slot == null) {
 			Slot lastSlot = BombHelper.GetBombSlot(Stage.Current, group);
 			Vector3 bombPosition = UIDepthDefinition.GetBlockDepthFromSlot(lastSlot);
-			Stage.Current.SpawnMonsterFlyingItem(bombType, bombReward, bombPosition, Stage.Current.CurrentBlocksCleared, 0, BlockId.INVALID);
+			Stage.Current.SpawnMonsterFlyingItem(bombType, bombReward, bombPosition, Stage.Current.CurrentBlocksCleared, 0, BlockId.NULL);
 		} else {
 			Block block = CreateBomb(bombType, bombReward);
 			block.Position = slot.Position;
@@ -2872,15 +2872,15 @@ public class StageLogic
 	bool SpawnMatchGroupReward(int unique)
 	{
 		BlockId bombReward = BombHelper.GetUnlockedLoadBomb(unique);
-		if (BlockId.INVALID != bombReward) {
+		if (BlockId.NULL != bombReward) {
 			int numBombsToSpawn = 1;
-			BlockId extraReward = BlockId.INVALID;
+			BlockId extraReward = BlockId.NULL;
 			for (int i = 0; i < numBombsToSpawn; ++i) {
 				BlockId spawnBomb = bombReward;
-				if (extraReward != BlockId.INVALID && i == 0) {
+				if (extraReward != BlockId.NULL && i == 0) {
 					spawnBomb = extraReward;
 				}
-				int idx = AddPendingBlockToRandomColumn(CreateBomb(BlockType.DropBomb, spawnBomb));
+				int idx = AddPendingBlockToRandomColumn(CreateBomb(BlockType.BTY_BOMB, spawnBomb));
 				if (null != GetCoinBombEvent) {
 					GetCoinBombEvent(idx);
 				}
@@ -3315,12 +3315,12 @@ public class StageLogic
 		FixedRandomBlocks.Clear();
 
 		List<BlockDesc> drops = new List<BlockDesc>(DropBlocks);
-		drops.RemoveAll(d => d.Id == stage.MyBlockId || d.Id == BlockId.Special_Friend);
+		drops.RemoveAll(d => d.Id == stage.MyBlockId || d.Id == BlockId.BBS_FRIEND);
 
-		BlockId[] fixedIds = new BlockId[] { BlockId.FixedRandomBlock0,
-												BlockId.FixedRandomBlock1,
-												BlockId.FixedRandomBlock2,
-												BlockId.FixedRandomBlock3 };
+		BlockId[] fixedIds = new BlockId[] { BlockId.BBS_FIXED_RANDOM_1,
+												BlockId.BBS_FIXED_RANDOM_2,
+												BlockId.BBS_FIXED_RANDOM_3,
+												BlockId.BBS_FIXED_RANDOM_4 };
 
 		int index = 0;
 		// Each of the four fixed ids gets a different drop block. The player's own block and
@@ -3505,7 +3505,7 @@ public class StageLogic
 		BlockProps_BTY_EMPTY_PRESENT_BLOCK props = new BlockProps_BTY_EMPTY_PRESENT_BLOCK();
 		props.CoinAmount = amount;
 		props.CoinDropPercent = 100; // required!
-		var block = BlockPool.Instance.Allocate(BlockType.Powerup_EmptyPresentBox, element, position, props);
+		var block = BlockPool.Instance.Allocate(BlockType.BTY_EMPTY_PRESENT_BLOCK, element, position, props);
 		return block;
 	}
 
@@ -3516,7 +3516,7 @@ public class StageLogic
 		for (int i = 0; i < more_bomb_count; i++) {
 			SpawnEmptyBombPresentBlock(type, id, group, slot);
 		}
-		if (extra_bomb_id != BlockId.INVALID) {
+		if (extra_bomb_id != BlockId.NULL) {
 			SpawnEmptyBombPresentBlock(type, extra_bomb_id, group, slot);
 		}
 		return;
@@ -3531,7 +3531,7 @@ public class StageLogic
 		block.Type = type;
 		props.Block = block;
 		props.BlockDropPercent = 0;
-		var target = BlockPool.Instance.Allocate(BlockType.Powerup_EmptyPresentBox, group.id, position, props);
+		var target = BlockPool.Instance.Allocate(BlockType.BTY_EMPTY_PRESENT_BLOCK, group.id, position, props);
 		return target;
 	}
 
@@ -3544,14 +3544,14 @@ public class StageLogic
 		block.PropsJson = string.Empty;
 		props.Block = block;
 		props.BlockDropPercent = 100; // required!
-		var present = BlockPool.Instance.Allocate(BlockType.Powerup_EmptyPresentBox, group.id, slot.Position, props, true, slot);
+		var present = BlockPool.Instance.Allocate(BlockType.BTY_EMPTY_PRESENT_BLOCK, group.id, slot.Position, props, true, slot);
 		Color c = present.sprite.color;
 		present.sprite.color = c;
 
 		slot.block = present;
 		slot.block.Slot = slot;
 		slot.isLocked = false;
-		present.Initialize(BlockId.Special_EmptyPresentBox, props);
+		present.Initialize(BlockId.BBS_PRESENT_BLOCK, props);
 		return;
 	}
 

@@ -500,7 +500,7 @@ namespace TelreVo {
             }
 
             block.OnBelowMonster(this);
-            BlockType excludeBlockType = specialBlocks.Count > 0 ? specialBlocks[0].Type : BlockType.None;
+            BlockType excludeBlockType = specialBlocks.Count > 0 ? specialBlocks[0].Type : BlockType.NULL;
 
             // A block is swallowed only if it is takeable, its slot is unlocked, the monster is
             // alive, and it is not the same type as the block already held. Swallowing a new one
@@ -2604,7 +2604,7 @@ namespace TelreVo {
 
                 // A monster standing on a drag-flip block of a non-special group is not hit by the
                 // jet.
-                if (blockType != null && blockType.type == BlockType.DragFlip) {
+                if (blockType != null && blockType.type == BlockType.BTY_TRANSFORMATION) {
                     return false;
                 }
             }

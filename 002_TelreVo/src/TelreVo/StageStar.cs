@@ -217,7 +217,7 @@ namespace TelreVo
                 HexUtils.HexToWorld(blockHc.q, blockHc.r));
             vfx.particleSystem.Play();
 
-            var movable = group.CountBlockType(BlockType.Movable);
+            var movable = group.CountBlockType(BlockType.BTY_HERO);
 
             // The idle animation is stopped and the anchor re-centred, so the hit shake starts
             // from a neutral pose.

@@ -17,11 +17,11 @@ namespace TelreVo
 
 		public static Dictionary<eElementTypeId, BlockId> elementToBlockIdMap = 
 			new Dictionary<eElementTypeId, BlockId>() {
-				{ eElementTypeId.RED, BlockId.RED }, 
-				{ eElementTypeId.BLUE, BlockId.BLUE }, 
-				{ eElementTypeId.YELLOW, BlockId.YELLOW }, 
-				{ eElementTypeId.GREEN, BlockId.GREEN }, 
-				{ eElementTypeId.MUSHROOM, BlockId.MUSHROOM } 
+				{ eElementTypeId.ETY_FIRE, BlockId.BBS_FIRE }, 
+				{ eElementTypeId.ETY_WATER, BlockId.BBS_WATER }, 
+				{ eElementTypeId.ETY_LIGHT, BlockId.BBS_LIGHT }, 
+				{ eElementTypeId.ETY_TREE, BlockId.BBS_TREE }, 
+				{ eElementTypeId.ETY_DARK, BlockId.BBS_DARK } 
 		};
 
 		public static BlockId GetBlockIdFromCharacterId(eCharacterId charId)
@@ -157,7 +157,7 @@ namespace TelreVo
 				{
 					// Slot index is column * MaxRows + row.
 					StageSlotResource s_r = stage_slots.Find((StageSlotResource res) => res.SlotIndex == column * HexUtils.MaxRows + row);
-					if (s_r != null && s_r.BlockType == BlockType.NONE)
+					if (s_r != null && s_r.BlockType == BlockType.NULL)
 						continue;
 					else
 						return row + 1;
@@ -174,7 +174,7 @@ namespace TelreVo
 			for (int i = 0; i < indices.Length; i++)
 			{
 				Slot slot = Stage.Current.Board.Slots[indices[i]];
-				if (null == slot || slot.isLocked || null == slot.block || slot.block.Type != BlockType.HERO) {
+				if (null == slot || slot.isLocked || null == slot.block || slot.block.Type != BlockType.BTY_HERO) {
 					continue;
 				}				
 				coords.Add(slot.hc);

@@ -9,7 +9,7 @@ namespace TelreVo
 	/// </summary>
 	public class TransformationBlock : Block
 	{
-		public TransformationBlock() : base(BlockType.BBT_TRANSFORM)
+		public TransformationBlock() : base(BlockType.BTY_TRANSFORMATION)
         {}
 
         protected override void Awake()
@@ -43,7 +43,7 @@ namespace TelreVo
 
     public class VerticalBombBlock : BombBlock
     {
-        public VerticalBombBlock() : base(BlockType.BBT_VBOMB)
+        public VerticalBombBlock() : base(BlockType.BTY_VERTICAL_BOMB)
         {
         }
 

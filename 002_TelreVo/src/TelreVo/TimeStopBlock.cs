@@ -22,7 +22,7 @@ namespace TelreVo
         static readonly Vector3 idleMinScale = new Vector3(0.85f, 0.85f, 1f);
 
         public TimeStopBlock()
-        : base(BlockType.BBT_TIME_STOP)
+        : base(BlockType.BTY_TIME_STOP)
         {
             activated = false;
         }

@@ -88,7 +88,7 @@ public class TutorialStageGameState : GameState
 	{
 		List<LunchBoxItemDto> sel = Player.Instance.UserState.Dto.LunchBoxSelection;
 
-		LunchBoxItemDto lunchBoxItem = sel.Find( dto => dto.ElementType == eElementTypeId.HEART );
+		LunchBoxItemDto lunchBoxItem = sel.Find( dto => dto.ElementType == eElementTypeId.ETY_FIRE );
 
 		// Removing and reinserting keeps a single copy of the entry.
 		sel.Remove( lunchBoxItem );
@@ -102,7 +102,7 @@ public class TutorialStageGameState : GameState
 		// Iterates backwards so RemoveAt does not shift entries that have not been checked yet.
 		for( int i = dropBlocks.Count - 1; i >= 0; i-- )
 		{
-			if( dropBlocks[i].Id == BlockId.BUDDY )
+			if( dropBlocks[i].Id == BlockId.BBS_FRIEND )
 			{
 				dropBlocks.RemoveAt( i );
 			}
@@ -111,7 +111,7 @@ public class TutorialStageGameState : GameState
 
 	void ReplaceFriendBlockChar()
 	{
-		StageCharacter friend = CharacterPool.Instance.GetHeroTemplate( BlockId.BUDDY, CharacterRole.Main );
+		StageCharacter friend = CharacterPool.Instance.GetHeroTemplate( BlockId.BBS_FRIEND, CharacterRole.Main );
 
 		if( friend.face.sprite != null )
 		{
@@ -128,7 +128,7 @@ public class TutorialStageGameState : GameState
 
 		foreach( var hero in Stage.Current.Heroes )
 		{
-			if( hero.ParentBlock.Id == BlockId.BUDDY )
+			if( hero.ParentBlock.Id == BlockId.BBS_FRIEND )
 			{
 				hero.face.sprite = replaceSprite;
 			}

@@ -43,7 +43,7 @@ public class UnlockCondition_URT_GIMMICK_POISON_ELIXIR_NO_CLEAR_SNIPE_COUNT : Un
 			if( history.Contains(meta.Id)) return;
 			history.Add(meta.Id);
 
-			var num = meta.AttackGroup.CountBlockType(BlockType.POISON_ELIXIR);
+			var num = meta.AttackGroup.CountBlockType(BlockType.BTY_POISON_ELIXIR_BLOCK);
 			if ( num > 0)
 			{
 				// Poison elixir after the goal is met no longer fails the condition.
@@ -60,7 +60,7 @@ public class UnlockCondition_URT_GIMMICK_POISON_ELIXIR_NO_CLEAR_SNIPE_COUNT : Un
 
 	private void OnBlockRemoved(Group group, Block block, DamageMetadata meta)
 	{
-		if( block.Type == BlockType.POISON_ELIXIR)
+		if( block.Type == BlockType.BTY_POISON_ELIXIR_BLOCK)
 		{
 			// Any poison elixir block removed early also fails, not only those used in a jet.
 			if ( curCount < reqCount) fail = true;

@@ -37,7 +37,7 @@ public class UnlockCondition_URT_GIMMICK_POISON_ELIXIR_SNIPE_COUNT : UnlockCondi
 			// Each attack id counts once though it may damage several monsters; attacks without
 			// poison elixir are not recorded.
 			if( history.Contains(meta.Id)) return;
-			var num = meta.AttackGroup.CountBlockType(BlockType.POISON_ELIXIR);
+			var num = meta.AttackGroup.CountBlockType(BlockType.BTY_POISON_ELIXIR_BLOCK);
 			if ( num > 0)
 			{
 				history.Add(meta.Id);

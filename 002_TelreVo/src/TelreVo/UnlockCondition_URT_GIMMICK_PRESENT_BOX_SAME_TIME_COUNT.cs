@@ -40,7 +40,7 @@ public class UnlockCondition_URT_GIMMICK_PRESENT_BOX_SAME_TIME_COUNT : UnlockCon
 	}
 	private bool OnGroupRemoved(Group group)
 	{
-		var num = group.CountBlockType(BlockType.PRESENT);
+		var num = group.CountBlockType(BlockType.BTY_PRESENT_BLOCK);
 		// Each qualifying group counts once, however many present boxes exceed the minimum.
 		if(num >= numBlockReqCount)
 		{

@@ -47,7 +47,7 @@ public class UnlockCondition_URT_JET_BLOCK_ID_COUNT : UnlockCondition
 		for (int i = 0, l = group.blocks.Count; i < l; ++i)
 		{
 			// Skull blocks never count, even when blockType is SKULL.
-			if (group.blocks[i].type == BlockType.SKULL) continue;
+			if (group.blocks[i].type == BlockType.BTY_POISON_ELIXIR_BLOCK) continue;
 			if (group.blocks[i].type == this.blockType)
 			{
 				++currentCount;

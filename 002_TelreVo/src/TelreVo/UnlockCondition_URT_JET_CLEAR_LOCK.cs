@@ -46,7 +46,7 @@ namespace TelreVo
                 return;
             
 			//잠금된 구간 삭제가 마지막에 발생하므로(마지막 구간 한 번 더 지우는 문제)
-			if (block.Id == BlockId.LOCKED && block.Type == BlockType.SPECIAL)
+			if (block.Id == BlockId.BBS_LOCK && block.Type == BlockType.BTY_LOCK)
 			{
                 curCount++;
                 checkLockedBlock = true;
@@ -54,7 +54,7 @@ namespace TelreVo
                 // instead of waiting for the next group removal.
                 OnGroupRemoved(null);
             }
-            else if (block.Type == BlockType.SPECIAL)
+            else if (block.Type == BlockType.BTY_LOCK)
             {
                 curCount++;
                 checkLockedBlock = true;

@@ -37,7 +37,7 @@ namespace TelreVo
                 for (int r = rMax - 1; r >= 0; r--)
                 {
                     Slot slot = Stage.Current.Board.GetSlot(c, r);
-                    if (slot == null || slot.block == null || slot.block.Id == BlockId.MT)
+                    if (slot == null || slot.block == null || slot.block.Id == BlockId.NULL)
                         continue;
 
                     slots.Add(slot);

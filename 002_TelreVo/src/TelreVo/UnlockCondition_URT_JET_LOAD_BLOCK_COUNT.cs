@@ -34,7 +34,7 @@ namespace TelreVo
         {
             // Only normal, still-active blocks whose streak bonus reaches the threshold count;
             // each such block adds one.
-            if (block != null && block.Type == BlockType.NORMAL && block.gameObject.activeSelf == true && block.MatchStreakBonus >= matchStreakCount)
+            if (block != null && block.Type == BlockType.BTY_HERO && block.gameObject.activeSelf == true && block.MatchStreakBonus >= matchStreakCount)
             {
                 ++curCount;
                 CheckCondition();

@@ -381,23 +381,23 @@ namespace TelreVo.Multiplayer
 			int skillLevel = 1;
 
 			switch (elementType) {
-				case eElementTypeId.Fire:
+				case eElementTypeId.ETY_FIRE:
 					heroId = 1;
 					skillHeroId = 66;
 					break;
-				case eElementTypeId.Light:
+				case eElementTypeId.ETY_LIGHT:
 					heroId = 8;
 					skillHeroId = 80;
 				break;
-				case eElementTypeId.Dark:
+				case eElementTypeId.ETY_DARK:
 					heroId = 21;
 					skillHeroId = 55;
 				break;
-				case eElementTypeId.Poison:
+				case eElementTypeId.ETY_TREE:
 					heroId = 16;
 					skillHeroId = 43;
 				break;
-				case eElementTypeId.Water:
+				case eElementTypeId.ETY_WATER:
 					heroId = 10;
 					skillHeroId = 91;
 				break;

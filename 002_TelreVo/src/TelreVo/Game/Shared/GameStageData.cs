@@ -293,8 +293,8 @@ namespace TelreVo.Game.Shared
     {
         public StageSlotResource() {
             // New slots start empty, so a slot missing block data loads as empty.
-            BlockType = BlockType.Empty;
-            BlockId = BlockId.Null;
+            BlockType = BlockType.NULL;
+            BlockId = BlockId.NULL;
         }
 
         [ProtoMember(1)]

@@ -153,12 +153,12 @@ namespace TelreVo.Game.Shared
         public static eElementTypeId GetElementTypeWithHighestBlockCount(List<HistoryItemDto> history_items)
         {
             // エレメント別平均コンボ数データから、一番多いエレメントを取得
-            eElementTypeId ret = eElementTypeId.FIRE;
+            eElementTypeId ret = eElementTypeId.ETY_FIRE;
             float max = -1;
             for (int elem_type_idx = 0; elem_type_idx < 6; elem_type_idx++)
             {
                 eElementTypeId elem_type = (eElementTypeId)elem_type_idx;
-                if (elem_type == eElementTypeId.INVALID)
+                if (elem_type == eElementTypeId.NULL)
                 {
 	                continue;
 	            }
@@ -180,9 +180,9 @@ namespace TelreVo.Game.Shared
         /// </summary>
         public static BlockId GetBombBlockIdWithHighestCount( List<HistoryItemDto> history_items )
         {
-            BlockId ret = BlockId.VBOMB;
+            BlockId ret = BlockId.BBS_VERTICAL_BOMB;
             float max = -1;
-			BlockId[] bombTypes = new BlockId[]{BlockId.VBOMB, BlockId.HBOMB, BlockId.CBOMB, BlockId.BIG_BOMB};
+			BlockId[] bombTypes = new BlockId[]{BlockId.BBS_VERTICAL_BOMB, BlockId.BBS_CROSS_BOMB, BlockId.BBS_MYBLOCK_BOMB, BlockId.BBS_BOMB};
             foreach ( BlockId currBlockId in bombTypes ) {
                 float cur_value = HistoryHelper.GetValueByReqTypeAndId( history_items, eUnlockRequireType.HISTORY_BOMB_BLOCK_RESULT_NUM_AVG, currBlockId.ToString() );
                 if (cur_value > max)

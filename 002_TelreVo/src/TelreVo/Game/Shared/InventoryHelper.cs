@@ -788,11 +788,11 @@ namespace TelreVo.Game.Shared
 		public static void CalculateEXPReward(Dictionary<int, AttackerRecordDto> records, out Dictionary<eElementTypeId, int[]> result, CharacterData charData)
 		{
 			result = new Dictionary<eElementTypeId, int[]>();
-			result.Add(eElementTypeId.RED, new int[2]);
-			result.Add(eElementTypeId.BLUE, new int[2]);
-			result.Add(eElementTypeId.GREEN, new int[2]);
-			result.Add(eElementTypeId.LIGHT, new int[2]);
-			result.Add(eElementTypeId.DARK, new int[2]);
+			result.Add(eElementTypeId.ETY_FIRE, new int[2]);
+			result.Add(eElementTypeId.ETY_WATER, new int[2]);
+			result.Add(eElementTypeId.ETY_TREE, new int[2]);
+			result.Add(eElementTypeId.ETY_LIGHT, new int[2]);
+			result.Add(eElementTypeId.ETY_DARK, new int[2]);
 			foreach (KeyValuePair<int, AttackerRecordDto> record in records)
 			{
 				CharacterLevelProperties levelProperties = charData.GetLevelProperties(record.Value.CharId, record.Value.SkillLevel);

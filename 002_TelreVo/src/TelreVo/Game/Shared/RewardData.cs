@@ -98,7 +98,7 @@ namespace TelreVo.Game.Shared
 				case eUnlockRequireType.ELEMENT_LEVEL:
 					eElementTypeId elemId;
 					DrUtils.GetEnum( out elemId, reqValues[0], false );
-					ret = ( elemId == eElementTypeId.Sand );
+					ret = ( elemId == eElementTypeId.ETY_LIGHT );
 					break;
 
 				case eUnlockRequireType.MISSION_COMPLETE:
@@ -160,7 +160,7 @@ namespace TelreVo.Game.Shared
 				case eUnlockRequireType.BLOCK_UNLOCK:
 					BlockId block;
 					DrUtils.GetEnum( out block, reqValues[0], false );
-					ret = ( block == BlockId.STEP1 );
+					ret = ( block == BlockId.BBS_FIRE );
 					break;
 				// Types that are not listed fall here and use the normal description.
 				default:
