@@ -224,7 +224,7 @@ public class AreaManager : MonoBehaviour
 			}
 			catch
 			{
-				areaId = eAreaId.None;
+				areaId = eAreaId.NULL;
 			}
 		}
 	}

@@ -464,7 +464,7 @@ public class AvatarManager : MonoBehaviour
     //Find the farthest stage in main avatar upto friend avatar should position
     eEventAreaId GetFarthestCleared(List<ProgressionDto> progression)
     {
-        var farthestStageId = PlayerState.GetFarthestClearedStage(progression, eStageTypeId.Area, eStageTypeId.Bonus);
+        var farthestStageId = PlayerState.GetFarthestClearedStage(progression, eStageTypeId.STY_NORMAL, eStageTypeId.STY_BONUS);
         //Get eventAreaId from inner
         var farthestEventAreaId = PlayerHelper.GetEventAreaFromInner(farthestStageId, GameData.Instance.ProgressionData);
         if (farthestEventAreaId == 0)

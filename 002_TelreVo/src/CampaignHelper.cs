@@ -69,13 +69,13 @@ public static class CampaignHelper
 		switch ( itemtype )
 		{
 			case eItemTypeId.STAMINA_RECOVERY:
-				return eCampaignId.STAMINA_RECOVERY;
+				return eCampaignId.ELIXIR_SALE;
 			case eItemTypeId.TICKET:
-				return eCampaignId.TICKET;
+				return eCampaignId.DIAMOND_SALE;
 			case eItemTypeId.COIN:
-				return eCampaignId.COIN;
+				return eCampaignId.COIN_SALE;
 			default:
-				return eCampaignId.INVALID;
+				return eCampaignId.NONE;
 		}
 	}
 
@@ -157,7 +157,7 @@ public static class CampaignHelper
 	{
 		if ( campaign == null )
 		{
-			return eAreaId.INVALID;
+			return eAreaId.NULL;
 		}
 		Dictionary<string, object> d = campaign.CampaignParam as Dictionary<string, object>;
 
@@ -166,7 +166,7 @@ public static class CampaignHelper
 		bool contains = d.TryGetValue( "eAreaId", out output );
 		if ( contains )
 		{
-			eAreaId areaId = eAreaId.INVALID;
+			eAreaId areaId = eAreaId.NULL;
 			try
 			{
 				// An unknown area name is swallowed and gives INVALID, the same as a missing key.
@@ -178,7 +178,7 @@ public static class CampaignHelper
 			return areaId;
 		}
 		
-		return eAreaId.INVALID;
+		return eAreaId.NULL;
 	}
 
 	//  キャンペーンのデータからキャラクタータイプごとの倍率を出す。

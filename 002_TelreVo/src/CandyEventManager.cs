@@ -89,7 +89,7 @@ public class CandyEventManager
             //here is candy event campaign
             areaId = CampaignHelper.GetCampaignAreaId(campaignDto);
             // A candy campaign without an area id is ignored, leaving the urn hidden and unticked.
-            if (areaId != eAreaId.Zero)
+            if (areaId != eAreaId.NULL)
             {
                 isPreCandyEvent = false;
                 MultiplierCharacter = CampaignHelper.GetCampaignMultiplierCharacter(campaignDto);

@@ -13,7 +13,7 @@ public class Character
 	{
 		Id = id;
 
-		if (Id != eCharacterId.NONE) {
+		if (Id != eCharacterId.NULL) {
 			Dto = InventoryHelper.GetCharacter(Player.Instance.UserState.Dto.Inventory, id);
 		} else {
 			Dto = new CharacterDto();

@@ -130,18 +130,18 @@ public class GameCenter : MonoBehaviour
     void OnValidateGameCenter(GetPlayerByGameCenterResponseDto result)
     {
         // The result is used without a null check, so a response of another type would throw here.
-        if (result.Status == OperationStatus.Ok)
+        if (result.Status == OperationStatus.Success)
         {
             Linked = true;
         }
-        else if (result.Status == OperationStatus.ValidationError)
+        else if (result.Status == OperationStatus.Failure)
         {
             GameStateManager.Instance.SetErrorGameState(
               "Validation Error",
               "Account switch failed",
               "Restart");
         }
-        else if (result.Status == OperationStatus.SwitchSessionDialog && result.Id != string.Empty)
+        else if (result.Status == OperationStatus.GCFound && result.Id != string.Empty)
         {
             string title = GameData.Instance.Localization.Get(eLocalizationId.GameCenterAccountAssociationTitle);
             string message = GameData.Instance.Localization.Get(eLocalizationId.GameCenterAccountAssociationMessage);
@@ -150,7 +150,7 @@ public class GameCenter : MonoBehaviour
 
             UIModalPopup.Show(title, message, confirmButton, denyButton, OnDialogResponse);
         }
-        else if (result.Status == OperationStatus.SwitchGooglePlayDialog)
+        else if (result.Status == OperationStatus.SwapFbAccount)
         {
             string title = GameData.Instance.Localization.Get(eLocalizationId.GooglePlayAccountAssociationTitle);
             string message = GameData.Instance.Localization.Get(eLocalizationId.GooglePlayAccountAssociationMessage);
@@ -186,7 +186,7 @@ public class GameCenter : MonoBehaviour
 
     void OnLinkComplete(LinkGameCenterResponseDto result)
     {
-        if (result.Status == OperationStatus.Created)
+        if (result.Status == OperationStatus.Success)
         {
             Linked = true;
             // Reboots so the game reloads the account now linked to this sign-in.

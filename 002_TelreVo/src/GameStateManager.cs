@@ -156,7 +156,7 @@ GameStateManager
 	{
 		GuiManager.Instance.CloseUIPanel( eGUI_Id.GUI_WAIT, eGUI_Control.GUI_NORMAL, true );
 
-		if ( dto.Status == OperationStatus.Complete ) {
+		if ( dto.Status == OperationStatus.Success ) {
 			Player.Instance.InitializeFromServerLocal( dto );
 
 			WorldHud.Refresh();

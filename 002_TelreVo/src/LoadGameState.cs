@@ -121,7 +121,7 @@ LoadGameState
 		// intialize the player
 		//
 
-		if ( dto.Status == TelreVo.Game.ServiceModel.Dtos.OperationStatus.Complete ) {
+		if ( dto.Status == TelreVo.Game.ServiceModel.Dtos.OperationStatus.Success ) {
 			// Failed fetches still go through to the scene, keeping the local player data.
 			Player.Instance.InitializeFromServerLocal( dto );
 		}

@@ -27,13 +27,13 @@ public class LoadingCamera : MonoBehaviour
 
 	private eCharacterId[] characters = new[]
 	{
-		eCharacterId.HeroArthur,
-		eCharacterId.HeroLeon,
-		eCharacterId.HeroRhea,
-		eCharacterId.HeroVirgo,
-		eCharacterId.HeroDakisaniya,
-		eCharacterId.HeroDaphnis,
-		eCharacterId.HeroAssassinTsuba
+		eCharacterId.CBS_CHAR_FOOD_HERO_001,
+		eCharacterId.CBS_CHAR_FOOD_HERO_002,
+		eCharacterId.CBS_CHAR_FOOD_HERO_003,
+		eCharacterId.CBS_CHAR_FOOD_HERO_004,
+		eCharacterId.CBS_CHAR_FOOD_HERO_005,
+		eCharacterId.CBS_CHAR_FOOD_HERO_006,
+		eCharacterId.CBS_CHAR_FOOD_HERO_007
 	};
 
 	private void OnLeftSwipe()

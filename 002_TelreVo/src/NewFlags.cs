@@ -92,7 +92,7 @@ public class NewFlags
 
     public void UpdateNewCharacter(eCharacterId charId, bool add)
     {
-        if (charId == eCharacterId.NONE) {
+        if (charId == eCharacterId.NULL) {
             return;
         }
 
@@ -237,7 +237,7 @@ public class NewFlags
 
 	public void UpdateNewHeroUnlockList(eCharacterId charId, bool add)
 	{
-		if (charId == eCharacterId.NONE) {
+		if (charId == eCharacterId.NULL) {
 			return;
 		}
 
@@ -252,7 +252,7 @@ public class NewFlags
 
 	public void UpdateNewMonsterUnlockList(eCharacterId charId, bool add)
 	{
-		if (charId == eCharacterId.NONE) {
+		if (charId == eCharacterId.NULL) {
 			return;
 		}
 		

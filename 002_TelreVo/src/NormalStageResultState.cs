@@ -126,12 +126,12 @@ public class NormalStageResultState : GameState {
 
         // The star count is written into the changed history items before the list is attached, so
         // the request carries it.
-        HistoryHelper.SetHistoryValue(stage.PlayerStageHistory.changedHistoryItems, eUnlockRequireType.ALL_STAR_GET_COUNT, string.Empty, stage.StarStickCount, 1);  
+        HistoryHelper.SetHistoryValue(stage.PlayerStageHistory.changedHistoryItems, eUnlockRequireType.URT_STARSTICK_COUNT, string.Empty, stage.StarStickCount, 1);  
         requestDto.ChangedHistoryItems = stage.PlayerStageHistory.changedHistoryItems;
         
         // Check nullness.
         var missionDto = Player.Instance.UserState.Dto.Mission;
-        requestDto.MissionId            = (missionDto != null) ? missionDto.Id : eMissionId.NONE;
+        requestDto.MissionId            = (missionDto != null) ? missionDto.Id : eMissionId.NULL;
         requestDto.MissionProgressValue = stage.MissionManager.GetCurrentProgress();
         
         // Sends its own StageInfo request alongside the stage clear; the two replies are handled
@@ -198,7 +198,7 @@ public class NormalStageResultState : GameState {
                 Analytics.LogEvent( AnalyticsEvent.StarStick.ToString().ToUpper() + "_" + resDto.NewStarStickCount + "_" + Stage.Current.Resource.Id.ToString(), 1, null );
             }
             
-            if (resDto.TreasureBoxRewardPackId != eRewardPackId.NONE) {
+            if (resDto.TreasureBoxRewardPackId != eRewardPackId.NULL) {
                 Analytics.LogEvent( AnalyticsEvent.TreasureBox.ToString().ToUpper() + "_" + Stage.Current.Resource.Id.ToString(), 1, null );
                 
                 Analytics.LogEvent( AnalyticsEvent.TreasureBox.ToString().ToUpper() + "_" + resDto.TreasureBoxItemType.ToString(), 1, new Dictionary<string, string>{ { "Sum", resDto.TreasureBoxItemAmt.ToString() } } );
@@ -292,7 +292,7 @@ public class NormalStageResultState : GameState {
             ShowStarAcquired();
         }
         
-        if (resDto.TreasureBoxRewardPackId != eRewardPackId.NONE) {
+        if (resDto.TreasureBoxRewardPackId != eRewardPackId.NULL) {
             // PURGE_PREVIOUS is passed for the treasure panel, unlike the other queued panels,
             // which use GUI_NORMAL.
             GuiManager.Instance.OpenUIPanelQueued(eGUI_Id.GUI_TREASURE_GET, eGUI_Control.GUI_PURGE_PREVIOUS, delegate(UIPanel p) {
@@ -548,7 +548,7 @@ public class NormalStageResultState : GameState {
         Connection.Instance.Server.StageInfo(stageId, 
         delegate(Response response) {
             StageInfoResponseDto resDto = (StageInfoResponseDto) response.Object;
-            if( resDto.Status != OperationStatus.OK ){
+            if( resDto.Status != OperationStatus.Success ){
                 return;
             }
             

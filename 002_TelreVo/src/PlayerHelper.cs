@@ -52,7 +52,7 @@ public static class PlayerHelper
 
         ProgressionDto areaProgress = new ProgressionDto();
         progress.Add( areaProgress );
-        areaProgress.AreaId = eAreaId.Tutorial;
+        areaProgress.AreaId = eAreaId.ABS_AREA01_00;
         areaProgress.UnlockedStages = new List<ProgressionStageDto>();
 
         // First stage unlocked for tutorial
@@ -311,7 +311,7 @@ public static class PlayerHelper
 				if ( stage == null )
 					return eStageId.NA;
 				
-				if ( stage.Type != eStageTypeId.Multiplayer )
+				if ( stage.Type != eStageTypeId.STY_MULTIPLAYER )
 					continue;
 
 				return unlocked[ stageIndex ].Id;
@@ -334,7 +334,7 @@ public static class PlayerHelper
 				if ( stage == null )
 					return eStageId.NA;
 				
-				if ( stage.Type != eStageTypeId.Multiplayer )
+				if ( stage.Type != eStageTypeId.STY_MULTIPLAYER )
 					continue;
 
 				return unlocked[ stageIndex ].Id;
@@ -357,9 +357,9 @@ public static class PlayerHelper
 
 				// Bonus and other stage types are passed over. Multiplayer stages count only when
 				// asked for.
-				if ( stage.Type == eStageTypeId.Normal ||
-				     stage.Type == eStageTypeId.Boss || 
-				     ( bIncludeMultiplayer && stage.Type == eStageTypeId.Multiplayer ) ) 
+				if ( stage.Type == eStageTypeId.STY_NORMAL ||
+				     stage.Type == eStageTypeId.STY_BOSS || 
+				     ( bIncludeMultiplayer && stage.Type == eStageTypeId.STY_MULTIPLAYER ) ) 
 					return unlocked[ stageIndex ].Id;
 			}
 		}
@@ -387,7 +387,7 @@ public static class PlayerHelper
 			if ( stage == null )
 				return eStageId.NA;
 
-			if ( stage.Type == eStageTypeId.Normal || stage.Type == eStageTypeId.Boss || ( bIncludeMultiplayer && stage.Type == eStageTypeId.Multiplayer ) )
+			if ( stage.Type == eStageTypeId.STY_NORMAL || stage.Type == eStageTypeId.STY_BOSS || ( bIncludeMultiplayer && stage.Type == eStageTypeId.STY_MULTIPLAYER ) )
 				return unlocked[ stageIndex ].Id;
 		}
 		
@@ -595,7 +595,7 @@ public static class PlayerHelper
 					if ( STAGE == null )
 						continue;
 
-					if ( STAGE.Type == eStageTypeId.Normal || STAGE.Type == eStageTypeId.Boss )
+					if ( STAGE.Type == eStageTypeId.STY_NORMAL || STAGE.Type == eStageTypeId.STY_BOSS )
 						count++;
 				}
 			}
@@ -619,7 +619,7 @@ public static class PlayerHelper
 		{
 			List<ProgressionStageDto> list = overview.UnlockedStages.FindAll( stage_dto => {
 				StageResource stage = stageData.Stages.Find( e => e.Id == stage_dto.Id );
-				return ( stage != null && ( stage.Type == eStageTypeId.Normal || stage.Type == eStageTypeId.Boss ) );
+				return ( stage != null && ( stage.Type == eStageTypeId.STY_NORMAL || stage.Type == eStageTypeId.STY_BOSS ) );
 			});
 			myStages.AddRange( list );
 		}
@@ -636,7 +636,7 @@ public static class PlayerHelper
 	public static eAreaId GetRandomArea( List<ProgressionDto> progression )
 	{
 		if ( progression.Count == 0 )
-			return eAreaId.NA;
+			return eAreaId.NULL;
 	
 		//create a random seed
 		System.Random _random = new System.Random( ( int ) DateTime.UtcNow.Ticks );
@@ -714,7 +714,7 @@ public static class PlayerHelper
 			{
 				// The default is overwritten when the parse succeeds. If the id does not parse,
 				// nothing is added.
-				eCharacterId characterId = eCharacterId.SBS_H_HERO2;
+				eCharacterId characterId = eCharacterId.CBS_CHAR_FOOD_HERO_002;
 				if ( DrUtils.GetEnum<eCharacterId>(out characterId , areaEventData.eventId , false ) )
 				{
 					// This new sealed hero is a SBS_H_NEW0X
@@ -742,7 +742,7 @@ public static class PlayerHelper
 				
 				// A stage entry with no requirements, or with NA as its first requirement type,
 				// counts as a bonus stage candidate.
-				if ( areaEventData.unlockRequirements.Count > 0 && areaEventData.unlockRequirements[ 0 ].typeId != eUnlockRequireType.NA )
+				if ( areaEventData.unlockRequirements.Count > 0 && areaEventData.unlockRequirements[ 0 ].typeId != eUnlockRequireType.NULL )
 					continue;
 			
 				// This new bonus stage is a SBS_STAGE0_*
@@ -751,7 +751,7 @@ public static class PlayerHelper
 
 				//check whether it is a bonus stage
 				StageResource stageResource = stageData.FindStage( stage_id );
-				if( stageResource != null && stageResource.Type == eStageTypeId.BonusStage  )
+				if( stageResource != null && stageResource.Type == eStageTypeId.STY_BONUS  )
 				{
 					if ( areaProgression.UnlockedEventAreas.Contains( areaEventData.eventAreaId.ToString())==false )
 					{
@@ -775,7 +775,7 @@ public static class PlayerHelper
 
 	public static eAreaId GetEventAreaId()
 	{
-		return eAreaId.FreeGameEvent;
+		return eAreaId.ABS_EVENT01_AREA01_00;
 	}
 
 	/// <summary>
@@ -957,7 +957,7 @@ public static class PlayerHelper
 	/// <returns>The player start progression.</returns>
 	public static ProgressionDto CreatePlayerStartProgression()
 	{
-		ProgressionDto dto = new ProgressionDto{ AreaId = eAreaId.Tutorial };
+		ProgressionDto dto = new ProgressionDto{ AreaId = eAreaId.ABS_AREA01_00 };
 		dto.UnlockedEventAreas.Add( eEventAreaId.SBS_Area1_NEW_Stage1.ToString() );
 		dto.UnlockedStages.Add( new ProgressionStageDto{ Id = eStageId.SBS_STAGE1 } );
 		return dto;
@@ -965,7 +965,7 @@ public static class PlayerHelper
 	
 	public static ProgressionDto CreateCandyEventProgression()
 	{
-		ProgressionDto dto = new ProgressionDto{ AreaId = eAreaId.FreeGameEvent };
+		ProgressionDto dto = new ProgressionDto{ AreaId = eAreaId.ABS_EVENT01_AREA01_00 };
 		dto.UnlockedEventAreas.Add( eEventAreaId.SBS_GUMBALL_STAGE01.ToString() );
 		dto.UnlockedStages.Add( new ProgressionStageDto{ Id = eStageId.SBS_GUMBALL_STAGE01 } );
 		return dto;
@@ -980,7 +980,7 @@ public static class PlayerHelper
 		if ( allDtos == null )
 			return null;
 
-		ProgressionDto multiplayerProgression = allDtos.Find( p => p.AreaId == eAreaId.SBS_MULTIAREA1_STAGE );
+		ProgressionDto multiplayerProgression = allDtos.Find( p => p.AreaId == eAreaId.ABS_MULTIPLAYER_AREA01_00 );
 		return multiplayerProgression;
 	}
 
@@ -990,7 +990,7 @@ public static class PlayerHelper
 	/// <returns>The start progression.</returns>
 	public static ProgressionDto MultiplayerCreateStartProgression()
 	{
-		ProgressionDto dto = new ProgressionDto{ AreaId = eAreaId.SBS_MULTIAREA1_STAGE };
+		ProgressionDto dto = new ProgressionDto{ AreaId = eAreaId.ABS_MULTIPLAYER_AREA01_00 };
 		dto.UnlockedEventAreas.Add( eEventAreaId.SBS_MULTIAREA1_NEW_STAGE1.ToString() );
 		dto.UnlockedStages.Add( new ProgressionStageDto{ Id = eStageId.SBS_MULTISTAGE1 } );
 		return dto;
@@ -1087,7 +1087,7 @@ public static class PlayerHelper
 				return area.areaId;
 		}
 		// should not get to this point
-		return eAreaId.NA;
+		return eAreaId.NULL;
 	}
 
 	public static eAreaId GetAreaFromEventArea( eEventAreaId eventAreaId , ProgressionData progressionData )
@@ -1098,7 +1098,7 @@ public static class PlayerHelper
 				return areaData.areaId;
 		}
 		// should not get to this point
-		return eAreaId.NA;
+		return eAreaId.NULL;
 	}
 
 	#region Bonus Stage
@@ -1118,13 +1118,13 @@ public static class PlayerHelper
 
 				// Same rule as OnMissionComplete, so both agree on which stage is the area's bonus
 				// stage.
-				if ( eventArea.unlockRequirements.Count > 0 && eventArea.unlockRequirements[ 0 ].typeId != eUnlockRequireType.NA )
+				if ( eventArea.unlockRequirements.Count > 0 && eventArea.unlockRequirements[ 0 ].typeId != eUnlockRequireType.NULL )
 					continue;
 
 				eStageId stage_id = (eStageId)Enum.Parse( typeof( eStageId ) , eventArea.eventId );
 				StageResource stageResource = stageData.FindStage( stage_id );
 
-				if ( stageResource != null && stageResource.Type == eStageTypeId.BonusStage )
+				if ( stageResource != null && stageResource.Type == eStageTypeId.STY_BONUS )
 					return stage_id;
 			}
 		}
@@ -1179,7 +1179,7 @@ public static class PlayerHelper
 				{
 					UnlockRequireData requireData = unlock.unlockRequirements[ index1 ];
 
-					if ( requireData.typeId != eUnlockRequireType.StageClear )
+					if ( requireData.typeId != eUnlockRequireType.URT_STAGE_CLEAR_ID )
 						continue;
 
 					// In normal mode, one StageClear requirement whose first parameter is the
@@ -1251,8 +1251,8 @@ public static class PlayerHelper
 			eElementTypeId elemType = ( eElementTypeId ) iElem;
 			LunchBoxItemDto sel = new LunchBoxItemDto();
 			sel.ElementType = elemType;
-			sel.MainCharacter = eCharacterId.NA;
-			sel.SubCharacter = eCharacterId.NA;
+			sel.MainCharacter = eCharacterId.NULL;
+			sel.SubCharacter = eCharacterId.NULL;
 			result.Add( sel );
 		}
 		return result;
@@ -1266,7 +1266,7 @@ public static class PlayerHelper
 	/// <param name="charId">Char identifier.</param>
 	public static bool AutoAddCharacterToLunchBox( List<LunchBoxItemDto> sel , eCharacterId charId , CharacterData charData )
 	{
-		if ( charId == eCharacterId.NA )
+		if ( charId == eCharacterId.NULL )
 			return false;
 
 		CharacterProperties charProp = charData.GetProperties( charId );
@@ -1279,22 +1279,22 @@ public static class PlayerHelper
 				// changed.
 				bool bHasChanged = ( i == 0 );
 				// A full slot, with both a main and a sub, takes no more characters.
-				if ( item.MainCharacter != eCharacterId.NA && item.SubCharacter != eCharacterId.NA  )
+				if ( item.MainCharacter != eCharacterId.NULL && item.SubCharacter != eCharacterId.NULL  )
 					return false;
 				
 				// Fill in main box first
-				if ( item.MainCharacter == eCharacterId.NA && item.SubCharacter == eCharacterId.NA  )
+				if ( item.MainCharacter == eCharacterId.NULL && item.SubCharacter == eCharacterId.NULL  )
 				{
 					item.MainCharacter = charId;
 					return bHasChanged;
 				}
 				
-				if ( item.MainCharacter == eCharacterId.NA && item.SubCharacter != eCharacterId.NA  )
+				if ( item.MainCharacter == eCharacterId.NULL && item.SubCharacter != eCharacterId.NULL  )
 				{
 					// A lone sub moves up to main, but the new character is not placed. The caller
 					// gets back the same changed flag.
 					item.MainCharacter = item.SubCharacter;
-					item.SubCharacter = eCharacterId.NA;
+					item.SubCharacter = eCharacterId.NULL;
 					return bHasChanged;
 				}
 				
@@ -1329,12 +1329,12 @@ public static class PlayerHelper
 			eCharacterId charId = item.MainCharacter;
 			// Each slot counts at most once. The sub is checked only when the main is empty or of
 			// the other kind.
-			if( charId != eCharacterId.NA && is_hero == charData.IsHero( charId ) )
+			if( charId != eCharacterId.NULL && is_hero == charData.IsHero( charId ) )
 			{
 				ret_num++;
 			}else{
 				charId = item.SubCharacter;
-				if( charId != eCharacterId.NA )
+				if( charId != eCharacterId.NULL )
 				{
 					if( is_hero == charData.IsHero( charId ) )
 						ret_num++;
@@ -1358,14 +1358,14 @@ public static class PlayerHelper
 		{
 			// Clears slots holding characters the inventory no longer has. Returns false when
 			// anything was cleared.
-			if ( item.MainCharacter != eCharacterId.NA && invDto.Characters.Find( c => c.Id == item.MainCharacter ) == null )
+			if ( item.MainCharacter != eCharacterId.NULL && invDto.Characters.Find( c => c.Id == item.MainCharacter ) == null )
 			{
-				item.MainCharacter = eCharacterId.NA;
+				item.MainCharacter = eCharacterId.NULL;
 				validated = false;
 			}
-			if ( item.SubCharacter != eCharacterId.NA && invDto.Characters.Find( c => c.Id == item.SubCharacter ) == null )
+			if ( item.SubCharacter != eCharacterId.NULL && invDto.Characters.Find( c => c.Id == item.SubCharacter ) == null )
 			{
-				item.SubCharacter = eCharacterId.NA;
+				item.SubCharacter = eCharacterId.NULL;
 				validated = false;
 			}
 		}
@@ -1391,7 +1391,7 @@ public static class PlayerHelper
 	/// <param name="charId">Char identifier.</param>
 	public static bool IsCharacterInLunchBox( List<LunchBoxItemDto> sel, eCharacterId charId )
 	{
-		if ( charId == eCharacterId.NA )
+		if ( charId == eCharacterId.NULL )
 			return false;
 
 		foreach( LunchBoxItemDto item in sel )
@@ -1625,9 +1625,9 @@ public static class PlayerHelper
 
 		switch( reqType )
 		{
-			case eUnlockRequireType.NA:
+			case eUnlockRequireType.NULL:
                 return true;
-            case eUnlockRequireType.SealedHero:
+            case eUnlockRequireType.URT_SEALED_CHAR_REQ_COUNT:
 				// Enum.Parse throws if values[0] is not an event area id.
 				eEventAreaId eventAreaId = (eEventAreaId)Enum.Parse( typeof( eEventAreaId ) , values[0] ); // heros area
 				eCharacterId sealedHero = PlayerHelper.GetInnerFromEventArea<eCharacterId>( eventAreaId , progressionData );
@@ -1647,7 +1647,7 @@ public static class PlayerHelper
                     return list.Claimed;
             }
 			return false;
-            case eUnlockRequireType.StageClear:
+            case eUnlockRequireType.URT_STAGE_CLEAR_ID:
 				// Enum.Parse throws if values[0] is not a stage id.
 				eStageId stageId = (eStageId)Enum.Parse( typeof(eStageId) , values[0] );
 				ProgressionStageDto stageDto = GetStageDto( stageId, progression );
@@ -1904,7 +1904,7 @@ public static class PlayerHelper
 	
 	public static void AddCharacterXp( PlayerDto player , eCharacterId characterId , int xp , SkillData skillData , CharacterData charData , List<CharacterLevelUpDto> levelUpCharacters , float xpBoost = 0f , int flagBonus = 0 , float scoreBonusXp = 0f )
 	{
-		if ( characterId == eCharacterId.NA )
+		if ( characterId == eCharacterId.NULL )
 			return;
 
 		//minimize level up operation if possible 
@@ -1986,7 +1986,7 @@ public static class PlayerHelper
 	public static eCharacterId FindRandomElementCharacter( CharacterData charData , eElementTypeId elementType , List<eCharacterId> availableCharacters , int[] randomIndices )
 	{
 		if( randomIndices == null )
-			return eCharacterId.NA;
+			return eCharacterId.NULL;
 		
 		// randomIndices must hold at least as many valid indexes as availableCharacters has
 		// entries. Each index selects a character to try in turn.
@@ -2001,7 +2001,7 @@ public static class PlayerHelper
 			}
 		}
 
-		return eCharacterId.NA;
+		return eCharacterId.NULL;
 	}
 	
 	#endregion
@@ -2084,7 +2084,7 @@ public static class PlayerHelper
 	/// <param name="iRankingType">Ranking type.</param>
 	public static eRewardPackId CalculateMultiplayerRewardPackId( eStageId stageId , int iRankingType )
 	{
-		eRewardPackId rewardPackId = eRewardPackId.SBS_MTP_BOX_000;
+		eRewardPackId rewardPackId = eRewardPackId.GRP_MTP_BOX_000;
 		string szRank = "WOOD";
 
 		// Ranking types outside 0..4 keep the WOOD default.
@@ -2112,7 +2112,7 @@ public static class PlayerHelper
 		string sRewardPack = "GRP_"+stageId.ToString().Substring(4)+"_" + szRank + "_BOX_000";
 		if ( !DrUtils.GetEnum<eRewardPackId>( out rewardPackId , sRewardPack , false ) )
 		{
-			rewardPackId = eRewardPackId.SBS_MTP_BOX_000;
+			rewardPackId = eRewardPackId.GRP_MTP_BOX_000;
 		}
 
 		return rewardPackId;
@@ -2238,7 +2238,7 @@ public static class PlayerHelper
 			for (int i = 0; i < dto.LunchBoxSelection.Count; ++i) {
 				LunchBoxItemDto item = dto.LunchBoxSelection [i];
 
-				if (item.MainCharacter != eCharacterId.NA) {
+				if (item.MainCharacter != eCharacterId.NULL) {
 					CharacterProperties prop = charData.GetProperties (item.MainCharacter);
 					if (prop.gameEventId == gameEventId) {
 						// multiplierChar is indexed by the character type value, so it needs an
@@ -2246,7 +2246,7 @@ public static class PlayerHelper
 						res += multiplierChar [(int)prop.type];
 					}
 				}
-				if (item.SubCharacter != eCharacterId.NA) {
+				if (item.SubCharacter != eCharacterId.NULL) {
 					CharacterProperties prop = charData.GetProperties (item.SubCharacter);
 					if (prop.gameEventId == gameEventId) {
 						res += multiplierChar [(int)prop.type];

@@ -266,7 +266,7 @@ public class PlayerState
 
     public static void UpdateNewCharacter(eCharacterId charId, bool add, bool leader_updated = false)
     {
-        if (charId == eCharacterId.NONE) {
+        if (charId == eCharacterId.NULL) {
             return;
         }
 
@@ -293,7 +293,7 @@ public class PlayerState
 
     public static void UpdateNewCollection(eCharacterId charId, int visualRank, bool add)
     {
-        if (charId == eCharacterId.NONE)
+        if (charId == eCharacterId.NULL)
         {
             return;
         }
@@ -346,7 +346,7 @@ public class PlayerState
 
 	public static void UpdateNewCharacterUnlock(eCharacterId charId, bool add, bool isHero)
 	{
-		if (charId == eCharacterId.NONE) {
+		if (charId == eCharacterId.NULL) {
 			return;
 		}
 		
@@ -385,7 +385,7 @@ public class PlayerState
 
     public bool HasSelectedMainCharacter()
     {
-        return (Dto != null && Dto.LunchBoxSelection[0].MainCharacter != eCharacterId.NONE);
+        return (Dto != null && Dto.LunchBoxSelection[0].MainCharacter != eCharacterId.NULL);
     }
 
 	public bool HasFinishedTutorial(string tutorial_name)
@@ -393,7 +393,7 @@ public class PlayerState
 		return (Dto.FinishedTutorials != null && Dto.FinishedTutorials.IndexOf(tutorial_name) >= 0);
 	}
 
-	public ProgressionStageDto MultiplayerInsertTemporaryProgressionDto(eStageId stageId, eAreaId areaId = eAreaId.AREA_ALL)
+	public ProgressionStageDto MultiplayerInsertTemporaryProgressionDto(eStageId stageId, eAreaId areaId = eAreaId.ABS_MULTIPLAYER_AREA01_00)
 	{
 		// Adds the area and the stage in memory only when missing and returns the existing entry
 		// otherwise; nothing is saved.
@@ -442,9 +442,9 @@ public class PlayerState
 			item.Sub = new Character(dto.SubCharacter);
 
 			// if main is not equipped, select random main character
-			if (item.Main.Id == eCharacterId.NONE) {
+			if (item.Main.Id == eCharacterId.NULL) {
 				eCharacterId selectedChar = PlayerHelper.FindRandomElementCharacter(GameData.Instance.CharacterData, item.Element, mainGachaList, mainIndices);
-				if(selectedChar == eCharacterId.NONE) {
+				if(selectedChar == eCharacterId.NULL) {
 					// The slot keeps a NONE main when no character of that element is available.
 					continue;
 				}
@@ -479,7 +479,7 @@ public class PlayerState
 			LunchBoxItem item = StageLunchBoxItems[i];
 
 			//Sub is already there
-			if(item.Sub.Id != eCharacterId.NONE) {
+			if(item.Sub.Id != eCharacterId.NULL) {
 				continue;
 			}
 			else {
@@ -495,7 +495,7 @@ public class PlayerState
 					, randomMainIndices[heroMonster]);
 
 				//No more characters available
-				if(selectedChar == eCharacterId.NONE) {
+				if(selectedChar == eCharacterId.NULL) {
 					continue;
 				}
 

@@ -76,7 +76,7 @@ public class SplatReveal : MonoBehaviour
 		{
 			if (currentCols != null && currentCols.Length > 0)
 			{
-				Singleton<GooManager>.Instance.GetArea(TelreVo.Game.Shared.eAreaId.Area_1).UpdateColors(currentCols);
+				Singleton<GooManager>.Instance.GetArea(TelreVo.Game.Shared.eAreaId.ABS_AREA01_00).UpdateColors(currentCols);
 
 			}
 			enabled = false;

@@ -23,7 +23,7 @@ public class TutorialArea1 : MultiStepTutorial
 	public override void OnStart()
 	{		
 		// area1 tutorial
-		TutorialName = eAreaId.AREA01.ToString();
+		TutorialName = eAreaId.ABS_AREA01_00.ToString();
 		
 		// create main character
 		var sel = Player.Instance.UserState.Dto.LunchBoxSelection[0];
@@ -40,7 +40,7 @@ public class TutorialArea1 : MultiStepTutorial
 		legendHeroBtn = World.Instance.GetSealedHeroButton(TutorialController.LEGEND_TRUCE_HEROID.ToString());
 		
 		// hide other map button
-		var map = World.Instance.areaManager.GetAreaMap(eAreaId.AREA01.ToString());
+		var map = World.Instance.areaManager.GetAreaMap(eAreaId.ABS_AREA01_00.ToString());
 		if (map != null)
 		{
 			for (int i = 0; i < map.sealedHeroNodes.Length; ++i)
@@ -90,7 +90,7 @@ public class TutorialArea1 : MultiStepTutorial
 		
 
 		// clear all splats first
-		Goo areaSplats = Singleton<GooManager>.Instance.GetArea(eAreaId.AREA01);
+		Goo areaSplats = Singleton<GooManager>.Instance.GetArea(eAreaId.ABS_AREA01_00);
 		if (areaSplats != null)
 		{
 			areaSplats.ClearGoo();
@@ -135,8 +135,8 @@ public class TutorialArea1 : MultiStepTutorial
 			StartCameraSequence (new Vector3(-4500f, 0f, 0f), 2000f);
 		
 		// start goo
-		Singleton<GooManager>.Instance.GetArea(eAreaId.AREA01).GetComponent<SplatReveal>().Init();
-		Singleton<GooManager>.Instance.GetArea(eAreaId.AREA01).GetComponent<WorldSplats>().StartSplats();
+		Singleton<GooManager>.Instance.GetArea(eAreaId.ABS_AREA01_00).GetComponent<SplatReveal>().Init();
+		Singleton<GooManager>.Instance.GetArea(eAreaId.ABS_AREA01_00).GetComponent<WorldSplats>().StartSplats();
 		
 		// play fx splash water
 		AudioUtils.FireCustomEvent("GooFill");
@@ -151,7 +151,7 @@ public class TutorialArea1 : MultiStepTutorial
 		{
 			// The map and the stage button may not exist yet, so both are polled every frame and
 			// each setup runs once, when it first appears.
-			var map = World.Instance.areaManager.GetAreaMap(eAreaId.AREA01.ToString());
+			var map = World.Instance.areaManager.GetAreaMap(eAreaId.ABS_AREA01_00.ToString());
 			if(map != null && stageCounterSetup == false)
 			{
 				// hide stage counter
@@ -420,7 +420,7 @@ public class TutorialArea1 : MultiStepTutorial
 		// Negative speed fills the goo backwards, from 5000 toward -1000, following the camera's
 		// -4000 pan.
 		goo_seq.speed = -1600f;
-		goo_seq.areaId = eAreaId.AREA01;
+		goo_seq.areaId = eAreaId.ABS_AREA01_00;
 		
 		ConcurrentSequence co_seq = new ConcurrentSequence();
 		co_seq.seqs.Add(cam_seq);

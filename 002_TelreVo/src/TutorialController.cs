@@ -295,7 +295,7 @@ public class TutorialController : MonoBehaviour
         Connection.Instance.Server.FinishTutorial(tutorial_name, (Response res) =>
         {
             FinishTutorialResponseDto dto = res.Object as FinishTutorialResponseDto;
-            if (dto != null && dto.status == OperationStatus.OK)
+            if (dto != null && dto.status == OperationStatus.Success)
             {
                 PlayerHelper.OnFinishTutorial(Player.Instance.UserState.Dto, tutorial_name);
             }

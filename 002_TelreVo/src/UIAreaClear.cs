@@ -59,7 +59,7 @@ public class UIAreaClear : UIPanel
         // new ticket count into the inventory.
         Connection.Instance.Server.AreaCompleted(areaId, response => {
             var argument = response.Object as TelreVo.Game.ServiceModel.Dtos.AreaCompletedResponseDto;
-            if (argument != null && argument.status == TelreVo.Game.ServiceModel.Dtos.OperationStatus.SUCCESS)
+            if (argument != null && argument.status == TelreVo.Game.ServiceModel.Dtos.OperationStatus.Success)
             {
                 TelreVo.Game.ServiceModel.Dtos.InventoryDto result = Player.Instance.UserState.Dto.Inventory;
                 result.MonsterGachaTicket = argument.monsterGachaTicketCount;

@@ -155,7 +155,7 @@ public class UIAssignCharacterBoost : UIEntity
 
                 var responseDto = res.Object as AssignCharacterBoostResponseDto;
                 if (responseDto != null 
-                    && responseDto.status == OperationStatus.SUCCESS 
+                    && responseDto.status == OperationStatus.Success 
                     )
                 {
                     // Applies the same assign locally so client inventory matches the server

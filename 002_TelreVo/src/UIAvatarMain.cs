@@ -181,7 +181,7 @@ public class UIAvatarMain : MonoBehaviour
 		// The previous area is taken as areaId minus one; when that is NONE, MoveEndedEvent is
 		// never raised.
 		var nextAreaId = (eAreaId)(areaMap.areaId - 1);
-		if (nextAreaId == eAreaId.NONE) return;
+		if (nextAreaId == eAreaId.NULL) return;
 
 		var lastStageId = eStageId.NONE;
 		var progression = Player.Instance.UserState.Progression;

@@ -20,11 +20,11 @@ public class UICharSelect : UIPanel {
 	/// </summary>
 	public static eCharacterId[] characters = new eCharacterId[]
 	{
-		eCharacterId.SAITAMA,
-			eCharacterId.FAILCAFE,
-			eCharacterId.TATSU,
-			eCharacterId.BRUGAL,
-			eCharacterId.JIN_FU,
+		eCharacterId.CBS_CHAR_FOOD_HERO_001,
+			eCharacterId.CBS_CHAR_FOOD_HERO_002,
+			eCharacterId.CBS_CHAR_FOOD_HERO_003,
+			eCharacterId.CBS_CHAR_FOOD_HERO_004,
+			eCharacterId.CBS_CHAR_FOOD_HERO_005,
 	};
 	
 	public UITextIcon titleText;

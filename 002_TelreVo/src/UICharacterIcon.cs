@@ -125,7 +125,7 @@ public class UICharacterIcon : UIClippingSpriteWrapper {
 
 		if (null != sprite)
 		{
-			if (eCharacterId.None == this.characterId)
+			if (eCharacterId.NULL == this.characterId)
 			{
 				sprite.sprite = null;
 			}

@@ -69,7 +69,7 @@ public class UICharacterLevelUp : UIPanel
 
     private void AddLevelUpList(eCharacterId charId, int startLevel, int finalLevel)
     {
-        if (charId == eCharacterId.kNONE)
+        if (charId == eCharacterId.NULL)
             return;
 
         if (finalLevel <= startLevel)
@@ -123,7 +123,7 @@ public class UICharacterLevelUp : UIPanel
             // An empty main slot is filled with the template character of the same element at
             // skill level 1 so the box still shows someone; mainCharaInInventory stays false for
             // it.
-            if (item.Main.Id == eCharacterId.kNONE)
+            if (item.Main.Id == eCharacterId.NULL)
             {
                 p.mainCharaId = GetReplacementCharacter(item.Element, CharacterRole.Main);
                 p.mainSkillLevel = 1;
@@ -155,13 +155,13 @@ public class UICharacterLevelUp : UIPanel
 
                 AddLevelUpList(p.mainCharaId, p.mainStartLevel, p.mainFinalLevel);
             }
-            p.mainCharaInInventory = item.Main.Id != eCharacterId.kNONE;
+            p.mainCharaInInventory = item.Main.Id != eCharacterId.NULL;
             p.mainBreakCount = 0;
             p.mainReason = new Dictionary<eExperienceReason, int>();
             p.mainCurrentBreak = 0;
             p.mainNextBreak = 0;
 
-            if (item.Sub.Id == eCharacterId.kNONE)
+            if (item.Sub.Id == eCharacterId.NULL)
             {
                 p.subCharaId = GetReplacementCharacter(item.Element, CharacterRole.Sub);
                 p.subSkillLevel = 1;
@@ -185,7 +185,7 @@ public class UICharacterLevelUp : UIPanel
 
                 AddLevelUpList(p.subCharaId, p.subStartLevel, p.subFinalLevel);
             }
-            p.subCharaInInventory = item.Sub.Id != eCharacterId.kNONE;
+            p.subCharaInInventory = item.Sub.Id != eCharacterId.NULL;
             p.subBreakCount = 0;
             p.subReason = new Dictionary<eExperienceReason, int>();
             p.subCurrentBreak = 0;
@@ -208,14 +208,14 @@ public class UICharacterLevelUp : UIPanel
             p.mainCharaDto = friend.Dto.MainCharacter;
             // A friend's character counts as owned only if the same id is in this player's
             // inventory; kNONE is ruled out first.
-            p.mainCharaInInventory = friend.Dto.MainCharacter.Id != eCharacterId.kNONE && CharaInInventory(friend.Dto.MainCharacter.Id);
+            p.mainCharaInInventory = friend.Dto.MainCharacter.Id != eCharacterId.NULL && CharaInInventory(friend.Dto.MainCharacter.Id);
             p.mainBreakCount = 0;
             p.mainReason = new Dictionary<eExperienceReason, int>();
             p.mainCurrentBreak = 0;
             p.mainNextBreak = 0;
 
             // sub
-            if (friend.Dto.SubCharacter.Id == eCharacterId.kNONE)
+            if (friend.Dto.SubCharacter.Id == eCharacterId.NULL)
             {
                 p.subCharaId = GetReplacementFriendCharacter(friend.Dto.MainCharacter.Id, CharacterRole.Sub);
             }
@@ -225,7 +225,7 @@ public class UICharacterLevelUp : UIPanel
             }
 
             p.subCharaDto = friend.Dto.SubCharacter;
-            p.subCharaInInventory = friend.Dto.SubCharacter.Id != eCharacterId.kNONE && CharaInInventory(friend.Dto.SubCharacter.Id);
+            p.subCharaInInventory = friend.Dto.SubCharacter.Id != eCharacterId.NULL && CharaInInventory(friend.Dto.SubCharacter.Id);
             p.subBreakCount = 0;
             p.subReason = new Dictionary<eExperienceReason, int>();
             p.subCurrentBreak = 0;
@@ -977,7 +977,7 @@ public class UICharacterLevelUp : UIPanel
 
     private eCharacterId GetReplacementCharacter(eElementTypeId element, CharacterRole role)
     {
-        if (Stage.Current == null) return eCharacterId.kNONE;
+        if (Stage.Current == null) return eCharacterId.NULL;
         var allCharDesc = CharacterPool.Instance.heroTemplates.Values;
         foreach (var charSet in allCharDesc)
         {
@@ -987,7 +987,7 @@ public class UICharacterLevelUp : UIPanel
                 return charSet[(int)role].characterId;
         }
 
-        return eCharacterId.kNONE;
+        return eCharacterId.NULL;
     }
 
     public override void OnDestroy()

@@ -16,7 +16,7 @@ public class UICharacterLevelUpLunchBoxCharacter : UIButton {
         this.characterIcon.Set(charId, lv, skillLevel, UICharacterIconSetOptions.None, false, false, true);
         // Character Select
         this.characterSelect.SetCharacter(charId, lv);
-		if (Shared.eCharacterId.NONE == charId) {
+		if (Shared.eCharacterId.NULL == charId) {
             this.characterSelect.gameObject.SetActive(false);
             this.characterIcon.gameObject.SetActive(false);
 		}else if (inInventory) {

@@ -148,7 +148,7 @@ public class UIClaimCode : UIPanel
 
         // The wait panel is closed even when the fetch fails; local player data and the HUD only
         // refresh on success.
-        if (dto.Status == OperationStatus.SUCCESS)
+        if (dto.Status == OperationStatus.Success)
         {
             Player.Instance.InitializeFromServerLocal(dto);
             WorldHud.Refresh();

@@ -145,7 +145,7 @@ public class UIClaimFriendCharacterXp : UIPanel
         var defaultLunchBox = Player.Instance.UserState.Dto.LunchBoxSelection[0];
 
         // hasSub decides whether sub gauges, sub break counts and sub XP rewards are shown at all.
-        hasSub = (defaultLunchBox.SubCharacter != eCharacterId.CharacterNone) ? true : false;
+        hasSub = (defaultLunchBox.SubCharacter != eCharacterId.NULL) ? true : false;
 
         var mainLevelUp = response.LevelUpMainCharacter;
         var mainHeroTo = InventoryHelper.GetCharacter(Player.Instance.UserState.Dto.Inventory,

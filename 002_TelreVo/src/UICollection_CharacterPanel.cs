@@ -308,13 +308,13 @@ public class UICollection_CharacterPanel: UIEntity {
 
     // max lv info
     SetCharacterMaxLv(playing_gacha, heroMaxLvText, heroMaxLvPlusText,
-                      eCharacterTypeId.HERO, displayedTotalRank, totalRankValue, charData);
+                      eCharacterTypeId.CTY_CHAR_FOOD_HERO, displayedTotalRank, totalRankValue, charData);
     SetCharacterMaxLv(playing_gacha, superheroMaxLvText, superheroMaxLvPlusText,
-                      eCharacterTypeId.SUPERHERO, displayedTotalRank, totalRankValue, charData);
+                      eCharacterTypeId.CTY_CHAR_SEALED_HERO, displayedTotalRank, totalRankValue, charData);
     SetCharacterMaxLv(playing_gacha, monsterMaxLvText, monsterMaxLvPlusText,
-                      eCharacterTypeId.MONSTER, displayedTotalRank, totalRankValue, charData);
+                      eCharacterTypeId.CTY_CHAR_CANDY_MONSTER, displayedTotalRank, totalRankValue, charData);
     SetCharacterMaxLv(playing_gacha, bossMaxLvText, bossMaxLvPlusText,
-                      eCharacterTypeId.BOSS, displayedTotalRank, totalRankValue, charData);
+                      eCharacterTypeId.CTY_CHAR_BOSS_MONSTER, displayedTotalRank, totalRankValue, charData);
   }
 
   /// <summary>
@@ -497,22 +497,22 @@ public class UICollection_CharacterPanel: UIEntity {
       if (characterLvLimit[i] > 0) {
         maxLvUp = true;
         switch (type_id) {
-        case eCharacterTypeId.HERO:
+        case eCharacterTypeId.CTY_CHAR_FOOD_HERO:
           heroMaxLvPlusText.SetActive(true);
           StartCoroutine(GuiHelper.ScaleFrom(heroMaxLvPlusText.gameObject, Vector3.one * 3.0f, 0.3f));
           UnityEngine.Object.Instantiate(maxLvUpSmokeVfx, heroMaxLvText.transform.position, Quaternion.identity);
           break;
-        case eCharacterTypeId.SUPERHERO:
+        case eCharacterTypeId.CTY_CHAR_SEALED_HERO:
           superheroMaxLvPlusText.SetActive(true);
           StartCoroutine(GuiHelper.ScaleFrom(superheroMaxLvPlusText.gameObject, Vector3.one * 3.0f, 0.3f));
           UnityEngine.Object.Instantiate(maxLvUpSmokeVfx, superheroMaxLvText.transform.position, Quaternion.identity);
           break;
-        case eCharacterTypeId.MONSTER:
+        case eCharacterTypeId.CTY_CHAR_CANDY_MONSTER:
           monsterMaxLvPlusText.SetActive(true);
           StartCoroutine(GuiHelper.ScaleFrom(monsterMaxLvPlusText.gameObject, Vector3.one * 3.0f, 0.3f));
           UnityEngine.Object.Instantiate(maxLvUpSmokeVfx, monsterMaxLvText.transform.position, Quaternion.identity);
           break;
-        case eCharacterTypeId.BOSS:
+        case eCharacterTypeId.CTY_CHAR_BOSS_MONSTER:
           bossMaxLvPlusText.SetActive(true);
           StartCoroutine(GuiHelper.ScaleFrom(bossMaxLvPlusText.gameObject, Vector3.one * 3.0f, 0.3f));
           UnityEngine.Object.Instantiate(maxLvUpSmokeVfx, bossMaxLvText.transform.position, Quaternion.identity);
@@ -542,16 +542,16 @@ public class UICollection_CharacterPanel: UIEntity {
   
           UITextMeshShadow maxText = null;
           switch (type_id) {
-          case eCharacterTypeId.HERO:
+          case eCharacterTypeId.CTY_CHAR_FOOD_HERO:
             maxText = heroMaxLvText;
             break;
-          case eCharacterTypeId.SUPERHERO:
+          case eCharacterTypeId.CTY_CHAR_SEALED_HERO:
             maxText = superheroMaxLvText;
             break;
-          case eCharacterTypeId.MONSTER:
+          case eCharacterTypeId.CTY_CHAR_CANDY_MONSTER:
             maxText = monsterMaxLvText;
             break;
-          case eCharacterTypeId.BOSS:
+          case eCharacterTypeId.CTY_CHAR_BOSS_MONSTER:
             maxText = bossMaxLvText;
             break;
           }

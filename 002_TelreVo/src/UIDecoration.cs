@@ -209,7 +209,7 @@ public class UIDecoration : UIPanel
 
 
             GetPlayerResponseDto getPlayerResponse = res.Object as GetPlayerResponseDto;
-            if ((getPlayerResponse != null) && (getPlayerResponse.Status == OperationStatus.Completed))
+            if ((getPlayerResponse != null) && (getPlayerResponse.Status == OperationStatus.Success))
             {
                 // The server's player state replaces the local one before listeners and the HUD
                 // read it.

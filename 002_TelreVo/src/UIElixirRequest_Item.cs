@@ -224,7 +224,7 @@ public class UIElixirRequest_Item : UIEntity
                         var responseDto = (RequestElixirGiftResponseDto)response.Object;
                         // A null or failed response leaves the cooldown unchanged, so the item
                         // stays requestable.
-                        if (responseDto == null || responseDto.Status != OperationStatus.Ok)
+                        if (responseDto == null || responseDto.Status != OperationStatus.Success)
                             return;
 
                         // update the cooldownTime

@@ -339,7 +339,7 @@ public class UIElixirRequest_Panel : UIListDynamic
 		var sharedObj   = DrUtils.FindChildWithName(this.gameObject.transform, "sharedImage", true);
 		
 		// Hard Coded campaignId, quick fix
-	    var campaign    = CampaignManager.instance.GetCampaign(eCampaignId.FREE_DIAMONDS_FOR_LOG_IN);
+	    var campaign    = CampaignManager.instance.GetCampaign(eCampaignId.SOCIAL_INVITE);
 	    bool isActive   = (campaign != null);
 	    
 		if (sharedObj != null)

@@ -66,7 +66,7 @@ public class UIEnemyDefeated : UIPanel
             {
                 UnityEngine.GameObject newItem = monsterList.Append();
                 UICharacterCollection_Item cci = newItem.GetComponent<UICharacterCollection_Item>();
-                cci.Set(eCharacterId.NONE, 0, 0);
+                cci.Set(eCharacterId.NULL, 0, 0);
                 // Blank padding cells are never treated as defeated.
                 defeatedFlags.Add(false);
             }
@@ -98,7 +98,7 @@ public class UIEnemyDefeated : UIPanel
             currentMonsterDefeated = defeatedFlags[currentIndex];
             ++currentIndex;
             
-            if (cci.id != eCharacterId.NONE)
+            if (cci.id != eCharacterId.NULL)
             {
                 ret = cci;
                 currentSpeed = initSpeed;

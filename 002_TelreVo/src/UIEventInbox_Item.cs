@@ -30,7 +30,7 @@ public class UIEventInbox_Item : UIEntity
 			profilePicture.SetFriendProfile (friend.Dto);
 		else
 		{
-			profilePicture.SetFriendProfile (string.Empty, "Player", eCharacterId.JUNE, 1, eCharacterId.ANNIEL, 1);
+			profilePicture.SetFriendProfile (string.Empty, "Player", eCharacterId.CBS_CHAR_FOOD_HERO_001, 1, eCharacterId.CBS_CHAR_FOOD_HERO_002, 1);
 		}
 
 		// 텍스트 설정

@@ -66,9 +66,9 @@ public class UIEventMain : UIPanel
 	void SetEventInfo()
 	{
 		GuiManager.Instance.OpenUIPanel(eGUI_Id.GUI_WAIT);
-		Connection.Instance.Server.GetEventMain(areaId, eCampaignId.Event20, delegate(Response res) {
+		Connection.Instance.Server.GetEventMain(areaId, eCampaignId.CANDY_EVENT, delegate(Response res) {
 			EventResponseDto eventResult = res.Object as EventResponseDto;
-			if (eventResult.status == OperationStatus.SUCCESS)
+			if (eventResult.status == OperationStatus.Success)
 			{
 				friendMultiplierPercentage = eventResult.MultiplierFriendPercentage;
 				// This adds to the character value set in Initialize. Calling SetEventInfo twice
@@ -301,7 +301,7 @@ public class UIEventMain : UIPanel
 		bool isSameTab = SetSelectedTab(2);
 		if(isSameTab)
 		{
-			GetLeaderboard(eRankingId.Event3);
+			GetLeaderboard(eRankingId.GRK_CANDY_FRIEND);
 		}
 	}
 
@@ -310,7 +310,7 @@ public class UIEventMain : UIPanel
 		bool isSameTab = SetSelectedTab(3);
 		if(isSameTab)
 		{
-			GetLeaderboard(eRankingId.Event4);
+			GetLeaderboard(eRankingId.GRK_CANDY_WORLD);
 		}
 	}
 
@@ -321,7 +321,7 @@ public class UIEventMain : UIPanel
 		
 		Connection.Instance.Server.GetLeaderboard(rankingId, delegate (Response response) {
 			GetLeaderboardResponseDto res = (GetLeaderboardResponseDto)response.Object;
-			if(res == null || res.Status != OperationStatus.SUCCESS)
+			if(res == null || res.Status != OperationStatus.Success)
 			{
 				// On a null or failed response the wait panel stays open, because only the success
 				// path and the error callback close it.

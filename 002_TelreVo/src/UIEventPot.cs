@@ -109,11 +109,11 @@ public class UIEventPot : MonoBehaviour
 
 		GuiManager.Instance.OpenUIPanel(eGUI_Id.GUI_WAIT);
 
-		Connection.Instance.Server.GetEventMain(CandyEventManager.Instance.areaId, eCampaignId.Event20, delegate(Response res) {
+		Connection.Instance.Server.GetEventMain(CandyEventManager.Instance.areaId, eCampaignId.CANDY_EVENT, delegate(Response res) {
 			EventResponseDto eventResult = res.Object as EventResponseDto;
 			GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_WAIT);
 
-			if (eventResult.status == OperationStatus.SUCCESS)
+			if (eventResult.status == OperationStatus.Success)
 			{
 				CandyEventManager.Instance.TotalMessages = eventResult.TotalInboxMessage;
 				// The badge itself is updated on the next Tick by RefreshTotal, via this flag.
@@ -175,12 +175,12 @@ public class UIEventPot : MonoBehaviour
 		GuiManager.Instance.OpenUIPanel(eGUI_Id.GUI_WAIT, eGUI_Control.GUI_KEEP_PREVIOUS_ACTIVE);
 		
 		var leaderboard = new List<GetLeaderboards.Params>();
-		leaderboard.Add(new GetLeaderboards.Params { Type = eRankingId.Event3, ResultOnly = true });
-		leaderboard.Add(new GetLeaderboards.Params { Type = eRankingId.Event4, ResultOnly = true });
+		leaderboard.Add(new GetLeaderboards.Params { Type = eRankingId.GRK_CANDY_FRIEND, ResultOnly = true });
+		leaderboard.Add(new GetLeaderboards.Params { Type = eRankingId.GRK_CANDY_WORLD, ResultOnly = true });
 		
 		Connection.Instance.Server.GetLeaderboards(leaderboard, new TelreVo.Net.ResponseCallback(delegate (Response response) {
 			GetLeaderboardsResponseDto res = (GetLeaderboardsResponseDto)response.Object;
-			if(res == null || res.Status != OperationStatus.SUCCESS)
+			if(res == null || res.Status != OperationStatus.Success)
 			{
 				return; // do nothing
 			}
@@ -199,7 +199,7 @@ public class UIEventPot : MonoBehaviour
 			{
 				GetLeaderboardResponseDto leaderboardResult = leaderboardResultList[i];
 				
-				if(leaderboardResult.Leaderboard.Type == eRankingId.Event3 && leaderboardResult.ShowCandyFriendRankingResult == true)
+				if(leaderboardResult.Leaderboard.Type == eRankingId.GRK_CANDY_FRIEND && leaderboardResult.ShowCandyFriendRankingResult == true)
 				{
 					leaderboardResult.ShowCandyFriendRankingResult = false;
 					
@@ -219,7 +219,7 @@ public class UIEventPot : MonoBehaviour
 					});
 				}
 
-				if(leaderboardResult.Leaderboard.Type == eRankingId.Event4 && leaderboardResult.ShowCandyWorldRankingResult == true)
+				if(leaderboardResult.Leaderboard.Type == eRankingId.GRK_CANDY_WORLD && leaderboardResult.ShowCandyWorldRankingResult == true)
 				{
 					leaderboardResult.ShowCandyWorldRankingResult = false;
 					
@@ -244,7 +244,7 @@ public class UIEventPot : MonoBehaviour
 			{
 				GuiManager.Instance.OpenUIPanel(eGUI_Id.GUI_EVENT_RANK_RESULT_POPUP, eGUI_Control.GUI_KEEP_PREVIOUS_ACTIVE, delegate (UIPanel panel) {
 					UIEventRankResultPopup newPopup = panel as UIEventRankResultPopup;
-					newPopup.Initialize(0, eRankingId.None);
+					newPopup.Initialize(0, eRankingId.NULL);
 				});
 			}
 		}), delegate (ErrorResponse error) {

@@ -43,7 +43,7 @@ public class UIEventRankResultPopup : UIPanel
     {       
         // EventFinal shows only the event-ended text; world and friend ranks get banners, rank
         // label and side fireworks.
-        if (rankId == eRankingId.EventFinal)    // Event ended, non-winner
+        if (rankId == eRankingId.NULL)    // Event ended, non-winner
         {
             congratulationsAnchor.SetActive(false);
             textEventEnded.SetActive(true);
@@ -54,7 +54,7 @@ public class UIEventRankResultPopup : UIPanel
             congratulationsAnchor.SetActive(true);
             textEventEnded.SetActive(false);
 
-            bool isWorld = rankId == eRankingId.EventWorld;     // world or friend
+            bool isWorld = rankId == eRankingId.GRK_CANDY_WORLD;     // world or friend
 
             worldRankingSprite.gameObject.SetActive(isWorld);
             friendRankingSprite.gameObject.SetActive(!isWorld);

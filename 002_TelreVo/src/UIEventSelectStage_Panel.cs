@@ -94,7 +94,7 @@ public class UIEventSelectStage_Panel : UIListDynamic
 		
 		for (int j = 0; j < stageData.Stages.Count; j++)
 		{
-			if(stageData.Stages[j].Type == eStageTypeId.ConquestMonsters)
+			if(stageData.Stages[j].Type == eStageTypeId.STY_CANDY_EVENT)
 			{
 				eStageId _stageId	= stageData.Stages[j].Id;
 

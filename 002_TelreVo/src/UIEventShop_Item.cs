@@ -48,7 +48,7 @@ public class UIEventShop_Item : UIEntity
 		eventShop = item;
 		this.shopItem = item.Item;
 
-		charId = eCharacterId.None;
+		charId = eCharacterId.NULL;
 
 		// Initialize runs again after every purchase, so the handler is added as unique to avoid
 		// stacking click handlers.

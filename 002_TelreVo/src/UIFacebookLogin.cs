@@ -144,7 +144,7 @@ public class UIFacebookLogin : UIEntity
 		}
 		else if( currentState == eFacebookState.SHOW_FIRST_LOGIN && string.IsNullOrEmpty( summary.FacebookId ) )
 		{
-            bool isCampaignActive   = (CampaignManager.instance.GetCampaign(eCampaignId.FREE_DIAMONDS_FOR_LOG_IN) != null);
+            bool isCampaignActive   = (CampaignManager.instance.GetCampaign(eCampaignId.SOCIAL_INVITE) != null);
             // When the login campaign has ended, the reward button becomes a plain relogin button.
             state                   = isCampaignActive ? eFacebookState.SHOW_FIRST_LOGIN : eFacebookState.SHOW_RELOGIN;
 		}

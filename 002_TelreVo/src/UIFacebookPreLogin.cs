@@ -18,7 +18,7 @@ public class UIFacebookPreLogin : UIPanel
 		btnCancel.SetText(eLocalizationId.BATTLE_RANK_RANKBATTLE_CANCEL);
 
 		// Hard Coded
-		eRankingId rewardType = eRankingId.None;
+		eRankingId rewardType = eRankingId.NULL;
 		// A missing or unparseable first parameter leaves rewardType as None, which picks the gift
 		// text.
 		if (message.MessageParams != null && message.MessageParams.Count > 0){
@@ -30,7 +30,7 @@ public class UIFacebookPreLogin : UIPanel
 		
 		confirmation.locId 		= "MSG_GEN_FB_LOGIN_CONFIRM_CLAIM_REWARD_TXT";
 		
-		if (rewardType == eRankingId.QuestEvent || rewardType == eRankingId.SpiralBattle){
+		if (rewardType == eRankingId.GRK_CANDY_FRIEND || rewardType == eRankingId.GRK_CANDY_WORLD){
 			description .locId	= "MSG_GEN_FB_NO_LOGIN_NO_REWARD_CLAIM_TXT";	
 		}else{
 			description .locId	= "MSG_GEN_FB_NO_LOGIN_NO_GIFT_CLAIM_TXT";

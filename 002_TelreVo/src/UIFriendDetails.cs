@@ -213,7 +213,7 @@ public class UIFriendDetails : UIPanel
 		LoadLikeStatus();
 		
 		eElementTypeId eType = eElementTypeId.NULL;
-		if(friend.Dto.MainCharacter != null && friend.Dto.MainCharacter.Id != eCharacterId.None)
+		if(friend.Dto.MainCharacter != null && friend.Dto.MainCharacter.Id != eCharacterId.NULL)
 		{
 			CharacterProperties character = GameData.Instance.CharacterData.GetProperties(friend.Dto.MainCharacter.Id);
 			eType = character.elementType;
@@ -559,7 +559,7 @@ public class UIFriendDetails : UIPanel
     void SetCharacterStats(CharacterDto charDto, UITextMeshShadow txt_lv, UITextMeshShadow txt_skill_lv, UITextMeshShadow txt_attack, UITextMeshShadow txt_score, UITextMeshShadow txt_name = null)
     {
 		CharacterData charData = GameData.Instance.CharacterData;
-    	if(charDto == null || charDto.Id == eCharacterId.None)
+    	if(charDto == null || charDto.Id == eCharacterId.NULL)
 		{
 			txt_lv.SetActive(true);
 			txt_skill_lv.SetActive(true);
@@ -634,7 +634,7 @@ public class UIFriendDetails : UIPanel
     
     void SetCharacter(UICharacterIcon charIcon, CharacterDto character)
     {
-    	if(character == null || character.Id == eCharacterId.None)
+    	if(character == null || character.Id == eCharacterId.NULL)
         {
     		charIcon.gameObject.SetActive(false);
             return;
@@ -955,7 +955,7 @@ public class UIFriendDetails : UIPanel
 		var content = local.GetWithArgs(eLocalizationId.I2_SOCIAL_132,friend.Dto.Name);
 		
 		var element_type = eElementTypeId.NULL;
-		if(friend.Dto.MainCharacter != null && friend.Dto.MainCharacter.Id != eCharacterId.None)
+		if(friend.Dto.MainCharacter != null && friend.Dto.MainCharacter.Id != eCharacterId.NULL)
 		{
 			CharacterProperties character = GameData.Instance.CharacterData.GetProperties(friend.Dto.MainCharacter.Id);
 			element_type = character.elementType;

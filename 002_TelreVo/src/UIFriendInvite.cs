@@ -75,7 +75,7 @@ public class UIFriendInvite : UIPanel
 		// Captured by the invite button handler below, so the value the response sets here is what
 		// the next panel receives.
 		bool hasSharedViaLine = false;
-		eCharacterId[] characterIcons = { eCharacterId.ele, eCharacterId.sho };
+		eCharacterId[] characterIcons = { eCharacterId.CBS_CHAR_FOOD_HERO_001, eCharacterId.CBS_CHAR_FOOD_HERO_002 };
 		for (int a = 0; a < 2; a++)
 		{
 			CharacterDto dto = InventoryHelper.GetCharacter(Player.Instance.UserState.Dto.Inventory, characterIcons[a]);
@@ -115,7 +115,7 @@ public class UIFriendInvite : UIPanel
 
 			string rewardTxt = string.Format(loc.Get(eLocalizationId.LANG_NOTIFICATION_BOARD_DESCRIPTION_FRIENDS), SocialHelper.GetDiamondRewardAmount(CampaignManager.instance.GetActiveCampaigns()));
 			rewardDesc.SetText(rewardTxt, UITextIcon.eHintBubble.WHITE_BUBBLE);
-			bool showDiamond = CampaignManager.instance.GetCampaign(eCampaignId.INVITE_FRIEND_POPUP) != null;
+			bool showDiamond = CampaignManager.instance.GetCampaign(eCampaignId.SOCIAL_INVITE) != null;
 			rewardDesc.SetActive(showDiamond);
 
 			long currentTime = WorldClock.Instance.Ticks;

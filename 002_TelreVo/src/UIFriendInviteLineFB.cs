@@ -51,7 +51,7 @@ public class UIFriendInviteLineFB : UIPanel
 
 			// Without the double-coin campaign the plain amount is shown; with it the plain text
 			// is hidden and a struck-old/new pair is shown instead.
-			if (CampaignManager.instance.GetCampaign(eCampaignId.X2_AFTER_INVITE_FRIEND) == null)
+			if (CampaignManager.instance.GetCampaign(eCampaignId.INVITE_COIN) == null)
 			{
 				txtFbCoin.SetText(SocialHelper.GetCoinRewardAmount(CampaignManager.instance.GetActiveCampaigns()).ToString());
 				txtLineCoin.SetText(SocialHelper.GetCoinRewardAmount(CampaignManager.instance.GetActiveCampaigns()).ToString());
@@ -71,7 +71,7 @@ public class UIFriendInviteLineFB : UIPanel
 			}
 
 			// Same switch as for coins, driven by the elixir double campaign.
-			if (CampaignManager.instance.GetCampaign(eCampaignId.X2_INVITE_FRIEND_ELIXIR) == null)
+			if (CampaignManager.instance.GetCampaign(eCampaignId.INVITE_ELIXIR) == null)
 			{
 				txtFbElixir.SetText(SocialHelper.GetElixirRewardAmount(CampaignManager.instance.GetActiveCampaigns()).ToString());
 				txtLineElixir.SetText(SocialHelper.GetElixirRewardAmount(CampaignManager.instance.GetActiveCampaigns()).ToString());
@@ -177,14 +177,14 @@ public class UIFriendInviteLineFB : UIPanel
 				// for the reply; the badge shows only on a successful reply.
 				Connection.Instance.Server.ShareViaLine(delegate(Response response){
 					SharedViaLineResponseDto dto = response.Object as SharedViaLineResponseDto;
-					if (dto != null && dto.status == OperationStatus.SUCCESS)
+					if (dto != null && dto.status == OperationStatus.Success)
 					{
 						lineSharedImage.SetActive(true);
 					}
 				});
 				// The player id loses its "player_" prefix before going into the referral link.
 				string url = "https://www.game-invite.example/appstore?r=" + Player.Instance.UserState.Summary.PlayerId.Replace("player_", string.Empty) + "&c=line";
-				string line = string.Format(loc.Get(eLocalizationId.LANG_INVITE_SOCIAL_SENT), loc.Get(eCharacterId.ele,1),url);
+				string line = string.Format(loc.Get(eLocalizationId.LANG_INVITE_SOCIAL_SENT), loc.Get(eCharacterId.CBS_CHAR_FOOD_HERO_001,1),url);
 				// The whole message, link included, is URL-encoded so it survives as the LINE text
 				// parameter.
 				line = line.UrlEncode();
@@ -193,7 +193,7 @@ public class UIFriendInviteLineFB : UIPanel
 		}
 
 		// Without the invite popup campaign both shared badges are forced on.
-		forceSharedImageShow = !CampaignManager.instance.HasCampaign(eCampaignId.INVITE_FRIEND_POPUP);
+		forceSharedImageShow = !CampaignManager.instance.HasCampaign(eCampaignId.SOCIAL_INVITE);
 		if ( forceSharedImageShow )
 		{
 			fbSharedImage.SetActive(true);

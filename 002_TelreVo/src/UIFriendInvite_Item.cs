@@ -92,7 +92,7 @@ public class UIFriendInvite_Item : UIEntity
 		{
 			InboxClaimItemResponseDto response = res.Object as InboxClaimItemResponseDto;
 
-			if (response.Status == OperationStatus.SUCCESS)
+			if (response.Status == OperationStatus.Success)
 			{
 				// Summary and inventory are replaced with the server's values after a successful
 				// claim; the HUD refreshes after each.

@@ -155,7 +155,7 @@ public class UIFriendRankingOvertake : UIPanel
                     Connection.Instance.Server.SendWeeklyRankOvertakeShareReward(null, null);
                 }));
         // The share button only shows while the Facebook post campaign exists.
-        this.shareBtn.SetActive(CampaignManager.instance.GetCampaign(eCampaignId.SOCIAL_FB_POST) != null);
+        this.shareBtn.SetActive(CampaignManager.instance.GetCampaign(eCampaignId.FRIEND_RANKING_EXTRA) != null);
 
         AudioUtils.FireCustomEvent("FriendRankingBeat");
     }

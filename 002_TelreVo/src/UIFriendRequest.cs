@@ -79,7 +79,7 @@ public class UIFriendRequest : UIPanel
 			SendFriendRequestResponseDto dto = response.Object as SendFriendRequestResponseDto;
 			// A missing response or any status other than Confirmation is handled like an error:
 			// the wait and request panels close.
-			if (null == dto || dto.Status != OperationStatus.Confirmation)
+			if (null == dto || dto.Status != OperationStatus.Success)
 			{
 				ShowRetryMessage();
 				return;

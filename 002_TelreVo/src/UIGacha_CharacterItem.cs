@@ -59,7 +59,7 @@ public class UIGacha_CharacterItem : UIEntity
             this.highlightText.SetActive(false);
 
         // Shows an empty "?" icon but still tints the slot with the given element colour.
-        this.icon.Set(eCharacterId.NONE, 1, showElementAndClickHint : false);
+        this.icon.Set(eCharacterId.NULL, 1, showElementAndClickHint : false);
         this.icon.nameText.SetText("?");
 
         this.SetElementType(ele_type);

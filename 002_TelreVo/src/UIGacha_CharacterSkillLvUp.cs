@@ -45,14 +45,14 @@ public class UIGacha_CharacterSkillLvUp : UIEntity
     {
         eCharacterId char_id;
         if(this.IsHeroGacha) {
-            char_id = eCharacterId.HERO2;
+            char_id = eCharacterId.CBS_CHAR_FOOD_HERO_002;
             this.iconsBg.SetState(1);
             this.nameText.SetSkinColor(UITextMeshShadow.SkinColor.BrownNoShadow);
             this.skillDesc.SetSkinColor(UITextMeshShadow.SkinColor.BrownNoShadow);
             this.descText.SetSkinColor(UITextMeshShadow.SkinColor.BrownNoShadow);
         }
         else {
-            char_id = eCharacterId.MONSTER1;
+            char_id = eCharacterId.CBS_CHAR_CANDY_MONSTER_001;
             this.iconsBg.SetState(0);
             this.nameText.SetSkinColor(UITextMeshShadow.SkinColor.WhiteNoShadow);
             this.skillDesc.SetSkinColor(UITextMeshShadow.SkinColor.WhiteNoShadow);
@@ -64,7 +64,7 @@ public class UIGacha_CharacterSkillLvUp : UIEntity
 
         // A character picked by SelectCharacterFromGachaList overrides the default hero or monster
         // chosen above.
-        if(this.summaryChar != eCharacterId.NONE)
+        if(this.summaryChar != eCharacterId.NULL)
             char_id = this.summaryChar;
 
         this.btnRight.SetActive(false);
@@ -127,19 +127,19 @@ public class UIGacha_CharacterSkillLvUp : UIEntity
             eCharacterId mainChar = itemDto.MainCharacter;
             // Main character is preferred over the sub character of the same entry when both match
             // the lottery type.
-            if(mainChar != eCharacterId.NONE && this.IsHeroGacha == characterData.IsHero(mainChar)) {
+            if(mainChar != eCharacterId.NULL && this.IsHeroGacha == characterData.IsHero(mainChar)) {
                 this.curCharacterIdx = arrIdx;
                 return mainChar;
             }
 
             eCharacterId subChar = itemDto.SubCharacter;
-            if(subChar != eCharacterId.NONE && this.IsHeroGacha == characterData.IsHero(subChar)) {
+            if(subChar != eCharacterId.NULL && this.IsHeroGacha == characterData.IsHero(subChar)) {
                 this.curCharacterIdx = arrIdx;
                 return subChar;
             }
         }
 
-        return eCharacterId.NONE;
+        return eCharacterId.NULL;
     }
 
     public bool SelectCharacterFromGachaList()
@@ -172,7 +172,7 @@ public class UIGacha_CharacterSkillLvUp : UIEntity
         // With no candidates the summary is cleared so Refresh falls back to the default
         // character.
         if(candidateList.Count == 0) {
-            this.summaryChar = eCharacterId.NONE;
+            this.summaryChar = eCharacterId.NULL;
             return false;
         }
 

@@ -124,7 +124,7 @@ public class UIGacha_ComingSoon : UIBoxCommon
     {
         CharacterData charData = GameData.Instance.CharacterData;
         InventoryDto inven = Player.Instance.UserState.Dto.Inventory;
-        eCharacterId next_character = eCharacterId.NONE;
+        eCharacterId next_character = eCharacterId.NULL;
 
         // Walks the list from the end, returning the first character of the element not yet
         // drawable or owned, otherwise the last-listed one of that element.
@@ -137,7 +137,7 @@ public class UIGacha_ComingSoon : UIBoxCommon
                 continue;
 
             if(gacha_list.IndexOf(char_id) != -1 || InventoryHelper.GetCharacter(inven, char_id) != null) {
-                if(next_character == eCharacterId.NONE)
+                if(next_character == eCharacterId.NULL)
                     next_character = char_id;
                 continue;
             }

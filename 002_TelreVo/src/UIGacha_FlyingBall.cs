@@ -45,7 +45,7 @@ public class UIGacha_FlyingBall : MonoBehaviour
 		var charProps = GameData.Instance.CharacterData.GetProperties( characterId );
 		// Rarity takes priority over a repeat draw: a rank 4 or 5 character always gets state 1,
 		// even when isNew is false.
-		bool is_rare = charProps.type == eCharacterTypeId.ePCT_RANK4 || charProps.type == eCharacterTypeId.ePCT_RANK5;
+		bool is_rare = charProps.type == eCharacterTypeId.CTY_CHAR_SEALED_HERO || charProps.type == eCharacterTypeId.CTY_CHAR_BOSS_MONSTER;
 		
 		Debug.Log("isNew:"+isNew);
 		Debug.Log("is_rare:"+is_rare);

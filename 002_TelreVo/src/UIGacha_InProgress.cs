@@ -184,7 +184,7 @@ public class UIGacha_InProgress : UIPanel
         Connection.Instance.Server.Gacha(IsHeroGacha, IsPremium, IsRetryGacha, (response) =>
         {
             GachaResponseDto resDto = response.Object as GachaResponseDto;
-            if (resDto != null && resDto.status == OperationStatus.CompleteSuccess)
+            if (resDto != null && resDto.status == OperationStatus.Success)
             {
                 gachaResDto = resDto;
             }
@@ -197,7 +197,7 @@ public class UIGacha_InProgress : UIPanel
 
     void OnGachaOK(GachaResponseDto resDto)
     {
-        if (resDto != null && resDto.status == OperationStatus.CompleteSuccess)
+        if (resDto != null && resDto.status == OperationStatus.Success)
         {
             // On a retry the server returns the complete lunch box selection and character list,
             // which replace the local state. Payment is not charged locally again.
@@ -666,7 +666,7 @@ public class UIGacha_InProgress : UIPanel
             GachaPanel.TotalNewCharacter++;
             // Collect monster ball only as updated from GuiUpdateData step 7.0
             //this is only for the first time
-            if (properties.type != eCharacterTypeId.HERO_STATIC && properties.type != eCharacterTypeId.ULTIMATE && !GachaPanel.DidGetFirstMonster)
+            if (properties.type != eCharacterTypeId.CTY_CHAR_FOOD_HERO && properties.type != eCharacterTypeId.CTY_CHAR_SEALED_HERO && !GachaPanel.DidGetFirstMonster)
                 GachaPanel.DidGetFirstMonster = (currentMonsterCount == 0);
         }
         

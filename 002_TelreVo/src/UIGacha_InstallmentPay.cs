@@ -213,7 +213,7 @@ public class UIGacha_InstallmentPay : UIPanel
                // request fails.
                GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_NULL);
                var dto = res.Object as TelreVo.Game.ServiceModel.Dtos.GachaInstallmentPayResponseDto;
-               if (dto != null && dto.status == TelreVo.Game.ServiceModel.Dtos.OperationStatus.OK)
+               if (dto != null && dto.status == TelreVo.Game.ServiceModel.Dtos.OperationStatus.Success)
                {
                    if (is_dia_pay)
                        AudioUtils.FireCustomEvent("DiamondPurchase");

@@ -191,7 +191,7 @@ public class UIGacha_Result : UIPanel
         is_rare = false;
         // Indexes gachaReqValues[0] without a length check, so every character property needs at
         // least one entry there.
-        if (prop.type == eCharacterTypeId.MONSTER_RANK_F 
+        if (prop.type == eCharacterTypeId.CTY_CHAR_CANDY_MONSTER 
             || prop.gachaReqValues[0].Contains("SUPERHERO")
             || prop.gachaReqValues[0].Contains("_MIDBOSS_"))
             is_rare = true;

@@ -698,7 +698,7 @@ public class UIInbox_Item : UIEntity
 
 					// A parameter of the form "eCampaignId;COIN_BONUS_REWARD;<amount>" overrides
 					// the default bonus amount. int.Parse throws if the amount is not numeric.
-					if((eventIdIndex = Message.MessageParams.FindIndex(x=> x.StartsWith("eCampaignId;" + TelreVo.Game.ServiceModel.Dtos.eCampaignId.COIN_BONUS_REWARD.ToString()))) != -1)
+					if((eventIdIndex = Message.MessageParams.FindIndex(x=> x.StartsWith("eCampaignId;" + TelreVo.Game.ServiceModel.Dtos.eCampaignId.ELIXIR_GIFT_EXTRA_COINS.ToString()))) != -1)
 					{
 						string[] paraArr = Message.MessageParams[eventIdIndex].Split(';');
 						amount = int.Parse(paraArr[2]);
@@ -796,7 +796,7 @@ public class UIInbox_Item : UIEntity
                 TelreVo.Game.ServiceModel.Dtos.SendElixirGiftResponseDto res = (TelreVo.Game.ServiceModel.Dtos.SendElixirGiftResponseDto)response.Object;
                 if (res != null)
                 {
-                    if (res.Status == TelreVo.Game.ServiceModel.Dtos.OperationStatus.OK)
+                    if (res.Status == TelreVo.Game.ServiceModel.Dtos.OperationStatus.Success)
                     {
                         TelreVo.Friends.UpdateElixirCooldown(toPlayerId, res.ElixirCooldownEndTicks);
                     }
@@ -818,7 +818,7 @@ public class UIInbox_Item : UIEntity
 		{
 			var res = response.Object as TelreVo.Game.ServiceModel.Dtos.SendInboxResponseDto;
 			
-			if(res.Status == TelreVo.Game.ServiceModel.Dtos.OperationStatus.OK) 
+			if(res.Status == TelreVo.Game.ServiceModel.Dtos.OperationStatus.Success) 
 			{
 				DateTime[] inviteDatetime;
 				if(worldInviteStart != string.Empty && worldInviteEnd != string.Empty)
@@ -874,7 +874,7 @@ public class UIInbox_Item : UIEntity
 			// The panel sees every response, including failures, before this row reacts to it.
 			Panel.HandleResponse(response);
 
-			if(response.Status == TelreVo.Game.ServiceModel.Dtos.OperationStatus.OK)
+			if(response.Status == TelreVo.Game.ServiceModel.Dtos.OperationStatus.Success)
 			{
                 if (Message.ItemType == TelreVo.Game.Shared.eItemTypeId.CharacterXp)
                 {

@@ -126,7 +126,7 @@ public class UIInbox_Panel : UIListDynamic
     /// </summary>
     public void HandleResponse(InboxClaimItemResponseDto response)
     {
-        if (response.Status != OperationStatus.SUCCESS)
+        if (response.Status != OperationStatus.Success)
         {
             var loc = GameData.Instance.Localization;
             string title = loc.Get(eLocalizationId.MSG_ID_ERROR);

@@ -60,7 +60,7 @@ public class UILeaderboard : UIPanel
     /// </summary>
     protected void UpdateTimeLeft()
     {
-        if (Dto == null || Dto.Status != OperationStatus.LEADERBOARD_READY) {
+        if (Dto == null || Dto.Status != OperationStatus.Success) {
             timeGroup.SetActive(false);
             return;
         }

@@ -61,7 +61,7 @@ public class UILeaderboardFriends : UILeaderboard
         if (Dto != null)
             HandleResponse(Dto);
         else
-            GetLeaderboard(eRankingId.Friends);
+            GetLeaderboard(eRankingId.GRK_FRIEND);
     }
 
     public override void OnFocus()

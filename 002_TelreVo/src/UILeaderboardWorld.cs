@@ -111,7 +111,7 @@ public class UILeaderboardWorld : UILeaderboard
             return;
         }
 
-        GetLeaderboard(eRankingId.World);
+        GetLeaderboard(eRankingId.GRK_WORLD);
     }
 
     protected override void HandleResponse(GetLeaderboardResponseDto respDto)
@@ -212,6 +212,6 @@ public class UILeaderboardWorld : UILeaderboard
         if (entry == null)
             return;
         
-        UIRankResultPopup.Open(entry.Rank, eRankingId.World);
+        UIRankResultPopup.Open(entry.Rank, eRankingId.GRK_WORLD);
     }
 }

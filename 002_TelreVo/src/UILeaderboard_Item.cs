@@ -197,8 +197,8 @@ public class UILeaderboard_Item : UIEntity, ISocialEntity {
 
     private void SetCharacter(UICharacterIcon charIcon, CharacterDto character, bool useMiniFace)
     {
-        // A missing character or eCharacterId.None hides the icon.
-        if (null == character || character.Id == eCharacterId.None)
+        // A missing character or eCharacterId.NULL hides the icon.
+        if (null == character || character.Id == eCharacterId.NULL)
         {
             charIcon.gameObject.SetActive(false);
             return;

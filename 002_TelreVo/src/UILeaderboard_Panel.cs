@@ -27,7 +27,7 @@ public class UILeaderboard_Panel : UIListDynamic
         // Cleared first, so a missing or failed response leaves an empty list.
         Clear();
 
-        if (null == response || response.Status != OperationStatus.Complete)
+        if (null == response || response.Status != OperationStatus.Success)
         {
             return;
         }

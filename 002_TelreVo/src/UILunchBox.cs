@@ -500,8 +500,8 @@ public class UILunchBox : UIPanel
 		int monsterCount = InventoryHelper.GetCharacterCountOfElement(inventory, selectedElementType, false, GameData.Instance.CharacterData);
 		int newEggCount = InventoryHelper.GetBoostAmount(inventory.CharacterBoosts, eSkillId.FOOD_EGG_OF_GREED);
 
-		txtNewEgg.SetActive(newEggCount > 0 && lunchBoxSel[idx].MainCharacter != eCharacterId.NONE);
-		if (newEggCount > 0 && lunchBoxSel[idx].MainCharacter != eCharacterId.NONE)
+		txtNewEgg.SetActive(newEggCount > 0 && lunchBoxSel[idx].MainCharacter != eCharacterId.NULL);
+		if (newEggCount > 0 && lunchBoxSel[idx].MainCharacter != eCharacterId.NULL)
 		{
 			txtNewEgg.SetText(newEggCount.ToString());
 		}
@@ -527,7 +527,7 @@ public class UILunchBox : UIPanel
 
 	public void RefreshStats(eCharacterId main_char_id, eCharacterId sub_char_id)
 	{
-		if (main_char_id == eCharacterId.NONE)
+		if (main_char_id == eCharacterId.NULL)
 		{
 			btnLeaderSet.SetActive(false);
 		}
@@ -894,7 +894,7 @@ public class UILunchBox : UIPanel
 
 		if (curDisplayOption == DisplayOption.monsters || curDisplayOption == DisplayOption.heroes)
 		{
-			if (item != null && item.MainCharacter != eCharacterId.NONE)
+			if (item != null && item.MainCharacter != eCharacterId.NULL)
 			{
 				bool isHero = GameData.Instance.CharacterData.IsHero(item.MainCharacter);
 				if (isHero && curDisplayOption == DisplayOption.monsters)
@@ -936,7 +936,7 @@ public class UILunchBox : UIPanel
 
 		// Try to preserve sub char when swapping
 		eCharacterId oldMainCharId = lunchBoxSel[0].MainCharacter;
-		if (oldMainCharId != eCharacterId.NONE)
+		if (oldMainCharId != eCharacterId.NULL)
 		{
 			bool oldMainIsMonster = data.IsHero(oldMainCharId) == false;
 			bool newMainIsMonster = data.IsHero(charId) == false;
@@ -965,7 +965,7 @@ public class UILunchBox : UIPanel
 	{
 		eCharacterId mainCharId = centerBox.leftEle.characterId;
 
-		if (mainCharId == eCharacterId.NONE)
+		if (mainCharId == eCharacterId.NULL)
 		{
 			if (txtBlinkAnim != null)
 			{
@@ -1017,7 +1017,7 @@ public class UILunchBox : UIPanel
 		// Starts below any real score so the first team's best pick always becomes the leader
 		// candidate.
 		float highest_score = -1f;
-		eCharacterId heaviest_charId = eCharacterId.NONE;
+		eCharacterId heaviest_charId = eCharacterId.NULL;
 		foreach (LunchBoxItemDto item in lunchBoxSel)
 		{
 			float heavierScore;
@@ -1329,7 +1329,7 @@ public class UILunchBox : UIPanel
 		Connection.Instance.Server.SetLunchBox(lunchbox_ui.lunchBoxSel, lunchbox_ui.decorationSel, delegate(Response res)
 		{
 			SetLunchBoxResponseDto set_lb_res = res.Object as SetLunchBoxResponseDto;
-			if (set_lb_res != null && set_lb_res.status == OperationStatus.SUCCESS)
+			if (set_lb_res != null && set_lb_res.status == OperationStatus.Success)
 			{
 				// A clone is stored so later edits on this screen do not change the saved
 				// selection.

@@ -70,7 +70,7 @@ public class UILunchBox_CollectionPanel : UIGrid
 		{
 			CharacterProperties properties = cd.GetProperties(inventory.Characters[i].Id);
 			eElementTypeId element = properties.elementType;
-			bool isHero = properties.type == eCharacterTypeId.PlayingHero || properties.type == eCharacterTypeId.PlayingSupport;
+			bool isHero = properties.type == eCharacterTypeId.CTY_CHAR_FOOD_HERO || properties.type == eCharacterTypeId.CTY_CHAR_SEALED_HERO;
 
 			ItemData data = new ItemData();
 			data.charId					= inventory.Characters[i].Id;
@@ -87,17 +87,17 @@ public class UILunchBox_CollectionPanel : UIGrid
 		DataGathered = true;
 	}
 
-	public void ClearNewFlags(eCharacterId currMainCharId = eCharacterId.undefined, eCharacterId currSubCharId = eCharacterId.undefined)
+	public void ClearNewFlags(eCharacterId currMainCharId = eCharacterId.NULL, eCharacterId currSubCharId = eCharacterId.NULL)
 	{
 		UILunchBox ul = GuiManager.Instance.GetUILunchBox();
 		if(ul == null || ul.newFlags == null ) return;
 
-		if(currMainCharId != eCharacterId.undefined && ul.newFlags.Characters.Contains(currMainCharId))
+		if(currMainCharId != eCharacterId.NULL && ul.newFlags.Characters.Contains(currMainCharId))
 		{
 			ul.centerBox.leftEle.RemoveNewFlag();
 		}
 
-		if(currSubCharId != eCharacterId.undefined && ul.newFlags.Characters.Contains(currSubCharId) )
+		if(currSubCharId != eCharacterId.NULL && ul.newFlags.Characters.Contains(currSubCharId) )
 		{
 			ul.centerBox.rightEle.RemoveNewFlag();
 		}
@@ -112,7 +112,7 @@ public class UILunchBox_CollectionPanel : UIGrid
 				continue;
 			}
 
-			if(item.characterIcon.characterId != eCharacterId.undefined)
+			if(item.characterIcon.characterId != eCharacterId.NULL)
 			{
 				ul.newFlags.UpdateNewCharacter(item.characterIcon.characterId, false);
 			}
@@ -413,7 +413,7 @@ public class UILunchBox_CollectionPanel : UIGrid
 			for (int i = 0; i < _list.Count; i++)
 			{
 				UILunchBox_CollectionItem item		= _list[i] as UILunchBox_CollectionItem;
-				if(item.characterIcon.characterId == eCharacterId.undefined) continue;
+				if(item.characterIcon.characterId == eCharacterId.NULL) continue;
 
 				item.SetNewText(charList, string.Empty);
 			}
@@ -459,7 +459,7 @@ public class UILunchBox_CollectionPanel : UIGrid
 	public void OnDropInLunchbox(eCharacterId oldChar)
 	{
 		// Don't do anything if it's already empty
-		if(oldChar == eCharacterId.undefined) return;
+		if(oldChar == eCharacterId.NULL) return;
 
 		// When character is returned to panel
 		List<ItemData> itemData			= GetCurrentItemDataList();

@@ -169,11 +169,11 @@ public class UIMainMenu : UIPanel {
         ServiceClient server = Connection.Instance.Server;
         System.Collections.Generic.List<GetLeaderboards.Params> list = new System.Collections.Generic.List<GetLeaderboards.Params>();
         list.Add(new GetLeaderboards.Params {
-            Type = eRankingId.MY_ALL_CLEAR,
+            Type = eRankingId.GRK_FRIEND,
             ResultOnly = false
         });
         list.Add(new GetLeaderboards.Params {
-            Type = eRankingId.MULTIPLAYER,
+            Type = eRankingId.GRK_WORLD,
             ResultOnly = true
         });
         server.GetLeaderboards(list, delegate(TelreVo.Net.Response response) {
@@ -181,7 +181,7 @@ public class UIMainMenu : UIPanel {
             // leave it stuck open.
             GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_WAIT, eGUI_Control.GUI_NORMAL, true);
             GetLeaderboardsResponseDto getLeaderboardsResponseDto = (GetLeaderboardsResponseDto)response.Object;
-            if (getLeaderboardsResponseDto == null || getLeaderboardsResponseDto.Status != OperationStatus.OK) {
+            if (getLeaderboardsResponseDto == null || getLeaderboardsResponseDto.Status != OperationStatus.Success) {
                 return;
             }
             if (getLeaderboardsResponseDto.Summary != null) {

@@ -453,7 +453,7 @@ public class UIMultiplayerLobby : UIPanel
         {
             // A temporary progression entry for the stage shop is added before the start panel
             // opens.
-            Player.Instance.UserState.MultiplayerInsertTemporaryProgressionDto((eStageId)SelectedLevel, eAreaId.Shop); // need to insert in faker progression so that mid launch can be read correctly + star power doesn't fail server from complete mid launch as a shortcut
+            Player.Instance.UserState.MultiplayerInsertTemporaryProgressionDto((eStageId)SelectedLevel, eAreaId.ABS_MULTIPLAYER_AREA01_00); // need to insert in faker progression so that mid launch can be read correctly + star power doesn't fail server from complete mid launch as a shortcut
             // The room panel decides how the start panel opens. With the room in the stack it
             // opens straight away, and otherwise it opens from a coroutine. Both paths purge the
             // stack and pass the stage id.

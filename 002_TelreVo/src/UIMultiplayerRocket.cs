@@ -224,7 +224,7 @@ public class UIMultiplayerRocket : UIEntity {
         StageCharacter.LoadFaceIntoSprite(
             charMain, mainHeroId, (eSkillId)mainHeroLevel, mainHeroSkillLevel, false);
 
-        if (subHeroId != eCharacterId.null0) {
+        if (subHeroId != eCharacterId.NULL) {
             charSub.gameObject.SetActive(true);
             StageCharacter.LoadFaceIntoSprite(
                 charSub, subHeroId, (eSkillId)subHeroLevel, subHeroSkillLevel, false);
@@ -367,9 +367,9 @@ public class UIMultiplayerRocket : UIEntity {
         eCharacterId[] characterArr = new eCharacterId[neededCharacter];
         CharacterData charData = GameData.Instance.CharacterData;
         
-        for (int i = 0; i < (int)eCharacterId._end_; ++i) {
+        for (int i = 0; i < (int)eCharacterId.COUNT; ++i) {
             eCharacterId charId = (eCharacterId)i;
-            if (charId == eCharacterId.null0) {
+            if (charId == eCharacterId.NULL) {
                 continue;
             }
             

@@ -51,7 +51,7 @@ public class UIMultiplayerSelectElement : UIPanel
 					item.isAnimate = false;
 				}
 				
-				if (dto[i].MainCharacter == eCharacterId.Unknown)
+				if (dto[i].MainCharacter == eCharacterId.NULL)
 					item.isAnimate = false;
 					
 				btn.isAnimate = item.isAnimate;

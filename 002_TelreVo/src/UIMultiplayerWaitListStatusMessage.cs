@@ -17,10 +17,10 @@ public class UIMultiplayerWaitListStatusMessage : MonoBehaviour
 	#region Public Funtions
 	
 	public void SetStatusMessage( string szMessage,
-		TelreVo.Game.Shared.eCharacterId eMainCharId = TelreVo.Game.Shared.eCharacterId.none,
+		TelreVo.Game.Shared.eCharacterId eMainCharId = TelreVo.Game.Shared.eCharacterId.NULL,
 		TelreVo.Game.Shared.eSkillId eMainSkillId = TelreVo.Game.Shared.eSkillId.none,
 		int iMainLv = -1,
-		TelreVo.Game.Shared.eCharacterId eSubCharId = TelreVo.Game.Shared.eCharacterId.none,
+		TelreVo.Game.Shared.eCharacterId eSubCharId = TelreVo.Game.Shared.eCharacterId.NULL,
 		TelreVo.Game.Shared.eSkillId eSubSkillId = TelreVo.Game.Shared.eSkillId.none,
 		int iSubLv = -1)
 	{
@@ -46,7 +46,7 @@ public class UIMultiplayerWaitListStatusMessage : MonoBehaviour
 			
 			// A face loads only when both character and skill are set; otherwise that slot is
 			// hidden.
-			if ( eMainCharId == TelreVo.Game.Shared.eCharacterId.none || 
+			if ( eMainCharId == TelreVo.Game.Shared.eCharacterId.NULL || 
 				eMainSkillId == TelreVo.Game.Shared.eSkillId.none ) {
 				spriteMainHero.gameObject.SetActive(false);
 			}else {
@@ -55,7 +55,7 @@ public class UIMultiplayerWaitListStatusMessage : MonoBehaviour
 				TelreVo.StageCharacter.LoadFaceIntoSprite(spriteMainHero, eMainCharId, eMainSkillId, iMainLv);			
 			}
 			
-			if( eSubCharId == TelreVo.Game.Shared.eCharacterId.none || 
+			if( eSubCharId == TelreVo.Game.Shared.eCharacterId.NULL || 
 				eSubSkillId == TelreVo.Game.Shared.eSkillId.none )
 			{
 				spriteSubHero.gameObject.SetActive(false);

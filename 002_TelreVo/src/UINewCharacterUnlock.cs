@@ -237,8 +237,8 @@ public class UINewCharacterUnlock : UIPanel
 		
 		List<eCharacterId> excludeList = new List<eCharacterId>();
 		
-		eCharacterId sameLvlPickTemp = eCharacterId.Null;
-		eCharacterId pickTemp = eCharacterId.Null;
+		eCharacterId sameLvlPickTemp = eCharacterId.NULL;
+		eCharacterId pickTemp = eCharacterId.NULL;
 		// First choice is the earliest pool entry that is not bought with points and is not owned
 		// yet; everything skipped goes to excludeList.
 		for(int i=0;i<pool.Count;i++)
@@ -257,7 +257,7 @@ public class UINewCharacterUnlock : UIPanel
 			excludeList.Add(charIdTemp);
 		}
 		
-		if(pickTemp == eCharacterId.Null)
+		if(pickTemp == eCharacterId.NULL)
 		{
 			// Ascending by requiredGachaLevelUpPoints, so the backwards loop below tries the
 			// highest requirement first.
@@ -276,15 +276,15 @@ public class UINewCharacterUnlock : UIPanel
 				}
 				// Keeps the highest-requirement character as a fallback when every excluded
 				// character is owned.
-				if(sameLvlPickTemp == eCharacterId.Null)
+				if(sameLvlPickTemp == eCharacterId.NULL)
 				{
 					sameLvlPickTemp = excludeList[i];
 				}
 			}
 			
-			// If the pool is empty, pickTemp stays eCharacterId.Null and is passed to
+			// If the pool is empty, pickTemp stays eCharacterId.NULL and is passed to
 			// GetProperties below.
-			if(pickTemp == eCharacterId.Null)
+			if(pickTemp == eCharacterId.NULL)
 			{
 				pickTemp = sameLvlPickTemp;
 			}

@@ -133,7 +133,7 @@ public class UIPostStartStageAnimation : UIPanel
 			characters[(int)item.Element - 1] = item.Main;
 
             // Elements with no chosen main character get the face-shuffle effect.
-            if (lunchItemDto.MainCharacter == eCharacterId.none)
+            if (lunchItemDto.MainCharacter == eCharacterId.NULL)
                 playShuffleAnim[(int)item.Element] = true;
 
 			faces[(int)item.Element] = GetElementFaces(item, propList);

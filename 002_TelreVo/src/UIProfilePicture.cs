@@ -88,7 +88,7 @@ public class UIProfilePicture : UIEntity, ISocialEntity {
 	/// </summary>
 	public void SetCharacterIcon(eCharacterId mainId, int mainSkillLevel ,eCharacterId subId, int subSkillLevel){
 		mainChar.Set(mainId,mainSkillLevel,false);
-		if(subId != eCharacterId.None){
+		if(subId != eCharacterId.NULL){
 			subChar.gameObject.SetActive(true);
 			subChar.Set(subId,subSkillLevel,false);
 		}

@@ -37,7 +37,7 @@ public class UIRankResultPopup : UIPanel
 
     public override void OnPreShow()
     {
-        eLocalizationId titleText = (rankId == eRankingId.Overtake) ? eLocalizationId.Ranking_OvertakeRankResult : eLocalizationId.Ranking_RankResult;
+        eLocalizationId titleText = (rankId == eRankingId.GRK_FRIEND) ? eLocalizationId.Ranking_OvertakeRankResult : eLocalizationId.Ranking_RankResult;
 
         Localization localization = GameData.Instance.Localization;
 

@@ -262,10 +262,10 @@ public class UIResult : UIPanel {
         GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_NULL, eGUI_Control.GUI_NORMAL, true);
         // Area-clear popups run only when a boss leader flag is newly taken this run, not one
         // already recorded in progression.
-        if(TelreVo.Stage.Current.Resource.Type == eStageTypeId.BOSS && TelreVo.Stage.Current.GotLeaderFlag &&
+        if(TelreVo.Stage.Current.Resource.Type == eStageTypeId.STY_BOSS && TelreVo.Stage.Current.GotLeaderFlag &&
             !TelreVo.Stage.Current.Logic.OldAllMonstersDefeatedFlag) {
             var newArea = PlayerHelper.GetAreaFromStage(TelreVo.Stage.Current.Resource.Id, GameData.Instance.ProgressionData);
-            if(newArea == eAreaId.AREA_03 && !GameDataCommon.IsLiveArea(eAreaId.AREA_04)) {
+            if(newArea == eAreaId.ABS_AREA03_00 && !GameDataCommon.IsLiveArea(eAreaId.ABS_AREA04_00)) {
                 GUIOpenSequence diamondGetSe = new GUIOpenSequence(eGUI_Id.GUI_NULL);
                 diamondGetSe.StartAction = delegate {
                     GuiManager.Instance.OpenUIPanel(eGUI_Id.GUI_MESSAGE_BOX, eGUI_Control.GUI_NORMAL, delegate(UIPanel p) {
@@ -284,7 +284,7 @@ public class UIResult : UIPanel {
                 // info box after it.
                 SequenceManager.Instance.InsertSequence(diamondGetSe);
             }
-            else if(newArea == eAreaId.AREA_02) {
+            else if(newArea == eAreaId.ABS_AREA02_00) {
                 GUIOpenSequence tutorialSe = new GUIOpenSequence(eGUI_Id.GUI_NULL);
                 tutorialSe.StartAction = delegate {
                     GuiManager.Instance.OpenUIPanel(eGUI_Id.GUI_MESSAGE_BOX, eGUI_Control.GUI_NORMAL, delegate(UIPanel p) {
@@ -309,8 +309,8 @@ public class UIResult : UIPanel {
         }
 
         // Add a review invite after a boss stage if it has not been shown yet
-        if(CampaignManager.instance.HasCampaign(eCampaignId.REVIEW_INVITE) &&
-            TelreVo.Stage.Current.Resource.Type == eStageTypeId.BOSS &&
+        if(CampaignManager.instance.HasCampaign(eCampaignId.RATE_APP) &&
+            TelreVo.Stage.Current.Resource.Type == eStageTypeId.STY_BOSS &&
             !UIReviewInvite.HasShown &&
             !Player.Instance.UserState.Summary.DoneAppReview) {
             GUIOpenSequence gui = new GUIOpenSequence(eGUI_Id.GUI_NULL);

@@ -44,7 +44,7 @@ public class UIRewardButton : UIMapClickable
             {
                 ClaimMapRewardResponseDto rewardResult = response.Object as ClaimMapRewardResponseDto;
                 GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_WAIT, eGUI_Control.GUI_NORMAL, true);
-                if (rewardResult != null && rewardResult.Status == OperationStatus.OK)
+                if (rewardResult != null && rewardResult.Status == OperationStatus.Success)
                 {
                     PlayerDto player = Player.Instance.UserState.Dto;
 

@@ -460,7 +460,7 @@ public class UIRoulette : UIPanel
         Connection.Instance.Server.RouletteSpin(-1, res => { // 전체 돌렸는지 확인.
             RouletteSpinResponseDto rsRes = res.Object as RouletteSpinResponseDto;
 
-            if (rsRes != null && rsRes.status == OperationStatus.Complete)
+            if (rsRes != null && rsRes.status == OperationStatus.Success)
             {
                 var invDto = Player.Instance.UserState.Dto.Inventory;
                 PlayerHelper.OnRouletteEnd(Player.Instance.UserState.Dto.Id, invDto);

@@ -183,7 +183,7 @@ public class UISealedHeroButton : UIMapClickable {
                 ClaimStampRewardResponseDto resDto = res.Object as ClaimStampRewardResponseDto;
                 GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_WAIT, eGUI_Control.GUI_NORMAL, true);
                 
-                if (resDto != null && resDto.status == OperationStatus.OK) {
+                if (resDto != null && resDto.status == OperationStatus.Success) {
                     PlayerDto playerDto = Player.Instance.UserState.Dto;
                     bool characterGachaed = false;
 

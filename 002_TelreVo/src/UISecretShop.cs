@@ -35,7 +35,7 @@ public class UISecretShop : UIPanel {
 
         // When the shop is skipped, OnPanelPopped is still called so the caller's flow continues
         // as if the panel had closed.
-        if (resDto == null || isFirstTry || resDto.SpecialBoostShopId == eShopId.NONE || Stage.Current.IsMultiplayer || TutorialController.IsTutorialNameValid(csv) && !Player.Instance.UserState.HasFinishedTutorial(csv)) {
+        if (resDto == null || isFirstTry || resDto.SpecialBoostShopId == eShopId.NULL || Stage.Current.IsMultiplayer || TutorialController.IsTutorialNameValid(csv) && !Player.Instance.UserState.HasFinishedTutorial(csv)) {
             if (OnPanelPopped != null) {
                 OnPanelPopped();
             }
@@ -122,7 +122,7 @@ public class UISecretShop : UIPanel {
             GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_WAIT, eGUI_Control.GUI_NORMAL, true);
             GetPlayerResponseDto resDto = res.Object as GetPlayerResponseDto;
 
-            if (resDto != null && resDto.Status == OperationStatus.OK) {
+            if (resDto != null && resDto.Status == OperationStatus.Success) {
                 AudioUtils.FireCustomEvent("DiamondPurchase");
                 Player.Instance.InitializeFromServerLocal(resDto);
                 WorldHud.Refresh();

@@ -125,8 +125,8 @@ public class UIShop : UIPanel
 		bool num = CampaignManager.instance.HasCampaign(campaignid);
 		if (ShopType == eItemTypeId.Diamond)
 		{
-			num = num || CampaignManager.instance.HasCampaign(eCampaignId.Welcome);
-			panel.AddCampaignDto(CampaignManager.instance.GetCampaign(eCampaignId.Welcome));
+			num = num || CampaignManager.instance.HasCampaign(eCampaignId.BEGINNER_SALE);
+			panel.AddCampaignDto(CampaignManager.instance.GetCampaign(eCampaignId.BEGINNER_SALE));
 		}
 		panel.AddCampaignDto(campaign);
 		RefreshSaleTitle();
@@ -296,9 +296,9 @@ public class UIShop : UIPanel
 		{
 			AudioUtils.FireCustomEvent("DiamondPurchase");
 		}
-		if (!((Dictionary<string, object>)(object)dto.CampaignParam).ContainsKey(eCampaignId.Welcome.ToString()))
+		if (!((Dictionary<string, object>)(object)dto.CampaignParam).ContainsKey(eCampaignId.BEGINNER_SALE.ToString()))
 		{
-			((Dictionary<string, object>)(object)dto.CampaignParam).Add(eCampaignId.Welcome.ToString(), WorldClock.Instance.Now.ToIso8601String());
+			((Dictionary<string, object>)(object)dto.CampaignParam).Add(eCampaignId.BEGINNER_SALE.ToString(), WorldClock.Instance.Now.ToIso8601String());
 			panel.Refresh();
 		}
 		SetModalWait(enable: false);
@@ -400,7 +400,7 @@ public class UIShop : UIPanel
 		GameObject gameObject3 = DrUtils.FindChildWithName(base.transform, "connectButton");
 		if (gameObject3 != null)
 		{
-			if (CampaignManager.instance.GetCampaign(eCampaignId.Social) != null)
+			if (CampaignManager.instance.GetCampaign(eCampaignId.SOCIAL_INVITE) != null)
 			{
 				facebookLogin.Initialize(freeInstance: false, forceloginFB: false);
 				facebookLogin.currentState = facebookLogin.getFacebookButtonState();
@@ -422,7 +422,7 @@ public class UIShop : UIPanel
 		{
 			return;
 		}
-		if (CampaignManager.instance.GetCampaign(eCampaignId.Social) != null)
+		if (CampaignManager.instance.GetCampaign(eCampaignId.SOCIAL_INVITE) != null)
 		{
 			UIButton component3 = gameObject4.gameObject.GetComponent<UIButton>();
 			component3.AddUniqueEventHandler(OnInviteClick);
@@ -497,14 +497,14 @@ public class UIShop : UIPanel
 		Connection.Instance.Server.ShareViaLine(delegate(Response response)
 		{
 			SharedViaLineResponseDto sharedViaLineResponseDto = response.Object as SharedViaLineResponseDto;
-			if (sharedViaLineResponseDto != null && sharedViaLineResponseDto.status == OperationStatus.LineShareSuccess)
+			if (sharedViaLineResponseDto != null && sharedViaLineResponseDto.status == OperationStatus.Success)
 			{
 				RefreshButtonShareStatus(((Component)src).gameObject, shared: true, 0, 0, isLineInvite: true, lineSharedImage);
 			}
 		});
 		Localization localization = GameData.Instance.Localization;
 		string text = "https://www.puzzlegame.example/appstore?r=" + Player.Instance.UserState.Summary.PlayerId.Replace("player_", string.Empty) + "&c=line";
-		string text2 = string.Format(localization.Get(eLocalizationId.Common_LineMessage), localization.Get(eCharacterId.CommonGOF_Grandpa), text);
+		string text2 = string.Format(localization.Get(eLocalizationId.Common_LineMessage), localization.Get(eCharacterId.CBS_CHAR_FOOD_HERO_001), text);
 		text2 = DrUtils.UrlEncode(text2);
 		Application.OpenURL("http://line.me/R/msg/text/?" + text2);
 	}
@@ -542,7 +542,7 @@ public class UIShop : UIPanel
 
 	private void RefreshButtonShareStatus(GameObject gameObj, bool shared, int coinReward, int elixirReward, bool isLineInvite, GameObject sharedImageObj)
 	{
-		if (CampaignManager.instance.GetCampaign(eCampaignId.Social) == null)
+		if (CampaignManager.instance.GetCampaign(eCampaignId.SOCIAL_INVITE) == null)
 		{
 			gameObj.SetActive(false);
 			return;

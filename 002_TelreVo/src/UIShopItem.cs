@@ -122,7 +122,7 @@ public class UIShopItem : UIButton
         {
             eCampaignId campaignId = InventoryHelper.GetShopItemCampaign(Player.Instance.UserState.Dto, CampaignManager.instance.GetActiveCampaigns(), itemData);
 
-            if(campaignId == eCampaignId.Beginner)
+            if(campaignId == eCampaignId.BEGINNER_SALE)
             {
 	            // BeginnerIcon is used here without the null check the other branches make.
 	            BeginnerIcon.gameObject.SetActive(true);

@@ -84,7 +84,7 @@ public class UIStageButton : UIMapClickable
             return;
 
         var stage = GameData.Instance.StageData.FindStage(stageId);
-        isBonusStage = stage != null && stage.Type == eStageTypeId.Bonus;
+        isBonusStage = stage != null && stage.Type == eStageTypeId.STY_BONUS;
 
         var stageDto = PlayerHelper.GetStageDto(stageId, Player.Instance.UserState.Progression);
         // A stage stays dark until its coin reward is collected; UnDarkenStage fades it to white

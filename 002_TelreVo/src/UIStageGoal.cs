@@ -84,7 +84,7 @@ public class UIStageGoal : UIPanel
 
         // Only PvpSolo stages listen for the game-started event; OnBegin removes the handler again
         // once the panel is dismissed.
-        if (TelreVo.Stage.Current.Resource.Type == TelreVo.Game.Shared.eStageTypeId.PvpSolo)
+        if (TelreVo.Stage.Current.Resource.Type == TelreVo.Game.Shared.eStageTypeId.STY_MULTIPLAYER)
         {
             TelreVo.Multiplayer.MultiplayerManager.Instance.onEventGameStarted += OnMultiplayerGameStarted;
         }
@@ -99,7 +99,7 @@ public class UIStageGoal : UIPanel
 
     public override void OnPreShow()
     {
-        if (TelreVo.Stage.Current.Resource.Type == TelreVo.Game.Shared.eStageTypeId.PvpSolo)
+        if (TelreVo.Stage.Current.Resource.Type == TelreVo.Game.Shared.eStageTypeId.STY_MULTIPLAYER)
         {
             IsDismissable = false;
             // Setting this flag makes OnUpdate resend the ready event and poll opponents until all
@@ -137,7 +137,7 @@ public class UIStageGoal : UIPanel
         labelDesc.gameObject.SetActive(true);
 
         tapHint.SetActive(true);
-        if (TelreVo.Stage.Current.Resource.Type == TelreVo.Game.Shared.eStageTypeId.PvpSolo)
+        if (TelreVo.Stage.Current.Resource.Type == TelreVo.Game.Shared.eStageTypeId.STY_MULTIPLAYER)
             tapHint.SetText(TelreVo.Game.Shared.eLocalizationId.ID_MULTIPLAYER_CONNECTED);
         else
             tapHint.SetText(TelreVo.Game.Shared.eLocalizationId.ID_TOUCH_SCREEN_TO_START);
@@ -174,7 +174,7 @@ public class UIStageGoal : UIPanel
         // moving in.
         if (beginClicked || begin != null && !aligner.IsDone) return;
 
-        if (TelreVo.Stage.Current.Resource.Type == TelreVo.Game.Shared.eStageTypeId.PvpSolo)
+        if (TelreVo.Stage.Current.Resource.Type == TelreVo.Game.Shared.eStageTypeId.STY_MULTIPLAYER)
         {
             if (!IsMultiplayerAllReady)
             {
@@ -194,7 +194,7 @@ public class UIStageGoal : UIPanel
         tapHint.SetActive(false);
 
         //Remove eventlistener of multiplayer
-        if (TelreVo.Stage.Current.Resource.Type == TelreVo.Game.Shared.eStageTypeId.PvpSolo)
+        if (TelreVo.Stage.Current.Resource.Type == TelreVo.Game.Shared.eStageTypeId.STY_MULTIPLAYER)
         {
             TelreVo.Multiplayer.MultiplayerManager.Instance.onEventGameStarted -= OnMultiplayerGameStarted;
         }

@@ -117,10 +117,10 @@ public class UIStampNode : MonoBehaviour
                 string charNote = string.Empty;
                 switch (cp.type)
                 {
-                    case eCharacterTypeId.Leader:
+                    case eCharacterTypeId.CTY_CHAR_SEALED_HERO:
                         charNote = GameData.Instance.Localization.Get(eLocalizationId.STAMP_REWARD_LEADER);
                         break;
-                    case eCharacterTypeId.Basic:
+                    case eCharacterTypeId.CTY_CHAR_FOOD_HERO:
                         charNote = GameData.Instance.Localization.Get(eLocalizationId.STAMP_REWARD_RECRUIT);
                         break;
                     default:

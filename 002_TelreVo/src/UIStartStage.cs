@@ -313,7 +313,7 @@ public class UIStartStage : UIPanel
 		// here.
 		StageTreasureBoxUnlockReq treasureBoxActualUnlock = GameData.Instance.StageData.FindStage(stageId).Properties[0].TreasureBoxActualUnlock;
 		bool hasTreasureChest = 	progressionDto != null ? progressionDto.TreasureChest : false;
-		bool isScratchable = 		!hasTreasureChest && !treasureBoxActualUnlock.ReqType.Equals(eUnlockRequireType.None);
+		bool isScratchable = 		!hasTreasureChest && !treasureBoxActualUnlock.ReqType.Equals(eUnlockRequireType.NULL);
 		scratchable.SetActive(isScratchable);
 		txtScratchable.SetActive(isScratchable);
 		treasureHint.SetActive(isScratchable);
@@ -1176,7 +1176,7 @@ public class UIStartStage : UIPanel
 				{
 					// The stage loads only if the stored response came back fully OK.
 					if (UISecretShop.resDto != null && 
-					    UISecretShop.resDto.status == OperationStatus.OkWithAll)
+					    UISecretShop.resDto.status == OperationStatus.Success)
 					{
 						StartStage(stage_id, 0);
 					}
@@ -1201,7 +1201,7 @@ public class UIStartStage : UIPanel
 				}
 				
 				StageInfoResponseDto stageInfo = (StageInfoResponseDto)response.Object;
-				if (stageInfo.Status != OperationStatus.OkWithAll)
+				if (stageInfo.Status != OperationStatus.Success)
 				{
 					return;
 				}

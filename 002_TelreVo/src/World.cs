@@ -612,7 +612,7 @@ public class World : MonoBehaviour {
         if (inbox_ui != null) { inbox_ui.SetActive(false); }
         // The camera pans to the farthest unlocked voyage or cup stage. If no focus position is
         // found, the target stays at the current camera position.
-        var bestStageId = PlayerState.GetFarthestUnlockedStage(Player.Instance.UserState.Progression, eStageTypeId.VOYAGE, eStageTypeId.CUP);
+        var bestStageId = PlayerState.GetFarthestUnlockedStage(Player.Instance.UserState.Progression, eStageTypeId.STY_NORMAL, eStageTypeId.STY_BOSS);
         var eventAreaId = PlayerHelper.GetEventAreaFromInner(bestStageId, GameData.Instance.ProgressionData);
 
         Vector3 focus_pos = worldCamera.transform.position;

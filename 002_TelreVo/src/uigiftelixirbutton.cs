@@ -58,7 +58,7 @@ public class UIGiftElixirButton : UIButton
 		// The gift defaults to 1. During the FB_EXTRAELIXIR campaign the amount comes from the
 		// campaign's EliteElixirFree parameter.
 		elixirGiftAmount = 1;
-		campaignExtraElixir = CampaignManager.instance.GetCampaign(eCampaignId.FB_EXTRAELIXIR);
+		campaignExtraElixir = CampaignManager.instance.GetCampaign(eCampaignId.ELIXIR_GIFT_EXTRA_ELIXIR);
 		
 		if (campaignExtraElixir != null)
 			elixirGiftAmount = CampaignHelper.GetCampaignParam(campaignExtraElixir, eItemTypeId.EliteElixirFree.ToString(), elixirGiftAmount);

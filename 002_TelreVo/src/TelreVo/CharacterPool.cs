@@ -69,7 +69,7 @@ namespace TelreVo
 		{ 
 			heroTemplates = new Dictionary<BlockId, StageCharacter[]>();
             monsterTemplates = new Dictionary<int, StageCharacter>();
-            skillExclusionCharacter = eCharacterId.Undefined;
+            skillExclusionCharacter = eCharacterId.NULL;
 		}
  
 		
@@ -126,7 +126,7 @@ namespace TelreVo
         {
 			
             // Undefined means no hero for this role, so nothing is mapped or loaded.
-            if (eCharacterId.Undefined == characterId)
+            if (eCharacterId.NULL == characterId)
                 return;
 
             BlockId blockId = StageUtils.GetBlockIdFromCharacterId(characterId);
@@ -136,7 +136,7 @@ namespace TelreVo
 		public void LoadHeroTemplate(CharacterRole role, eCharacterId characterId, BlockId blockId, int level, int skillLevel)
 		{
 			
-			if (eCharacterId.Undefined == characterId)
+			if (eCharacterId.NULL == characterId)
 				return;
 			
 			StageCharacter[] _heroTemplates;
@@ -266,7 +266,7 @@ namespace TelreVo
 		
 		private StageCharacter LoadCharacterTemplate(StageCharacter baseTemplate, eCharacterId characterId, int level, int skillLevel, bool isBoss, Transform parentTransform, CharacterRole role, BlockId blockId)
 		{
-			if (eCharacterId.Undefined == characterId)
+			if (eCharacterId.NULL == characterId)
 				return null;
 			
 			// spawn template instance 

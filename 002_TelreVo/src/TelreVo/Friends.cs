@@ -172,7 +172,7 @@ namespace TelreVo {
                     GetFriendsResponseDto result = (GetFriendsResponseDto)response.Object;
 
                     if (result != null &&
-                        result.Status == OperationStatus.Ok) {
+                        result.Status == OperationStatus.Success) {
                         Debug.Log("Update okay..");
                     }
 
@@ -215,7 +215,7 @@ namespace TelreVo {
                     GetFriendsResponseDto result = (GetFriendsResponseDto)response.Object;
 
                     if (result != null &&
-                        result.Status == OperationStatus.Ok)
+                        result.Status == OperationStatus.Success)
                     {
                         // All is rebuilt from scratch, so entries added locally by the cooldown
                         // updates are dropped on each successful refresh.
@@ -511,7 +511,7 @@ namespace TelreVo {
             List<CharacterDto> chars = Player.Instance.UserState.Dto.Inventory.Characters;
             // If no gacha character of that element is found, the first owned hero of the element
             // is used; the Id stays None if there is none.
-            if (DefaultMainFriendBlock.Id == Game.Shared.eCharacterId.None)
+            if (DefaultMainFriendBlock.Id == Game.Shared.eCharacterId.NULL)
 			{
                 for (int i = 0; i < chars.Count; i++) {
                     Game.Shared.eCharacterId charId = chars[i].Id;
@@ -537,7 +537,7 @@ namespace TelreVo {
 
 			// The sub fallback takes owned non-hero characters of the element, the opposite of the
 			// main fallback.
-			if (DefaultSubFriendBlock.Id == Game.Shared.eCharacterId.None)
+			if (DefaultSubFriendBlock.Id == Game.Shared.eCharacterId.NULL)
 			{
                 for (int i = 0; i < chars.Count; i++)
                 {
@@ -621,7 +621,7 @@ namespace TelreVo {
                     UpdateFbFriendsResponseDto result = (UpdateFbFriendsResponseDto)response.Object;
 
                     if (result != null &&
-                        result.Status != OperationStatus.Ok)
+                        result.Status != OperationStatus.Success)
                     {
                         return;
                     }
@@ -651,12 +651,12 @@ namespace TelreVo {
                     continue;
                 }
 
-                if(dto.Leaderboard.Type != eRankingId.EventCandyFriend && dto.Leaderboard.Type != eRankingId.EventCandyBest) {
+                if(dto.Leaderboard.Type != eRankingId.GRK_CANDY_FRIEND && dto.Leaderboard.Type != eRankingId.GRK_CANDY_WORLD) {
                     continue;
                 }
 
                 //World Ranking
-                if (dto.Leaderboard.Type == eRankingId.EventCandyBest && dto.ShowCandyWorldRankingResult) {
+                if (dto.Leaderboard.Type == eRankingId.GRK_CANDY_WORLD && dto.ShowCandyWorldRankingResult) {
                     LeaderboardDto.Entry entry = dto.Leaderboard.Entries.Find(e => e.PlayerId == dto.Summary.PlayerId);
                     // This return stops the whole loop, so later responses get no candy result
                     // popup either.
@@ -671,11 +671,11 @@ namespace TelreVo {
                             // when it is queued.
                             dto.ShowCandyWorldRankingResult = false;
                             UIEventRankResultPopup popup = panel as UIEventRankResultPopup;
-                            popup.Initialize(entry.Rank, eRankingId.EventCandyBest);
+                            popup.Initialize(entry.Rank, eRankingId.GRK_CANDY_WORLD);
                         }
                     );
                 }
-                if (dto.Leaderboard.Type == eRankingId.EventCandyFriend && dto.ShowCandyFriendRankingResult) {
+                if (dto.Leaderboard.Type == eRankingId.GRK_CANDY_FRIEND && dto.ShowCandyFriendRankingResult) {
                     LeaderboardDto.Entry entry = dto.Leaderboard.Entries.Find(e => e.PlayerId == dto.Summary.PlayerId);
                     if (entry == null)
                         return;
@@ -686,7 +686,7 @@ namespace TelreVo {
                         (UIPanel panel) => {
                             dto.ShowCandyFriendRankingResult = false;
                             UIEventRankResultPopup popup = panel as UIEventRankResultPopup;
-                            popup.Initialize(entry.Rank, eRankingId.EventCandyFriend);
+                            popup.Initialize(entry.Rank, eRankingId.GRK_CANDY_FRIEND);
                         }
                     );
                 }
@@ -723,12 +723,12 @@ namespace TelreVo {
                     continue;
                 }
 
-                if (dto.Leaderboard.Type == eRankingId.EventCandyFriend || dto.Leaderboard.Type == eRankingId.EventCandyBest)
+                if (dto.Leaderboard.Type == eRankingId.GRK_CANDY_FRIEND || dto.Leaderboard.Type == eRankingId.GRK_CANDY_WORLD)
                 {
                     continue;
                 }
 
-                eGUI_Id id = dto.Leaderboard.Type == eRankingId.Friend ? 
+                eGUI_Id id = dto.Leaderboard.Type == eRankingId.GRK_FRIEND ? 
                     eGUI_Id.GUI_FRIEND_RANKING : eGUI_Id.GUI_WORLD_RANKING;
                 GuiManager.Instance.OpenUIPanelQueued(
                     id,

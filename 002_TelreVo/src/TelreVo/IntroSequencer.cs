@@ -83,7 +83,7 @@ namespace TelreVo
 			else
 			{
 				Hud.Instance.GetBlocksAnchor().SetActive( false );
-				if( stage.Resource.Type == eStageTypeId.TutorialLike )
+				if( stage.Resource.Type == eStageTypeId.STY_RACE )
 				{
 					stage.Board.ShowActiveSlotsBg( false );
 					Hud.Instance.boardOutline.SetEnable( false );

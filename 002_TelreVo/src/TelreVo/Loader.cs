@@ -221,7 +221,7 @@ namespace TelreVo
 
 			// A status other than SUCCESS shows a login failure with the username and leaves
 			// Progress below 1, so the sequence stops.
-			if (getPlayerResponseDto.Status == OperationStatus.SUCCESS)
+			if (getPlayerResponseDto.Status == OperationStatus.Success)
             {
                 Social.Instance.OnPlayerLogin();               
 

@@ -129,7 +129,7 @@ namespace TelreVo {
 		}
 
 		public string Get(eCharacterTypeId charTypeId) {
-			if (charTypeId == eCharacterTypeId.None) { return string.Empty; }
+			if (charTypeId == eCharacterTypeId.NULL) { return string.Empty; }
 			return Get("MSG_NAME_" + charTypeId.ToString());
 		}
 

@@ -104,11 +104,11 @@ public class MultiplayerStageGameState : GameState {
     MultiplayerManager.Instance.onEventGameBacktoworld += OnMultiplayerGameEnd;
 
     switch (Stage.Current.Resource.Type) {
-      case eStageTypeId.MULTIPLAYER:
-      case eStageTypeId.MULTIPLAYER_BOSS:
+      case eStageTypeId.STY_MULTIPLAYER:
+      case eStageTypeId.STY_BATTLE:
         logic.BGMusic = "BGM_STAGE_MULTIPLAYER_01";
         break;
-      case eStageTypeId.BONUS:
+      case eStageTypeId.STY_BONUS:
         logic.BGMusic = "BGM_STAGE_BONUS_00";
         break;
       default:

@@ -171,7 +171,7 @@ namespace TelreVo {
 			if (!IsCurrentPlayer(player)) {
 				charIcon.Set(player.PlayerDto.MainHero.Id, player.PlayerDto.MainHero.SkillLevel, false);
 			} else {
-				charIcon.Set(eCharacterId.None, 0, false);
+				charIcon.Set(eCharacterId.NULL, 0, false);
 				if (charIcon.youText != null) {
 					charIcon.youText.SetActive(true);
 					charIcon.youText.SetCharacterSize(48f);

@@ -50,13 +50,13 @@ namespace TelreVo {
             logic.EnemyWaveKilledEvent += OnEnemyWaveKilled;
 
             switch (Stage.Current.Resource.Type) {
-            case eStageTypeId.NORMAL:
-            case eStageTypeId.RAID:
-            case eStageTypeId.RAID_HUGE:
+            case eStageTypeId.STY_NORMAL:
+            case eStageTypeId.STY_BOSS:
+            case eStageTypeId.STY_BATTLE:
                 logic.BGMusic = "BGM_STAGE_NORMAL_00";
                 break;
 
-            case eStageTypeId.BONUS:
+            case eStageTypeId.STY_BONUS:
                 logic.BGMusic = "BGM_STAGE_BONUS_00";
                 break;
 
@@ -312,7 +312,7 @@ namespace TelreVo {
                 else {
                     // Cleared bonus stages skip the victory sequence and wait 1 second before
                     // finishing.
-                    if (stage.Resource.Type == eStageTypeId.BONUS) {
+                    if (stage.Resource.Type == eStageTypeId.STY_BONUS) {
                         stage.State = StageState.WaitForStageFinished;
                         this.idleTimer = 1.0f;
                     }

@@ -21,7 +21,7 @@ namespace TelreVo
          Stage stage = Stage.Current;
 
          // Temple run stages subscribe to nothing and seed no counters.
-         if (eStageTypeId.TEMPLE_RUN == stage.Resource.Type)
+         if (eStageTypeId.STY_RACE == stage.Resource.Type)
          {
             return;
          }
@@ -41,14 +41,14 @@ namespace TelreVo
 
          eUnlockRequireType[] whenInitInitializeds =
          {
-            eUnlockRequireType.CountTotalFever,
-            eUnlockRequireType.CountStreakMaxCombo,
-            eUnlockRequireType.CountGroupCountGreaterThanEqual,
-            eUnlockRequireType.CountGroupBlockTotal,
-            eUnlockRequireType.CountStreakMaxCount,
-            eUnlockRequireType.CountStreakTotal,
-            eUnlockRequireType.CountDamageCurStageApplied,
-            eUnlockRequireType.CountMultipleTapGroup,
+            eUnlockRequireType.URT_FEVER_TIME_COUNT,
+            eUnlockRequireType.URT_COMBO_COUNT,
+            eUnlockRequireType.URT_JET_SIZE_COUNT,
+            eUnlockRequireType.URT_JET_ELEMENT_BLOCK_COUNT,
+            eUnlockRequireType.URT_JET_CONNECT_COUNT,
+            eUnlockRequireType.URT_JET_COUNT,
+            eUnlockRequireType.URT_DAMAGE_DONE,
+            eUnlockRequireType.URT_LOAD_BLOCK_COUNT,
          };
 
          // Every tracked counter is seeded to zero, so it appears in changedHistoryItems even if
@@ -58,11 +58,11 @@ namespace TelreVo
             HistoryHelper.SetHistoryValue(changedHistoryItems, type, string.Empty, 0, 0);
          }
          string areaIdString = PlayerHelper.GetAreaFromStage(Stage.Current.Resource.Id, GameData.Instance.ProgressionData).ToString();
-         HistoryHelper.SetHistoryValue(changedHistoryItems, eUnlockRequireType.CountCurAreaStageMonsterCollected, areaIdString, 0, 0);
+         HistoryHelper.SetHistoryValue(changedHistoryItems, eUnlockRequireType.URT_AREA_KILL_CHAR_COUNT, areaIdString, 0, 0);
          // Skill cast counters are keyed by rank, from 1 to 3.
          for (int index = 1; index <= 3; index++)
          {
-            HistoryHelper.SetHistoryValue(changedHistoryItems, eUnlockRequireType.CountSkillCast, index.ToString(), 0, 0);
+            HistoryHelper.SetHistoryValue(changedHistoryItems, eUnlockRequireType.URT_MYSKILL_USE_COUNT, index.ToString(), 0, 0);
          }
          BlockId[] bombs =
          {
@@ -74,7 +74,7 @@ namespace TelreVo
          foreach (BlockId bomb in bombs)
          {
             string bombIdString = bomb.ToString();
-            HistoryHelper.SetHistoryValue(changedHistoryItems, eUnlockRequireType.CountBombSpawn, bombIdString, 0, 0);
+            HistoryHelper.SetHistoryValue(changedHistoryItems, eUnlockRequireType.URT_BOMB_FORM_SPECIFIC_COUNT, bombIdString, 0, 0);
          }
       }
 
@@ -108,13 +108,13 @@ namespace TelreVo
       }
       void OnFeverStarted()
       {
-         HistoryHelper.AddHistoryValue(changedHistoryItems, eUnlockRequireType.CountTotalFever, string.Empty, 1, 0);
+         HistoryHelper.AddHistoryValue(changedHistoryItems, eUnlockRequireType.URT_FEVER_TIME_COUNT, string.Empty, 1, 0);
       }
       void OnComboEnded(int combo_count)
       {
          // The trailing argument is 1 for max-style counters (max combo, max streak, largest
          // group) and 0 for running totals.
-         HistoryHelper.AddHistoryValue(changedHistoryItems, eUnlockRequireType.CountStreakMaxCombo, string.Empty, combo_count, 1);
+         HistoryHelper.AddHistoryValue(changedHistoryItems, eUnlockRequireType.URT_COMBO_COUNT, string.Empty, combo_count, 1);
       }
       bool OnGroupRemoved(Group group)
       {
@@ -123,8 +123,8 @@ namespace TelreVo
          {
             return true;
          }
-         HistoryHelper.AddHistoryValue(changedHistoryItems, eUnlockRequireType.CountGroupCountGreaterThanEqual, string.Empty, 1, 0);
-         HistoryHelper.AddHistoryValue(changedHistoryItems, eUnlockRequireType.CountGroupBlockTotal, string.Empty, group.blocks.Count, 1);
+         HistoryHelper.AddHistoryValue(changedHistoryItems, eUnlockRequireType.URT_JET_SIZE_COUNT, string.Empty, 1, 0);
+         HistoryHelper.AddHistoryValue(changedHistoryItems, eUnlockRequireType.URT_JET_ELEMENT_BLOCK_COUNT, string.Empty, group.blocks.Count, 1);
          return true;
       }
       bool OnGroupMatched(Group group)
@@ -138,7 +138,7 @@ namespace TelreVo
             {
                if(dragGroup.ContainsBlock(blockInfo.block))
                {
-                  HistoryHelper.AddHistoryValue(changedHistoryItems, eUnlockRequireType.CountMultipleTapGroup, string.Empty, group.blocks.Count, 1);
+                  HistoryHelper.AddHistoryValue(changedHistoryItems, eUnlockRequireType.URT_LOAD_BLOCK_COUNT, string.Empty, group.blocks.Count, 1);
                   break;
                }
             }
@@ -147,24 +147,24 @@ namespace TelreVo
       }
       void OnMatchStreakApplied(int streakCount, Block block)
       {
-         HistoryHelper.AddHistoryValue(changedHistoryItems, eUnlockRequireType.CountStreakMaxCount, string.Empty, streakCount, 1);
-         HistoryHelper.AddHistoryValue(changedHistoryItems, eUnlockRequireType.CountStreakTotal, string.Empty, 1, 0);
+         HistoryHelper.AddHistoryValue(changedHistoryItems, eUnlockRequireType.URT_JET_CONNECT_COUNT, string.Empty, streakCount, 1);
+         HistoryHelper.AddHistoryValue(changedHistoryItems, eUnlockRequireType.URT_JET_COUNT, string.Empty, 1, 0);
       }
 
       void OnMonsterKilled(StageMonster monster, bool elementalAttack)
       {
          string areaIdString = PlayerHelper.GetAreaFromStage(Stage.Current.Resource.Id, GameData.Instance.ProgressionData).ToString();
-         HistoryHelper.AddHistoryValue(changedHistoryItems, eUnlockRequireType.CountCurAreaStageMonsterCollected, areaIdString, 1, 0);
+         HistoryHelper.AddHistoryValue(changedHistoryItems, eUnlockRequireType.URT_AREA_KILL_CHAR_COUNT, areaIdString, 1, 0);
       }
 
       void OnMonsterDamaged(StageMonster monster, StageCharacter attacker, float damage, DamageMetadata meta)
       {
-         HistoryHelper.AddHistoryValue(changedHistoryItems, eUnlockRequireType.CountDamageCurStageApplied, string.Empty, damage, 0);
+         HistoryHelper.AddHistoryValue(changedHistoryItems, eUnlockRequireType.URT_DAMAGE_DONE, string.Empty, damage, 0);
       }
       void OnSkillActivated(int rank)
       {
          string skillRankString = rank.ToString();
-         HistoryHelper.AddHistoryValue(changedHistoryItems, eUnlockRequireType.CountSkillCast, skillRankString, 1, 0);
+         HistoryHelper.AddHistoryValue(changedHistoryItems, eUnlockRequireType.URT_MYSKILL_USE_COUNT, skillRankString, 1, 0);
       }
       void OnBombSpawned(Slot slot)
       {
@@ -181,7 +181,7 @@ namespace TelreVo
          case BlockId.BBS_VERTICAL_BOMB:
          case BlockId.BBS_BOMB:
             string bombIdString = bombType.ToString();
-            HistoryHelper.AddHistoryValue(changedHistoryItems, eUnlockRequireType.CountBombSpawn, bombIdString, 1, 0);
+            HistoryHelper.AddHistoryValue(changedHistoryItems, eUnlockRequireType.URT_BOMB_FORM_SPECIFIC_COUNT, bombIdString, 1, 0);
             break;
          }
       }

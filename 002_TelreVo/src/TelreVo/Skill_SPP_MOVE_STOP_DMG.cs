@@ -90,7 +90,7 @@ namespace TelreVo
                 }
             }
 
-            if (CharacterPool.Instance.GetHeroTemplate(SkillOwnerBlockId, CharacterRole.Main).characterId == eCharacterId.OBELISK004)
+            if (CharacterPool.Instance.GetHeroTemplate(SkillOwnerBlockId, CharacterRole.Main).characterId == eCharacterId.CBS_CHAR_FOOD_HERO_004)
             {
                 AudioUtils.FireCustomEvent("LockBlockSpawn0");
             }

@@ -117,11 +117,11 @@ namespace TelreVo
             //characters to exclude
             eCharacterId charId;
             var exclusionChars = GachaHelper.GetCombinedGachaList(Player.Instance.UserState.Dto,Player.Instance.UserState.Progression, GameData.Instance.CharacterData, GameData.Instance.ProgressionData);
-            for(int i = 0; i < (int)eCharacterId.MAX; ++i)
+            for(int i = 0; i < (int)eCharacterId.COUNT; ++i)
             {
                 charId = (eCharacterId)i;
                 
-                if(charId == eCharacterId.NotSet)
+                if(charId == eCharacterId.NULL)
                     continue;
                 
                 // Each id is visited once, so removing a match only shortens later lookups and
@@ -139,7 +139,7 @@ namespace TelreVo
             }
             
             // If every character is owned or excluded, this fallback is used.
-            var selectedCharId = eCharacterId.Simon;
+            var selectedCharId = eCharacterId.CBS_CHAR_FOOD_HERO_001;
             
             if(undiscoveredCharacter.Count > 0)
             {
@@ -161,7 +161,7 @@ namespace TelreVo
                         
             // This is kept inactive as a template rather than placed directly.
             stageChar.gameObject.SetActive(false);
-            CharacterPool.Instance.skillExclusionCharacter = eCharacterId.NotSet;
+            CharacterPool.Instance.skillExclusionCharacter = eCharacterId.NULL;
 
             return stageChar;
         }

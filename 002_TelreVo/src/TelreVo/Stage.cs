@@ -216,12 +216,12 @@ namespace TelreVo
 
         static Dictionary<eStageTypeId, Action<Stage>> initializeStage = new Dictionary<eStageTypeId, Action<Stage>>()
         {
-            { eStageTypeId.Normal, InitializeNormalStage },
-            { eStageTypeId.Boss, InitializeBossStage },
-            { eStageTypeId.Bonus, InitializeBonusStage },
-            { eStageTypeId.Race, InitializeRaceStage },
-            { eStageTypeId.Multiplayer, InitializeMultiplayerStage },
-            { eStageTypeId.Event, InitializeEventStage },
+            { eStageTypeId.STY_NORMAL, InitializeNormalStage },
+            { eStageTypeId.STY_BOSS, InitializeBossStage },
+            { eStageTypeId.STY_BONUS, InitializeBonusStage },
+            { eStageTypeId.STY_RACE, InitializeRaceStage },
+            { eStageTypeId.STY_MULTIPLAYER, InitializeMultiplayerStage },
+            { eStageTypeId.STY_CANDY_EVENT, InitializeEventStage },
         };
         
         public float TimeSinceStageStart { get; private set; }
@@ -1084,7 +1084,7 @@ namespace TelreVo
 
             mStage.MissionManager = new UnlockManager();
             MissionDto mission = Player.Instance.UserState.Dto.Mission;
-            if (mission != null && mStage.Resource.Type != eStageTypeId.Bonus) {
+            if (mission != null && mStage.Resource.Type != eStageTypeId.STY_BONUS) {
                 mStage.MissionManager.AddCondition(mission.unlockReqType, mission.unlockValues);
             }
 
@@ -1095,7 +1095,7 @@ namespace TelreVo
             
 			mStage.Board.BoardIdleEvent += HandleBoardIdle;
             mStage.IsPreCandyEvent = (CandyEventManager.Instance != null) ? CandyEventManager.Instance.isPreCandyEvent : false;
-            mStage.IsCandyEvent = mStage.Resource.Type == eStageTypeId.Event;
+            mStage.IsCandyEvent = mStage.Resource.Type == eStageTypeId.STY_CANDY_EVENT;
             mStage.CandyDropProbability = (CandyEventManager.Instance != null) ? CandyEventManager.Instance.CandyDropProbability : (int)GameDefinitions.DEF_CANDY_DROP_PROBABILITY;
 
             var playerDto = Player.Instance.UserState.Dto;
@@ -1595,7 +1595,7 @@ namespace TelreVo
 				return;
 
 			var myBlockMainCharId = characterTemplate.characterId;
-			if (myBlockMainCharId == eCharacterId.Null)
+			if (myBlockMainCharId == eCharacterId.NULL)
 				return;
 
 			stage.MyBlockId = StageUtils.elementToBlockIdMap[dominantElement];
@@ -1708,25 +1708,25 @@ namespace TelreVo
                 
                 switch (i) {
                 case 0:
-                    item.Main = new Character( eCharacterId.D1 );
+                    item.Main = new Character( eCharacterId.CBS_CHAR_FOOD_HERO_001 );
                     break;
                 case 1:
-                    item.Main = new Character( eCharacterId.D4 );
+                    item.Main = new Character( eCharacterId.CBS_CHAR_FOOD_HERO_004 );
                     break;
                 case 2:
-                    item.Main = new Character( eCharacterId.D10 );
+                    item.Main = new Character( eCharacterId.CBS_CHAR_FOOD_HERO_010 );
                     break;
                 case 3:
-                    item.Main = new Character( eCharacterId.D16 );
+                    item.Main = new Character( eCharacterId.CBS_CHAR_FOOD_HERO_016 );
                     break;
                 case 4:
-                    item.Main = new Character( eCharacterId.D26 );
+                    item.Main = new Character( eCharacterId.CBS_CHAR_FOOD_HERO_026 );
                     break;
                 }
                 item.Main.Dto = new CharacterDto();
                 item.Main.Dto.SkillLevel = 1;
                 
-                item.Sub = new Character( eCharacterId.Null );
+                item.Sub = new Character( eCharacterId.NULL );
                 item.Sub.Dto = new CharacterDto();
                 
                 lbList.Add( item );
@@ -1761,7 +1761,7 @@ namespace TelreVo
                 CharacterDto subCharacterDto = Friends.SelectedFriendBlock.Dto.SubCharacter;
 
                 if (mainCharacterDto != null &&
-                    mainCharacterDto.Id != eCharacterId.Null)
+                    mainCharacterDto.Id != eCharacterId.NULL)
                 {
                     mainFriendBlockId = mainCharacterDto.Id;
                     mainFriendBlockLevel = mainCharacterDto.Level;
@@ -1769,7 +1769,7 @@ namespace TelreVo
                 }
 
                 if (subCharacterDto != null &&
-                    subCharacterDto.Id != eCharacterId.Null)
+                    subCharacterDto.Id != eCharacterId.NULL)
                 {
                     subFriendBlockId = subCharacterDto.Id;
                     subFriendBlockLevel = subCharacterDto.Level;

@@ -672,7 +672,7 @@ public class StageLogic
 
 	public bool CanGetCandy()
 	{
-		if (Stage.Current.Resource.Type != eStageTypeId.JuiceTimeChallenger) {
+		if (Stage.Current.Resource.Type != eStageTypeId.STY_CANDY_EVENT) {
 			return false;
 		}
 
@@ -2325,7 +2325,7 @@ public class StageLogic
 	{
 		// Boss stages never play the all-clear. No reward or board-cleared event follows, and
 		// input and falling are left as they are.
-		if (Stage.Current.Resource.Type == eStageTypeId.Boss) {
+		if (Stage.Current.Resource.Type == eStageTypeId.STY_BOSS) {
 			return;
 		}
 

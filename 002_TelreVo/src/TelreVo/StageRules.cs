@@ -113,7 +113,7 @@ namespace TelreVo
 			TelreVo.Game.Shared.eAreaId areaId = PlayerHelper.GetAreaFromStage(curStageId, GameData.Instance.ProgressionData);
 			switch ((TelreVo.Game.Shared.eAreaId)areaId)
 			{		
-			case TelreVo.Game.Shared.eAreaId.KIWA_FOREST:
+			case TelreVo.Game.Shared.eAreaId.ABS_AREA02_00:
 				return 1;
 			}
 			return 3;
@@ -132,7 +132,7 @@ namespace TelreVo
 			}
 			TelreVo.Game.Shared.eAreaId areaId = PlayerHelper.GetAreaFromStage(curStageId, GameData.Instance.ProgressionData);
 			int rank = PlayerHelper.GetStageRank(Stage.Current.Progression);
-			return areaId == TelreVo.Game.Shared.eAreaId.KIWA_FOREST && rank == 0;
+			return areaId == TelreVo.Game.Shared.eAreaId.ABS_AREA02_00 && rank == 0;
 		}
 	}
 }

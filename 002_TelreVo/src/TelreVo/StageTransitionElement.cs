@@ -293,7 +293,7 @@ namespace TelreVo {
                     if(!this.SkipIntroOutro) {
                         // The flash is told whether the secret stage has an unlock requirement,
                         // that is, any ReqType other than NONE.
-                        Hud.Instance.FlashSecretStage(eUnlockRequireType.NONE != expReq.ReqType);
+                        Hud.Instance.FlashSecretStage(eUnlockRequireType.NULL != expReq.ReqType);
                     }
                 } else {
                     this.state = this.nextState;

@@ -90,7 +90,7 @@ namespace TelreVo
 			Connection.Instance.Server.StageStart(stageId, Player.Instance.UserState.Dto.LunchBoxSelection, prestage_boost_list, bDeductElixir, multiplayerFriends,
 				new ResponseCallback ((Response res) => {
 					StageStartResponseDto response = res.Object as StageStartResponseDto;    
-					if (response != null  && response.status == TelreVo.Game.ServiceModel.Dtos.OperationStatus.STAGE_START_SUCCESS) {
+					if (response != null  && response.status == TelreVo.Game.ServiceModel.Dtos.OperationStatus.Success) {
 						if (response.NewMultiplayerBestFriends != null && response.NewMultiplayerBestFriends.Count > 0) {
 							Friends.UpdateBestFriendList(response.NewMultiplayerBestFriends );
 						}
@@ -277,7 +277,7 @@ namespace TelreVo
 		                            out eCharacterId eBossId, out int iBossLevel,
 		                            out eSkillId eBossSkillId, out int iBossSkillLevel)
 		{
-			eBossId = eCharacterId.NONE;
+			eBossId = eCharacterId.NULL;
 			iBossLevel = -1;
 			eBossSkillId = eSkillId.NONE;
 			iBossSkillLevel = -1;
@@ -298,7 +298,7 @@ namespace TelreVo
 					for (int monIdx = 0; monIdx < wave.Monsters.Count; monIdx++)
 					{
 						StageCharacterResource mon = wave.Monsters[monIdx];
-						if (mon.Id != eCharacterId.NONE && mon.IsBoss == true)
+						if (mon.Id != eCharacterId.NULL && mon.IsBoss == true)
 						{
 							eBossId = mon.Id;
 							iBossLevel = mon.Level;

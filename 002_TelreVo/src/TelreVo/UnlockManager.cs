@@ -15,7 +15,7 @@ namespace TelreVo
 
 		public UnlockCondition AddConditionWithProps (eUnlockRequireType type, string propsJson)
 		{
-			if (type == eUnlockRequireType.None)
+			if (type == eUnlockRequireType.NULL)
 				return null;
 
 			UnlockProperties props = UnlockProperties.Create (type, propsJson);
@@ -29,7 +29,7 @@ namespace TelreVo
 
 		public UnlockCondition AddCondition (eUnlockRequireType req_type, params string[] req_values)
 		{
-			if (req_type == eUnlockRequireType.None)
+			if (req_type == eUnlockRequireType.NULL)
 				return null;
 
 			UnlockCondition con = UnlockCondition.Create (req_type, req_values);

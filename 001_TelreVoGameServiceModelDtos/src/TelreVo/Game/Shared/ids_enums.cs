@@ -309,10 +309,15 @@ namespace TelreVo.Game.Shared
 		GRP_AREA04_REWARD_003 = 96,
 		
 		/// <summary>
-		/// COUNT is one past the last id (96 + 1 = 97). A new entry has to take 97 and move COUNT
+		/// Default multiplayer box, used when no GRP_&lt;stage&gt;_&lt;rank&gt;_BOX_000 pack matches.
+		/// </summary>
+		GRP_MTP_BOX_000 = 97,
+		
+		/// <summary>
+		/// COUNT is one past the last id (97 + 1 = 98). A new entry has to take 98 and move COUNT
 		/// up, or code sized or bounded by COUNT will miss it.
 		/// </summary>
-		COUNT = 97,
+		COUNT = 98,
 		
 	}
 	

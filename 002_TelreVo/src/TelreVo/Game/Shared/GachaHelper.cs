@@ -162,7 +162,7 @@ namespace TelreVo.Game.Shared
             if (properties == null) return false; // 万が一プロパティファイルが無いものに対してだけは抽選で出ないようにする
 
             //  ガチャリストに入っているかチェック（ステージ解放系）
-            return (properties.gachaReqType == eUnlockRequireType.PLAY_STAGE && properties.gachaReqValues[0] == stageId.ToString());
+            return (properties.gachaReqType == eUnlockRequireType.URT_STAGE_ENTER_ID && properties.gachaReqValues[0] == stageId.ToString());
         }
 
         /// <summary>
@@ -195,8 +195,8 @@ namespace TelreVo.Game.Shared
                 PlayerState.UpdateNewCharacter(charId, true, useExisting);
 
                 // If the selection is missing or empty, both summary heroes are set to UNKOWN.
-                Player.Instance.UserState.Summary.MainHero.Id = (defaultPlayerDtoLunchBox == null ? eCharacterId.UNKOWN : defaultPlayerDtoLunchBox.MainCharacter);
-                Player.Instance.UserState.Summary.SubHero.Id = (defaultPlayerDtoLunchBox == null ? eCharacterId.UNKOWN : defaultPlayerDtoLunchBox.SubCharacter);
+                Player.Instance.UserState.Summary.MainHero.Id = (defaultPlayerDtoLunchBox == null ? eCharacterId.NULL : defaultPlayerDtoLunchBox.MainCharacter);
+                Player.Instance.UserState.Summary.SubHero.Id = (defaultPlayerDtoLunchBox == null ? eCharacterId.NULL : defaultPlayerDtoLunchBox.SubCharacter);
             }
         }
 
@@ -326,7 +326,7 @@ namespace TelreVo.Game.Shared
 	        }
             if (prop.gachaProbability == 0F ||
                 prop.gameEventFlag ||
-                prop.gachaReqType != eUnlockRequireType.NONE) {
+                prop.gachaReqType != eUnlockRequireType.NULL) {
                 return false;
             }
             return true;
@@ -348,7 +348,7 @@ namespace TelreVo.Game.Shared
             nextlowestReqPoints = 0;
             for (int charIdx = 0; charIdx < 154; charIdx++) {
                 eCharacterId charId = (eCharacterId)charIdx;
-                if (charId == eCharacterId.UNKOWN) {
+                if (charId == eCharacterId.NULL) {
                     continue;
                 }
 
@@ -366,7 +366,7 @@ namespace TelreVo.Game.Shared
             // known.
             for (int charIdx = 0; charIdx < 154; charIdx++) {
                 eCharacterId charId = (eCharacterId)charIdx;
-                if (charId == eCharacterId.UNKOWN) {
+                if (charId == eCharacterId.NULL) {
                     continue;
                 }
 
@@ -398,7 +398,7 @@ namespace TelreVo.Game.Shared
             nextlowestReqPoints = 0;
             for (int charIdx = 0; charIdx < 154; charIdx++) {
                 eCharacterId charId = (eCharacterId)charIdx;
-                if (charId == eCharacterId.UNKOWN) {
+                if (charId == eCharacterId.NULL) {
                     continue;
                 }
 
@@ -417,7 +417,7 @@ namespace TelreVo.Game.Shared
             }
             for (int charIdx = 0; charIdx < 154; charIdx++) {
                 eCharacterId charId = (eCharacterId)charIdx;
-                if (charId == eCharacterId.UNKOWN) {
+                if (charId == eCharacterId.NULL) {
                     continue;
                 }
 
@@ -513,7 +513,7 @@ namespace TelreVo.Game.Shared
                     //  ポイントが足りていればリストに追加
 
                     //  さらに条件をチェック（解放されているかなど）
-                    if (properties.gachaReqType != eUnlockRequireType.NONE && 
+                    if (properties.gachaReqType != eUnlockRequireType.NULL && 
                         !PlayerHelper.CanUnlock(playerDto, progression, properties.gachaReqType, properties.gachaReqValues, progressionData))
                     {
                         continue;
@@ -575,7 +575,7 @@ namespace TelreVo.Game.Shared
 
             for (int charIdx = 0; charIdx < 154; charIdx++) {
                 eCharacterId charId = (eCharacterId)charIdx;
-                if (charId == eCharacterId.UNKOWN) {
+                if (charId == eCharacterId.NULL) {
                     continue;
                 }
 
@@ -615,7 +615,7 @@ namespace TelreVo.Game.Shared
 
                 if (properties.requiredGachaLevelUpPoints < 0) continue;
                 if (properties.gachaProbability == 0F) continue;
-                if (properties.gachaReqType != eUnlockRequireType.NONE) continue;
+                if (properties.gachaReqType != eUnlockRequireType.NULL) continue;
                 if (properties.gameEventFlag) continue;
                 sorted_list.Add(charId);
             }

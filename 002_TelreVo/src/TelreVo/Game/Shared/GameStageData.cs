@@ -63,7 +63,7 @@ namespace TelreVo.Game.Shared
             {
                 return false;
             }
-            return stageProps.Type == eStageTypeId.Bonus;
+            return stageProps.Type == eStageTypeId.STY_BONUS;
         }
     	
         /// <summary>
@@ -79,7 +79,7 @@ namespace TelreVo.Game.Shared
                 return false;
             }
 
-            return stage_props.Type == eStageTypeId.Multi;
+            return stage_props.Type == eStageTypeId.STY_MULTIPLAYER;
         }
 
         /// <summary>
@@ -92,7 +92,7 @@ namespace TelreVo.Game.Shared
             for (int i = 0; i < this.Stages.Count; ++i)
             {
                 // Only multiplayer stages that are also live are returned.
-                if ( this.Stages[i].Type == eStageTypeId.Multi && GameDataCommon.IsLiveMultiplayerStage( this.Stages[i].Id ) )
+                if ( this.Stages[i].Type == eStageTypeId.STY_MULTIPLAYER && GameDataCommon.IsLiveMultiplayerStage( this.Stages[i].Id ) )
                 {
                     multi_stages.Add(this.Stages[i]);
                 }
@@ -148,7 +148,7 @@ namespace TelreVo.Game.Shared
                 {
                     // Requires at least one entry in ReqValues whenever ReqType is not None; the
                     // first value must be non-zero to count as having star sticks.
-                    if (prop.StarstickUnlock.ReqType != eUnlockRequireType.None && prop.StarstickUnlock.ReqValues[0] != 0)
+                    if (prop.StarstickUnlock.ReqType != eUnlockRequireType.NULL && prop.StarstickUnlock.ReqValues[0] != 0)
                     {
                         return true;
                     }

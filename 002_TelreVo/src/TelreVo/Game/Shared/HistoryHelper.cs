@@ -23,55 +23,55 @@ namespace TelreVo.Game.Shared
 
             switch (req_type)
             {
-                case eUnlockRequireType.NONE:
+                case eUnlockRequireType.NULL:
                     return string.Empty;
-                case eUnlockRequireType.HISTORY_STAGE_ELEMENT_NUM_AVG:
+                case eUnlockRequireType.URT_CHK_AVG_ELEMENT_BLOCK_COUNT:
                     id = req_values[2];
                     eElementTypeId element_type;
                     // The result of the parse is not checked. On failure element_type keeps
                     // whatever GetEnum leaves it.
                     DrUtils.GetEnum<eElementTypeId>(out element_type, id, false);
-                    value = HistoryHelper.GetValue(history_items, eUnlockRequireType.HISTORY_STAGE_ELEMENT_NUM_AVG, element_type.ToString(), true);
+                    value = HistoryHelper.GetValue(history_items, eUnlockRequireType.URT_CHK_AVG_ELEMENT_BLOCK_COUNT, element_type.ToString(), true);
                     count = 1;
                     break;
-                case eUnlockRequireType.HISTORY_MAX_BLOCK_ELEMENT_TYPE:
+                case eUnlockRequireType.URT_CHK_HIGHEST_AVG_ELEMENT_TYPE_ID:
                     {
                         return HistoryHelper.GetElementTypeWithHighestBlockCount( history_items ).ToString();
                     }
-                case eUnlockRequireType.HISTORY_STAGE_BLOCK_DESTROY_NUM_AVG:
+                case eUnlockRequireType.URT_CHK_AVG_AREA_KILL_CHAR_COUNT:
                     id = req_values[2];
                     eAreaId area_id;
                     DrUtils.GetEnum<eAreaId>(out area_id, id, false);
-                    value = HistoryHelper.GetValue(history_items, eUnlockRequireType.HISTORY_STAGE_BLOCK_DESTROY_NUM_AVG, area_id.ToString(), false);
+                    value = HistoryHelper.GetValue(history_items, eUnlockRequireType.URT_CHK_AVG_AREA_KILL_CHAR_COUNT, area_id.ToString(), false);
                     count = 1;
                     break;
-                case eUnlockRequireType.HISTORY_STAGE_OPEN_RAND:
+                case eUnlockRequireType.URT_CHK_HIGHEST_STAGE_ENTER_ID:
                     {
                         eStageId stage_id = PlayerHelper.GetRandomStage(progression, stageData);
                         if (stage_id == eStageId.UNKOWN) return req_values[0]; // 要求条件を満たすステージがない場合はデフォルト値を返す
                         return stage_id.ToString();
                     }
-                case eUnlockRequireType.AREA_OPEN_RAND:
+                case eUnlockRequireType.URT_CHK_HIGHEST_AREA_ENTER_ID:
                     {
                         eAreaId rand_area_id = PlayerHelper.GetRandomArea(progression);
-                        if (rand_area_id == eAreaId.UNKOWN) return req_values[0]; // 要求条件を満たすエリアがない場合はデフォルト値を返す
+                        if (rand_area_id == eAreaId.NULL) return req_values[0]; // 要求条件を満たすエリアがない場合はデフォルト値を返す
                         return rand_area_id.ToString();
                     }
-                case eUnlockRequireType.HISTORY_BOMB_BLOCK_RESULT_NUM_AVG:
+                case eUnlockRequireType.URT_CHK_AVG_BOMB_FORM_SPECIFIC_COUNT:
                     id = req_values[2];
                     BlockId block_type;
                     DrUtils.GetEnum<BlockId>(out block_type, id, false);
-                    value = HistoryHelper.GetValue(history_items, eUnlockRequireType.HISTORY_BOMB_BLOCK_RESULT_NUM_AVG, block_type.ToString(), false);
+                    value = HistoryHelper.GetValue(history_items, eUnlockRequireType.URT_CHK_AVG_BOMB_FORM_SPECIFIC_COUNT, block_type.ToString(), false);
                     count = 1;
                     break;
-                case eUnlockRequireType.HISTORY_MAX_BLOCK_BOMB_TYPE:
+                case eUnlockRequireType.URT_CHK_HIGHEST_AVG_BOMB_FORM_BASE_ID:
                 {
                     return HistoryHelper.GetBombBlockIdWithHighestCount( history_items ).ToString();
                 }
-                case eUnlockRequireType.HISTORY_STAGE_BATTLE_HERO_NUM_AVG:
+                case eUnlockRequireType.URT_CHK_AVG_SKILL_RANK_USE_COUNT:
                     id = req_values[2];
                     if (id == "0") id = "NULL"; // int型無しはNULLで0が入ってるので補正
-                    value = HistoryHelper.GetValue(history_items, eUnlockRequireType.HISTORY_STAGE_BATTLE_HERO_NUM_AVG, id, true);
+                    value = HistoryHelper.GetValue(history_items, eUnlockRequireType.URT_CHK_AVG_SKILL_RANK_USE_COUNT, id, true);
                     count = 1;
                     break;
                 default:
@@ -103,35 +103,35 @@ namespace TelreVo.Game.Shared
             // 切り捨て
             switch (req_type)
             {
-                case eUnlockRequireType.INVENTORY_COIN_AVG:
-                case eUnlockRequireType.INVENTORY_DIAMOND_AVG:
-                case eUnlockRequireType.INVENTORY_HEART_AVG:
-                case eUnlockRequireType.INVENTORY_STAMINA_AVG:
-                case eUnlockRequireType.HISTORY_STAGE_OPEN:
-                case eUnlockRequireType.MAIN_PLAYER_INVENTORY_SKILL_POINT_AVG:
+                case eUnlockRequireType.URT_CHK_AVG_COIN_COUNT:
+                case eUnlockRequireType.URT_CHK_AVG_TREASUREBOX_COUNT:
+                case eUnlockRequireType.URT_CHK_AVG_STARSTICK_COUNT:
+                case eUnlockRequireType.URT_CHK_AVG_FEVER_TIME_COUNT:
+                case eUnlockRequireType.URT_CHK_AVG_DAILY_STAGE_CLEAR_COUNT:
+                case eUnlockRequireType.URT_CHK_AVG_ALLCLEAR_COUNT:
                     final_value = HistoryHelper.AdjustValueByDefault((float)System.Math.Floor(avg_value * multi), def_value);
                     return final_value.ToString();
                 // 四捨五入
-                case eUnlockRequireType.HISTORY_BOMB_BLOCK_RESULT_NUM:
-                case eUnlockRequireType.HISTORY_BOMB_BLOCK_RESULT_NUM_AVG:
-                case eUnlockRequireType.HISTORY_STAGE_BATTLE_HERO_NUM_AVG:
-                case eUnlockRequireType.HISTORY_STAGE_BLOCK_MAX_COMBO_AVG:
+                case eUnlockRequireType.URT_CHK_AVG_STAGE_LOAD_COUNT:
+                case eUnlockRequireType.URT_CHK_AVG_BOMB_FORM_SPECIFIC_COUNT:
+                case eUnlockRequireType.URT_CHK_AVG_SKILL_RANK_USE_COUNT:
+                case eUnlockRequireType.URT_CHK_AVG_COMBO_COUNT:
                     final_value = HistoryHelper.AdjustValueByDefault((float)System.Math.Round(avg_value * multi), def_value);
                     return final_value.ToString();
                 // 四捨五入　概算（500）
-                case eUnlockRequireType.INVENTORY_COIN:
-                case eUnlockRequireType.MAIN_PLAYER_INVENTORY_TOTAL_COIN_AVG:
-                case eUnlockRequireType.MAIN_PLAYER_INVENTORY_TOTAL_DIAMOND_AVG:
+                case eUnlockRequireType.URT_CHK_AVG_DAMAGE_DONE:
+                case eUnlockRequireType.URT_CHK_AVG_JET_COUNT:
+                case eUnlockRequireType.URT_CHK_AVG_JET_CONNECT_COUNT:
                     // Rounds to the nearest 500. For example, 1240 × 1.0 becomes 2.48, which
                     // rounds to 2 and gives 1000.
                     final_value = HistoryHelper.AdjustValueByDefault((float)System.Math.Round(avg_value * multi / 500) * 500, def_value);
                     return final_value.ToString();
                 // 四捨五入　概算（5）
-                case eUnlockRequireType.HISTORY_STAGE_BLOCK_DESTROY_NUM_AVG:
-                case eUnlockRequireType.HISTORY_STAGE_SCORE_AVG:
-                case eUnlockRequireType.HISTORY_STAGE_ITEM_USE_NUM_AVG:
-                case eUnlockRequireType.HISTORY_STAGE_ENEMY_DEFEAT_NUM_AVG:
-                case eUnlockRequireType.HISTORY_STAGE_ELEMENT_NUM_AVG:
+                case eUnlockRequireType.URT_CHK_AVG_AREA_KILL_CHAR_COUNT:
+                case eUnlockRequireType.URT_CHK_AVG_STAGE_SCORE:
+                case eUnlockRequireType.URT_CHK_AVG_STAGE_LOAD_BLOCK_COUNT:
+                case eUnlockRequireType.URT_CHK_AVG_STAGE_JET_SIZE:
+                case eUnlockRequireType.URT_CHK_AVG_ELEMENT_BLOCK_COUNT:
                     // Rounds to the nearest 5. For example, 17.4 becomes 3.48, which rounds to 3
                     // and gives 15. Math.Round uses banker's rounding, so 2.5 rounds to 2.
                     final_value = HistoryHelper.AdjustValueByDefault((float)System.Math.Round(avg_value * multi / 5) * 5, def_value);
@@ -164,7 +164,7 @@ namespace TelreVo.Game.Shared
 	            }
 
                 string elem_type_str = elem_type.ToString();
-                float cur_value = HistoryHelper.GetValueByReqTypeAndId( history_items, eUnlockRequireType.HISTORY_STAGE_ELEMENT_NUM_AVG, elem_type_str );
+                float cur_value = HistoryHelper.GetValueByReqTypeAndId( history_items, eUnlockRequireType.URT_CHK_AVG_ELEMENT_BLOCK_COUNT, elem_type_str );
                 if (cur_value > max)
                 {
                     max = cur_value;
@@ -184,7 +184,7 @@ namespace TelreVo.Game.Shared
             float max = -1;
 			BlockId[] bombTypes = new BlockId[]{BlockId.BBS_VERTICAL_BOMB, BlockId.BBS_CROSS_BOMB, BlockId.BBS_MYBLOCK_BOMB, BlockId.BBS_BOMB};
             foreach ( BlockId currBlockId in bombTypes ) {
-                float cur_value = HistoryHelper.GetValueByReqTypeAndId( history_items, eUnlockRequireType.HISTORY_BOMB_BLOCK_RESULT_NUM_AVG, currBlockId.ToString() );
+                float cur_value = HistoryHelper.GetValueByReqTypeAndId( history_items, eUnlockRequireType.URT_CHK_AVG_BOMB_FORM_SPECIFIC_COUNT, currBlockId.ToString() );
                 if (cur_value > max)
                 {
                     max = cur_value;

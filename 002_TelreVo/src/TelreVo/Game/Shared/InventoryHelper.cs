@@ -669,7 +669,7 @@ namespace TelreVo.Game.Shared
 		/// </summary>
 		public static int GetHeroCount(InventoryDto invDto, CharacterData charData)
 		{
-			return GetCharacterCountOfType(invDto, eCharacterTypeId.PLAYER, charData) + GetCharacterCountOfType(invDto, eCharacterTypeId.HERO, charData);
+			return GetCharacterCountOfType(invDto, eCharacterTypeId.CTY_CHAR_SEALED_HERO, charData) + GetCharacterCountOfType(invDto, eCharacterTypeId.CTY_CHAR_FOOD_HERO, charData);
 		}
 
 		/// <summary>
@@ -677,17 +677,17 @@ namespace TelreVo.Game.Shared
 		/// </summary>
 		public static int GetMonsterCount(InventoryDto invDto, CharacterData charData)
 		{
-			return GetCharacterCountOfType(invDto, eCharacterTypeId.PET, charData) + GetCharacterCountOfType(invDto, eCharacterTypeId.MONSTER, charData);
+			return GetCharacterCountOfType(invDto, eCharacterTypeId.CTY_CHAR_BOSS_MONSTER, charData) + GetCharacterCountOfType(invDto, eCharacterTypeId.CTY_CHAR_CANDY_MONSTER, charData);
 		}
 
 		public static int GetHeroTotalRankValue(InventoryDto invDto, CharacterData charData, SkillData skillData)
 		{
-			return GetCharacterTotalRankValueOfType(invDto, eCharacterTypeId.PLAYER, charData, skillData) + GetCharacterTotalRankValueOfType(invDto, eCharacterTypeId.HERO, charData, skillData);
+			return GetCharacterTotalRankValueOfType(invDto, eCharacterTypeId.CTY_CHAR_SEALED_HERO, charData, skillData) + GetCharacterTotalRankValueOfType(invDto, eCharacterTypeId.CTY_CHAR_FOOD_HERO, charData, skillData);
 		}
 
 		public static int GetMonsterTotalRankValue(InventoryDto invDto, CharacterData charData, SkillData skillData)
 		{
-			return GetCharacterTotalRankValueOfType(invDto, eCharacterTypeId.PET, charData, skillData) + GetCharacterTotalRankValueOfType(invDto, eCharacterTypeId.MONSTER, charData, skillData);
+			return GetCharacterTotalRankValueOfType(invDto, eCharacterTypeId.CTY_CHAR_BOSS_MONSTER, charData, skillData) + GetCharacterTotalRankValueOfType(invDto, eCharacterTypeId.CTY_CHAR_CANDY_MONSTER, charData, skillData);
 		}
 
 		public static int GetCombinedTotalRankValue(InventoryDto invDto, CharacterData charData, SkillData skillData)
@@ -747,10 +747,10 @@ namespace TelreVo.Game.Shared
 		/// </summary>
 		public static int GetCharacterMaxLevelByType(InventoryDto invDto, eCharacterTypeId char_type, CharacterData charData, SkillData skillData)
 		{
-			int totalRank = GetCharacterTotalRankValueOfType(invDto, eCharacterTypeId.PLAYER, charData, skillData);
-			totalRank += GetCharacterTotalRankValueOfType(invDto, eCharacterTypeId.HERO, charData, skillData);
-			totalRank += GetCharacterTotalRankValueOfType(invDto, eCharacterTypeId.PET, charData, skillData);
-			totalRank += GetCharacterTotalRankValueOfType(invDto, eCharacterTypeId.MONSTER, charData, skillData);
+			int totalRank = GetCharacterTotalRankValueOfType(invDto, eCharacterTypeId.CTY_CHAR_SEALED_HERO, charData, skillData);
+			totalRank += GetCharacterTotalRankValueOfType(invDto, eCharacterTypeId.CTY_CHAR_FOOD_HERO, charData, skillData);
+			totalRank += GetCharacterTotalRankValueOfType(invDto, eCharacterTypeId.CTY_CHAR_BOSS_MONSTER, charData, skillData);
+			totalRank += GetCharacterTotalRankValueOfType(invDto, eCharacterTypeId.CTY_CHAR_CANDY_MONSTER, charData, skillData);
 			int maxLevelFromCharacterRankValueCount = charData.GetMaxLevelFromCharacterRankValueCount(totalRank, char_type);
 			return maxLevelFromCharacterRankValueCount;
 		}
@@ -921,11 +921,11 @@ namespace TelreVo.Game.Shared
 			{
 				CampaignDto campaignDto = listCampaign.Find(delegate(CampaignDto p)
 				{
-					return p.CampaignId == eCampaignId.StageOneTimeOnlyShop;
+					return p.CampaignId == eCampaignId.BEGINNER_SALE;
 				});
 				// The player's CampaignParam is cast directly, so it must be a Dictionary<string,
 				// object> here.
-				if (campaignDto != null && !((Dictionary<string, object>)player.CampaignParam).ContainsKey(eCampaignId.StageOneTimeOnlyShop.ToString()))
+				if (campaignDto != null && !((Dictionary<string, object>)player.CampaignParam).ContainsKey(eCampaignId.BEGINNER_SALE.ToString()))
 				{
 					Dictionary<string, object> dictionary = campaignDto.CampaignParam as Dictionary<string, object>;
 					object value;
@@ -964,15 +964,15 @@ namespace TelreVo.Game.Shared
 			{
 				CampaignDto campaignDto = listCampaign.Find(delegate(CampaignDto p)
 				{
-					return p.CampaignId == eCampaignId.StageOneTimeOnlyShop;
+					return p.CampaignId == eCampaignId.BEGINNER_SALE;
 				});
-				if (campaignDto != null && !((Dictionary<string, object>)player.CampaignParam).ContainsKey(eCampaignId.StageOneTimeOnlyShop.ToString()))
+				if (campaignDto != null && !((Dictionary<string, object>)player.CampaignParam).ContainsKey(eCampaignId.BEGINNER_SALE.ToString()))
 				{
 					Dictionary<string, object> dictionary = campaignDto.CampaignParam as Dictionary<string, object>;
 					object value;
 					if (dictionary.TryGetValue(item.id.ToString(), out value))
 					{
-						return eCampaignId.StageOneTimeOnlyShop;
+						return eCampaignId.BEGINNER_SALE;
 					}
 				}
 			}
@@ -990,7 +990,7 @@ namespace TelreVo.Game.Shared
 					return campaignType;
 				}
 			}
-			return eCampaignId.None;
+			return eCampaignId.NONE;
 		}
 
 		private static void LogError(string msg)

@@ -75,89 +75,89 @@ namespace TelreVo.Game.Shared
 			// For multi language. Check the language file if new unlock type is added.
 			switch ( reqType )
 			{
-				case eUnlockRequireType.CHARACTER_CATALOG:
+				case eUnlockRequireType.URT_SEALED_CHAR_REQ_COUNT:
 					// Nothing to do
 					break;
 
-				case eUnlockRequireType.CHARACTER_LEVEL:
+				case eUnlockRequireType.URT_PLAYER_LEVEL:
 					// Nothing to do
 					break;
 
-				case eUnlockRequireType.COIN_USE:
+				case eUnlockRequireType.URT_COIN_COUNT:
 					// Nothing to do
 					break;
 
-				case eUnlockRequireType.COMPLETE_STAGE:
-				case eUnlockRequireType.STAGE_OPEN:
+				case eUnlockRequireType.URT_STAGE_CLEAR_ID:
+				case eUnlockRequireType.URT_STAGE_ENTER_ID:
 					// Stage requirements use the alternate text only when the stage is Boss1.
 					eStageId sid;
 					DrUtils.GetEnum( out sid, reqValues[0], false );
 					ret = ( sid == eStageId.Boss1  );
 					break;
 
-				case eUnlockRequireType.ELEMENT_LEVEL:
+				case eUnlockRequireType.URT_JET_ELEMENT_BLOCK_COUNT:
 					eElementTypeId elemId;
 					DrUtils.GetEnum( out elemId, reqValues[0], false );
 					ret = ( elemId == eElementTypeId.ETY_LIGHT );
 					break;
 
-				case eUnlockRequireType.MISSION_COMPLETE:
+				case eUnlockRequireType.URT_ALL_CLEAR_COUNT:
 					// Nothing to do
 					break;
 
-				case eUnlockRequireType.ROULETTE_USE:
+				case eUnlockRequireType.URT_BOMB_FORM_COUNT:
 					// Nothing to do
 					break;
 
 				// STAGE_PROGRESS keeps the stage in reqValues[1], not [0], matching the argument
 				// order in ApplyReqValues.
-				case eUnlockRequireType.STAGE_PROGRESS:
+				case eUnlockRequireType.URT_STAGE_CLEAR_COUNT:
 					eStageId pgsid;
 					DrUtils.GetEnum( out pgsid, reqValues[1], false );
 					ret = ( pgsid == eStageId.Boss1 );
 					break;
 
-				case eUnlockRequireType.STAGE_SCORE:
+				case eUnlockRequireType.URT_STAGE_SCORE:
 					// Nothing to do
 					break;
 
-				case eUnlockRequireType.TICKET_USE:
+				case eUnlockRequireType.URT_TREASUREBOX_COUNT:
 					// Nothing to do
 					break;
 
-				case eUnlockRequireType.USER_NUM:
+				case eUnlockRequireType.URT_SCORE:
 					// Nothing to do
 					break;
 
-				case eUnlockRequireType.USER_RANK:
+				case eUnlockRequireType.URT_STARSTICK_COUNT:
 					// Nothing to do
 					break;
 
-				case eUnlockRequireType.AREA_LEVEL:
+				case eUnlockRequireType.URT_AREA_KILL_CHAR_COUNT:
 					eAreaId area;
 					DrUtils.GetEnum( out area, reqValues[0], false );
-					ret = ( area == eAreaId.Area0 );
+					ret = ( area == eAreaId.ABS_AREA01_00 );
 					break;
 
-				case eUnlockRequireType.TOTAL_DISTANCE:
+				case eUnlockRequireType.URT_JET_SIZE_COUNT:
 					break;
-				case eUnlockRequireType.SKILL_ID:
+				case eUnlockRequireType.URT_MYSKILL_NORANK_USE_COUNT:
 					break;
-				case eUnlockRequireType.WORLD_CLEARED:
-					break;
-
-				case eUnlockRequireType.SKILL_USE_COUNT:
-					break;
-				case eUnlockRequireType.SKILL_PART_UNLOCKED:
+				case eUnlockRequireType.URT_SEALED_EVENT_AREA_CLEAR_ID:
 					break;
 
-				case eUnlockRequireType.BAKERY_MAX_STATUS:
+				case eUnlockRequireType.URT_MYSKILL_USE_COUNT:
 					break;
-				case eUnlockRequireType.BAKERY_MAX_COOKIE:
+				case eUnlockRequireType.URT_SKILL_KILL_ENEMY_COUNT:
 					break;
-				case eUnlockRequireType.BAKERY_SAVE_SALES:
+
+				case eUnlockRequireType.URT_GIMMICK_UFO_FLYER_COUNT:
 					break;
-				case eUnlockRequireType.BLOCK_UNLOCK:
+				case eUnlockRequireType.URT_JET_WEAK_ENEMY_COUNT:
+					break;
+				case eUnlockRequireType.URT_CHAR_HP_ELIXIR_PERCENT:
+					break;
+				case eUnlockRequireType.URT_JET_BLOCK_ID_COUNT:
 					BlockId block;
 					DrUtils.GetEnum( out block, reqValues[0], false );
 					ret = ( block == BlockId.BBS_FIRE );
@@ -201,43 +201,43 @@ namespace TelreVo.Game.Shared
 
 				switch ( reqType )
 				{
-					case eUnlockRequireType.COMPLETE_STAGE:
-					case eUnlockRequireType.STAGE_OPEN:
+					case eUnlockRequireType.URT_STAGE_CLEAR_ID:
+					case eUnlockRequireType.URT_STAGE_ENTER_ID:
 						
 						eStageId sid;
 						DrUtils.GetEnum( out sid, reqValues[0], false );
 						return string.Format( str, localization.Get( sid ) );
 	
-					case eUnlockRequireType.ELEMENT_LEVEL:
+					case eUnlockRequireType.URT_JET_ELEMENT_BLOCK_COUNT:
 						eElementTypeId elemId;
 						DrUtils.GetEnum( out elemId, reqValues[0], false );
 						return string.Format( str, localization.Get( elemId ), reqValues[1] );
 	
-					case eUnlockRequireType.STAGE_PROGRESS:
+					case eUnlockRequireType.URT_STAGE_CLEAR_COUNT:
 						eStageId pgsid;
 						// For STAGE_PROGRESS the stage is reqValues[1]; reqValues[0] goes into
 						// slot {0}.
 						DrUtils.GetEnum( out pgsid, reqValues[1], false );
 						return string.Format( str, reqValues[0], localization.Get( pgsid ) );
 
-					case eUnlockRequireType.AREA_LEVEL:
+					case eUnlockRequireType.URT_AREA_KILL_CHAR_COUNT:
 						eAreaId area;
 						DrUtils.GetEnum( out area, reqValues[0], false );
 						return string.Format( str, localization.Get( area ), reqValues[1] );
 
-					case eUnlockRequireType.BLOCK_UNLOCK:
+					case eUnlockRequireType.URT_JET_BLOCK_ID_COUNT:
 						BlockId block;
 						DrUtils.GetEnum( out block, reqValues[0], false );
 						return string.Format( str, localization.Get( block ), reqValues[1] );
 					
-					case eUnlockRequireType.CHARACTER_GET_COMBO:
+					case eUnlockRequireType.URT_KILL_CHAR_COUNT:
 						eCharacterId cid;
 						DrUtils.GetEnum( out cid, reqValues[0], false );
 						// Character names are looked up by a key built from the enum name, for
 						// example "MSG_NAME_" followed by the id's name.
 						return string.Format( str, localization.Get( "MSG_NAME_" + cid.ToString() ), reqValues[1] );
 					
-					case eUnlockRequireType.CHARACTER_REVIVE_FROM_ICE:
+					case eUnlockRequireType.URT_STAGE_KILL_CHAR_COUNT:
 						eCharacterId cidIce;
 						DrUtils.GetEnum( out cidIce, reqValues[0], false );
 						string characterNameStr = localization.Get( "MSG_NAME_" + cidIce.ToString() );

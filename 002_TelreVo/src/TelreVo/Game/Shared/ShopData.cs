@@ -398,7 +398,7 @@ namespace TelreVo.Game.Shared
 			}
 			catch(Exception)
 			{
-				return eShopId.INVALID;
+				return eShopId.NULL;
 			}
 		}
 
