@@ -470,7 +470,7 @@ public class AvatarManager : MonoBehaviour
         if (farthestEventAreaId == 0)
         {
             //The player doesn't not reach the first evtArea yet
-            return eEventAreaId.Event01;
+            return eEventAreaId.SBS_AREA01_NEW_STAGE01;
         }
         return farthestEventAreaId;
     }

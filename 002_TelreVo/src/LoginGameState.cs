@@ -265,7 +265,7 @@ public class LoginGameState : GameState
 
 		var userState = Player.Instance.UserState;
 
-		bool isMultiplayerAvailable = PlayerHelper.IsEventAreaAvailable(eEventAreaId.MULTIPLAYER, userState.Progression);
+		bool isMultiplayerAvailable = PlayerHelper.IsEventAreaAvailable(eEventAreaId.SBS_MULTIAREA01_NEW_STAGE01, userState.Progression);
 
 		if (isMultiplayerAvailable)
 		{

@@ -224,7 +224,7 @@ public class MultiplayerWorld : World
 		int progressStageIndex = -1;
 
 		// If user has not completed any stage we assign first stage as coin stage
-		if (farthestStageId == eStageId.None) {
+		if (farthestStageId == eStageId.NULL) {
 			World.coinStageId = stageIdArray [0];
 		} else {
 			// Check the stage array to find the index match
@@ -248,10 +248,10 @@ public class MultiplayerWorld : World
 				if (stageProgress != null) {
 					World.coinStageId = nextMainStageId;
 				} else {
-					World.coinStageId = eStageId.None;
+					World.coinStageId = eStageId.NULL;
 				}
 			} else {
-				World.coinStageId = eStageId.None;
+				World.coinStageId = eStageId.NULL;
 			}
 		}
 

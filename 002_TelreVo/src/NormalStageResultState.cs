@@ -452,7 +452,7 @@ public class NormalStageResultState : GameState {
                                                                    GameData.Instance.ProgressionData,
                                                                    GameData.Instance.StageData);
         
-        if (bonus_stage_id == eStageId.NONE) {
+        if (bonus_stage_id == eStageId.NULL) {
             return;
         }
         

@@ -128,7 +128,7 @@ public class Player
 
 			// A save whose first unlocked stage is NONE is treated as corrupt and sent to the same
 			// recovery path as a parse failure.
-			if (state.Progression[0].UnlockedStages[0].Id == eStageId.NONE) {
+			if (state.Progression[0].UnlockedStages[0].Id == eStageId.NULL) {
 				throw new Exception();
 			}
 					

@@ -56,7 +56,7 @@ public static class PlayerHelper
         areaProgress.UnlockedStages = new List<ProgressionStageDto>();
 
         // First stage unlocked for tutorial
-        areaProgress.UnlockedStages.Add( new ProgressionStageDto{ Id= eStageId.SBS_STAGE130 } );
+        areaProgress.UnlockedStages.Add( new ProgressionStageDto{ Id= eStageId.SBS_AREA01_TUTORIAL_STAGE01 } );
         return progress;
     }
 
@@ -149,13 +149,13 @@ public static class PlayerHelper
 	public static T GetInnerFromEventArea<T>( eEventAreaId eventArea , ProgressionData progressionData )
 	{
 		// Any other T leaves the type as NA, so only entries of type NA can match.
-		eEventAreaTypeId type = eEventAreaTypeId.NA;
+		eEventAreaTypeId type = eEventAreaTypeId.NULL;
 		if ( typeof( T ) == typeof( eStageId ) )
-			type = eEventAreaTypeId.Stage;
+			type = eEventAreaTypeId.EAT_STAGE;
 		else if ( typeof( T ) == typeof( eCharacterId ) )
-			type = eEventAreaTypeId.SealedCharacter;
+			type = eEventAreaTypeId.EAT_SEALED_CHARACTER;
 		else if ( typeof( T ) == typeof( eRewardPackId ) )
-			type = eEventAreaTypeId.Reward;
+			type = eEventAreaTypeId.EAT_REWARD;
 
 		foreach ( var area in progressionData.areas )
 		{
@@ -180,21 +180,21 @@ public static class PlayerHelper
 		// For any other T, the name stays empty and the type stays NA.
 		string name = string.Empty;
 		Type t = typeof( T );
-		eEventAreaTypeId type = eEventAreaTypeId.NA;
+		eEventAreaTypeId type = eEventAreaTypeId.NULL;
 		if ( t == typeof( eStageId ) )
 		{
 			name = value.ToString();
-			type = eEventAreaTypeId.Stage;
+			type = eEventAreaTypeId.EAT_STAGE;
 		}
 		else if ( t == typeof( eCharacterId ) )
 		{
 			name = value.ToString();
-			type = eEventAreaTypeId.SealedCharacter;
+			type = eEventAreaTypeId.EAT_SEALED_CHARACTER;
 		}
 		else if ( t == typeof( eRewardPackId ) )
 		{
 			name = value.ToString();
-			type = eEventAreaTypeId.Reward;
+			type = eEventAreaTypeId.EAT_REWARD;
 		}
 
 		foreach ( var area in progressionData.areas )
@@ -210,7 +210,7 @@ public static class PlayerHelper
 				return ej.eventAreaId;
 			}
 		}
-		return eEventAreaId.NA;
+		return eEventAreaId.NULL;
 	}
 
 	/// <summary>
@@ -272,11 +272,11 @@ public static class PlayerHelper
 		// These stages have the pre-stage boost locked until the first attempt. Every other stage
 		// has it unlocked from the start.
 		bool bBoostStage = 
-				stageId == eStageId.SBS_STAGE1 || 
-				stageId == eStageId.SBS_STAGE5 || 
-				stageId == eStageId.SBS_STAGE29  || 
-				stageId == eStageId.SBS_STAGE9 || 
-				stageId == eStageId.SBS_STAGE13;
+				stageId == eStageId.SBS_AREA01_NORMAL_STAGE01 || 
+				stageId == eStageId.SBS_AREA01_NORMAL_STAGE05 || 
+				stageId == eStageId.SBS_AREA03_NORMAL_STAGE05  || 
+				stageId == eStageId.SBS_AREA01_NORMAL_STAGE09 || 
+				stageId == eStageId.SBS_AREA02_NORMAL_STAGE01;
 
 		int iAttempts = GetAttempts( stageId , progression );
 		return iAttempts > 0 || !bBoostStage ;
@@ -290,11 +290,11 @@ public static class PlayerHelper
 			eEventAreaId areaId = unlockedAreas[ index ];
 
 			eStageId openStageId = GetInnerFromEventArea<eStageId>( areaId , progressionData );
-			if ( openStageId != eStageId.NA )
+			if ( openStageId != eStageId.NULL )
 				return openStageId;
 		}
 
-		return eStageId.NA;
+		return eStageId.NULL;
 	}
 
 	public static eStageId MultiplayerGetFarthestStage(List<ProgressionDto> progression, StageData stageData )
@@ -309,7 +309,7 @@ public static class PlayerHelper
 			{
 				StageResource stage = stageData.Stages.Find( e => e.Id == unlocked[ stageIndex ].Id );
 				if ( stage == null )
-					return eStageId.NA;
+					return eStageId.NULL;
 				
 				if ( stage.Type != eStageTypeId.STY_MULTIPLAYER )
 					continue;
@@ -317,7 +317,7 @@ public static class PlayerHelper
 				return unlocked[ stageIndex ].Id;
 			}
 		}
-		return eStageId.NA;
+		return eStageId.NULL;
 	}
 
 	public static eStageId MultiplayerGetFarthestClearedStage(List<ProgressionDto> progression, StageData stageData )
@@ -332,7 +332,7 @@ public static class PlayerHelper
 
 				StageResource stage = stageData.Stages.Find( e => e.Id == unlocked[ stageIndex ].Id );
 				if ( stage == null )
-					return eStageId.NA;
+					return eStageId.NULL;
 				
 				if ( stage.Type != eStageTypeId.STY_MULTIPLAYER )
 					continue;
@@ -340,7 +340,7 @@ public static class PlayerHelper
 				return unlocked[ stageIndex ].Id;
 			}
 		}
-		return eStageId.NA;
+		return eStageId.NULL;
 	}
 
 
@@ -353,7 +353,7 @@ public static class PlayerHelper
 			{
 				StageResource stage = stageData.Stages.Find( e => e.Id == unlocked[ stageIndex ].Id );
 				if ( stage == null )
-					return eStageId.NA;
+					return eStageId.NULL;
 
 				// Bonus and other stage types are passed over. Multiplayer stages count only when
 				// asked for.
@@ -363,7 +363,7 @@ public static class PlayerHelper
 					return unlocked[ stageIndex ].Id;
 			}
 		}
-		return eStageId.NA;
+		return eStageId.NULL;
 	}
 
 	public static eStageId GetFarthestClearedStage( List<ProgressionDto> progression , StageData stageData , bool bIncludeMultiplayer = false )
@@ -385,13 +385,13 @@ public static class PlayerHelper
 
 			StageResource stage = stageData.Stages.Find( e => e.Id == unlocked[ stageIndex ].Id );
 			if ( stage == null )
-				return eStageId.NA;
+				return eStageId.NULL;
 
 			if ( stage.Type == eStageTypeId.STY_NORMAL || stage.Type == eStageTypeId.STY_BOSS || ( bIncludeMultiplayer && stage.Type == eStageTypeId.STY_MULTIPLAYER ) )
 				return unlocked[ stageIndex ].Id;
 		}
 		
-		return eStageId.NA;
+		return eStageId.NULL;
 	}
 
 	/// <summary>
@@ -405,14 +405,14 @@ public static class PlayerHelper
 	public static eStageId GetNewFarthestStage( List<ProgressionDto> progression, StageData stageData, bool ignoreCoinReward = false )
 	{
 		eStageId stageId = GetFarthestStage( progression , stageData , false );
-		if ( stageId == eStageId.NA )
-			return eStageId.NA;
+		if ( stageId == eStageId.NULL )
+			return eStageId.NULL;
 
 		ProgressionStageDto dto = GetStageDto( stageId, progression );
 		// The stage id came from progression, so the lookup finds its dto. Once the coin reward
 		// for that stage is collected, NA tells the caller there is no new farthest stage to show.
 		if ( dto.CollectedCoinReward && !ignoreCoinReward )
-			return eStageId.NA;
+			return eStageId.NULL;
 		
 		return stageId;
 	}
@@ -432,8 +432,8 @@ public static class PlayerHelper
 		eStageId stageId = GetFarthestStage( progression , stageData , false );
 
 		// fallback to the first stage
-		if ( stageId == eStageId.NA )
-			return eStageId.NA;
+		if ( stageId == eStageId.NULL )
+			return eStageId.NULL;
 		
 
 		ProgressionStageDto dto = GetStageDto( stageId, progression );
@@ -455,7 +455,7 @@ public static class PlayerHelper
 			for ( iUnlock = 0 ; iUnlock < area.unlocks.Count ; ++iUnlock  )
 			{
 				EventArea eventArea = area.unlocks[ iUnlock ];
-				if ( eventArea.eventType != eEventAreaTypeId.Stage )
+				if ( eventArea.eventType != eEventAreaTypeId.EAT_STAGE )
 					continue;	//not a SBS_STAGE event area
 				
 				if ( eventArea.eventId == stageIdStr )
@@ -480,7 +480,7 @@ public static class PlayerHelper
 			for ( ; iUnlock >= 0 ; --iUnlock  )
 			{
 				EventArea eventArea = area.unlocks[ iUnlock ];
-				if ( eventArea.eventType != eEventAreaTypeId.Stage )
+				if ( eventArea.eventType != eEventAreaTypeId.EAT_STAGE )
 					continue;	//not a SBS_STAGE event area
 				
 				//convert to stage id
@@ -497,7 +497,7 @@ public static class PlayerHelper
 			iUnlock = area.unlocks.Count - 1;
 		}
 		
-		return eStageId.NA;
+		return eStageId.NULL;
 	}
 
 	public static eStageId GetFarthestClearedStage( List<ProgressionDto> progression, ProgressionData progressionData, StageData stageData, params eStageTypeId [] stageTypes )
@@ -505,8 +505,8 @@ public static class PlayerHelper
 		eStageId stageId = GetFarthestClearedStage( progression , stageData );
 
 		// fallback to the first stage
-		if ( stageId == eStageId.NA )
-			return eStageId.NA;
+		if ( stageId == eStageId.NULL )
+			return eStageId.NULL;
 		
 
 		ProgressionStageDto dto = GetStageDto( stageId, progression );
@@ -526,7 +526,7 @@ public static class PlayerHelper
 			for ( iUnlock = 0 ; iUnlock < area.unlocks.Count ; ++iUnlock  )
 			{
 				EventArea eventArea = area.unlocks[ iUnlock ];
-				if ( eventArea.eventType != eEventAreaTypeId.Stage )
+				if ( eventArea.eventType != eEventAreaTypeId.EAT_STAGE )
 					continue;	//not a SBS_STAGE event area
 				
 				if ( eventArea.eventId == stageIdStr )
@@ -549,7 +549,7 @@ public static class PlayerHelper
 			for ( ; iUnlock >= 0 ; --iUnlock  )
 			{
 				EventArea eventArea = area.unlocks[ iUnlock ];
-				if ( eventArea.eventType != eEventAreaTypeId.Stage )
+				if ( eventArea.eventType != eEventAreaTypeId.EAT_STAGE )
 					continue;	//not a SBS_STAGE event area
 				
 				//convert to stage id
@@ -564,7 +564,7 @@ public static class PlayerHelper
 			iUnlock = area.unlocks.Count - 1;
 		}
 		
-		return eStageId.NA;
+		return eStageId.NULL;
 	}
 
 	/// <summary>
@@ -609,7 +609,7 @@ public static class PlayerHelper
 		// Only the first area is checked for being empty. A later empty area simply adds no
 		// stages.
 		if ( progression.Count == 0 || progression[0].UnlockedStages.Count == 0 )
-			return eStageId.NA;
+			return eStageId.NULL;
 
 		//create a random seed
 		System.Random _random = new System.Random( ( int )DateTime.UtcNow.Ticks );
@@ -626,7 +626,7 @@ public static class PlayerHelper
 
 		//check errornus memory
 		if( myStages.Count == 0 ){
-			return eStageId.NA;
+			return eStageId.NULL;
 		}
 
 		int randomIndex = _random.Next( myStages.Count );	
@@ -677,7 +677,7 @@ public static class PlayerHelper
 				targetEvent.UnlockedEventAreas.Add(ea.ToString());
 
 			//SBS_AREA0_NEW_STAGE1
-			if ( areaEventData.eventType == eEventAreaTypeId.Stage )
+			if ( areaEventData.eventType == eEventAreaTypeId.EAT_STAGE )
 			{
 				// Has it already been unlocked?
 				if ( targetEvent.UnlockedStages.Exists(e=>e.Id.ToString() == areaEventData.eventId ) == false )
@@ -697,7 +697,7 @@ public static class PlayerHelper
 			}
                 
 			//SBS_AREA0_NEW_REWARD1
-			else if ( areaEventData.eventType == eEventAreaTypeId.Reward )
+			else if ( areaEventData.eventType == eEventAreaTypeId.EAT_REWARD )
 			{
 				// Has it already been unlocked?
 				if ( targetEvent.UnlockedRewards.Exists(e=>e.Id.ToString() == areaEventData.eventId) == false )
@@ -710,7 +710,7 @@ public static class PlayerHelper
 			}
             
 			//SBS_PRACTICE0
-			else if ( areaEventData.eventType == eEventAreaTypeId.SealedCharacter )
+			else if ( areaEventData.eventType == eEventAreaTypeId.EAT_SEALED_CHARACTER )
 			{
 				// The default is overwritten when the parse succeeds. If the id does not parse,
 				// nothing is added.
@@ -737,7 +737,7 @@ public static class PlayerHelper
 			{
 				EventArea areaEventData = areaData.unlocks[ iUnlock ];
 
-				if ( areaEventData.eventType != eEventAreaTypeId.Stage )
+				if ( areaEventData.eventType != eEventAreaTypeId.EAT_STAGE )
 					continue;
 				
 				// A stage entry with no requirements, or with NA as its first requirement type,
@@ -850,7 +850,7 @@ public static class PlayerHelper
 	public static eStageId GetRandomEventStage( eAreaId areaId , List<ProgressionDto> progression , StageData stageData , int stageRank )
 	{
 		if ( progression.Count == 0 || progression[0].UnlockedStages.Count == 0 )
-			return eStageId.NA;
+			return eStageId.NULL;
 
 	
 		// Each stageRank covers a window of five stage numbers. Example: rank 3 covers stages 11
@@ -884,7 +884,7 @@ public static class PlayerHelper
 		}
 
 		if ( myStages.Count == 0 )
-			return eStageId.NA;
+			return eStageId.NULL;
 	
 		//create a random seed
 		System.Random _random = new System.Random( ( int ) DateTime.UtcNow.Ticks );
@@ -958,16 +958,16 @@ public static class PlayerHelper
 	public static ProgressionDto CreatePlayerStartProgression()
 	{
 		ProgressionDto dto = new ProgressionDto{ AreaId = eAreaId.ABS_AREA01_00 };
-		dto.UnlockedEventAreas.Add( eEventAreaId.SBS_Area1_NEW_Stage1.ToString() );
-		dto.UnlockedStages.Add( new ProgressionStageDto{ Id = eStageId.SBS_STAGE1 } );
+		dto.UnlockedEventAreas.Add( eEventAreaId.SBS_AREA01_NEW_STAGE01.ToString() );
+		dto.UnlockedStages.Add( new ProgressionStageDto{ Id = eStageId.SBS_AREA01_NORMAL_STAGE01 } );
 		return dto;
 	}
 	
 	public static ProgressionDto CreateCandyEventProgression()
 	{
 		ProgressionDto dto = new ProgressionDto{ AreaId = eAreaId.ABS_EVENT01_AREA01_00 };
-		dto.UnlockedEventAreas.Add( eEventAreaId.SBS_GUMBALL_STAGE01.ToString() );
-		dto.UnlockedStages.Add( new ProgressionStageDto{ Id = eStageId.SBS_GUMBALL_STAGE01 } );
+		dto.UnlockedEventAreas.Add( eEventAreaId.SBS_EVENT01_AREA01_NEW_STAGE01.ToString() );
+		dto.UnlockedStages.Add( new ProgressionStageDto{ Id = eStageId.SBS_EVENT01_STAGE01 } );
 		return dto;
 	}
 	/// <summary>
@@ -991,8 +991,8 @@ public static class PlayerHelper
 	public static ProgressionDto MultiplayerCreateStartProgression()
 	{
 		ProgressionDto dto = new ProgressionDto{ AreaId = eAreaId.ABS_MULTIPLAYER_AREA01_00 };
-		dto.UnlockedEventAreas.Add( eEventAreaId.SBS_MULTIAREA1_NEW_STAGE1.ToString() );
-		dto.UnlockedStages.Add( new ProgressionStageDto{ Id = eStageId.SBS_MULTISTAGE1 } );
+		dto.UnlockedEventAreas.Add( eEventAreaId.SBS_MULTIAREA01_NEW_STAGE01.ToString() );
+		dto.UnlockedStages.Add( new ProgressionStageDto{ Id = eStageId.SBS_MULTIPLAYER_STAGE01 } );
 		return dto;
 	}
 
@@ -1005,13 +1005,13 @@ public static class PlayerHelper
 	public static ProgressionDto MultiplayerEnsureInitialStagesUnlocked( ProgressionDto multiplayerDto )
 	{
 		//check that multiplayer event area is unlocked, this is required
-		string szMultiplayerEventArea = eEventAreaId.SBS_MULTIAREA1_NEW_STAGE1.ToString();
+		string szMultiplayerEventArea = eEventAreaId.SBS_MULTIAREA01_NEW_STAGE01.ToString();
 		if ( multiplayerDto.UnlockedEventAreas.Find(p => p == szMultiplayerEventArea) == null )
 		{
-			multiplayerDto.UnlockedEventAreas.Add( eEventAreaId.SBS_MULTIAREA1_NEW_STAGE1.ToString() );
+			multiplayerDto.UnlockedEventAreas.Add( eEventAreaId.SBS_MULTIAREA01_NEW_STAGE01.ToString() );
 		}
-		if ( multiplayerDto.UnlockedStages.Find(p => p.Id == eStageId.SBS_MULTISTAGE1 ) == null )
-			multiplayerDto.UnlockedStages.Add( new ProgressionStageDto{ Id = eStageId.SBS_MULTISTAGE1 } );
+		if ( multiplayerDto.UnlockedStages.Find(p => p.Id == eStageId.SBS_MULTIPLAYER_STAGE01 ) == null )
+			multiplayerDto.UnlockedStages.Add( new ProgressionStageDto{ Id = eStageId.SBS_MULTIPLAYER_STAGE01 } );
 		return multiplayerDto;
 	}
 
@@ -1083,7 +1083,7 @@ public static class PlayerHelper
 		foreach( AreaData area in progressionData.areas )
 		{
 			// The first area whose unlock table lists the stage is returned.
-			if ( area.unlocks.Exists( e => e.eventType == eEventAreaTypeId.Stage && e.eventId == stageId.ToString() ) )
+			if ( area.unlocks.Exists( e => e.eventType == eEventAreaTypeId.EAT_STAGE && e.eventId == stageId.ToString() ) )
 				return area.areaId;
 		}
 		// should not get to this point
@@ -1113,7 +1113,7 @@ public static class PlayerHelper
 
 			foreach( EventArea eventArea in area.unlocks )
 			{
-				if ( eventArea.eventType != eEventAreaTypeId.Stage )
+				if ( eventArea.eventType != eEventAreaTypeId.EAT_STAGE )
 					continue;
 
 				// Same rule as OnMissionComplete, so both agree on which stage is the area's bonus
@@ -1128,7 +1128,7 @@ public static class PlayerHelper
 					return stage_id;
 			}
 		}
-		return eStageId.NA;
+		return eStageId.NULL;
 	}
 
 	#endregion

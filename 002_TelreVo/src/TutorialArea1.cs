@@ -50,7 +50,7 @@ public class TutorialArea1 : MultiStepTutorial
 		}
 		
 		// hide legend map button
-		var legend_btn = World.Instance.GetStageButton(eStageId.AREA1_STAGE30.ToString());
+		var legend_btn = World.Instance.GetStageButton(eStageId.SBS_AREA01_BONUS_STAGE01.ToString());
 		if (legend_btn != null)
 		{
 			legend_btn.SetActive(false);
@@ -159,7 +159,7 @@ public class TutorialArea1 : MultiStepTutorial
 				stageCounterSetup = true;
 			}
 			
-			stage1Btn = World.Instance.GetStageButton(eStageId.AREA1_STAGE1.ToString());
+			stage1Btn = World.Instance.GetStageButton(eStageId.SBS_AREA01_NORMAL_STAGE01.ToString());
 			if(stage1Btn != null && stageButtonSetup == false)
 			{
 				// move reward bubble anchor and activate its gameobject
@@ -215,7 +215,7 @@ public class TutorialArea1 : MultiStepTutorial
 		taptaptap.evClick += OnStage1BtnClick;
 		
 		// get dto for stage 1
-		var stageDto1 = PlayerHelper.GetStageDto(eStageId.AREA1_STAGE1, Player.Instance.UserState.Progression);
+		var stageDto1 = PlayerHelper.GetStageDto(eStageId.SBS_AREA01_NORMAL_STAGE01, Player.Instance.UserState.Progression);
 		// The first tap only replays the button click while the coin reward is still uncollected.
 		// Otherwise the goo is set up directly.
 		if(!stageDto1.CollectedCoinReward)

@@ -12,7 +12,7 @@ public class TutorialStage1 : MultiStepTutorial
 {
 	public TutorialStage1()
 	{
-		TutorialName = eStageId.FFYX_Tutorial1_MagicalKiosk.ToString();
+		TutorialName = eStageId.SBS_AREA01_NORMAL_STAGE01.ToString();
 
 		Localization localization = GameData.Instance.Localization;
 

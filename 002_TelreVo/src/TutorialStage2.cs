@@ -13,7 +13,7 @@ public class TutorialStage2 : MultiStepTutorial
 
 	public TutorialStage2()
 	{
-		TutorialName = eStageId.FFYX_Tutorial2_MagicGoopCorner.ToString();
+		TutorialName = eStageId.SBS_AREA01_NORMAL_STAGE02.ToString();
 
 		Tutorial_ShowDialogue dialog = AddDialogStep(eLocalizationId.GUI_TUTORIAL_4);
 		// The 150 radius circle stays on the stage timer into the following drag step because of

@@ -13,7 +13,7 @@ public class TutorialStage3 : MultiStepTutorial
 
 	public TutorialStage3()
 	{
-		TutorialName = eStageId.FFYX_Tutorial3_MagicGoopCorner.ToString();
+		TutorialName = eStageId.SBS_AREA01_NORMAL_STAGE03.ToString();
 
 		Tutorial_ShowDialogue dialog = AddDialogStep("Monster has weakness, try hit it with stronger element");
 		dialog.dialogueAnchor = Anchor.TopCenter;

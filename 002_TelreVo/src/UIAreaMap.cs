@@ -191,7 +191,7 @@ public class UIAreaMap : UIEntity
         for (int i = index - 1; i >= 0; --i)
         {
             var id = pathNodes[i].eventId;
-            if (id != eEventAreaId.None)
+            if (id != eEventAreaId.NULL)
             {
                 return i;
             }
@@ -204,7 +204,7 @@ public class UIAreaMap : UIEntity
         var index = GetNodeIdPriorToStage(eventId);
         if (index == -1)
         {
-            return eEventAreaId.None;
+            return eEventAreaId.NULL;
         }
         return pathNodes[index].eventId;
     }
@@ -229,7 +229,7 @@ public class UIAreaMap : UIEntity
 
     private void AssignMultiplayerRocketShip()
     {
-        bool b = PlayerHelper.IsEventAreaAvailable(eEventAreaId.Multiplayer_1, Player.Instance.UserState.Progression);
+        bool b = PlayerHelper.IsEventAreaAvailable(eEventAreaId.SBS_MULTIAREA01_NEW_STAGE01, Player.Instance.UserState.Progression);
 
         if( rocketShip != null )
         {
@@ -255,7 +255,7 @@ public class UIAreaMap : UIEntity
         for (int i = 0; i < pathNodes.Count; ++i)
         {
             var node = pathNodes[i];
-            if (node.eventId != eEventAreaId.None && node.isDisplayStageNum)
+            if (node.eventId != eEventAreaId.NULL && node.isDisplayStageNum)
             {
                 var labelGo = GameObject.Instantiate(nodeCountLabelTemplate, node.position, Quaternion.identity) as GameObject;
                 labelGo.SetActive(true);

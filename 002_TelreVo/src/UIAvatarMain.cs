@@ -183,7 +183,7 @@ public class UIAvatarMain : MonoBehaviour
 		var nextAreaId = (eAreaId)(areaMap.areaId - 1);
 		if (nextAreaId == eAreaId.NULL) return;
 
-		var lastStageId = eStageId.NONE;
+		var lastStageId = eStageId.NULL;
 		var progression = Player.Instance.UserState.Progression;
 		// Scans newest to oldest for the last regular stage with its coin reward collected that
 		// lies outside the target event area; its area becomes the transition's start.
@@ -198,7 +198,7 @@ public class UIAvatarMain : MonoBehaviour
 				lastStageId = stage.Id;
 				break;
 			}
-			if (lastStageId != eStageId.NONE) break;
+			if (lastStageId != eStageId.NULL) break;
 		}
 
 		var prevAreaMap = World.Instance.areaManager.GetAreaMap(nextAreaId.ToString());

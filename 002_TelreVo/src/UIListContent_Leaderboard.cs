@@ -533,7 +533,7 @@ public class UIStageLeaderboard_Panel : UIListDynamic
     /// </summary>
     void UpdateFriendRanking()
     {
-        if( eStageId.None == StageId )
+        if( eStageId.NULL == StageId )
         {
             return;
         }        

@@ -42,7 +42,7 @@ public class UIMultiplayerPasscodeInput : UIPause
 		
 		// When there is no boss, an invalid stage or no server, all level info is hidden,
 		// including the boss level's parent object.
-		if(bResult == false || eId == eStageId.Invalid || pServer == null) {
+		if(bResult == false || eId == eStageId.NULL || pServer == null) {
 			if(SpriteMainHero != null) SpriteMainHero.gameObject.SetActive(false);
 			if(SpriteSubHero != null) SpriteSubHero.gameObject.SetActive(false);
 			if(SpriteMainBoss != null) SpriteMainBoss.gameObject.SetActive(false);

@@ -138,8 +138,8 @@ public class UIMultiplayerUnlock : UIPanel
 
 	private void MoveCameraFocusToRocket()
 	{
-		UIStageButton first = World.Instance.GetStageButton(eStageId.MultiPlayer.ToString());
-		UIMultiplayerRocketButton second = World.Instance.GetMultiplayerRocketButton(eStageId.MultiPlayer.ToString());
+		UIStageButton first = World.Instance.GetStageButton(eStageId.SBS_MULTIPLAYER_STAGE01.ToString());
+		UIMultiplayerRocketButton second = World.Instance.GetMultiplayerRocketButton(eStageId.SBS_MULTIPLAYER_STAGE01.ToString());
 		// The stage button is passed as finalFocus and the rocket as firstFocus: the camera visits
 		// the rocket first, plays its explode, then settles on the stage button.
 		StartCoroutine(AnimateFocusToRocket( .4f, first.transform, second.transform, second, second));

@@ -326,7 +326,7 @@ public class UIResult : UIPanel {
 
         NewFlags newFlags = PlayerState.GetNewFlags();
         if(!newFlags.isViewedMultiplayerPopup) {
-            var opened = PlayerHelper.IsEventAreaAvailable(eEventAreaId.EA79_03, Player.Instance.UserState.Progression);
+            var opened = PlayerHelper.IsEventAreaAvailable(eEventAreaId.SBS_MULTIAREA01_NEW_STAGE01, Player.Instance.UserState.Progression);
             if(opened) {
                 GUIOpenSequence gui = new GUIOpenSequence(eGUI_Id.GUI_NULL);
                 gui.gui_id = eGUI_Id.GUI_MULTIPLAYER_UNLOCK;

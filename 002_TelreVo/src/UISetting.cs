@@ -480,7 +480,7 @@ public class UISetting : UIPause
         UIMessageBox.Open("LOCKED MULTIPLAYER", "You have successfully hide access to multiplayer",
                 false, delegate
                 {
-                    UIMultiplayerRocketButton rocketButtonUi = World.Instance.GetMultiplayerRocketButton(eStageId.NEW_UNLOCK_TEST.ToString());
+                    UIMultiplayerRocketButton rocketButtonUi = World.Instance.GetMultiplayerRocketButton(eStageId.SBS_MULTIPLAYER_STAGE01.ToString());
                     rocketButtonUi.ToggleRocketVisibility(false);
                     GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_NULL, eGUI_Control.GUI_NORMAL);
                 }

@@ -342,7 +342,7 @@ public class UIStageButton : UIMapClickable
             if (stageDto != null && !stageDto.CollectedCoinReward)
             {
                 // SBS_AREA2_02 is not given the tapped effect on its drop-in object.
-                if (stageId != eStageId.SBS_AREA2_02)
+                if (stageId != eStageId.SBS_AREA02_NORMAL_STAGE02)
                     dropInObj.PlayTappedFx(false);
 
                 // The panel opens in OnAvatarMoveEnded once the claim animation has moved the
@@ -517,7 +517,7 @@ public class UIStageButton : UIMapClickable
 
         switch (eventAreaId)
         {
-            case eEventAreaId.SBS_AREA4_1:
+            case eEventAreaId.SBS_AREA04_NEW_STAGE01:
                 AudioUtils.FireCustomEvent("SplatImpact");
                 break;
         }

@@ -428,7 +428,7 @@ public class World : MonoBehaviour {
         areaManager.gameObject.SetActive(true);
         ClampAreaToScreen();
 
-        string stage_str = eStageId.TUTORIAL.ToString();
+        string stage_str = eStageId.SBS_AREA01_TUTORIAL_STAGE01.ToString();
         if (PlayerPreference.HasKey(PlayerPreference.ePreferences.worldmapfocusstage)) {
             stage_str = PlayerPreference.Get(PlayerPreference.ePreferences.worldmapfocusstage);
         }

@@ -151,7 +151,7 @@ namespace TelreVo
       {
          switch(Stage.Current.Resource.Id)
          {
-         case Game.Shared.eStageId.SERPIENTINE:
+         case Game.Shared.eStageId.SBS_AREA01_TUTORIAL_STAGE01:
             return false;
          }
          return base.AllowFever();
@@ -160,7 +160,7 @@ namespace TelreVo
       {
          switch (Stage.Current.Resource.Id)
          {
-         case Game.Shared.eStageId.STAGE_01:
+         case Game.Shared.eStageId.SBS_AREA01_NORMAL_STAGE01:
             // On the first stage only bit 0 of the mask enables hints.
             int hintMask = 0x1;
             return (hintMask & mask) > 0 ? true : false;

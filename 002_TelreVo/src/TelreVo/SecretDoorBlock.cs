@@ -97,7 +97,7 @@ namespace TelreVo
         public void Open( eStageId toStageId )
         {
             // An invalid stage id opens nothing and gives no gimmick score.
-            if( toStageId == eStageId.eInvalidStage )
+            if( toStageId == eStageId.NULL )
                 return;
 
             var transition = ( StageTransitionElement )Stage.Current.AddElement( BlockPool.Instance.stageTransitionTemplate, Vector3.zero );

@@ -85,7 +85,7 @@ namespace TelreVo
 
 		private void OpenToSecretStage( eStageId toStageId )
 		{
-			if( toStageId == eStageId.eInvalidStage )
+			if( toStageId == eStageId.NULL )
 				return;
 
 			var transition = ( StageTransitionElement )Stage.Current.AddElement( BlockPool.Instance.stageTransitionTemplate, Vector3.zero );

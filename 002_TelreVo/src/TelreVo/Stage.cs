@@ -1655,7 +1655,7 @@ namespace TelreVo
 			var pool = CharacterPool.Instance;
             var lbList = Player.Instance.UserState.StageLunchBoxItems;
 
-            if (stage.Resource.Id == eStageId.s130)
+            if (stage.Resource.Id == eStageId.SBS_AREA01_TUTORIAL_STAGE01)
             {
                 lbList = LoadTutorialLunchbox();
             }

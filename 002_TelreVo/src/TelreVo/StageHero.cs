@@ -246,7 +246,7 @@ namespace TelreVo
 			{
 				this.IsRentalEgg = !TelreVo.Multiplayer.MultiplayerManager.Instance.IsGamePlayerCharacter(characterId);
 			}
-			else if (Stage.Current != null && Stage.Current.Resource.Id == eStageId.BossTestColosseum)
+			else if (Stage.Current != null && Stage.Current.Resource.Id == eStageId.SBS_TEST_BOSS_STAGE01)
 			{
 				this.IsRentalEgg = false; // test mode
 			}

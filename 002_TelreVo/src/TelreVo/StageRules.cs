@@ -97,7 +97,7 @@ namespace TelreVo
 
 			switch ((TelreVo.Game.Shared.eStageId)stage)
 			{
-				case TelreVo.Game.Shared.eStageId.STAGE_130_CHAMP:
+				case TelreVo.Game.Shared.eStageId.SBS_AREA01_TUTORIAL_STAGE01:
 					return false;
 			}
 			int rank = PlayerHelper.GetStageRank(stageData);
@@ -126,7 +126,7 @@ namespace TelreVo
 		public virtual bool GetTechnicalFeedbackEnabled()
 		{
 			TelreVo.Game.Shared.eStageId curStageId = Stage.Current.Resource.Id;
-			if (curStageId == TelreVo.Game.Shared.eStageId.STAGE_130_CHAMP)
+			if (curStageId == TelreVo.Game.Shared.eStageId.SBS_AREA01_TUTORIAL_STAGE01)
 			{
 				return false;
 			}

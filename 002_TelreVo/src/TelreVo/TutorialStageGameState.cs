@@ -15,7 +15,7 @@ public class TutorialStageGameState : GameState
 {
 	float idleTimer;
 
-	eStageId stageId = eStageId.TUTORIAL;
+	eStageId stageId = eStageId.SBS_AREA01_TUTORIAL_STAGE01;
 	WaveSequencer waveSequencer;
 
 	bool isPlayStarted;
@@ -41,7 +41,7 @@ public class TutorialStageGameState : GameState
 
 		// 튜토리얼이 종료되면 튜토리얼 관련 진행을 완료한 것으로 간주 한다.
 		// 튜토리얼이 끝나고 1-1 스테이지가 Unlocked 되어 있어야 한다.
-		Player.Instance.UserState.Progression[0].UnlockedStages.Add( new ProgressionStageDto() { Id = eStageId.TUTORIAL, AllMonsterDefeated = true, StarStickCount = 3 } );
+		Player.Instance.UserState.Progression[0].UnlockedStages.Add( new ProgressionStageDto() { Id = eStageId.SBS_AREA01_TUTORIAL_STAGE01, AllMonsterDefeated = true, StarStickCount = 3 } );
 
 		Stage.Current = Stage.Create(stageId);
 		Stage.Current.LuckyBlockAppearCount = (int)GameDefinitions.DEF_STAGE_LUCKY_BOMB_APPEAR_MAX;

@@ -48,7 +48,7 @@ namespace TelreVo.Game.Shared
                 case eUnlockRequireType.URT_CHK_HIGHEST_STAGE_ENTER_ID:
                     {
                         eStageId stage_id = PlayerHelper.GetRandomStage(progression, stageData);
-                        if (stage_id == eStageId.UNKOWN) return req_values[0]; // 要求条件を満たすステージがない場合はデフォルト値を返す
+                        if (stage_id == eStageId.NULL) return req_values[0]; // 要求条件を満たすステージがない場合はデフォルト値を返す
                         return stage_id.ToString();
                     }
                 case eUnlockRequireType.URT_CHK_HIGHEST_AREA_ENTER_ID:

@@ -92,7 +92,7 @@ namespace TelreVo.Game.Shared
 					// Stage requirements use the alternate text only when the stage is Boss1.
 					eStageId sid;
 					DrUtils.GetEnum( out sid, reqValues[0], false );
-					ret = ( sid == eStageId.Boss1  );
+					ret = ( sid == eStageId.SBS_AREA01_BOSS_STAGE01  );
 					break;
 
 				case eUnlockRequireType.URT_JET_ELEMENT_BLOCK_COUNT:
@@ -114,7 +114,7 @@ namespace TelreVo.Game.Shared
 				case eUnlockRequireType.URT_STAGE_CLEAR_COUNT:
 					eStageId pgsid;
 					DrUtils.GetEnum( out pgsid, reqValues[1], false );
-					ret = ( pgsid == eStageId.Boss1 );
+					ret = ( pgsid == eStageId.SBS_AREA01_BOSS_STAGE01 );
 					break;
 
 				case eUnlockRequireType.URT_STAGE_SCORE:

@@ -1,0 +1,63 @@
+namespace TelreVo.Game.Shared
+{
+    /*  Map event areas  */
+    public enum eEventAreaId
+    {
+	    /// <summary>
+	    /// One node on the world map per stage, numbered like the eStageId it unlocks (1 to 36 for areas
+	    /// 01 to 03, 37 to 39 multiplayer, then event, tutorial and later areas); new nodes go before COUNT.
+	    /// Every name holds AREA plus two digits, because the map finds the node's area (ABS_AREAnn_00)
+	    /// from the name.
+	    /// </summary>
+	    NULL = 0
+	    ,SBS_AREA01_NEW_STAGE01 = 1
+	    ,SBS_AREA01_NEW_STAGE02 = 2
+	    ,SBS_AREA01_NEW_STAGE03 = 3
+	    ,SBS_AREA01_NEW_STAGE04 = 4
+	    ,SBS_AREA01_NEW_STAGE05 = 5
+	    ,SBS_AREA01_NEW_STAGE06 = 6
+	    ,SBS_AREA01_NEW_STAGE07 = 7
+	    ,SBS_AREA01_NEW_STAGE08 = 8
+	    ,SBS_AREA01_NEW_STAGE09 = 9
+	    ,SBS_AREA01_NEW_STAGE10 = 10
+	    ,SBS_AREA01_NEW_BOSS_STAGE01 = 11
+	    ,SBS_AREA01_NEW_BONUS_STAGE01 = 12
+	    ,SBS_AREA02_NEW_STAGE01 = 13
+	    ,SBS_AREA02_NEW_STAGE02 = 14
+	    ,SBS_AREA02_NEW_STAGE03 = 15
+	    ,SBS_AREA02_NEW_STAGE04 = 16
+	    ,SBS_AREA02_NEW_STAGE05 = 17
+	    ,SBS_AREA02_NEW_STAGE06 = 18
+	    ,SBS_AREA02_NEW_STAGE07 = 19
+	    ,SBS_AREA02_NEW_STAGE08 = 20
+	    ,SBS_AREA02_NEW_STAGE09 = 21
+	    ,SBS_AREA02_NEW_STAGE10 = 22
+	    ,SBS_AREA02_NEW_BOSS_STAGE01 = 23
+	    ,SBS_AREA02_NEW_BONUS_STAGE01 = 24
+	    ,SBS_AREA03_NEW_STAGE01 = 25
+	    ,SBS_AREA03_NEW_STAGE02 = 26
+	    ,SBS_AREA03_NEW_STAGE03 = 27
+	    ,SBS_AREA03_NEW_STAGE04 = 28
+	    ,SBS_AREA03_NEW_STAGE05 = 29
+	    ,SBS_AREA03_NEW_STAGE06 = 30
+	    ,SBS_AREA03_NEW_STAGE07 = 31
+	    ,SBS_AREA03_NEW_STAGE08 = 32
+	    ,SBS_AREA03_NEW_STAGE09 = 33
+	    ,SBS_AREA03_NEW_STAGE10 = 34
+	    ,SBS_AREA03_NEW_BOSS_STAGE01 = 35
+	    ,SBS_AREA03_NEW_BONUS_STAGE01 = 36
+	    ,SBS_MULTIAREA01_NEW_STAGE01 = 37
+	    ,SBS_MULTIAREA01_NEW_STAGE02 = 38
+	    ,SBS_MULTIAREA01_NEW_STAGE03 = 39
+	    ,SBS_EVENT01_AREA01_NEW_STAGE01 = 40
+	    ,SBS_AREA01_NEW_TUTORIAL_STAGE01 = 41
+	    ,SBS_AREA04_NEW_STAGE01 = 42
+	    ,SBS_AREA05_NEW_STAGE01 = 43
+	    ,SBS_AREA06_NEW_STAGE01 = 44
+	    ,SBS_AREA07_NEW_STAGE01 = 45
+	    ,SBS_AREA08_NEW_STAGE01 = 46
+	    ,SBS_AREA09_NEW_STAGE01 = 47
+	    ,SBS_AREA10_NEW_STAGE01 = 48
+	    ,COUNT = 49
+    };
+}
