@@ -92,7 +92,7 @@ public class NewFlags
 
     public void UpdateNewCharacter(eCharacterId charId, bool add)
     {
-        if (charId == eCharacterId.NONE) {
+        if (charId == eCharacterId.NULL) {
             return;
         }
 
@@ -103,7 +103,7 @@ public class NewFlags
                 Characters.Add(charId);
                 // highlight new element type
                 TelreVo.Game.Shared.eElementTypeId elementType = GameData.Instance.CharacterData.GetCharacterElementType(charId);
-                if (elementType != eElementTypeId.NONE) {
+                if (elementType != eElementTypeId.NULL) {
                     ElementTypes[(int)elementType] = true;
                 }
             }
@@ -237,7 +237,7 @@ public class NewFlags
 
 	public void UpdateNewHeroUnlockList(eCharacterId charId, bool add)
 	{
-		if (charId == eCharacterId.NONE) {
+		if (charId == eCharacterId.NULL) {
 			return;
 		}
 
@@ -252,7 +252,7 @@ public class NewFlags
 
 	public void UpdateNewMonsterUnlockList(eCharacterId charId, bool add)
 	{
-		if (charId == eCharacterId.NONE) {
+		if (charId == eCharacterId.NULL) {
 			return;
 		}
 		

@@ -30,7 +30,7 @@ namespace TelreVo
         /// </summary>
         public static bool TriggerExplode { get; set; }
 
-        public SecretDoorBlock( ) : base( BlockType.SECRET_DOOR ) { }
+        public SecretDoorBlock( ) : base( BlockType.BTY_SECRET_DOOR ) { }
 
 		protected override void Awake ()
         {
@@ -97,7 +97,7 @@ namespace TelreVo
         public void Open( eStageId toStageId )
         {
             // An invalid stage id opens nothing and gives no gimmick score.
-            if( toStageId == eStageId.eInvalidStage )
+            if( toStageId == eStageId.NULL )
                 return;
 
             var transition = ( StageTransitionElement )Stage.Current.AddElement( BlockPool.Instance.stageTransitionTemplate, Vector3.zero );
@@ -194,7 +194,7 @@ namespace TelreVo
             if( null == slot )
                 return;
 
-            var block = ( SecretDoorBlock )BlockPool.Instance.Allocate(BlockType.SECRET_DOOR, BlockId.INVALID, slot.Position);
+            var block = ( SecretDoorBlock )BlockPool.Instance.Allocate(BlockType.BTY_SECRET_DOOR, BlockId.NULL, slot.Position);
             block.doorLeft.transform.localPosition = doorLeft.transform.localPosition;
             block.doorRight.transform.localPosition = doorRight.transform.localPosition;
             block.Explode(0.5f);
