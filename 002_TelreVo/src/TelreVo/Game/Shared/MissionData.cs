@@ -1,0 +1,12 @@
+using ProtoBuf;
+
+namespace TelreVo.Game.Shared
+{
+	/// <summary>
+	/// The "GameData/MissionData" table. The client loads it with the others and reads none of its rows.
+	/// </summary>
+	[ProtoContract]
+	public class MissionData
+	{
+	}
+}
