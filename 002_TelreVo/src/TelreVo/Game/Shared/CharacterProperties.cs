@@ -26,5 +26,11 @@ namespace TelreVo.Game.Shared
 		[ProtoMember(18)] public string gameEventId;
 		[ProtoMember(19)] public int[] scoreGrades;		// one grade per visual rank
 		[ProtoMember(20)] public int[] powerGrades;		// one grade per visual rank
+		[ProtoMember(21)] public int sortId;			// order in the collection
+		[ProtoMember(22)] public eSkillTriggerType skillTriggerType;
+		[ProtoMember(23)] public int skillTriggerParam0;
+		[ProtoMember(24)] public int skillTriggerReqLevel;
+		[ProtoMember(25)] public eSkillId movementSkillId;
+		[ProtoMember(26)] public eMovementTriggerType movementTriggerType;
 	}
 }

@@ -18,13 +18,13 @@ namespace TelreVo.Game.Shared
         /// </summary>
         public static int GetGachaCost(bool is_hero, bool is_premium)
         {
-            if (!is_premium) return is_hero ? GameDefinitions.DEF_GACHA_COIN_COST_HERO : GameDefinitions.DEF_GACHA_COIN_COST_MONSTER;
-            return is_hero ? GameDefinitions.DEF_GACHA_COIN_COST_PREMIUM_HERO : GameDefinitions.DEF_GACHA_COIN_COST_PREMIUM_MONSTER;
+            if (!is_premium) return (int)(is_hero ? GameDefinitions.DEF_GACHA_COIN_COST_HERO : GameDefinitions.DEF_GACHA_COIN_COST_MONSTER);
+            return (int)(is_hero ? GameDefinitions.DEF_GACHA_COIN_COST_PREMIUM_HERO : GameDefinitions.DEF_GACHA_COIN_COST_PREMIUM_MONSTER);
         }
 
         public static int GetPremiumGachaDiamondCost(bool is_hero)
         {
-            return is_hero ? GameDefinitions.DEF_GACHA_DIAMOND_COST_PREMIUM_HERO : GameDefinitions.DEF_GACHA_DIAMOND_COST_PREMIUM_MONSTER;
+            return (int)(is_hero ? GameDefinitions.DEF_GACHA_DIAMOND_COST_PREMIUM_HERO : GameDefinitions.DEF_GACHA_DIAMOND_COST_PREMIUM_MONSTER);
         }
 
         /// <summary>
@@ -33,7 +33,7 @@ namespace TelreVo.Game.Shared
         /// </summary>
         public static int GetGachaInstallmentPay(bool is_hero)
         {
-            int total_gacha_coin_cost = is_hero ? GameDefinitions.DEF_GACHA_COIN_COST_HERO : GameDefinitions.DEF_GACHA_COIN_COST_MONSTER;
+            int total_gacha_coin_cost = (int)(is_hero ? GameDefinitions.DEF_GACHA_COIN_COST_HERO : GameDefinitions.DEF_GACHA_COIN_COST_MONSTER);
             return (int)(total_gacha_coin_cost / GameDefinitions.DEF_INSTALLMENT_GACHA_TAB_COUNT);
         }
 
@@ -213,7 +213,7 @@ namespace TelreVo.Game.Shared
             CharacterDto ch_dto = InventoryHelper.GetCharacter(invDto, charId);
             if (ch_dto != null)
             {
-                int max_skill_level = GameDefinitions.DEF_MAX_SKILL_LEVEL;
+                int max_skill_level = (int)GameDefinitions.DEF_MAX_SKILL_LEVEL;
 
                 // A requested level above the maximum is ignored completely rather than clamped.
                 if (ch_dto.SkillLevel >= max_skill_level || skillLevel > max_skill_level)
@@ -501,7 +501,7 @@ namespace TelreVo.Game.Shared
 
                 // スキルレベルが最大値か
                 CharacterDto ch_dto = InventoryHelper.GetCharacter(invDto, charId);
-                int max_skill_level = GameDefinitions.DEF_MAX_SKILL_LEVEL;
+                int max_skill_level = (int)GameDefinitions.DEF_MAX_SKILL_LEVEL;
                 if (ch_dto != null)
                 {
                     // スキルレベルが最大値でなければリストに追加
