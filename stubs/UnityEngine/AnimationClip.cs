@@ -6,7 +6,6 @@ namespace UnityEngine
 		internal float m_Length;
 
 		public WrapMode wrapMode;
-		public float frameRate = 60f;
 
 		public float length { get { return m_Length; } }
 	}

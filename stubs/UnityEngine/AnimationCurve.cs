@@ -14,18 +14,6 @@ namespace UnityEngine
 		public int length { get { return keys.Length; } }
 		public Keyframe this[int index] { get { return keys[index]; } }
 
-		public int AddKey(float time, float value) { return AddKey(new Keyframe(time, value)); }
-		public int AddKey(Keyframe key)
-		{
-			Keyframe[] k = new Keyframe[keys.Length + 1];
-			int i = 0;
-			while (i < keys.Length && keys[i].time < key.time) { k[i] = keys[i]; i++; }
-			k[i] = key;
-			Array.Copy(keys, i, k, i + 1, keys.Length - i);
-			keys = k;
-			return i;
-		}
-
 		public float Evaluate(float time)
 		{
 			if (keys.Length == 0)
@@ -47,17 +35,6 @@ namespace UnityEngine
 			float t = (time - a.time) / dt, t2 = t * t, t3 = t2 * t;
 			return (2f * t3 - 3f * t2 + 1f) * a.value + (t3 - 2f * t2 + t) * a.outTangent * dt
 				+ (-2f * t3 + 3f * t2) * b.value + (t3 - t2) * b.inTangent * dt;
-		}
-
-		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
-			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-		}
-
-		public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
 		}
 	}
 }

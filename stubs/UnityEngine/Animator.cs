@@ -9,6 +9,5 @@ namespace UnityEngine
 		[NonSerialized] Dictionary<string, int> m_Integers = new Dictionary<string, int>();
 
 		public void SetInteger(string name, int value) { m_Integers[name] = value; }
-		public int GetInteger(string name) { int v; return m_Integers.TryGetValue(name, out v) ? v : 0; }
 	}
 }

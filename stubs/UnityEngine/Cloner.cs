@@ -27,6 +27,9 @@ namespace UnityEngine
 				return copy;
 			}
 			GameObject root = CloneTree(go, null, map);
+			// The clone stands at the scene's root where the original stands in the world.
+			root.m_Transform.m_LocalPosition = go.m_Transform.position;
+			root.m_Transform.m_LocalRotation = go.m_Transform.rotation;
 			foreach (KeyValuePair<object, object> p in new List<KeyValuePair<object, object>>(map))
 				if (p.Key is Component && !(p.Key is Transform))
 					CopyFields(p.Key, p.Value, map, 0);

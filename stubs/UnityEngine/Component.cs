@@ -11,7 +11,6 @@ namespace UnityEngine
 		public Transform transform { get { return m_GameObject.m_Transform; } }
 		public override string name { get { return m_GameObject.name; } set { m_GameObject.name = value; } }
 		public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
-		public bool CompareTag(string tag) { return m_GameObject.CompareTag(tag); }
 
 		// Unity 4 shortcut properties.
 		public Animation animation { get { return m_GameObject.animation; } }

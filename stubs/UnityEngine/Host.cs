@@ -27,16 +27,24 @@ namespace UnityEngine
 			set { Application.s_SystemLanguage = value; }
 		}
 
-		/// <summary>Registers what Application.LoadLevel(name) builds; the order of registration gives the level index.</summary>
+		/// <summary>Registers what Application.LoadLevel(name) builds.</summary>
 		public static void RegisterScene(string name, Action build)
 		{
-			if (!Loop.scenes.ContainsKey(name))
-				Loop.sceneOrder.Add(name);
 			Loop.scenes[name] = build;
 		}
 
 		/// <summary>Registers what Resources.Load(path) returns; objects made while load runs are assets, outside the scene.</summary>
 		public static void RegisterAsset(string path, Func<Object> load) { Resources.s_Registered[path] = load; }
+
+		/// <summary>Makes an animation clip of a given length, for the views the host builds.</summary>
+		public static AnimationClip MakeClip(string name, float length, WrapMode wrapMode)
+		{
+			AnimationClip clip = new AnimationClip();
+			clip.name = name;
+			clip.m_Length = length;
+			clip.wrapMode = wrapMode;
+			return clip;
+		}
 
 		/// <summary>Loads a scene at once, as Application.LoadLevel does at the end of a frame.</summary>
 		public static void LoadScene(string name) { Loop.LoadNow(name, false); }
@@ -100,9 +108,9 @@ namespace UnityEngine
 			Screen.Reset();
 			Resources.Reset();
 			PlayerPrefs.Reset();
+			Caching.s_Cache.Clear();
 			Random.seed = 0;
 			Application.s_LoadedLevelName = "";
-			Application.s_LoadedLevel = -1;
 			Exceptions.Clear();
 			OpenedURLs.Clear();
 			HasQuit = false;

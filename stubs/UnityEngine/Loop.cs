@@ -12,7 +12,6 @@ namespace UnityEngine
 		internal static List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
 		internal static int assetDepth;
 		internal static Dictionary<string, Action> scenes = new Dictionary<string, Action>();
-		internal static List<string> sceneOrder = new List<string>();
 
 		static List<MonoBehaviour> pendingStart = new List<MonoBehaviour>();
 		static List<Coroutine> coroutines = new List<Coroutine>();
@@ -522,7 +521,6 @@ namespace UnityEngine
 				objects.RemoveAll(g => g.m_Destroyed);
 				behaviours.RemoveAll(b => b.m_Destroyed);
 				Application.s_LoadedLevelName = name;
-				Application.s_LoadedLevel = sceneOrder.IndexOf(name);
 				Time.LevelLoaded();
 			}
 			try

@@ -46,10 +46,10 @@ namespace UnityEngine
 		}
 
 		public void SetFloat(string propertyName, float value) { m_Floats[propertyName] = value; }
-		public float GetFloat(string propertyName) { float v; return m_Floats.TryGetValue(propertyName, out v) ? v : 0f; }
+		public void SetFloat(int nameID, float value) { m_Floats[Shader.IdToName(nameID)] = value; }
 		public void SetVector(string propertyName, Vector4 vector) { m_Vectors[propertyName] = vector; }
 		public void SetTexture(string propertyName, Texture texture) { m_Textures[propertyName] = texture; }
-		public Texture GetTexture(string propertyName) { Texture t; return m_Textures.TryGetValue(propertyName, out t) ? t : null; }
+		Texture GetTexture(string propertyName) { Texture t; return m_Textures.TryGetValue(propertyName, out t) ? t : null; }
 		public void SetTextureScale(string propertyName, Vector2 scale) { m_Scales[propertyName] = scale; }
 	}
 }

@@ -36,7 +36,5 @@ namespace UnityEngine
 		public void CancelInvoke(string methodName) { Loop.CancelInvoke(this, methodName); }
 		public bool IsInvoking() { return Loop.IsInvoking(this, null); }
 		public bool IsInvoking(string methodName) { return Loop.IsInvoking(this, methodName); }
-
-		public static void print(object message) { Debug.Log(message); }
 	}
 }

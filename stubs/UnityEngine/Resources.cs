@@ -97,7 +97,7 @@ namespace UnityEngine
 			Object asset;
 			if (Array.IndexOf(ImageExtensions, extension) >= 0 && type != typeof(TextAsset))
 			{
-				Texture2D tex = new Texture2D(0, 0);
+				Texture2D tex = new Texture2D(0, 0, TextureFormat.RGBA32, false);
 				tex.LoadImage(data);
 				asset = tex;
 			}

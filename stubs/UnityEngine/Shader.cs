@@ -29,6 +29,14 @@ namespace UnityEngine
 			return id;
 		}
 
+		internal static string IdToName(int id)
+		{
+			foreach (KeyValuePair<string, int> p in s_Ids)
+				if (p.Value == id)
+					return p.Key;
+			return "#" + id;
+		}
+
 		public static void SetGlobalVector(string propertyName, Vector4 vec) { s_GlobalVectors[propertyName] = vec; }
 	}
 }

@@ -6,7 +6,6 @@ namespace UnityEngine
 		Color[] m_Pixels;
 		public TextureFormat format;
 
-		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap)
 		{
 			m_Width = width;

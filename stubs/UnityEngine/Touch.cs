@@ -12,7 +12,5 @@ namespace UnityEngine
 		public Vector2 position { get { return m_Position; } }
 		public Vector2 deltaPosition { get { return m_PositionDelta; } }
 		public TouchPhase phase { get { return m_Phase; } }
-		public int tapCount { get { return 1; } }
-		public float deltaTime { get { return Time.deltaTime; } }
 	}
 }
