@@ -1,10 +1,7 @@
-// Stand-in for the Unity engine: AudioClip.
+// Stand-in for the Unity engine: AudioClip (no samples, so no length).
 namespace UnityEngine
 {
 	public sealed class AudioClip : Object
 	{
-		internal float m_Length;
-
-		public float length { get { return m_Length; } }
 	}
 }

@@ -1,19 +1,15 @@
-// Stand-in for the Unity engine: AudioSource (plays silently for the clip's length).
+// Stand-in for the Unity engine: AudioSource (silent: a clip, having no length, ends as it starts unless it loops).
 namespace UnityEngine
 {
 	public sealed class AudioSource : Behaviour
 	{
-		float m_PlayTime = float.NegativeInfinity;
+		bool m_Playing;
 
 		public AudioClip clip;
 		public bool loop;
 
-		public bool isPlaying
-		{
-			get { return clip != null && (loop ? m_PlayTime > float.NegativeInfinity : Time.time - m_PlayTime < clip.length); }
-		}
+		public bool isPlaying { get { return m_Playing && loop && clip != null; } }
 
-		public void Play() { m_PlayTime = Time.time; }
-		public void Stop() { m_PlayTime = float.NegativeInfinity; }
+		public void Play() { m_Playing = true; }
 	}
 }

@@ -102,7 +102,7 @@ namespace UnityEngine
 				bool engine = IsEngine(t);
 				foreach (FieldInfo f in t.GetFields(Fields))
 				{
-					if (f.IsStatic || f.IsNotSerialized || f.IsLiteral)
+					if (f.IsStatic || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false))
 						continue;
 					if (!engine && (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))))
 						continue;
@@ -147,6 +147,13 @@ namespace UnityEngine
 					object c = Copy(e, map, depth + 1, engine);
 					n.Add(c == Skip ? null : c);
 				}
+				return n;
+			}
+			if (engine && value is IDictionary)
+			{
+				IDictionary n = (IDictionary)Activator.CreateInstance(t);
+				foreach (DictionaryEntry e in (IDictionary)value)
+					n[e.Key] = e.Value;
 				return n;
 			}
 			if (t.IsDefined(typeof(SerializableAttribute), false) && t.Namespace != null && t.Namespace.StartsWith("System"))
