@@ -475,7 +475,7 @@ GameStateManager
 	{
 		var title = GameData.Instance.Localization.Get( eLocalizationId.ResourcesVersionIsOutDated );
 		var message = GameData.Instance.Localization.Get( eLocalizationId.ResourcesNeedUpdate );
-		var buttonlabel = GameData.Instance.Localization.Get( eLocalizationId.Button_Ok );
+		var buttonlabel = GameData.Instance.Localization.Get( eLocalizationId.LABEL_OK );
 
 		SetErrorGameState(
 			title: title,

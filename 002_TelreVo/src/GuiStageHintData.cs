@@ -49,7 +49,7 @@ public class GuiStageHint
 		}
 		catch(System.Exception) 
 		{
-			hintLocId = eLocalizationId.LOC_NULL;
+			hintLocId = eLocalizationId.NULL;
 		}
 
 		scaleImg = Vector2.one;

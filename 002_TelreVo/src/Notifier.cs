@@ -203,7 +203,7 @@ public class Notifier
         {
             var messageBox = newPanel as UIMessageBox;
             messageBox.extraInfo.SetActive(false);
-            messageBox.title.SetText(gameData.Localization.Get(eLocalizationId.LANG_NOTICE), UITextIcon.eHintBubble.WHITE_BUBBLE);
+            messageBox.title.SetText(gameData.Localization.Get(eLocalizationId.GUI_MESSAGE_BOX_TITLE_NOTICE), UITextIcon.eHintBubble.WHITE_BUBBLE);
             messageBox.text.SetText(msgTemplate, UITextIcon.eHintBubble.WHITE_BUBBLE);
             // Both dismiss buttons are hidden on this message box.
             messageBox.btnCancel.SetActive(false);

@@ -35,7 +35,7 @@ public class StringUtils
 		{
 			returnStr += ts.Days.ToString();
 			if( addSymbol )
-				returnStr += loc.Get( TelreVo.Game.Shared.eLocalizationId.Day );
+				returnStr += loc.Get( TelreVo.Game.Shared.eLocalizationId.UI_TIME_DAY );
 			returnStr += sp + " ";
 			showCount++;
 		}
@@ -45,7 +45,7 @@ public class StringUtils
 				returnStr += "0";
 			returnStr += ts.Hours.ToString();
 			if( addSymbol )
-				returnStr += loc.Get( TelreVo.Game.Shared.eLocalizationId.Hour );
+				returnStr += loc.Get( TelreVo.Game.Shared.eLocalizationId.UI_TIME_HOURS );
 			showCount++;
 			if( showCount < 2 )
 				returnStr += sp + " ";
@@ -62,7 +62,7 @@ public class StringUtils
 				returnStr += "0";
 			returnStr += ts.Minutes.ToString();
 			if( addSymbol )
-				returnStr += loc.Get(TelreVo.Game.Shared.eLocalizationId.Min );
+				returnStr += loc.Get(TelreVo.Game.Shared.eLocalizationId.UI_TIME_MINUTES );
 			showCount++;
 			if( showCount < 2 )
 				returnStr += sp + " ";
@@ -74,7 +74,7 @@ public class StringUtils
 			returnStr += "0";
 		returnStr += ts.Seconds.ToString();
 		if( addSymbol )
-			returnStr += loc.Get(TelreVo.Game.Shared.eLocalizationId.Sec );
+			returnStr += loc.Get(TelreVo.Game.Shared.eLocalizationId.UI_Countdown_Second );
 		showCount++;
 
 		return returnStr;

@@ -128,7 +128,7 @@ public class UIAssignCharacterBoost : UIEntity
         if (isMaxOut)
         {
             msg_text = loc.Get(eLocalizationId.MSG_ASSIGN_BOOST_ALLSET);
-            UIMessageBox.Open(msg_title, msg_text, false, OnPurchaseEggCancel, null, OnPurchaseEggCancel, loc.Get(eLocalizationId.MSG_BTN_OK), loc.Get(eLocalizationId.MSG_BTN_CANCEL), true);
+            UIMessageBox.Open(msg_title, msg_text, false, OnPurchaseEggCancel, null, OnPurchaseEggCancel, loc.Get(eLocalizationId.LABEL_OK), loc.Get(eLocalizationId.LABEL_CANCEL), true);
             return;
         }
 
@@ -137,11 +137,11 @@ public class UIAssignCharacterBoost : UIEntity
         if (!InventoryHelper.AssignBoostToCharacter(true, inventory_dto, characterId, boost_id, 1, GameData.Instance.SkillData, GameData.Instance.CharacterData))
         {
             msg_text = loc.Get(eLocalizationId.MSG_ASSIGN_BOOST_NAME_NO);
-            UIMessageBox.Open(msg_title, msg_text, false, OnPurchaseEggCancel, null, OnPurchaseEggCancel, loc.Get(eLocalizationId.MSG_BTN_OK), loc.Get(eLocalizationId.MSG_BTN_CANCEL), true);
+            UIMessageBox.Open(msg_title, msg_text, false, OnPurchaseEggCancel, null, OnPurchaseEggCancel, loc.Get(eLocalizationId.LABEL_OK), loc.Get(eLocalizationId.LABEL_CANCEL), true);
             return;
         }
         msg_text = loc.Get(eLocalizationId.MSG_ASSIGN_BOOST_DESC);
-        UIMessageBox.Open(msg_title, msg_text, false, OnPurchaseEggConfirm, OnPurchaseEggCancel, OnPurchaseEggCancel, loc.Get(eLocalizationId.MSG_BTN_OK), loc.Get(eLocalizationId.MSG_BTN_CANCEL), true);
+        UIMessageBox.Open(msg_title, msg_text, false, OnPurchaseEggConfirm, OnPurchaseEggCancel, OnPurchaseEggCancel, loc.Get(eLocalizationId.LABEL_OK), loc.Get(eLocalizationId.LABEL_CANCEL), true);
     }
     void OnPurchaseEggConfirm()
     {

@@ -97,7 +97,7 @@ public class UICharSelect : UIPanel {
 		titleText.SetText(eLocalizationId.ID_MENU_INITIAL_CHARACTER_SELECTION, UITextIcon.eHintBubble.WHITE_BUBBLE);
 		selectCharBtn.SetText(eLocalizationId.ID_MENU_SELECT_CHARACTER);
 		confirmText.SetText(eLocalizationId.ID_MENU_INITIAL_CHARACTER_SELECTION_CONFIRM);
-		cancelCharBtn.SetText(eLocalizationId.ID_CANCEL);
+		cancelCharBtn.SetText(eLocalizationId.LABEL_CANCEL);
 		selectCharBtn.AddUniqueEventHandler(OnBtnSelectClick);
 		cancelCharBtn.AddUniqueEventHandler(OnBtnCancelClick);
 		
@@ -304,7 +304,7 @@ public class UICharSelect : UIPanel {
 		}
 		
 		btnClose.SetText(eLocalizationId.ID_MENU_SELECT_CHARACTER);
-		cancelCharBtn.SetText(eLocalizationId.ID_CANCEL);
+		cancelCharBtn.SetText(eLocalizationId.LABEL_CANCEL);
 		
 		float duration = 0.25f;
 		// Stops every coroutine on this panel, including carousel and banner moves, so fly-in and

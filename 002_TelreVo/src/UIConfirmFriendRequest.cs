@@ -147,7 +147,7 @@ public class UIConfirmFriendRequest : UIPanel
                 OKWrapper.SetActive(true);
             }
             btnOk.label.SetText(eLocalizationId.Friend_Label_4);
-            btnCancel.label.SetText(eLocalizationId.Generic_Button_Cancel);
+            btnCancel.label.SetText(eLocalizationId.LABEL_CANCEL);
         }
         else
         {
@@ -192,7 +192,7 @@ public class UIConfirmFriendRequest : UIPanel
                 inboxItem.Remove();
 
                 var localization = GameData.Instance.Localization;
-                var titleText = string.Format(localization.Get(eLocalizationId.Generic_Button_OK));
+                var titleText = string.Format(localization.Get(eLocalizationId.LABEL_OK));
 
                 // A decline that did not end up already friends gets the declined message;
                 // everything else is treated as a new friend.

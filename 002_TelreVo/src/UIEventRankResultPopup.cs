@@ -26,10 +26,10 @@ public class UIEventRankResultPopup : UIPanel
     private eRankingId rankId;
     private static eLocalizationId[] LocSuffixes = new eLocalizationId[]
     {
-        eLocalizationId.TEXT_RANKING_SUFFIX,    // st
-        eLocalizationId.TEXT_RANKING_SUFFIX1,   // nd
-        eLocalizationId.TEXT_RANKING_SUFFIX2,   // rd
-        eLocalizationId.TEXT_RANKING_SUFFIX3,   // th
+        eLocalizationId.RankingNumPostfix0,    // st
+        eLocalizationId.RankingNumPostfix1,   // nd
+        eLocalizationId.RankingNumPostfix2,   // rd
+        eLocalizationId.RankingNumPostfix3,   // th
     };
 
     public void Initialize(int rank, eRankingId id)

@@ -14,7 +14,7 @@ public class UIFacebookPreLogin : UIPanel
 	
 	public void Initialize(UIInbox_Item inboxItem, MessageDto message)
 	{
-		btnOk    .SetText(eLocalizationId.UI_ITEM_GENERIC_OK);
+		btnOk    .SetText(eLocalizationId.LABEL_OK);
 		btnCancel.SetText(eLocalizationId.BATTLE_RANK_RANKBATTLE_CANCEL);
 
 		// Hard Coded

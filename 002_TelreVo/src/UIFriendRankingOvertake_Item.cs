@@ -64,7 +64,7 @@ public class UIFriendRankingOvertake_Item : UIEntity
 
         playerName.SetText(
             isMe
-            ? GameData.Instance.Localization.Get(eLocalizationId.STR_NAME_YOU)
+            ? GameData.Instance.Localization.Get(eLocalizationId.You)
             : isNpc
                 ? GameData.Instance.Localization.Get(entry.Name)
                 : entry.Name);

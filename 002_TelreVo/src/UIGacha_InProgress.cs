@@ -231,7 +231,7 @@ public class UIGacha_InProgress : UIPanel
             msgBox._Show(localization.Get(eLocalizationId.GUI_MESSAGE_BOX_TITLE_NOTICE), localization.Get(eLocalizationId.ERROR_UNSPECIFIED_SERVER_ERROR), false, delegate
             {
                 GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_MESSAGE_BOX, eGUI_Control.GUI_NORMAL, true);
-            }, null, null, localization.Get(eLocalizationId.GUI_MESSAGE_BOX_OK), null);
+            }, null, null, localization.Get(eLocalizationId.LABEL_OK), null);
             msgBox.btnClose.SetActive(false);
             // GUI_PURGE_ALL closes the other open panels, so after a failed request the user
             // returns only through this dialog.
@@ -354,7 +354,7 @@ public class UIGacha_InProgress : UIPanel
                 {
                     GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_MESSAGE_BOX, eGUI_Control.GUI_NORMAL, true);
                     DoFinish();
-                }, localization.Get(eLocalizationId.GUI_MESSAGE_BOX_CANCEL), localization.Get(eLocalizationId.GUI_GACHA_RETRY_YES_BUTTON));
+                }, localization.Get(eLocalizationId.LABEL_CANCEL), localization.Get(eLocalizationId.GUI_GACHA_RETRY_YES_BUTTON));
                 msgBox.btnClose.SetActive(false);
                 msgBox.SetActive(false);
             }, null);
@@ -387,7 +387,7 @@ public class UIGacha_InProgress : UIPanel
             {
                 GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_MESSAGE_BOX, eGUI_Control.GUI_NORMAL, true);
                 DoFinish();
-            }, localization.Get(eLocalizationId.GUI_MESSAGE_BOX_CANCEL), localization.Get(eLocalizationId.GACHA_SKIP));
+            }, localization.Get(eLocalizationId.LABEL_CANCEL), localization.Get(eLocalizationId.GACHA_SKIP));
             msgBox.btnClose.SetActive(false);
             msgBox.SetActive(false);
         }, null);

@@ -73,7 +73,7 @@ public class UIHighscore : UIPanel
         closeButton.SetActive(false);
         // The close button and its label stay hidden until BeginScene finishes.
         closeButton.label.SetActive(false);
-        closeButton.SetText(eLocalizationId.STR_OK);
+        closeButton.SetText(eLocalizationId.LABEL_OK);
 
         title.SetActive(false);
 

@@ -214,7 +214,7 @@ public class UIInbox_Item : UIEntity
 		var ago = localization.Get(TelreVo.Game.Shared.eLocalizationId.MTEXT_GEN_AGO);
 		if (diff.Days > 0)
 		{
-			return string.Format("{0}{1} {2}", diff.Days, localization.Get(TelreVo.Game.Shared.eLocalizationId.MTEXT_GEN_DAYS), ago);
+			return string.Format("{0}{1} {2}", diff.Days, localization.Get(TelreVo.Game.Shared.eLocalizationId.UI_TIME_DAY), ago);
 		}
 		else if (diff.Hours == 0)
 		{
@@ -226,15 +226,15 @@ public class UIInbox_Item : UIEntity
 				mins = 0;
 			}
 
-			return string.Format("{0}{1} {2}", mins, localization.Get(TelreVo.Game.Shared.eLocalizationId.MTEXT_GEN_MINS), ago);
+			return string.Format("{0}{1} {2}", mins, localization.Get(TelreVo.Game.Shared.eLocalizationId.UI_TIME_MINUTES), ago);
 		}
 		else if (diff.Minutes > 0)
 		{
-			return string.Format ("{0}{1} {2}{3} {4}", diff.Hours, localization.Get(TelreVo.Game.Shared.eLocalizationId.MTEXT_GEN_HOURS), diff.Minutes, localization.Get(TelreVo.Game.Shared.eLocalizationId.MTEXT_GEN_MINS), ago);
+			return string.Format ("{0}{1} {2}{3} {4}", diff.Hours, localization.Get(TelreVo.Game.Shared.eLocalizationId.UI_TIME_HOURS), diff.Minutes, localization.Get(TelreVo.Game.Shared.eLocalizationId.UI_TIME_MINUTES), ago);
 		}
 		else
 		{
-			return string.Format("{0}{1} {2}", diff.Hours, localization.Get(TelreVo.Game.Shared.eLocalizationId.MTEXT_GEN_HOURS), ago);
+			return string.Format("{0}{1} {2}", diff.Hours, localization.Get(TelreVo.Game.Shared.eLocalizationId.UI_TIME_HOURS), ago);
 		}
 	}
 

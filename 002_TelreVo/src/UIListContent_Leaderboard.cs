@@ -191,7 +191,7 @@ public class UIStageLeaderboard_Item : UIEntity, ISocialEntity
                 mainChar = Player.Instance.UserState.GetLunchBoxItems()[0].Main.Dto;
                 subChar = Player.Instance.UserState.GetLunchBoxItems()[0].Sub.Dto;
                 // The local player's row shows the localized "you" title instead of their name.
-                playerName = GameData.Instance.Localization.Get(eLocalizationId.STR_TITLE_YOU);
+                playerName = GameData.Instance.Localization.Get(eLocalizationId.You);
             }
             else
             {

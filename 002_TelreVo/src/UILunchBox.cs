@@ -1262,7 +1262,7 @@ public class UILunchBox : UIPanel
 				{
 					UIMessageBox msgBox = p as UIMessageBox;
 					msgBox.extraInfo.SetActive(false);
-					msgBox.title.SetText(GameData.Instance.Localization.Get(eLocalizationId.L_HEADING_CAUTION), UITextIcon.eHintBubble.WHITE_BUBBLE);				
+					msgBox.title.SetText(GameData.Instance.Localization.Get(eLocalizationId.Warning), UITextIcon.eHintBubble.WHITE_BUBBLE);				
 					msgBox.text.SetText(GameData.Instance.Localization.Get(eLocalizationId.LUNCH_BOX_TUTORIAL_FINISH), UITextIcon.eHintBubble.WHITE_BUBBLE);				
 					msgBox.btnCancel.SetActive(false);
 					msgBox.btnClose.SetActive(false);

@@ -152,7 +152,7 @@ public class UIMainMenu : UIPanel {
             TelreVo.Localization localization = GameData.Instance.Localization;
             UIMessageBox.Open(localization.Get(eLocalizationId.LC_COUPON_ERROR_NO_ACTIVE), localization.Get(eLocalizationId.LC_COUPON_ERROR_NO_ACTIVE_MES), true, delegate {
 
-            }, null, null, localization.Get(eLocalizationId.LC_OK));
+            }, null, null, localization.Get(eLocalizationId.LABEL_OK));
         }
     }
     private void OnSettingClicked(UIButton src) {

@@ -477,9 +477,9 @@ public class UIMultiplayerLobby : UIPanel
         }
         else
         {
-            string titleText = GameData.Instance.Localization.Get(eLocalizationId.ERROR_GENERIC_ERROR);
+            string titleText = GameData.Instance.Localization.Get(eLocalizationId.ERROR);
             string messageText = string.Format(GameData.Instance.Localization.Get(eLocalizationId.MULTI_LOBBY_3_DURING_SHOP_PLAYER_LEFT), GameData.Instance.Localization.Get(eLocalizationId.MULTI_MULTIPLAYER_GENERIC));
-            string okButtonText = GameData.Instance.Localization.Get(eLocalizationId.SETTINGS_OK);
+            string okButtonText = GameData.Instance.Localization.Get(eLocalizationId.LABEL_OK);
             UIMessageBox.Open(titleText, messageText, false, delegate()
             {
                 GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_NULL, eGUI_Control.GUI_NORMAL);

@@ -191,7 +191,7 @@ public class UIMultiplayerResultRankingBar : MonoBehaviour
 
             if (Player == MultiplayerManager.Instance.CurrentPlayer)
             {
-                string strYou = GameData.Instance.Localization.Get(eLocalizationId.CO_YOU);
+                string strYou = GameData.Instance.Localization.Get(eLocalizationId.You);
                 TextProfileName.SetActive(true);
                 TextProfileName.SetText(strYou);
             }

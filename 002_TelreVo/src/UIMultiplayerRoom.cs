@@ -196,7 +196,7 @@ public class UIMultiplayerRoom : UIPanel {
                 m_bDisconnectPopupDisplaying = true;
                 string title = "-";
                 string message = GameData.Instance.Localization.Get(eLocalizationId.LID_player_disconnect); //UI DONE
-                string ok = GameData.Instance.Localization.Get(eLocalizationId.LID_OK); //UI DONE
+                string ok = GameData.Instance.Localization.Get(eLocalizationId.LABEL_OK); //UI DONE
                 InputManager.Instance.Enabled = true;
                 UIMessageBox.Open(title, message, false, () => {
                     m_bDisconnectPopupDisplaying = false; 
@@ -251,7 +251,7 @@ public class UIMultiplayerRoom : UIPanel {
         PerformSearch();
         string title = GameData.Instance.Localization.Get(eLocalizationId.LID_network_error); //UI DONE
         string message = String.Format(GameData.Instance.Localization.Get(eLocalizationId.LID_room_closed_because_p1_left), GameData.Instance.Localization.Get(eLocalizationId.LID_Host)); //UI DONE
-        string ok = GameData.Instance.Localization.Get(eLocalizationId.LID_OK); //UI DONE
+        string ok = GameData.Instance.Localization.Get(eLocalizationId.LABEL_OK); //UI DONE
         InputManager.Instance.Enabled = true;
         UIMessageBox.Open(title, message, false, () => {
         }, null, null, ok, string.Empty, false);
@@ -282,7 +282,7 @@ public class UIMultiplayerRoom : UIPanel {
                 m_bDisconnectPopupDisplaying = true;
                 string szTitle = ".";
                 string szMessage = GameData.Instance.Localization.Get(eLocalizationId.LID_player_disconnect);
-                string szOk = GameData. Instance.Localization.Get(eLocalizationId.LID_OK); //UI DONE
+                string szOk = GameData. Instance.Localization.Get(eLocalizationId.LABEL_OK); //UI DONE
 
                 InputManager.Instance.Enabled = true;
                 UIMessageBox.Open(szTitle, szMessage, false, () => {

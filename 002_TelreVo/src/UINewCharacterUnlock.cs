@@ -110,7 +110,7 @@ public class UINewCharacterUnlock : UIPanel
 
 		if(btnClose != null)
 		{
-			btnClose.SetText(eLocalizationId.Id_UI_OK);
+			btnClose.SetText(eLocalizationId.LABEL_OK);
 		}
 
 		wrapper.SetCharacter(unlockList[0]);

@@ -80,7 +80,7 @@ public class UIPlayerRankUp : UIPanel
 			myBlockSub.gameObject.SetActive(false);
 		}
 		
-		btnClose.SetText(eLocalizationId.Id_UI_OK);
+		btnClose.SetText(eLocalizationId.LABEL_OK);
 		
 		titleText.SetActive(false);
 		textStatus.SetNumber(stats.FromLevel);

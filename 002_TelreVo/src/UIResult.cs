@@ -105,7 +105,7 @@ public class UIResult : UIPanel {
                     scrollLineup.SetCoinReceived(coin);
                 }
                 this.btnRetry = this.btnRetryWithIcon;
-                this.btnRetry.SetText(eLocalizationId.RESULT_RETRY);
+                this.btnRetry.SetText(eLocalizationId.RetryButton);
                 this.btnNext.SetText(eLocalizationId.RESULT_NEXT_STAGE);
                 this.btnNext.SetActive(true);
             }

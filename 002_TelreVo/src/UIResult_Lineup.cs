@@ -101,7 +101,7 @@ public class UIResult_Lineup : UIBoxCommon {
       , None
 	};
 
-	private static eLocalizationId[] LocSuffixes = new eLocalizationId[] { eLocalizationId.rank_th_l0, eLocalizationId.rank_th_l1, eLocalizationId.rank_th_l2, eLocalizationId.rank_th_l3, };
+	private static eLocalizationId[] LocSuffixes = new eLocalizationId[] { eLocalizationId.RankingNumPostfix0, eLocalizationId.RankingNumPostfix1, eLocalizationId.RankingNumPostfix2, eLocalizationId.RankingNumPostfix3, };
 
 	public AnimationClip[] animClips;
     private float myBlockChargeTime = 0;

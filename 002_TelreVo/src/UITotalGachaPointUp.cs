@@ -604,14 +604,14 @@ public class UITotalGachaPointUp : UIPanel
         // Last title, new hero or new monster?
         newCharaTitle.SetText(string.Format(GameData.Instance.Localization.Get(eLocalizationId.header_NewX),
             isHero ?
-                GameData.Instance.Localization.Get(eLocalizationId.header_heroes) :
-                GameData.Instance.Localization.Get(eLocalizationId.header_monsters)));
+                GameData.Instance.Localization.Get(eLocalizationId.HERO) :
+                GameData.Instance.Localization.Get(eLocalizationId.MONSTER)));
 
         // Top left description, new hero or new monster?
         newCharaDesc.SetText(string.Format(GameData.Instance.Localization.Get(eLocalizationId.label_youHaveUnlockedXForPerilDivertTrial),
             isHero ?
-                GameData.Instance.Localization.Get(eLocalizationId.header_heroes) :
-                GameData.Instance.Localization.Get(eLocalizationId.header_monsters)));
+                GameData.Instance.Localization.Get(eLocalizationId.HERO) :
+                GameData.Instance.Localization.Get(eLocalizationId.MONSTER)));
 
         gachaMonster.gameObject.SetActive(!isHero);
         gachaHero.gameObject.SetActive(isHero);

@@ -150,7 +150,7 @@ public class UIGiftElixirButton : UIButton
 				 
 			 Vector3.down * 100 + Vector3.back, false, OnSendElixirConfirm, OnSendElixirCancel, null,
 			(isEventActive) ? loc.Get(eLocalizationId.FR_FREE_ELIXIR_NOW) :loc.Get(eLocalizationId.GIFT_ELIXIR_NOW),
-			loc.Get(eLocalizationId.BUTTON_CANCEL), true
+			loc.Get(eLocalizationId.LABEL_CANCEL), true
 		);		
 	}
 	

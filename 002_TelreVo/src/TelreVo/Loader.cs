@@ -57,7 +57,7 @@ namespace TelreVo
         {
             Error = error;
 
-            eLocalizationId titleId = eLocalizationId.Error;
+            eLocalizationId titleId = eLocalizationId.ERROR;
             switch (error)
             {
                 case LoaderError.NotEnoughStorage:

@@ -1194,7 +1194,7 @@ public class MultiplayerStageGameState : GameState {
     string pName = pPlayer.GetPlayerNameByIndex(true);	// Cut the name if too long
     string szTitle = string.Format( l.Get( eLocalizationId.LCID_CONTINUE_PLAYER_LEFT ), pName);
     string szText = string.Empty;
-    string szOk = GameData.Instance.Localization.Get(eLocalizationId.LCID_RESPOND_OK);
+    string szOk = GameData.Instance.Localization.Get(eLocalizationId.LABEL_OK);
     string szCancel = GameData.Instance.Localization.Get(eLocalizationId.LCID_MULTIPLAYER_EXIT);
 
     // Losing the server, the local player or the boss authority ends the session, because boss

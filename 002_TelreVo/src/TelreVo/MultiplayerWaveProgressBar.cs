@@ -175,7 +175,7 @@ namespace TelreVo {
 				if (charIcon.youText != null) {
 					charIcon.youText.SetActive(true);
 					charIcon.youText.SetCharacterSize(48f);
-					charIcon.youText.SetText(GameData.Instance.Localization.Get(eLocalizationId.Text_You));
+					charIcon.youText.SetText(GameData.Instance.Localization.Get(eLocalizationId.You));
 					charIcon.youText.transform.localPosition = Vector3.zero;
 				}
 			}

@@ -47,7 +47,7 @@ namespace TelreVo
             timer.name = "skillTimer";
 
             var textSkill = CreateTextMeshShadow("skillText", timer.transform, new Vector3(0, -20, 0), TextAnchor.UpperRight, 30, eLocalizationId.Lock_InvinsibleTime);
-            var textTimer = CreateTextMeshShadow("timerSec", timer.transform, new Vector3(0, -30, 0), TextAnchor.LowerLeft, 30, eLocalizationId.General_Second);
+            var textTimer = CreateTextMeshShadow("timerSec", timer.transform, new Vector3(0, -30, 0), TextAnchor.LowerLeft, 30, eLocalizationId.UI_Countdown_Second);
             
             // Set transform.
             timer.transform.parent = Hud.Instance.stageTimer.transform;

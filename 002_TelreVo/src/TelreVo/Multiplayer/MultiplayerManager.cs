@@ -496,8 +496,8 @@ namespace TelreVo.Multiplayer
 			string szPlayerName = pPlayer.GetPlayerNameByIndex(true);
 			string szMessage = string.Format(lc.Get(eLocalizationId.Multiplayer_Player_Left), szPlayerName);
 			string szTitle = "-";
-			string szBtnText = GameData.Instance.Localization.Get(eLocalizationId.OKCaption);
-			string szCloseTxt = GameData.Instance.Localization.Get(eLocalizationId.NoCaption);
+			string szBtnText = GameData.Instance.Localization.Get(eLocalizationId.LABEL_OK);
+			string szCloseTxt = GameData.Instance.Localization.Get(eLocalizationId.LABEL_CANCEL);
 
 			if(pPlayer.MultiplayerRole == NetworkPlayer.EMULTIPLAYER_ROLE.EMR_SERVER ||
 				pPlayer.PlayerId == MultiplayerManager.Instance.CurrentPlayer.PlayerId)
@@ -586,7 +586,7 @@ namespace TelreVo.Multiplayer
 
 						string szTitle = GameData.Instance.Localization.Get(eLocalizationId.Dlg_Title_NewMultiplayerBestFriends);
 						string szMessage = GameData.Instance.Localization.Get(eLocalizationId.Dlg_Msg_NewMultiplayerBestFriends);
-						string szOkBtnText = GameData.Instance.Localization.Get(eLocalizationId.OKCaption);
+						string szOkBtnText = GameData.Instance.Localization.Get(eLocalizationId.LABEL_OK);
 
 						string szText = string.Empty;
 						for (int i = 0; i < NewMultiplayerBestFriends.Count; i++)

@@ -103,12 +103,12 @@ namespace TelreVo.Multiplayer
 			}
 			TelreVo.Game.ServiceModel.Dtos.PlayerSummaryDto pPlayerDto = PlayerDto;
 			if(pPlayerDto == null) {
-				return GameData.Instance.Localization.Get(eLocalizationId.MP_PLAYER_YOU);
+				return GameData.Instance.Localization.Get(eLocalizationId.You);
 			}
 			string szName = PlayerDto.Name;
 			Debug.Log("szName: " + szName);
 			if(bUseYou && this == MultiplayerManager.Instance.CurrentPlayer) {
-				return GameData.Instance.Localization.Get(eLocalizationId.MP_PLAYER_YOU);
+				return GameData.Instance.Localization.Get(eLocalizationId.You);
 			}
 
 			bool bFb = !( string.IsNullOrEmpty(PlayerDto.FacebookId) || PlayerDto.FacebookId.Equals("-1")) ;
@@ -134,13 +134,13 @@ namespace TelreVo.Multiplayer
 				
 			// if player is me, then return MP_PLAYER_YOU
 			if(bUseYou && PlayerId.Equals(MultiplayerManager.Instance.CurrentPlayer.PlayerId)) {
-				return GameData.Instance.Localization.Get(eLocalizationId.MP_PLAYER_YOU);
+				return GameData.Instance.Localization.Get(eLocalizationId.You);
 			}
 				
 			int idx =(iOverwriteIndex<0)? PlayerIndex :iOverwriteIndex;
 			switch ( idx ){
 			case 0:
-				szName = GameData.Instance.Localization.Get(eLocalizationId.NP_PLAYER_NAME_ME);
+				szName = GameData.Instance.Localization.Get(eLocalizationId.You);
 				break;
 			case 1:
 				szName = GameData.Instance.Localization.Get(eLocalizationId.NP_PLAYER_NAME_SECOND); 
