@@ -71,7 +71,7 @@ public class NewFlags
     private void UpdateBoostItems(List<BoostDto> boosts, eSkillId boostId, int lv, bool add)
     {
         // Zero level or NONE is ignored, so nothing is ever stored under level 0.
-        if (boostId == eSkillId.NONE || lv == 0) {
+        if (boostId == eSkillId.NULL || lv == 0) {
             // Unknown boost
             return;
         }

@@ -128,11 +128,11 @@ public class PlayerState
 
     public float GetLuckyBlockAppearChance()
     {
-        var properties = GameData.Instance.SkillData.GetLevelProperties(eSkillId.LUCKY_BLOCK_APPEAR_CHANCE, 1);
+        var properties = GameData.Instance.SkillData.GetLevelProperties(eSkillId.DECORATION_LUCKY_CHANCE, 1);
         // The second parameter is a percent, so 5 becomes 0.05 per level, and level 3 adds 0.15 to
         // the default.
         float appear_chance_increase_per_level = properties.Params[1].GetFloat() / 100.0f;
-        int skill_lv = InventoryHelper.GetBoostAmount(Dto.Inventory.DecorationBoosts, eSkillId.LUCKY_BLOCK_APPEAR_CHANCE);
+        int skill_lv = InventoryHelper.GetBoostAmount(Dto.Inventory.DecorationBoosts, eSkillId.DECORATION_LUCKY_CHANCE);
         return GameDefinitions.DEF_SHOP_MEDAL_LUCKY_BOMB_DEFAULT_PERCENT + (appear_chance_increase_per_level * skill_lv);
     }
 
@@ -253,7 +253,7 @@ public class PlayerState
 
     public static void UpdateNewDecoration(eSkillId boostId, int lv, bool add)
     {
-        if (boostId == eSkillId.NONE || lv == 0) {
+        if (boostId == eSkillId.NULL || lv == 0) {
             // Unknown boost
             return;
         }

@@ -34,7 +34,7 @@ public class UIAssignCharacterBoost : UIEntity
         for (int idx = 0; idx < 560; ++idx)
         {
             eSkillId skill_id = (eSkillId)idx;
-            if (skill_id == eSkillId.__INVALID__)
+            if (skill_id == eSkillId.NULL)
             {
                 continue;
             }

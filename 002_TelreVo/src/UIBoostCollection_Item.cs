@@ -174,7 +174,7 @@ public class UIBoostCollection_Item : UIButton
     {
         // Marks the slot empty with the invalid id and hides its parts; icon is used below without
         // a null check.
-        Set(TelreVo.Game.Shared.eSkillId.__INVALID__, 0);
+        Set(TelreVo.Game.Shared.eSkillId.NULL, 0);
 
         if (icon != null)
         {

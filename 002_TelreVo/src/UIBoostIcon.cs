@@ -39,7 +39,7 @@ public class UIBoostIcon : MonoBehaviour
         boostId = boost_id;
         amount = amt;
         
-        if (boost_id == eSkillId.NONE)
+        if (boost_id == eSkillId.NULL)
         {
             if (atlas != null && sprite != null)
             {

@@ -137,7 +137,7 @@ public class UICharacterCardInfo : UIEntity
         var skill_level_prop = GameData.Instance.SkillData.GetLevelProperties(leader_skill_id, (int)GameDefinitions.DEF_MAX_SKILL_LEVEL);
 
         // if character has leader skill
-        if (leader_skill_id != eSkillId.NONE && skill_prop != null)
+        if (leader_skill_id != eSkillId.NULL && skill_prop != null)
         {
             // The name key is built from the first parameter at max skill level; the second
             // parameter must parse as an int or this throws.

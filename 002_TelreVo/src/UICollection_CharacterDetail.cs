@@ -46,7 +46,7 @@ public class UICollection_CharacterDetail : UIEntity
     public UIElementIcon eleIcon = null;
 
     private int skillLv = 0;
-    private eSkillId skillId = eSkillId.NONE;
+    private eSkillId skillId = eSkillId.NULL;
 
     public UITextIcon leaderAbilityTitle = null;
     public UITextIcon leaderAbilityDescText = null;

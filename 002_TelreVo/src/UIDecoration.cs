@@ -98,7 +98,7 @@ public class UIDecoration : UIPanel
                 // For the coin elixir the values are percentages of DEF_MAX_COIN_SODA plus a
                 // default percent. For example, with a default of 100, 10 becomes 110% of the max,
                 // truncated to an int.
-                if (boostId == eSkillId.BOOST_COIN_ELIXIR)
+                if (boostId == eSkillId.DECORATION_COIN_ELIXIR_BOOST)
                 {
                     cParamValue += (int)GameDefinitions.DEF_SHOP_MEDAL_COIN_ELIXIR_DEFAULT_PERCENT;
                     nParamValue += (int)GameDefinitions.DEF_SHOP_MEDAL_COIN_ELIXIR_DEFAULT_PERCENT;

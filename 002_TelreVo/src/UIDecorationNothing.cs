@@ -13,7 +13,7 @@ public class UIDecorationNothing : UIPanel
     public UITextIcon descText;
     public UIBoostIcon icon;
 
-    private const eSkillId boostId = eSkillId.BOOST_NOTHING;
+    private const eSkillId boostId = eSkillId.DECORATION_LIKES_BOOST;
     public bool isInfoScreen{ get; set; }
     public int lv{ get; set; }
     public int nextLikeCount { get; set; }

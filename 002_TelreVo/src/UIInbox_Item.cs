@@ -389,12 +389,12 @@ public class UIInbox_Item : UIEntity
 	/// </summary>
 	exTextureInfo GetSpellItemTexture(TelreVo.Game.Shared.eSkillId skillBoostId)
 	{
-		if(skillBoostId == TelreVo.Game.Shared.eSkillId.DEFAULT)
+		if(skillBoostId == TelreVo.Game.Shared.eSkillId.NULL)
 		{
 			icon_spell = atlas.GetTextureInfoByName("SKILL_NULL");
 		}
 		// hack to display the legendary egg for bigboss egg reward in inbox.
-		else if(skillBoostId == TelreVo.Game.Shared.eSkillId.CON_HACK_BIGBOSS)
+		else if(skillBoostId == TelreVo.Game.Shared.eSkillId.FOOD_EGG_OF_GREED)
 		{
 			icon_spell = icon_legendary_egg;
 		}
@@ -451,7 +451,7 @@ public class UIInbox_Item : UIEntity
 				break;
 
 			case TelreVo.Game.Shared.eItemTypeId.SkillBoost:
-				if(skillBoostId == TelreVo.Game.Shared.eSkillId.DEFAULT)
+				if(skillBoostId == TelreVo.Game.Shared.eSkillId.NULL)
 				{
 					// When no skill is passed in, the boost is read from a message parameter of
 					// the form "eSkillId;<name>". Enum.Parse throws on an unknown name. If no such
@@ -574,7 +574,7 @@ public class UIInbox_Item : UIEntity
                         }
                         else
                         {
-                            itemSkillBoostId.Add(TelreVo.Game.Shared.eSkillId.DEFAULT);
+                            itemSkillBoostId.Add(TelreVo.Game.Shared.eSkillId.NULL);
                         }
 					}
 					else

@@ -46,7 +46,7 @@ public class UILunchBox_CollectionItem : UIButton
 		characterIcon.gameObject.SetActive( false );
 		// An undefined boost id hides the icon but still marks the item as a decoration, which the
 		// panel treats as the factory boost entry.
-		boostIcon.gameObject.SetActive( boost_id != eSkillId.undefined );
+		boostIcon.gameObject.SetActive( boost_id != eSkillId.NULL );
 
 		boostIcon.Set(boost_id, amt);
 

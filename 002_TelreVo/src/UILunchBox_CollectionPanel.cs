@@ -423,7 +423,7 @@ public class UILunchBox_CollectionPanel : UIGrid
 			for (int i = 0; i < _list.Count; i++)
 			{
 				UILunchBox_CollectionItem item		= _list[i] as UILunchBox_CollectionItem;
-				if(item.boostIcon.boostId == eSkillId.undefined) continue;
+				if(item.boostIcon.boostId == eSkillId.NULL) continue;
 
 				item.SetNewText(ul.newFlags.Decorations, string.Empty);
 			}
@@ -513,7 +513,7 @@ public class UILunchBox_CollectionPanel : UIGrid
 		if( item != null && itemObject != null )
 		{
 			// The factory boost entry cannot be picked up; it only opens the medal shop on click.
-			if(!item.isCharacter && item.boostIcon.boostId == eSkillId.undefined)
+			if(!item.isCharacter && item.boostIcon.boostId == eSkillId.NULL)
 			{
 				return null;
 			}
@@ -601,7 +601,7 @@ public class UILunchBox_CollectionPanel : UIGrid
 		UILunchBox ul									= GuiManager.Instance.GetUILunchBox();
 
 		// Reset decoration slot
-		if(ul != null) ul.centerBox.decoSlot.Refresh(eSkillId.undefined);
+		if(ul != null) ul.centerBox.decoSlot.Refresh(eSkillId.NULL);
 
 		// Restore hidden item
 		List<ItemData> itemData						= GetCurrentItemDataList();
@@ -630,7 +630,7 @@ public class UILunchBox_CollectionPanel : UIGrid
 		{
 			// A decoration item with no boost is the factory boost entry and switches to medal
 			// shop mode.
-			if(item.boostIcon.boostId == eSkillId.undefined) // Handle Factory Boost
+			if(item.boostIcon.boostId == eSkillId.NULL) // Handle Factory Boost
 			{
 				lb.SetMedalShopMode(true);
 			}

@@ -150,17 +150,17 @@ public class UILunchBox_DecorationSlot : MonoBehaviour
 
 		switch (skillId)
 		{
-		case eSkillId.DECO_MAIN:
+		case eSkillId.DECORATION_SCORE_BOOST:
 			type = DecoType.Main;
 			break;
-		case eSkillId.DECO_LEFT:
-		case eSkillId.DECO_RIGHT:
+		case eSkillId.DECORATION_COIN_ELIXIR_BOOST:
+		case eSkillId.DECORATION_LUCKY_CHANCE:
 			type = DecoType.Side;
 			break;
-		case eSkillId.DECO_DECO:
+		case eSkillId.DECORATION_ELEMENT_RATE_BOOST:
 			type = DecoType.Deco;
 			break;
-		case eSkillId.DECO_NOTHING:
+		case eSkillId.DECORATION_LIKES_BOOST:
 			type = DecoType.DecoNothing;
 			break;
 		}

@@ -465,7 +465,7 @@ public class UILunchBox_MedalShop : UIBoostCollection
 			if(!item.newText.transform.parent.gameObject.activeSelf)
 				continue;
 			
-			if(item.icon.boostId != eSkillId.NONE && item.icon.amount != 0)
+			if(item.icon.boostId != eSkillId.NULL && item.icon.amount != 0)
 			{
 				// A background marks a shop offer; its flag lives in MedalShopItems instead of
 				// Decorations.
@@ -489,7 +489,7 @@ public class UILunchBox_MedalShop : UIBoostCollection
 		if (item != null && itemObject != null)
 		{
 			// Shop offers and empty rows cannot be picked up.
-			if(item.boostId == eSkillId.NONE || item.bg != null)
+			if(item.boostId == eSkillId.NULL || item.bg != null)
 				return null;
 			
 			// The source row is hidden during the drag; OnCancelPickup shows it again.
@@ -554,6 +554,6 @@ public class UILunchBox_MedalShop : UIBoostCollection
 		
 		UILunchBox ui = GuiManager.Instance.GetUILunchBox ();		
 		if (ui != null)			
-			ui.centerBox.decoSlot.Refresh (eSkillId.NONE, null);
+			ui.centerBox.decoSlot.Refresh (eSkillId.NULL, null);
 	}
 }

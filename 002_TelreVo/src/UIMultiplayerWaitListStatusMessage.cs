@@ -18,10 +18,10 @@ public class UIMultiplayerWaitListStatusMessage : MonoBehaviour
 	
 	public void SetStatusMessage( string szMessage,
 		TelreVo.Game.Shared.eCharacterId eMainCharId = TelreVo.Game.Shared.eCharacterId.NULL,
-		TelreVo.Game.Shared.eSkillId eMainSkillId = TelreVo.Game.Shared.eSkillId.none,
+		TelreVo.Game.Shared.eSkillId eMainSkillId = TelreVo.Game.Shared.eSkillId.NULL,
 		int iMainLv = -1,
 		TelreVo.Game.Shared.eCharacterId eSubCharId = TelreVo.Game.Shared.eCharacterId.NULL,
-		TelreVo.Game.Shared.eSkillId eSubSkillId = TelreVo.Game.Shared.eSkillId.none,
+		TelreVo.Game.Shared.eSkillId eSubSkillId = TelreVo.Game.Shared.eSkillId.NULL,
 		int iSubLv = -1)
 	{
 		// Null or empty message hides the text and both hero faces.
@@ -47,7 +47,7 @@ public class UIMultiplayerWaitListStatusMessage : MonoBehaviour
 			// A face loads only when both character and skill are set; otherwise that slot is
 			// hidden.
 			if ( eMainCharId == TelreVo.Game.Shared.eCharacterId.NULL || 
-				eMainSkillId == TelreVo.Game.Shared.eSkillId.none ) {
+				eMainSkillId == TelreVo.Game.Shared.eSkillId.NULL ) {
 				spriteMainHero.gameObject.SetActive(false);
 			}else {
 				spriteMainHero.gameObject.SetActive(true);
@@ -56,7 +56,7 @@ public class UIMultiplayerWaitListStatusMessage : MonoBehaviour
 			}
 			
 			if( eSubCharId == TelreVo.Game.Shared.eCharacterId.NULL || 
-				eSubSkillId == TelreVo.Game.Shared.eSkillId.none )
+				eSubSkillId == TelreVo.Game.Shared.eSkillId.NULL )
 			{
 				spriteSubHero.gameObject.SetActive(false);
 			}

@@ -1252,7 +1252,7 @@ namespace TelreVo
 
 			if (dto == null) return;
 			
-			int legendSpiceBoostAmount = InventoryHelper.GetBoostAmount(dto.Boosts, eSkillId.LegendSpice);
+			int legendSpiceBoostAmount = InventoryHelper.GetBoostAmount(dto.Boosts, eSkillId.SBS_LegendSpice);
 			int newBoostAmount;
 			legendSpiceBoost = InventoryHelper.ConvertEggToCharacter(legendSpiceBoostAmount, out newBoostAmount);
 		}

@@ -2171,7 +2171,7 @@ public class StageLogic
 		eSkillId skillId = props.leaderSkillId;
 		SkillProperties skillProps = GameData.Instance.SkillData.GetProperties(skillId);
 		SkillLevelProperties levelProps = GameData.Instance.SkillData.GetLevelProperties(skillId, (int)GameDefinitions.DEF_MAX_SKILL_LEVEL);
-		if ((eSkillId.INVALID != skillId) && (null != skillProps)) {
+		if ((eSkillId.NULL != skillId) && (null != skillProps)) {
 			BlockId rewardBomb = (BlockId)Enum.Parse(typeof(BlockId), levelProps.Params[0].Value);
 			int odds = int.Parse(levelProps.Params[1].Value);
 			if (UnityEngine.Random.Range(0, 100) < odds)

@@ -279,7 +279,7 @@ namespace TelreVo
 		{
 			eBossId = eCharacterId.NULL;
 			iBossLevel = -1;
-			eBossSkillId = eSkillId.NONE;
+			eBossSkillId = eSkillId.NULL;
 			iBossSkillLevel = -1;
 		
 			StageResource stage = GameData.Instance.StageData.FindStage(stageId);

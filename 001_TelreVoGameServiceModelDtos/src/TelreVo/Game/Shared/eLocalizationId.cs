@@ -7,7 +7,8 @@ namespace TelreVo.Game.Shared
 	    /// Each value is the index of its text in the language table (Localization.Get reads
 	    /// indexedStrings[(int)id]), so existing numbers stay fixed and the table of every language
 	    /// must hold COUNT entries. Names that carry a number (LOCALIZATION_635, TextId_8083) keep it,
-	    /// and 8047 is the skill label shown under the jet countdown. New texts go before COUNT.
+	    /// and 8047 is the skill label shown under the jet countdown. New texts take the next free
+	    /// number.
 	    /// </summary>
 	    NULL = 0
 	    ,ACQUIRE_CHARACTER_BUY_HEADER = 1
@@ -606,6 +607,11 @@ namespace TelreVo.Game.Shared
 	    ,YML_PRIVATE_ROOM_HINT_2 = 594
 	    ,You = 595
 	    ,YouLL_MessageText_MonsterGachaExplain = 596
+	    ,MSG_NAME_DECORATION_SCORE_BOOST_LABEL = 597
+	    ,MSG_NAME_DECORATION_COIN_ELIXIR_BOOST_LABEL = 598
+	    ,MSG_NAME_DECORATION_LUCKY_CHANCE_LABEL = 599
+	    ,MSG_NAME_DECORATION_ELEMENT_RATE_BOOST_LABEL = 600
+	    ,MSG_NAME_DECORATION_LIKES_BOOST_LABEL = 601
 	    ,LOCALIZATION_635 = 635
 	    ,LOCALIZATION_636 = 636
 	    ,LOCALIZATION_637 = 637
