@@ -68,11 +68,11 @@ public static class CampaignHelper
 	{
 		switch ( itemtype )
 		{
-			case eItemTypeId.STAMINA_RECOVERY:
+			case eItemTypeId.Elixir:
 				return eCampaignId.ELIXIR_SALE;
-			case eItemTypeId.TICKET:
+			case eItemTypeId.Diamond:
 				return eCampaignId.DIAMOND_SALE;
-			case eItemTypeId.COIN:
+			case eItemTypeId.Coin:
 				return eCampaignId.COIN_SALE;
 			default:
 				return eCampaignId.NONE;

@@ -119,7 +119,7 @@ public class MultiplayerFriendResultState : GameState
         // checkGacha is true when adding minus the premium gacha cost to gems would be refused.
         int gemCost = GachaHelper.GetGachaCost(isPremium: true, isMultiplayer: false);
         var invDto = Player.Instance.UserState.Dto.Inventory;
-        checkGacha = !InventoryHelper.CanAdd(invDto, eItemTypeId.Currency_Gem, -gemCost);
+        checkGacha = !InventoryHelper.CanAdd(invDto, eItemTypeId.Diamond, -gemCost);
 
         CurrentState = EFRIENDRESULTSTATE.EFRS_WAIT_FOR_RESULT_DATA;
         Instance = this;
@@ -280,12 +280,12 @@ public class MultiplayerFriendResultState : GameState
             // RewardId. For other rewards ITEMID stays 0.
             switch (rd.Reward)
             {
-                case eItemTypeId.Character_Hero:
+                case eItemTypeId.Character:
                     eCharacterId heroCharId;
                     DrUtils.GetEnum<eCharacterId>(out heroCharId, rewardID);
                     result.SetScore(ResultScoreData.ScoreType.RSDT_ITEMID, (int)heroCharId);
                     break;
-                case eItemTypeId.SkillBook:
+                case eItemTypeId.Skill:
                     eSkillId skillBookId;
                     DrUtils.GetEnum<eSkillId>(out skillBookId, rewardID);
                     result.SetScore(ResultScoreData.ScoreType.RSDT_ITEMID, (int)skillBookId);

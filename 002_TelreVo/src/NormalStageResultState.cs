@@ -55,7 +55,7 @@ public class NormalStageResultState : GameState {
         // whether to run CheckCanGacha.
         int gachaCost = GachaHelper.GetGachaCost(true, false);
         InventoryDto inventory = Player.Instance.UserState.Dto.Inventory;
-        checkGacha = !InventoryHelper.CanAdd(inventory, eItemTypeId.GACHA_TODAY_OPPORTUNITY, -gachaCost);
+        checkGacha = !InventoryHelper.CanAdd(inventory, eItemTypeId.Diamond, -gachaCost);
 		
 		// OnFocus can run again when a panel or state above this one goes away; the flag keeps the
 		// stage clear from being sent more than once.

@@ -46,7 +46,7 @@ public class StampRewardUnveilSequence : CameraMoveSequence
 		int currentVol = panel.GetVolume();
 		// Candidate rewards are those of type Hero in the panel's current volume; a hero reward is
 		// targeted only when its id appears in this list.
-		List<StampItemProperty> filteredStamp = PlayerHelper.GetFilteredStampDataByVolume(currentVol, GameData.Instance.StampData, eItemTypeId.Hero);
+		List<StampItemProperty> filteredStamp = PlayerHelper.GetFilteredStampDataByVolume(currentVol, GameData.Instance.StampData, eItemTypeId.Character);
 		UIAreaMap map = World.Instance.areaManager.GetAreaMap(currentVol);
 		// Without a map for this volume, state stays Wait and the sequence never sets IsDone.
 		if (map == null)
@@ -54,7 +54,7 @@ public class StampRewardUnveilSequence : CameraMoveSequence
 
 		if (panel.currentReward != null)
 		{
-			if (panel.currentReward.rewardTypeId == eItemTypeId.Hero)
+			if (panel.currentReward.rewardTypeId == eItemTypeId.Character)
 			{
 				for (int i = 0; i < filteredStamp.Count; ++i)
 				{
@@ -88,7 +88,7 @@ public class StampRewardUnveilSequence : CameraMoveSequence
 
 		// Only these four types fly to the map; every other reward, or none, leaves the camera in
 		// place and closes the panel.
-		hasReward = panel.currentReward != null && (panel.currentReward.rewardTypeId == eItemTypeId.Hammer || panel.currentReward.rewardTypeId == eItemTypeId.FreeHeroTicket || panel.currentReward.rewardTypeId == eItemTypeId.FreeMonsterTicket || panel.currentReward.rewardTypeId == eItemTypeId.Hero);
+		hasReward = panel.currentReward != null && (panel.currentReward.rewardTypeId == eItemTypeId.DiamondFree || panel.currentReward.rewardTypeId == eItemTypeId.HeroGachaTicket || panel.currentReward.rewardTypeId == eItemTypeId.MonsterGachaTicket || panel.currentReward.rewardTypeId == eItemTypeId.Character);
 		if (hasReward)
 		{
 			// Requires targetNode to be set above; a hero reward absent from the filtered list
@@ -159,7 +159,7 @@ public class StampRewardUnveilSequence : CameraMoveSequence
 					Vector3 startPos = panel.newRewardNode.transform.position + Vector3.forward * -10;
 					GameObject prefab = null;
 					StampItemProperty rewardProp = panel.currentReward;
-					if (rewardProp.rewardTypeId == eItemTypeId.Hammer || rewardProp.rewardTypeId == eItemTypeId.FreeHeroTicket || rewardProp.rewardTypeId == eItemTypeId.FreeMonsterTicket)
+					if (rewardProp.rewardTypeId == eItemTypeId.DiamondFree || rewardProp.rewardTypeId == eItemTypeId.HeroGachaTicket || rewardProp.rewardTypeId == eItemTypeId.MonsterGachaTicket)
 					{
 						prefab = Resources.Load("UI/World/FlyingDiamond") as GameObject;	
 					}
@@ -172,11 +172,11 @@ public class StampRewardUnveilSequence : CameraMoveSequence
 
 					switch(panel.currentReward.rewardTypeId)
 					{
-					case eItemTypeId.FreeHeroTicket:
+					case eItemTypeId.HeroGachaTicket:
 						star.elementVisual.GetComponent<ex3DSprite>().textureInfo = panel.newRewardNode.heroTicket;
 						break;
 
-					case eItemTypeId.FreeMonsterTicket:
+					case eItemTypeId.MonsterGachaTicket:
 						star.elementVisual.GetComponent<ex3DSprite>().textureInfo = panel.newRewardNode.monsterTicket;
 						break;
 					}

@@ -97,7 +97,7 @@ public class UIConfirmInboxReward : UIPanel
         }
         else
         {
-            isAnimationPlayed = Message.ItemType == TelreVo.Game.Shared.eItemTypeId.MONSTER;
+            isAnimationPlayed = Message.ItemType == TelreVo.Game.Shared.eItemTypeId.Character;
             descriptionString = GameData.Instance.Localization.Get(eLocalizationId.LOC_INBOX_GIFT_DESC);
         }
     }
@@ -147,7 +147,7 @@ public class UIConfirmInboxReward : UIPanel
     {
         base.OnPreShow();
 
-        if (Message.ItemType != TelreVo.Game.Shared.eItemTypeId.CHARACTER)
+        if (Message.ItemType != TelreVo.Game.Shared.eItemTypeId.Character)
         {
             // Only the first two gift strings are shown; with more, the extra array slots stay
             // empty and OnShow would pass a null icon for them.
@@ -168,7 +168,7 @@ public class UIConfirmInboxReward : UIPanel
         }
         textTitle.SetText(eLocalizationId.LOC_WORLD_INBOX_TITLE, 500);
         textDescription.SetText(descriptionString, 850, UITextIcon.eHintBubble.WHITE_BUBBLE);
-        if (Message.MessageType == TelreVo.Game.Shared.eInboxMessageType.GIFT_PROMO_ITEM || Message.ItemType == TelreVo.Game.Shared.eItemTypeId.MONSTER)
+        if (Message.MessageType == TelreVo.Game.Shared.eInboxMessageType.GIFT_PROMO_ITEM || Message.ItemType == TelreVo.Game.Shared.eItemTypeId.Character)
             activateButton();
     }
 
@@ -265,37 +265,37 @@ public class UIConfirmInboxReward : UIPanel
         exTextureInfo texInfo;
         switch (itemtype)
         {
-            case TelreVo.Game.Shared.eItemTypeId.COIN:
-            case TelreVo.Game.Shared.eItemTypeId.COIN_BONUS:
+            case TelreVo.Game.Shared.eItemTypeId.Coin:
+            case TelreVo.Game.Shared.eItemTypeId.CoinFree:
                 texInfo = this.icon_coin;
                 iconScale = new Vector3(3, 3);
                 break;
 
-            case TelreVo.Game.Shared.eItemTypeId.DIAMOND:
-            case TelreVo.Game.Shared.eItemTypeId.DIAMOND_BONUS:
+            case TelreVo.Game.Shared.eItemTypeId.Diamond:
+            case TelreVo.Game.Shared.eItemTypeId.DiamondFree:
                 texInfo = this.icon_diamond;
                 iconScale = new Vector3(3, 3);
                 break;
 
-            case TelreVo.Game.Shared.eItemTypeId.ELIXIR:
-            case TelreVo.Game.Shared.eItemTypeId.ELIXIR_BONUS:
+            case TelreVo.Game.Shared.eItemTypeId.Elixir:
+            case TelreVo.Game.Shared.eItemTypeId.ElixirFree:
                 texInfo = this.icon_elixir;
                 iconScale = new Vector3(2, 2);
                 break;
-            case TelreVo.Game.Shared.eItemTypeId.BATTLE_ITEM:
+            case TelreVo.Game.Shared.eItemTypeId.Skill:
                 texInfo = iconList[idx];
                 iconScale = new Vector3(2, 2);
                 // Spells and battle items switch the panel to flying rewards one at a time.
                 isNeedTempClosePanel = true;
                 break;
-			case TelreVo.Game.Shared.eItemTypeId.TICKET_REDEEM_HERO:
-			case TelreVo.Game.Shared.eItemTypeId.TICKET_REDEEM_MONSTER:
+			case TelreVo.Game.Shared.eItemTypeId.HeroGachaTicket:
+			case TelreVo.Game.Shared.eItemTypeId.MonsterGachaTicket:
                 texInfo = iconList[idx];
                 iconScale = new Vector3(2, 2);
                 break;
             default:
                 texInfo = iconList[idx];
-                if (itemtype == TelreVo.Game.Shared.eItemTypeId.SPELL)
+                if (itemtype == TelreVo.Game.Shared.eItemTypeId.Skill)
                     isNeedTempClosePanel = true;
                 break;
 
@@ -361,17 +361,17 @@ public class UIConfirmInboxReward : UIPanel
 
         InventoryDto inventory = Player.Instance.UserState.Dto.Inventory;
 
-        if (itemType == TelreVo.Game.Shared.eItemTypeId.SPELL ||
-            itemType == TelreVo.Game.Shared.eItemTypeId.CHARACTER ||
-            itemType == TelreVo.Game.Shared.eItemTypeId.BATTLE_ITEM)
+        if (itemType == TelreVo.Game.Shared.eItemTypeId.Skill ||
+            itemType == TelreVo.Game.Shared.eItemTypeId.Character ||
+            itemType == TelreVo.Game.Shared.eItemTypeId.Skill)
         {
             flyingRewardResourcePath = "UI/World/FlyingSpell";
             audio = "CoinGet";
             elementVisual = iconObject.textureInfo;
             isSpell = true;
         }
-        else if (itemType == TelreVo.Game.Shared.eItemTypeId.COIN ||
-            itemType == TelreVo.Game.Shared.eItemTypeId.COIN_BONUS)
+        else if (itemType == TelreVo.Game.Shared.eItemTypeId.Coin ||
+            itemType == TelreVo.Game.Shared.eItemTypeId.CoinFree)
         {
             flyingRewardResourcePath = "UI/World/FlyingCoin";
             audio = "GachaInstallmentKaching";
@@ -383,8 +383,8 @@ public class UIConfirmInboxReward : UIPanel
             randomAmount = 5;
 
         }
-        else if (itemType == TelreVo.Game.Shared.eItemTypeId.DIAMOND ||
-             itemType == TelreVo.Game.Shared.eItemTypeId.DIAMOND_BONUS)
+        else if (itemType == TelreVo.Game.Shared.eItemTypeId.Diamond ||
+             itemType == TelreVo.Game.Shared.eItemTypeId.DiamondFree)
         {
             flyingRewardResourcePath = "UI/World/FlyingDiamond";
             audio = "GachaInstallmentWink";
@@ -394,8 +394,8 @@ public class UIConfirmInboxReward : UIPanel
             randomAmount = 1;
             elementVisual = this.icon_diamond;
         }
-        else if (itemType == TelreVo.Game.Shared.eItemTypeId.ELIXIR ||
-            itemType == TelreVo.Game.Shared.eItemTypeId.ELIXIR_BONUS)
+        else if (itemType == TelreVo.Game.Shared.eItemTypeId.Elixir ||
+            itemType == TelreVo.Game.Shared.eItemTypeId.ElixirFree)
         {
             flyingRewardResourcePath = "UI/World/FlyingElixir";
             audio = "GachaInstallmentWink";
@@ -406,7 +406,7 @@ public class UIConfirmInboxReward : UIPanel
         }
         else
         {
-            flyingRewardResourcePath = (itemType == TelreVo.Game.Shared.eItemTypeId.TICKET_REDEEM_HERO ? "UI/World/FlyingTicketHero" : "UI/World/FlyingTicketMonster");
+            flyingRewardResourcePath = (itemType == TelreVo.Game.Shared.eItemTypeId.HeroGachaTicket ? "UI/World/FlyingTicketHero" : "UI/World/FlyingTicketMonster");
             audio = "TreasureBoxResult00";
             targetTransform = WorldHud.Instance.btnGacha.transform;
             randomAmount = 1;
@@ -430,8 +430,8 @@ public class UIConfirmInboxReward : UIPanel
             // WaitTime or RefreshHudBar restore it.
             targetTransform.transform.localPosition = new Vector3(targetTransform.transform.localPosition.x, targetTransform.transform.localPosition.y, -999);
             targetTransform.gameObject.collider2D.enabled = false;
-            if (itemType != TelreVo.Game.Shared.eItemTypeId.TICKET_REDEEM_HERO &&
-                itemType != TelreVo.Game.Shared.eItemTypeId.TICKET_REDEEM_MONSTER)
+            if (itemType != TelreVo.Game.Shared.eItemTypeId.HeroGachaTicket &&
+                itemType != TelreVo.Game.Shared.eItemTypeId.MonsterGachaTicket)
                 AudioUtils.FireCustomEvent("DiamondPurchase");
             AnimateFlyingReward(iconObject.transform.position, targetTransform,
                 flyingReward, audio, totalSpawnExplode, finalAmount, textNumber,
@@ -441,7 +441,7 @@ public class UIConfirmInboxReward : UIPanel
         {
             eSkillId skillId = eSkillId.NULL;
 
-            if (itemType == TelreVo.Game.Shared.eItemTypeId.SPELL)
+            if (itemType == TelreVo.Game.Shared.eItemTypeId.Skill)
             {
                 // A spell's skill comes from the first message parameter that starts with
                 // "eSkillId", in the form "eSkillId;NAME".
@@ -606,13 +606,13 @@ public class UIConfirmInboxReward : UIPanel
         bool gachaHero = true;
         for (int i = 0; i < itemTypeArray.Length; i++)
         {
-            if (itemTypeArray[i] == TelreVo.Game.Shared.eItemTypeId.TICKET_REDEEM_HERO ||
-                itemTypeArray[i] == TelreVo.Game.Shared.eItemTypeId.TICKET_REDEEM_MONSTER)
+            if (itemTypeArray[i] == TelreVo.Game.Shared.eItemTypeId.HeroGachaTicket ||
+                itemTypeArray[i] == TelreVo.Game.Shared.eItemTypeId.MonsterGachaTicket)
             {
                 bIsinGacha = true;
                 // When both ticket kinds are present the last one in the list decides the gacha
                 // screen: 1 for hero, -1 for monster.
-                gachaHero = itemTypeArray[i] == TelreVo.Game.Shared.eItemTypeId.TICKET_REDEEM_HERO;
+                gachaHero = itemTypeArray[i] == TelreVo.Game.Shared.eItemTypeId.HeroGachaTicket;
             }
         }
         if (bIsinGacha)

@@ -284,7 +284,7 @@ public class UIDecoration : UIPanel
 
         string msg = loc.Get(eLocalizationId.MSG_CONFIRM_001); // message txt
         // {0} in the confirm message becomes the medal text icon.
-        msg = string.Format(msg, StringUtils.EnumToTextIconFormat(eItemTypeId.ITEM_MEDAL)); // font str to replace {0}
+        msg = string.Format(msg, StringUtils.EnumToTextIconFormat(eItemTypeId.Medal)); // font str to replace {0}
         msg += "\n" + loc.Get(eLocalizationId.MSG_MEDALSHOP_NEED_MEDAL);
 
         UIMessageBox.Open(

@@ -189,7 +189,7 @@ public class UIEventInbox_Panel : UIListDynamic
 			string title = loc.Get (eLocalizationId.CLAIM_ALL);
 			// totalCandyTicket still holds the pre-claim total because FetchMessages runs only
 			// after this box is closed.
-			string body = loc.Get (eLocalizationId.CLAIM_ALL_REWARDS_DESC) + "\n" + loc.Get (eItemTypeId.CANDY_TICKET) + " x" + totalCandyTicket;
+			string body = loc.Get (eLocalizationId.CLAIM_ALL_REWARDS_DESC) + "\n" + loc.Get (eItemTypeId.CandyTicket) + " x" + totalCandyTicket;
 			UIMessageBox.OpenWithCloseButtonOnly(title, body, true, () => {
 				GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_MESSAGE_BOX, eGUI_Control.GUI_NORMAL, true);
 

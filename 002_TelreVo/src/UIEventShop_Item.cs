@@ -68,7 +68,7 @@ public class UIEventShop_Item : UIEntity
 		
 		switch(shopItem.typeId)
 		{
-		case eItemTypeId.GoldenHero:
+		case eItemTypeId.Character:
 		{
 			characterIcon.gameObject.SetActive(true);
 
@@ -84,7 +84,7 @@ public class UIEventShop_Item : UIEntity
 			isSpecial = true;
 		}
 			break;
-		case eItemTypeId.HeroTicket:
+		case eItemTypeId.HeroGachaTicket:
 		{
 			itemIcon.gameObject.SetActive(true);
 			
@@ -94,7 +94,7 @@ public class UIEventShop_Item : UIEntity
 			itemIcon.height = 62;
 		}
 			break;
-		case eItemTypeId.MonsterTicket:
+		case eItemTypeId.MonsterGachaTicket:
 		{
 			itemIcon.gameObject.SetActive(true);
 
@@ -106,7 +106,7 @@ public class UIEventShop_Item : UIEntity
 			itemIcon.textureInfo = this.icon_ticket_monster;
 		}
 			break;
-		case eItemTypeId.Pass_Medal:
+		case eItemTypeId.Medal:
 		{
 			itemIcon.gameObject.SetActive(true);
 			
@@ -115,7 +115,7 @@ public class UIEventShop_Item : UIEntity
 			itemIcon.textureInfo = this.icon_medal;
 		}
 			break;
-		case eItemTypeId.Gold:
+		case eItemTypeId.Coin:
 			itemIcon.gameObject.SetActive(true);
 			
 			itemIcon.customSize = false;
@@ -177,7 +177,7 @@ public class UIEventShop_Item : UIEntity
 		btnPurchase.isEnabled = false;
 		UIPurchaser.OpenWithoutConfirmationBox(shopItem.id, delegate(eShopId p) {
 			// Golden heroes get no flying reward.
-			if (shopItem.typeId != eItemTypeId.GoldenHero)
+			if (shopItem.typeId != eItemTypeId.Character)
 				FlyItems();
 			
 			btnPurchase.isEnabled = true;
@@ -224,7 +224,7 @@ public class UIEventShop_Item : UIEntity
 
 			switch(shopItem.typeId)
 			{
-			case eItemTypeId.Gold:
+			case eItemTypeId.Coin:
 				target_go = Resources.Load("UI/World/FlyingCoin") as GameObject;
 				target = WorldHud.Instance.coinGroup.transform;
 
@@ -243,7 +243,7 @@ public class UIEventShop_Item : UIEntity
 
 				break;
 
-			case eItemTypeId.Pass_Medal:
+			case eItemTypeId.Medal:
 				target_go = Resources.Load("UI/World/FlyingMedal") as GameObject;
 
 				target = World.Instance.avatarManager.mainAvatar.transform;
@@ -259,7 +259,7 @@ public class UIEventShop_Item : UIEntity
 				fireCounts = new int[]{1, 2, 3, 5};
 				break;
 
-			case eItemTypeId.HeroTicket:
+			case eItemTypeId.HeroGachaTicket:
 				target_go = Resources.Load("UI/World/FlyingTicketHero") as GameObject;
 				target = WorldHud.Instance.btnGacha.transform;
 
@@ -308,7 +308,7 @@ public class UIEventShop_Item : UIEntity
 				float offsetX = i*((i%2-0.5f)*2/fireCount*100) + UnityEngine.Random.Range(-50, 50);
 				float offsetY = UnityEngine.Random.Range(-666, 666);
 				
-				if(isFirstItem && shopItem.typeId == eItemTypeId.Pass_Medal)
+				if(isFirstItem && shopItem.typeId == eItemTypeId.Medal)
 				{
 					StartCoroutine(FlyCamera(World.Instance.avatarManager.mainAvatar.CurrentPosition));
 				}
@@ -323,14 +323,14 @@ public class UIEventShop_Item : UIEntity
 
 										switch( shopItem.typeId ) 
 										{
-										case eItemTypeId.Gold:
+										case eItemTypeId.Coin:
 											if( targetText != null && playerInv != null )
 											{
 												targetText.SetNumber( playerInv.Coin + playerInv.FreeCoin,1f,null);
 											}
 											break;
 
-										case eItemTypeId.StaminaPotion:
+										case eItemTypeId.Elixir:
 											target.GetComponent<UIHudElixirGroup>().Refresh(true, 1f);
 											break;
 
@@ -341,7 +341,7 @@ public class UIEventShop_Item : UIEntity
 											}
 											break;
 
-										case eItemTypeId.HeroTicket:
+										case eItemTypeId.HeroGachaTicket:
 											break;
 											
 										default:
@@ -351,7 +351,7 @@ public class UIEventShop_Item : UIEntity
 										if(null != reduceText)
 											reduceText.SetNumber(playerInv.Diamond + playerInv.FreeDiamond);
 
-										if (shopItem.typeId != eItemTypeId.Pass_Medal)
+										if (shopItem.typeId != eItemTypeId.Medal)
 											StartCoroutine(WaitTime(target, 1.1f));
 										else
 											TelreVo.InputManager.Instance.Enabled = true;

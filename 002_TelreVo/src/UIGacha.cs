@@ -568,7 +568,7 @@ public class UIGacha : UIPanel
 		bool flag2 = false;
 		if (!flag)
 		{
-			eItemTypeId itemTypeId = (!this.IsHeroGacha) ? eItemTypeId.MONSTER_GACHA_TICKET : eItemTypeId.HERO_GACHA_TICKET;
+			eItemTypeId itemTypeId = (!this.IsHeroGacha) ? eItemTypeId.MonsterGachaTicket : eItemTypeId.HeroGachaTicket;
 			// Checks whether one ticket can be removed, which means at least one ticket is held.
 			if (InventoryHelper.CanAdd(inventory, itemTypeId, -1))
 			{
@@ -583,7 +583,7 @@ public class UIGacha : UIPanel
 		if (this.IsTutorialFreeSpin && !flag)
 		{
 			btn.label.SetText(GameData.Instance.Localization.Get(eLocalizationId.GACHA_POSTER_TUTORIAL_FREE_SPIN));
-			btn.label.SetColorByResource(eItemTypeId.COIN, 0);
+			btn.label.SetColorByResource(eItemTypeId.Coin, 0);
 			this.textAmountTicket.SetActive(false);
 		}
 		else if (flag2)
@@ -618,7 +618,7 @@ public class UIGacha : UIPanel
 			}
 			string cost = this.getCostWithComma(num2.ToString());
 			btn.label.SetText(cost);
-			btn.label.SetColorByResource(eItemTypeId.COIN, num2);
+			btn.label.SetColorByResource(eItemTypeId.Coin, num2);
 		}
 		// This runs last so the gray skin overrides any colour set above.
 		if (!btn.isEnabled)
@@ -645,7 +645,7 @@ public class UIGacha : UIPanel
 		}
 		if (!this.IsPremium)
 		{
-			eItemTypeId itemTypeId = (!this.IsHeroGacha) ? eItemTypeId.MONSTER_GACHA_TICKET : eItemTypeId.HERO_GACHA_TICKET;
+			eItemTypeId itemTypeId = (!this.IsHeroGacha) ? eItemTypeId.MonsterGachaTicket : eItemTypeId.HeroGachaTicket;
 			if (InventoryHelper.CanAdd(invDto, itemTypeId, -1))
 			{
 				this.StartGacha(false);
@@ -664,7 +664,7 @@ public class UIGacha : UIPanel
 				num -= invDto.MonsterGachaCoin;
 			}
 		}
-		if (!InventoryHelper.CanAdd(Player.Instance.UserState.Dto.Inventory, eItemTypeId.COIN, -num))
+		if (!InventoryHelper.CanAdd(Player.Instance.UserState.Dto.Inventory, eItemTypeId.Coin, -num))
 		{
 			if (this.IsPremium)
 			{
@@ -676,7 +676,7 @@ public class UIGacha : UIPanel
 				// paid plus free diamonds.
 				text = string.Format(text, new object[]
 				{
-					localization.Get(eItemTypeId.DIAMOND),
+					localization.Get(eItemTypeId.Diamond),
 					dia_cost,
 					invDto.Diamond + invDto.FreeDiamond
 				});
@@ -684,7 +684,7 @@ public class UIGacha : UIPanel
 				{
 					// Diamonds are checked again when the player confirms, and the diamond shop
 					// opens if they fall short.
-					if (InventoryHelper.CanAdd(invDto, eItemTypeId.DIAMOND, -dia_cost))
+					if (InventoryHelper.CanAdd(invDto, eItemTypeId.Diamond, -dia_cost))
 					{
 						this.StartGacha(false);
 					}
@@ -710,12 +710,12 @@ public class UIGacha : UIPanel
 				string title2 = localization2.Get(eLocalizationId.GACHA_COIN_CONFIRM_BUY_HEADER);
 				// Only the coins still missing are converted to diamonds, not the full price.
 				int num2 = InventoryHelper.ConvertCoinToDiamond(num);
-				if (InventoryHelper.CanAdd(invDto, eItemTypeId.DIAMOND, -num2))
+				if (InventoryHelper.CanAdd(invDto, eItemTypeId.Diamond, -num2))
 				{
 					string text2 = localization2.Get(eLocalizationId.GACHA_COIN_CONFIRM_BUY_DETAILS);
 					text2 = string.Format(text2, new object[]
 					{
-						localization2.Get(eItemTypeId.DIAMOND),
+						localization2.Get(eItemTypeId.Diamond),
 						num2,
 						invDto.Diamond + invDto.FreeDiamond
 					});
@@ -732,7 +732,7 @@ public class UIGacha : UIPanel
 					string text3 = localization2.Get(eLocalizationId.GACHA_COIN_CONFIRM_BUY_DETAILS);
 					text3 = string.Format(text3, new object[]
 					{
-						localization2.Get(eItemTypeId.DIAMOND),
+						localization2.Get(eItemTypeId.Diamond),
 						num2,
 						invDto.Diamond + invDto.FreeDiamond
 					});

@@ -422,28 +422,28 @@ public class UIInbox_Item : UIEntity
 		switch(itemType)
 		{
 			case TelreVo.Game.Shared.eItemTypeId.Coin:
-			case TelreVo.Game.Shared.eItemTypeId.ProfileIcon_Coin:
+			case TelreVo.Game.Shared.eItemTypeId.CoinFree:
 				sTexInfoItem = icon_coin;
 				break;
 				
-			case TelreVo.Game.Shared.eItemTypeId.Premium:
-			case TelreVo.Game.Shared.eItemTypeId.ProfileIcon_Premium:
+			case TelreVo.Game.Shared.eItemTypeId.Diamond:
+			case TelreVo.Game.Shared.eItemTypeId.DiamondFree:
 				sTexInfoItem = icon_diamond;
 				break;
 			
-			case TelreVo.Game.Shared.eItemTypeId.ElixirTearDrop:
-			case TelreVo.Game.Shared.eItemTypeId.ProfileIcon_Elixir:
+			case TelreVo.Game.Shared.eItemTypeId.Elixir:
+			case TelreVo.Game.Shared.eItemTypeId.ElixirFree:
 				sTexInfoItem = icon_elixir_teardrop;
 				break;
 
-			case TelreVo.Game.Shared.eItemTypeId.HeroTicket:
+			case TelreVo.Game.Shared.eItemTypeId.HeroGachaTicket:
 				sTexInfoItem = icon_ticket_hero;
 				customSize = true;
 				width = 147;
 				height = 75;
 				break;
 
-			case TelreVo.Game.Shared.eItemTypeId.MonsterTicket:
+			case TelreVo.Game.Shared.eItemTypeId.MonsterGachaTicket:
 				sTexInfoItem = icon_ticket_monster;
 				customSize = true;
 				width = 148; 
@@ -540,7 +540,7 @@ public class UIInbox_Item : UIEntity
 	/// </summary>
 	void InitializeRankingReward()
 	{
-		if (Message.ItemType != TelreVo.Game.Shared.eItemTypeId.None)
+		if (Message.ItemType != TelreVo.Game.Shared.eItemTypeId.NULL)
 		{
 			InitializeClaimItem();
 		}		
@@ -896,7 +896,7 @@ public class UIInbox_Item : UIEntity
 					// confirmation dialog to require Facebook.
 					if(!Message.MessageParams.Contains("replyRequestElixir"))
 					{
-						if (Message.ItemType == TelreVo.Game.Shared.eItemTypeId.ElixirTearDrop)
+						if (Message.ItemType == TelreVo.Game.Shared.eItemTypeId.Elixir)
 						{
 							isRequireFB = true;
 						}

@@ -78,7 +78,7 @@ public class UIInbox_Panel : UIListDynamic
                 msg += "\n\n";
                 for (int i = 0; i < output.ClaimedRewardList.Count; i++)
                 {
-                    if (output.ClaimedRewardList[i].itemType != eItemTypeId.SKILL)
+                    if (output.ClaimedRewardList[i].itemType != eItemTypeId.Skill)
                     {
                         msg += loc.Get(output.ClaimedRewardList[i].itemType);
                     }

@@ -30,7 +30,7 @@ public class UILeaderboardRewardInfo : UIPanel
             switch (reward.ItemType)
             {
                 case eItemTypeId.Coin:
-                case eItemTypeId.Gem:
+                case eItemTypeId.Diamond:
                     if (maxRankCoinReward != null)
                     {
                         maxRankCoinReward.SetNumber(reward.Amount);

@@ -259,7 +259,7 @@ public class UILeaderboard_Item : UIEntity, ISocialEntity {
         if (null != entry.Rewards && entry.Rewards.Count > 0) 
         {
             LeaderboardDto.Reward reward = entry.Rewards[0];
-            overtakeGroup.SetActive(reward.ItemType == eItemTypeId.GuaranteedCoin || reward.ItemType == eItemTypeId.GuaranteedDiamond);
+            overtakeGroup.SetActive(reward.ItemType == eItemTypeId.CoinFree || reward.ItemType == eItemTypeId.DiamondFree);
             overtakeAmount.SetText(reward.Amount.ToString());
         }
     }
@@ -278,7 +278,7 @@ public class UILeaderboard_Item : UIEntity, ISocialEntity {
         {
             for (int rewardIndex = 0; rewardIndex < rankRewards.Length; rewardIndex++)
             {
-                rankRewards[rewardIndex].Initialize(0, eItemTypeId.Locked, 0);
+                rankRewards[rewardIndex].Initialize(0, eItemTypeId.NULL, 0);
             }
 
             return;

@@ -145,7 +145,7 @@ public class UIPurchaser : UIPanel
             var skillId = (eSkillId)System.Enum.Parse(typeof(eSkillId), shopItem.itemId);
             itemTypeText = localization.Get(skillId);
         }
-        else if (shopItem.typeId == eItemTypeId.Char)
+        else if (shopItem.typeId == eItemTypeId.Character)
         {
 			title._characterSize = 50;
             // Character items store "id;level", so "<id>;2" means level 2. A missing part or a
@@ -198,7 +198,7 @@ public class UIPurchaser : UIPanel
 			text.SetText( string.Format( textFormat, payTypeText ), UITextIcon.eHintBubble.WHITE_BUBBLE );
 
             // No shop button is offered for these currencies, which leaves only closing.
-            if (payType == eItemTypeId.Freegems || payType == eItemTypeId.UsdSpecial)
+            if (payType == eItemTypeId.DiamondFree || payType == eItemTypeId.IAP)
             {
                 btnGoToShop.SetActive(false);
                 return;
@@ -310,7 +310,7 @@ public class UIPurchaser : UIPanel
         eCharacterId charId = 0;
         CharacterDto charDto = null;
 
-        if (shop_item.typeId == eItemTypeId.Char)
+        if (shop_item.typeId == eItemTypeId.Character)
         {
             var arr = shop_item.itemId.Split(new char[] { ';' });
             charId = (eCharacterId)System.Enum.Parse(typeof(eCharacterId), arr[0]);
@@ -342,7 +342,7 @@ public class UIPurchaser : UIPanel
                 if (okCallback != null)
                     okCallback(shopId);
 
-                if (shop_item.typeId == eItemTypeId.Char)
+                if (shop_item.typeId == eItemTypeId.Character)
                     ClaimCharacter(charId, charDto);
 			}
 		}, delegate(ErrorResponse response) 

@@ -70,15 +70,15 @@ public class UIRank : UIEntity
         switch(rewardType)
         {
             case eItemTypeId.Diamond:
-            case eItemTypeId.GuaranteedDiamond:
+            case eItemTypeId.DiamondFree:
                 rankRewardIcon.textureInfo = tex_diamond;
                 break;
             case eItemTypeId.Coin:
-            case eItemTypeId.GuaranteedCoin:
+            case eItemTypeId.CoinFree:
                 rankRewardIcon.textureInfo = tex_coin;
                 break;
             case eItemTypeId.Elixir:
-            case eItemTypeId.GuaranteedElixir:
+            case eItemTypeId.ElixirFree:
                 rankRewardIcon.textureInfo = tex_elixir;
                 break;
             case eItemTypeId.Medal:
@@ -90,7 +90,7 @@ public class UIRank : UIEntity
             case eItemTypeId.MonsterGachaTicket:
                 rankRewardIcon.textureInfo = tex_monster_gacha_ticket;
                 break;
-            case eItemTypeId.Boost:
+            case eItemTypeId.SkillBoost:
                 {
                     // set boost png
                     if (atlasBoost == null || rewardId == string.Empty)

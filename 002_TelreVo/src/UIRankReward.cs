@@ -37,16 +37,16 @@ public class UIRankReward : UIEntity
     {
         switch (itemType)
         {
-            case eItemTypeId.GuaranteedDiamond:
+            case eItemTypeId.DiamondFree:
                 diamond.SetActive(true);
                 break;
             case eItemTypeId.Medal:
                 medal.SetActive(true);
                 break;
-            case eItemTypeId.GuaranteedElixir:
+            case eItemTypeId.ElixirFree:
                 elixir.SetActive(true);
                 break;
-            case eItemTypeId.GuaranteedCoin:
+            case eItemTypeId.CoinFree:
                 {
                     // Coin art is picked by rank and clamped, so ranks past the array use the last
                     // coin and rank 0 or less uses the first.
@@ -64,7 +64,7 @@ public class UIRankReward : UIEntity
             return;
         }
 
-        UITextMeshShadow label = (itemType != eItemTypeId.GuaranteedElixir) ? amountLabel : elixirAmountLabel;
+        UITextMeshShadow label = (itemType != eItemTypeId.ElixirFree) ? amountLabel : elixirAmountLabel;
         label.SetActive(true);
         label.SetText(amount.ToString());
     }

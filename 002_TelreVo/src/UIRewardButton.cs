@@ -49,7 +49,7 @@ public class UIRewardButton : UIMapClickable
                     PlayerDto player = Player.Instance.UserState.Dto;
 
                     // Boosts go straight into the inventory with no animation.
-                    if (rewardResult.Reward.RewardType == eItemTypeId.BOOST)
+                    if (rewardResult.Reward.RewardType == eItemTypeId.SkillBoost)
                     {
                         // Reward with booster
                         eSkillId skillId;
@@ -62,8 +62,8 @@ public class UIRewardButton : UIMapClickable
                         Vector3 worldPos = Vector3.zero;
                         switch (rewardResult.Reward.RewardType)
                         {
-                            case eItemTypeId.FREE_COIN:
-                            case eItemTypeId.COIN:
+                            case eItemTypeId.CoinFree:
+                            case eItemTypeId.Coin:
                                 // Converts the button's world position to the HUD camera so the
                                 // coins start where the button appears.
                                 position = World.Instance.worldCamera.WorldToScreenPoint(src.transform.position);
@@ -129,7 +129,7 @@ public class UIRewardButton : UIMapClickable
                                 AudioUtils.FireCustomEvent("CoinGet");
 
                                 break;
-                            case eItemTypeId.MEDAL:
+                            case eItemTypeId.Medal:
                                 worldPos = src.transform.position;
                                 worldPos.z += UIDepthDefinition.StageElements;
 
@@ -147,7 +147,7 @@ public class UIRewardButton : UIMapClickable
                                     position: worldPos,
                                     callback: delegate()
                                     {
-                                        InventoryHelper.AddHandleFreeVsPaid(player.Id, player.Inventory, eItemTypeId.MEDAL, numMedals, "ClaimMapReward");
+                                        InventoryHelper.AddHandleFreeVsPaid(player.Id, player.Inventory, eItemTypeId.Medal, numMedals, "ClaimMapReward");
                                     }
                                 );
 
@@ -202,7 +202,7 @@ public class UIRewardButton : UIMapClickable
                 we.Play(shift, WorldHud.Instance.textCoin.transform.position + Vector3.back * 50, UnityEngine.Random.Range(0.5f, 0.666f), 0.5f, delegate ()
                 {
                     // In one-each mode every landing coin adds 1, so the total equals amount.
-                    InventoryHelper.AddHandleFreeVsPaid(player.Id, player.Inventory, eItemTypeId.COIN, 1, "ClaimMapReward");
+                    InventoryHelper.AddHandleFreeVsPaid(player.Id, player.Inventory, eItemTypeId.Coin, 1, "ClaimMapReward");
                     WorldHud.Instance.textCoin.SetNumber(player.Inventory.Coin + player.Inventory.FreeCoin);
                     AudioUtils.FireCustomEvent("GachaInstallmentKaching");
 
@@ -226,7 +226,7 @@ public class UIRewardButton : UIMapClickable
             we.Play(shift, WorldHud.Instance.textCoin.transform.position + Vector3.back * 50, UnityEngine.Random.Range(0.5f, 0.666f), 0.5f, delegate ()
             {
                 // The whole remainder is added in one step when the bundle lands.
-                InventoryHelper.AddHandleFreeVsPaid(player.Id, player.Inventory, eItemTypeId.COIN, amount, "ClaimMapReward");
+                InventoryHelper.AddHandleFreeVsPaid(player.Id, player.Inventory, eItemTypeId.Coin, amount, "ClaimMapReward");
                 WorldHud.Instance.textCoin.SetNumber(player.Inventory.Coin + player.Inventory.FreeCoin);
                 AudioUtils.FireCustomEvent("GachaInstallmentKaching");
 

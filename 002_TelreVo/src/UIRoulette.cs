@@ -110,7 +110,7 @@ public class UIRoulette : UIPanel
 		int cost = GameData.Instance.RouletteData.GetRouletteCost(spinTimes, coin);
          
         coinValue.SetNumber(coin);
-        btnSpinAgain.label.SetColorByResource(eItemTypeId.Gold, cost);
+        btnSpinAgain.label.SetColorByResource(eItemTypeId.Coin, cost);
         btnSpinAgain.label.SetText(cost.ToString());
     }
 
@@ -388,7 +388,7 @@ public class UIRoulette : UIPanel
 
         int cost = GameData.Instance.RouletteData.GetRouletteCost(spinTimes, invDto.RouletteCoin);
 		// Refuses the spin when the gold balance cannot cover the cost.
-		if (!InventoryHelper.CanAdd(invDto, eItemTypeId.Gold, -cost))
+		if (!InventoryHelper.CanAdd(invDto, eItemTypeId.Coin, -cost))
 		{
 			return;
 		}

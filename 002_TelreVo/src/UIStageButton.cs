@@ -458,7 +458,7 @@ public class UIStageButton : UIMapClickable
 				AudioUtils.FireCustomEvent("CoinGet");
                 InventoryHelper.AddHandleFreeVsPaid(result.Player.Id,
                                                     Player.Instance.UserState.Dto.Inventory,
-                                                    eItemTypeId.GoldCoins,
+                                                    eItemTypeId.Coin,
                                                     coins, "ClearStageGoo");
 
                 // Input stays off through the goo, drop-in and avatar move until OnAvatarMoveEnded

@@ -134,12 +134,12 @@ public class UIStamp : UIPanel
                 {
                     // Only Item rewards carry a character. Other reward types pass 0.
                     eCharacterId characterId = (eCharacterId)0;
-                    if (item.rewardTypeId == eItemTypeId.Item)
+                    if (item.rewardTypeId == eItemTypeId.Character)
                     {
                         characterId = (eCharacterId)System.Enum.Parse(typeof(eCharacterId), item.rewardId);
                     }
 
-                    if (item.rewardTypeId != eItemTypeId.Nothing)
+                    if (item.rewardTypeId != eItemTypeId.NULL)
                     {
                         waitTimeBeforeClosing = 2.0f;
                     }
@@ -158,16 +158,16 @@ public class UIStamp : UIPanel
             {
                 nodes[stampIndex].Set(UIStampNode.eState.OldStar, this);
             }
-            else if (item.rewardTypeId == eItemTypeId.HardCurrency)
+            else if (item.rewardTypeId == eItemTypeId.DiamondFree)
             {
                 nodes[stampIndex].Set(UIStampNode.eState.Diamond, this);
             }
-            else if (item.rewardTypeId == eItemTypeId.RTicketHero ||
-                     item.rewardTypeId == eItemTypeId.RTicketMonster)
+            else if (item.rewardTypeId == eItemTypeId.HeroGachaTicket ||
+                     item.rewardTypeId == eItemTypeId.MonsterGachaTicket)
             {
                 nodes[stampIndex].Set(UIStampNode.eState.Ticket, this, 0, item.rewardTypeId);
             }
-            else if (item.rewardTypeId == eItemTypeId.Item)
+            else if (item.rewardTypeId == eItemTypeId.Character)
             {
                 eCharacterId characterId = (eCharacterId)System.Enum.Parse(typeof(eCharacterId), item.rewardId);
                 nodes[stampIndex].Set(UIStampNode.eState.Character, this, characterId);
@@ -177,7 +177,7 @@ public class UIStamp : UIPanel
                 nodes[stampIndex].Set(UIStampNode.eState.Nothing, this, countNumber: totalCounter);
             }
 
-            if (item.rewardTypeId == eItemTypeId.Item)
+            if (item.rewardTypeId == eItemTypeId.Character)
             {
                 eCharacterId characterId = (eCharacterId)System.Enum.Parse(typeof(eCharacterId), item.rewardId);
                 characterRewards.Add(characterId);

@@ -102,7 +102,7 @@ public class UIStampNode : MonoBehaviour
 
             case eState.Ticket:
                 ticket.gameObject.SetActive(true);
-                this.ticket.textureInfo = rewardTypeId == eItemTypeId.RTicketHero ? heroTicket : monsterTicket;
+                this.ticket.textureInfo = rewardTypeId == eItemTypeId.HeroGachaTicket ? heroTicket : monsterTicket;
                 bubbleHint.Initialize(bubbleAnchor, UICharacterBubbleHint.eHelpColor.ORANGE,
                                       GameData.Instance.Localization.Get(eLocalizationId.STAMP_REWARD_TICKET));
                 //place informationl label
@@ -140,17 +140,17 @@ public class UIStampNode : MonoBehaviour
                 break;
 
             case eState.NewStar:
-                if (rewardTypeId == eItemTypeId.HardCurrency)
+                if (rewardTypeId == eItemTypeId.DiamondFree)
                 {
                     rewardSprite.SetActive(true);
                 }
-                else if (rewardTypeId == eItemTypeId.RTicketHero ||
-                         rewardTypeId == eItemTypeId.RTicketMonster)
+                else if (rewardTypeId == eItemTypeId.HeroGachaTicket ||
+                         rewardTypeId == eItemTypeId.MonsterGachaTicket)
                 {
                     this.ticket.gameObject.SetActive(true);
-                    this.ticket.textureInfo = rewardTypeId == eItemTypeId.RTicketHero ? heroTicket : monsterTicket;
+                    this.ticket.textureInfo = rewardTypeId == eItemTypeId.HeroGachaTicket ? heroTicket : monsterTicket;
                 }
-                else if(rewardTypeId == eItemTypeId.Item)
+                else if(rewardTypeId == eItemTypeId.Character)
                 {
                     SetCharacter(character);
                     squareBg.enabled = true;

@@ -109,15 +109,15 @@ public class UIStampRewardButton : UIMapClickable
 
     private void SetReward(StampItemProperty reward)
     {
-        if (reward.rewardTypeId == eItemTypeId.FreeDiamond)
+        if (reward.rewardTypeId == eItemTypeId.DiamondFree)
         {
             this.ticket.gameObject.SetActive(false);
             this.diamond.SetActive(true);
             this.itemShadow.SetActive(true);
         }
-        else if (reward.rewardTypeId == eItemTypeId.CharacterHeroSummonTicket || reward.rewardTypeId == eItemTypeId.CharacterMonsterSummonTicket)
+        else if (reward.rewardTypeId == eItemTypeId.HeroGachaTicket || reward.rewardTypeId == eItemTypeId.MonsterGachaTicket)
         {
-            this.ticket.textureInfo = (reward.rewardTypeId == eItemTypeId.CharacterHeroSummonTicket) ? this.heroTicket : this.monsterTicket;
+            this.ticket.textureInfo = (reward.rewardTypeId == eItemTypeId.HeroGachaTicket) ? this.heroTicket : this.monsterTicket;
             this.ticket.gameObject.SetActive(true);
             this.itemShadow.SetActive(true);
             this.diamond.SetActive(false);
@@ -153,10 +153,10 @@ public class UIStampRewardButton : UIMapClickable
 
             switch (type)
             {
-                case eItemTypeId.CharacterHeroSummonTicket:
+                case eItemTypeId.HeroGachaTicket:
                     item.elementVisual.GetComponent<ex3DSprite>().textureInfo = this.heroTicket;
                     break;
-                case eItemTypeId.CharacterMonsterSummonTicket:
+                case eItemTypeId.MonsterGachaTicket:
                     item.elementVisual.GetComponent<ex3DSprite>().textureInfo = this.monsterTicket;
                     break;
             }
@@ -192,7 +192,7 @@ public class UIStampRewardButton : UIMapClickable
                         {
                             // 1 selects the hero screen and -1 the monster screen. The background
                             // uses 1 and 2 for the same two choices.
-                            GachaPanel.ForceHeroMonsterGachaScreen = (type == eItemTypeId.CharacterHeroSummonTicket) ? 1 : -1;
+                            GachaPanel.ForceHeroMonsterGachaScreen = (type == eItemTypeId.HeroGachaTicket) ? 1 : -1;
                         }
                     }
                     , "TransitionCircleTeethBg"
@@ -201,7 +201,7 @@ public class UIStampRewardButton : UIMapClickable
                         UITransitionPackageWithBg bgTransition = t as UITransitionPackageWithBg;
                         if(bgTransition != null)
                         {
-                            bgTransition.gachaBg.Refresh((type == eItemTypeId.CharacterHeroSummonTicket) ? 1 : 2);
+                            bgTransition.gachaBg.Refresh((type == eItemTypeId.HeroGachaTicket) ? 1 : 2);
                         }
                     }
                 );
@@ -239,7 +239,7 @@ public class UIStampRewardButton : UIMapClickable
             item.Play(spreadY * Vector3.up + spreadX * Vector3.right, WorldHud.Instance.diamondSprite.transform.position + (50 * Vector3.forward), UnityEngine.Random.Range(0.5f, 0.666f), 0.5f, () =>
             {
                 TelreVo.Game.ServiceModel.Dtos.PlayerDto dto = Player.Instance.UserState.Dto;
-                InventoryHelper.AddHandleFreeVsPaid(dto.Id, dto.Inventory, eItemTypeId.FreeDiamond, 1, "ClaimStampReward");
+                InventoryHelper.AddHandleFreeVsPaid(dto.Id, dto.Inventory, eItemTypeId.DiamondFree, 1, "ClaimStampReward");
 
                 AudioUtils.FireCustomEvent("GachaInstallmentWink");
 
@@ -258,11 +258,11 @@ public class UIStampRewardButton : UIMapClickable
 
         ObjectPool.Instance.SpawnObject(this.onclickVfx, this.transform.position - Vector3.forward, null);
         
-        if (rewardList[0].rewardTypeId == eItemTypeId.FreeDiamond)
+        if (rewardList[0].rewardTypeId == eItemTypeId.DiamondFree)
         {
             SpawnDiamondToHUD(diamond);
         }
-        else if (rewardList[0].rewardTypeId == eItemTypeId.CharacterHeroSummonTicket || rewardList[0].rewardTypeId == eItemTypeId.CharacterMonsterSummonTicket)
+        else if (rewardList[0].rewardTypeId == eItemTypeId.HeroGachaTicket || rewardList[0].rewardTypeId == eItemTypeId.MonsterGachaTicket)
         {
             SpawnTicketToGacha(diamond);
         }

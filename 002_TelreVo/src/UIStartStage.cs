@@ -788,7 +788,7 @@ public class UIStartStage : UIPanel
 		// instead.
 		if (boostAmount <= 0)
 		{
-			if (boost_item.payType == eItemTypeId.SecretCoin && InventoryHelper.CanAdd(inventory, boost_item.payType, -boost_item.payCost))
+			if (boost_item.payType == eItemTypeId.Coin && InventoryHelper.CanAdd(inventory, boost_item.payType, -boost_item.payCost))
 			{
 				boost_item.PlayBounceAnimation();
 				purchaseBoostList.Add(boost_item);

@@ -970,17 +970,17 @@ public class UITextMeshShadow : MonoBehaviour
         {
             switch (itemType)
             {
-                case eItemTypeId.SoftCurrency:
+                case eItemTypeId.Coin:
                     {
                         SetSkinColor(SkinColor.Gold);
                     }
                     break;
-                case eItemTypeId.ElixirCurrency:
+                case eItemTypeId.Elixir:
                     {
                         SetSkinColor(SkinColor.Elixir);
                     }
                     break;
-                case eItemTypeId.PaidCurrency:
+                case eItemTypeId.Diamond:
                     {
                         SetSkinColor(SkinColor.Diamond);
                     }

@@ -442,13 +442,13 @@ public class UITreasureGet : UIPanel
     {
         switch (typeId)
         {
-            case eItemTypeId.Gold:
+            case eItemTypeId.CoinFree:
             case eItemTypeId.Coin:
             case eItemTypeId.Diamond:
-            case eItemTypeId.Energy:
-            case eItemTypeId.Experience:
-            case eItemTypeId.Inventory_Expansion:
-            case eItemTypeId.Character_Expansion:
+            case eItemTypeId.Elixir:
+            case eItemTypeId.CharacterXp:
+            case eItemTypeId.Medal:
+            case eItemTypeId.HeroGachaTicket:
                 {
                     // The first textureSource entry of the matching type wins. With no match,
                     // sprite, name and desc keep their empty defaults.

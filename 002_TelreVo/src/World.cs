@@ -358,7 +358,7 @@ public class World : MonoBehaviour {
                          UnityEngine.Random.Range(0.5f, 0.666f), 0.5f,
                          () => {
                              AudioUtils.FireCustomEvent("GachaInstallmentKaching");
-                             TelreVo.Game.Shared.InventoryHelper.AddHandleFreeVsPaid(playerId, player.Dto.Inventory, eItemTypeId.Gold, 1, "ClearStageGoo");
+                             TelreVo.Game.Shared.InventoryHelper.AddHandleFreeVsPaid(playerId, player.Dto.Inventory, eItemTypeId.Coin, 1, "ClearStageGoo");
                              WorldHud.Refresh();
                          }
             );
@@ -372,7 +372,7 @@ public class World : MonoBehaviour {
                          WorldHud.Instance.textCoin.transform.position + Vector3.forward * 50,
                          UnityEngine.Random.Range(0.5f, 0.666f), 0.5f,
                          () => {                             
-                             TelreVo.Game.Shared.InventoryHelper.AddHandleFreeVsPaid(playerId, player.Dto.Inventory, eItemTypeId.Gold, spillover, "ClearStageGoo");
+                             TelreVo.Game.Shared.InventoryHelper.AddHandleFreeVsPaid(playerId, player.Dto.Inventory, eItemTypeId.Coin, spillover, "ClearStageGoo");
                              WorldHud.Refresh();
                          }
             );

@@ -61,7 +61,7 @@ public class UIGiftElixirButton : UIButton
 		campaignExtraElixir = CampaignManager.instance.GetCampaign(eCampaignId.ELIXIR_GIFT_EXTRA_ELIXIR);
 		
 		if (campaignExtraElixir != null)
-			elixirGiftAmount = CampaignHelper.GetCampaignParam(campaignExtraElixir, eItemTypeId.EliteElixirFree.ToString(), elixirGiftAmount);
+			elixirGiftAmount = CampaignHelper.GetCampaignParam(campaignExtraElixir, eItemTypeId.ElixirFree.ToString(), elixirGiftAmount);
 			
 		// The amount badge shows only when the gift amount is greater than 1.
 		SetTextSendAmount(elixirGiftAmount > 1);

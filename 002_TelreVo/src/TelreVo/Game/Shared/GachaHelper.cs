@@ -73,13 +73,13 @@ namespace TelreVo.Game.Shared
 
             // The amount is passed as a negative delta, so this asks whether the balance can
             // afford the cost.
-            if (!InventoryHelper.CanAdd(invDto, eItemTypeId.COIN, -coins))
+            if (!InventoryHelper.CanAdd(invDto, eItemTypeId.Coin, -coins))
             {
 		        //  DIAMONDで支払えるか？
                 if (is_premium)
                 {
                     int diamond_cost = GachaHelper.GetPremiumGachaDiamondCost(is_hero);
-                    return InventoryHelper.CanAdd(invDto, eItemTypeId.DIAMOND, -diamond_cost);
+                    return InventoryHelper.CanAdd(invDto, eItemTypeId.Diamond, -diamond_cost);
                 }
 
                 return false;
@@ -98,7 +98,7 @@ namespace TelreVo.Game.Shared
         {
             if (!is_premium)
             {
-                eItemTypeId item_id = is_hero ? eItemTypeId.HERO_GACHA_COUNT : eItemTypeId.MONSTER_GACHA_COUNT;
+                eItemTypeId item_id = is_hero ? eItemTypeId.HeroGachaTicket : eItemTypeId.MonsterGachaTicket;
                 if (InventoryHelper.CanAdd(invDto, item_id, -1))
                 {
                     // A stored draw count pays for the whole draw, so coins and saved gacha coins
@@ -116,7 +116,7 @@ namespace TelreVo.Game.Shared
                 else coins -= invDto.MonsterGachaCoin;
             }
 
-            if (!InventoryHelper.CanAdd(invDto, eItemTypeId.COIN, -coins))
+            if (!InventoryHelper.CanAdd(invDto, eItemTypeId.Coin, -coins))
             {
                 //  DIAMONDで支払えるか？
                 if (is_premium)

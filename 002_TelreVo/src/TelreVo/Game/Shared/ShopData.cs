@@ -274,7 +274,7 @@ namespace TelreVo.Game.Shared
 					// Any value containing "_NULL" is stored as _NULL and not treated as an error.
 					if(currentValue.Contains("_NULL"))
 					{
-						item.typeId = eItemTypeId._NULL;
+						item.typeId = eItemTypeId.NULL;
 					}
 					else
 					{
@@ -309,7 +309,7 @@ namespace TelreVo.Game.Shared
 					string currentValue = _reader[idxPayTypeId];
 					if(currentValue.Contains("_NULL"))
 					{
-						item.payType = eItemTypeId._NULL;
+						item.payType = eItemTypeId.NULL;
 					}
 					else
 					{
@@ -422,7 +422,7 @@ namespace TelreVo.Game.Shared
 				List<ShopItem> list = this.data;
 				for(int i = 0; i < list.Count; i++)
 				{
-					if(list[i].payType == eItemTypeId.ED_BOX_KEY_COIN_VALENTINE)
+					if(list[i].payType == eItemTypeId.Candy)
 					{
 						string id = list[i].id.ToString();
 
