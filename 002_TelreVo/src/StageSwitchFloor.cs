@@ -108,7 +108,7 @@ public class StageSwitchFloor : StageElement
             // the count was already at the total does not clear it a second time.
             if (false == prev.Equals(Stage.Current.TotalSwitchFloorCount) && Stage.Current.SwitchFloorOnCount == Stage.Current.TotalSwitchFloorCount)
             {
-                Stage.Current.AddGimmickScore(eGimmickId.Switch);
+                Stage.Current.AddGimmickScore(eGimmickId.GBS_SWITCH_FLOOR_00);
 
                 ClearBoard();
             }

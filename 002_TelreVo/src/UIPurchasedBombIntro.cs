@@ -134,7 +134,7 @@ public class UIPurchasedBombIntro
 			return;
 		}
 		
-		if (sp.PartId == eSkillPartId.Bomb){
+		if (sp.PartId == eSkillPartId.PS_BOOST_BLOCK_SPAWN){
 			// Parameters come from level index 1: block id, count and block type, in that order.
 			List<SkillParam> p = sp.LevelProps[1].Params; // p == param
 			BlockId blockId = p[0].GetEnum<BlockId>();
@@ -151,7 +151,7 @@ public class UIPurchasedBombIntro
 			}
 		}
 		
-		if (sp.PartId == eSkillPartId.ShapeBomb){
+		if (sp.PartId == eSkillPartId.PS_BOOST_MULTI_SPAWN){
 			List<SkillParam> p = sp.LevelProps[1].Params;
 			BlockId[] blockIds = p[0].GetEnumArray<BlockId>();
 			int[] count = p[1].GetIntArray();

@@ -56,7 +56,7 @@ namespace TelreVo
             var champagneProperty = (BlockProps_BTY_CHAMPAGNE_BLOCK)Props;
             StageChampagneElement.Create(this.Slot.Position, champagneProperty.HexDir, bottle.sprite, cork.sprite);
 
-            Stage.Current.AddGimmickScore(eGimmickId.GMK_OSCAR_1);
+            Stage.Current.AddGimmickScore(eGimmickId.BTY_GMK_CHAMPAGNE_BLOCK);
             
             AudioUtils.FireCustomEvent("ChampagnePop00");
             AudioUtils.FireCustomEvent("ChampagnePop01");

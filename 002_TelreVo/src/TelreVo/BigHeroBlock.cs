@@ -76,7 +76,7 @@ namespace TelreVo
                 stageHero.additionalAttackAudio = "SuperBlockAttackHit";
             }
             {   // add score
-                Stage.Current.AddGimmickScore(eGimmickId.HERO_BLOCK);
+                Stage.Current.AddGimmickScore(eGimmickId.BTY_GMK_BIG_BLOCK);
             }
             {   // free extra blocks
                 for (int i = 0; i < Blocks.Count; i++)

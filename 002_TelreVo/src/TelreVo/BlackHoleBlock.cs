@@ -120,7 +120,7 @@ namespace TelreVo
             block.Slot.block = null;
             block.Slot = null;
 
-            Stage.Current.AddGimmickScore(eGimmickId.BLACK_HOLE);
+            Stage.Current.AddGimmickScore(eGimmickId.BTY_GMK_BLACK_HOLE);
         }
 
         public override void OnFree()

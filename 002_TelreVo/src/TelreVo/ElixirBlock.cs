@@ -77,7 +77,7 @@ namespace TelreVo
                 this.elixirRewardOnRemoved += Stage.Current.PlayTimer.TimeLeft * rewardPercent;
                 base.OnRemoved(group, blockIndex, subBlockIndex);
 
-                Stage.Current.AddGimmickScore(eGimmickId.PICK_MONSTER02);
+                Stage.Current.AddGimmickScore(eGimmickId.BTY_GMK_ELIXIR_BLOCK);
             }
             else
             {

@@ -11,7 +11,7 @@ namespace TelreVo
     /// </summary>
     public class EmptyPresentBlock : PresentBoxBase
     {
-        public EmptyPresentBlock() : base(BlockType.BTY_EMPTY_PRESENT_BLOCK, eGimmickId.BLOCK26)
+        public EmptyPresentBlock() : base(BlockType.BTY_EMPTY_PRESENT_BLOCK, eGimmickId.BTY_GMK_EMPTY_PRESENT_BLOCK)
         {
         }
 

@@ -31,7 +31,7 @@ namespace TelreVo
             if (DestroyOnFree == false)
                 this.Slot.block = this;
             else
-                Stage.Current.AddGimmickScore(eGimmickId.BLOCK13);
+                Stage.Current.AddGimmickScore(eGimmickId.BTY_GMK_GUMMY_BLOCK);
         }
     }
 }

@@ -206,7 +206,7 @@ namespace TelreVo
 				return;
 
 			var stage = Stage.Current;
-			var multiplier = stage.LeaderAbility.GetMultiplierValue(eSkillPartId.Effect_SkipCharge);
+			var multiplier = stage.LeaderAbility.GetMultiplierValue(eSkillPartId.ConvertChargeToGaugeUp);
 			stage.SkillBar.Charge((1 + MatchStreakBonus) * multiplier);
 			Hud.Instance.skillBar.Shake();
 		}

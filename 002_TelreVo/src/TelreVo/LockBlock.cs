@@ -451,7 +451,7 @@ namespace TelreVo
 			
 			block.EnableShake(true, 5f, 1f);
 			
-			Stage.Current.AddGimmickScore(eGimmickId.CLEAR_LOCK);
+			Stage.Current.AddGimmickScore(eGimmickId.BTY_GMK_LOCK);
 		}
 		
 		#region Lock Visual

@@ -1482,7 +1482,7 @@ namespace TelreVo
             block.transform.parent = transform.parent;
             slot.block = block;
             slot.isLocked = false;
-            Stage.Current.AddGimmickScore(eGimmickId.Lock);
+            Stage.Current.AddGimmickScore(eGimmickId.BTY_GMK_LOCK_TAP);
         }
 
         private void UpdateVisualState()

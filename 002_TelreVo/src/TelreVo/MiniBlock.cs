@@ -207,7 +207,7 @@ namespace TelreVo
             slot.block = block;
             slot.isLocked = false;
 
-            Stage.Current.AddGimmickScore( eGimmickId.ClubHead );
+            Stage.Current.AddGimmickScore( eGimmickId.BTY_GMK_MINI_BLOCK );
             AudioUtils.FireCustomEvent( "FriendBlockSelectionIce" );
         }
     }

@@ -48,7 +48,7 @@ namespace TelreVo
 
         public override void OnRemoved( Group group, int blockIndex, int subBlockIndex )
         {
-            Stage.Current.AddGimmickScore( eGimmickId.Missile );
+            Stage.Current.AddGimmickScore( eGimmickId.BTY_GMK_MISSILE_BLOCK );
 
             base.OnRemoved( group, blockIndex, subBlockIndex );
 

@@ -225,7 +225,7 @@ namespace TelreVo {
             // spawning.
             var gimmickId = gimmickIds[Stage.Current.Rand.RangeInt(0, gimmickIds.Count)];
             switch (gimmickId) {
-                case TelreVo.Game.Shared.eGimmickId.HeavyBlock:
+                case TelreVo.Game.Shared.eGimmickId.BTY_GMK_LOCK:
                     SpawnLockBlock(toSlot);
                     break;
                 default:

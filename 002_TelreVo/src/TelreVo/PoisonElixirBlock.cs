@@ -42,7 +42,7 @@ namespace TelreVo
                 return;
             }
 
-            Stage.Current.AddGimmickScore( eGimmickId.PosionElixir );
+            Stage.Current.AddGimmickScore( eGimmickId.BTY_GMK_POISON_ELIXIR_BLOCK );
             StageMissile.Create( Position, Hud.Instance.stageTimer.transform.position, elixir.sprite,
                 delegate ( StageMissile missile )
                 {

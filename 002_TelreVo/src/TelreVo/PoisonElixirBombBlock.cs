@@ -84,7 +84,7 @@ namespace TelreVo
         {
             base.OnRemoved( group, blockIndex, subBlockIndex );
 
-			Stage.Current.AddGimmickScore( eGimmickId.PosionBomb );
+			Stage.Current.AddGimmickScore( eGimmickId.BTY_GMK_POISON_ELIXIR_BOMB );
 
             BlockProps_BTY_POISON_ELIXIR_BOMB props = (BlockProps_BTY_POISON_ELIXIR_BOMB)Props;
             float timeReduction = props.TimeReduction;

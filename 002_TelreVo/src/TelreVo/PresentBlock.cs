@@ -20,7 +20,7 @@ namespace TelreVo
 
         float scaleT;
 
-        public PresentBlock() : base( BlockType.BTY_PRESENT_BLOCK, eGimmickId.PresentBlock )
+        public PresentBlock() : base( BlockType.BTY_PRESENT_BLOCK, eGimmickId.BTY_GMK_PRESENT_BLOCK )
         {
             scaleT = 0f;
         }

@@ -102,7 +102,7 @@ namespace TelreVo
 
             var transition = ( StageTransitionElement )Stage.Current.AddElement( BlockPool.Instance.stageTransitionTemplate, Vector3.zero );
             transition.Setup( toStageId, cachedTransform.localPosition, true );
-			Stage.Current.AddGimmickScore( eGimmickId.eBonusStage );
+			Stage.Current.AddGimmickScore( eGimmickId.GBS_SECRET_DOOR_00 );
 		}
 
         public void OpenDoor()

@@ -99,7 +99,7 @@ namespace TelreVo
 			if( addGimmickScore )
 			{
 				addGimmickScore = false;
-				Stage.Current.AddGimmickScore( eGimmickId.eBonusStageSecret );
+				Stage.Current.AddGimmickScore( eGimmickId.GBS_SECRET_STAIRS_00 );
 			}
 
 			AudioUtils.FireCustomEvent( "StageSecretStairUnlock" );

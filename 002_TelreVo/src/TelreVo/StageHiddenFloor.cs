@@ -127,7 +127,7 @@ namespace TelreVo
                     slot.block = fakeBlock;
                     fakeBlock.Slot = slot;
 
-                    Stage.Current.AddGimmickScore(eGimmickId.HiddenFloor);
+                    Stage.Current.AddGimmickScore(eGimmickId.GBS_HIDDEN_FLOOR_00);
                 }
             }
         }

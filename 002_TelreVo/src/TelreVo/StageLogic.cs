@@ -238,7 +238,7 @@ public class StageLogic
 	{
 		var leader = Stage.Current.LeaderAbility;
 		// Fever length is scaled by the leader multiplier. Example: 10 seconds at 1.5 gives 15.
-		float multiplier = leader.GetMultiplierValue(eSkillPartId.AddedFeverTime);
+		float multiplier = leader.GetMultiplierValue(eSkillPartId.ATTR_ADD_FEVER_TIME);
 
 		Stage.Current.FeverTime.Enable(duration * multiplier);
 		Stage.Current.PlayTimer.FeverPause = true;

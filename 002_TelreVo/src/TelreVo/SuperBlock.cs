@@ -71,7 +71,7 @@ namespace TelreVo
 			    m.OnDamage(hero, dmg, Position, HeroDamageMetadata);
 		    }
 
-		    Stage.Current.AddGimmickScore(eGimmickId.GMK_HERO_BLOCK_DAMAGE);
+		    Stage.Current.AddGimmickScore(eGimmickId.BTY_GMK_SUPER_BLOCK);
 	    }
 
         bool OnGroupMatched(Group group)
