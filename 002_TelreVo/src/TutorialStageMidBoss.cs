@@ -11,7 +11,7 @@ public class TutorialStageMidBoss : MultiStepTutorial {
 
 	public TutorialStageMidBoss()
 	{
-		TutorialName = eStageId.SBS_AREA01_BOSS_STAGE01.ToString();
+		TutorialName = eStageId.SBS_AREA01_MIDBOSS_STAGE01.ToString();
 		AddDialogStep(eLocalizationId.GUI_TUTORIAL_27);
 
 	    Tutorial_DragBlock dragBlock = null;

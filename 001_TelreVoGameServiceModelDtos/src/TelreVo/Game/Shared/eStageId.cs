@@ -5,10 +5,10 @@ namespace TelreVo.Game.Shared
     {
 	    /// <summary>
 	    /// Numbers are shared with the server and the game data, so existing values stay fixed and new
-	    /// stages go before COUNT. Areas 01 to 03 hold twelve stages each (1 to 36: ten normal, one boss,
-	    /// one bonus), the three multiplayer stages follow at 37 to 39, then the event, tutorial and later
-	    /// area stages. Names carry AREA plus two digits where a stage belongs to an area, because the area
-	    /// is read from the name.
+	    /// stages go before COUNT. Areas 01 to 03 hold twelve stages each (1 to 36: nine normal, a
+	    /// mid-boss, a boss and a bonus stage), the three multiplayer stages follow at 37 to 39, then the
+	    /// event, tutorial and later area stages. Names carry AREA plus two digits where a stage belongs
+	    /// to an area, because the area is read from the name.
 	    /// </summary>
 	    NULL = 0
 	    ,SBS_AREA01_NORMAL_STAGE01 = 1
@@ -20,7 +20,7 @@ namespace TelreVo.Game.Shared
 	    ,SBS_AREA01_NORMAL_STAGE07 = 7
 	    ,SBS_AREA01_NORMAL_STAGE08 = 8
 	    ,SBS_AREA01_NORMAL_STAGE09 = 9
-	    ,SBS_AREA01_NORMAL_STAGE10 = 10
+	    ,SBS_AREA01_MIDBOSS_STAGE01 = 10
 	    ,SBS_AREA01_BOSS_STAGE01 = 11
 	    ,SBS_AREA01_BONUS_STAGE01 = 12
 	    ,SBS_AREA02_NORMAL_STAGE01 = 13
@@ -32,7 +32,7 @@ namespace TelreVo.Game.Shared
 	    ,SBS_AREA02_NORMAL_STAGE07 = 19
 	    ,SBS_AREA02_NORMAL_STAGE08 = 20
 	    ,SBS_AREA02_NORMAL_STAGE09 = 21
-	    ,SBS_AREA02_NORMAL_STAGE10 = 22
+	    ,SBS_AREA02_MIDBOSS_STAGE01 = 22
 	    ,SBS_AREA02_BOSS_STAGE01 = 23
 	    ,SBS_AREA02_BONUS_STAGE01 = 24
 	    ,SBS_AREA03_NORMAL_STAGE01 = 25
@@ -44,7 +44,7 @@ namespace TelreVo.Game.Shared
 	    ,SBS_AREA03_NORMAL_STAGE07 = 31
 	    ,SBS_AREA03_NORMAL_STAGE08 = 32
 	    ,SBS_AREA03_NORMAL_STAGE09 = 33
-	    ,SBS_AREA03_NORMAL_STAGE10 = 34
+	    ,SBS_AREA03_MIDBOSS_STAGE01 = 34
 	    ,SBS_AREA03_BOSS_STAGE01 = 35
 	    ,SBS_AREA03_BONUS_STAGE01 = 36
 	    ,SBS_MULTIPLAYER_STAGE01 = 37
