@@ -341,7 +341,7 @@ namespace TelreVo {
 
             // The first element that gets a bonus against this monster becomes its weakness. If
             // none does, the field is left unchanged.
-            for (int i = (int)ElementTypeId.BEGIN + 1; i <= (int)ElementTypeId.Light; i++) {
+            for (int i = (int)ElementTypeId.NULL + 1; i <= (int)ElementTypeId.ETY_LIGHT; i++) {
                 if (GameData.Instance.CharacterData.GetElementAttackBonus((ElementTypeId)i, ElementType) > 0) {
                     weakAgainstElement = (ElementTypeId)i;
                     break;
@@ -2337,7 +2337,7 @@ namespace TelreVo {
                     // collected is not slain twice.
                     if (state < State.DeadToCollect)
                     {
-                        SlayMonster(null, false, ElementTypeId.BEGIN, meta);
+                        SlayMonster(null, false, ElementTypeId.NULL, meta);
                     }
                 } else {
                     StageMonster.State beforeSlayState = this.state;
@@ -2380,15 +2380,15 @@ namespace TelreVo {
 
         StageDeadMonster GetDeadMonsterVfx() {
             switch (weakAgainstElement) {
-                case ElementTypeId.Fire:
+                case ElementTypeId.ETY_FIRE:
                     return BoardVfx.Instance.DeadMonsterFire;
-                case ElementTypeId.Water:
+                case ElementTypeId.ETY_WATER:
                     return BoardVfx.Instance.DeadMonsterWater;
-                case ElementTypeId.Tree:
+                case ElementTypeId.ETY_TREE:
                     return BoardVfx.Instance.DeadMonsterNature;
-                case ElementTypeId.Dark:
+                case ElementTypeId.ETY_DARK:
                     return BoardVfx.Instance.DeadMonsterDark;
-                case ElementTypeId.Light:
+                case ElementTypeId.ETY_LIGHT:
                     return BoardVfx.Instance.DeadMonsterLight;
                 default:
                     return BoardVfx.Instance.DeadMonsterNormal;
@@ -2475,16 +2475,16 @@ namespace TelreVo {
             // Weakness elements without their own sound (Dark) keep the default.
             if (diedFromElementalAttack) {
                 switch (weakAgainstElement) {
-                    case ElementTypeId.Fire:
+                    case ElementTypeId.ETY_FIRE:
                         audioId = "EnemyTapDieFire";
                         break;
-                    case ElementTypeId.Light:
+                    case ElementTypeId.ETY_LIGHT:
                         audioId = "EnemyTapDieLight";
                         break;
-                    case ElementTypeId.Water:
+                    case ElementTypeId.ETY_WATER:
                         audioId = "EnemyTapDieWater";
                         break;
-                    case ElementTypeId.Tree:
+                    case ElementTypeId.ETY_TREE:
                         audioId = "EnemyTapDieTree";
                         break;
                 }
@@ -2514,23 +2514,23 @@ namespace TelreVo {
             if (activeHitVfx == null) {
                 //Load the appearance of the element
                 switch (attackElement) {
-                    case ElementTypeId.Fire:
+                    case ElementTypeId.ETY_FIRE:
                         elementHitVfxGo = ObjectPool.Instance.SpawnObject(BoardVfx.Instance.monsterHitFire.gameObject, attackPosition);
                         AudioUtils.FireCustomEvent("CriticalAttackFire");
                         break;
-                    case ElementTypeId.Water:
+                    case ElementTypeId.ETY_WATER:
                         elementHitVfxGo = ObjectPool.Instance.SpawnObject(BoardVfx.Instance.monsterHitWater.gameObject, attackPosition);
                         AudioUtils.FireCustomEvent("CriticalAttackWater");
                         break;
-                    case ElementTypeId.Tree:
+                    case ElementTypeId.ETY_TREE:
                         elementHitVfxGo = ObjectPool.Instance.SpawnObject(BoardVfx.Instance.monsterHitNature.gameObject, attackPosition);
                         AudioUtils.FireCustomEvent("CriticalAttackTree");
                         break;
-                    case ElementTypeId.Dark:
+                    case ElementTypeId.ETY_DARK:
                         elementHitVfxGo = ObjectPool.Instance.SpawnObject(BoardVfx.Instance.monsterHitDark.gameObject, attackPosition);
                         AudioUtils.FireCustomEvent("CriticalAttackDark");
                         break;
-                    case ElementTypeId.Light:
+                    case ElementTypeId.ETY_LIGHT:
                         elementHitVfxGo = ObjectPool.Instance.SpawnObject(BoardVfx.Instance.monsterHitLight.gameObject, attackPosition);
                         AudioUtils.FireCustomEvent("CriticalAttackLight");
                         break;
@@ -2549,7 +2549,7 @@ namespace TelreVo {
         }
 
         public void SpawnElementEndVfx() {
-            if (weakAgainstElement != ElementTypeId.Water) {
+            if (weakAgainstElement != ElementTypeId.ETY_WATER) {
                 return;
             }
 
