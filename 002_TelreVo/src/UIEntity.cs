@@ -246,6 +246,31 @@ public class UIEntity : MonoBehaviour
         return GetRect().Contains(new Vector2(ray.origin.x, ray.origin.y));
     }
 
+    /// <summary>
+    /// The first object named name below this entity, at any depth (null if none).
+    /// </summary>
+    public GameObject FindChild(string name)
+    {
+        return FindChild(transform, name);
+    }
+
+    private static GameObject FindChild(Transform parent, string name)
+    {
+        foreach (Transform child in parent)
+        {
+            if (child.name == name)
+            {
+                return child.gameObject;
+            }
+            GameObject found = FindChild(child, name);
+            if (found != null)
+            {
+                return found;
+            }
+        }
+        return null;
+    }
+
     public Vector3 GetLocalPosition()
     {
         return transform.localPosition;

@@ -77,7 +77,7 @@ public class UIFriendRankResultPopup : UIPanel {
 
 		for(int i=0; i<friendRankBars.Length; i++)
 		{
-			if (friendRankBars[i].activeSelf == false)
+			if (friendRankBars[i].activeSelf() == false)
 				continue;
 
 			if (enabledSparkles == false)

@@ -2,6 +2,15 @@ using UnityEngine;
 
 public class UIMultiStateIcon : MonoBehaviour {
 
+    /// <summary>
+    /// The usual two states: names[0] plain, names[1] highlighted (pointed at or chosen).
+    /// </summary>
+    public enum State
+    {
+        DEFAULT = 0,
+        OVER = 1,
+    }
+
     public exAtlas atlas;
     public exAtlas atlas2;
     public ex3DSprite iconSprite;

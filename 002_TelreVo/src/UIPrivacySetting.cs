@@ -258,12 +258,12 @@ public class UIPrivacySetting : UIPanel
         if (isSelected)
         {
             label[idx].SetSkinColor(UITextMeshShadow.SkinColor.WhiteNoShadow);
-            multiState[idx].SetState((int)UIMultiStateIcon.eIconState.FOCUS_ON);
+            multiState[idx].SetState((int)UIMultiStateIcon.State.OVER);
         }
         else
         {
             label[idx].SetSkinColor(UITextMeshShadow.SkinColor.Gray);
-            multiState[idx].SetState((int)UIMultiStateIcon.eIconState.FOCUS_OFF);
+            multiState[idx].SetState((int)UIMultiStateIcon.State.DEFAULT);
         }
     }
 

@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks a UI element that shows a player of a social network (by its facebookId).
+/// </summary>
+public interface ISocialEntity
+{
+}
