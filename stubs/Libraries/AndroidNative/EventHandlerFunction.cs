@@ -1,0 +1,2 @@
+// Stands in for the Android native plug-in's EventHandlerFunction: a listener of an event that carries no data.
+public delegate void EventHandlerFunction();

@@ -1,0 +1,41 @@
+// Stands in for the web view plug-in's WebViewObject: keeps the page address, margins and visibility; no page is shown or run.
+using System;
+using UnityEngine;
+
+public class WebViewObject : MonoBehaviour
+{
+	private Action<string> callback;
+	private string url;
+	private bool visibility;
+	private int left, top, right, bottom;
+
+	/// <summary>
+	/// The callback gets the messages of the page's script; no page runs here, so none come.
+	/// </summary>
+	public void Init(Action<string> cb)
+	{
+		callback = cb;
+	}
+
+	public void LoadURL(string url)
+	{
+		this.url = url;
+	}
+
+	public void EvaluateJS(string js)
+	{
+	}
+
+	public void SetMargins(int left, int top, int right, int bottom)
+	{
+		this.left = left;
+		this.top = top;
+		this.right = right;
+		this.bottom = bottom;
+	}
+
+	public void SetVisibility(bool v)
+	{
+		visibility = v;
+	}
+}
