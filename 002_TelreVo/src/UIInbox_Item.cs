@@ -214,7 +214,7 @@ public class UIInbox_Item : UIEntity
 		var ago = localization.Get(TelreVo.Game.Shared.eLocalizationId.MTEXT_GEN_AGO);
 		if (diff.Days > 0)
 		{
-			return string.Format("{0}{1} {2}", diff.Days, localization.Get(TelreVo.Game.Shared.eLocalizationId.MTEXT_GEN_DAYS), ago);
+			return string.Format("{0}{1} {2}", diff.Days, localization.Get(TelreVo.Game.Shared.eLocalizationId.UI_TIME_DAY), ago);
 		}
 		else if (diff.Hours == 0)
 		{
@@ -226,15 +226,15 @@ public class UIInbox_Item : UIEntity
 				mins = 0;
 			}
 
-			return string.Format("{0}{1} {2}", mins, localization.Get(TelreVo.Game.Shared.eLocalizationId.MTEXT_GEN_MINS), ago);
+			return string.Format("{0}{1} {2}", mins, localization.Get(TelreVo.Game.Shared.eLocalizationId.UI_TIME_MINUTES), ago);
 		}
 		else if (diff.Minutes > 0)
 		{
-			return string.Format ("{0}{1} {2}{3} {4}", diff.Hours, localization.Get(TelreVo.Game.Shared.eLocalizationId.MTEXT_GEN_HOURS), diff.Minutes, localization.Get(TelreVo.Game.Shared.eLocalizationId.MTEXT_GEN_MINS), ago);
+			return string.Format ("{0}{1} {2}{3} {4}", diff.Hours, localization.Get(TelreVo.Game.Shared.eLocalizationId.UI_TIME_HOURS), diff.Minutes, localization.Get(TelreVo.Game.Shared.eLocalizationId.UI_TIME_MINUTES), ago);
 		}
 		else
 		{
-			return string.Format("{0}{1} {2}", diff.Hours, localization.Get(TelreVo.Game.Shared.eLocalizationId.MTEXT_GEN_HOURS), ago);
+			return string.Format("{0}{1} {2}", diff.Hours, localization.Get(TelreVo.Game.Shared.eLocalizationId.UI_TIME_HOURS), ago);
 		}
 	}
 
@@ -389,12 +389,12 @@ public class UIInbox_Item : UIEntity
 	/// </summary>
 	exTextureInfo GetSpellItemTexture(TelreVo.Game.Shared.eSkillId skillBoostId)
 	{
-		if(skillBoostId == TelreVo.Game.Shared.eSkillId.DEFAULT)
+		if(skillBoostId == TelreVo.Game.Shared.eSkillId.NULL)
 		{
 			icon_spell = atlas.GetTextureInfoByName("SKILL_NULL");
 		}
 		// hack to display the legendary egg for bigboss egg reward in inbox.
-		else if(skillBoostId == TelreVo.Game.Shared.eSkillId.CON_HACK_BIGBOSS)
+		else if(skillBoostId == TelreVo.Game.Shared.eSkillId.FOOD_EGG_OF_GREED)
 		{
 			icon_spell = icon_legendary_egg;
 		}
@@ -422,28 +422,28 @@ public class UIInbox_Item : UIEntity
 		switch(itemType)
 		{
 			case TelreVo.Game.Shared.eItemTypeId.Coin:
-			case TelreVo.Game.Shared.eItemTypeId.ProfileIcon_Coin:
+			case TelreVo.Game.Shared.eItemTypeId.CoinFree:
 				sTexInfoItem = icon_coin;
 				break;
 				
-			case TelreVo.Game.Shared.eItemTypeId.Premium:
-			case TelreVo.Game.Shared.eItemTypeId.ProfileIcon_Premium:
+			case TelreVo.Game.Shared.eItemTypeId.Diamond:
+			case TelreVo.Game.Shared.eItemTypeId.DiamondFree:
 				sTexInfoItem = icon_diamond;
 				break;
 			
-			case TelreVo.Game.Shared.eItemTypeId.ElixirTearDrop:
-			case TelreVo.Game.Shared.eItemTypeId.ProfileIcon_Elixir:
+			case TelreVo.Game.Shared.eItemTypeId.Elixir:
+			case TelreVo.Game.Shared.eItemTypeId.ElixirFree:
 				sTexInfoItem = icon_elixir_teardrop;
 				break;
 
-			case TelreVo.Game.Shared.eItemTypeId.HeroTicket:
+			case TelreVo.Game.Shared.eItemTypeId.HeroGachaTicket:
 				sTexInfoItem = icon_ticket_hero;
 				customSize = true;
 				width = 147;
 				height = 75;
 				break;
 
-			case TelreVo.Game.Shared.eItemTypeId.MonsterTicket:
+			case TelreVo.Game.Shared.eItemTypeId.MonsterGachaTicket:
 				sTexInfoItem = icon_ticket_monster;
 				customSize = true;
 				width = 148; 
@@ -451,7 +451,7 @@ public class UIInbox_Item : UIEntity
 				break;
 
 			case TelreVo.Game.Shared.eItemTypeId.SkillBoost:
-				if(skillBoostId == TelreVo.Game.Shared.eSkillId.DEFAULT)
+				if(skillBoostId == TelreVo.Game.Shared.eSkillId.NULL)
 				{
 					// When no skill is passed in, the boost is read from a message parameter of
 					// the form "eSkillId;<name>". Enum.Parse throws on an unknown name. If no such
@@ -540,7 +540,7 @@ public class UIInbox_Item : UIEntity
 	/// </summary>
 	void InitializeRankingReward()
 	{
-		if (Message.ItemType != TelreVo.Game.Shared.eItemTypeId.None)
+		if (Message.ItemType != TelreVo.Game.Shared.eItemTypeId.NULL)
 		{
 			InitializeClaimItem();
 		}		
@@ -574,7 +574,7 @@ public class UIInbox_Item : UIEntity
                         }
                         else
                         {
-                            itemSkillBoostId.Add(TelreVo.Game.Shared.eSkillId.DEFAULT);
+                            itemSkillBoostId.Add(TelreVo.Game.Shared.eSkillId.NULL);
                         }
 					}
 					else
@@ -896,7 +896,7 @@ public class UIInbox_Item : UIEntity
 					// confirmation dialog to require Facebook.
 					if(!Message.MessageParams.Contains("replyRequestElixir"))
 					{
-						if (Message.ItemType == TelreVo.Game.Shared.eItemTypeId.ElixirTearDrop)
+						if (Message.ItemType == TelreVo.Game.Shared.eItemTypeId.Elixir)
 						{
 							isRequireFB = true;
 						}

@@ -104,7 +104,7 @@ public class UIResult : UIPanel {
                     scrollLineup.SetCoinReceived(coin);
                 }
                 this.btnRetry = this.btnRetryWithIcon;
-                this.btnRetry.SetText(eLocalizationId.RESULT_RETRY);
+                this.btnRetry.SetText(eLocalizationId.RetryButton);
                 this.btnNext.SetText(eLocalizationId.RESULT_NEXT_STAGE);
                 this.btnNext.SetActive(true);
             }
@@ -325,7 +325,7 @@ public class UIResult : UIPanel {
 
         NewFlags newFlags = PlayerState.GetNewFlags();
         if(!newFlags.isViewedMultiplayerPopup) {
-            var opened = PlayerHelper.IsEventAreaAvailable(eEventAreaId.EA79_03, Player.Instance.UserState.Progression);
+            var opened = PlayerHelper.IsEventAreaAvailable(eEventAreaId.SBS_MULTIAREA01_NEW_STAGE01, Player.Instance.UserState.Progression);
             if(opened) {
                 GUIOpenSequence gui = new GUIOpenSequence(eGUI_Id.GUI_NULL);
                 gui.gui_id = eGUI_Id.GUI_MULTIPLAYER_UNLOCK;

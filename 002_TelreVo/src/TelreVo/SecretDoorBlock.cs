@@ -97,12 +97,12 @@ namespace TelreVo
         public void Open( eStageId toStageId )
         {
             // An invalid stage id opens nothing and gives no gimmick score.
-            if( toStageId == eStageId.eInvalidStage )
+            if( toStageId == eStageId.NULL )
                 return;
 
             var transition = ( StageTransitionElement )Stage.Current.AddElement( BlockPool.Instance.stageTransitionTemplate, Vector3.zero );
             transition.Setup( toStageId, cachedTransform.localPosition, true );
-			Stage.Current.AddGimmickScore( eGimmickId.eBonusStage );
+			Stage.Current.AddGimmickScore( eGimmickId.GBS_SECRET_DOOR_00 );
 		}
 
         public void OpenDoor()
