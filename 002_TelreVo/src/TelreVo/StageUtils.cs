@@ -17,11 +17,11 @@ namespace TelreVo
 
 		public static Dictionary<eElementTypeId, BlockId> elementToBlockIdMap = 
 			new Dictionary<eElementTypeId, BlockId>() {
-				{ eElementTypeId.RED, BlockId.RED }, 
-				{ eElementTypeId.BLUE, BlockId.BLUE }, 
-				{ eElementTypeId.YELLOW, BlockId.YELLOW }, 
-				{ eElementTypeId.GREEN, BlockId.GREEN }, 
-				{ eElementTypeId.MUSHROOM, BlockId.MUSHROOM } 
+				{ eElementTypeId.ETY_FIRE, BlockId.BBS_FIRE }, 
+				{ eElementTypeId.ETY_WATER, BlockId.BBS_WATER }, 
+				{ eElementTypeId.ETY_LIGHT, BlockId.BBS_LIGHT }, 
+				{ eElementTypeId.ETY_TREE, BlockId.BBS_TREE }, 
+				{ eElementTypeId.ETY_DARK, BlockId.BBS_DARK } 
 		};
 
 		public static BlockId GetBlockIdFromCharacterId(eCharacterId charId)
@@ -90,7 +90,7 @@ namespace TelreVo
 			Connection.Instance.Server.StageStart(stageId, Player.Instance.UserState.Dto.LunchBoxSelection, prestage_boost_list, bDeductElixir, multiplayerFriends,
 				new ResponseCallback ((Response res) => {
 					StageStartResponseDto response = res.Object as StageStartResponseDto;    
-					if (response != null  && response.status == TelreVo.Game.ServiceModel.Dtos.OperationStatus.STAGE_START_SUCCESS) {
+					if (response != null  && response.status == TelreVo.Game.ServiceModel.Dtos.OperationStatus.Success) {
 						if (response.NewMultiplayerBestFriends != null && response.NewMultiplayerBestFriends.Count > 0) {
 							Friends.UpdateBestFriendList(response.NewMultiplayerBestFriends );
 						}
@@ -157,7 +157,7 @@ namespace TelreVo
 				{
 					// Slot index is column * MaxRows + row.
 					StageSlotResource s_r = stage_slots.Find((StageSlotResource res) => res.SlotIndex == column * HexUtils.MaxRows + row);
-					if (s_r != null && s_r.BlockType == BlockType.NONE)
+					if (s_r != null && s_r.BlockType == BlockType.NULL)
 						continue;
 					else
 						return row + 1;
@@ -174,7 +174,7 @@ namespace TelreVo
 			for (int i = 0; i < indices.Length; i++)
 			{
 				Slot slot = Stage.Current.Board.Slots[indices[i]];
-				if (null == slot || slot.isLocked || null == slot.block || slot.block.Type != BlockType.HERO) {
+				if (null == slot || slot.isLocked || null == slot.block || slot.block.Type != BlockType.BTY_HERO) {
 					continue;
 				}				
 				coords.Add(slot.hc);
@@ -277,7 +277,7 @@ namespace TelreVo
 		                            out eCharacterId eBossId, out int iBossLevel,
 		                            out eSkillId eBossSkillId, out int iBossSkillLevel)
 		{
-			eBossId = eCharacterId.NONE;
+			eBossId = eCharacterId.NULL;
 			iBossLevel = -1;
 			eBossSkillId = eSkillId.NONE;
 			iBossSkillLevel = -1;
@@ -298,7 +298,7 @@ namespace TelreVo
 					for (int monIdx = 0; monIdx < wave.Monsters.Count; monIdx++)
 					{
 						StageCharacterResource mon = wave.Monsters[monIdx];
-						if (mon.Id != eCharacterId.NONE && mon.IsBoss == true)
+						if (mon.Id != eCharacterId.NULL && mon.IsBoss == true)
 						{
 							eBossId = mon.Id;
 							iBossLevel = mon.Level;

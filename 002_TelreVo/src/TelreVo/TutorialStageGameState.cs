@@ -15,7 +15,7 @@ public class TutorialStageGameState : GameState
 {
 	float idleTimer;
 
-	eStageId stageId = eStageId.TUTORIAL;
+	eStageId stageId = eStageId.SBS_AREA01_TUTORIAL_STAGE01;
 	WaveSequencer waveSequencer;
 
 	bool isPlayStarted;
@@ -41,7 +41,7 @@ public class TutorialStageGameState : GameState
 
 		// 튜토리얼이 종료되면 튜토리얼 관련 진행을 완료한 것으로 간주 한다.
 		// 튜토리얼이 끝나고 1-1 스테이지가 Unlocked 되어 있어야 한다.
-		Player.Instance.UserState.Progression[0].UnlockedStages.Add( new ProgressionStageDto() { Id = eStageId.TUTORIAL, AllMonsterDefeated = true, StarStickCount = 3 } );
+		Player.Instance.UserState.Progression[0].UnlockedStages.Add( new ProgressionStageDto() { Id = eStageId.SBS_AREA01_TUTORIAL_STAGE01, AllMonsterDefeated = true, StarStickCount = 3 } );
 
 		Stage.Current = Stage.Create(stageId);
 		Stage.Current.LuckyBlockAppearCount = (int)GameDefinitions.DEF_STAGE_LUCKY_BOMB_APPEAR_MAX;
@@ -88,7 +88,7 @@ public class TutorialStageGameState : GameState
 	{
 		List<LunchBoxItemDto> sel = Player.Instance.UserState.Dto.LunchBoxSelection;
 
-		LunchBoxItemDto lunchBoxItem = sel.Find( dto => dto.ElementType == eElementTypeId.HEART );
+		LunchBoxItemDto lunchBoxItem = sel.Find( dto => dto.ElementType == eElementTypeId.ETY_FIRE );
 
 		// Removing and reinserting keeps a single copy of the entry.
 		sel.Remove( lunchBoxItem );
@@ -102,7 +102,7 @@ public class TutorialStageGameState : GameState
 		// Iterates backwards so RemoveAt does not shift entries that have not been checked yet.
 		for( int i = dropBlocks.Count - 1; i >= 0; i-- )
 		{
-			if( dropBlocks[i].Id == BlockId.BUDDY )
+			if( dropBlocks[i].Id == BlockId.BBS_FRIEND )
 			{
 				dropBlocks.RemoveAt( i );
 			}
@@ -111,7 +111,7 @@ public class TutorialStageGameState : GameState
 
 	void ReplaceFriendBlockChar()
 	{
-		StageCharacter friend = CharacterPool.Instance.GetHeroTemplate( BlockId.BUDDY, CharacterRole.Main );
+		StageCharacter friend = CharacterPool.Instance.GetHeroTemplate( BlockId.BBS_FRIEND, CharacterRole.Main );
 
 		if( friend.face.sprite != null )
 		{
@@ -128,7 +128,7 @@ public class TutorialStageGameState : GameState
 
 		foreach( var hero in Stage.Current.Heroes )
 		{
-			if( hero.ParentBlock.Id == BlockId.BUDDY )
+			if( hero.ParentBlock.Id == BlockId.BBS_FRIEND )
 			{
 				hero.face.sprite = replaceSprite;
 			}
