@@ -190,7 +190,7 @@ namespace TelreVo.Multiplayer
             int offset = 0; int totalCount = 0;
             while (true)
             {
-                int count = Math.Min(256, buffer.Length - offset);
+                int count = System.Math.Min(256, buffer.Length - offset);
                 if (count <= 0) break;
                 int bytesRead = stream.Read(buffer, offset, count);
                 if (bytesRead == 0) break;

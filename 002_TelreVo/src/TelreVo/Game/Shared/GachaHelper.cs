@@ -255,7 +255,7 @@ namespace TelreVo.Game.Shared
                 }
 
                 // XP補正
-                ch_dto.SkillXp = (ch_dto.SkillLevel < max_skill_level) ? Math.Max(0, skill_xp) : 0;
+                ch_dto.SkillXp = (ch_dto.SkillLevel < max_skill_level) ? System.Math.Max(0, skill_xp) : 0;
             }
             else {
                 InventoryHelper.CreateCharacter(invDto, charId, skillLevel);

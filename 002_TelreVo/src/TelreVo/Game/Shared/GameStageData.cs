@@ -278,13 +278,13 @@ namespace TelreVo.Game.Shared
         public StageSetupResource GetSetup(int starCount)
         {
             // Star counts past the last setup reuse the last one; an empty list throws.
-            return Setups[Math.Min(starCount, Setups.Count-1)];
+            return Setups[System.Math.Min(starCount, Setups.Count-1)];
         }
 
         public StagePropertiesResource GetProperties(int starCount)
         {
             // Properties are clamped by star count the same way as setups.
-            return Properties[Math.Min(starCount, Properties.Count-1)];
+            return Properties[System.Math.Min(starCount, Properties.Count-1)];
         }
     }
 

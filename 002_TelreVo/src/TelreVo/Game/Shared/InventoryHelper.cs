@@ -118,7 +118,7 @@ namespace TelreVo.Game.Shared
 			{
 				return Add(PlayerId, invDto, eItemTypeId.Elixir, amount, source);
 			}
-			if (invDto.FreeElixir >= Math.Abs(amount))
+			if (invDto.FreeElixir >= System.Math.Abs(amount))
 			{
 				return Add(PlayerId, invDto, eItemTypeId.ElixirFree, amount, source);
 			}
@@ -147,7 +147,7 @@ namespace TelreVo.Game.Shared
 			{
 				return Add(PlayerId, invDto, eItemTypeId.Coin, amount, source);
 			}
-			if (invDto.FreeCoin >= Math.Abs(amount))
+			if (invDto.FreeCoin >= System.Math.Abs(amount))
 			{
 				return Add(PlayerId, invDto, eItemTypeId.CoinFree, amount, source);
 			}
@@ -170,7 +170,7 @@ namespace TelreVo.Game.Shared
 			{
 				return Add(PlayerId, invDto, eItemTypeId.Diamond, amount, source);
 			}
-			if (invDto.FreeDiamond >= Math.Abs(amount))
+			if (invDto.FreeDiamond >= System.Math.Abs(amount))
 			{
 				return Add(PlayerId, invDto, eItemTypeId.DiamondFree, amount, source);
 			}
@@ -815,13 +815,13 @@ namespace TelreVo.Game.Shared
 					{
 						continue;
 					}
-					int mainExp = (int)Math.Ceiling((double)(record.Value.AttackersMain[i] / totalAttacks * enemyScore));
+					int mainExp = (int)System.Math.Ceiling((double)(record.Value.AttackersMain[i] / totalAttacks * enemyScore));
 					if (mainExp + distributed > (int)enemyScore)
 					{
 						mainExp = (int)enemyScore - distributed;
 					}
 					distributed += mainExp;
-					int subExp = (int)Math.Ceiling((double)(record.Value.AttackersSub[i] / totalAttacks * enemyScore));
+					int subExp = (int)System.Math.Ceiling((double)(record.Value.AttackersSub[i] / totalAttacks * enemyScore));
 					if (subExp + distributed > (int)enemyScore)
 					{
 						subExp = (int)enemyScore - distributed;

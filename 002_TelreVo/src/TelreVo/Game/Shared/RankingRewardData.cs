@@ -65,7 +65,7 @@ namespace TelreVo.Game.Shared
 			if ( idx < 0 )
 				return null;
 			else
-				return rewards[Math.Min(idx + 1 , rewards.Count - 1)];			
+				return rewards[System.Math.Min(idx + 1 , rewards.Count - 1)];			
 		}
 
 		/// <summary>

@@ -161,7 +161,7 @@ namespace TelreVo.Game.Shared
 
         public int GetFaceIndex( eSkillId skillId, int skillLevel ) {
             // Caps the face index at 3 so that larger visual ranks share the last face.
-            return Math.Min( GetVisualRank( skillId, skillLevel ), 3 );
+            return System.Math.Min( GetVisualRank( skillId, skillLevel ), 3 );
         }
 
 		// ====================================================================

@@ -1,0 +1,11 @@
+/// <summary>
+/// Easing curves of Spline.Ease.
+/// </summary>
+public enum EasingType
+{
+	Linear,
+	Quadratic,
+	Cubic,
+	Back,
+	Elastic
+}

@@ -1,0 +1,22 @@
+using System;
+
+namespace TelreVo
+{
+	/// <summary>
+	/// An int field edited with a slider in the stage editor, with its label and range.
+	/// </summary>
+	[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
+	public class EditorIntSliderAttribute : Attribute
+	{
+		public string Label { get; private set; }
+		public int Min { get; private set; }
+		public int Max { get; private set; }
+
+		public EditorIntSliderAttribute(string label, int min = 0, int max = 100)
+		{
+			Label = label;
+			Min = min;
+			Max = max;
+		}
+	}
+}
