@@ -5,22 +5,6 @@ using System.Collections.Generic;
 #endregion // USINGS
 
 namespace TelreVo {
-public enum BoardInputState {
-    WaitForInput,
-    Drag
-}
-
-public delegate void SlotEventHandler(Slot slot);
-public delegate void EndDragEventHandler(Slot slot, bool didMatch, bool didDragMatch);
-public delegate void BlockRemovedEventHandler(Group group, Block block, DamageMetadata meta);
-public delegate void GroupBlocksRemovedEventHandler(Group group, int blockRemoveCountInGroup);
-public delegate void GroupsEventHandler(List<Group> groups);
-public delegate void BoardEventHandler();
-public delegate void DragGroupRefresh( List<Block> blocks );
-
-public delegate bool GroupEventHandler(Group group);
-public delegate void SlotListEventHandler(List<Slot> slot);
-
 public class Board {
     private const int GroupListCacheSize = 10;
     private const float ShiftHintDelay = 0.2f;

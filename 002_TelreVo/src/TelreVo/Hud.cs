@@ -50,7 +50,7 @@ namespace TelreVo
 		public SimpleTextAnimator scoreEXPBonus;
 		public UITextIcon skillHintText;
 		public ParticleSystem skillHintVfx;
-		public exSprite iconTreasureBox;
+		public ex3DSprite iconTreasureBox;
 		public GameObject iconAllClear;
 		public Animation TimesUp;
 		public Animation KOBackground;
