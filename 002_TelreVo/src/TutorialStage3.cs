@@ -13,7 +13,7 @@ public class TutorialStage3 : MultiStepTutorial
 
 	public TutorialStage3()
 	{
-		TutorialName = eStageId.FFYX_Tutorial3_MagicGoopCorner.ToString();
+		TutorialName = eStageId.SBS_AREA01_NORMAL_STAGE03.ToString();
 
 		Tutorial_ShowDialogue dialog = AddDialogStep("Monster has weakness, try hit it with stronger element");
 		dialog.dialogueAnchor = Anchor.TopCenter;
@@ -115,7 +115,7 @@ public class TutorialStage3 : MultiStepTutorial
 			if (slot == null || slot.isLocked || slot.block == null)
 				continue;
 
-			if (slot.block.ElementType() == eElementTypeId.WATER)
+			if (slot.block.ElementType() == eElementTypeId.ETY_WATER)
 			{
 				controller.mask.AddUnMaskedBlock(slot.hc.q, slot.hc.r);
 			}
