@@ -97,7 +97,7 @@ namespace TelreVo
 
 			switch ((TelreVo.Game.Shared.eStageId)stage)
 			{
-				case TelreVo.Game.Shared.eStageId.STAGE_130_CHAMP:
+				case TelreVo.Game.Shared.eStageId.SBS_AREA01_TUTORIAL_STAGE01:
 					return false;
 			}
 			int rank = PlayerHelper.GetStageRank(stageData);
@@ -113,7 +113,7 @@ namespace TelreVo
 			TelreVo.Game.Shared.eAreaId areaId = PlayerHelper.GetAreaFromStage(curStageId, GameData.Instance.ProgressionData);
 			switch ((TelreVo.Game.Shared.eAreaId)areaId)
 			{		
-			case TelreVo.Game.Shared.eAreaId.KIWA_FOREST:
+			case TelreVo.Game.Shared.eAreaId.ABS_AREA02_00:
 				return 1;
 			}
 			return 3;
@@ -126,13 +126,13 @@ namespace TelreVo
 		public virtual bool GetTechnicalFeedbackEnabled()
 		{
 			TelreVo.Game.Shared.eStageId curStageId = Stage.Current.Resource.Id;
-			if (curStageId == TelreVo.Game.Shared.eStageId.STAGE_130_CHAMP)
+			if (curStageId == TelreVo.Game.Shared.eStageId.SBS_AREA01_TUTORIAL_STAGE01)
 			{
 				return false;
 			}
 			TelreVo.Game.Shared.eAreaId areaId = PlayerHelper.GetAreaFromStage(curStageId, GameData.Instance.ProgressionData);
 			int rank = PlayerHelper.GetStageRank(Stage.Current.Progression);
-			return areaId == TelreVo.Game.Shared.eAreaId.KIWA_FOREST && rank == 0;
+			return areaId == TelreVo.Game.Shared.eAreaId.ABS_AREA02_00 && rank == 0;
 		}
 	}
 }

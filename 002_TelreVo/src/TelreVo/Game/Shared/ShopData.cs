@@ -397,7 +397,7 @@ namespace TelreVo.Game.Shared
 			}
 			catch(Exception)
 			{
-				return eShopId.INVALID;
+				return eShopId.NULL;
 			}
 		}
 
