@@ -349,7 +349,7 @@ public class UIShop : UIPanel
 	{
 		src.evClick -= OnPurchase;
 		eShopId shopId = (eShopId)Enum.Parse(typeof(eShopId), ((UnityEngine.Object)src).name);
-		PurchaseIAPConfirmation.OpenWithoutConfirmationBox(shopId, delegate
+		UIPurchaser.OpenWithoutConfirmationBox(shopId, delegate
 		{
 			src.evClick += OnPurchase;
 		});

@@ -13,6 +13,19 @@ namespace ExitGames.Client.Photon.LoadBalancing
 
 		public string NickName { get; set; }
 
+		/// <summary>
+		/// The actor number in the room; -1 outside a room.
+		/// </summary>
+		public int ID
+		{
+			get { return actorID; }
+		}
+
+		internal void ChangeLocalID(int newID)
+		{
+			actorID = newID;
+		}
+
 		public override string ToString()
 		{
 			return "'" + NickName + "' #" + actorID;

@@ -584,7 +584,7 @@ namespace TelreVo.Multiplayer
 		/// Sent to the candidate itself; the payload is its own packed id.
 		/// </summary>
 		public byte[] sendSpecLobbyPlayerJoinFull(string szCandidateId) {
-			byte byMessageId = (byte)NETWORK_MESSAGE_TYPE.SPECIFIC_LOBBY_PLAYER_JOIN_FULL;
+			byte byMessageId = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_LOBBY_PLAYER_JOIN_FULL;
 			byte[] byCandidateId = BtStreamHelper.PackString(szCandidateId);
 
 			int iIndex = 0;
@@ -607,7 +607,7 @@ namespace TelreVo.Multiplayer
 
 
 		public byte[] sendBroadLobbyLobbyPlayerDetail(int iPlayerIndex, int iPlayerTotal, NetworkPlayer pPlayer) {
-			byte byMessageId = (byte)NETWORK_MESSAGE_TYPE.BROADCAST_UPDATE_LOBBY_PLAYER_DETAIL;
+			byte byMessageId = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_LOBBY_PLAYER_DETAIL;
 			byte bPlayerIndex = (byte)iPlayerIndex;
 			byte bPlayerTotal = (byte)iPlayerTotal;
 			byte bMultiPlayerRole = (byte)pPlayer.MultiplayerRole;
@@ -641,7 +641,7 @@ namespace TelreVo.Multiplayer
 			if(szServerId == null || szPlayerId == null) {
 				return new byte[1];
 			}
-			byte byMessageId = (byte)NETWORK_MESSAGE_TYPE.SPECIFIC_LOBBY_PLAYER_LEAVE;
+			byte byMessageId = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_LOBBY_PLAYER_LEAVING;
 			byte[] PlayerId = BtStreamHelper.PackString(szPlayerId);
 			
 			int iIndex = 0;
@@ -661,7 +661,7 @@ namespace TelreVo.Multiplayer
 			if(pPlayer == null) {
 				return new byte[1];
 			}
-			byte byMessageId = (byte)NETWORK_MESSAGE_TYPE.BROADCAST_UPDATE_LOBBY_PLAYER_LEAVE;
+			byte byMessageId = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_LOBBY_PLAYER_LEAVE;
 			byte[] PlayerId = BtStreamHelper.PackString(pPlayer.PlayerId);
 			
 			int iIndex = 0;
@@ -680,7 +680,7 @@ namespace TelreVo.Multiplayer
 
 		// server read out from child list
 		public byte[] sendSpecUpdateBroadcastData(string szServerId, string szOwnerId, byte[] byData) {
-			byte byMessageId = (byte)NETWORK_MESSAGE_TYPE.SPECIFIC_UPDATE_BROADCAST_DATA;
+			byte byMessageId = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_LOBBY_CS_UPDATE_BCDATA;
 			byte[] OwnerId = BtStreamHelper.PackString(szOwnerId);
 			
 			int iIndex = 0;
@@ -696,7 +696,7 @@ namespace TelreVo.Multiplayer
 		
 		// server read out from current player
 		public byte[] sendBroadUpdateBroadcastData(byte[] byPackedData) {
-			byte byMessageId = (byte)NETWORK_MESSAGE_TYPE.BROADCAST_UPDATE_BROADCAST_DATA;
+			byte byMessageId = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_LOBBY_SA_UPDATE_BCDATA;
 			
 			int iIndex = 0;
 			int iByteCount = 1 + byPackedData.Length;
@@ -713,7 +713,7 @@ namespace TelreVo.Multiplayer
 		////////////////
 		public byte[] sendAllLobbyReadyToShop(string szServerId, string szPlayerId, bool bReady) {
 			byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
-			byte byMessageId = (byte)NETWORK_MESSAGE_TYPE.ALL_LOBBY_READY_TO_SHOP;
+			byte byMessageId = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_LOBBY_CA_READY_TO_SHOP;
 			byte[] PlayerId = BtStreamHelper.PackString(szPlayerId);
 			byte ready = (bReady)? (byte)1 : (byte)0;
 			
@@ -774,7 +774,7 @@ namespace TelreVo.Multiplayer
 		public byte[] sendBroadLobbyGamePlayerDetail(int iPlayerIndex, int iTotalPlayers, int iConnectionState, int iConfirmationId, string szPlayerId, byte[] byBroadcastData) {
 			byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
 			int index = 0;
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.BROADINGAME_PLAYER_DETAIL;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_LOBBY_SA_PLAYER_DETAIL;
 			byMessage[index++] = (byte)iPlayerIndex;
 			byMessage[index++] = (byte)iTotalPlayers;
 			byMessage[index++] = (byte)iConnectionState;
@@ -790,7 +790,7 @@ namespace TelreVo.Multiplayer
 		public byte[] sendSpecLobbyGameLoaded(string szToServer) {
 			int index = 0;
 			byte[] message = new byte[BtStreamHelper.BUFFER_SIZE];
-			message[index++] = (byte)NETWORK_MESSAGE_TYPE.SPECLOBBY_GAME_LOADED;
+			message[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_INGAME_CS_GAME_LOADED;
 			BtStreamHelper.WriteString(ref message, ref index, PlayerId);
 			Bluetooth.BtManager.Instance.DataSendToSpecific(szToServer, message);
 			return message;
@@ -800,7 +800,7 @@ namespace TelreVo.Multiplayer
 		public byte[] sendBroadIngameGameStart() {
 			byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
 			int index = 0;
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.BROADINGAME_GAME_START;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_INGAME_SA_GAME_START;
 			Bluetooth.BtManager.Instance.DataBroadcastToAll(byMessage);
 			return byMessage;
 		}
@@ -850,7 +850,7 @@ namespace TelreVo.Multiplayer
 			if(MultiplayerManager.Instance.CurrentPlayer.MultiplayerRole == NetworkPlayer.EMULTIPLAYER_ROLE.EMR_CLIENT) {
 				byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
 				int index = 0;
-				byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.INGAME_PLAYER_DIE;
+				byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_INGAME_CS_PLAYER_DIE;
 				// we send my score, no need to send the " dead player ID "
 				resultDataToByte(ref byMessage, ref index, myResultData );
 				Bluetooth.BtManager.Instance.DataSendToSpecific(szToServer, byMessage);
@@ -894,7 +894,7 @@ namespace TelreVo.Multiplayer
 
 				byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
 				int index = 0;
-				byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.INGAME_PLAYER_REVIVE_BROADCAST;
+				byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_INGAME_SA_PLAYER_DIE;
 				BtStreamHelper.WriteBytes(ref byMessage, ref index, DeadPlayerId);
 				// The remaining block count is cast to a single byte. Counts above 255 wrap.
 				byMessage[index++] = (byte)pDeadPlayer.BlocksToHeal;
@@ -910,7 +910,7 @@ namespace TelreVo.Multiplayer
         {
 			byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
 			int index = 0;
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.INGAME_PLAYER_HEALING;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_INGAME_CS_PLAYER_HEALING;
 			BtStreamHelper.WriteString(ref byMessage, ref index, szHealedId);
 			byMessage[index++] = (byte)iBlockCount;
 			
@@ -932,7 +932,7 @@ namespace TelreVo.Multiplayer
 
 			int index = 0;
 			byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.INGAME_PLAYER_HEAL_BROADCAST;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_INGAME_SA_PLAYER_HEALING;
 			BtStreamHelper.WriteString(ref byMessage, ref index, szHealerId);
 			BtStreamHelper.WriteString(ref byMessage, ref index, szHealedId);
 			// Both counts are single bytes, so values above 255 wrap on the wire.
@@ -946,7 +946,7 @@ namespace TelreVo.Multiplayer
 		public byte[] sendSpecIngamePaidHeal(string szToServer, string szPlayerId) {
 			byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
 			int index = 0;
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.INGAME_PLAYER_PAID_HEAL;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_INGAME_CS_PAID_HEAL;
 			BtStreamHelper.WriteString(ref byMessage, ref index, szPlayerId);
 			// both client and server attempt to listen
 			Bluetooth.BtManager.Instance.DataSendToSpecific(szToServer, byMessage);
@@ -956,7 +956,7 @@ namespace TelreVo.Multiplayer
 		public byte[] sendBroadIngamePaidHeal(string szPlayerId) {
 			byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
 			int index = 0;
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.INGAME_PLAYER_PAID_HEAL_BROADCAST;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_INGAME_SA_PAID_HEAL;
 			BtStreamHelper.WriteString(ref byMessage, ref index, szPlayerId);
 			
 			Bluetooth.BtManager.Instance.DataBroadcastToAll(byMessage);
@@ -967,7 +967,7 @@ namespace TelreVo.Multiplayer
 		public byte[] sendSpecIngameWaitForContinue(string szToServer, bool bWait ) {
 			byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
 			int index = 0;
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.INGAME_PLAYER_READY_CONTINUE;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_INGAME_CS_WAIT_CONTINUE;
 			byMessage[index++] = (bWait) ? (byte)1 :(byte)0;
 			Bluetooth.BtManager.Instance.DataSendToSpecific(szToServer, byMessage);
 			return byMessage;
@@ -976,7 +976,7 @@ namespace TelreVo.Multiplayer
 		public byte[] sendBroadIngameWaitForContinue (List<NetworkPlayer> pWaitingPlayers ) {
 			byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
 			int index = 0;
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.INGAME_PLAYERS_READY_CONTINUE;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_INGAME_SA_WAIT_CONTINUE;
 			// The player count is one byte; the id strings follow in list order.
 			byMessage[index++] = (byte)pWaitingPlayers.Count;
 			for ( int i = 0; i < pWaitingPlayers.Count; i++ ) {
@@ -990,7 +990,7 @@ namespace TelreVo.Multiplayer
 		public byte[] sendSpecIngamePlayerHealed(string szToServer, string szHealedId) {
 			int index = 0;
 			byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.INGAME_PLAYER_SPECIFIC_HEAL;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_INGAME_CS_PLAYER_HEALED;
 			BtStreamHelper.WriteString(ref byMessage, ref index, szHealedId);
 			
 			Bluetooth.BtManager.Instance.DataSendToSpecific(szToServer, byMessage);
@@ -1001,7 +1001,7 @@ namespace TelreVo.Multiplayer
 		public byte[] sendBroadIngamePlayerHealed(string szHealedId) {
 			int index = 0;
 			byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.INGAME_PLAYER_FULL_HEAL;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_INGAME_SA_PLAYER_HEALED;
 			BtStreamHelper.WriteString(ref byMessage, ref index, szHealedId);
 			
 			Bluetooth.BtManager.Instance.DataBroadcastToAll(byMessage);
@@ -1012,7 +1012,7 @@ namespace TelreVo.Multiplayer
 		public byte[] sendSpecIngamePlayerHealth(string szToServer, int iMyHealth) {
 			int index = 0;
 			byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.INGAME_HEALTH_SPECIFIC;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_INGAME_CS_PLAYER_HEALTH;
 			BtStreamHelper.WriteInt(ref byMessage, ref index, iMyHealth);
 			if(!szToServer.Equals(PlayerId)) {
 				Bluetooth.BtManager.Instance.DataSendToSpecific(szToServer, byMessage, false);
@@ -1023,7 +1023,7 @@ namespace TelreVo.Multiplayer
 		public byte[] sendBroadIngamePlayerHealth(Dictionary<string,int> pDictPlayersHealth) {
 			int index = 0;
 			byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.INGAME_HEALTH_BROADCAST;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_INGAME_SA_PLAYER_HEALTH;
 			BtStreamHelper.WriteInt(ref byMessage, ref index, pDictPlayersHealth.Count);
 
 			//WRITE => PlayerId:Health
@@ -1077,7 +1077,7 @@ namespace TelreVo.Multiplayer
 				p.CurrentGameState = EMULTIPLAYER_GAMESTATE.EMGS_INGAME_WAIT_RESULT;
 			});
 			
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.INGAME_GAME_BACKTOWORLD_MESSAGE;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_ENDGAME_SA_GAME_BTWORLD;
 			Bluetooth.BtManager.Instance.DataBroadcastToAll(byMessage);
 			
 			return byMessage;
@@ -1090,7 +1090,7 @@ namespace TelreVo.Multiplayer
 			byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
 			int iCount = entries.Count;
 			
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.INGAME_BOSS_ATTACK;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_INGAME_CS_ATTACK_BOSS;
 			byMessage[index++] = (byte)iCount;
 			for(int i = 0; i < iCount; i++) {
 				int entryId = entries[i].EntryId;
@@ -1117,7 +1117,7 @@ namespace TelreVo.Multiplayer
 			byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
 			int iCount = entries.Count;
 			
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.INGAME_BOSS_ATTACK_BROADCAST;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_INGAME_SA_ATTACK_BOSS;
 			byMessage[index++] = (byte)iCount;
 			for(int i = 0; i < iCount; i++) {
 				int entryId = entries[i].EntryId;
@@ -1145,7 +1145,7 @@ namespace TelreVo.Multiplayer
 			byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
 			int iCount = entries.Count;
 			
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.INGAME_BOSS_DAMAGED;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_INGAME_CS_BOSS_ATTACKED;
 			byMessage[index++] = (byte)iCount;
 			for(int i = 0; i < iCount; i++) {
 				int entryId = entries[i].EntryId;
@@ -1172,7 +1172,7 @@ namespace TelreVo.Multiplayer
 			byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
 			int iCount = entries.Count;
 			
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.INGAME_BOSS_DAMAGED_BROADCAST;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_INGAME_SA_BOSS_ATTACKED;
 			byMessage[index++] = (byte)iCount;
 			for(int i = 0; i < iCount; i++) {
 				int entryId = entries[i].EntryId;
@@ -1200,7 +1200,7 @@ namespace TelreVo.Multiplayer
 			byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
 			int iCount = entries.Count;
 			
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.INGAME_MONSTER_HEALTH_SYNC;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_INGAME_CS_MONSTER_HEALTH;
 			byMessage[index++] = (byte)iCount;
 			for(int i = 0; i < iCount; i++) {
 				int entryId = entries[i].EntryId;
@@ -1223,7 +1223,7 @@ namespace TelreVo.Multiplayer
 			byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
 			int iCount = entries.Count;
 			
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.INGAME_MONSTER_HEALTH_SYNC_BROADCAST;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_INGAME_SA_MONSTER_HEALTH;
 			byMessage[index++] = (byte)iCount;
 			for(int i = 0; i < iCount; i++) {
 				int entryId = entries[i].EntryId;
@@ -1251,7 +1251,7 @@ namespace TelreVo.Multiplayer
 				return byMessage;
 			}
 			
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.INGAME_MONSTERS_DAMAGES;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_INGAME_CS_MONSTERS_DMGS;
 			byMessage[index++] = (byte)iCount;
 			for(int i = 0; i < iCount; i++) {
 				int MonsterId = iIdDamageHealth[(i * 3) + 0];
@@ -1277,7 +1277,7 @@ namespace TelreVo.Multiplayer
 				return byMessage;
 			}
 			
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.INGAME_MONSTERS_HEALTH_SYNC_BROADCAST;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_INGAME_SA_MONSTER_HEALTH_INFLICT;
 			BtStreamHelper.WriteString(ref byMessage, ref index, szAttackerId);
 			byMessage[index++] = (byte)iCount;
 			for(int i = 0; i < iCount; i++) {
@@ -1297,7 +1297,7 @@ namespace TelreVo.Multiplayer
 		{
 			int index = 0;
 			byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.INGAME_MONSTER_KILLED;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_INGAME_CS_MONSTER_KILLED;
 			byMessage[index++] = (byte)iMonsterId;
 			byMessage[index++] = (byte)iWaveId;
 			byMessage[index++] = (byte)iNextWaveId;
@@ -1309,7 +1309,7 @@ namespace TelreVo.Multiplayer
 		{
 			int index = 0;
 			byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.INGAME_MONSTER_KILLED_BROADCAST;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_INGAME_SA_MONSTER_KILLED;
 			BtStreamHelper.WriteString(ref byMessage, ref index, szAttackerId);
 			byMessage[index++] = (byte)iMonsterId;
 			byMessage[index++] = (byte)iWaveId;
@@ -1323,7 +1323,7 @@ namespace TelreVo.Multiplayer
 		{
 			int index = 0;
 			byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.INGAME_WAVE_READY;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_INGAME_CS_WAVE_READY;
 			byMessage[index++] = (byte)iWaveId;
 
 			Bluetooth.BtManager.Instance.DataSendToSpecific(szToServer, byMessage);
@@ -1334,7 +1334,7 @@ namespace TelreVo.Multiplayer
 		{
 			int index = 0;
 			byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.INGAME_WAVE_START;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_INGAME_SA_WAVE_START;
 			byMessage[index++] = (byte)iWaveId;
 			
 			Bluetooth.BtManager.Instance.DataBroadcastToAll(byMessage);
@@ -1346,7 +1346,7 @@ namespace TelreVo.Multiplayer
 		{
 			int index = 0;
 			byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.INGAME_WAVE_TAKEN;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_INGAME_CS_WAVE_TAKE;
 			byMessage[index++] = (byte)iDefeatedWaveId;
 			byMessage[index++] = (byte)iTakenWaveId;
 			byMessage[index++] = (byte)iNextAvailabeWaveId;
@@ -1359,7 +1359,7 @@ namespace TelreVo.Multiplayer
 		{
 			int index = 0;
 			byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.INGAME_WAVE_TAKEN_BROADCAST;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_INGAME_SA_WAVE_TAKEN;
 			BtStreamHelper.WriteString(ref byMessage, ref index, szTakerPlayerId);
 			byMessage[index++] = (byte)iDefeatedWaveId;
 			byMessage[index++] = (byte)iTakenWaveId;
@@ -1374,7 +1374,7 @@ namespace TelreVo.Multiplayer
 		{
 			int index = 0;
 			byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.INGAME_SKILLCOMBO_LAUNCH;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_INGAME_CS_PLAYER_SKILL_LAUNCH;
 
 			Bluetooth.BtManager.Instance.DataSendToSpecific(szToServer, byMessage);
 			return byMessage;
@@ -1389,7 +1389,7 @@ namespace TelreVo.Multiplayer
 			}
 			int index = 0;
 			byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.INGAME_SKILLCOMBO_BEGIN;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_INGAME_SA_PLAYER_SKILL_ROSTER;
 			byMessage[index++] = (byte)MultiplayerStageFriendController.Instance.SkillComboHud.SkillRoster.Count;
 			for(int i=0; i<MultiplayerStageFriendController.Instance.SkillComboHud.SkillRoster.Count; ++i) {
 				NetworkPlayer pPlayer = MultiplayerStageFriendController.Instance.SkillComboHud.SkillRoster[i];
@@ -1404,7 +1404,7 @@ namespace TelreVo.Multiplayer
 		{
 			int index = 0;
 			byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.INGAME_SKILLCOMBO_END;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_INGAME_SA_PLAYER_SKILL_END;
 			byMessage[index++] = (byte)MultiplayerStageFriendController.Instance.SkillComboHud.SkillRoster.Count;
 			for(int i=0; i<MultiplayerStageFriendController.Instance.SkillComboHud.SkillRoster.Count; ++i) {
 				NetworkPlayer pPlayer = MultiplayerStageFriendController.Instance.SkillComboHud.SkillRoster[i];
@@ -1468,7 +1468,7 @@ namespace TelreVo.Multiplayer
 		public byte[] sendBroadEndgamePlayerResultScore(List<MultiplayerFriendResultState.ResultScoreData> resultData) {
 			int index = 0;
 			byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.ENDGAME_BROAD_PLAYER_RESULTSCORE;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_ENDGAME_SA_PLAYER_RESULT_SCORE;
 			// The record count is a single byte, so at most 255 records can be described.
 			byMessage[index++] = (byte)resultData.Count;
 			resultDataToBytes(ref byMessage,ref index,resultData);
@@ -1481,7 +1481,7 @@ namespace TelreVo.Multiplayer
 		public byte[] sendBroadEndgameServerResultScore(List<MultiplayerFriendResultState.ResultScoreData> resultData) {
 			int index = 0;
 			byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.ENDGAME_BROAD_SERVER_RESULTSCORE;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_ENDGAME_SA_SERVER_RESULT_SCORE;
 			byMessage[index++] = (byte)resultData.Count;
 			resultDataToBytes(ref byMessage,ref index, resultData);
 			
@@ -1493,7 +1493,7 @@ namespace TelreVo.Multiplayer
 		public byte[] sendSpecEndgameReadyToShowResult(string szToServer, MultiplayerFriendResultState.ResultScoreData resultData) {
 			int index = 0;
 			byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.ENDGAME_SPEC_PLAYER_READY_TO_SHOW;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_ENDGAME_CS_READY_RESULT;
 			resultDataToByte(ref byMessage, ref index, resultData);
 			Bluetooth.BtManager.Instance.DataSendToSpecific(szToServer, byMessage);
 			return byMessage;
@@ -1503,7 +1503,7 @@ namespace TelreVo.Multiplayer
 		public byte[] sendBroadEndgameReadyToShowResult() {
 			int index = 0;
 			byte[] byMessage = new byte[BtStreamHelper.BUFFER_SIZE];
-			byMessage[index++] = (byte)NETWORK_MESSAGE_TYPE.ENDGAME_READY_TO_SHOW;
+			byMessage[index++] = (byte)MultiplayerManager.EMESSAGE_SEQUENCE.EMB_ENDGAME_SA_READY_RESULT;
 
 			Bluetooth.BtManager.Instance.DataBroadcastToAll(byMessage);
 			return byMessage;
