@@ -8,8 +8,9 @@ using DarkTonic.MasterAudio;
 /// </summary>
 public static class AudioUtils
 {
-	private const string MixerMutedPref = "AudioMixerMuted";
-	private const string PlaylistsMutedPref = "AudioPlaylistsMuted";
+	// The keys of PlayerPreference.ePreferences.soundMuted and musicMuted, which the boot reads too.
+	private const string MixerMutedPref = "soundMuted";
+	private const string PlaylistsMutedPref = "musicMuted";
 	private const float PlaylistFadeTime = 1.0f;
 
 	private static bool isShuttingDown;
@@ -36,12 +37,12 @@ public static class AudioUtils
 	/// </summary>
 	public static bool IsSoundMuted()
 	{
-		return PlayerPrefs.GetInt(MixerMutedPref, 0) != 0;
+		return PlayerPrefs.GetString(MixerMutedPref, bool.FalseString) == bool.TrueString;
 	}
 
 	public static bool IsMusicMuted()
 	{
-		return PlayerPrefs.GetInt(PlaylistsMutedPref, 0) != 0;
+		return PlayerPrefs.GetString(PlaylistsMutedPref, bool.FalseString) == bool.TrueString;
 	}
 
 	public static void LoadPreferences()
@@ -52,8 +53,8 @@ public static class AudioUtils
 
 	public static void SavePreferences()
 	{
-		PlayerPrefs.SetInt(MixerMutedPref, MixerMuted ? 1 : 0);
-		PlayerPrefs.SetInt(PlaylistsMutedPref, PlaylistsMuted ? 1 : 0);
+		PlayerPrefs.SetString(MixerMutedPref, MixerMuted.ToString());
+		PlayerPrefs.SetString(PlaylistsMutedPref, PlaylistsMuted.ToString());
 		PlayerPrefs.Save();
 	}
 

@@ -29,6 +29,7 @@ namespace DarkTonic.MasterAudio
 		private static MasterAudio instance;
 		private static float playlistMasterVolume = 1.0f;
 		private static readonly List<Playlist> musicPlaylists = new List<Playlist>();
+		private static readonly List<string> playingSounds = new List<string>();
 
 		public float DuckedVolumeMultiplier = 0.0f;
 
@@ -54,6 +55,13 @@ namespace DarkTonic.MasterAudio
 			get { return playlistMasterVolume; }
 			set { playlistMasterVolume = Mathf.Clamp01(value); }
 		}
+
+		/// <summary>
+		/// Mutes every sound group: custom events start no sound while it is set.
+		/// </summary>
+		public static bool MixerMuted { get; set; }
+
+		public static bool PlaylistsMuted { get; set; }
 
 		/// <summary>
 		/// The sole playlist controller, named "PlaylistController", made and kept across scenes when there is none.
@@ -107,6 +115,30 @@ namespace DarkTonic.MasterAudio
 				pitch = 1.0f,
 				volume = 1.0f
 			});
+		}
+
+		/// <summary>
+		/// Starts the sound group named after the event (no sound is heard), unless the mixer is muted.
+		/// </summary>
+		public static void FireCustomEvent(string customEventName, Vector3 originPoint)
+		{
+			if (!MixerMuted)
+			{
+				playingSounds.Add(customEventName);
+			}
+		}
+
+		public static void StopAllOfSound(string soundGroupName)
+		{
+			playingSounds.RemoveAll(s => s == soundGroupName);
+		}
+
+		/// <summary>
+		/// No buses are set up here, so every sound group is on the one bus that this stops.
+		/// </summary>
+		public static void StopBus(string busName)
+		{
+			playingSounds.Clear();
 		}
 
 		/// <summary>
