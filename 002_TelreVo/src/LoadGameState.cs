@@ -101,7 +101,7 @@ LoadGameState
 	OnLoadComplete()
 	{
 		// When offline, the player fetch is skipped and the scene goes straight through.
-		if( Connection.Instance.Status == eNetworkAvailability.Offline
+		if( Connection.Instance.Status == Connection.eStage.offline
 			|| ( getPlayer == false )
 		)
 		{

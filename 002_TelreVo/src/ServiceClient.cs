@@ -11,11 +11,10 @@ using Countly;
 using Store.Model;
 using System.Security.Cryptography;
 using System.Text;
-using FacebookApiDto;
 
 public class ServiceClient : BaseClient
 {
-	private Timer keepAliveTimer;
+	private System.Threading.Timer keepAliveTimer;
 	private int Version;
 
 	public ServiceClient()
@@ -35,7 +34,7 @@ public class ServiceClient : BaseClient
 			Version = version,
 			Language = language,
 			Device = DeviceInfo.DetectDevice(),
-			UUId = DeviceInfo.DetectUDID(),
+			UUId = DrUtils.DetectUDID(),
 			GameDataVersion = GameData.GetActiveGameDataVersion(),
 		};
 
@@ -359,7 +358,7 @@ public class ServiceClient : BaseClient
 		QueueRequest<GetFriendsResponseDto>( "GetFriends", request, callback, error, false, true, skipAble );
 	}
 	
-	public void UpdateFacebookFriends(string myName, string myFacebookId, List<Friend> facebookFriends, ResponseCallback callback, ErrorCallback error)
+	public void UpdateFacebookFriends(string myName, string myFacebookId, List<FacebookApiDto.Friend> facebookFriends, ResponseCallback callback, ErrorCallback error)
 	{
 		var request = new UpdateFbFriends();
 		request.FacebookId = myFacebookId;
@@ -566,7 +565,7 @@ public class ServiceClient : BaseClient
 
 	public void ReferredByLine(string ReferById, ResponseCallback callback = null, ErrorCallback errorCallback = null)
 	{
-		// The device id comes from DrUtils here, while Authenticate takes it from DeviceInfo.
+		// The device id comes from DrUtils, as in Authenticate.
 		var request = new ReferredByLine()
 		{
 			ReferById = ReferById,
@@ -864,7 +863,7 @@ public class ServiceClient : BaseClient
 		if (enable)
 		{
 			KeepAliveInterval = interval;
-			keepAliveTimer = new Timer(KeepAliveTimerCallback, null, KeepAliveInterval, KeepAliveInterval);
+			keepAliveTimer = new System.Threading.Timer(KeepAliveTimerCallback, null, KeepAliveInterval, KeepAliveInterval);
 		}
 	}
 

@@ -148,7 +148,7 @@ namespace TelreVo
       public override void CheckStageContinue()
       {
          // A continue is never offered while disconnected.
-         if (Connection.ConnectStatus.Disconnected == Connection.Instance.Status)
+         if (Connection.eStage.offline == Connection.Instance.Status)
          {
             allowStageContinue = false;
             return;

@@ -2,7 +2,7 @@
 using UnityEngine;
 using TelreVo.Game.Shared;
 
-using DStageData = TelreVo.Game.ServiceModel.Dtos.StageData;
+using DStageData = TelreVo.Game.Shared.StageData;
 using Store.Model;
 
 namespace TelreVo {

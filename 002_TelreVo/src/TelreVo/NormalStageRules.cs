@@ -120,7 +120,7 @@ namespace TelreVo
 
       public override bool AllowStageContinue()
       {
-         if (Connection.ConnectStatus.Disconnected == Connection.Instance.Status)
+         if (Connection.eStage.offline == Connection.Instance.Status)
          {
             return false;
          }
