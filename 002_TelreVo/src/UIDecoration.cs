@@ -98,7 +98,7 @@ public class UIDecoration : UIPanel
                 // For the coin elixir the values are percentages of DEF_MAX_COIN_SODA plus a
                 // default percent. For example, with a default of 100, 10 becomes 110% of the max,
                 // truncated to an int.
-                if (boostId == eSkillId.BOOST_COIN_ELIXIR)
+                if (boostId == eSkillId.DECORATION_COIN_ELIXIR_BOOST)
                 {
                     cParamValue += (int)GameDefinitions.DEF_SHOP_MEDAL_COIN_ELIXIR_DEFAULT_PERCENT;
                     nParamValue += (int)GameDefinitions.DEF_SHOP_MEDAL_COIN_ELIXIR_DEFAULT_PERCENT;
@@ -284,7 +284,7 @@ public class UIDecoration : UIPanel
 
         string msg = loc.Get(eLocalizationId.MSG_CONFIRM_001); // message txt
         // {0} in the confirm message becomes the medal text icon.
-        msg = string.Format(msg, StringUtils.EnumToTextIconFormat(eItemTypeId.ITEM_MEDAL)); // font str to replace {0}
+        msg = string.Format(msg, StringUtils.EnumToTextIconFormat(eItemTypeId.Medal)); // font str to replace {0}
         msg += "\n" + loc.Get(eLocalizationId.MSG_MEDALSHOP_NEED_MEDAL);
 
         UIMessageBox.Open(
