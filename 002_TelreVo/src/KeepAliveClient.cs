@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
 using System.Text;
+using TelreVo;
 using TelreVo.Game.ServiceModel.Dtos;
 
 public class KeepAliveClient: MonoBehaviour

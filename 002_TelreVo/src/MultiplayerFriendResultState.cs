@@ -117,7 +117,7 @@ public class MultiplayerFriendResultState : GameState
         retryResend = false;
 
         // checkGacha is true when adding minus the premium gacha cost to gems would be refused.
-        int gemCost = GachaHelper.GetGachaCost(isPremium: true, isMultiplayer: false);
+        int gemCost = GachaHelper.GetGachaCost(is_hero: true, is_premium: true);
         var invDto = Player.Instance.UserState.Dto.Inventory;
         checkGacha = !InventoryHelper.CanAdd(invDto, eItemTypeId.Diamond, -gemCost);
 
@@ -337,8 +337,8 @@ public class MultiplayerFriendResultState : GameState
                 continue;
             }
 
-            var allAttack = stage.ElementHeroAttackCount[(int)element, (int)Hero.eHeroAttackCountType.All];
-            var clearAttack = stage.ElementHeroAttackCount[(int)element, (int)Hero.eHeroAttackCountType.Clear];
+            var allAttack = stage.ElementHeroAttackCount[(int)element, (int)CharacterRole.Main];
+            var clearAttack = stage.ElementHeroAttackCount[(int)element, (int)CharacterRole.Sub];
             elementHeros.Add(element, new int[] { allAttack, clearAttack });
         }
 

@@ -1,4 +1,5 @@
 using System;
+using TelreVo;
 using TelreVo.Game.ServiceModel.Dtos;
 using UnityEngine;
 

@@ -216,7 +216,8 @@ namespace TelreVo.Game.Shared
     /// <summary>
     /// COUNT = 10 equals the number of languages listed.
     /// </summary>
-    COUNT
+    COUNT,
+    any
   }
 }
 

@@ -943,7 +943,7 @@ public class MultiplayerStageGameState : GameState {
       return;
     }
 
-    stage.CleanupElements();
+    stage.CleanupElements(false);
 
     if ( stage.HasPendingElements() ) {
       return;
@@ -1086,11 +1086,11 @@ public class MultiplayerStageGameState : GameState {
 
     StageFriendPic friendPic = getFriendProfileByDeviceId(MultiplayerManager.Instance.CurrentPlayer.PlayerId);
     if(null != friendPic && friendPic.gameObject.activeSelf) {
-      friendPic.OnPlayerAttack( MultiplayerManager.Instance.CurrentPlayer, monster);
+      friendPic.OnPlayerAttack( MultiplayerManager.Instance.CurrentPlayer, monster, 0, (int)monster.Health);
     }
     MultiplayerStageFriend stageFriend = MultiplayerStageFriendController.Instance.getStageFriendByDeviceId(MultiplayerManager.Instance.CurrentPlayer.PlayerId);
     if (null != stageFriend && stageFriend.gameObject.activeSelf) {
-      stageFriend.OnPlayerAttack( MultiplayerManager.Instance.CurrentPlayer, monster);
+      stageFriend.OnPlayerAttack( MultiplayerManager.Instance.CurrentPlayer, monster, 0, (int)monster.Health);
     }
 
     Vector3 monsterPosition = monster.Position;
