@@ -311,7 +311,7 @@ public class GameData : GameDataCommon
     /// Returns the shared per-font table, creating it on first use. charSize is truncated in the
     /// key, so sizes 12.3 and 12.9 share "Arial_24_12_0".
     /// </summary>
-    public Hashtable GetFontCache(string fontName, int fontSize, float charSize, FontStyle fontStyle)
+    public Hashtable GetFontCache(string fontName, int fontSize, float charSize = 0f, FontStyle fontStyle = FontStyle.Normal)
     {
         string key = string.Format("{0}_{1}_{2}_{3}", fontName, fontSize, (int)charSize, (int)fontStyle);
 

@@ -470,7 +470,7 @@ public class ServiceClient : BaseClient
 		QueueRequest<GetInboxResponseDto>( "getinbox", request, callback, errorCallback, false );
 	}
 	
-	public void ClaimInboxItem(string messageContentKey, ResponseCallback callback, ErrorCallback errorCallback)
+	public void ClaimInboxItem(string messageContentKey, ResponseCallback callback, ErrorCallback errorCallback = null)
 	{
 		var request = new InboxClaimItem
 		{
@@ -645,11 +645,11 @@ public class ServiceClient : BaseClient
         QueueRequest<UnlikeFriendResponseDto>("unlikefriend", request, callback, errorCallback, false);
     }
 
-    public void SendReviewInviteChecked( bool _acceptedReview, ResponseCallback callback, ErrorCallback errorCallback )
+    public void SendReviewInviteChecked( bool isPositive, ResponseCallback callback, ErrorCallback errorCallback )
 	{
 		var request = new SendReviewInviteChecked
 		{
-			acceptedReview = _acceptedReview
+			acceptedReview = isPositive
 		};
 
 		QueueRequest<SendReviewInviteCheckedResponseDto>("SendReviewInviteChecked", request, callback, errorCallback, false );
