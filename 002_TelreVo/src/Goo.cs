@@ -1,78 +1,79 @@
 using UnityEngine;
 using System.Collections;
+using TelreVo.Game.Shared;
 
 /// <summary>
-/// Goo over an area map, drawn as the alpha of the mesh's vertex colours: 1 where the goo lies, 0
-/// where the map shows. It registers with GooManager under its area; cleared stages wipe it away
-/// around their buttons.
+/// The goo overlay of an area on the world map: a mesh whose vertex alpha shows where the goo
+/// lies (1 covered, 0 clear). It registers itself with the GooManager under its area.
 /// </summary>
 public class Goo : MonoBehaviour
 {
+	public eAreaId areaId;
 	public MeshFilter mf;
 	public float clearRadius = 600f;
 	public float clearDuration = 1f;
 
-	private Mesh m;
-	private Vector3[] verts;
 	private Color[] currentCols;
 
 	void Awake()
 	{
 		if (mf == null)
-			mf = GetComponent<MeshFilter>();
-		if (mf != null)
 		{
-			m = mf.mesh;
-			verts = m.vertices;
-			currentCols = new Color[m.vertexCount];
-			// A mesh without colours starts all white and fully covered.
-			for (int i = 0; i < currentCols.Length; i++)
-				currentCols[i] = (i < m.colors.Length) ? m.colors[i] : Color.white;
+			mf = GetComponent<MeshFilter>();
 		}
-
-		UIAreaMap areaMap = GetComponentInParent<UIAreaMap>();
-		if (areaMap != null)
-			Singleton<GooManager>.Instance.AddArea(areaMap.areaId, this);
+		Singleton<GooManager>.Instance.AddArea(areaId, this);
 	}
 
-	private void Apply()
+	private Color[] Colors
 	{
-		if (m != null)
-			m.colors = currentCols;
-	}
-
-	public void ClearGoo()
-	{
-		if (currentCols == null) return;
-
-		for (int i = 0; i < currentCols.Length; i++)
-			currentCols[i].a = 0f;
-		Apply();
+		get
+		{
+			if (currentCols == null || currentCols.Length != mf.mesh.vertexCount)
+			{
+				currentCols = new Color[mf.mesh.vertexCount];
+				mf.mesh.colors.CopyTo(currentCols, 0);
+			}
+			return currentCols;
+		}
 	}
 
 	/// <summary>
-	/// Covers the map within radius of the vertical line at world x.
+	/// Hides all the goo; only the alpha is reset, the vertex colours stay.
+	/// </summary>
+	public void ClearGoo()
+	{
+		Color[] cols = Colors;
+		for (int i = 0; i < cols.Length; i++)
+		{
+			cols[i].a = 0f;
+		}
+		mf.mesh.colors = cols;
+	}
+
+	/// <summary>
+	/// Covers with goo the band of the mesh within radius of x (world units).
 	/// </summary>
 	public void FillGooAlongX(float x, float radius)
 	{
-		if (verts == null) return;
-
+		Color[] cols = Colors;
+		Vector3[] verts = mf.mesh.vertices;
 		for (int i = 0; i < verts.Length; i++)
 		{
-			float d = Mathf.Abs(mf.transform.TransformPoint(verts[i]).x - x);
-			if (d > radius)
-				continue;
-			currentCols[i].a = Mathf.Max(currentCols[i].a, 1f - d / radius);
+			if (Mathf.Abs(mf.transform.TransformPoint(verts[i]).x - x) <= radius)
+			{
+				cols[i].a = 1f;
+			}
 		}
-		Apply();
+		mf.mesh.colors = cols;
 	}
 
-	public void UpdateColors(Color[] cols)
+	/// <summary>
+	/// Takes over the colours that a splat reveal ended with.
+	/// </summary>
+	public void UpdateColors(Color[] colors)
 	{
-		if (currentCols == null || cols == null) return;
-
-		System.Array.Copy(cols, currentCols, Mathf.Min(cols.Length, currentCols.Length));
-		Apply();
+		currentCols = (Color[])colors.Clone();
+		mf.mesh.colors = currentCols;
 	}
 
 	/// <summary>
@@ -80,12 +81,16 @@ public class Goo : MonoBehaviour
 	/// </summary>
 	public void InitGoo(UIStageButton button, bool animate)
 	{
-		if (verts == null || button == null) return;
+		if (button == null) return;
 
 		if (animate && gameObject.activeInHierarchy)
+		{
 			StartCoroutine(ClearAround(button.transform.position));
+		}
 		else
+		{
 			Wipe(button.transform.position, clearRadius);
+		}
 	}
 
 	private IEnumerator ClearAround(Vector3 pos)
@@ -101,13 +106,17 @@ public class Goo : MonoBehaviour
 
 	private void Wipe(Vector3 pos, float radius)
 	{
+		Color[] cols = Colors;
+		Vector3[] verts = mf.mesh.vertices;
 		for (int i = 0; i < verts.Length; i++)
 		{
 			Vector3 v = mf.transform.TransformPoint(verts[i]);
 			v.z = pos.z;
 			if ((v - pos).sqrMagnitude <= radius * radius)
-				currentCols[i].a = 0f;
+			{
+				cols[i].a = 0f;
+			}
 		}
-		Apply();
+		mf.mesh.colors = cols;
 	}
 }
