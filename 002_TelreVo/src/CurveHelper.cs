@@ -13,6 +13,18 @@ public class CurveHelper : MonoBehaviour
 	public AnimationCurve UISteepEaseOut = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
 	public AnimationCurve UISmoothScrollOut = AnimationCurve.EaseInOut(0f, 1f, 1f, 0f);
 	public AnimationCurve UIHealthbarBounce = AnimationCurve.EaseInOut(0f, 1.2f, 1f, 1f);
+	// One second of the idle dance of characters on the map (UICharacterDance): a small hop with a
+	// squash, offsets from the rest pose.
+	public AnimationCurve UICharacterDancePosX = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 0f));
+	public AnimationCurve UICharacterDancePosY = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 12f), new Keyframe(1f, 0f));
+	public AnimationCurve UICharacterDancePosZ = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 0f));
+	public AnimationCurve UICharacterDanceScaleX = new AnimationCurve(new Keyframe(0f, 1.05f), new Keyframe(0.5f, 0.97f), new Keyframe(1f, 1.05f));
+	public AnimationCurve UICharacterDanceScaleY = new AnimationCurve(new Keyframe(0f, 0.95f), new Keyframe(0.5f, 1.03f), new Keyframe(1f, 0.95f));
+	public AnimationCurve UICharacterDanceScaleZ = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f));
+	public AnimationCurve UICharacterDanceRotX = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 0f));
+	public AnimationCurve UICharacterDanceRotY = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 0f));
+	public AnimationCurve UICharacterDanceRotZ = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 0f));
+	public AnimationCurve UICharacterDanceRotW = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f));
 
 	public static CurveHelper Instance { get; private set; }
 

@@ -489,7 +489,7 @@ public class GuiManager : MonoBehaviour {
 		return p;
 	}
 
-	public void ForceFetchQueuedPanel (bool enable) {
+	public void ForceFetchQueuedPanel (bool enable = true) {
 		forceFetchQueuedPanel = enable;
 		if (enable) {
 			// Records the current depth so queued panels may open on top of the panels already
@@ -665,7 +665,7 @@ public class GuiManager : MonoBehaviour {
 			StartBackgroundTransition(trans_ui);
 			// The new panel waits until the transition reports invisible, so it is pushed behind
 			// the transition's cover.
-			while (trans_ui.curState != UITransition.State.invisible)
+			while (trans_ui.curState != UITransition.State.done)
 				yield return null;
 		}
 		
@@ -742,7 +742,7 @@ public class GuiManager : MonoBehaviour {
 		
 		if (trans_ui != null) {
 			trans_ui.SetState(UITransition.State.transitionOut);
-			while (trans_ui.curState != UITransition.State.invisible)
+			while (trans_ui.curState != UITransition.State.done)
 				yield return null;
 			Destroy(trans_ui.gameObject);
 		}

@@ -38,6 +38,14 @@ public class Job {
 		JobManager.Instance.StartCoroutine(doWork(true));
 	}
 
+	/// <summary>
+	/// Runs the job inside a coroutine of the caller, which waits until the job has ended.
+	/// </summary>
+	public IEnumerator startAsCoroutine() {
+		_running = true;
+		return doWork(false);
+	}
+
 	public void kill() {
 		_killed = true;
 		_running = false;

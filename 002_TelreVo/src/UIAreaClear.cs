@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using TelreVo.Game.Shared;
 using UnityEngine;
+using TelreVo;
 
 /// <summary>
 /// Area-cleared panel: reports the area to the server, shows one flag per completed stage, then

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using TelreVo.Game.ServiceModel.Dtos;
 using TelreVo.Game.Shared;
 using UnityEngine;
+using TelreVo;
 
 /// <summary>
 /// Map avatar showing the player's lunchbox. Tick drives path movement and camera focus, and

@@ -5,6 +5,7 @@ using TelreVo.Game.Shared;
 using TelreVo.Game.ServiceModel.Dtos;
 using TelreVo;
 using TelreVo.Math;
+using TelreVo.Net;
 
 /// <summary>
 /// Starting-character picker: five-slot carousel, skill preview, reveal animation and server

@@ -600,7 +600,7 @@ public class UICharacterCardInfo : UIEntity
         }
 
         // Fix black/white image is not correvtly set 
-        if (collectionStat == UICollection_CharacterItem.eCollectionStat.GOT)
+        if (collectionStat == UICollection_CharacterItem.eCollectionStat.AVAILABLE)
         {
             // Owned characters show in color; all others as a black silhouette.
             icon.sprite.color = Color.white;

@@ -603,7 +603,7 @@ public class UICharacterLevelUp : UIPanel
             // display double text (CHARACTER exp boost 2.5x)
             ScoreBonusEXP.gameObject.SetActive(true);
             ScoreBonusEXP.gameObject.transform.localScale = Vector3.zero;
-            ScoreBonusEXP.SetText(Hud.Instance.scoreEXPBonus._text);
+            ScoreBonusEXP.SetText(Hud.Instance.scoreEXPBonus.textItemA._text);
             JobManager.CreateAndStart(GuiHelper.ScaleAnimateXY(ScoreBonusEXP.gameObject, Hud.Instance.genericScaleAppear, 0.3f, 1f));
         }
         else

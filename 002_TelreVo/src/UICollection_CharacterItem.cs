@@ -62,7 +62,7 @@ public class UICollection_CharacterItem : UICharacterCollection_Item
         // requirement and no event flag, and the player's points already meet
         // requiredGachaLevelUpPoints.
         if (!isReqDescDisplayable && properties.gachaProbability != 0 &&
-            properties.gachaReqType == eCharacterLevelReqType.NONE && !properties.gameEventFlag)
+            properties.gachaReqType == eUnlockRequireType.NULL && !properties.gameEventFlag)
         {
             isReqDescDisplayable = properties.requiredGachaLevelUpPoints <= cur_gacha_points;
         }

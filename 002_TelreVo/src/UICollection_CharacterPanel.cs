@@ -99,7 +99,7 @@ public class UICollection_CharacterPanel: UIEntity {
 
     // Only collected entries carry a new label; the saved flag is cleared only when the label was
     // showing, or when the item is not currently built by the grid.
-    if (statList[lastCharIndex * 4 + curRank] == eCharSt.COLLECTED) {
+    if (statList[lastCharIndex * 4 + curRank] == eCharSt.AVAILABLE) {
       // remove new label
       var charColl = characters.GetEntityByIndex(lastCharIndex * 4 + curRank) as UICollection_CharacterItem;
       bool shouldUpdate = true;
@@ -137,7 +137,7 @@ public class UICollection_CharacterPanel: UIEntity {
     SetCharacterDetail(sortedList[lastCharIndex], curRank + 1,
                        statList[lastCharIndex * 4 + curRank]);
 
-    if (statList[lastCharIndex * 4 + curRank] == eCharSt.COLLECTED) {
+    if (statList[lastCharIndex * 4 + curRank] == eCharSt.AVAILABLE) {
       // remove new label
       var charColl = characters.GetEntityByIndex(lastCharIndex * 4 + curRank) as UICollection_CharacterItem;
       bool shouldUpdate = true;
@@ -189,7 +189,7 @@ public class UICollection_CharacterPanel: UIEntity {
         characters.Append();
 
         var charId = sortedList[i];
-        var charInv = userInv.GetCharacter(charId);
+        var charInv = InventoryHelper.GetCharacter(userInv, charId);
   
         var skillLv = charInv == null ?  0 : charInv.SkillLevel;
 
@@ -209,14 +209,14 @@ public class UICollection_CharacterPanel: UIEntity {
         // reaches this rank; e.g. visual rank 3 collects ranks 1 to 3 but not 4.
         bool bNew = (skillLv > 0) && !(curvRank < (rank_idx + 1));
         
-        eCharSt charStat = bNew ? eCharSt.COLLECTED : eCharSt.LOCKED;
+        eCharSt charStat = bNew ? eCharSt.AVAILABLE : eCharSt.LOCKED;
         if (!bNew) {
           // Owned characters keep unreached ranks locked; only never-owned characters can become
           // clickable, and then only on their first rank.
           bool canEverCollect = skillLv > 0;
           if (!canEverCollect) {
             canEverCollect = charProp.gachaProbability != 0.0f
-                           && charProp.gachaReqType == eCharGachaReqType.LEVEL_UP
+                           && charProp.gachaReqType == eUnlockRequireType.NULL
                            && !charProp.gameEventFlag;
             // Clickable also needs enough total draw points for this character's level-up
             // requirement.
@@ -247,7 +247,7 @@ public class UICollection_CharacterPanel: UIEntity {
     var rank = (idx % 4) + 1;
     var charId = sortedList[charIdx];
     var userInv = Player.Instance.UserState.Dto.Inventory;
-    var charInv = userInv.GetCharacter(charId);
+    var charInv = InventoryHelper.GetCharacter(userInv, charId);
     var ui_entity = ent as UICollection_CharacterItem;
     ui_entity.icon.UsePoolForRank4Vfx = true;
 
@@ -269,8 +269,8 @@ public class UICollection_CharacterPanel: UIEntity {
     var inv       = Player.Instance.UserState.Dto.Inventory;
     var skillData = GameData.Instance.SkillData;
     var charData  = GameData.Instance.CharacterData;
-    heroRankValue    = inv.GetHeroTotalRankValue(charData, skillData);
-    monsterRankValue = inv.GetMonsterTotalRankValue(charData, skillData);
+    heroRankValue    = InventoryHelper.GetHeroTotalRankValue(inv, charData, skillData);
+    monsterRankValue = InventoryHelper.GetMonsterTotalRankValue(inv, charData, skillData);
     totalRankValue   = heroRankValue + monsterRankValue;
 
     // During a draw each record is assumed to add one rank value, so subtracting the record count
@@ -579,7 +579,7 @@ public class UICollection_CharacterPanel: UIEntity {
 
     InputManager.Instance.Enabled = true;
 
-    var msg_box = UIMessageBox.Open(title_str, desc_str);
+    var msg_box = UIMessageBox.Open(title_str, desc_str, false, null);
     if (msg_box != null) {
       msg_box.btnClose.SetActive(false);
     }

@@ -2,6 +2,7 @@ using UnityEngine;
 using TelreVo.Game.Shared;
 using TelreVo.Net;
 using TelreVo.Game.ServiceModel.Dtos;
+using TelreVo;
 
 
 /// <summary>

@@ -2,6 +2,7 @@ using UnityEngine;
 using TelreVo.Game.ServiceModel.Dtos;
 using TelreVo.Game.Shared;
 using TelreVo.Net;
+using TelreVo;
 
 /// <summary>
 /// Popup for the placeholder BOOST_NOTHING decoration at level lv, in either info or new-item form.

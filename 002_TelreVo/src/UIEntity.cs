@@ -20,6 +20,11 @@ public class UIEntity : MonoBehaviour
     public bool enablePickup = false;
     public bool enableDrop = false;
 
+    /// <summary>
+    /// OnUIUpdate is called each frame only once an entity has turned this on.
+    /// </summary>
+    protected bool isEnableUpdateUICallBack = false;
+
     protected bool isDown = false;
     protected float holdTime = 0f;
     protected Vector2 lastTouchPos;
@@ -56,7 +61,10 @@ public class UIEntity : MonoBehaviour
             OnHold(lastTouchPos, holdTime);
         }
 
-        OnUIUpdate();
+        if (isEnableUpdateUICallBack)
+        {
+            OnUIUpdate();
+        }
     }
 
     public virtual void OnUIUpdate()

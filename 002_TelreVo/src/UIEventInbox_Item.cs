@@ -3,6 +3,7 @@ using TelreVo.Game.ServiceModel.Dtos;
 
 using System;
 using System.Collections.Generic;
+using TelreVo.Game.Shared;
 
 
 public class UIEventInbox_Item : UIEntity

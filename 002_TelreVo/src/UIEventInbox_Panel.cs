@@ -4,6 +4,7 @@ using System;
 
 using TelreVo;
 using TelreVo.Game.ServiceModel.Dtos;
+using TelreVo.Game.Shared;
 
 public class UIEventInbox_Panel : UIListDynamic
 {

@@ -484,7 +484,7 @@ public class UIEventResult : UIPanel
         GuiManager.Instance.CloseUIPanel(
             eGUI_Id.GUI_EVENT_RESULT,
             eGUI_Control.GUI_NORMAL,
-            animate: true);
+            true);
         
         // push back to the event main in advance        
         var seq = new GUIOpenSequence(eGUI_Id.GUI_NULL);

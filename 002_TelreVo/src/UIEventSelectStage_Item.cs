@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using TelreVo.Game.Shared;
+using TelreVo;
 
 public class UIEventSelectStage_Item : UIEntity
 {
@@ -152,7 +153,7 @@ public class UIEventSelectStage_Item : UIEntity
             // before closing it.
             Panel.canStartGame = result;
             Panel.stageId = stageId;
-            GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_EVENT_SELECT_STAGE, eGUI_Control.GUI_NORMAL, animate: true);
+            GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_EVENT_SELECT_STAGE, eGUI_Control.GUI_NORMAL, true);
             if(!result)
                 GameStateManager.Instance.SetConnectionErrorGameState();
         });

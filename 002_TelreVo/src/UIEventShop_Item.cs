@@ -3,7 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using TelreVo.Game.Shared;
-using TelreVo.Game.Shared.ShopData;
+using TelreVo;
+using static TelreVo.Game.Shared.ShopData;
 
 public class UIEventShop_Item : UIEntity 
 {

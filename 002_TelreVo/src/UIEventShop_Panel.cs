@@ -2,7 +2,7 @@ using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
 using TelreVo.Game.Shared;
-using TelreVo.Game.Shared.ShopData;
+using static TelreVo.Game.Shared.ShopData;
 
 
 public class UIEventShop_Panel : UIListDynamic 

@@ -263,7 +263,7 @@ public class UIFlyingStageReward : TelreVo.StageElement
 			base.transform.position = new Vector3(base.transform.position.x, vector.y * -1f, base.transform.position.z);
 			this.getRibbon.SetActive(true);
 			this.getRibbon.transform.localScale = Vector3.one;
-			this.path = new Vector3[]
+			this.path.path = new Vector3[]
 			{
 				base.transform.position,
 				Vector3.zero
@@ -282,7 +282,7 @@ public class UIFlyingStageReward : TelreVo.StageElement
 		if (this.time >= 2f)
 		{
 			this.state = UIFlyingStageReward.State.animateFlashy;
-			this.path = new Vector3[]
+			this.path.path = new Vector3[]
 			{
 				Vector3.zero,
 				this.targetPosition
@@ -302,7 +302,7 @@ public class UIFlyingStageReward : TelreVo.StageElement
 		if (this.time >= 2f)
 		{
 			this.state = UIFlyingStageReward.State.animateFlashy;
-			this.path = new Vector3[]
+			this.path.path = new Vector3[]
 			{
 				Vector3.zero,
 				this.targetPosition
@@ -321,8 +321,8 @@ public class UIFlyingStageReward : TelreVo.StageElement
 		// this leg.
 		this.time += Time.deltaTime;
 		float t = this.time / num;
-		float y = Mathf.Lerp(this.path[0].y, this.path[1].y, t);
-		Vector3 position = this.path[1];
+		float y = Mathf.Lerp(this.path.path[0].y, this.path.path[1].y, t);
+		Vector3 position = this.path.path[1];
 		position.y = y;
 		base.transform.position = position;
 		if (this.time / num > 0.5f)
@@ -333,7 +333,7 @@ public class UIFlyingStageReward : TelreVo.StageElement
 		if (this.time / num >= 1f)
 		{
 			this.state = UIFlyingStageReward.State.animateFlashy;
-			this.path = new Vector3[]
+			this.path.path = new Vector3[]
 			{
 				Vector3.zero,
 				this.targetPosition

@@ -19,7 +19,7 @@ public class UIFriendBlockSelection : UIPanel
 		List<Friend> friendBlockSelection = Friends.FriendBlockSelection;
 		for (int i = 0; i < friendBlockSelection.Count; i++)
 		{
-			if (GameData.Instance.CharacterData.GetCharacterElementType(friendBlockSelection[i].Dto.MainCharacter.Id) != eMonsterElementType.MONSTER_ELEMENT_TYPE_NONE)
+			if (GameData.Instance.CharacterData.GetCharacterElementType(friendBlockSelection[i].Dto.MainCharacter.Id) != eElementTypeId.NULL)
 			{
 				this.friendList.AddFriend(friendBlockSelection[i]);
 				this.friendList.Append();

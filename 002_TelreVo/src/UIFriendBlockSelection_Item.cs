@@ -193,7 +193,7 @@ public class UIFriendBlockSelection_Item : UIButton, ISocialEntity
             price.gameObject.SetActive(true);
             PriceBg.gameObject.SetActive(true);
             coin.gameObject.SetActive(true);
-            int closenessCoins = friend.Dto.IsFacebookFriend ? GameDefinitions.DEF_FRIEND_FB_CLOSENESS_REWARD_COIN_COUNT : GameDefinitions.DEF_FRIEND_RENTED_CLOSENESS_REWARD_COIN_COUNT;
+            int closenessCoins = (int)(friend.Dto.IsFacebookFriend ? GameDefinitions.DEF_FRIEND_FB_CLOSENESS_REWARD_COIN_COUNT : GameDefinitions.DEF_FRIEND_RENTED_CLOSENESS_REWARD_COIN_COUNT);
             price.SetText("+" + closenessCoins);
         }
         else

@@ -3,6 +3,9 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using TelreVo;
+using TelreVo.Game.ServiceModel.Dtos;
+using TelreVo.Game.Shared;
+using TelreVo.Net;
 
 public class UIFriendInvite : UIPanel
 {
@@ -68,7 +71,7 @@ public class UIFriendInvite : UIPanel
 		// The first reward label is formatted before the English plural swap, so it keeps the
 		// singular form for a count of 1.
 		rewardCount[0].SetText(string.Format(friendCountString, 1));
-		if( GameData.Instance.currentLanguage == eLanguage.EN ){
+		if( GameData.Instance.currentLanguage == eLanguages.en ){
 			friendCountString = friendCountString.Replace("FRIEND","FRIENDS");	
 		}
 

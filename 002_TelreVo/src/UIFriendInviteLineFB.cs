@@ -3,6 +3,9 @@ using TelreVo;
 using UnityEngine;
 using Facebook.MiniJSON;
 using System;
+using TelreVo.Game.ServiceModel.Dtos;
+using TelreVo.Game.Shared;
+using TelreVo.Net;
 
 public class UIFriendInviteLineFB : UIPanel
 {
@@ -153,7 +156,7 @@ public class UIFriendInviteLineFB : UIPanel
 								string person = GameData.Instance.Localization.Get(eLocalizationId.LANG_MAIN_BTN_MINIGAME_INVITE_FRIENDS_3);
 								// English plural is built by appending a capital S when more than
 								// one friend was invited.
-								if (GameData.Instance.Localization.Language == eLanguage.EN && friends.Count > 1)
+								if (GameData.Instance.Localization.Language == eLanguages.en && friends.Count > 1)
 								{
 									person += "S";
 								}
@@ -187,7 +190,7 @@ public class UIFriendInviteLineFB : UIPanel
 				string line = string.Format(loc.Get(eLocalizationId.LANG_INVITE_SOCIAL_SENT), loc.Get(eCharacterId.CBS_CHAR_FOOD_HERO_001,1),url);
 				// The whole message, link included, is URL-encoded so it survives as the LINE text
 				// parameter.
-				line = line.UrlEncode();
+				line = DrUtils.UrlEncode(line);
 				Application.OpenURL("http://line.me/R/msg/text/?" + line);
 			});
 		}

@@ -2,6 +2,7 @@ using TelreVo;
 using Facebook.MiniJSON;
 using System.Collections.Generic;
 using UnityEngine;
+using TelreVo.Game.Shared;
 public class UIFriendInviteResult : UIPanel
 {
     public UITextMeshShadow title;

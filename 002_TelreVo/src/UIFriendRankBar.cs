@@ -1,6 +1,7 @@
 using UnityEngine;
 using TelreVo.Game.ServiceModel.Dtos;
 using TelreVo.Game.Shared;
+using TelreVo;
 
 /// <summary>
 /// One bar of the friend rank popup: the rank, the player's team and name and picture; the bar of

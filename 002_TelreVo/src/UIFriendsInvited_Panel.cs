@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Facebook;
+using TelreVo;
 
 /**
  * Friends invited by this user

@@ -1,6 +1,5 @@
 using UnityEngine;
 using TelreVo.Game.Shared;
-using TelreVo.Game.ServiceModel.Dtos;
 
 /// <summary>
 /// One character seat of a lunch box (main on the left, sub on the right). A tap shows the
@@ -30,7 +29,7 @@ public class UILunchBox_Element : UIButton
 	/// <summary>
 	/// NULL leaves the seat empty.
 	/// </summary>
-	public void SetCharacter(eCharacterId charId)
+	public void SetCharacter(eCharacterId charId, int level, int skillLevel)
 	{
 		characterId = charId;
 		characterIcon.sprite.color = Color.white;
@@ -41,9 +40,8 @@ public class UILunchBox_Element : UIButton
 			return;
 		}
 
-		CharacterDto dto = InventoryHelper.GetCharacter(Player.Instance.UserState.Dto.Inventory, charId);
 		characterIcon.gameObject.SetActive(true);
-		characterIcon.Set(charId, (dto != null) ? dto.Level : 0, (dto != null) ? dto.SkillLevel : 1);
+		characterIcon.Set(charId, level, skillLevel);
 		ToggleNewDisplay(isNew);
 	}
 

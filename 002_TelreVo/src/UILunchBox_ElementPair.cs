@@ -19,7 +19,8 @@ public class UILunchBox_ElementPair : UIButton
 	public UILunchBox_DecorationSlot decoSlot;
 	public UIMultiStateIcon mainSlotIndicator;
 	public UIMultiStateIcon subSlotIndicator;
-	public ex3DSprite[] elementSprites;
+	public ex3DSprite bg0;
+	public ex3DSprite bg1;
 	public GameObject leaderFlag;
 
 	public eElementTypeId elementType { get; private set; }
@@ -39,28 +40,38 @@ public class UILunchBox_ElementPair : UIButton
 	{
 		elementType = ele_type;
 		Color c = ElementColor.GetHSLColor(ele_type);
-		if (elementSprites != null)
-		{
-			for (int i = 0; i < elementSprites.Length; i++)
-			{
-				if (elementSprites[i] != null)
-					elementSprites[i].color = c;
-			}
-		}
+		if (bg0 != null)
+			bg0.color = c;
+		if (bg1 != null)
+			bg1.color = c;
 	}
 
 	/// <summary>
-	/// Seats the characters; NULL as the element takes the main character's element.
+	/// Seats the player's characters; NULL as the element takes the main character's element.
 	/// </summary>
 	public void SetElement(eElementTypeId ele_type, eCharacterId main, eCharacterId sub, bool isLeader)
+	{
+		InventoryDto inventory = Player.Instance.UserState.Dto.Inventory;
+		SetElement(ele_type, InventoryHelper.GetCharacter(inventory, main), main, InventoryHelper.GetCharacter(inventory, sub), sub, isLeader);
+	}
+
+	/// <summary>
+	/// Seats another player's characters, at their levels.
+	/// </summary>
+	public void SetElement(eElementTypeId ele_type, CharacterDto main, CharacterDto sub, bool isLeader)
+	{
+		SetElement(ele_type, main, (main != null) ? main.Id : eCharacterId.NULL, sub, (sub != null) ? sub.Id : eCharacterId.NULL, isLeader);
+	}
+
+	private void SetElement(eElementTypeId ele_type, CharacterDto mainDto, eCharacterId main, CharacterDto subDto, eCharacterId sub, bool isLeader)
 	{
 		CharacterData charData = GameData.Instance.CharacterData;
 		if (ele_type == eElementTypeId.NULL && main != eCharacterId.NULL)
 			ele_type = charData.GetCharacterElementType(main);
 		SetElement(ele_type);
 
-		leftEle.SetCharacter(main);
-		rightEle.SetCharacter(sub);
+		leftEle.SetCharacter(main, (mainDto != null) ? mainDto.Level : 0, (mainDto != null) ? mainDto.SkillLevel : 1);
+		rightEle.SetCharacter(sub, (subDto != null) ? subDto.Level : 0, (subDto != null) ? subDto.SkillLevel : 1);
 		if (leaderFlag != null)
 			leaderFlag.SetActive(isLeader);
 
