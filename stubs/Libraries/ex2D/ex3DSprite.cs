@@ -19,6 +19,7 @@ public class ex3DSprite : exSpriteBase
 			{
 				UpdateSizeFromTexture();
 			}
+			UpdateMaterial();
 		}
 	}
 

@@ -1,6 +1,7 @@
 // Stands in for ex2D's exSpriteBase: a sprite's size, anchor, colour, clipping and mesh, kept and computed without drawing.
 using UnityEngine;
 
+[RequireComponent(typeof(MeshRenderer))]
 public class exSpriteBase : MonoBehaviour
 {
 	public Color color = Color.white;
@@ -58,7 +59,7 @@ public class exSpriteBase : MonoBehaviour
 		internal set
 		{
 			clip_ = value;
-			material_ = null;
+			UpdateMaterial();
 		}
 	}
 
@@ -68,25 +69,20 @@ public class exSpriteBase : MonoBehaviour
 		set
 		{
 			shader_ = value;
-			material_ = null;
+			UpdateMaterial();
 		}
 	}
 
 	/// <summary>
-	/// The material that draws the sprite: the clipping's when it is clipped, else its own, made on first use.
+	/// The material that draws the sprite, also its renderer's: the clipping's when it is clipped, else its own.
 	/// </summary>
 	public Material material
 	{
 		get
 		{
-			if (clip_ != null)
-			{
-				return clip_.GetClippedMaterial(shader_, texture);
-			}
 			if (material_ == null)
 			{
-				material_ = new Material(shader_);
-				material_.mainTexture = texture;
+				UpdateMaterial();
 			}
 			return material_;
 		}
@@ -180,6 +176,28 @@ public class exSpriteBase : MonoBehaviour
 
 	protected virtual void UpdateSizeFromTexture()
 	{
+	}
+
+	protected void UpdateMaterial()
+	{
+		if (clip_ != null)
+		{
+			material_ = clip_.GetClippedMaterial(shader_, texture);
+		}
+		else
+		{
+			material_ = new Material(shader_);
+			material_.mainTexture = texture;
+		}
+		if (renderer != null)
+		{
+			renderer.sharedMaterial = material_;
+		}
+	}
+
+	protected virtual void Awake()
+	{
+		UpdateMaterial();
 	}
 
 	protected virtual void OnDestroy()
