@@ -5,14 +5,14 @@ using UnityEngine;
 /// </summary>
 public class CurveHelper : MonoBehaviour
 {
-	public AnimationCurve UIPanelTransitionIn = AnimationCurve.EaseInOut(0f, 0f, 0.3f, 1f);
-	public AnimationCurve UIPanelTransitionOut = AnimationCurve.EaseInOut(0f, 1f, 0.3f, 0f);
-	public AnimationCurve UIButtonDown = AnimationCurve.EaseInOut(0f, 1f, 0.1f, 0.9f);
-	public AnimationCurve UIButtonUp = AnimationCurve.EaseInOut(0f, 0.9f, 0.15f, 1f);
-	public AnimationCurve UIBounceBack = AnimationCurve.EaseInOut(0f, 1.2f, 0.3f, 1f);
-	public AnimationCurve UISteepEaseOut = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
-	public AnimationCurve UISmoothScrollOut = AnimationCurve.EaseInOut(0f, 1f, 1f, 0f);
-	public AnimationCurve UIHealthbarBounce = AnimationCurve.EaseInOut(0f, 1.2f, 1f, 1f);
+	public AnimationCurve UIPanelTransitionIn = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.3f, 1f));
+	public AnimationCurve UIPanelTransitionOut = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(0.3f, 0f));
+	public AnimationCurve UIButtonDown = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(0.1f, 0.9f));
+	public AnimationCurve UIButtonUp = new AnimationCurve(new Keyframe(0f, 0.9f), new Keyframe(0.15f, 1f));
+	public AnimationCurve UIBounceBack = new AnimationCurve(new Keyframe(0f, 1.2f), new Keyframe(0.3f, 1f));
+	public AnimationCurve UISteepEaseOut = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+	public AnimationCurve UISmoothScrollOut = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 0f));
+	public AnimationCurve UIHealthbarBounce = new AnimationCurve(new Keyframe(0f, 1.2f), new Keyframe(1f, 1f));
 
 	public static CurveHelper Instance { get; private set; }
 

@@ -123,7 +123,7 @@ public class WaveSequencer
 			activeBoardAnimator.Stop();
 			activeBoardAnimator.Blend("BoardSlam");
 			activeBoardAnimator.CrossFadeQueued("BoardHover");
-			TelreVo.Hud.Instance.boardOutline.SetEnable(false);
+			TelreVo.Hud.Instance.boardOutline.Enable(false);
 			bossTimer = 2.5f;
 			state = State.BoardTravel;
 		}
@@ -356,7 +356,7 @@ public class WaveSequencer
 		if (stage.Logic.AllMonstersInPlace () == false && stage.MultiplayerBossDefeated == false) return;
 
 		TelreVo.Hud.Instance.starStreamEffect.gameObject.SetActive(false);
-		TelreVo.Hud.Instance.boardOutline.SetEnable(true);
+		TelreVo.Hud.Instance.boardOutline.Enable(true);
 		
 		if(IsSpecialFirstIntro() == true)
 		{
@@ -491,7 +491,7 @@ public class WaveSequencer
 		TelreVo.Hud.Instance.FullScreenTapHandler.SetActive(true);
 		TelreVo.Hud.Instance.FullScreenTapHandler.evClick += HandleUserInput;
 	
-		TelreVo.Hud.Instance.enemyWaveLabel.SetName(charProps.names[visualRank - 1], enumId, monster.skillLevel);
+		TelreVo.Hud.Instance.enemyWaveLabel.SetName(charProps.names[visualRank - 1], enumId, monster.skillLevel, monster.isBoss);
 		return true;
 	}
 	

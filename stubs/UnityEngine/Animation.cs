@@ -127,6 +127,7 @@ namespace UnityEngine
 
 		public void Blend(string animation) { Start(this[animation]); }
 		public void Blend(string animation, float targetWeight) { this[animation].weight = targetWeight; Start(this[animation]); }
+		public void Blend(string animation, float targetWeight, float fadeLength) { Blend(animation, targetWeight); }
 
 		public AnimationState PlayQueued(string animation) { return PlayQueued(animation, QueueMode.CompleteOthers); }
 		public AnimationState PlayQueued(string animation, QueueMode queue)

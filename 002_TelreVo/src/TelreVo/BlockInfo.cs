@@ -11,8 +11,17 @@ namespace TelreVo
 		public Slot slot;
 		public Block block;
 		public HexCoord hc;
+		/// <summary>Id and type of the block when the info was taken; they stay if the block changes.</summary>
+		public BlockId id;
+		public BlockType type;
 		public float clearDelaySeconds;
 		public int clearPriority;
+		/// <summary>Order in which the block was cleared within its group (1-based; 0 until cleared).</summary>
+		public int clearedIndex;
+		/// <summary>Streak steps already played out for this block while its group is removed.</summary>
+		public int matchStreakBonus;
+		public int baseBlockScore;
+		public bool wasAppended;
 		public bool unlockSlotOnFree;
 		public bool sequenceWalked;
 		public int barrageBonusIndex;
@@ -24,6 +33,11 @@ namespace TelreVo
 			{
 				this.block = slot.block;
 				this.hc = slot.hc;
+			}
+			if (null != block)
+			{
+				this.id = block.Id;
+				this.type = block.Type;
 			}
 			this.clearDelaySeconds = debrisDelayTime;
 			this.clearPriority = null != block ? block.ClearPriority : 0;

@@ -2571,7 +2571,7 @@ public class Board {
             MarkedAsScaleHighlighted[i].EnableGlow(false);
         }
 
-        Hud.Instance.dragHint.Release();
+        Hud.Instance.dragHint.Release(Hud.Instance.transform);
         MarkedAsScaleHighlighted.Clear();
         Hud.Instance.ReleaseFingerHint();
         SetHintOverride(TelreVo.Game.Shared.eElementTypeId.NULL);

@@ -15,7 +15,7 @@ namespace TelreVo
 		public Transform blocksAnchor2;
 		public Transform slotsAnchor2;
 		public Slot slotTemplate;
-		public AnimationCurve swapMotionT = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
+		public AnimationCurve swapMotionT = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
 		public Color JoinToDragGroupHighlightColor = Color.white;
 
 		public static BoardConfig Instance { get; private set; }

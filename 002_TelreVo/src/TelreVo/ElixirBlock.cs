@@ -61,7 +61,7 @@ namespace TelreVo
         {
             // Only swap groups use up a charge; other removals fall through to the bombsLeft check
             // without changing it.
-            if (group.id == GroupId.SWAP)
+            if (group.id == BlockId.NULL)
             {
                 bombsLeft--;
                 bombBar.AddHealth(1);

@@ -27,7 +27,7 @@ namespace TelreVo
             base.OnRemoved(group, blockIndex, subBlockIndex);
 
             // Swap removals only pass through to the base class and do not spawn a present.
-            if (group.id != GroupId.SWAP)
+            if (group.id != BlockId.NULL)
             {
                 SpawnPresent();
             }

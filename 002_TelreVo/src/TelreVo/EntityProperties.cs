@@ -24,11 +24,11 @@ namespace TelreVo
 				if (string.IsNullOrEmpty(json))
 				{
 					string typeName = string.Format("{0}.{1}", "TelreVo", id);
-					var ret = (EntityProperties)Activator.CreateInstance("Assembly-CSharp", typeName, true, BindingFlags.CreateInstance, null, null, null, null, null).Unwrap();
+					var ret = (EntityProperties)Activator.CreateInstance(typeof(EntityProperties).Assembly.GetType(typeName, true, true));
 					ret.Initialize ();
 					return ret;
 				}
-				string typeId = string.Format("{0}.{1},{2}", "TelreVo", id, "Assembly-CSharp");
+				string typeId = string.Format("{0}.{1},{2}", "TelreVo", id, typeof(EntityProperties).Assembly.GetName().Name);
 				var ret2 = (EntityProperties)JSONWrapper.Deserialize(json, Type.GetType(typeId, true,true));
 				ret2.Initialize ();
 				return ret2;

@@ -69,7 +69,7 @@ namespace TelreVo
 		/// <param name="type">Healthbar Type</param>
 		/// <param name="follow">Healthbar will follow the specified targets position</param>
 		/// <returns>void</returns>
-		public void Initialize(float maxHealth, bool autoHide, float yOffset, eElementTypeId type, Transform follow, bool shiftY = true)
+		public void Initialize(float maxHealth, bool autoHide = false, float yOffset = 0f, eElementTypeId type = eElementTypeId.NULL, Transform follow = null, bool shiftY = true)
 		{
 			if (this.barWidth == 0f)
 			{
@@ -348,6 +348,22 @@ namespace TelreVo
 
 		private Vector3 followOffset;
 		private Transform followTarget;
+
+		/// <summary>
+		/// Width of a bar showing health, out of the full width. A sprite cannot be narrower than
+		/// MIN_WIDTH, so below it the width stays MIN_WIDTH and the x scale shrinks instead.
+		/// </summary>
+		private void CalculateSettings(float health, out float width, out Vector3 localScale)
+		{
+			float ratio = maxHealth > 0f ? Mathf.Clamp01(health / maxHealth) : 0f;
+			width = barWidth * ratio;
+			localScale = Vector3.one;
+			if (width < MIN_WIDTH)
+			{
+				localScale.x = width / MIN_WIDTH;
+				width = MIN_WIDTH;
+			}
+		}
 
 		void OnDisable()
 		{

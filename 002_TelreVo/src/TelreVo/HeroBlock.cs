@@ -179,7 +179,7 @@ namespace TelreVo
 			Hero.transform.localPosition = Vector3.zero;
 			Hero.transform.localScale = Vector3.one;
 
-			if (group.id != GroupId.Main)
+			if (group.id != BlockId.NULL)
 				mergeTarget = group.SquadLeader;
 
 			float delay = 0f;
@@ -256,7 +256,7 @@ namespace TelreVo
 			// Bonus jets by charge counter
 			if (0 < group.BonusHeroCount && blockIndex >= group.blocks.Count)
 			{
-				if (group.id == GroupId.Main || group.SquadLeader == null || group.isAutoMatch)
+				if (group.id == BlockId.NULL || group.SquadLeader == null || group.isAutoMatch)
 				{
 					for (int i = 0; i < group.BonusHeroCount; i++)
 					{
@@ -297,7 +297,7 @@ namespace TelreVo
 			var stageScore = Stage.Current.Logic.StageScore;
 			var record = stageScore.RequestRecord();
 			// This sums all jets..
-			record.SetJetScore(group.CharBaseScore - group.AwardedScoreCharBase, group.SnipeBonusScore - group.AwardedScoreSnipeBonus);
+			record.SetJetScore(group.CharBaseScore - group.AwardedScoreCharBase, group.SnipeBonusScore - group.AwardedScoreSnipeBonus, 0);
 			Stage.Current.SpawnScoreElement(record, Vector3.zero);
 
 			group.AwardedScoreCharBase = group.CharBaseScore;
@@ -402,7 +402,7 @@ namespace TelreVo
 			{
 				// In a squad group with a leader, the sub is removed here and counted on the group
 				// instead of attacking from this block.
-				if (group.id == GroupId.Main || group.SquadLeader == null || group.isAutoMatch)
+				if (group.id == BlockId.NULL || group.SquadLeader == null || group.isAutoMatch)
 					SpawnSubAttack(group, blockIndex, subBlockIndex);
 				else
 				{

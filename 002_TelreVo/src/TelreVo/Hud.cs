@@ -51,7 +51,7 @@ namespace TelreVo
 		public UITextIcon skillHintText;
 		public ParticleSystem skillHintVfx;
 		public ex3DSprite iconTreasureBox;
-		public GameObject iconAllClear;
+		public UIMultiStateIcon iconAllClear;
 		public Animation TimesUp;
 		public Animation KOBackground;
 		public Animation goldSoda;
@@ -63,7 +63,7 @@ namespace TelreVo
 		public GameObject countdown;
 		public GameObject characterMainIcon;
 		public GameObject characterSubIcon;
-		public GameObject FullScreenTapHandler;
+		public UIButton FullScreenTapHandler;
 		public Transform FullScreenTapFinger;
 		public GameObject fingerHint;
 		public GameObject helpBubble;
@@ -75,7 +75,7 @@ namespace TelreVo
 		public GameObject starAppearVFX;
 		public GameObject starGetVFX;
 		public GameObject starWaitVFX;
-		public AnimationCurve genericScaleAppear = AnimationCurve.EaseInOut(0f, 0f, 0.3f, 1f);
+		public AnimationCurve genericScaleAppear = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.3f, 1f));
 		public GameObject[] incomingHintSlots = new GameObject[HexUtils.Columns];
 		public UIMultiplayerRocket MultiplayerRocketItem;
 		public GameObject MultiplayerWaveProgressBar_Portrait;
@@ -407,7 +407,7 @@ namespace TelreVo
 		}
 
 		/// <summary>A text that rises from position and fades (stays in place when rise is false).</summary>
-		public void SpawnFloatingText(string text, Vector3 position, Color color, float duration, bool rise = true)
+		public void SpawnFloatingText(string text, Vector3 position, Color color, float duration = 1f, bool rise = true)
 		{
 			if (floatingText == null)
 				return;

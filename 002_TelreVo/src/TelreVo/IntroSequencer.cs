@@ -86,7 +86,7 @@ namespace TelreVo
 				if( stage.Resource.Type == eStageTypeId.STY_RACE )
 				{
 					stage.Board.ShowActiveSlotsBg( false );
-					Hud.Instance.boardOutline.SetEnable( false );
+					Hud.Instance.boardOutline.Enable( false );
 				}
 			}
 

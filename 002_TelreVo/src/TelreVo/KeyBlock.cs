@@ -78,7 +78,7 @@ namespace TelreVo
 
 		private bool OnGroupMatched(Group group)
 		{
-			if (group.id != GroupId.Main || !group.Contains(this))
+			if (group.id != BlockId.NULL || !group.Contains(this))
 				return true;
 			TryUnlockDoor();
 			Stage.Current.Logic.GroupMatchedEvent -= OnGroupMatched;

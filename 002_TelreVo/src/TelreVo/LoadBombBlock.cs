@@ -72,7 +72,7 @@ namespace TelreVo
 				if (!CanApplyMatchStreak (slot)) {
 					continue;
 				}
-				slot.block.AddMatchStreakBonus( GetLoadAmount( ) );
+				slot.block.AddMatchStreakBonus( GetLoadAmount( ), true, true );
 			}
 		}
 

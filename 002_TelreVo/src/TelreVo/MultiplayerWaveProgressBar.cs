@@ -475,7 +475,7 @@ namespace TelreVo {
 				// so the icon arcs into place.
 				Vector3 vMidAirDir = ((vFlyToHudTargetPos + Vector3.up * 350f) + Vector3.left * 100f);
 				PlayerWaveIcons[i].FlyToHudSpline = new Spline.Path();
-				PlayerWaveIcons[i].FlyToHudSpline = new Vector3[3]{
+				PlayerWaveIcons[i].FlyToHudSpline.path = new Vector3[3]{
 					VectorPlayerFlyinCenterPos[i], vMidAirDir, vFlyToHudTargetPos
 				};
 			}
@@ -664,7 +664,7 @@ namespace TelreVo {
 			}
 			fTickProgressFriendMinion += dt;
 			float fT = fTickProgressFriendMinion / fTickProgressFriendMinionTotal;
-			CurrentMovement.PlayerEntry.PlayerIcon.transform.localPosition = Spline.Interp(CurrentMovement.ProgressSpline, fT, EasingType.Linear, autoOrient: true, inverse: true);
+			CurrentMovement.PlayerEntry.PlayerIcon.transform.localPosition = Spline.Interp(CurrentMovement.ProgressSpline, fT, EasingType.Linear, true, true);
 			if (fT >= 1f) {
 				// WaveIndex changes only when the animation ends, so a refresh during the move
 				// still places the icon at its old wave.
@@ -679,7 +679,7 @@ namespace TelreVo {
 			}
 			fTickProgressFriendBoss += dt;
 			float fT = fTickProgressFriendBoss / fTickProgressFriendBossTotal;
-			CurrentMovement.PlayerEntry.PlayerIcon.transform.localPosition = Spline.Interp(CurrentMovement.ProgressSpline, fT, EasingType.Linear, autoOrient: true, inverse: true);
+			CurrentMovement.PlayerEntry.PlayerIcon.transform.localPosition = Spline.Interp(CurrentMovement.ProgressSpline, fT, EasingType.Linear, true, true);
 			// Shrinks from full size to the scale used inside the boss anchor as the player
 			// arrives.
 			CurrentMovement.PlayerEntry.PlayerIcon.transform.localScale = Math.Utils.Lerp(Vector3.one, vScaleInBossAnchor, fT, false);
@@ -725,8 +725,8 @@ namespace TelreVo {
 			BarToCenterScaleSpline.path = new Vector3[3]{
 				Vector3.one, vBarCenterScale * 1.5f, vBarCenterScale
 			};
-			base.gameObject.transform.position = Spline.Interp(BarToCenterPosSpline, fT, EasingType.Linear, autoOrient: true, inverse: true);
-			base.gameObject.transform.localScale = Spline.Interp(BarToCenterScaleSpline, fT, EasingType.Linear, autoOrient: true, inverse: true);
+			base.gameObject.transform.position = Spline.Interp(BarToCenterPosSpline, fT, EasingType.Linear, true, true);
+			base.gameObject.transform.localScale = Spline.Interp(BarToCenterScaleSpline, fT, EasingType.Linear, true, true);
 			// The state switches at twice the duration, 1 second with the 0.5 total, so the bar
 			// rests at the centre for a while before the player moves.
 			if (fT >= 2f) {
@@ -857,7 +857,7 @@ namespace TelreVo {
 			for (int i = 0; i < PlayerWaveIcons.Count; i++) {
 				PlayerWaveEntry pwe = GetPlayerEntryByWaveId(i);
 				if (pwe != null) {
-					pwe.PlayerIcon.transform.position = Spline.Interp(pwe.FlyToHudSpline, fT, EasingType.Linear, autoOrient: true, inverse: true);
+					pwe.PlayerIcon.transform.position = Spline.Interp(pwe.FlyToHudSpline, fT, EasingType.Linear, true, true);
 				}
 			}
 			if (fT >= 1f) {

@@ -486,16 +486,16 @@ namespace TelreVo {
         public void ForceEndGame() {
             // Set high enough to beat a boss, so the forced result counts as a win.
             int count = 70;     // 보스를 물리칠 수 있는 데미지보다 크도록 지정
-            Stage.Current.ElementHeroAttackCount[(int)eElementAttribute.EARTH, (int)eHeroRole.Attack] = count;
-            Stage.Current.ElementHeroAttackCount[(int)eElementAttribute.EARTH, (int)eHeroRole.Defence] = count;
-            Stage.Current.ElementHeroAttackCount[(int)eElementAttribute.FIRE, (int)eHeroRole.Attack] = count;
-            Stage.Current.ElementHeroAttackCount[(int)eElementAttribute.FIRE, (int)eHeroRole.Defence] = count;
-            Stage.Current.ElementHeroAttackCount[(int)eElementAttribute.HEAL, (int)eHeroRole.Attack] = count;
-            Stage.Current.ElementHeroAttackCount[(int)eElementAttribute.HEAL, (int)eHeroRole.Defence] = count;
-            Stage.Current.ElementHeroAttackCount[(int)eElementAttribute.ICE, (int)eHeroRole.Attack] = count;
-            Stage.Current.ElementHeroAttackCount[(int)eElementAttribute.ICE, (int)eHeroRole.Defence] = count;
-            Stage.Current.ElementHeroAttackCount[(int)eElementAttribute.WIND, (int)eHeroRole.Attack] = count;
-            Stage.Current.ElementHeroAttackCount[(int)eElementAttribute.WIND, (int)eHeroRole.Defence] = count;
+            Stage.Current.ElementHeroAttackCount[(int)eElementTypeId.ETY_TREE, (int)CharacterRole.Main] = count;
+            Stage.Current.ElementHeroAttackCount[(int)eElementTypeId.ETY_TREE, (int)CharacterRole.Sub] = count;
+            Stage.Current.ElementHeroAttackCount[(int)eElementTypeId.ETY_FIRE, (int)CharacterRole.Main] = count;
+            Stage.Current.ElementHeroAttackCount[(int)eElementTypeId.ETY_FIRE, (int)CharacterRole.Sub] = count;
+            Stage.Current.ElementHeroAttackCount[(int)eElementTypeId.ETY_LIGHT, (int)CharacterRole.Main] = count;
+            Stage.Current.ElementHeroAttackCount[(int)eElementTypeId.ETY_LIGHT, (int)CharacterRole.Sub] = count;
+            Stage.Current.ElementHeroAttackCount[(int)eElementTypeId.ETY_WATER, (int)CharacterRole.Main] = count;
+            Stage.Current.ElementHeroAttackCount[(int)eElementTypeId.ETY_WATER, (int)CharacterRole.Sub] = count;
+            Stage.Current.ElementHeroAttackCount[(int)eElementTypeId.ETY_DARK, (int)CharacterRole.Main] = count;
+            Stage.Current.ElementHeroAttackCount[(int)eElementTypeId.ETY_DARK, (int)CharacterRole.Sub] = count;
             // Clearing the waves leaves no enemies to spawn after the forced end.
             Stage.Current.MonsterWaves = null;
 

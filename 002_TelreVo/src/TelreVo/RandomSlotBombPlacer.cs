@@ -128,7 +128,7 @@ public class RandomSlotBombPlacer
 		// condition above.
 		Slot slot = selectedSlots[spawnIndex++];
 		
-		var block = Stage.Current.Logic.SpawnBomb(BlockType.BTY_BOMB, BlockId.BBS_BOMB, slot);
+		Stage.Current.Logic.SpawnBomb(BlockType.BTY_BOMB, BlockId.BBS_BOMB, slot);
 
 		// Unlocks the slot so the new bomb is not skipped as locked by later scans.
 		slot.isLocked = false;
@@ -335,7 +335,7 @@ public class SkillBonusBombPlacer
 
 		Slot slot = selectedSlots[spawnIndex++];
 		
-		var block = Stage.Current.Logic.SpawnBomb(BlockType.BTY_BOMB, rewardBomb, slot);
+		Stage.Current.Logic.SpawnBomb(BlockType.BTY_BOMB, rewardBomb, slot);
 
 		slot.isLocked = false;
 

@@ -91,7 +91,7 @@ namespace TelreVo
 			var transition = ( StageTransitionElement )Stage.Current.AddElement( BlockPool.Instance.stageTransitionTemplate, Vector3.zero );
 			// The secret stage does not keep the current stage settings. It carries over the
 			// remaining time, forces the countdown and skips the intro and outro.
-			transition.Setup( toStageId, cachedTransform.localPosition, keepStageSettings: false );
+			transition.Setup( toStageId, cachedTransform.localPosition, false );
 			transition.ForcePlayTimerCountdown = true;
 			transition.UseFromStageTimeLeft = true;
 			transition.SkipIntroOutro = true;

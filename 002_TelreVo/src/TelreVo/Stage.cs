@@ -1181,7 +1181,7 @@ namespace TelreVo
         /// <param name="id"></param>
         public void AddGimmickScore(eGimmickId id)
         {
-            if (Current.Resource.GetGimmickNumber(id) != default(eGimmickNumber))
+            if (Current.Resource.GetGimmickNumber(id) != default(int))
             {
                 StageGimmick gimmick = null;
                 if (GameData.Instance.StageData.GetGimmick(id, out gimmick))

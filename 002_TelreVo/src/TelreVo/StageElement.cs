@@ -1,4 +1,5 @@
 using UnityEngine;
+using TelreVo.Game.Shared;
 
 namespace TelreVo
 {

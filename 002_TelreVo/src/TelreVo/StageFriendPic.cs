@@ -304,7 +304,7 @@ namespace TelreVo
  
             // Load runs before Initialize. Player is assigned only after Initialize, so Initialize
             // cannot use it.
-            friendPic.Load(friendPic.MainCharId, friendPic.MainCharLevel, friendPic.MainCharSkillLevel,false);
+            friendPic.Load(friendPic.MainCharId, friendPic.MainCharLevel, friendPic.MainCharSkillLevel,false, CharacterRole.Main, BlockId.NULL);
             friendPic.face.color=Color.white;
             friendPic.Initialize(slot);
             friendPic.Player = pPlayer;

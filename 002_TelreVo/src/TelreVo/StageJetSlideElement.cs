@@ -28,8 +28,8 @@ namespace TelreVo
             pos.z = pos.z - 30; // To Check Hit above input blocker below DropParticle system
             block.Position = pos;
 
-            this.slidingBlock.SetConnections(eHexDirection.NONE);
-            this.slidingBlock.SetPossibleConnections(eHexDirection.NONE);
+            this.slidingBlock.SetConnections((int)eHexDirection.NONE);
+            this.slidingBlock.SetPossibleConnections((int)eHexDirection.NONE);
             this.slidingBlock.OnRelease();
 
             // (-1, -1) marks that no cell has been entered yet.

@@ -2425,7 +2425,7 @@ public class StageLogic
 
 			ObjectPool.Instance.SpawnObject(BoardVfx.Instance.starBurstFx, ((Hud.Instance.iconAllClear)).transform.position);
 
-			Hud.Instance.iconAllClear.SetState(UIStageElementAllClear.State.GotFlag);
+			Hud.Instance.iconAllClear.SetState(1);
 
 			HasSpawnedLeaderFlag = true;
 		});
@@ -2955,7 +2955,7 @@ public class StageLogic
 		StageScore.Record record = StageScore.RequestRecord();
 		// Only the part not yet paid is scored, then the totals paid so far are updated.
 		record.SetJetScore(group.CharBaseScore - group.AwardedScoreCharBase, group.SnipeBonusScore - group.AwardedScoreSnipeBonus, 0);
-		Stage.Current.SpawnScoreElement(record);
+		Stage.Current.SpawnScoreElement(record, Vector3.zero);
 
 		group.AwardedScoreCharBase += group.CharBaseScore;
 		group.AwardedScoreSnipeBonus += group.SnipeBonusScore;
@@ -3014,7 +3014,7 @@ public class StageLogic
 		}
 
 		StageStarstickUnlockReq unlockProps = stage.Resource.GetProperties(spawnedStarStickCount).StarstickUnlock;
-		if (unlockProps.ReqType == StageStarstickUnlockReqType.INVALID) {
+		if (unlockProps.ReqType == eUnlockRequireType.NULL) {
 			return 0;
 		}
 

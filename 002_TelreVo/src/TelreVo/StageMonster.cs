@@ -2064,7 +2064,7 @@ namespace TelreVo {
             float zScale = meta.Source == DamageSource.MPSKILLCOMBO || meta.Source == DamageSource.ALLCLEAR || meta.Source == DamageSource.CHARGEDJET ? 2.5f : 1.0f;
 
             damageLabel.gameObject.SetActive(true);
-            damageLabel.Play((int)meta.FollowOnBonusDamage, amount, label, zScale, scale);
+            damageLabel.Play((int)meta.FollowOnBonusDamage, amount, label, zScale, scale, transform);
             setter = damageLabel.transform.position;
             setter.z = UIDepthDefinition.MonsterShakeHighPriority;
             damageLabel.transform.position = setter;
@@ -2450,7 +2450,7 @@ namespace TelreVo {
         public void Kill() {
             UpdateHealthBar();
             state = State.Collected;
-            Stage.Current.OnMonsterCollected(this);
+            Stage.Current.OnMonsterCollected(this, false);
             Shutdown();
         }
         
@@ -2598,7 +2598,7 @@ namespace TelreVo {
                 return false;
             }
 
-            if (group.id != TelreVo.Game.Shared.GroupId.SpecialBlock) {
+            if (group.id != BlockId.NULL) {
                 BlockInfo blockType = group.GetBlockInfo(HexUtils.WorldToHex(Position));
 
                 // A monster standing on a drag-flip block of a non-special group is not hit by the

@@ -402,7 +402,7 @@ namespace TelreVo
             uiStageElement.elementVisual.SetActive(true);
 
             yield return JobManager.Instance.StartCoroutine(
-                GuiHelper.GenericElementHitShake(intervalCount, uiStageElement.transform));
+                GuiHelper.GenericElementHitShake(intervalCount, uiStageElement.transform, null));
 
             var finish = Hud.Instance.starstickGroup.starstickSprites[level].transform.position;
             finish.z = UIDepthDefinition.StageStarstick;

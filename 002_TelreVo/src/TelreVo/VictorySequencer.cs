@@ -68,7 +68,7 @@ namespace TelreVo
 				slot.visual.gameObject.SetActive(false);
 				ObjectPool.Instance.SpawnObject(BoardVfx.Instance.starBurstFx, slot.Position, null);
 			}
-			Hud.Instance.boardOutline.SetEnable(false);
+			Hud.Instance.boardOutline.Enable(false);
 			Hud.Instance.GetBlocksAnchor().SetActive(false);
 			Hud.Instance.skillBar.gameObject.SetActive(false);
 			Hud.Instance.stageTimer.gameObject.SetActive(false);
