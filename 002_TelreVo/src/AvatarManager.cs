@@ -299,7 +299,7 @@ public class AvatarManager : MonoBehaviour
                         });
                     }
                 }
-            });
+            }, null);
     }
 
     /// <summary>

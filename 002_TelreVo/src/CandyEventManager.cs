@@ -1,4 +1,5 @@
 using System;
+using TelreVo.Extensions;
 using TelreVo.Game.Shared;
 using TelreVo.Game.ServiceModel.Dtos;
 using UnityEngine;

@@ -348,7 +348,7 @@ public class MonsterGooPlanet : UIMultiplayerStageButton
     /// passcode UI element and the lock's spot, and the real icon is only switched at the end of
     /// the flight. passcodeTransform must be given whenever isAnimate is true.
     /// </summary>
-    public void ToggleLockSprite(bool isEnable, bool isAnimate, Transform passcodeTransform = null)
+    public void ToggleLockSprite(bool isEnable, bool isAnimate = false, Transform passcodeTransform = null)
     {
         if (lockSprite != null)
         {

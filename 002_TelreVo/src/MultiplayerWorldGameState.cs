@@ -17,7 +17,7 @@ public class MultiplayerWorldGameState : GameState
         World.Instance.Initialize();
         GuiManager.Instance.RemoveSelectionMask(World.Instance.worldCamera.cullingMask);
 
-        if (World.MultiplayerSelectedMode == World.MultiplayerMode.OnlineMatching)
+        if (World.MultiplayerSelectedMode == (int)World.MULTIPLAYER_SELECTED_MODE.JOIN)
         {
             GuiManager.Instance.OpenUIPanel(eGUI_Id.GUI_MULTIPLAYER_ROOM, eGUI_Control.GUI_KEEP_PREVIOUS_ACTIVE);
         }
@@ -39,7 +39,7 @@ public class MultiplayerWorldGameState : GameState
 
         // Online matching stops the map music while the room panel is open; any other mode starts
         // it.
-        if (World.MultiplayerSelectedMode == World.MultiplayerMode.OnlineMatching)
+        if (World.MultiplayerSelectedMode == (int)World.MULTIPLAYER_SELECTED_MODE.JOIN)
         {
             TelreVo.Multiplayer.MultiplayerManager.Instance.StopMultiplayerMapMusic();
         }

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using TelreVo;
 using TelreVo.Game.ServiceModel.Dtos;
 using TelreVo.Game.Shared;
 

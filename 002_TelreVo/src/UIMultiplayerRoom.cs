@@ -79,7 +79,7 @@ public class UIMultiplayerRoom : UIPanel {
             Passcode = null;
         }
         
-        if (World.MultiplayerSelectedMode == World.MULTIPLAYER_SELECTED_MODE.CREATE) {
+        if (World.MultiplayerSelectedMode == (int)World.MULTIPLAYER_SELECTED_MODE.CREATE) {
             //Create Server Room
             SyncPeersWithPasscodeProtection(Passcode);
         } else {

@@ -1058,7 +1058,7 @@ public class UIStartStage : UIPanel
 		if (isMultiplayerStage)
 		{
 			// the host does not get free access
-			if (World.MultiplayerSelectedMode == (int)eMultiplayerSelectedMode.HOST)
+			if (World.MultiplayerSelectedMode == (int)World.MULTIPLAYER_SELECTED_MODE.CREATE)
 			{
 				freeAccess = false;	
 			}

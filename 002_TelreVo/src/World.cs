@@ -671,6 +671,16 @@ public class World : MonoBehaviour {
         min,
         max
     }
+
+    /// <summary>
+    /// The values of MultiplayerSelectedMode, the role picked on the role panel; they are the
+    /// numbers of NetworkPlayer.EMULTIPLAYER_ROLE.
+    /// </summary>
+    public enum MULTIPLAYER_SELECTED_MODE {
+        CLOSE = 0,
+        JOIN = 1,
+        CREATE = 2
+    }
 }
 
 public class WorldSplats : MonoBehaviour {

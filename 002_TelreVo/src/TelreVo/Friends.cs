@@ -196,7 +196,7 @@ namespace TelreVo {
         /// Skips the request and calls doneCallback straight away while cached data is still valid;
         /// only Clear and OnLogin mark it stale.
         /// </summary>
-        public static void Refresh(FriendDto.eClearNotification ClearNotification, Action doneCallback, Action errorCallback, bool skipAble = true)
+        public static void Refresh(FriendDto.eClearNotification ClearNotification, Action doneCallback, Action errorCallback = null, bool skipAble = true)
         {            
 
             if (!isDirty)
@@ -466,7 +466,7 @@ namespace TelreVo {
         {
             for (int i = characters.Count - 1; i >= 0; i--)
             {
-                var properties = GameData.Instance.CharacterData.GetProperties(characters[i].ToString());
+                var properties = GameData.Instance.CharacterData.GetProperties(characters[i]);
                 if (properties.gachaProbability < minimum)
                 {
                     characters.RemoveAt(i);
@@ -739,7 +739,7 @@ namespace TelreVo {
                     // equals responses.Count and this check does not single out the first panel.
                     if(i == 0) {
                         panel.evOnPopped += () => {
-                            GuiManager.Instance.ForceFetchQueuedPanel();
+                            GuiManager.Instance.ForceFetchQueuedPanel(true);
                         };
                     }
                     dto.ShowWorldRankingResult = false;

@@ -551,14 +551,14 @@ namespace TelreVo.Multiplayer
 			{
 				szGameIdPasscode = sPasscode.ToString();
 			}
-			if(World.MultiplayerSelectedMode == (int)World.MultiplayerModes.ScanQR)
+			if(World.MultiplayerSelectedMode == (int)World.MULTIPLAYER_SELECTED_MODE.JOIN)
 			{
 				szGameIdPasscode = "-1";
 			}
 			
 			byte[] byBroadcastData = NetworkPlayer.ConstructBroadcastDataFromLunchboxCharacter(szPlayerId, szGameIdPasscode, szFacebookId, iSelectedLevel);
 			
-			if(World.MultiplayerSelectedMode == (int)World.MultiplayerModes.ScanQR)
+			if(World.MultiplayerSelectedMode == (int)World.MULTIPLAYER_SELECTED_MODE.JOIN)
 			{
 				Instance.StartConnection(false, byBroadcastData);
 			}

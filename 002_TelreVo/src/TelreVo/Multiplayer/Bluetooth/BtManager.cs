@@ -776,12 +776,12 @@ namespace TelreVo.Multiplayer.Bluetooth
         {
         }
 
-        public void DataBroadcastToAll(byte[] byData, bool bCacheUnsent)
+        public void DataBroadcastToAll(byte[] byData, bool bCacheUnsent = true)
         {
             MultiplayerManager.Instance.PtManager.DataBroadcastToAll(byData);
         }
 
-        public void DataSendToSpecific(string szDeviceId, byte[] byData, bool bCacheUnsent)
+        public void DataSendToSpecific(string szDeviceId, byte[] byData, bool bCacheUnsent = true)
         {
             MultiplayerManager.Instance.PtManager.DataSendToSpecific(szDeviceId, byData);
         }
