@@ -38,6 +38,14 @@ public class Job {
 		JobManager.Instance.StartCoroutine(doWork(true));
 	}
 
+	/// <summary>
+	/// Runs the job inside a coroutine: a caller that yields on it waits until the job completes.
+	/// </summary>
+	public IEnumerator startAsCoroutine() {
+		_running = true;
+		return doWork(false);
+	}
+
 	public void kill() {
 		_killed = true;
 		_running = false;
