@@ -33,6 +33,14 @@ public class ObjectPool : MonoBehaviour
         Instance = null;
     }
     
+    /// <summary>
+    /// Spawns the prefab where the prefab itself stands.
+    /// </summary>
+    public GameObject SpawnObject(GameObject prefab)
+    {
+        return prefab == null ? null : SpawnObject(prefab, prefab.transform.position);
+    }
+
     public GameObject SpawnObject(GameObject prefab, Vector3 position, Transform parent = null, string psLayerName = null)
     {
         if (prefab == null)

@@ -308,7 +308,7 @@ public class StringUtils
 	/// Cuts the text at the first character that would overflow width and appends "...". Newlines
 	/// are removed first, so the result is a single line.
 	/// </summary>
-	public static string TrimOverflowWithDots(TextMesh textMesh, string str, float width, bool isAllowDash, bool isDynamicFont = true)
+	public static string TrimOverflowWithDots(TextMesh textMesh, string str, float width, bool isAllowDash = false, bool isDynamicFont = true)
 	{
 		if( textMesh == null || width <= 0 )
 			return str;

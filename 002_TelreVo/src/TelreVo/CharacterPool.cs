@@ -202,7 +202,7 @@ namespace TelreVo
 			return newObject;
 		}
 		
-		public StageMonster AllocateMonster(eCharacterId characterId, int level, int skillLevel, bool isBoss)
+		public StageMonster AllocateMonster(eCharacterId characterId, int level, int skillLevel, bool isBoss = false)
 		{
 			// Combines the four parameters with the common 17/23 multiply-add hash, e.g. values
 			// 5,3,1,false give (((17*23+h5)*23+h3)*23+h1)*23+hfalse. Distinct configurations that

@@ -391,7 +391,7 @@ namespace TelreVo.Multiplayer
 		//------------------------------------------------------------------------------------
 		// Multiplayer Sound Control
 		//------------------------------------------------------------------------------------
-		public void StartMultiplayerMapMusic (bool bStopPlaylist)
+		public void StartMultiplayerMapMusic (bool bStopPlaylist = true)
 		{
 			if(AudioUtils.OnlyPlaylistController.PlaylistName == "bgm.of.full.course.main")
 			{
