@@ -11,6 +11,7 @@ public class Goo : MonoBehaviour
 	public eAreaId areaId;
 	public MeshFilter mf;
 	public float stageClearRadius = 400f;
+	public float clearRadius = 600f;
 	public float clearDuration = 1f;
 
 	private Color[] currentCols;
@@ -118,5 +119,49 @@ public class Goo : MonoBehaviour
 	{
 		currentCols = (Color[])colors.Clone();
 		mf.mesh.colors = currentCols;
+	}
+
+	/// <summary>
+	/// Wipes the goo around a stage button, at once or spreading over clearDuration.
+	/// </summary>
+	public void InitGoo(UIStageButton button, bool animate)
+	{
+		if (button == null) return;
+
+		if (animate && gameObject.activeInHierarchy)
+		{
+			StartCoroutine(ClearAround(button.transform.position));
+		}
+		else
+		{
+			Wipe(button.transform.position, clearRadius);
+		}
+	}
+
+	private IEnumerator ClearAround(Vector3 pos)
+	{
+		float t = 0f;
+		while (t < clearDuration)
+		{
+			t += Time.deltaTime;
+			Wipe(pos, clearRadius * Mathf.Clamp01(t / clearDuration));
+			yield return null;
+		}
+	}
+
+	private void Wipe(Vector3 pos, float radius)
+	{
+		Color[] cols = Colors;
+		Vector3[] verts = mf.mesh.vertices;
+		for (int i = 0; i < verts.Length; i++)
+		{
+			Vector3 v = mf.transform.TransformPoint(verts[i]);
+			v.z = pos.z;
+			if ((v - pos).sqrMagnitude <= radius * radius)
+			{
+				cols[i].a = 0f;
+			}
+		}
+		mf.mesh.colors = cols;
 	}
 }
