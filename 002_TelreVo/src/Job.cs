@@ -39,7 +39,7 @@ public class Job {
 	}
 
 	/// <summary>
-	/// Runs the job inside a coroutine of the caller, which waits until the job has ended.
+	/// Runs the job inside a coroutine: a caller that yields on it waits until the job completes.
 	/// </summary>
 	public IEnumerator startAsCoroutine() {
 		_running = true;
