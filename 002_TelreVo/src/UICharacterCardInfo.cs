@@ -163,10 +163,10 @@ public class UICharacterCardInfo : UIEntity
         }
     }
 
-    public void Initialize(eCharacterId charId, int displayRank, CharacterDto charDto, eSkillId skillId)
+    public void Initialize(eCharacterId characterId, int rarity, CharacterDto charDto, eSkillId skillId)
     {
-        this.characterId = charId;
-        this.displayRank = displayRank;
+        this.characterId = characterId;
+        this.displayRank = rarity;
 
         this.skillLv = 1;
         if (charDto != null)
@@ -179,7 +179,7 @@ public class UICharacterCardInfo : UIEntity
     }
 
     // Save character id to local variable
-    public void Initialize(eCharacterId characterId, int displayRank, CharacterDto charDto, int max_lv, CharacterProperties char_prop, UICollection_CharacterItem.eCollectionStat collectionStat, bool isFromGachaList)
+    public void Initialize(eCharacterId characterId, int displayRank, CharacterDto charDto, int max_lv, CharacterProperties char_prop, UICollection_CharacterItem.eCollectionStat collectionStat = UICollection_CharacterItem.eCollectionStat.AVAILABLE, bool isFromGachaList = false)
     {
         this.characterId = characterId;
         this.isFromGachaList = isFromGachaList;

@@ -227,11 +227,11 @@ public class UIEntity : MonoBehaviour
     }
 
     /// <summary>
-    /// Size in local units; update measures it again from the collider first.
+    /// Size in local units; update (or a size not known yet) measures it from the collider first.
     /// </summary>
     public Vector2 GetSize(bool update = false)
     {
-        if (update)
+        if (update || boundingSize == Vector2.zero)
         {
             UpdateBoundingSize();
         }
@@ -244,7 +244,8 @@ public class UIEntity : MonoBehaviour
     public Rect GetRect()
     {
         Vector3 scale = transform.lossyScale;
-        Vector2 size = new Vector2(Mathf.Abs(boundingSize.x * scale.x), Mathf.Abs(boundingSize.y * scale.y));
+        Vector2 local = GetSize();
+        Vector2 size = new Vector2(Mathf.Abs(local.x * scale.x), Mathf.Abs(local.y * scale.y));
         Vector3 pos = transform.position;
         return new Rect(pos.x - size.x * 0.5f, pos.y - size.y * 0.5f, size.x, size.y);
     }
