@@ -393,7 +393,7 @@ namespace TelreVo
 
 			// A NONE backup is taken to mean nothing was saved, so the current attributes are
 			// kept.
-			if(backupAttributesOnCharacterAttached!=BlockAttributes.NONE)
+			if(backupAttributesOnCharacterAttached!=BlockAttributes.None)
 				this.Attributes = backupAttributesOnCharacterAttached;
 		}
 

@@ -110,7 +110,7 @@ namespace TelreVo
             IsMatchingEnabled = false;
 
             if (Stage.Current.State != StageState.ShowPurchasedBombs &&
-                Stage.Current.State != StageState.None &&
+                Stage.Current.State != StageState.Intro &&
                 !Hud.Instance.darkField.gameObject.activeSelf)
                 AudioUtils.FireCustomEvent("SpawnElixirBomb");
         }

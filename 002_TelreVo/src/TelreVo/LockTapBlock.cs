@@ -644,7 +644,7 @@ namespace TelreVo
             {
                 AttackGroup = new Group(),
                 AllClearDamage = false,
-                Source = isCriticalHit ? DamageSource.CriticalTap : DamageSource.NormalTap,
+                Source = isCriticalHit ? DamageSource.TAP_CRITICAL : DamageSource.TAP,
                 EnableDamageLabel = false,
                 HitPosition = Position,
             };

@@ -61,7 +61,7 @@ namespace TelreVo
 				if(monster.IsCollected) return;
 
 				meta.Id = attacker.GetInstanceID().ToString();
-				meta.Source = attacker.activeGroup.DidJetDamage ? DamageSource.JetHeroAttack : DamageSource.HeroAttack;
+				meta.Source = attacker.activeGroup.DidJetDamage ? DamageSource.JET : DamageSource.HERO;
 				meta.AttackGroup = attacker.activeGroup;
 				meta.JetDamageCount = jetDamageCount;
 				monster.OnDamage(attacker, GetFinalAttackPower(attacker, attackPower), position, meta);
@@ -78,7 +78,7 @@ namespace TelreVo
 				if(monster.IsCollected) return;
 
 				meta.Id = attacker.GetInstanceID().ToString();
-				meta.Source = attacker.activeGroup.DidJetDamage ? DamageSource.JetHeroAttack : DamageSource.HeroAttack;
+				meta.Source = attacker.activeGroup.DidJetDamage ? DamageSource.JET : DamageSource.HERO;
 				meta.AttackGroup = attacker.activeGroup;
 				meta.JetDamageCount = jetDamageCount;
 				monster.OnMissedAttack(attacker, GetFinalAttackPower(attacker, attackPower), position, meta);

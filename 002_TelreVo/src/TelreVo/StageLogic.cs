@@ -380,7 +380,7 @@ public class StageLogic
 		UpdateSkillChargeTime(dt);
 		UpdateStageTimer(dt);
 		CheckSpawnStarBlock();
-		CheckSpawnUFO(eUFOTriggerTypeId.TimeTick);
+		CheckSpawnUFO(eUFOTriggerTypeId.TRIGGER_TIME);
 		CheckShouldSpawnTreasure();
 		CheckPlayableBoard();
 		UpdateUnbrokenSnipeReset(dt);
@@ -397,7 +397,7 @@ public class StageLogic
 
 	public void OnStageStart()
 	{
-		if (Stage.Current.State == StageState.None) {
+		if (Stage.Current.State == StageState.Intro) {
 			Stage.Current.CurrentMonsterWaveIndex = -1;
 			if (null != Stage.Current.MonsterWaves) {
 				Stage.Current.State = StageState.SpawnEnemyWave;
@@ -504,7 +504,7 @@ public class StageLogic
 
 	public void OnUFORemoved(StageUFO ufo)
 	{
-		CheckSpawnUFO(eUFOTriggerTypeId.RemoveOtherUFO);
+		CheckSpawnUFO(eUFOTriggerTypeId.TRIGGER_UFO_DEFEAT);
 		if (null != UFORemovedEvent) {
 			UFORemovedEvent(ufo);
 		}
@@ -1535,7 +1535,7 @@ public class StageLogic
 			Stage.Current.State == StageState.LastHitEnemyDeath) {
 			CheckBoardIsCleared();
 			CheckShouldSpawnRouletteBomb(group);
-			CheckSpawnUFO(eUFOTriggerTypeId.RemoveGroup);
+			CheckSpawnUFO(eUFOTriggerTypeId.TRIGGER_JET_COUNT);
 		}
 
 		if (group.isAutoMatch) {
@@ -2896,7 +2896,7 @@ public class StageLogic
 			MonsterCollectedEvent(monster, elementalAttack);
 		}
 
-		CheckSpawnUFO(eUFOTriggerTypeId.MonsterDead);
+		CheckSpawnUFO(eUFOTriggerTypeId.TRIGGER_MONSTER_DEFEAT);
 
 		Stage stage = Stage.Current;
 		// Collecting the last uncollected monster of a wave ends that wave. TrueForAll on an empty

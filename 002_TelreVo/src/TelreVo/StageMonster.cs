@@ -379,7 +379,7 @@ namespace TelreVo {
             IsLeader = false;
             EnableAttachToBlocks(true);
 
-            if (CharProps.movementTriggerType == eMovementTriggerType.Boss && movement != null) {
+            if (CharProps.movementTriggerType == eMovementTriggerType.MTT_AUTO && movement != null) {
                 movement.Activate();
             }
 
@@ -2189,7 +2189,7 @@ namespace TelreVo {
 
                 if (attacker != null) {
                     if (attacker.ElementType == weakAgainstElement) {
-                        if (meta.Source == DamageSource.HERO && attacker.role == CharacterRole.Player) {
+                        if (meta.Source == DamageSource.HERO && attacker.role == CharacterRole.Main) {
                             Vector3 displayPosition = face.transform.position;
                             displayPosition.z = UIDepthDefinition.CountHint;
                             Hud.Instance.RequestDamageHitText(displayPosition, false, true);
