@@ -156,7 +156,7 @@ GameStateManager
 	{
 		GuiManager.Instance.CloseUIPanel( eGUI_Id.GUI_WAIT, eGUI_Control.GUI_NORMAL, true );
 
-		if ( dto.Status == OperationStatus.Complete ) {
+		if ( dto.Status == OperationStatus.Success ) {
 			Player.Instance.InitializeFromServerLocal( dto );
 
 			WorldHud.Refresh();
@@ -475,7 +475,7 @@ GameStateManager
 	{
 		var title = GameData.Instance.Localization.Get( eLocalizationId.ResourcesVersionIsOutDated );
 		var message = GameData.Instance.Localization.Get( eLocalizationId.ResourcesNeedUpdate );
-		var buttonlabel = GameData.Instance.Localization.Get( eLocalizationId.Button_Ok );
+		var buttonlabel = GameData.Instance.Localization.Get( eLocalizationId.LABEL_OK );
 
 		SetErrorGameState(
 			title: title,

@@ -55,7 +55,7 @@ public class NormalStageResultState : GameState {
         // whether to run CheckCanGacha.
         int gachaCost = GachaHelper.GetGachaCost(true, false);
         InventoryDto inventory = Player.Instance.UserState.Dto.Inventory;
-        checkGacha = !InventoryHelper.CanAdd(inventory, eItemTypeId.GACHA_TODAY_OPPORTUNITY, -gachaCost);
+        checkGacha = !InventoryHelper.CanAdd(inventory, eItemTypeId.Diamond, -gachaCost);
 		
 		// OnFocus can run again when a panel or state above this one goes away; the flag keeps the
 		// stage clear from being sent more than once.
@@ -126,12 +126,12 @@ public class NormalStageResultState : GameState {
 
         // The star count is written into the changed history items before the list is attached, so
         // the request carries it.
-        HistoryHelper.SetHistoryValue(stage.PlayerStageHistory.changedHistoryItems, eUnlockRequireType.ALL_STAR_GET_COUNT, string.Empty, stage.StarStickCount, 1);  
+        HistoryHelper.SetHistoryValue(stage.PlayerStageHistory.changedHistoryItems, eUnlockRequireType.URT_STARSTICK_COUNT, string.Empty, stage.StarStickCount, 1);  
         requestDto.ChangedHistoryItems = stage.PlayerStageHistory.changedHistoryItems;
         
         // Check nullness.
         var missionDto = Player.Instance.UserState.Dto.Mission;
-        requestDto.MissionId            = (missionDto != null) ? missionDto.Id : eMissionId.NONE;
+        requestDto.MissionId            = (missionDto != null) ? missionDto.Id : eMissionId.NULL;
         requestDto.MissionProgressValue = stage.MissionManager.GetCurrentProgress();
         
         // Sends its own StageInfo request alongside the stage clear; the two replies are handled
@@ -154,7 +154,7 @@ public class NormalStageResultState : GameState {
         IList<eElementTypeId> elementTypes = EnumUtils.GetValues<eElementTypeId>();
         foreach (var elementTypeId in elementTypes)
         {
-            if (elementTypeId == eElementTypeId.TREASURE || eElementTypeId.NONE == elementTypeId)
+            if (elementTypeId == eElementTypeId.COUNT || eElementTypeId.NULL == elementTypeId)
             {
                 continue;
             }
@@ -198,7 +198,7 @@ public class NormalStageResultState : GameState {
                 Analytics.LogEvent( AnalyticsEvent.StarStick.ToString().ToUpper() + "_" + resDto.NewStarStickCount + "_" + Stage.Current.Resource.Id.ToString(), 1, null );
             }
             
-            if (resDto.TreasureBoxRewardPackId != eRewardPackId.NONE) {
+            if (resDto.TreasureBoxRewardPackId != eRewardPackId.NULL) {
                 Analytics.LogEvent( AnalyticsEvent.TreasureBox.ToString().ToUpper() + "_" + Stage.Current.Resource.Id.ToString(), 1, null );
                 
                 Analytics.LogEvent( AnalyticsEvent.TreasureBox.ToString().ToUpper() + "_" + resDto.TreasureBoxItemType.ToString(), 1, new Dictionary<string, string>{ { "Sum", resDto.TreasureBoxItemAmt.ToString() } } );
@@ -292,7 +292,7 @@ public class NormalStageResultState : GameState {
             ShowStarAcquired();
         }
         
-        if (resDto.TreasureBoxRewardPackId != eRewardPackId.NONE) {
+        if (resDto.TreasureBoxRewardPackId != eRewardPackId.NULL) {
             // PURGE_PREVIOUS is passed for the treasure panel, unlike the other queued panels,
             // which use GUI_NORMAL.
             GuiManager.Instance.OpenUIPanelQueued(eGUI_Id.GUI_TREASURE_GET, eGUI_Control.GUI_PURGE_PREVIOUS, delegate(UIPanel p) {
@@ -452,7 +452,7 @@ public class NormalStageResultState : GameState {
                                                                    GameData.Instance.ProgressionData,
                                                                    GameData.Instance.StageData);
         
-        if (bonus_stage_id == eStageId.NONE) {
+        if (bonus_stage_id == eStageId.NULL) {
             return;
         }
         
@@ -548,7 +548,7 @@ public class NormalStageResultState : GameState {
         Connection.Instance.Server.StageInfo(stageId, 
         delegate(Response response) {
             StageInfoResponseDto resDto = (StageInfoResponseDto) response.Object;
-            if( resDto.Status != OperationStatus.OK ){
+            if( resDto.Status != OperationStatus.Success ){
                 return;
             }
             

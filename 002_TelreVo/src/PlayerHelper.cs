@@ -52,11 +52,11 @@ public static class PlayerHelper
 
         ProgressionDto areaProgress = new ProgressionDto();
         progress.Add( areaProgress );
-        areaProgress.AreaId = eAreaId.Tutorial;
+        areaProgress.AreaId = eAreaId.ABS_AREA01_00;
         areaProgress.UnlockedStages = new List<ProgressionStageDto>();
 
         // First stage unlocked for tutorial
-        areaProgress.UnlockedStages.Add( new ProgressionStageDto{ Id= eStageId.SBS_STAGE130 } );
+        areaProgress.UnlockedStages.Add( new ProgressionStageDto{ Id= eStageId.SBS_AREA01_TUTORIAL_STAGE01 } );
         return progress;
     }
 
@@ -149,13 +149,13 @@ public static class PlayerHelper
 	public static T GetInnerFromEventArea<T>( eEventAreaId eventArea , ProgressionData progressionData )
 	{
 		// Any other T leaves the type as NA, so only entries of type NA can match.
-		eEventAreaTypeId type = eEventAreaTypeId.NA;
+		eEventAreaTypeId type = eEventAreaTypeId.NULL;
 		if ( typeof( T ) == typeof( eStageId ) )
-			type = eEventAreaTypeId.Stage;
+			type = eEventAreaTypeId.EAT_STAGE;
 		else if ( typeof( T ) == typeof( eCharacterId ) )
-			type = eEventAreaTypeId.SealedCharacter;
+			type = eEventAreaTypeId.EAT_SEALED_CHARACTER;
 		else if ( typeof( T ) == typeof( eRewardPackId ) )
-			type = eEventAreaTypeId.Reward;
+			type = eEventAreaTypeId.EAT_REWARD;
 
 		foreach ( var area in progressionData.areas )
 		{
@@ -180,21 +180,21 @@ public static class PlayerHelper
 		// For any other T, the name stays empty and the type stays NA.
 		string name = string.Empty;
 		Type t = typeof( T );
-		eEventAreaTypeId type = eEventAreaTypeId.NA;
+		eEventAreaTypeId type = eEventAreaTypeId.NULL;
 		if ( t == typeof( eStageId ) )
 		{
 			name = value.ToString();
-			type = eEventAreaTypeId.Stage;
+			type = eEventAreaTypeId.EAT_STAGE;
 		}
 		else if ( t == typeof( eCharacterId ) )
 		{
 			name = value.ToString();
-			type = eEventAreaTypeId.SealedCharacter;
+			type = eEventAreaTypeId.EAT_SEALED_CHARACTER;
 		}
 		else if ( t == typeof( eRewardPackId ) )
 		{
 			name = value.ToString();
-			type = eEventAreaTypeId.Reward;
+			type = eEventAreaTypeId.EAT_REWARD;
 		}
 
 		foreach ( var area in progressionData.areas )
@@ -210,7 +210,7 @@ public static class PlayerHelper
 				return ej.eventAreaId;
 			}
 		}
-		return eEventAreaId.NA;
+		return eEventAreaId.NULL;
 	}
 
 	/// <summary>
@@ -272,11 +272,11 @@ public static class PlayerHelper
 		// These stages have the pre-stage boost locked until the first attempt. Every other stage
 		// has it unlocked from the start.
 		bool bBoostStage = 
-				stageId == eStageId.SBS_STAGE1 || 
-				stageId == eStageId.SBS_STAGE5 || 
-				stageId == eStageId.SBS_STAGE29  || 
-				stageId == eStageId.SBS_STAGE9 || 
-				stageId == eStageId.SBS_STAGE13;
+				stageId == eStageId.SBS_AREA01_NORMAL_STAGE01 || 
+				stageId == eStageId.SBS_AREA01_NORMAL_STAGE05 || 
+				stageId == eStageId.SBS_AREA03_NORMAL_STAGE05  || 
+				stageId == eStageId.SBS_AREA01_NORMAL_STAGE09 || 
+				stageId == eStageId.SBS_AREA02_NORMAL_STAGE01;
 
 		int iAttempts = GetAttempts( stageId , progression );
 		return iAttempts > 0 || !bBoostStage ;
@@ -290,11 +290,11 @@ public static class PlayerHelper
 			eEventAreaId areaId = unlockedAreas[ index ];
 
 			eStageId openStageId = GetInnerFromEventArea<eStageId>( areaId , progressionData );
-			if ( openStageId != eStageId.NA )
+			if ( openStageId != eStageId.NULL )
 				return openStageId;
 		}
 
-		return eStageId.NA;
+		return eStageId.NULL;
 	}
 
 	public static eStageId MultiplayerGetFarthestStage(List<ProgressionDto> progression, StageData stageData )
@@ -309,15 +309,15 @@ public static class PlayerHelper
 			{
 				StageResource stage = stageData.Stages.Find( e => e.Id == unlocked[ stageIndex ].Id );
 				if ( stage == null )
-					return eStageId.NA;
+					return eStageId.NULL;
 				
-				if ( stage.Type != eStageTypeId.Multiplayer )
+				if ( stage.Type != eStageTypeId.STY_MULTIPLAYER )
 					continue;
 
 				return unlocked[ stageIndex ].Id;
 			}
 		}
-		return eStageId.NA;
+		return eStageId.NULL;
 	}
 
 	public static eStageId MultiplayerGetFarthestClearedStage(List<ProgressionDto> progression, StageData stageData )
@@ -332,15 +332,15 @@ public static class PlayerHelper
 
 				StageResource stage = stageData.Stages.Find( e => e.Id == unlocked[ stageIndex ].Id );
 				if ( stage == null )
-					return eStageId.NA;
+					return eStageId.NULL;
 				
-				if ( stage.Type != eStageTypeId.Multiplayer )
+				if ( stage.Type != eStageTypeId.STY_MULTIPLAYER )
 					continue;
 
 				return unlocked[ stageIndex ].Id;
 			}
 		}
-		return eStageId.NA;
+		return eStageId.NULL;
 	}
 
 
@@ -353,17 +353,17 @@ public static class PlayerHelper
 			{
 				StageResource stage = stageData.Stages.Find( e => e.Id == unlocked[ stageIndex ].Id );
 				if ( stage == null )
-					return eStageId.NA;
+					return eStageId.NULL;
 
 				// Bonus and other stage types are passed over. Multiplayer stages count only when
 				// asked for.
-				if ( stage.Type == eStageTypeId.Normal ||
-				     stage.Type == eStageTypeId.Boss || 
-				     ( bIncludeMultiplayer && stage.Type == eStageTypeId.Multiplayer ) ) 
+				if ( stage.Type == eStageTypeId.STY_NORMAL ||
+				     stage.Type == eStageTypeId.STY_BOSS || 
+				     ( bIncludeMultiplayer && stage.Type == eStageTypeId.STY_MULTIPLAYER ) ) 
 					return unlocked[ stageIndex ].Id;
 			}
 		}
-		return eStageId.NA;
+		return eStageId.NULL;
 	}
 
 	public static eStageId GetFarthestClearedStage( List<ProgressionDto> progression , StageData stageData , bool bIncludeMultiplayer = false )
@@ -385,13 +385,13 @@ public static class PlayerHelper
 
 			StageResource stage = stageData.Stages.Find( e => e.Id == unlocked[ stageIndex ].Id );
 			if ( stage == null )
-				return eStageId.NA;
+				return eStageId.NULL;
 
-			if ( stage.Type == eStageTypeId.Normal || stage.Type == eStageTypeId.Boss || ( bIncludeMultiplayer && stage.Type == eStageTypeId.Multiplayer ) )
+			if ( stage.Type == eStageTypeId.STY_NORMAL || stage.Type == eStageTypeId.STY_BOSS || ( bIncludeMultiplayer && stage.Type == eStageTypeId.STY_MULTIPLAYER ) )
 				return unlocked[ stageIndex ].Id;
 		}
 		
-		return eStageId.NA;
+		return eStageId.NULL;
 	}
 
 	/// <summary>
@@ -405,14 +405,14 @@ public static class PlayerHelper
 	public static eStageId GetNewFarthestStage( List<ProgressionDto> progression, StageData stageData, bool ignoreCoinReward = false )
 	{
 		eStageId stageId = GetFarthestStage( progression , stageData , false );
-		if ( stageId == eStageId.NA )
-			return eStageId.NA;
+		if ( stageId == eStageId.NULL )
+			return eStageId.NULL;
 
 		ProgressionStageDto dto = GetStageDto( stageId, progression );
 		// The stage id came from progression, so the lookup finds its dto. Once the coin reward
 		// for that stage is collected, NA tells the caller there is no new farthest stage to show.
 		if ( dto.CollectedCoinReward && !ignoreCoinReward )
-			return eStageId.NA;
+			return eStageId.NULL;
 		
 		return stageId;
 	}
@@ -432,8 +432,8 @@ public static class PlayerHelper
 		eStageId stageId = GetFarthestStage( progression , stageData , false );
 
 		// fallback to the first stage
-		if ( stageId == eStageId.NA )
-			return eStageId.NA;
+		if ( stageId == eStageId.NULL )
+			return eStageId.NULL;
 		
 
 		ProgressionStageDto dto = GetStageDto( stageId, progression );
@@ -455,7 +455,7 @@ public static class PlayerHelper
 			for ( iUnlock = 0 ; iUnlock < area.unlocks.Count ; ++iUnlock  )
 			{
 				EventArea eventArea = area.unlocks[ iUnlock ];
-				if ( eventArea.eventType != eEventAreaTypeId.Stage )
+				if ( eventArea.eventType != eEventAreaTypeId.EAT_STAGE )
 					continue;	//not a SBS_STAGE event area
 				
 				if ( eventArea.eventId == stageIdStr )
@@ -480,7 +480,7 @@ public static class PlayerHelper
 			for ( ; iUnlock >= 0 ; --iUnlock  )
 			{
 				EventArea eventArea = area.unlocks[ iUnlock ];
-				if ( eventArea.eventType != eEventAreaTypeId.Stage )
+				if ( eventArea.eventType != eEventAreaTypeId.EAT_STAGE )
 					continue;	//not a SBS_STAGE event area
 				
 				//convert to stage id
@@ -497,7 +497,7 @@ public static class PlayerHelper
 			iUnlock = area.unlocks.Count - 1;
 		}
 		
-		return eStageId.NA;
+		return eStageId.NULL;
 	}
 
 	public static eStageId GetFarthestClearedStage( List<ProgressionDto> progression, ProgressionData progressionData, StageData stageData, params eStageTypeId [] stageTypes )
@@ -505,8 +505,8 @@ public static class PlayerHelper
 		eStageId stageId = GetFarthestClearedStage( progression , stageData );
 
 		// fallback to the first stage
-		if ( stageId == eStageId.NA )
-			return eStageId.NA;
+		if ( stageId == eStageId.NULL )
+			return eStageId.NULL;
 		
 
 		ProgressionStageDto dto = GetStageDto( stageId, progression );
@@ -526,7 +526,7 @@ public static class PlayerHelper
 			for ( iUnlock = 0 ; iUnlock < area.unlocks.Count ; ++iUnlock  )
 			{
 				EventArea eventArea = area.unlocks[ iUnlock ];
-				if ( eventArea.eventType != eEventAreaTypeId.Stage )
+				if ( eventArea.eventType != eEventAreaTypeId.EAT_STAGE )
 					continue;	//not a SBS_STAGE event area
 				
 				if ( eventArea.eventId == stageIdStr )
@@ -549,7 +549,7 @@ public static class PlayerHelper
 			for ( ; iUnlock >= 0 ; --iUnlock  )
 			{
 				EventArea eventArea = area.unlocks[ iUnlock ];
-				if ( eventArea.eventType != eEventAreaTypeId.Stage )
+				if ( eventArea.eventType != eEventAreaTypeId.EAT_STAGE )
 					continue;	//not a SBS_STAGE event area
 				
 				//convert to stage id
@@ -564,7 +564,7 @@ public static class PlayerHelper
 			iUnlock = area.unlocks.Count - 1;
 		}
 		
-		return eStageId.NA;
+		return eStageId.NULL;
 	}
 
 	/// <summary>
@@ -595,7 +595,7 @@ public static class PlayerHelper
 					if ( STAGE == null )
 						continue;
 
-					if ( STAGE.Type == eStageTypeId.Normal || STAGE.Type == eStageTypeId.Boss )
+					if ( STAGE.Type == eStageTypeId.STY_NORMAL || STAGE.Type == eStageTypeId.STY_BOSS )
 						count++;
 				}
 			}
@@ -609,7 +609,7 @@ public static class PlayerHelper
 		// Only the first area is checked for being empty. A later empty area simply adds no
 		// stages.
 		if ( progression.Count == 0 || progression[0].UnlockedStages.Count == 0 )
-			return eStageId.NA;
+			return eStageId.NULL;
 
 		//create a random seed
 		System.Random _random = new System.Random( ( int )DateTime.UtcNow.Ticks );
@@ -619,14 +619,14 @@ public static class PlayerHelper
 		{
 			List<ProgressionStageDto> list = overview.UnlockedStages.FindAll( stage_dto => {
 				StageResource stage = stageData.Stages.Find( e => e.Id == stage_dto.Id );
-				return ( stage != null && ( stage.Type == eStageTypeId.Normal || stage.Type == eStageTypeId.Boss ) );
+				return ( stage != null && ( stage.Type == eStageTypeId.STY_NORMAL || stage.Type == eStageTypeId.STY_BOSS ) );
 			});
 			myStages.AddRange( list );
 		}
 
 		//check errornus memory
 		if( myStages.Count == 0 ){
-			return eStageId.NA;
+			return eStageId.NULL;
 		}
 
 		int randomIndex = _random.Next( myStages.Count );	
@@ -636,7 +636,7 @@ public static class PlayerHelper
 	public static eAreaId GetRandomArea( List<ProgressionDto> progression )
 	{
 		if ( progression.Count == 0 )
-			return eAreaId.NA;
+			return eAreaId.NULL;
 	
 		//create a random seed
 		System.Random _random = new System.Random( ( int ) DateTime.UtcNow.Ticks );
@@ -677,7 +677,7 @@ public static class PlayerHelper
 				targetEvent.UnlockedEventAreas.Add(ea.ToString());
 
 			//SBS_AREA0_NEW_STAGE1
-			if ( areaEventData.eventType == eEventAreaTypeId.Stage )
+			if ( areaEventData.eventType == eEventAreaTypeId.EAT_STAGE )
 			{
 				// Has it already been unlocked?
 				if ( targetEvent.UnlockedStages.Exists(e=>e.Id.ToString() == areaEventData.eventId ) == false )
@@ -697,7 +697,7 @@ public static class PlayerHelper
 			}
                 
 			//SBS_AREA0_NEW_REWARD1
-			else if ( areaEventData.eventType == eEventAreaTypeId.Reward )
+			else if ( areaEventData.eventType == eEventAreaTypeId.EAT_REWARD )
 			{
 				// Has it already been unlocked?
 				if ( targetEvent.UnlockedRewards.Exists(e=>e.Id.ToString() == areaEventData.eventId) == false )
@@ -710,11 +710,11 @@ public static class PlayerHelper
 			}
             
 			//SBS_PRACTICE0
-			else if ( areaEventData.eventType == eEventAreaTypeId.SealedCharacter )
+			else if ( areaEventData.eventType == eEventAreaTypeId.EAT_SEALED_CHARACTER )
 			{
 				// The default is overwritten when the parse succeeds. If the id does not parse,
 				// nothing is added.
-				eCharacterId characterId = eCharacterId.SBS_H_HERO2;
+				eCharacterId characterId = eCharacterId.CBS_CHAR_FOOD_HERO_002;
 				if ( DrUtils.GetEnum<eCharacterId>(out characterId , areaEventData.eventId , false ) )
 				{
 					// This new sealed hero is a SBS_H_NEW0X
@@ -737,12 +737,12 @@ public static class PlayerHelper
 			{
 				EventArea areaEventData = areaData.unlocks[ iUnlock ];
 
-				if ( areaEventData.eventType != eEventAreaTypeId.Stage )
+				if ( areaEventData.eventType != eEventAreaTypeId.EAT_STAGE )
 					continue;
 				
 				// A stage entry with no requirements, or with NA as its first requirement type,
 				// counts as a bonus stage candidate.
-				if ( areaEventData.unlockRequirements.Count > 0 && areaEventData.unlockRequirements[ 0 ].typeId != eUnlockRequireType.NA )
+				if ( areaEventData.unlockRequirements.Count > 0 && areaEventData.unlockRequirements[ 0 ].typeId != eUnlockRequireType.NULL )
 					continue;
 			
 				// This new bonus stage is a SBS_STAGE0_*
@@ -751,7 +751,7 @@ public static class PlayerHelper
 
 				//check whether it is a bonus stage
 				StageResource stageResource = stageData.FindStage( stage_id );
-				if( stageResource != null && stageResource.Type == eStageTypeId.BonusStage  )
+				if( stageResource != null && stageResource.Type == eStageTypeId.STY_BONUS  )
 				{
 					if ( areaProgression.UnlockedEventAreas.Contains( areaEventData.eventAreaId.ToString())==false )
 					{
@@ -775,7 +775,7 @@ public static class PlayerHelper
 
 	public static eAreaId GetEventAreaId()
 	{
-		return eAreaId.FreeGameEvent;
+		return eAreaId.ABS_EVENT01_AREA01_00;
 	}
 
 	/// <summary>
@@ -850,7 +850,7 @@ public static class PlayerHelper
 	public static eStageId GetRandomEventStage( eAreaId areaId , List<ProgressionDto> progression , StageData stageData , int stageRank )
 	{
 		if ( progression.Count == 0 || progression[0].UnlockedStages.Count == 0 )
-			return eStageId.NA;
+			return eStageId.NULL;
 
 	
 		// Each stageRank covers a window of five stage numbers. Example: rank 3 covers stages 11
@@ -884,7 +884,7 @@ public static class PlayerHelper
 		}
 
 		if ( myStages.Count == 0 )
-			return eStageId.NA;
+			return eStageId.NULL;
 	
 		//create a random seed
 		System.Random _random = new System.Random( ( int ) DateTime.UtcNow.Ticks );
@@ -908,7 +908,7 @@ public static class PlayerHelper
 		ProgressionRewardDto reward = new ProgressionRewardDto();
 
 		reward.Id = id;
-		reward.RewardType = eItemTypeId.NA;
+		reward.RewardType = eItemTypeId.NULL;
 		// If the rates add up to less than the roll, no item matches. The reward keeps RewardType
 		// NA.
 		reward.RewardResetTicks = 0;
@@ -957,17 +957,17 @@ public static class PlayerHelper
 	/// <returns>The player start progression.</returns>
 	public static ProgressionDto CreatePlayerStartProgression()
 	{
-		ProgressionDto dto = new ProgressionDto{ AreaId = eAreaId.Tutorial };
-		dto.UnlockedEventAreas.Add( eEventAreaId.SBS_Area1_NEW_Stage1.ToString() );
-		dto.UnlockedStages.Add( new ProgressionStageDto{ Id = eStageId.SBS_STAGE1 } );
+		ProgressionDto dto = new ProgressionDto{ AreaId = eAreaId.ABS_AREA01_00 };
+		dto.UnlockedEventAreas.Add( eEventAreaId.SBS_AREA01_NEW_STAGE01.ToString() );
+		dto.UnlockedStages.Add( new ProgressionStageDto{ Id = eStageId.SBS_AREA01_NORMAL_STAGE01 } );
 		return dto;
 	}
 	
 	public static ProgressionDto CreateCandyEventProgression()
 	{
-		ProgressionDto dto = new ProgressionDto{ AreaId = eAreaId.FreeGameEvent };
-		dto.UnlockedEventAreas.Add( eEventAreaId.SBS_GUMBALL_STAGE01.ToString() );
-		dto.UnlockedStages.Add( new ProgressionStageDto{ Id = eStageId.SBS_GUMBALL_STAGE01 } );
+		ProgressionDto dto = new ProgressionDto{ AreaId = eAreaId.ABS_EVENT01_AREA01_00 };
+		dto.UnlockedEventAreas.Add( eEventAreaId.SBS_EVENT01_AREA01_NEW_STAGE01.ToString() );
+		dto.UnlockedStages.Add( new ProgressionStageDto{ Id = eStageId.SBS_EVENT01_STAGE01 } );
 		return dto;
 	}
 	/// <summary>
@@ -980,7 +980,7 @@ public static class PlayerHelper
 		if ( allDtos == null )
 			return null;
 
-		ProgressionDto multiplayerProgression = allDtos.Find( p => p.AreaId == eAreaId.SBS_MULTIAREA1_STAGE );
+		ProgressionDto multiplayerProgression = allDtos.Find( p => p.AreaId == eAreaId.ABS_MULTIPLAYER_AREA01_00 );
 		return multiplayerProgression;
 	}
 
@@ -990,9 +990,9 @@ public static class PlayerHelper
 	/// <returns>The start progression.</returns>
 	public static ProgressionDto MultiplayerCreateStartProgression()
 	{
-		ProgressionDto dto = new ProgressionDto{ AreaId = eAreaId.SBS_MULTIAREA1_STAGE };
-		dto.UnlockedEventAreas.Add( eEventAreaId.SBS_MULTIAREA1_NEW_STAGE1.ToString() );
-		dto.UnlockedStages.Add( new ProgressionStageDto{ Id = eStageId.SBS_MULTISTAGE1 } );
+		ProgressionDto dto = new ProgressionDto{ AreaId = eAreaId.ABS_MULTIPLAYER_AREA01_00 };
+		dto.UnlockedEventAreas.Add( eEventAreaId.SBS_MULTIAREA01_NEW_STAGE01.ToString() );
+		dto.UnlockedStages.Add( new ProgressionStageDto{ Id = eStageId.SBS_MULTIPLAYER_STAGE01 } );
 		return dto;
 	}
 
@@ -1005,13 +1005,13 @@ public static class PlayerHelper
 	public static ProgressionDto MultiplayerEnsureInitialStagesUnlocked( ProgressionDto multiplayerDto )
 	{
 		//check that multiplayer event area is unlocked, this is required
-		string szMultiplayerEventArea = eEventAreaId.SBS_MULTIAREA1_NEW_STAGE1.ToString();
+		string szMultiplayerEventArea = eEventAreaId.SBS_MULTIAREA01_NEW_STAGE01.ToString();
 		if ( multiplayerDto.UnlockedEventAreas.Find(p => p == szMultiplayerEventArea) == null )
 		{
-			multiplayerDto.UnlockedEventAreas.Add( eEventAreaId.SBS_MULTIAREA1_NEW_STAGE1.ToString() );
+			multiplayerDto.UnlockedEventAreas.Add( eEventAreaId.SBS_MULTIAREA01_NEW_STAGE01.ToString() );
 		}
-		if ( multiplayerDto.UnlockedStages.Find(p => p.Id == eStageId.SBS_MULTISTAGE1 ) == null )
-			multiplayerDto.UnlockedStages.Add( new ProgressionStageDto{ Id = eStageId.SBS_MULTISTAGE1 } );
+		if ( multiplayerDto.UnlockedStages.Find(p => p.Id == eStageId.SBS_MULTIPLAYER_STAGE01 ) == null )
+			multiplayerDto.UnlockedStages.Add( new ProgressionStageDto{ Id = eStageId.SBS_MULTIPLAYER_STAGE01 } );
 		return multiplayerDto;
 	}
 
@@ -1083,11 +1083,11 @@ public static class PlayerHelper
 		foreach( AreaData area in progressionData.areas )
 		{
 			// The first area whose unlock table lists the stage is returned.
-			if ( area.unlocks.Exists( e => e.eventType == eEventAreaTypeId.Stage && e.eventId == stageId.ToString() ) )
+			if ( area.unlocks.Exists( e => e.eventType == eEventAreaTypeId.EAT_STAGE && e.eventId == stageId.ToString() ) )
 				return area.areaId;
 		}
 		// should not get to this point
-		return eAreaId.NA;
+		return eAreaId.NULL;
 	}
 
 	public static eAreaId GetAreaFromEventArea( eEventAreaId eventAreaId , ProgressionData progressionData )
@@ -1098,7 +1098,7 @@ public static class PlayerHelper
 				return areaData.areaId;
 		}
 		// should not get to this point
-		return eAreaId.NA;
+		return eAreaId.NULL;
 	}
 
 	#region Bonus Stage
@@ -1113,22 +1113,22 @@ public static class PlayerHelper
 
 			foreach( EventArea eventArea in area.unlocks )
 			{
-				if ( eventArea.eventType != eEventAreaTypeId.Stage )
+				if ( eventArea.eventType != eEventAreaTypeId.EAT_STAGE )
 					continue;
 
 				// Same rule as OnMissionComplete, so both agree on which stage is the area's bonus
 				// stage.
-				if ( eventArea.unlockRequirements.Count > 0 && eventArea.unlockRequirements[ 0 ].typeId != eUnlockRequireType.NA )
+				if ( eventArea.unlockRequirements.Count > 0 && eventArea.unlockRequirements[ 0 ].typeId != eUnlockRequireType.NULL )
 					continue;
 
 				eStageId stage_id = (eStageId)Enum.Parse( typeof( eStageId ) , eventArea.eventId );
 				StageResource stageResource = stageData.FindStage( stage_id );
 
-				if ( stageResource != null && stageResource.Type == eStageTypeId.BonusStage )
+				if ( stageResource != null && stageResource.Type == eStageTypeId.STY_BONUS )
 					return stage_id;
 			}
 		}
-		return eStageId.NA;
+		return eStageId.NULL;
 	}
 
 	#endregion
@@ -1179,7 +1179,7 @@ public static class PlayerHelper
 				{
 					UnlockRequireData requireData = unlock.unlockRequirements[ index1 ];
 
-					if ( requireData.typeId != eUnlockRequireType.StageClear )
+					if ( requireData.typeId != eUnlockRequireType.URT_STAGE_CLEAR_ID )
 						continue;
 
 					// In normal mode, one StageClear requirement whose first parameter is the
@@ -1251,8 +1251,8 @@ public static class PlayerHelper
 			eElementTypeId elemType = ( eElementTypeId ) iElem;
 			LunchBoxItemDto sel = new LunchBoxItemDto();
 			sel.ElementType = elemType;
-			sel.MainCharacter = eCharacterId.NA;
-			sel.SubCharacter = eCharacterId.NA;
+			sel.MainCharacter = eCharacterId.NULL;
+			sel.SubCharacter = eCharacterId.NULL;
 			result.Add( sel );
 		}
 		return result;
@@ -1266,7 +1266,7 @@ public static class PlayerHelper
 	/// <param name="charId">Char identifier.</param>
 	public static bool AutoAddCharacterToLunchBox( List<LunchBoxItemDto> sel , eCharacterId charId , CharacterData charData )
 	{
-		if ( charId == eCharacterId.NA )
+		if ( charId == eCharacterId.NULL )
 			return false;
 
 		CharacterProperties charProp = charData.GetProperties( charId );
@@ -1279,22 +1279,22 @@ public static class PlayerHelper
 				// changed.
 				bool bHasChanged = ( i == 0 );
 				// A full slot, with both a main and a sub, takes no more characters.
-				if ( item.MainCharacter != eCharacterId.NA && item.SubCharacter != eCharacterId.NA  )
+				if ( item.MainCharacter != eCharacterId.NULL && item.SubCharacter != eCharacterId.NULL  )
 					return false;
 				
 				// Fill in main box first
-				if ( item.MainCharacter == eCharacterId.NA && item.SubCharacter == eCharacterId.NA  )
+				if ( item.MainCharacter == eCharacterId.NULL && item.SubCharacter == eCharacterId.NULL  )
 				{
 					item.MainCharacter = charId;
 					return bHasChanged;
 				}
 				
-				if ( item.MainCharacter == eCharacterId.NA && item.SubCharacter != eCharacterId.NA  )
+				if ( item.MainCharacter == eCharacterId.NULL && item.SubCharacter != eCharacterId.NULL  )
 				{
 					// A lone sub moves up to main, but the new character is not placed. The caller
 					// gets back the same changed flag.
 					item.MainCharacter = item.SubCharacter;
-					item.SubCharacter = eCharacterId.NA;
+					item.SubCharacter = eCharacterId.NULL;
 					return bHasChanged;
 				}
 				
@@ -1329,12 +1329,12 @@ public static class PlayerHelper
 			eCharacterId charId = item.MainCharacter;
 			// Each slot counts at most once. The sub is checked only when the main is empty or of
 			// the other kind.
-			if( charId != eCharacterId.NA && is_hero == charData.IsHero( charId ) )
+			if( charId != eCharacterId.NULL && is_hero == charData.IsHero( charId ) )
 			{
 				ret_num++;
 			}else{
 				charId = item.SubCharacter;
-				if( charId != eCharacterId.NA )
+				if( charId != eCharacterId.NULL )
 				{
 					if( is_hero == charData.IsHero( charId ) )
 						ret_num++;
@@ -1358,14 +1358,14 @@ public static class PlayerHelper
 		{
 			// Clears slots holding characters the inventory no longer has. Returns false when
 			// anything was cleared.
-			if ( item.MainCharacter != eCharacterId.NA && invDto.Characters.Find( c => c.Id == item.MainCharacter ) == null )
+			if ( item.MainCharacter != eCharacterId.NULL && invDto.Characters.Find( c => c.Id == item.MainCharacter ) == null )
 			{
-				item.MainCharacter = eCharacterId.NA;
+				item.MainCharacter = eCharacterId.NULL;
 				validated = false;
 			}
-			if ( item.SubCharacter != eCharacterId.NA && invDto.Characters.Find( c => c.Id == item.SubCharacter ) == null )
+			if ( item.SubCharacter != eCharacterId.NULL && invDto.Characters.Find( c => c.Id == item.SubCharacter ) == null )
 			{
-				item.SubCharacter = eCharacterId.NA;
+				item.SubCharacter = eCharacterId.NULL;
 				validated = false;
 			}
 		}
@@ -1391,7 +1391,7 @@ public static class PlayerHelper
 	/// <param name="charId">Char identifier.</param>
 	public static bool IsCharacterInLunchBox( List<LunchBoxItemDto> sel, eCharacterId charId )
 	{
-		if ( charId == eCharacterId.NA )
+		if ( charId == eCharacterId.NULL )
 			return false;
 
 		foreach( LunchBoxItemDto item in sel )
@@ -1625,9 +1625,9 @@ public static class PlayerHelper
 
 		switch( reqType )
 		{
-			case eUnlockRequireType.NA:
+			case eUnlockRequireType.NULL:
                 return true;
-            case eUnlockRequireType.SealedHero:
+            case eUnlockRequireType.URT_SEALED_CHAR_REQ_COUNT:
 				// Enum.Parse throws if values[0] is not an event area id.
 				eEventAreaId eventAreaId = (eEventAreaId)Enum.Parse( typeof( eEventAreaId ) , values[0] ); // heros area
 				eCharacterId sealedHero = PlayerHelper.GetInnerFromEventArea<eCharacterId>( eventAreaId , progressionData );
@@ -1647,7 +1647,7 @@ public static class PlayerHelper
                     return list.Claimed;
             }
 			return false;
-            case eUnlockRequireType.StageClear:
+            case eUnlockRequireType.URT_STAGE_CLEAR_ID:
 				// Enum.Parse throws if values[0] is not a stage id.
 				eStageId stageId = (eStageId)Enum.Parse( typeof(eStageId) , values[0] );
 				ProgressionStageDto stageDto = GetStageDto( stageId, progression );
@@ -1726,7 +1726,7 @@ public static class PlayerHelper
 		if ( ticksRemaining <= 0 )
 		{
 			Dto.Inventory.ElixirRefillTicks = 0;
-			InventoryHelper.AddHandleFreeVsPaid( Dto.Id , Dto.Inventory , eItemTypeId.Elixir , (int)GameDefinitions.DEF_PLAYER_STARTING_ELIXIR - totalElixir , "Regen" );
+			InventoryHelper.AddHandleFreeVsPaid( Dto.Id , Dto.Inventory , eItemTypeId.ElixirFree , (int)GameDefinitions.DEF_PLAYER_STARTING_ELIXIR - totalElixir , "Regen" );
 			return;
 		}
 
@@ -1749,7 +1749,7 @@ public static class PlayerHelper
 		int expectedElixir = (int)GameDefinitions.DEF_PLAYER_STARTING_ELIXIR - (int)blocksLeft;
 		int refillCount = expectedElixir - totalElixir;
 		if ( refillCount > 0 )
-			InventoryHelper.AddHandleFreeVsPaid( Dto.Id , Dto.Inventory , eItemTypeId.Elixir , refillCount , "Regen" );
+			InventoryHelper.AddHandleFreeVsPaid( Dto.Id , Dto.Inventory , eItemTypeId.ElixirFree , refillCount , "Regen" );
 
 		//if we actually have elixir that are not generated by the regen elapsed time, then lets count backwards by using the ticks
 		else if ( refillCount < 0 ) 
@@ -1794,7 +1794,7 @@ public static class PlayerHelper
 		if ( elix <= 0 )
 			return false;
 
-		InventoryHelper.AddHandleFreeVsPaid( Dto.Id , Dto.Inventory , eItemTypeId.PaidElixir , -1 , source );
+		InventoryHelper.AddHandleFreeVsPaid( Dto.Id , Dto.Inventory , eItemTypeId.Elixir , -1 , source );
 		elix = GetTotalElixir( Dto );
 		// Each elixir spent below the full amount pushes the refill point one block later. The
 		// first one spent from full starts the timer one block from now.
@@ -1816,7 +1816,7 @@ public static class PlayerHelper
 	{
 		// Reverses ConsumeElixir by pulling the refill point back one block. If the refund brings
 		// the total back to full, the timer is cleared.
-		InventoryHelper.AddHandleFreeVsPaid( Dto.Id , Dto.Inventory , isFree ? eItemTypeId.Elixir : eItemTypeId.PaidElixir , 1 , source );
+		InventoryHelper.AddHandleFreeVsPaid( Dto.Id , Dto.Inventory , isFree ? eItemTypeId.ElixirFree : eItemTypeId.Elixir , 1 , source );
 		int elix = GetTotalElixir( Dto );
 		if ( elix < GameDefinitions.DEF_PLAYER_STARTING_ELIXIR )
 		{
@@ -1904,7 +1904,7 @@ public static class PlayerHelper
 	
 	public static void AddCharacterXp( PlayerDto player , eCharacterId characterId , int xp , SkillData skillData , CharacterData charData , List<CharacterLevelUpDto> levelUpCharacters , float xpBoost = 0f , int flagBonus = 0 , float scoreBonusXp = 0f )
 	{
-		if ( characterId == eCharacterId.NA )
+		if ( characterId == eCharacterId.NULL )
 			return;
 
 		//minimize level up operation if possible 
@@ -1986,7 +1986,7 @@ public static class PlayerHelper
 	public static eCharacterId FindRandomElementCharacter( CharacterData charData , eElementTypeId elementType , List<eCharacterId> availableCharacters , int[] randomIndices )
 	{
 		if( randomIndices == null )
-			return eCharacterId.NA;
+			return eCharacterId.NULL;
 		
 		// randomIndices must hold at least as many valid indexes as availableCharacters has
 		// entries. Each index selects a character to try in turn.
@@ -2001,7 +2001,7 @@ public static class PlayerHelper
 			}
 		}
 
-		return eCharacterId.NA;
+		return eCharacterId.NULL;
 	}
 	
 	#endregion
@@ -2084,7 +2084,7 @@ public static class PlayerHelper
 	/// <param name="iRankingType">Ranking type.</param>
 	public static eRewardPackId CalculateMultiplayerRewardPackId( eStageId stageId , int iRankingType )
 	{
-		eRewardPackId rewardPackId = eRewardPackId.SBS_MTP_BOX_000;
+		eRewardPackId rewardPackId = eRewardPackId.GRP_MTP_BOX_000;
 		string szRank = "WOOD";
 
 		// Ranking types outside 0..4 keep the WOOD default.
@@ -2112,7 +2112,7 @@ public static class PlayerHelper
 		string sRewardPack = "GRP_"+stageId.ToString().Substring(4)+"_" + szRank + "_BOX_000";
 		if ( !DrUtils.GetEnum<eRewardPackId>( out rewardPackId , sRewardPack , false ) )
 		{
-			rewardPackId = eRewardPackId.SBS_MTP_BOX_000;
+			rewardPackId = eRewardPackId.GRP_MTP_BOX_000;
 		}
 
 		return rewardPackId;
@@ -2126,7 +2126,7 @@ public static class PlayerHelper
 		for( int i = 0; i < stampData.rows.Count; i++ ){
 			if ( stampData.rows[ i ].volume == volumeId )
 			{
-				if( stampData.rows[ i ].rewardTypeId == eItemTypeId.NA )
+				if( stampData.rows[ i ].rewardTypeId == eItemTypeId.NULL )
 					continue;
 
 				//in the case the filter parameter is null, we just select from all available reward types
@@ -2238,7 +2238,7 @@ public static class PlayerHelper
 			for (int i = 0; i < dto.LunchBoxSelection.Count; ++i) {
 				LunchBoxItemDto item = dto.LunchBoxSelection [i];
 
-				if (item.MainCharacter != eCharacterId.NA) {
+				if (item.MainCharacter != eCharacterId.NULL) {
 					CharacterProperties prop = charData.GetProperties (item.MainCharacter);
 					if (prop.gameEventId == gameEventId) {
 						// multiplierChar is indexed by the character type value, so it needs an
@@ -2246,7 +2246,7 @@ public static class PlayerHelper
 						res += multiplierChar [(int)prop.type];
 					}
 				}
-				if (item.SubCharacter != eCharacterId.NA) {
+				if (item.SubCharacter != eCharacterId.NULL) {
 					CharacterProperties prop = charData.GetProperties (item.SubCharacter);
 					if (prop.gameEventId == gameEventId) {
 						res += multiplierChar [(int)prop.type];

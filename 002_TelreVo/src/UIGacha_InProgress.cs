@@ -184,7 +184,7 @@ public class UIGacha_InProgress : UIPanel
         Connection.Instance.Server.Gacha(IsHeroGacha, IsPremium, IsRetryGacha, (response) =>
         {
             GachaResponseDto resDto = response.Object as GachaResponseDto;
-            if (resDto != null && resDto.status == OperationStatus.CompleteSuccess)
+            if (resDto != null && resDto.status == OperationStatus.Success)
             {
                 gachaResDto = resDto;
             }
@@ -197,7 +197,7 @@ public class UIGacha_InProgress : UIPanel
 
     void OnGachaOK(GachaResponseDto resDto)
     {
-        if (resDto != null && resDto.status == OperationStatus.CompleteSuccess)
+        if (resDto != null && resDto.status == OperationStatus.Success)
         {
             // On a retry the server returns the complete lunch box selection and character list,
             // which replace the local state. Payment is not charged locally again.
@@ -231,7 +231,7 @@ public class UIGacha_InProgress : UIPanel
             msgBox._Show(localization.Get(eLocalizationId.GUI_MESSAGE_BOX_TITLE_NOTICE), localization.Get(eLocalizationId.ERROR_UNSPECIFIED_SERVER_ERROR), false, delegate
             {
                 GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_MESSAGE_BOX, eGUI_Control.GUI_NORMAL, true);
-            }, null, null, localization.Get(eLocalizationId.GUI_MESSAGE_BOX_OK), null);
+            }, null, null, localization.Get(eLocalizationId.LABEL_OK), null);
             msgBox.btnClose.SetActive(false);
             // GUI_PURGE_ALL closes the other open panels, so after a failed request the user
             // returns only through this dialog.
@@ -354,7 +354,7 @@ public class UIGacha_InProgress : UIPanel
                 {
                     GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_MESSAGE_BOX, eGUI_Control.GUI_NORMAL, true);
                     DoFinish();
-                }, localization.Get(eLocalizationId.GUI_MESSAGE_BOX_CANCEL), localization.Get(eLocalizationId.GUI_GACHA_RETRY_YES_BUTTON));
+                }, localization.Get(eLocalizationId.LABEL_CANCEL), localization.Get(eLocalizationId.GUI_GACHA_RETRY_YES_BUTTON));
                 msgBox.btnClose.SetActive(false);
                 msgBox.SetActive(false);
             }, null);
@@ -387,7 +387,7 @@ public class UIGacha_InProgress : UIPanel
             {
                 GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_MESSAGE_BOX, eGUI_Control.GUI_NORMAL, true);
                 DoFinish();
-            }, localization.Get(eLocalizationId.GUI_MESSAGE_BOX_CANCEL), localization.Get(eLocalizationId.GACHA_SKIP));
+            }, localization.Get(eLocalizationId.LABEL_CANCEL), localization.Get(eLocalizationId.GACHA_SKIP));
             msgBox.btnClose.SetActive(false);
             msgBox.SetActive(false);
         }, null);
@@ -666,7 +666,7 @@ public class UIGacha_InProgress : UIPanel
             GachaPanel.TotalNewCharacter++;
             // Collect monster ball only as updated from GuiUpdateData step 7.0
             //this is only for the first time
-            if (properties.type != eCharacterTypeId.HERO_STATIC && properties.type != eCharacterTypeId.ULTIMATE && !GachaPanel.DidGetFirstMonster)
+            if (properties.type != eCharacterTypeId.CTY_CHAR_FOOD_HERO && properties.type != eCharacterTypeId.CTY_CHAR_SEALED_HERO && !GachaPanel.DidGetFirstMonster)
                 GachaPanel.DidGetFirstMonster = (currentMonsterCount == 0);
         }
         

@@ -152,7 +152,7 @@ public class UIMainMenu : UIPanel {
             TelreVo.Localization localization = GameData.Instance.Localization;
             UIMessageBox.Open(localization.Get(eLocalizationId.LC_COUPON_ERROR_NO_ACTIVE), localization.Get(eLocalizationId.LC_COUPON_ERROR_NO_ACTIVE_MES), true, delegate {
 
-            }, null, null, localization.Get(eLocalizationId.LC_OK));
+            }, null, null, localization.Get(eLocalizationId.LABEL_OK));
         }
     }
     private void OnSettingClicked(UIButton src) {
@@ -169,11 +169,11 @@ public class UIMainMenu : UIPanel {
         ServiceClient server = Connection.Instance.Server;
         System.Collections.Generic.List<GetLeaderboards.Params> list = new System.Collections.Generic.List<GetLeaderboards.Params>();
         list.Add(new GetLeaderboards.Params {
-            Type = eRankingId.MY_ALL_CLEAR,
+            Type = eRankingId.GRK_FRIEND,
             ResultOnly = false
         });
         list.Add(new GetLeaderboards.Params {
-            Type = eRankingId.MULTIPLAYER,
+            Type = eRankingId.GRK_WORLD,
             ResultOnly = true
         });
         server.GetLeaderboards(list, delegate(TelreVo.Net.Response response) {
@@ -181,7 +181,7 @@ public class UIMainMenu : UIPanel {
             // leave it stuck open.
             GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_WAIT, eGUI_Control.GUI_NORMAL, true);
             GetLeaderboardsResponseDto getLeaderboardsResponseDto = (GetLeaderboardsResponseDto)response.Object;
-            if (getLeaderboardsResponseDto == null || getLeaderboardsResponseDto.Status != OperationStatus.OK) {
+            if (getLeaderboardsResponseDto == null || getLeaderboardsResponseDto.Status != OperationStatus.Success) {
                 return;
             }
             if (getLeaderboardsResponseDto.Summary != null) {

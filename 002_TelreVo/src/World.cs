@@ -358,7 +358,7 @@ public class World : MonoBehaviour {
                          UnityEngine.Random.Range(0.5f, 0.666f), 0.5f,
                          () => {
                              AudioUtils.FireCustomEvent("GachaInstallmentKaching");
-                             TelreVo.Game.Shared.InventoryHelper.AddHandleFreeVsPaid(playerId, player.Dto.Inventory, eItemTypeId.Gold, 1, "ClearStageGoo");
+                             TelreVo.Game.Shared.InventoryHelper.AddHandleFreeVsPaid(playerId, player.Dto.Inventory, eItemTypeId.Coin, 1, "ClearStageGoo");
                              WorldHud.Refresh();
                          }
             );
@@ -372,7 +372,7 @@ public class World : MonoBehaviour {
                          WorldHud.Instance.textCoin.transform.position + Vector3.forward * 50,
                          UnityEngine.Random.Range(0.5f, 0.666f), 0.5f,
                          () => {                             
-                             TelreVo.Game.Shared.InventoryHelper.AddHandleFreeVsPaid(playerId, player.Dto.Inventory, eItemTypeId.Gold, spillover, "ClearStageGoo");
+                             TelreVo.Game.Shared.InventoryHelper.AddHandleFreeVsPaid(playerId, player.Dto.Inventory, eItemTypeId.Coin, spillover, "ClearStageGoo");
                              WorldHud.Refresh();
                          }
             );
@@ -428,7 +428,7 @@ public class World : MonoBehaviour {
         areaManager.gameObject.SetActive(true);
         ClampAreaToScreen();
 
-        string stage_str = eStageId.TUTORIAL.ToString();
+        string stage_str = eStageId.SBS_AREA01_TUTORIAL_STAGE01.ToString();
         if (PlayerPreference.HasKey(PlayerPreference.ePreferences.worldmapfocusstage)) {
             stage_str = PlayerPreference.Get(PlayerPreference.ePreferences.worldmapfocusstage);
         }
@@ -612,7 +612,7 @@ public class World : MonoBehaviour {
         if (inbox_ui != null) { inbox_ui.SetActive(false); }
         // The camera pans to the farthest unlocked voyage or cup stage. If no focus position is
         // found, the target stays at the current camera position.
-        var bestStageId = PlayerState.GetFarthestUnlockedStage(Player.Instance.UserState.Progression, eStageTypeId.VOYAGE, eStageTypeId.CUP);
+        var bestStageId = PlayerState.GetFarthestUnlockedStage(Player.Instance.UserState.Progression, eStageTypeId.STY_NORMAL, eStageTypeId.STY_BOSS);
         var eventAreaId = PlayerHelper.GetEventAreaFromInner(bestStageId, GameData.Instance.ProgressionData);
 
         Vector3 focus_pos = worldCamera.transform.position;

@@ -76,7 +76,7 @@ namespace TelreVo
                 stageHero.additionalAttackAudio = "SuperBlockAttackHit";
             }
             {   // add score
-                Stage.Current.AddGimmickScore(eGimmickId.HERO_BLOCK);
+                Stage.Current.AddGimmickScore(eGimmickId.BTY_GMK_BIG_BLOCK);
             }
             {   // free extra blocks
                 for (int i = 0; i < Blocks.Count; i++)
@@ -122,7 +122,7 @@ namespace TelreVo
 
                     var block = slot.block;
                     BlockPool.Instance.Free(block);
-                    block = BlockPool.Instance.Allocate(BlockType.BTY_NULL, (BlockId)0, slot.Position, null, true);
+                    block = BlockPool.Instance.Allocate(BlockType.NULL, (BlockId)0, slot.Position, null, true);
                     block.Attributes = Attributes;
                     block.Id = Id;
                     block.IsMatchingEnabled = false;

@@ -27,7 +27,7 @@ namespace TelreVo
         int loadCount = 0;
 
         public ElixirBlock()
-            : base(BlockType.BTY_ELIXIR)
+            : base(BlockType.BTY_ELIXIR_BLOCK)
         {
         }
 
@@ -43,7 +43,7 @@ namespace TelreVo
 
             // The bar's maximum is ReqBombCount - 1 and it starts empty; each swap removal adds
             // one.
-            bombBar.Initialize(ReqBombCount - 1, false, 0, eElementTypeId.COMM14, null, true);
+            bombBar.Initialize(ReqBombCount - 1, false, 0, eElementTypeId.NULL, null, true);
             bombBar.SetHealth(0);
         }
 
@@ -77,7 +77,7 @@ namespace TelreVo
                 this.elixirRewardOnRemoved += Stage.Current.PlayTimer.TimeLeft * rewardPercent;
                 base.OnRemoved(group, blockIndex, subBlockIndex);
 
-                Stage.Current.AddGimmickScore(eGimmickId.PICK_MONSTER02);
+                Stage.Current.AddGimmickScore(eGimmickId.BTY_GMK_ELIXIR_BLOCK);
             }
             else
             {
@@ -125,7 +125,7 @@ namespace TelreVo
             for (int i = 1; i < group.blocks.Count; ++i)
             {
                 var block = group.blocks[i].block;
-                if (block.Type == BlockType.BTY_POWER) 
+                if (block.Type == BlockType.BTY_ELIXIR_BLOCK) 
                 {
                     block.elixirRewardOnRemoved = reward * (block.MatchStreakBonus + 1);
                 }

@@ -171,11 +171,11 @@ namespace TelreVo {
 			if (!IsCurrentPlayer(player)) {
 				charIcon.Set(player.PlayerDto.MainHero.Id, player.PlayerDto.MainHero.SkillLevel, false);
 			} else {
-				charIcon.Set(eCharacterId.None, 0, false);
+				charIcon.Set(eCharacterId.NULL, 0, false);
 				if (charIcon.youText != null) {
 					charIcon.youText.SetActive(true);
 					charIcon.youText.SetCharacterSize(48f);
-					charIcon.youText.SetText(GameData.Instance.Localization.Get(eLocalizationId.Text_You));
+					charIcon.youText.SetText(GameData.Instance.Localization.Get(eLocalizationId.You));
 					charIcon.youText.transform.localPosition = Vector3.zero;
 				}
 			}

@@ -23,7 +23,7 @@ namespace TelreVo
 			get { return (BlockProps_BTY_SECRET_STAIRS)Props; }
 		}
 		private bool LeadsToSecretStage {
-			get { return Id == BlockId.BTY_GOING_DOWN; }
+			get { return Id == BlockId.BBS_SECRET_STAIRS_DOWN; }
 		}
 
 		private bool addGimmickScore = false;
@@ -85,7 +85,7 @@ namespace TelreVo
 
 		private void OpenToSecretStage( eStageId toStageId )
 		{
-			if( toStageId == eStageId.eInvalidStage )
+			if( toStageId == eStageId.NULL )
 				return;
 
 			var transition = ( StageTransitionElement )Stage.Current.AddElement( BlockPool.Instance.stageTransitionTemplate, Vector3.zero );
@@ -99,7 +99,7 @@ namespace TelreVo
 			if( addGimmickScore )
 			{
 				addGimmickScore = false;
-				Stage.Current.AddGimmickScore( eGimmickId.eBonusStageSecret );
+				Stage.Current.AddGimmickScore( eGimmickId.GBS_SECRET_STAIRS_00 );
 			}
 
 			AudioUtils.FireCustomEvent( "StageSecretStairUnlock" );

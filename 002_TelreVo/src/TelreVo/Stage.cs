@@ -216,12 +216,12 @@ namespace TelreVo
 
         static Dictionary<eStageTypeId, Action<Stage>> initializeStage = new Dictionary<eStageTypeId, Action<Stage>>()
         {
-            { eStageTypeId.Normal, InitializeNormalStage },
-            { eStageTypeId.Boss, InitializeBossStage },
-            { eStageTypeId.Bonus, InitializeBonusStage },
-            { eStageTypeId.Race, InitializeRaceStage },
-            { eStageTypeId.Multiplayer, InitializeMultiplayerStage },
-            { eStageTypeId.Event, InitializeEventStage },
+            { eStageTypeId.STY_NORMAL, InitializeNormalStage },
+            { eStageTypeId.STY_BOSS, InitializeBossStage },
+            { eStageTypeId.STY_BONUS, InitializeBonusStage },
+            { eStageTypeId.STY_RACE, InitializeRaceStage },
+            { eStageTypeId.STY_MULTIPLAYER, InitializeMultiplayerStage },
+            { eStageTypeId.STY_CANDY_EVENT, InitializeEventStage },
         };
         
         public float TimeSinceStageStart { get; private set; }
@@ -1000,8 +1000,8 @@ namespace TelreVo
             toStage.LeaderAbility = fromStage.LeaderAbility;
             toStage.Logic = fromStage.Logic;
             toStage.Logic.DropBlocks.Clear();
-            toStage.Logic.AddDropBlock(BlockType.Normal, fromStage.MyBlockId);
-            toStage.Logic.AddDropBlock(BlockType.Normal, BlockId.Friends);
+            toStage.Logic.AddDropBlock(BlockType.BTY_HERO, fromStage.MyBlockId);
+            toStage.Logic.AddDropBlock(BlockType.BTY_HERO, BlockId.BBS_FRIEND);
             FillDropBlocks(toStage);
 			toStage.Progression = fromStage.Progression;
             toStage.Properties.StarstickUnlock = fromStage.Properties.StarstickUnlock;
@@ -1084,7 +1084,7 @@ namespace TelreVo
 
             mStage.MissionManager = new UnlockManager();
             MissionDto mission = Player.Instance.UserState.Dto.Mission;
-            if (mission != null && mStage.Resource.Type != eStageTypeId.Bonus) {
+            if (mission != null && mStage.Resource.Type != eStageTypeId.STY_BONUS) {
                 mStage.MissionManager.AddCondition(mission.unlockReqType, mission.unlockValues);
             }
 
@@ -1095,7 +1095,7 @@ namespace TelreVo
             
 			mStage.Board.BoardIdleEvent += HandleBoardIdle;
             mStage.IsPreCandyEvent = (CandyEventManager.Instance != null) ? CandyEventManager.Instance.isPreCandyEvent : false;
-            mStage.IsCandyEvent = mStage.Resource.Type == eStageTypeId.Event;
+            mStage.IsCandyEvent = mStage.Resource.Type == eStageTypeId.STY_CANDY_EVENT;
             mStage.CandyDropProbability = (CandyEventManager.Instance != null) ? CandyEventManager.Instance.CandyDropProbability : (int)GameDefinitions.DEF_CANDY_DROP_PROBABILITY;
 
             var playerDto = Player.Instance.UserState.Dto;
@@ -1316,7 +1316,7 @@ namespace TelreVo
             
             float jetDelay = 0.2f;
             
-            if (blockType == BlockType.Lucky)
+            if (blockType == BlockType.BTY_LUCKY)
             {
                 ObjectPool.Instance.SpawnObject(Hud.Instance.LuckySprite, position - Vector3.forward * 10);
                 jetDelay = 0.8f;
@@ -1442,8 +1442,8 @@ namespace TelreVo
             logicProc.Initialize(stage);
 
             SetupMyBlockId(stage);
-            logicProc.AddDropBlock(BlockType.Normal, stage.MyBlockId);
-            logicProc.AddDropBlock(BlockType.Normal, BlockId.Friends);
+            logicProc.AddDropBlock(BlockType.BTY_HERO, stage.MyBlockId);
+            logicProc.AddDropBlock(BlockType.BTY_HERO, BlockId.BBS_FRIEND);
             FillDropBlocks(stage);
 
             LoadMonsters(stage);
@@ -1479,13 +1479,13 @@ namespace TelreVo
                 {
                     eElementTypeId elementType = GameData.Instance.CharacterData.GetCharacterElementType(playerList[i].PlayerDto.MainHero.Id);
                     var blockId = StageLogic.GetBlockIdFromElement(elementType);
-                    if (blockId == BlockId.Null)
+                    if (blockId == BlockId.NULL)
                         continue;
 
                     if (logicProc.DropBlocks.Find((b) => (b.Id == blockId)) != null)
                         continue;
 
-                    logicProc.AddDropBlock(BlockType.Normal, blockId);
+                    logicProc.AddDropBlock(BlockType.BTY_HERO, blockId);
                     fillCount--;
                     fillPlayersElements--;
                     break; 
@@ -1510,7 +1510,7 @@ namespace TelreVo
                 if (logicProc.DropBlocks.Find((b) => (b.Id == blockId)) != null)
                     continue;
 
-                logicProc.AddDropBlock(BlockType.Normal, blockId);
+                logicProc.AddDropBlock(BlockType.BTY_HERO, blockId);
                 fillCount--;
             }
             logicProc.InitializeFixedRandomBlocks();
@@ -1527,8 +1527,8 @@ namespace TelreVo
             logicProc.Initialize(stage);
 
             SetupMyBlockId(stage);
-            logicProc.AddDropBlock(BlockType.Normal, stage.MyBlockId);
-            logicProc.AddDropBlock(BlockType.Normal, BlockId.Friends);
+            logicProc.AddDropBlock(BlockType.BTY_HERO, stage.MyBlockId);
+            logicProc.AddDropBlock(BlockType.BTY_HERO, BlockId.BBS_FRIEND);
             FillDropBlocks(stage);
             LoadMonsters(stage);
         }
@@ -1544,11 +1544,11 @@ namespace TelreVo
             for (int i = 0; i < stage.Properties.MaxBlockIds; i++)
             {
                 BlockId blockId = stage.Properties.BlockIdPriorityList[i];
-                if (blockId == BlockId.Friends) continue;
-                logicProc.AddDropBlock(BlockType.Bonus, blockId);
+                if (blockId == BlockId.BBS_FRIEND) continue;
+                logicProc.AddDropBlock(BlockType.BTY_HERO, blockId);
             }
             
-            stage.MyBlockId = BlockId.Null;
+            stage.MyBlockId = BlockId.NULL;
 
             stage.LeaderAbility = new LeaderAbility();
         }
@@ -1575,7 +1575,7 @@ namespace TelreVo
             LoadHeroesForMultiplayerStage(stage);
 
             SetupMyBlockId(stage);
-            logicProc.AddDropBlock(BlockType.Normal, stage.MyBlockId);
+            logicProc.AddDropBlock(BlockType.BTY_HERO, stage.MyBlockId);
             FillMultiplayerGameplayerBlocks(stage);
             FillDropBlocks(stage);
 
@@ -1584,7 +1584,7 @@ namespace TelreVo
 
 		private static void SetupMyBlockId(Stage stage)
 		{
-			stage.MyBlockId = BlockId.Null;
+			stage.MyBlockId = BlockId.NULL;
 			
 			var sortedHeroes = Player.Instance.UserState.GetLunchBoxItems();
             var dominantElement = sortedHeroes[0].Element;
@@ -1595,7 +1595,7 @@ namespace TelreVo
 				return;
 
 			var myBlockMainCharId = characterTemplate.characterId;
-			if (myBlockMainCharId == eCharacterId.Null)
+			if (myBlockMainCharId == eCharacterId.NULL)
 				return;
 
 			stage.MyBlockId = StageUtils.elementToBlockIdMap[dominantElement];
@@ -1655,7 +1655,7 @@ namespace TelreVo
 			var pool = CharacterPool.Instance;
             var lbList = Player.Instance.UserState.StageLunchBoxItems;
 
-            if (stage.Resource.Id == eStageId.s130)
+            if (stage.Resource.Id == eStageId.SBS_AREA01_TUTORIAL_STAGE01)
             {
                 lbList = LoadTutorialLunchbox();
             }
@@ -1708,25 +1708,25 @@ namespace TelreVo
                 
                 switch (i) {
                 case 0:
-                    item.Main = new Character( eCharacterId.D1 );
+                    item.Main = new Character( eCharacterId.CBS_CHAR_FOOD_HERO_001 );
                     break;
                 case 1:
-                    item.Main = new Character( eCharacterId.D4 );
+                    item.Main = new Character( eCharacterId.CBS_CHAR_FOOD_HERO_004 );
                     break;
                 case 2:
-                    item.Main = new Character( eCharacterId.D10 );
+                    item.Main = new Character( eCharacterId.CBS_CHAR_FOOD_HERO_010 );
                     break;
                 case 3:
-                    item.Main = new Character( eCharacterId.D16 );
+                    item.Main = new Character( eCharacterId.CBS_CHAR_FOOD_HERO_016 );
                     break;
                 case 4:
-                    item.Main = new Character( eCharacterId.D26 );
+                    item.Main = new Character( eCharacterId.CBS_CHAR_FOOD_HERO_026 );
                     break;
                 }
                 item.Main.Dto = new CharacterDto();
                 item.Main.Dto.SkillLevel = 1;
                 
-                item.Sub = new Character( eCharacterId.Null );
+                item.Sub = new Character( eCharacterId.NULL );
                 item.Sub.Dto = new CharacterDto();
                 
                 lbList.Add( item );
@@ -1761,7 +1761,7 @@ namespace TelreVo
                 CharacterDto subCharacterDto = Friends.SelectedFriendBlock.Dto.SubCharacter;
 
                 if (mainCharacterDto != null &&
-                    mainCharacterDto.Id != eCharacterId.Null)
+                    mainCharacterDto.Id != eCharacterId.NULL)
                 {
                     mainFriendBlockId = mainCharacterDto.Id;
                     mainFriendBlockLevel = mainCharacterDto.Level;
@@ -1769,7 +1769,7 @@ namespace TelreVo
                 }
 
                 if (subCharacterDto != null &&
-                    subCharacterDto.Id != eCharacterId.Null)
+                    subCharacterDto.Id != eCharacterId.NULL)
                 {
                     subFriendBlockId = subCharacterDto.Id;
                     subFriendBlockLevel = subCharacterDto.Level;
@@ -1778,10 +1778,10 @@ namespace TelreVo
             }
 
             CharacterPool pool = CharacterPool.Instance;
-            pool.LoadHeroTemplate(CharacterRole.Main, mainFriendBlockId, BlockId.Friends, mainFriendBlockLevel, mainFriendBlockSkillLevel);
-            pool.LoadHeroTemplate(CharacterRole.Sub, subFriendBlockId, BlockId.Friends, subFriendBlockLevel, subFriendBlockSkillLevel);
+            pool.LoadHeroTemplate(CharacterRole.Main, mainFriendBlockId, BlockId.BBS_FRIEND, mainFriendBlockLevel, mainFriendBlockSkillLevel);
+            pool.LoadHeroTemplate(CharacterRole.Sub, subFriendBlockId, BlockId.BBS_FRIEND, subFriendBlockLevel, subFriendBlockSkillLevel);
             
-            var characterTemplate = CharacterPool.Instance.GetHeroTemplate(BlockId.Friends, CharacterRole.Main);
+            var characterTemplate = CharacterPool.Instance.GetHeroTemplate(BlockId.BBS_FRIEND, CharacterRole.Main);
 			if (null != characterTemplate)
             {
                 Skill friendBlockSkill = stage.CreateBlockSkill(characterTemplate.CharProps.skillId, characterTemplate.skillLevel);

@@ -103,12 +103,12 @@ namespace TelreVo.Multiplayer
 			}
 			TelreVo.Game.ServiceModel.Dtos.PlayerSummaryDto pPlayerDto = PlayerDto;
 			if(pPlayerDto == null) {
-				return GameData.Instance.Localization.Get(eLocalizationId.MP_PLAYER_YOU);
+				return GameData.Instance.Localization.Get(eLocalizationId.You);
 			}
 			string szName = PlayerDto.Name;
 			Debug.Log("szName: " + szName);
 			if(bUseYou && this == MultiplayerManager.Instance.CurrentPlayer) {
-				return GameData.Instance.Localization.Get(eLocalizationId.MP_PLAYER_YOU);
+				return GameData.Instance.Localization.Get(eLocalizationId.You);
 			}
 
 			bool bFb = !( string.IsNullOrEmpty(PlayerDto.FacebookId) || PlayerDto.FacebookId.Equals("-1")) ;
@@ -134,13 +134,13 @@ namespace TelreVo.Multiplayer
 				
 			// if player is me, then return MP_PLAYER_YOU
 			if(bUseYou && PlayerId.Equals(MultiplayerManager.Instance.CurrentPlayer.PlayerId)) {
-				return GameData.Instance.Localization.Get(eLocalizationId.MP_PLAYER_YOU);
+				return GameData.Instance.Localization.Get(eLocalizationId.You);
 			}
 				
 			int idx =(iOverwriteIndex<0)? PlayerIndex :iOverwriteIndex;
 			switch ( idx ){
 			case 0:
-				szName = GameData.Instance.Localization.Get(eLocalizationId.NP_PLAYER_NAME_ME);
+				szName = GameData.Instance.Localization.Get(eLocalizationId.You);
 				break;
 			case 1:
 				szName = GameData.Instance.Localization.Get(eLocalizationId.NP_PLAYER_NAME_SECOND); 
@@ -381,23 +381,23 @@ namespace TelreVo.Multiplayer
 			int skillLevel = 1;
 
 			switch (elementType) {
-				case eElementTypeId.Fire:
+				case eElementTypeId.ETY_FIRE:
 					heroId = 1;
 					skillHeroId = 66;
 					break;
-				case eElementTypeId.Light:
+				case eElementTypeId.ETY_LIGHT:
 					heroId = 8;
 					skillHeroId = 80;
 				break;
-				case eElementTypeId.Dark:
+				case eElementTypeId.ETY_DARK:
 					heroId = 21;
 					skillHeroId = 55;
 				break;
-				case eElementTypeId.Poison:
+				case eElementTypeId.ETY_TREE:
 					heroId = 16;
 					skillHeroId = 43;
 				break;
-				case eElementTypeId.Water:
+				case eElementTypeId.ETY_WATER:
 					heroId = 10;
 					skillHeroId = 91;
 				break;
