@@ -51,6 +51,7 @@ namespace TelreVo
 		public GameObject charXPIcon;
 		public GameObject circleDust;
 		public GameObject circleDustGeneric;
+		public GameObject circleDust3FX;
 		public GameObject deathSecondaryIce;
 		public GameObject flyingLeaderFlag;
 		public GameObject flyingLeaderFlagNew;

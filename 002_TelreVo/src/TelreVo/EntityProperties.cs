@@ -24,7 +24,7 @@ namespace TelreVo
 				if (string.IsNullOrEmpty(json))
 				{
 					string typeName = string.Format("{0}.{1}", "TelreVo", id);
-					var ret = (EntityProperties)Activator.CreateInstance("Assembly-CSharp", typeName, true, BindingFlags.CreateInstance, null, null, null, null, null).Unwrap();
+					var ret = (EntityProperties)Activator.CreateInstance("Assembly-CSharp", typeName, true, BindingFlags.CreateInstance, null, null, null, null).Unwrap();
 					ret.Initialize ();
 					return ret;
 				}

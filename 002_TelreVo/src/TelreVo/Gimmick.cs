@@ -32,7 +32,7 @@ namespace TelreVo
 			{
 				// Find gimmick implementation type
 				string typeName = "TelreVo.Gimmick_" + id;
-				var ret = (Gimmick)Activator.CreateInstance("Assembly-CSharp", typeName, true, BindingFlags.CreateInstance, null, null, null, null, null).Unwrap();
+				var ret = (Gimmick)Activator.CreateInstance("Assembly-CSharp", typeName, true, BindingFlags.CreateInstance, null, null, null, null).Unwrap();
 				ret.Hc = hc;
 				ret.Props = props;
 				// Set props

@@ -55,7 +55,7 @@ namespace TelreVo
 			for (int i = 0; i < props.Monsters.Count; i++)
 			{
 				var monsterProp = props.Monsters [i];
-				var monster = CharacterPool.Instance.AllocateMonster(monsterProp.Id, monsterProp.Level, monsterProp.SkillLevel, isLeader: false);
+				var monster = CharacterPool.Instance.AllocateMonster(monsterProp.Id, monsterProp.Level, monsterProp.SkillLevel, isBoss: false);
 				this.monsters.Add(monster);
 				monster.Radius = monsterProp.Radius;
 				var pos = UnityEngine.Vector3.zero;
@@ -133,7 +133,7 @@ namespace TelreVo
 			// parent at zero offset.
 			monster.CachedTransform.parent = CharacterPool.Instance.monsterTemplatesParentTransform;
 			monster.CachedTransform.localPosition = UnityEngine.Vector3.zero;
-			Stage.Current.AddMonster(slot, monster, cache: true);
+			Stage.Current.AddMonster(slot, monster, addToWave: true);
 			monster.SpawnInBoard (true);
 
 			monster.OnBoardReady();

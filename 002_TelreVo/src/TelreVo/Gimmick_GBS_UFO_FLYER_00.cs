@@ -44,20 +44,20 @@ namespace TelreVo
 
 			switch(props.TriggerType)
 			{
-				case eUFOTriggerTypeId.TimeInStage:
+				case eUFOTriggerTypeId.TRIGGER_TIME:
 					// Time only counts while the stage is in play.
 					if(stage.State == StageState.Play && (stage.TimeSinceStageStart >= props.TriggerValue))
 						check = true;
 					break;
-				case eUFOTriggerTypeId.CollectStars:
+				case eUFOTriggerTypeId.TRIGGER_MONSTER_DEFEAT:
 					if(stage.GetCollectedCount() >= (int)props.TriggerValue)
 						check = true;
 					break;
-				case eUFOTriggerTypeId.RemoveUfo:
+				case eUFOTriggerTypeId.TRIGGER_UFO_DEFEAT:
 					if(stage.UFORemovedCount >= (int)props.TriggerValue)
 						check = true;
 					break;
-				case eUFOTriggerTypeId.ClearMatchCount:
+				case eUFOTriggerTypeId.TRIGGER_JET_COUNT:
 					int matchedBlock = 0;
 					// Sums both columns for indices 1 to 5; index 0 is not counted.
 					for (int i = 1; i < 6; i++)

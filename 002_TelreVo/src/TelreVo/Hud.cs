@@ -28,7 +28,7 @@ namespace TelreVo
 		public Animation boardAnchor2Animator;
 		public GameObject StageBackground;
 
-		public SpriteRenderer darkField;
+		public ex3DSprite darkField;
 		public SpriteRenderer screenFlash;
 		public HudStageTimer stageTimer;
 		public HudSkillBar skillBar;

@@ -59,7 +59,7 @@ namespace TelreVo
             stage.Logic.OnAttackedByFirstHeroEvent -= OnAttackedByFirstHero;
             stage.Logic.OnAttackedByFirstHeroEvent += OnAttackedByFirstHero;
 
-            this.Skill = Skill.Create(this.Props.Id, this.Level);
+            this.Skill = Skill.Create(this.Props.Id, this.Level, true, false);
             break;
          }
       }

@@ -49,7 +49,7 @@ namespace TelreVo {
 				string classType = "TelreVo.MonsterMovement_" + props.PartId;
 				movement = (MonsterMovement)Activator.CreateInstance(
 					"Assembly-CSharp", classType, true, System.Reflection.BindingFlags.CreateInstance, null, parameters,
-					null, null, null).Unwrap();
+					null, null).Unwrap();
 			} catch (System.Exception) {
 				// Any creation failure falls back to the null movement, so a bad PartId gives a
 				// monster that never moves.
@@ -419,7 +419,7 @@ namespace TelreVo {
 			timer.Update (dt);
 
 			if (timer.IsFinished) {
-				Hud.Instance.boardOutline.SetEnable(false);
+				Hud.Instance.boardOutline.Enable(false);
 
 				timer.Set (3);
 				state = State.Spawn;
@@ -542,7 +542,7 @@ namespace TelreVo {
 				Stage.Current.Logic.DisableBlockInvalidEvent = false;
 				Stage.Current.Board.BlockFallingEnabled = true;
 				Stage.Current.PlayTimer.Pause(false);
-				Hud.Instance.boardOutline.SetEnable(true);
+				Hud.Instance.boardOutline.Enable(true);
 				return;
 			}
 
@@ -581,7 +581,7 @@ namespace TelreVo {
 			}
 
 			if (destroyedBlocks == 0) {
-				Hud.Instance.boardOutline.SetEnable(false);
+				Hud.Instance.boardOutline.Enable(false);
 			}
 
 			// The next call picks up where this one stopped.

@@ -70,7 +70,7 @@ namespace TelreVo
 			// between ticks.
 			Monster.TakeDamageEnabled = false;
 			Monster.BitchSlapEnabled = false;
-			if (Monster.Shield == null && Monster.state == StageCharacter.State.Idle)
+			if (Monster.Shield == null && Monster.state == StageMonster.State.Idle)
 				Monster.CreateShield();
 			 
 			switch (state)
@@ -116,7 +116,7 @@ namespace TelreVo
 		{
 			// Waits until the monster is idle so the skill does not start on top of another
 			// animation.
-			if (Monster.state != StageCharacter.State.Idle)
+			if (Monster.state != StageMonster.State.Idle)
 				return;
 			Monster.Skill.Activate();
 			state = State.WaitForSkill;
@@ -134,7 +134,7 @@ namespace TelreVo
 
 		void TickWaitForEndOfBitchSlap(float dt)
 		{
-			if (Monster.state != StageCharacter.State.Idle)
+			if (Monster.state != StageMonster.State.Idle)
 				return;
 			
 			Reset();

@@ -131,7 +131,7 @@ namespace TelreVo
                 cachedEscapeLabelTransform.parent = Monster.face.transform;
             }
 
-            if (null == Monster.Shield && StageMonster.MonsterState.Normal == Monster.state)
+            if (null == Monster.Shield && StageMonster.State.Idle == Monster.state)
             {
                 Monster.CreateShield();
             }
@@ -166,7 +166,7 @@ namespace TelreVo
 
         private void TickMoving(float dt)
         {
-            if (StageMonster.MonsterState.Normal != Monster.state)
+            if (StageMonster.State.Idle != Monster.state)
             {
                 return;
             }

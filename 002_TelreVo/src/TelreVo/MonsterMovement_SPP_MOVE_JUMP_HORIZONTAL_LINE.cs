@@ -79,7 +79,7 @@ namespace TelreVo
 
         private void TickInitialize(float dt)
         {
-            if (StageMonster.MonsterState.Normal == Monster.state)
+            if (StageMonster.State.Idle == Monster.state)
             {
                 fromPos = Monster.Position;
                 toPos = fromPos;
@@ -92,12 +92,12 @@ namespace TelreVo
             Monster.TakeDamageEnabled = true;
             Monster.BitchSlapEnabled = true;
 
-            if (null == Monster.Shield && StageMonster.MonsterState.Normal == Monster.state)
+            if (null == Monster.Shield && StageMonster.State.Idle == Monster.state)
             {
                 Monster.CreateShield();
             }
 
-            if (StageMonster.MonsterState.Normal != Monster.state)
+            if (StageMonster.State.Idle != Monster.state)
             {
                 return;
             }

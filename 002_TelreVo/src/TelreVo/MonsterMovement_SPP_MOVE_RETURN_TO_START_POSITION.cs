@@ -93,7 +93,7 @@ namespace TelreVo
 			enableShield = (GameData.Instance.SkillData.GetVisualRank(Monster.Skill.Props, Monster.Skill.Level) != 1);
 			if (enableShield == true)
 			{
-				GameObject hintObj = ObjectPool.Instance.SpawnObject(BoardVfx.Instance.bombHintGet.gameObject);
+				GameObject hintObj = ObjectPool.Instance.SpawnObject(BoardVfx.Instance.bombHintGet.gameObject, Vector3.zero);
 				hint = hintObj.GetComponent<BombHintGetText>();
 				hint.transform.parent = Monster.transform;
 				hint.transform.localPosition = new Vector3(0f, -20f, UIDepthDefinition.StageElements);
@@ -309,7 +309,7 @@ namespace TelreVo
 		{
 			//monster_mid_2차원관련 방어막 피침 방지로직 추가됨
 			Monster.TakeDamageEnabled = !enableShield;
-			if (Monster.state == StageMonster.State.Normal)
+			if (Monster.state == StageMonster.State.Idle)
 			{
 				//monster_mid_2차원관련 타격범위 정책 수정 적용됨.
 				Monster.UseRandomBitchSlapDestination = true;
@@ -330,7 +330,7 @@ namespace TelreVo
 		private void TickWaitingToShrink(float dt)
 		{
 			// Shrink only when monster is not attacking and stopped moving.
-			if(Monster.state != StageMonster.State.Normal)
+			if(Monster.state != StageMonster.State.Idle)
 			{
 				return;
 			}
@@ -363,7 +363,7 @@ namespace TelreVo
 			if (Monster.GetSnapToHexWorldPosition() != startPosition)
 			{
 				// Waits for Normal so an ongoing knock-back is not cut short.
-				if(Monster.state == StageMonster.State.Normal)
+				if(Monster.state == StageMonster.State.Idle)
 				{
 					Monster.TakeDamageEnabled = true;
 					Monster.UseRandomBitchSlapDestination = false;
@@ -375,7 +375,7 @@ namespace TelreVo
 
 		private void TickWaitingToJumpBack(float dt)
 		{
-			if(Monster.IsAttackInProgress || Monster.state != StageMonster.State.Normal)
+			if(Monster.IsAttackInProgress || Monster.state != StageMonster.State.Idle)
 			{
 				// Attacks or movement restart the full idle wait.
 				idleTimer.Set(idleDuration);
@@ -401,7 +401,7 @@ namespace TelreVo
 		private void TickJumpingBack(float dt)
 		{
 			// Interrupt jumping if monster has been moved by something else while jumping.
-			if(Monster.state != StageMonster.State.Normal)
+			if(Monster.state != StageMonster.State.Idle)
 			{
 				// The bomb count is already full, so this stays at the start state without jumping
 				// again.

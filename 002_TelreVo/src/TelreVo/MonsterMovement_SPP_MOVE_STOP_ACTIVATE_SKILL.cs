@@ -165,7 +165,7 @@ namespace TelreVo
 
 			System.Runtime.Remoting.ObjectHandle h =
 				(System.Runtime.Remoting.ObjectHandle)System.Activator.CreateInstance("Assembly-CSharp", typeName,
-					true, System.Reflection.BindingFlags.CreateInstance, null, args, null, null, null);
+					true, System.Reflection.BindingFlags.CreateInstance, null, args, null, null);
 
 			return (MonsterMovement)h.Unwrap();
 		}

@@ -859,7 +859,7 @@ namespace TelreVo
             // Each block hit costs timeReduction seconds, and the HUD shows it.
             stage.Logic.AddTime(-timeReduction);
 
-            Hud.Instance.SpawnFloatingText("-" + timeReduction, textPos, Color.red);
+            Hud.Instance.SpawnFloatingText("-" + timeReduction, textPos, Color.red, 1f);
             vfx = ObjectPool.Instance.SpawnObject(BoardVfx.Instance.bombSplode, textPos).transform;
             vfx.localScale = Vector3.one;
             Hud.Instance.ScreenFlash(new Color(1f, 0f, 0f, 0.6f), 0.5f);

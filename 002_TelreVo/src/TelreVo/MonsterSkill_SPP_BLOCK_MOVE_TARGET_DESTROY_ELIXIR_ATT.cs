@@ -75,7 +75,7 @@ namespace TelreVo
 
         private void DestroyBlock()
         {
-            int hexIndex = HexUtils.WorldToHex((Vector2)Monster.Position);
+            HexCoord hexIndex = HexUtils.WorldToHex((Vector2)Monster.Position);
 
             // Get the slot that the monster is now on, then we deactivate the block on that slot
             var slot = Stage.Current.Board.GetSlot(hexIndex);

@@ -104,7 +104,7 @@ namespace TelreVo
 		void TickInitialize(float dt)
 		{
 			Monster.BitchSlapEnabled = false;
-			if(Monster.state == StageCharacter.eState.Default)
+			if(Monster.state == StageMonster.State.Idle)
 			{
 				startPosition = Monster.GetSnapToHexWorldPosition();
 				state = State.WaitAtStartPosition;
@@ -227,7 +227,7 @@ namespace TelreVo
 
 			for(int r = 1; r <= eatBombRadius; ++r)
 			{
-				HexCoord t = HexUtils.GetNeighbourRadius(hc, ePosture.Mix, r);
+				HexCoord t = HexUtils.GetNeighbourRadius(hc, 4, r);
 				for(int d = 0; d < 6; ++d)
 				{
 					for(int i = 0; i < r; ++i)

@@ -52,7 +52,7 @@ namespace TelreVo
 
 			// A kill from that attack group skips the swell and goes straight to a 0.2 second
 			// countdown.
-			if(meta.AttackGroup != null && meta.AttackGroup.id == RewardParamId.ControlBased__Actives)
+			if(meta.AttackGroup != null && meta.AttackGroup.id == BlockId.BBS_BLACK_HOLE)
 			{
 				// 블랙스파크로 맞아 격파시, 연출 재빠르게
 				Monster.shakeRange = 5f;

@@ -123,7 +123,7 @@ namespace TelreVo {
 
             // Recreates the shield whenever it is missing while the monster is in its normal
             // state, every tick the skill is active.
-            if (Monster.Shield == null && Monster.state == StageMonster.eState.Normal) {
+            if (Monster.Shield == null && Monster.state == StageMonster.State.Idle) {
                 Monster.CreateShield();
             }
 
@@ -195,7 +195,7 @@ namespace TelreVo {
             if (slot != null && slot.block != null && slot.block.Type == TelreVo.Game.Shared.BlockType.BTY_LOCK) {
                 LockBlock lockBlock = slot.block as LockBlock;
 
-                if (lockBlock.JetsLeft < lockBlock.MaxRequiredJetCount && lockBlock.state == Block.eState.IDLE) {
+                if (lockBlock.JetsLeft < lockBlock.MaxRequiredJetCount && lockBlock.state == LockBlock.State.Countdown) {
                     return slot;
                 } else {
                     return null;

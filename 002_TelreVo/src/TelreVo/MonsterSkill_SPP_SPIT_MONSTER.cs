@@ -1,5 +1,4 @@
 using TelreVo.Game.Shared;
-using ChestType = TelreVo.Game.Shared.ChestType;
 using UnityEngine;
 
 namespace TelreVo

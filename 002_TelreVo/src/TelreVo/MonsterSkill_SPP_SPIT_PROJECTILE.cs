@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using TelreVo.Game.Shared;
-using ChestType = TelreVo.Game.Shared.ChestType;
 using UnityEngine;
 
 namespace TelreVo

@@ -90,7 +90,7 @@ namespace TelreVo {
 
             // The shield is created lazily once the monster reaches the Normal state, so it never
             // appears during spawn states.
-            if (shield == null && Monster.state == StageMonster.State.Normal) {
+            if (shield == null && Monster.state == StageMonster.State.Idle) {
                 shield = MonsterShield.Create(Monster, 0f, ShieldIdleWobbleScale, ShieldWobbleSpeed, Monster.face.transform);
                 shield.EnableUpDownAnimation = false;
                 shield.SetImpactWobble(0.4f, 0.8f, 1f, true);
@@ -544,7 +544,7 @@ namespace TelreVo {
 
             // The shield stays up only while the critical tap block is still waiting, moving in or
             // counting down; after that the monster is exposed.
-            bool visible = (state == LockTapBlock.State.Idle
+            bool visible = (state == LockTapBlock.State.Hidden
                             || state == LockTapBlock.State.MoveIntoPosition
                             || state == LockTapBlock.State.Countdown);
 

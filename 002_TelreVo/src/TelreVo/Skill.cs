@@ -140,7 +140,7 @@ namespace TelreVo
 				// The type is looked up by name in the "Assembly-CSharp" assembly. Renaming a
 				// Skill_ subclass or its PartId breaks this silently, and the failure is caught
 				// below.
-				skill = (Skill)Activator.CreateInstance("Assembly-CSharp", skillType, true, System.Reflection.BindingFlags.CreateInstance, null,args, null, null, null).Unwrap();
+				skill = (Skill)Activator.CreateInstance("Assembly-CSharp", skillType, true, System.Reflection.BindingFlags.CreateInstance, null,args, null, null).Unwrap();
 			}
 			catch (Exception)
 			{

@@ -239,7 +239,7 @@ namespace TelreVo
 			// Power is clamped to the range 0 to MaxPower. Each rank takes up to its MaxPower from
 			// mainPower, which is capped at MaxRankPower, and whatever is left goes to the last
 			// rank's auto part.
-			Power = Utils.Clamp(Power + deltaPower, 0f, MaxPower);
+			Power = DrUtils.Clamp(Power + deltaPower, 0f, MaxPower);
 			float mainPower = System.Math.Min(Power, Skill.MaxRankPower);
             float autoPower = Power;
 			bool isRankUp = false;
@@ -268,7 +268,7 @@ namespace TelreVo
 			
 			{
 				SkillRank lastRank = Ranks[Ranks.Count - 1];
-				lastRank.AutoPower = Utils.Clamp(autoPower, 0f, lastRank.AutoMaxPower);
+				lastRank.AutoPower = DrUtils.Clamp(autoPower, 0f, lastRank.AutoMaxPower);
 
                 if (SkillChargedEvent != null)
                 {

@@ -35,7 +35,7 @@ namespace TelreVo
 				// failed constructor falls back to SkillTrigger_NULL.
 				string name = "TelreVo.SkillTrigger_" + type;
 				triggerInfo = (SkillTrigger)Activator.CreateInstance("Assembly-CSharp", name, 
-							true, BindingFlags.CreateInstance, null, param, null, null, null).Unwrap();
+							true, BindingFlags.CreateInstance, null, param, null, null).Unwrap();
 			}
 			catch (Exception)
 			{

@@ -87,11 +87,11 @@ namespace TelreVo
 				{
 					// Deals the monster's full current health as damage.
 					this.targetMonster.OnDamage(null, this.targetMonster.Health, Vector3.zero, meta);
-					Hud.Instance.SpawnFloatingText(l.Get(eLocalizationId.SKILL_CHANCE_KILL_SUCCESS_ALERT), this.targetMonster.Position, Color.yellow);
+					Hud.Instance.SpawnFloatingText(l.Get(eLocalizationId.SKILL_CHANCE_KILL_SUCCESS_ALERT), this.targetMonster.Position, Color.yellow, 1f);
 				}
 				else
 				{
-					Hud.Instance.SpawnFloatingText(l.Get(eLocalizationId.SKILL_CHANCE_KILL_FAIL_ALERT), this.targetMonster.Position, Color.yellow);
+					Hud.Instance.SpawnFloatingText(l.Get(eLocalizationId.SKILL_CHANCE_KILL_FAIL_ALERT), this.targetMonster.Position, Color.yellow, 1f);
 					AudioUtils.FireCustomEvent("ShieldHit");
 				}
 				// Unfreezing on both paths keeps no monster frozen after its turn.

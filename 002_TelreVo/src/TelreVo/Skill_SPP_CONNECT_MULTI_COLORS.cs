@@ -52,7 +52,7 @@ namespace TelreVo
             blockHintBackground.height = 120;
             blockHintBackground.textureInfo = Hud.Instance.stageTimer.bottle.transform.FindChild("Bar").GetComponent<ex3DSprite>().textureInfo;
             LoadAnchor();
-            blockHintBackground.transform.parent = AnchorTransforms[(int)FluidUICamera.Anchor.BottomCenter];
+            blockHintBackground.transform.parent = AnchorTransforms[(int)Anchor.BotCenter];
             if (template == null)
             {
                 template = BlockPool.Instance.Load(BlockType.BTY_HERO);

@@ -380,12 +380,12 @@ namespace TelreVo
 
             // element ordering: dark, light, fire, earth, water, heart
             allAvailableBlocks = Stage.Current.Board.GetElementBlocks(
-                    out elementBlocks[(int)GameConfig.ElementTypes.Light],
-                    out elementBlocks[(int)GameConfig.ElementTypes.Earth],
-                    out elementBlocks[(int)GameConfig.ElementTypes.Fire],
-                    out elementBlocks[(int)GameConfig.ElementTypes.Water],
-                    out elementBlocks[(int)GameConfig.ElementTypes.Heart],
-                    out elementBlocks[(int)GameConfig.ElementTypes.Dark]);
+                    out elementBlocks[(int)eElementTypeId.ETY_LIGHT],
+                    out elementBlocks[(int)eElementTypeId.ETY_TREE],
+                    out elementBlocks[(int)eElementTypeId.ETY_FIRE],
+                    out elementBlocks[(int)eElementTypeId.ETY_WATER],
+                    out elementBlocks[(int)eElementTypeId.NULL],
+                    out elementBlocks[(int)eElementTypeId.ETY_DARK]);
 
             // remove unselectable blocks
             for (int i = 0; i < elementBlocks.Length; i++)

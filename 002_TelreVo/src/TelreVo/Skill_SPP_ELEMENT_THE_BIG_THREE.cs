@@ -100,7 +100,7 @@ namespace TelreVo
             {
                 if (affectedBlocks[i].IsConnected)
                 {
-                    affectedBlocks[i].SetConnections(eBlockDirection.None);
+                    affectedBlocks[i].SetConnections(0);
                 }
             }
         }

@@ -18,7 +18,7 @@ namespace TelreVo
         {
             base.ActivateFunction();
             // Match events left. Zero or less ends the effect at the first idle tick.
-            count = GetParam(Rank).GetInt();
+            count = GetParam(Rank, 0).GetInt();
 
             var stage = Stage.Current;
             for (int i = 0; i < stage.Monsters.Count; i++)

@@ -165,7 +165,7 @@ namespace TelreVo
                 AudioUtils.FireCustomEvent("GachaCollectedChar02");
             }
 
-            text.SetTextA(str);
+            text.SetTextA(str, true);
 
             var pos = dragBlock.Position;
             pos.x -= 200;

@@ -73,7 +73,7 @@ namespace TelreVo
                 if (slot.block.CanDetonate == false)
                     continue;
 
-                slot.block.SetConnections(BlockConnection.None);
+                slot.block.SetConnections(0);
                 slot.block.transform.position += Vector3.forward * UIDepthDefinition.SkillScreenVfx;
                 slot.block.BombGlow = ObjectPool.Instance.SpawnObject(BoardVfx.Instance.bombGlow, slot.block.Position + Vector3.forward * UIDepthDefinition.BombGlow, null, null);
                 slot.block.BombGlow.transform.parent = slot.block.sprite.transform;

@@ -82,7 +82,7 @@ namespace TelreVo
                     {
                         pos.z = 0;
                         allLockedBlocks[i].transform.localPosition = pos;
-                        allLockedBlocks[i].ConnectionLayer = (int)ConnectionLayer.Below;
+                        allLockedBlocks[i].ConnectionLayer = 0;
                     }
                 }
             }
@@ -205,7 +205,7 @@ namespace TelreVo
                     // Raised above the board so the moving blocks draw over the dark field.
                     pos.z += UIDepthDefinition.SkillScreenVfx;
                     targetElementBlocks[i].transform.localPosition = pos;
-                    targetElementBlocks[i].ConnectionLayer = (int)ConnectionLayer.Above;
+                    targetElementBlocks[i].ConnectionLayer = 1;
                 }
 
                 SetNewFocusBlock(elementId);
@@ -242,7 +242,7 @@ namespace TelreVo
             Vector3 pos = mainBlock.Position;
             pos.z = UIDepthDefinition.SkillScreenVfx;
             mainBlock.Position = pos;
-            mainBlock.ConnectionLayer = (int)ConnectionLayer.Above;
+            mainBlock.ConnectionLayer = 1;
 
             Vector2 isoTarget = HexUtils.HexToWorld(ref focusBlock.Slot.hc);
             // Squared distances are compared so no square root is needed, and the ordering stays
@@ -376,7 +376,7 @@ namespace TelreVo
                     Vector3 pos = allLockedBlocks[i].transform.localPosition;
                     pos.z = 0;
                     allLockedBlocks[i].transform.localPosition = pos;
-                    allLockedBlocks[i].ConnectionLayer = (int)ConnectionLayer.Below;
+                    allLockedBlocks[i].ConnectionLayer = 0;
                     allLockedBlocks[i].IsLocked = false;
                     // Only heroes of the tapped element get the bonus. The multiplier is a whole
                     // number, and the popup shows it ×100, so 2 reads as 200%.
@@ -482,7 +482,7 @@ namespace TelreVo
                     Vector3 pos = allLockedBlocks[i].transform.localPosition;
                     pos.z = 0;
                     allLockedBlocks[i].transform.localPosition = pos;
-                    allLockedBlocks[i].ConnectionLayer = (int)ConnectionLayer.Below;
+                    allLockedBlocks[i].ConnectionLayer = 0;
                     allLockedBlocks[i].IsLocked = false;
                 }
             }

@@ -159,7 +159,7 @@ namespace TelreVo
                 StageHero hero = Stage.Current.Heroes[i];
                 if (hero.IsIdle == false) ++targetListCount;
             }
-		    if (todo.target.state == StageCharacter.State.Living && attackHero != null && targetListCount == 0){
+		    if (todo.target.state == StageMonster.State.Idle && attackHero != null && targetListCount == 0){
                 DamageMetadata damageMetadata = new DamageMetadata()
                 {
                     Id = System.Guid.NewGuid().ToString(),

@@ -61,13 +61,13 @@ namespace TelreVo {
 				switch(orientation) {
 				case UnityEngine.DeviceOrientation.LandscapeLeft:
 				case UnityEngine.DeviceOrientation.LandscapeRight:
-					coinStackLeft[0].transform.parent = AnchorTransforms[(int)ePositionIndex.TopLeft];
+					coinStackLeft[0].transform.parent = AnchorTransforms[(int)Anchor.TopLeft];
 					coinStackLeft[0].transform.localPosition = coinLeftPosOffsetLandscape;
 					coinStackLeft[0].transform.localRotation = rotated;
 					coinStackRight[0].transform.localRotation = rotated;
 					break;
 				case UnityEngine.DeviceOrientation.Portrait:
-					coinStackLeft[0].transform.parent = AnchorTransforms[(int)ePositionIndex.Left];
+					coinStackLeft[0].transform.parent = AnchorTransforms[(int)Anchor.MidLeft];
 					coinStackLeft[0].transform.localPosition = coinLeftPosOffset;
 					coinStackLeft[0].transform.localRotation = originalRot;
 					coinStackRight[0].transform.localRotation = originalRot;
@@ -144,10 +144,10 @@ namespace TelreVo {
 			
 			
 			// Visual
-			coinStackLeft[0] = Instantiate(ActiveScreenVfx, Vector3.zero, Quaternion.identity) as GameObject;
-			coinStackRight[0] = Instantiate(ActiveScreenVfx, Vector3.zero, Quaternion.identity) as GameObject;
-			coinStackLeft[0].transform.parent = AnchorTransforms[(int)ePositionIndex.Left];
-			coinStackRight[0].transform.parent = AnchorTransforms[(int)ePositionIndex.Right];
+			coinStackLeft[0] = GameObject.Instantiate(ActiveScreenVfx, Vector3.zero, Quaternion.identity) as GameObject;
+			coinStackRight[0] = GameObject.Instantiate(ActiveScreenVfx, Vector3.zero, Quaternion.identity) as GameObject;
+			coinStackLeft[0].transform.parent = AnchorTransforms[(int)Anchor.MidLeft];
+			coinStackRight[0].transform.parent = AnchorTransforms[(int)Anchor.MidRight];
 			coinStackLeft[0].transform.localPosition = coinLeftPosOffset;
 			coinStackRight[0].transform.localPosition =	coinRightPosOffset;
 
@@ -259,7 +259,7 @@ namespace TelreVo {
 			situated.FreeBlock();
 			BlockProps_BTY_COIN props = BlockProperties.Create(BlockType.BTY_COIN, null) as BlockProps_BTY_COIN;
 			// Rank 3 shows red coins. Every other rank shows gold coins.
-			props.Type = (Rank == 3) ? eCoinVisualType.RED : eCoinVisualType.GOLD;
+			props.Type = (Rank == 3) ? eCoinVisualType.BIG_COIN : eCoinVisualType.COIN;
 
 			block = BlockPool.Instance.Allocate(BlockType.BTY_COIN, id, position, props,
 			                                    true, // add collider

@@ -184,7 +184,7 @@ namespace TelreVo
 			}
 			blockVfxList.Clear();
 			
-			Hud.Instance.dragHint.Release();
+			Hud.Instance.dragHint.Release(Hud.Instance.transform);
 			
 			Stage.Current.Board.BlockFallingEnabled = true;
 			// Falling and matching were halted in OnTouchSlot for the swap and resume here.

@@ -41,7 +41,7 @@ namespace TelreVo
 
 				string str = "TelreVo.UnlockCondition_" + req_type.ToString();
 				
-				object obj = Activator.CreateInstance("Assembly-CSharp", str, true, BindingFlags.CreateInstance, null, args, null, null, null).Unwrap();
+				object obj = Activator.CreateInstance("Assembly-CSharp", str, true, BindingFlags.CreateInstance, null, args, null, null).Unwrap();
 				unlock_con = (UnlockCondition)obj;
 				Create(unlock_con, req_values);
 			} 

@@ -1,3 +1,5 @@
+using TelreVo.Game.Shared;
+
 namespace TelreVo
 {
     //"URT_JET_LOAD_BLOCK_COUNT"

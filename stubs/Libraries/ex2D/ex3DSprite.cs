@@ -4,6 +4,8 @@ using UnityEngine;
 public class ex3DSprite : exSpriteBase
 {
 	public bool useTextureOffset = false;
+	/// <summary>The atlas its texture infos are taken from.</summary>
+	public exAtlas atlas;
 
 	[SerializeField] private exTextureInfo textureInfo_;
 	[SerializeField] private exSpriteType spriteType_ = exSpriteType.Simple;

@@ -1,0 +1,13 @@
+namespace TelreVo
+{
+	public partial class Skill_SPP_JET_CROSS_STRAIGHT_LINE
+	{
+		/// <summary>Indices of this skill's level params.</summary>
+		public enum Param
+		{
+			Time = 0,
+			Width = 1,
+			Mode = 2,
+		}
+	}
+}
