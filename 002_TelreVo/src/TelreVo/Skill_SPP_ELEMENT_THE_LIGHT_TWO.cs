@@ -101,7 +101,7 @@ namespace TelreVo
             {
                 if (affectedBlocks[i].IsConnected)
                 {
-                    affectedBlocks[i].SetConnections(0);
+                    affectedBlocks[i].SetConnections((int)eHexDirection.NONE);
                 }
             }
         }

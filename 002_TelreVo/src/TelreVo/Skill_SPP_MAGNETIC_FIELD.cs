@@ -82,7 +82,7 @@ namespace TelreVo
                     {
                         pos.z = 0;
                         allLockedBlocks[i].transform.localPosition = pos;
-                        allLockedBlocks[i].ConnectionLayer = 0;
+                        allLockedBlocks[i].ConnectionLayer = (int)ConnectionLayer.Below;
                     }
                 }
             }
@@ -205,7 +205,7 @@ namespace TelreVo
                     // Raised above the board so the moving blocks draw over the dark field.
                     pos.z += UIDepthDefinition.SkillScreenVfx;
                     targetElementBlocks[i].transform.localPosition = pos;
-                    targetElementBlocks[i].ConnectionLayer = 1;
+                    targetElementBlocks[i].ConnectionLayer = (int)ConnectionLayer.Above;
                 }
 
                 SetNewFocusBlock(elementId);
@@ -242,7 +242,7 @@ namespace TelreVo
             Vector3 pos = mainBlock.Position;
             pos.z = UIDepthDefinition.SkillScreenVfx;
             mainBlock.Position = pos;
-            mainBlock.ConnectionLayer = 1;
+            mainBlock.ConnectionLayer = (int)ConnectionLayer.Above;
 
             Vector2 isoTarget = HexUtils.HexToWorld(ref focusBlock.Slot.hc);
             // Squared distances are compared so no square root is needed, and the ordering stays
@@ -338,7 +338,7 @@ namespace TelreVo
         Block GetNextUnconnectedBlock()
         {
             // SP blocks are stored under NONE, the same index CollectBlocks used for them.
-            eElementTypeId elementType = focusBlock.Id == BlockId.BBS_FRIEND ? eElementTypeId.NULL : (eElementTypeId)focusBlock.ElementType();
+            eElementTypeId elementType = focusBlock.Id == BlockId.SP ? eElementTypeId.NONE : (eElementTypeId)focusBlock.ElementType();
             int elementTypeId = (int)elementType;
             Vector2 a = HexUtils.HexToWorld(ref allAvailableBlocks[0].Slot.hc);
             Vector2 b = HexUtils.HexToWorld(ref focusBlock.Slot.hc);
@@ -376,11 +376,11 @@ namespace TelreVo
                     Vector3 pos = allLockedBlocks[i].transform.localPosition;
                     pos.z = 0;
                     allLockedBlocks[i].transform.localPosition = pos;
-                    allLockedBlocks[i].ConnectionLayer = 0;
+                    allLockedBlocks[i].ConnectionLayer = (int)ConnectionLayer.Below;
                     allLockedBlocks[i].IsLocked = false;
                     // Only heroes of the tapped element get the bonus. The multiplier is a whole
                     // number, and the popup shows it ×100, so 2 reads as 200%.
-                    if (allLockedBlocks[i].Id == focusBlock.Id && allLockedBlocks[i].Type == BlockType.BTY_HERO)
+                    if (allLockedBlocks[i].Id == focusBlock.Id && allLockedBlocks[i].Type == BlockType.Hero)
                     {
                         HeroBlock heroBlock = (allLockedBlocks[i] as HeroBlock);
                         heroBlock.wasSkillModified = true;
@@ -482,7 +482,7 @@ namespace TelreVo
                     Vector3 pos = allLockedBlocks[i].transform.localPosition;
                     pos.z = 0;
                     allLockedBlocks[i].transform.localPosition = pos;
-                    allLockedBlocks[i].ConnectionLayer = 0;
+                    allLockedBlocks[i].ConnectionLayer = (int)ConnectionLayer.Below;
                     allLockedBlocks[i].IsLocked = false;
                 }
             }
@@ -508,7 +508,7 @@ namespace TelreVo
                 return;
             }
 
-            if (slot.block.Id != BlockId.BBS_FIRE && slot.block.Id != BlockId.BBS_TREE && slot.block.Id != BlockId.BBS_WATER && slot.block.Id != BlockId.BBS_LIGHT && slot.block.Id != BlockId.BBS_DARK && slot.block.Id != BlockId.BBS_FRIEND)
+            if (slot.block.Id != BlockId.FIRE && slot.block.Id != BlockId.LIFE && slot.block.Id != BlockId.WATER && slot.block.Id != BlockId.LIGHT && slot.block.Id != BlockId.DARK && slot.block.Id != BlockId.SP)
             {
                 return;
             }
@@ -519,7 +519,7 @@ namespace TelreVo
             Stage.Current.Logic.IsBlockMatchingEnabled = false;
             Hud.Instance.darkField.gameObject.SetActive(true);
             touchHex = slot.hc;
-            eElementTypeId elementType = slot.block.Id == BlockId.BBS_FRIEND ? eElementTypeId.NULL : (eElementTypeId)slot.block.ElementType();
+            eElementTypeId elementType = slot.block.Id == BlockId.SP ? eElementTypeId.NONE : (eElementTypeId)slot.block.ElementType();
             CollectBlocks();
             SetupElement((int)elementType);
 
