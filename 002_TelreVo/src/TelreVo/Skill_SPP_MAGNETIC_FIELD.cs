@@ -338,7 +338,7 @@ namespace TelreVo
         Block GetNextUnconnectedBlock()
         {
             // SP blocks are stored under NONE, the same index CollectBlocks used for them.
-            eElementTypeId elementType = focusBlock.Id == BlockId.SP ? eElementTypeId.NONE : (eElementTypeId)focusBlock.ElementType();
+            eElementTypeId elementType = focusBlock.Id == BlockId.BBS_FRIEND ? eElementTypeId.NULL : (eElementTypeId)focusBlock.ElementType();
             int elementTypeId = (int)elementType;
             Vector2 a = HexUtils.HexToWorld(ref allAvailableBlocks[0].Slot.hc);
             Vector2 b = HexUtils.HexToWorld(ref focusBlock.Slot.hc);
@@ -380,7 +380,7 @@ namespace TelreVo
                     allLockedBlocks[i].IsLocked = false;
                     // Only heroes of the tapped element get the bonus. The multiplier is a whole
                     // number, and the popup shows it ×100, so 2 reads as 200%.
-                    if (allLockedBlocks[i].Id == focusBlock.Id && allLockedBlocks[i].Type == BlockType.Hero)
+                    if (allLockedBlocks[i].Id == focusBlock.Id && allLockedBlocks[i].Type == BlockType.BTY_HERO)
                     {
                         HeroBlock heroBlock = (allLockedBlocks[i] as HeroBlock);
                         heroBlock.wasSkillModified = true;
@@ -508,7 +508,7 @@ namespace TelreVo
                 return;
             }
 
-            if (slot.block.Id != BlockId.FIRE && slot.block.Id != BlockId.LIFE && slot.block.Id != BlockId.WATER && slot.block.Id != BlockId.LIGHT && slot.block.Id != BlockId.DARK && slot.block.Id != BlockId.SP)
+            if (slot.block.Id != BlockId.BBS_FIRE && slot.block.Id != BlockId.BBS_TREE && slot.block.Id != BlockId.BBS_WATER && slot.block.Id != BlockId.BBS_LIGHT && slot.block.Id != BlockId.BBS_DARK && slot.block.Id != BlockId.BBS_FRIEND)
             {
                 return;
             }
@@ -519,7 +519,7 @@ namespace TelreVo
             Stage.Current.Logic.IsBlockMatchingEnabled = false;
             Hud.Instance.darkField.gameObject.SetActive(true);
             touchHex = slot.hc;
-            eElementTypeId elementType = slot.block.Id == BlockId.SP ? eElementTypeId.NONE : (eElementTypeId)slot.block.ElementType();
+            eElementTypeId elementType = slot.block.Id == BlockId.BBS_FRIEND ? eElementTypeId.NULL : (eElementTypeId)slot.block.ElementType();
             CollectBlocks();
             SetupElement((int)elementType);
 
