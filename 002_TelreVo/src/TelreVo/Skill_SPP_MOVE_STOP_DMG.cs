@@ -125,7 +125,7 @@ namespace TelreVo
                 SetGroup(mainHero);
                 mainHero.Initialize(null);
                 mainHero.SetAttackParameters(0, 1, 0, 0, null);
-                mainHero.Attack(target, attackGrp);
+                mainHero.Attack(target, attackGrp, false);
                 mainHero.transform.position = HexUtils.HexToWorld(3, 3);
                 mainHero.transform.localScale = new Vector3(2, 2, 1);
                 // Damage equals dmgPercent of the healthiest target's current health. This assumes

@@ -56,7 +56,7 @@ public class UnlockCondition_URT_GIMMICK_FROM_BOTTOM_INDEX : UnlockCondition
 		// After success or failure the outcome is fixed; later groups change nothing.
 		if (fail || ok) return true;
 
-		var gimmicks = group.blocks.Where((BlockInfo b) => b.block != null && b.block.Props != null &&  b.block.Props.isGimmick);
+		var gimmicks = group.blocks.FindAll((BlockInfo b) => b.block != null && b.block.Props != null &&  b.block.Props.isGimmick);
 		if (gimmicks.Count == 0)
 		{
 			return true;
