@@ -1,8 +1,8 @@
 /// <summary>
-/// Kinds of action that ActionBuffer records per frame; None marks a frame with no action.
+/// The kind of a recorded action in the replay stream; stored as one byte.
 /// </summary>
-public enum ActionType : byte
+public enum ActionType
 {
-	None = 0,
-	TouchInput = 1
+	Null = 0,
+	TouchInput = 1,
 }

@@ -104,7 +104,7 @@ namespace TelreVo
 		void TickInitialize(float dt)
 		{
 			Monster.BitchSlapEnabled = false;
-			if(Monster.state == StageCharacter.eState.Default)
+			if(Monster.state == StageMonster.State.Idle)
 			{
 				startPosition = Monster.GetSnapToHexWorldPosition();
 				state = State.WaitAtStartPosition;

@@ -2,7 +2,7 @@
 using UnityEngine;
 using TelreVo.Game.Shared;
 
-using DStageData = TelreVo.Game.ServiceModel.Dtos.StageData;
+using DStageData = TelreVo.Game.Shared.StageData;
 using Store.Model;
 
 namespace TelreVo {
@@ -400,7 +400,7 @@ namespace TelreVo {
                 return;
             }
 
-            stage.CleanupElements();
+            stage.CleanupElements(false);
 
             if (stage.HasPendingElements()) {
                 return;
@@ -456,7 +456,7 @@ namespace TelreVo {
 
             // Skips the wave change while non-dying monsters remain or items are still waiting to
             // be collected.
-            if ((stage.GetMonsterCount(excludeDying: true) == 0) || (stage.GetReadyToCollectCount() > 0)) {
+            if ((stage.GetMonsterCount(true) == 0) || (stage.GetReadyToCollectCount() > 0)) {
                 return;
             }
 
