@@ -17,7 +17,7 @@ public class ActionBuffer
     //=========================================================================
     public ActionBuffer(byte[] actionBuffer)
     {
-        ActiveAction    = ActionType.Null;
+        ActiveAction    = ActionType.None;
         NextActionFrame = -1;
 
         if (actionBuffer == null)
@@ -63,9 +63,9 @@ public class ActionBuffer
     {
         // Only the frame that matches the stored frame number reads a record; other frames return
         // None.
-        if (!IsNextFrame(frameCounter)) return ActionType.Null;
+        if (!IsNextFrame(frameCounter)) return ActionType.None;
 
-        ActionType action = ActionType.Null;
+        ActionType action = ActionType.None;
         if (Stream.ReadBytesAvailable > 0)
         {
             // The marker appears only when the action type changed, so without it the previous

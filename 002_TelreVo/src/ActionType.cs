@@ -1,8 +1,8 @@
 /// <summary>
-/// The kind of a recorded action in the replay stream; stored as one byte.
+/// Kinds of action that ActionBuffer records per frame; None marks a frame with no action.
 /// </summary>
-public enum ActionType
+public enum ActionType : byte
 {
-	Null = 0,
-	TouchInput = 1,
+	None = 0,
+	TouchInput = 1
 }

@@ -136,12 +136,12 @@ namespace TelreVo
 	
 		private void ProcessActionBuffer()
 		{
-			// Reads every action stamped for this frame; ActionType.Null ends the frame.
+			// Reads every action stamped for this frame; ActionType.None ends the frame.
 			while (true)
 			{
 				ActionType actionType = actionBuffer.GetNextAction(FrameCounter);
 				
-				if (actionType == ActionType.Null)
+				if (actionType == ActionType.None)
 				{
 					break;
 				}
