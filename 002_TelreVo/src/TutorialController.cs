@@ -35,6 +35,12 @@ public class TutorialController : MonoBehaviour
     }
     #endregion
 
+    /// <summary>
+    /// The legend hero sealed on the area 1 map, flown in by the area 1 tutorial; it must match the
+    /// character of that map's sealed hero button.
+    /// </summary>
+    public const eCharacterId LEGEND_TRUCE_HEROID = eCharacterId.CBS_CHAR_FOOD_HERO_006;
+
     #region simulation
     private BaseTutorial currentTutorial;
     private List<string> dialogueList = new List<string>();
@@ -419,7 +425,7 @@ public class TutorialController : MonoBehaviour
     /// The OK button stays clickable only when it is the focused transform; the input focus rect is
     /// a square of side 2 * radius.
     /// </summary>
-    public void FocusOnTransform(Transform trans, float radius, bool enable_highlight = true, bool update_highlight_scale = false)
+    public void FocusOnTransform(Transform trans, float radius = 0f, bool enable_highlight = true, bool update_highlight_scale = false)
     {
         btnDialogueOK.collider2D.enabled = trans == btnDialogueOK.transform;
         GuiManager.Instance.SetInputFocusRect(trans, radius * 2f, radius * 2f);

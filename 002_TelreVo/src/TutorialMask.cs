@@ -283,7 +283,7 @@ public class TutorialMask : MonoBehaviour
         g.transform.localPosition = Vector3.zero;
         parentGo.SetActive(false);
         parentGo.AddComponent<UIAttachHighlight>();
-        TelreVo.GameUtils.ChangeLayer(parentGo, "Gui");
+        GameUtils.ChangeLayer(parentGo, "Gui");
 
         return parentGo.transform;
     }

@@ -20,6 +20,11 @@ public class UIEntity : MonoBehaviour
     public bool enablePickup = false;
     public bool enableDrop = false;
 
+    /// <summary>
+    /// OnUIUpdate runs each frame only once a subclass turns this on.
+    /// </summary>
+    protected bool isEnableUpdateUICallBack = false;
+
     protected bool isDown = false;
     protected float holdTime = 0f;
     protected Vector2 lastTouchPos;
@@ -56,7 +61,10 @@ public class UIEntity : MonoBehaviour
             OnHold(lastTouchPos, holdTime);
         }
 
-        OnUIUpdate();
+        if (isEnableUpdateUICallBack)
+        {
+            OnUIUpdate();
+        }
     }
 
     public virtual void OnUIUpdate()
@@ -244,6 +252,12 @@ public class UIEntity : MonoBehaviour
     public bool IntersectRay(Ray ray)
     {
         return GetRect().Contains(new Vector2(ray.origin.x, ray.origin.y));
+    }
+
+    public GameObject FindChild(string name)
+    {
+        Transform child = transform.FindChild(name);
+        return child != null ? child.gameObject : null;
     }
 
     public Vector3 GetLocalPosition()

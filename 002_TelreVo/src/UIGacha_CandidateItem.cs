@@ -23,7 +23,7 @@ public class UIGacha_CandidateItem : UIEntity
         isShowNewLabel = isShowNew;
 
         // Unowned characters have no dto, so skill level 1 is used for the icon.
-        characterIcon.Set(char_id, 1, (charDto != null) ? charDto.SkillLevel : 1, UICharacterIconSetOptions.None, showRank:false, autoRefresh:true, showJobIcon:true);
+        characterIcon.Set(char_id, 1, (charDto != null) ? charDto.SkillLevel : 1, UICharacterIconSetOptions.None);
 
         if(charDto == null) {
             characterIcon.sprite.color = Color.black;

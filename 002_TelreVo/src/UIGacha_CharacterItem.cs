@@ -24,7 +24,7 @@ public class UIGacha_CharacterItem : UIEntity
             this.toUnlockText.SetActive(false);
         }
 
-        this.icon.Set(charId, 1, skill_lv, UICharacterIconSetOptions.None, showRank: false, autoRefresh: false, showJobIcon: true);
+        this.icon.Set(charId, 1, skill_lv, UICharacterIconSetOptions.None);
 
         CharacterData characterData = GameData.Instance.CharacterData;
         CharacterProperties charProps = characterData.GetProperties (charId);
@@ -59,7 +59,7 @@ public class UIGacha_CharacterItem : UIEntity
             this.highlightText.SetActive(false);
 
         // Shows an empty "?" icon but still tints the slot with the given element colour.
-        this.icon.Set(eCharacterId.NULL, 1, showElementAndClickHint : false);
+        this.icon.Set(eCharacterId.NULL, 0, eSkillId.NULL, 1);
         this.icon.nameText.SetText("?");
 
         this.SetElementType(ele_type);

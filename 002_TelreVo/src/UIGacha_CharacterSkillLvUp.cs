@@ -164,7 +164,7 @@ public class UIGacha_CharacterSkillLvUp : UIEntity
                 return true;
 
             var curCharProps = charData.GetProperties(charId);
-            int maxSkillLvForVisual = skillData.GetMaxLevelForVisualRank(curCharProps.skillId, maxVisualRank:3);
+            int maxSkillLvForVisual = skillData.GetMaxLevelForVisualRank(curCharProps.skillId, visual_rank:3);
 
             return (curCharDto.SkillLevel <= maxSkillLvForVisual);
         });

@@ -37,7 +37,7 @@ public class UIGacha_InstallmentPay : UIPanel
             visualBgs[i].SetState(state_idx);
         }
 
-        descText.SetSkinColor(IsHero ? UITextMeshShadow.SkinColor.PoPo : UITextMeshShadow.SkinColor.MP);
+        descText.SetSkinColor(IsHero ? UITextMeshShadow.SkinColor.BrownNoShadow : UITextMeshShadow.SkinColor.WhiteNoShadow);
     }
 
     public override void OnPopped()
@@ -231,7 +231,7 @@ public class UIGacha_InstallmentPay : UIPanel
                    // inside it shows the new totals.
                    StartCoroutine(TickGetCoin());
                }
-           });
+           }, null);
     }
 
     /////////////////////////////////////////////////////
@@ -245,7 +245,7 @@ public class UIGacha_InstallmentPay : UIPanel
         AudioUtils.FireCustomEvent("GachaInstallmentCoin");
         flyCoin.TransitIn();
 
-        while (flyCoin.curState != TRANSITION_STATE.IDLE)
+        while (flyCoin.curState != UITransition.State.done)
             yield return null;
 
         flyCoin.gameObject.SetActive(false);

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
+using TelreVo;
 
 /// <summary>
 /// One row of the inbox list. The same instance is refilled through Initialize for each message, so

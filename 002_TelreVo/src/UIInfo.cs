@@ -1,4 +1,5 @@
 using UnityEngine;
+using TelreVo;
 using TelreVo.Game.Shared;
 
 /// <summary>
@@ -104,7 +105,7 @@ public class UIInfo : UIPanel
         }
 
 
-        cardInfo.Initialize(charId, displayRank, charDto, maxLevelStatOfType, charProp);
+        cardInfo.Initialize(charId, displayRank, charDto, maxLevelStatOfType, charProp, UICollection_CharacterItem.eCollectionStat.AVAILABLE, false);
     }
 
     public void SetFriendCharacter(eCharacterId charId, TelreVo.Game.ServiceModel.Dtos.CharacterDto charDto, int displayRank = -1)
@@ -133,7 +134,7 @@ public class UIInfo : UIPanel
         }
 
 
-        cardInfo.Initialize(charId, displayRank, charDto, maxLevelStatOfType, charProp);
+        cardInfo.Initialize(charId, displayRank, charDto, maxLevelStatOfType, charProp, UICollection_CharacterItem.eCollectionStat.AVAILABLE, false);
     }
 
     void SetLunchBoxCard(TelreVo.Game.ServiceModel.Dtos.CharacterDto charDto, CharacterProperties char_prop, int visualRank)

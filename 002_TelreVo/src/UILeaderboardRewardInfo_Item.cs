@@ -54,7 +54,7 @@ public class UILeaderboardRewardInfo_Item : UIEntity
         int count = Mathf.Min(rankRewards.Length, entry.Rewards.Count);
         for (int i = 0; i < count; ++i) {
             var reward = entry.Rewards[i];
-            rankRewards[i].Initialize(UIRankReward.setType.Reward, reward.ItemType, reward.Amount);
+            rankRewards[i].Initialize(entry.FromRank, reward.ItemType, reward.Amount);
         }
     }
 }

@@ -7,6 +7,7 @@ using TelreVo.Game.Shared;
 using TelreVo.Extensions;
 using TelreVo.Net;
 using Object = UnityEngine.Object;
+using TelreVo;
 
 /// <summary>
 /// One row of the stage friend leaderboard. It shows rank, medal, rank-change ribbon, hero icons
@@ -215,7 +216,7 @@ public class UIStageLeaderboard_Item : UIEntity, ISocialEntity
 
         // The name is cut with dots 20 units short of the wrap width, which leaves a margin inside
         // the text box.
-        playerName = StringUtils.TrimOverflowWithDots( this.playerName.MainTextMesh, playerName, this.playerName.textWrapWidth - 20.0f );
+        playerName = StringUtils.TrimOverflowWithDots( this.playerName.MainTextMesh, playerName, this.playerName.textWrapWidth - 20.0f, false );
         this.playerName.SetText(playerName);
 
         SetProfileFrameColor( mainChar );

@@ -7,7 +7,7 @@ public class UILocalisedGraphicText: MonoBehaviour
     public exAtlas atlas;
     public string imageName;
 
-    static eLanguages defaultLanguage = eLanguages.EN;
+    static eLanguages defaultLanguage = eLanguages.en;
 
     public void Start()
     {

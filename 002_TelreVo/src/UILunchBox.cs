@@ -1413,7 +1413,7 @@ public class UILunchBox : UIPanel
 			btnGachaBackgroundGold.gameObject.SetActive(true);
 			btnGacha.label.SetSkinColor(UITextMeshShadow.SkinColor.WhiteNoShadow);
 		}
-		gachaCharIcon.SetVisualRank(nextCharInLine);
+		gachaCharIcon.SetVisualRank(nextCharInLine, 1);
 		gachaGraphicFont.SetState(isHeroGachaScreen ? 0 : 1);
 
 		if (btnGachaPulsateAnim != null)
@@ -1467,7 +1467,7 @@ public class UILunchBox : UIPanel
 					for (int reward_lv = res_obj.RewardGained; reward_lv >= oldBoost.Amount + 1; reward_lv--)
 					{
 						medalShop.OnPurchaseSuccessEvent(boostId, reward_lv);
-						newFlags.UpdateNewDecoration(boostId, reward_lv);
+						newFlags.UpdateNewDecoration(boostId, reward_lv, true);
 						GuiManager.Instance.OpenUIPanelQueued(eGUI_Id.GUI_DECORATION_NOTHING, 
 						    eGUI_Control.GUI_KEEP_PREVIOUS_ACTIVE, panel =>
 						    {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 using TelreVo.Game.ServiceModel.Dtos;
-using TelreVo.Game.Shared.ShopData;
+using static TelreVo.Game.Shared.ShopData;
 using TelreVo.Game.Shared;
 
 /// <summary>

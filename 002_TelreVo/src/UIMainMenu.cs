@@ -1,5 +1,6 @@
 using TelreVo.Game.Shared;
 using TelreVo.Game.ServiceModel.Dtos;
+using TelreVo;
 
 /// <summary>
 /// Main menu panel. Handlers are attached on push and detached on pop, so pushing the panel again

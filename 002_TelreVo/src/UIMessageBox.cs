@@ -1,5 +1,6 @@
 using UnityEngine;
 using TelreVo.Game.Shared;
+using TelreVo;
 
 public class UIMessageBox : UIPanel
 {
@@ -329,8 +330,8 @@ public class UIMessageBox : UIPanel
         string strTitle, string strText,
         bool delay_callback,
         OnOKHandler okCallback, OnOKHandler cancelCallback, OnOKHandler closeCallback,
-        string strOkay, string strCancel, bool keepActive,
-        bool isShowPicture, string facebookProfilePictureId,string playerName = "",eElementTypeId elementType = eElementTypeId.NULL)
+        string strOkay, string strCancel, bool keepActive = false,
+        bool isShowPicture = false, string facebookProfilePictureId = "",string playerName = "",eElementTypeId elementType = eElementTypeId.NULL)
     {
         _strTitle = strTitle;
         _strText = strText;

@@ -112,7 +112,7 @@ public class UIMultiplayerRocketButton : UIButton {
                 // with CLOSE cancels the launch.
                 ui.evOnPopped += () => {
                     
-                    if (World.MultiplayerSelectedMode != World.MULTIPLAYER_SELECTED_MODE.CLOSE) {
+                    if (World.MultiplayerSelectedMode != (int)TelreVo.Multiplayer.NetworkPlayer.EMULTIPLAYER_ROLE.EMR_NONE) {
                         OnClickLoadScene(null);
                     }
                 };

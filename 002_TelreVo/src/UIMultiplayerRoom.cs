@@ -79,7 +79,7 @@ public class UIMultiplayerRoom : UIPanel {
             Passcode = null;
         }
         
-        if (World.MultiplayerSelectedMode == World.MULTIPLAYER_SELECTED_MODE.CREATE) {
+        if (World.MultiplayerSelectedMode == (int)TelreVo.Multiplayer.NetworkPlayer.EMULTIPLAYER_ROLE.EMR_SERVER) {
             //Create Server Room
             SyncPeersWithPasscodeProtection(Passcode);
         } else {

@@ -57,7 +57,7 @@ public class UIMultiplayerUnlock : UIPanel
                 // Only the main rocket shows the actual main and sub heroes; the others are
                 // initialised by element and the slot's rotation.
                 if( i > 0 ) {
-                    rocketArray[i].Initialize(element, transformArray[i].localRotation.y);
+                    rocketArray[i].Initialize(element, transformArray[i].localRotation.y, false);
                 }
                 else {
                     //check main

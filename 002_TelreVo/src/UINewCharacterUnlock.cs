@@ -245,7 +245,7 @@ public class UINewCharacterUnlock : UIPanel
 		{ // new 표시를 붙일 캐릭터 고르기
 			eCharacterId charIdTemp = pool[i];
 			CharacterProperties chProp = charData.GetProperties(charIdTemp);
-			if(chProp.gachaReqType != eGachaReqtype.POINTS)
+			if(chProp.gachaReqType != eUnlockRequireType.NULL)
 			{
 				CharacterDto chDto = InventoryHelper.GetCharacter(inv, charIdTemp);
 				if(chDto == null)

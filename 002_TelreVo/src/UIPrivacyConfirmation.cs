@@ -51,11 +51,11 @@ public class UIPrivacyConfirmation : UIPanel
 
         // Audiences widen in order: FB_FRIENDS shows only to Facebook friends, any other level
         // adds best friends, and OTHERS adds everyone else.
-        if (chosenPicturePrivacy != PlayerPreferenceDto.ePrivacyLevel.FB_FRIENDS)
+        if (chosenPicturePrivacy != PlayerPreferenceDto.ePrivacyLevel.SHOW_FACEBOOK_FRIEND)
         {
             displayFacebookPicture(pictureOnBestFriend);
 
-            if (chosenPicturePrivacy == PlayerPreferenceDto.ePrivacyLevel.OTHERS)
+            if (chosenPicturePrivacy == PlayerPreferenceDto.ePrivacyLevel.SHOW_EVERYONE)
             {
                 displayFacebookPicture(pictureOnOtherFriend);
             }
@@ -67,11 +67,11 @@ public class UIPrivacyConfirmation : UIPanel
         string nameOnBestFriend = anonymousName;
         string nameOnOtherFriend = anonymousName;
 
-        if (chosenNamePrivacy != PlayerPreferenceDto.ePrivacyLevel.FB_FRIENDS)
+        if (chosenNamePrivacy != PlayerPreferenceDto.ePrivacyLevel.SHOW_FACEBOOK_FRIEND)
         {
             nameOnBestFriend = playerSummary.Name;
 
-            if (chosenNamePrivacy == PlayerPreferenceDto.ePrivacyLevel.OTHERS)
+            if (chosenNamePrivacy == PlayerPreferenceDto.ePrivacyLevel.SHOW_EVERYONE)
             {
                 nameOnOtherFriend = playerSummary.Name;
             }

@@ -296,31 +296,31 @@ public class UIPrivacySetting : UIPanel
     {
         // Each button changes one dimension and sends the current value for the other, so both
         // levels always travel together.
-        openUIPrivacyConfirmation(PlayerPreferenceDto.ePrivacyLevel.OTHERS, currNamePrivacySetting);
+        openUIPrivacyConfirmation(PlayerPreferenceDto.ePrivacyLevel.SHOW_EVERYONE, currNamePrivacySetting);
     }
     
     private void OnBtnPicBestFriendClicked(UIButton src)
     {
-        openUIPrivacyConfirmation(PlayerPreferenceDto.ePrivacyLevel.BEST, currNamePrivacySetting);
+        openUIPrivacyConfirmation(PlayerPreferenceDto.ePrivacyLevel.SHOW_BEST_FRIEND, currNamePrivacySetting);
     }
 
     private void OnBtnPicFBFriendClicked(UIButton src)
     {
-        openUIPrivacyConfirmation(PlayerPreferenceDto.ePrivacyLevel.FB_FRIENDS, currNamePrivacySetting);
+        openUIPrivacyConfirmation(PlayerPreferenceDto.ePrivacyLevel.SHOW_FACEBOOK_FRIEND, currNamePrivacySetting);
     }
 
     private void OnBtnNameEveryoneClicked(UIButton src)
     {
-        openUIPrivacyConfirmation(currPicturePrivacySetting, PlayerPreferenceDto.ePrivacyLevel.OTHERS);
+        openUIPrivacyConfirmation(currPicturePrivacySetting, PlayerPreferenceDto.ePrivacyLevel.SHOW_EVERYONE);
     }
 
     private void OnBtnNameBestFriendClicked(UIButton src)
     {
-        openUIPrivacyConfirmation(currPicturePrivacySetting, PlayerPreferenceDto.ePrivacyLevel.BEST);
+        openUIPrivacyConfirmation(currPicturePrivacySetting, PlayerPreferenceDto.ePrivacyLevel.SHOW_BEST_FRIEND);
     }
 
     private void OnBtnNameFBFriendClicked(UIButton src)
     {
-        openUIPrivacyConfirmation(currPicturePrivacySetting, PlayerPreferenceDto.ePrivacyLevel.FB_FRIENDS);
+        openUIPrivacyConfirmation(currPicturePrivacySetting, PlayerPreferenceDto.ePrivacyLevel.SHOW_FACEBOOK_FRIEND);
     }
 }

@@ -1,6 +1,7 @@
 using UnityEngine;
 using TelreVo;
 using TelreVo.Game.Shared;
+using TelreVo.Game.ServiceModel.Dtos;
 
 /// <summary>
 /// Profile display for the local player or a friend, with photo, name, element-coloured frame and

@@ -3,6 +3,7 @@ using UnityEngine;
 using TelreVo.Game.Shared;
 using TelreVo.Game.ServiceModel.Dtos;
 using TelreVo.Net;
+using TelreVo;
 
 /// <summary>
 /// Confirmation panel for buying a shop item. When the player cannot afford it, the panel offers
@@ -82,7 +83,7 @@ public class UIPurchaser : UIPanel
 	/// Buys at once when the player can pay, with no panel and no use of cancelCallback. Only a
 	/// shortfall opens the panel.
 	/// </summary>
-	public static void OpenWithoutConfirmationBox(eShopId shop_id, OnPurchaseOK okCallback, OnPurchaseError errorCallback = null, OnPurchaseCancelled cancelCallback = null, bool disableWorldRefresh = false) 
+	public static void OpenWithoutConfirmationBox(eShopId shop_id, OnPurchaseOK okCallback = null, OnPurchaseError errorCallback = null, OnPurchaseCancelled cancelCallback = null, bool disableWorldRefresh = false) 
 	{
         var shop_item = GameData.Instance.ShopData.FindById(shop_id);
         if (shop_item == null)
@@ -131,12 +132,12 @@ public class UIPurchaser : UIPanel
 		string payTypeText = string.Empty;
 		string itemTypeText = string.Empty;
 
-		if( pay_type.CheckHasTextIconFormat() )
+		if( StringUtils.CheckHasTextIconFormat( pay_type ) )
 			payTypeText = StringUtils.EnumToTextIconFormat( pay_type );
 		else
 			payTypeText = localization.Get(pay_type);
 
-        if (shopItem.typeId.CheckHasTextIconFormat())
+        if (StringUtils.CheckHasTextIconFormat(shopItem.typeId))
             itemTypeText = StringUtils.EnumToTextIconFormat(shopItem.typeId);
         else if (shopItem.typeId == eItemTypeId.Skill)
         {
@@ -251,7 +252,7 @@ public class UIPurchaser : UIPanel
         // time it gains focus, it pulls the next queued panel.
         GuiManager.Instance.OpenUIPanel(eGUI_Id.GUI_EMPTY, eGUI_Control.GUI_KEEP_PREVIOUS_ACTIVE, (panel) => {
             panel.evOnFocus += delegate {
-                GuiManager.Instance.ForceFetchQueuedPanel();
+                GuiManager.Instance.ForceFetchQueuedPanel(true);
             };
         }, "TransitionCircleTeethBg", (t) => {
             UITransitionPackageWithBg tp = t as UITransitionPackageWithBg;

@@ -441,7 +441,7 @@ public class UIResult_Lineup : UIBoxCommon {
 
     private void InitTreasureHint(bool show) {
 		var treasureReq = Stage.Current.Properties.TreasureBoxActualUnlock;
-		if(treasureReq.ReqType == StageTreasureBoxUnlockReq.eReqType.Unknown) {
+		if(treasureReq.ReqType == eUnlockRequireType.NULL) {
 			hintTreasure.SetActive(false);
 			return;
 		}

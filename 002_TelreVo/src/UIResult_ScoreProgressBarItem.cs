@@ -69,7 +69,7 @@ public class UIResult_ScoreProgressBarItem : UIEntity
 
         switch (id)
         {
-            case (int)StageScore.eScoreTypeId.Notes:
+            case (int)StageScore.eScoreTypeId.Normal:
                 item.label.SetText("N");
                 item.label.SetActive(false);
                 // The label text must be set before SetFocus, since the texture name is built from
@@ -77,31 +77,31 @@ public class UIResult_ScoreProgressBarItem : UIEntity
                 item.SetFocus(false);
                 item.Desc = GameData.Instance.Localization.Get(eLocalizationId.ScorePanelProgressNotes) + ": {0}";
                 break;
-            case (int)StageScore.eScoreTypeId.ComboEvents:
+            case (int)StageScore.eScoreTypeId.ComboBonus:
                 item.label.SetText("C");
                 item.label.SetActive(false);
                 item.SetFocus(false);
                 item.Desc = GameData.Instance.Localization.Get(eLocalizationId.ScorePanelProgressCombo) + ": {0}";
                 break;
-            case (int)StageScore.eScoreTypeId.Tempo:
+            case (int)StageScore.eScoreTypeId.TechnicalBonus:
                 item.label.SetText("T");
                 item.label.SetActive(false);
                 item.SetFocus(false);
                 item.Desc = GameData.Instance.Localization.Get(eLocalizationId.ScorePanelProgressTempo) + ": {0}";
                 break;
-            case (int)StageScore.eScoreTypeId.Technique:
+            case (int)StageScore.eScoreTypeId.ItemBonus:
                 item.label.SetText("I");
                 item.label.SetActive(false);
                 item.SetFocus(false);
                 item.Desc = GameData.Instance.Localization.Get(eLocalizationId.ScorePanelProgressTechnique) + ": {0}";
                 break;
-            case (int)StageScore.eScoreTypeId.Item:
+            case (int)StageScore.eScoreTypeId.MedalBonus:
                 item.label.SetText("M");
                 item.label.SetActive(false);
                 item.SetFocus(false);
                 item.Desc = GameData.Instance.Localization.Get(eLocalizationId.ScorePanelProgressItem) + ": {0}";
                 break;
-            case (int)StageScore.eScoreTypeId.Speed:
+            case (int)StageScore.eScoreTypeId.SecretBonus:
                 item.label.SetText("S");
                 item.label.SetActive(false);
                 item.SetFocus(false);

@@ -239,7 +239,7 @@ public class UIRewardButton : UIMapClickable
 
     private void SpawnMedals(int amount, GameObject flyingMedal, Vector3 position, Action callback)
     {
-        WorldElement avatarPosition = World.Instance.avatarManager.mainAvatar;
+        UIAvatarMain avatarPosition = World.Instance.avatarManager.mainAvatar;
         // Medals fly to the main avatar, offset 50 units toward the camera.
         Vector3 avatarDestination = avatarPosition.transform.position - Vector3.forward * 50;
 

@@ -47,7 +47,7 @@ public class UISealedHeroButton : UIMapClickable {
         base.Start();
 
         InitializeCharacter();
-        character.Set(this.preAssignedCharIdStr);
+        character.Set(this.preAssignedCharIdStr, 1);
         areaId = GetComponentInParent<UIAreaMap>().areaId;
 
         // Random start offsets keep several buttons on the map from animating in sync.
@@ -191,7 +191,7 @@ public class UISealedHeroButton : UIMapClickable {
                     eCharacterId id = (eCharacterId)Enum.Parse(typeof(eCharacterId), this.reward.rewardId);
                     GachaHelper.AddCharacter(playerDto, id, GameData.Instance, out characterGachaed);
                     if (characterGachaed) {
-                        PlayerState.UpdateNewCollection(id);
+                        PlayerState.UpdateNewCollection(id, 1, true);
                     }
 
                     PlayerState localPlayerState = Player.Instance.UserState;
@@ -289,7 +289,7 @@ public class UISealedHeroButton : UIMapClickable {
         vfx.particleSystem.startSpeed *= 2f;
         vfx.particleSystem.startSize *= 2f;
         WorldHud.Instance.PlayLunchboxStretchAnimation(); 
-        PlayerState.UpdateNewCharacter(this.character.characterId);
+        PlayerState.UpdateNewCharacter(this.character.characterId, true);
         WorldHud.Instance.RefreshLunchBoxNewFlag();
     }
 }

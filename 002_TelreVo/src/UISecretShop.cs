@@ -86,11 +86,12 @@ public class UISecretShop : UIPanel {
     }
 
     public override void Refresh() {
-        this.characterIcon.Set(Player.Instance.UserState.Dto.LunchBoxSelection[0].MainCharacter);
+        eCharacterId mainCharId = Player.Instance.UserState.Dto.LunchBoxSelection[0].MainCharacter;
+        this.characterIcon.Set(mainCharId, InventoryHelper.GetCharacter(Player.Instance.UserState.Dto.Inventory, mainCharId).SkillLevel);
 
         SkillProperties sp = GameData.Instance.SkillData.GetProperties(this.specialBoostId);
         
-        string desc = GameData.Instance.SkillData.GetDesc(sp);
+        string desc = GameData.Instance.SkillData.GetDesc(sp, 1);
 
         this.boostDescText.SetText(desc);
 

@@ -2,7 +2,7 @@ using TelreVo;
 using TelreVo.Extensions;
 using TelreVo.Game.ServiceModel.Dtos;
 using TelreVo.Game.Shared;
-using TelreVo.Game.Shared.ShopData;
+using static TelreVo.Game.Shared.ShopData;
 using TelreVo.Net;
 using TelreVo.Purchase;
 using System;
@@ -261,7 +261,7 @@ public class UIShop : UIPanel
 	{
 		PurchaseManager.ProductListRequestFailedEvent -= OnReceiveProductsFailed;
 		Localization localization = GameData.Instance.Localization;
-		UIMessageBox.Open(localization.Get(eLocalizationId.Common_PanelAlert), localization.Get(eLocalizationId.Shop_Info_NetworkError), closebutton: false, delegate
+		UIMessageBox.Open(localization.Get(eLocalizationId.Common_PanelAlert), localization.Get(eLocalizationId.Shop_Info_NetworkError), false, delegate
 		{
 		});
 	}
@@ -398,7 +398,7 @@ public class UIShop : UIPanel
 		{
 			if (CampaignManager.instance.GetCampaign(eCampaignId.SOCIAL_INVITE) != null)
 			{
-				facebookLogin.Initialize(freeInstance: false, forceloginFB: false);
+				facebookLogin.Initialize(false, false);
 				facebookLogin.currentState = facebookLogin.getFacebookButtonState();
 				if (facebookLogin.currentState != UIFacebookLogin.eFacebookState.SHOW_LOGOUT)
 				{
@@ -463,7 +463,7 @@ public class UIShop : UIPanel
 		{
 			string text = localization.Get(eLocalizationId.Common_LoginFeed_Header);
 			string text2 = localization.Get(eLocalizationId.Common_LoginFeed_Message);
-			UIMessageBox.Open(text, text2, closebutton: true, delegate
+			UIMessageBox.Open(text, text2, true, delegate
 			{
 				Social.Instance.Login(delegate
 				{
@@ -500,7 +500,7 @@ public class UIShop : UIPanel
 		});
 		Localization localization = GameData.Instance.Localization;
 		string text = "https://www.puzzlegame.example/appstore?r=" + Player.Instance.UserState.Summary.PlayerId.Replace("player_", string.Empty) + "&c=line";
-		string text2 = string.Format(localization.Get(eLocalizationId.Common_LineMessage), localization.Get(eCharacterId.CBS_CHAR_FOOD_HERO_001), text);
+		string text2 = string.Format(localization.Get(eLocalizationId.Common_LineMessage), localization.Get(eCharacterId.CBS_CHAR_FOOD_HERO_001, 1), text);
 		text2 = DrUtils.UrlEncode(text2);
 		Application.OpenURL("http://line.me/R/msg/text/?" + text2);
 	}
@@ -533,7 +533,7 @@ public class UIShop : UIPanel
 					RefreshButtonShareStatus(((Component)component).gameObject, shared: false, coinsPerInvite, elixirsPerInvite, isLineInvite: false, fbSharedImage);
 				}
 			}
-		});
+		}, null);
 	}
 
 	private void RefreshButtonShareStatus(GameObject gameObj, bool shared, int coinReward, int elixirReward, bool isLineInvite, GameObject sharedImageObj)

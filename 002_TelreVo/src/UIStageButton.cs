@@ -498,7 +498,7 @@ public class UIStageButton : UIMapClickable
             // fades over the same 0.3 seconds, then HandleDropIn runs.
             StartCoroutine(TransformUtils.LocalMoveTo(sprite, Vector3.up * 2000f, Vector3.zero, 0.3f));
             StartCoroutine(TransformUtils.LocalMoveTo(spriteCopy, spriteCopy.localPosition - Vector3.up * 2000f, spriteCopy.localPosition, 0.3f));
-            StartCoroutine(GuiHelper.Fade(spriteCopy.gameObject, 0.3f));
+            StartCoroutine(GuiHelper.Fade(spriteCopy.gameObject, 0.3f, true));
             Invoke("HandleDropIn", 0.3f);
         }
         else

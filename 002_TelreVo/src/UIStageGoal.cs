@@ -226,7 +226,7 @@ public class UIStageGoal : UIPanel
         // An empty player list counts as all ready.
         for (int i = 0; i < playerList.Count; i++)
         {
-            if (playerList[i].CurrentGameState < TelreVo.Multiplayer.NetworkPlayer.State.Ready)
+            if (playerList[i].CurrentGameState < TelreVo.Multiplayer.NetworkPlayer.EMULTIPLAYER_GAMESTATE.EMGS_READYTOSTART)
             {
                 isReady = false;
                 break;

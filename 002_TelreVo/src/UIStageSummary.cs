@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Store.Model;
 using TelreVo.Game.Shared;
 using TelreVo.Game.ServiceModel.Dtos;
+using TelreVo;
 
 
 /// <summary>

@@ -193,7 +193,7 @@ public class UIStamp : UIPanel
         {
             // mainCharacterIcon needs at least as many entries as the volume has character
             // rewards.
-            mainCharacterIcon[i].Set(characterRewards[i]);
+            mainCharacterIcon[i].Set(characterRewards[i], 1);
             if (mainCharacterIcon[i].nameText != null) mainCharacterIcon[i].nameText.SetActive(true);
         }
     }

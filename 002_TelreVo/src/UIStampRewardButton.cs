@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using TelreVo.Game.Shared;
 using TelreVo.Game.ServiceModel.Dtos;
 using UnityEngine;
+using TelreVo;
 
 /// <summary>
 /// A map button that holds the player's earned stamp rewards. It is hidden when empty, and each

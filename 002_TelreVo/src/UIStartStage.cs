@@ -5,7 +5,7 @@ using System;
 
 using TelreVo;
 using TelreVo.Game.Shared;
-using TelreVo.Game.Shared.ShopData;
+using static TelreVo.Game.Shared.ShopData;
 using TelreVo.Game.ServiceModel.Dtos;
 using TelreVo.Math;
 using TelreVo.Multiplayer;
@@ -398,7 +398,7 @@ public class UIStartStage : UIPanel
 			btnPlay.transform.localPosition = tmpPlayButtonPos;
 			
 			aligner.gameObject.SetActive(false);
-			TelreVo.Multiplayer.MultiplayerManager.Instance.StartMultiplayerMapMusic();
+			TelreVo.Multiplayer.MultiplayerManager.Instance.StartMultiplayerMapMusic(false);
 			
 			// listen for leaving events
 			TelreVo.Multiplayer.MultiplayerManager.Instance.onPlayerLeft += OnEventPlayerLeft;
@@ -1058,7 +1058,7 @@ public class UIStartStage : UIPanel
 		if (isMultiplayerStage)
 		{
 			// the host does not get free access
-			if (World.MultiplayerSelectedMode == (int)eMultiplayerSelectedMode.HOST)
+			if (World.MultiplayerSelectedMode == (int)TelreVo.Multiplayer.NetworkPlayer.EMULTIPLAYER_ROLE.EMR_SERVER)
 			{
 				freeAccess = false;	
 			}

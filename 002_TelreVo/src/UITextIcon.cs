@@ -819,8 +819,8 @@ public class UITextIcon : UIEntity
         hintText = spriteObj.AddComponent<UITextMeshShadow>();
         hintText.UseDynamicFont = UseDynamicFont;
         hintText.skinColor = (hintBubbleType == eHintBubble.WHITE_BUBBLE) ? 
-            UITextMeshShadow.SkinColor.BROWN : 
-            UITextMeshShadow.SkinColor.WHITE;
+            UITextMeshShadow.SkinColor.BrownNoShadow : 
+            UITextMeshShadow.SkinColor.WhiteNoShadow;
         hintText._alignment = TextAlignment.Center;
         hintText._anchor = TextAnchor.MiddleCenter;
         hintText._characterSize = _characterSize;

@@ -224,7 +224,7 @@ public class UITextMeshShadow : MonoBehaviour
         if (mainTextMesh == null) return;
 
         eLanguages language = GameData.Instance.currentLanguage;
-        if (language == eLanguages.eko)// 빈칸 간격을 통한 조절이 불가능하므로 위치 조정을통해 맞춰줌.
+        if (language == eLanguages.ko)// 빈칸 간격을 통한 조절이 불가능하므로 위치 조정을통해 맞춰줌.
         {
             additionPos -= 5.0f;
         }
@@ -465,7 +465,7 @@ public class UITextMeshShadow : MonoBehaviour
 
         if (width > 0)
         {
-            if (GameData.Instance != null && GameData.Instance.Localization.Language == eLanguages.eko)
+            if (GameData.Instance != null && GameData.Instance.Localization.Language == eLanguages.ko)
             {
                 cutOnly = true;
             }

@@ -538,7 +538,8 @@ public class UITotalGachaPointUp : UIPanel
         ingredientText = StringUtils.TrimOverflowWithDots(
             charaSelect.ingredientText.MainTextMesh,
             ingredientText,
-            charaSelect.ingredientText.textWrapWidth);
+            charaSelect.ingredientText.textWrapWidth,
+            false);
         charaSelect.ingredientText.SetText(ingredientText);
 
         yield return StartCoroutine(GuiHelper.ScaleTo(btnInfo.gameObject, Vector3.one * 1, 0.5f, EasingType.Quadratic));

@@ -288,7 +288,7 @@ public class UITutorialController : Singleton<UITutorialController>
         }
     }
 
-    public void PerformAction(System.Action action, float delay)
+    public void PerformAction(System.Action action, float delay = 0f)
     {
         if (action == null) return;
         StartCoroutine(PerformActionRoutine(action, delay));

@@ -152,13 +152,13 @@ public class UITutorialStepAppend : UITutorialStep
                 // and hint templates.
                 if (!child.name.Contains(ToString())) continue;
 
-                pointer = (Instantiate(child.FindChild("Hand_tap_01")) as Transform).GetComponent<SpriteRenderer>();
+                pointer = (GameObject.Instantiate(child.FindChild("Hand_tap_01")) as Transform).GetComponent<SpriteRenderer>();
                 // Detached from the mini screen so the clone can be placed in board world space.
                 pointer.transform.parent = null;
                 pointer.transform.localRotation = Quaternion.Euler(0, 0, 20);
                 pointerScale = pointer.transform.localScale;
 
-                appendTextHint = Instantiate(child.FindChild("Hint")) as Transform;
+                appendTextHint = GameObject.Instantiate(child.FindChild("Hint")) as Transform;
                 // Both language variants live in the hint; the one not matching the current
                 // language is hidden.
                 if (GameData.Instance.currentLanguage == eLanguages.ja)
@@ -196,8 +196,8 @@ public class UITutorialStepAppend : UITutorialStep
         base.OnEnd();
         Stage.Current.Board.removerList.GlobalRemoverExtraTimer = 0.4f;
         // The pointer and hint were detached clones, so they must be destroyed by hand.
-        Destroy(pointer.gameObject);
-        Destroy(appendTextHint.gameObject);
+        GameObject.Destroy(pointer.gameObject);
+        GameObject.Destroy(appendTextHint.gameObject);
     }
 
     public override void OnBoardIdle()

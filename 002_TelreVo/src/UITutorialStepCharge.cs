@@ -359,7 +359,7 @@ public class UITutorialStepCharge : UITutorialStep {
 			}	
 		});
 		
-		SetupMonsters();
+		SetupMonsters(0);
 		extraText.SetActive(true);
 		// Text is anchored above slot (3,5) for the whole step.
 		followingSlot = Stage.Current.Board.GetSlot(3,5);

@@ -218,7 +218,7 @@ public class UIWaveLineUp : MonoBehaviour
 		if (target == null)
 			return Vector3.zero;
 		var position = target.icon.transform.position;
-		target.icon.gameObject.Destroy();
+		Destroy(target.icon.gameObject);
 		lineup.Remove(target);
 
 		PrimeNextWave();

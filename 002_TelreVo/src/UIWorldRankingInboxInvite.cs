@@ -44,12 +44,12 @@ public class UIWorldRankingInboxInvite : UIPanel
 
         switch(invitationStatus)
         {
-            case InboxClaimItemResponseDto.eInvitationStatus.BEFORE_PLAY:
+            case InboxClaimItemResponseDto.eInvitationStatus.STAT_VALID:
                 description = loc.GetWithArgs(eLocalizationId.MSG_WR_REWARD_INVITE_DESCRIPTION);
                 dateString = string.Format("{0} {1} - {2}", loc.Get(eLocalizationId.LABEL_WORLD_RANKING_DURATION), localStartDatetime.ToString("MM/dd"), localEndDatetime.ToString("MM/dd"));
                 isShowEnd = false;
                 break;
-            case InboxClaimItemResponseDto.eInvitationStatus.AFTER_USE:
+            case InboxClaimItemResponseDto.eInvitationStatus.STAT_EXPIRED:
                 description = loc.GetWithArgs(eLocalizationId.MSG_WR_REWARD_INVITE_DESCRIPTION_ENDED, localStartDatetime.ToString("MM/dd"), localEndDatetime.ToString("MM/dd"));
                 var nextStartDate = DateTimeExtension.FromIso8601String(response.NextWorldRankingStartDate).ToLocalTime();
                 var nextEndDate = DateTimeExtension.FromIso8601String(response.NextWorldRankingEndDate).ToLocalTime();

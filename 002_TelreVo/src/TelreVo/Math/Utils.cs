@@ -39,5 +39,12 @@ namespace TelreVo.Math
 			velocity += ((target - value) * (strength * strength) - velocity * damping) * dt;
 			value += velocity * dt;
 		}
+
+		/// <summary>"#RRGGBB" for a rich-text colour tag.</summary>
+		public static string ColorToHex(Color color)
+		{
+			Color32 c = color;
+			return "#" + c.r.ToString("X2") + c.g.ToString("X2") + c.b.ToString("X2");
+		}
 	}
 }
