@@ -79,7 +79,7 @@ public class UIMultiplayerRoom : UIPanel {
             Passcode = null;
         }
         
-        if (World.MultiplayerSelectedMode == (int)TelreVo.Multiplayer.NetworkPlayer.EMULTIPLAYER_ROLE.EMR_SERVER) {
+        if (World.MultiplayerSelectedMode == (int)World.MULTIPLAYER_SELECTED_MODE.CREATE) {
             //Create Server Room
             SyncPeersWithPasscodeProtection(Passcode);
         } else {
