@@ -845,7 +845,7 @@ public class UIInbox_Item : UIEntity
 				
 				Remove();
 			}
-		});
+		}, null);
 	}
 	
 	void OnClaimBtnClick(UIButton btn)

@@ -190,7 +190,7 @@ public class UIMessageBox : UIPanel
     public static UIMessageBox Open(
         string strTitle, string strText,
         bool delay_callback,
-        OnOKHandler okCallback,
+        OnOKHandler okCallback = null,
         OnOKHandler cancelCallback = null,
         OnOKHandler closeCallback = null,
         string strOkay = "",
