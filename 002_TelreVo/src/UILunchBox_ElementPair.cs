@@ -20,6 +20,8 @@ public class UILunchBox_ElementPair : UIButton
 	public UIMultiStateIcon mainSlotIndicator;
 	public UIMultiStateIcon subSlotIndicator;
 	public ex3DSprite[] elementSprites;
+	public ex3DSprite bg0;
+	public ex3DSprite bg1;
 	public GameObject leaderFlag;
 
 	public eElementTypeId elementType { get; private set; }

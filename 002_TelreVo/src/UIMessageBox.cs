@@ -189,7 +189,7 @@ public class UIMessageBox : UIPanel
 
     public static UIMessageBox Open(
         string strTitle, string strText,
-        bool delay_callback,
+        bool delay_callback = false,
         OnOKHandler okCallback = null,
         OnOKHandler cancelCallback = null,
         OnOKHandler closeCallback = null,

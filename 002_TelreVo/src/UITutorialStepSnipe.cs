@@ -348,7 +348,7 @@ public class UITutorialStepSnipe : UITutorialStep
 		bool containsTouchBlock = group.Contains(Stage.Current.Board.lastTouchBlock);
 		// The jet damage flag is reset on every group checked here.
 		group.DidJetDamage = false;
-		if (group.id == Group.ID.HORIZONTAL)
+		if (group.id == BlockId.NULL)
 		{
 			// Horizontal groups are treated as containing the touched block whenever they came
 			// from a player move, even if lastTouchBlock is not in them.

@@ -66,7 +66,7 @@ public class UITutorialStepSnipe2 : UITutorialStep
 		// touched, and a slapped or tossed monster is judged at its landing hex.
 		bool containsTouchBlock = group.Contains(Stage.Current.Board.lastTouchBlock);
 		group.DidJetDamage = false;
-		if (group.id == Group.ID.HORIZONTAL)
+		if (group.id == BlockId.NULL)
 		{
 			containsTouchBlock = !group.isAutoMatch;
 		}

@@ -42,7 +42,7 @@ public class UISubmarine : MonoBehaviour
 
         // Only the main transition is polled; the reflection is assumed to finish on the same
         // schedule, so both clippings are released together once the main one reaches Null.
-        while (main_trans.curState != UITransition.State.Null)
+        while (main_trans.curState != UITransition.State.done)
         {
             yield return null;
         }
