@@ -10,8 +10,8 @@ public class Goo : MonoBehaviour
 {
 	public eAreaId areaId;
 	public MeshFilter mf;
-	public float clearRadius = 600f;
 	public float stageClearRadius = 400f;
+	public float clearRadius = 600f;
 	public float clearDuration = 1f;
 
 	private Color[] currentCols;

@@ -21,7 +21,7 @@ public class UIEntity : MonoBehaviour
     public bool enableDrop = false;
 
     /// <summary>
-    /// OnUIUpdate runs each frame only once a subclass turns this on.
+    /// OnUIUpdate is called each frame only once an entity has turned this on.
     /// </summary>
     protected bool isEnableUpdateUICallBack = false;
 
