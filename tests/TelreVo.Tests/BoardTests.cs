@@ -4,7 +4,7 @@ using Xunit;
 
 namespace TelreVo.Tests
 {
-    [Collection("Engine")]
+    [Collection("Host")]
     public class BoardTests
     {
         static IEnumerable<HexCoord> GridCells()
