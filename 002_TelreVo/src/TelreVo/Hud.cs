@@ -37,6 +37,8 @@ namespace TelreVo
 		public DragCountHint dragHint;
 		public UIWaveLineUp waveLineUp;
 		public UIWaveLineUp secretWaveLineUp;
+		/// <summary>Indexed by UIWaveLineUp.Anchors.</summary>
+		public Transform[] waveLineUpAnchors;
 		public UIEnemyWaveLabel enemyWaveLabel;
 		public UIHudMyBlock myBlockGroup;
 		public UIStarStickGroup starstickGroup;
@@ -292,20 +294,13 @@ namespace TelreVo
 			return activeWaveLineUp;
 		}
 
+		/// <summary>The HUD point that the wave line-up lays its icons out from (Root), brings them in from (Entry), parks the rest at (Home).</summary>
 		public Transform GetWaveLineUpAnchor(UIWaveLineUp.Anchors anchor)
 		{
-			UIWaveLineUp lineUp = activeWaveLineUp;
-			switch (anchor)
-			{
-			case UIWaveLineUp.Anchors.Home:
-				return lineUp.home;
-			case UIWaveLineUp.Anchors.Entry:
-				return rightAnchor != null ? rightAnchor : lineUp.transform;
-			case UIWaveLineUp.Anchors.Position:
-				return lineUp.container != null ? lineUp.container.transform : lineUp.transform;
-			default:
-				return lineUp.transform;
-			}
+			int index = (int)anchor;
+			if (waveLineUpAnchors != null && index < waveLineUpAnchors.Length && waveLineUpAnchors[index] != null)
+				return waveLineUpAnchors[index];
+			return activeWaveLineUp != null ? activeWaveLineUp.transform : transform;
 		}
 
 		/// <summary>Shows the line-up of the given stage's waves (the secret stage has its own).</summary>
