@@ -368,7 +368,7 @@ namespace TelreVo {
 
         public static void GetBestFriends (Action< List<Friend>> doneCallback, Action errorCallback)
         {
-            Refresh(FriendDto.eClearNotification.None, () =>
+            Refresh(FriendDto.eClearNotification.NONE, () =>
             {
                 List<Friend> dlist = All.FindAll(f => f.Dto.IsFriend);
                 // Sorts by Class in descending order, highest first.
@@ -395,7 +395,7 @@ namespace TelreVo {
         /// </summary>
         public static void GetFriends(bool bestFriends, bool follows, bool followers, bool isClearNotification, Action<List<Friend>> doneCallback, Action errorCallback)
         {
-            FriendDto.eClearNotification newType = FriendDto.eClearNotification.None;
+            FriendDto.eClearNotification newType = FriendDto.eClearNotification.NONE;
 
             Refresh(newType, () =>
             {
