@@ -42,6 +42,7 @@ namespace TelreVo
 		public UIEnemyWaveLabel enemyWaveLabel;
 		public UIHudMyBlock myBlockGroup;
 		public UIStarStickGroup starstickGroup;
+		public HudScoreProgress scoreProgress;
 		public VictoryJumpAnimation victoryJumpAnimation;
 		public UIGenericTextFlasher textFlasher;
 		public UISecretStageFlasher secretStageFlasher;
@@ -144,6 +145,10 @@ namespace TelreVo
 				stageTimer.Initialize();
 			if (feverBar != null)
 				feverBar.Initialize();
+			if (scoreProgress != null)
+				scoreProgress.Init();
+			if (myBlockGroup != null && stage != null)
+				myBlockGroup.Initialize();
 			if (dragHint != null && stage != null)
 				dragHint.Initialize(stage.Logic);
 			if (skillBar != null && stage != null && stage.SkillBar != null)
@@ -195,6 +200,10 @@ namespace TelreVo
 				stageTimer.Tick(dt);
 			if (dragHint != null)
 				dragHint.Tick(dt);
+			if (scoreProgress != null)
+				scoreProgress.Tick(dt);
+			if (myBlockGroup != null)
+				myBlockGroup.Tick(dt);
 
 			if (RequestBoardOutlineRefresh)
 				RefreshBoardOutline();
@@ -224,20 +233,25 @@ namespace TelreVo
 			Stage stage = Stage.Current;
 			if (stage == null)
 				return;
-			if (scoreLabel != null && shownScore != stage.Score)
+			if (shownScore != stage.Score)
 			{
 				shownScore = stage.Score;
-				scoreLabel.SetNumber(shownScore);
+				if (scoreLabel != null)
+					scoreLabel.SetNumber(shownScore);
+				if (scoreProgress != null)
+					scoreProgress.SetScore(shownScore);
 			}
-			if (coinsLabel != null && shownCoins != stage.Coins)
+			if (shownCoins != stage.Coins)
 			{
 				shownCoins = stage.Coins;
-				coinsLabel.SetNumber(shownCoins);
+				if (coinsLabel != null)
+					coinsLabel.SetNumber(shownCoins);
 			}
-			if (currentBlockCount != null && shownBlockCount != stage.CurrentBlocksCleared)
+			if (shownBlockCount != stage.CurrentBlocksCleared)
 			{
 				shownBlockCount = stage.CurrentBlocksCleared;
-				currentBlockCount.SetNumber(shownBlockCount);
+				if (currentBlockCount != null)
+					currentBlockCount.SetNumber(shownBlockCount);
 			}
 		}
 
