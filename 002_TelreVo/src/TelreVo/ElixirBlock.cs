@@ -61,7 +61,7 @@ namespace TelreVo
         {
             // Only swap groups use up a charge; other removals fall through to the bombsLeft check
             // without changing it.
-            if (group.id == GroupId.SWAP)
+            if (group.id == BlockId.NULL)
             {
                 bombsLeft--;
                 bombBar.AddHealth(1);
@@ -110,7 +110,7 @@ namespace TelreVo
             IsMatchingEnabled = false;
 
             if (Stage.Current.State != StageState.ShowPurchasedBombs &&
-                Stage.Current.State != StageState.None &&
+                Stage.Current.State != StageState.Intro &&
                 !Hud.Instance.darkField.gameObject.activeSelf)
                 AudioUtils.FireCustomEvent("SpawnElixirBomb");
         }

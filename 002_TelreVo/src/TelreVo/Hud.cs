@@ -28,7 +28,7 @@ namespace TelreVo
 		public Animation boardAnchor2Animator;
 		public GameObject StageBackground;
 
-		public SpriteRenderer darkField;
+		public ex3DSprite darkField;
 		public SpriteRenderer screenFlash;
 		public HudStageTimer stageTimer;
 		public HudSkillBar skillBar;
@@ -37,6 +37,8 @@ namespace TelreVo
 		public DragCountHint dragHint;
 		public UIWaveLineUp waveLineUp;
 		public UIWaveLineUp secretWaveLineUp;
+		/// <summary>Indexed by UIWaveLineUp.Anchors.</summary>
+		public Transform[] waveLineUpAnchors;
 		public UIEnemyWaveLabel enemyWaveLabel;
 		public UIHudMyBlock myBlockGroup;
 		public UIStarStickGroup starstickGroup;
@@ -51,7 +53,7 @@ namespace TelreVo
 		public UITextIcon skillHintText;
 		public ParticleSystem skillHintVfx;
 		public ex3DSprite iconTreasureBox;
-		public GameObject iconAllClear;
+		public UIMultiStateIcon iconAllClear;
 		public Animation TimesUp;
 		public Animation KOBackground;
 		public Animation goldSoda;
@@ -63,7 +65,7 @@ namespace TelreVo
 		public GameObject countdown;
 		public GameObject characterMainIcon;
 		public GameObject characterSubIcon;
-		public GameObject FullScreenTapHandler;
+		public UIButton FullScreenTapHandler;
 		public Transform FullScreenTapFinger;
 		public GameObject fingerHint;
 		public GameObject helpBubble;
@@ -75,7 +77,7 @@ namespace TelreVo
 		public GameObject starAppearVFX;
 		public GameObject starGetVFX;
 		public GameObject starWaitVFX;
-		public AnimationCurve genericScaleAppear = AnimationCurve.EaseInOut(0f, 0f, 0.3f, 1f);
+		public AnimationCurve genericScaleAppear = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.3f, 1f));
 		public GameObject[] incomingHintSlots = new GameObject[HexUtils.Columns];
 		public UIMultiplayerRocket MultiplayerRocketItem;
 		public GameObject MultiplayerWaveProgressBar_Portrait;
@@ -292,20 +294,13 @@ namespace TelreVo
 			return activeWaveLineUp;
 		}
 
+		/// <summary>The HUD point that the wave line-up lays its icons out from (Root), brings them in from (Entry), parks the rest at (Home).</summary>
 		public Transform GetWaveLineUpAnchor(UIWaveLineUp.Anchors anchor)
 		{
-			UIWaveLineUp lineUp = activeWaveLineUp;
-			switch (anchor)
-			{
-			case UIWaveLineUp.Anchors.Home:
-				return lineUp.home;
-			case UIWaveLineUp.Anchors.Entry:
-				return rightAnchor != null ? rightAnchor : lineUp.transform;
-			case UIWaveLineUp.Anchors.Position:
-				return lineUp.container != null ? lineUp.container.transform : lineUp.transform;
-			default:
-				return lineUp.transform;
-			}
+			int index = (int)anchor;
+			if (waveLineUpAnchors != null && index < waveLineUpAnchors.Length && waveLineUpAnchors[index] != null)
+				return waveLineUpAnchors[index];
+			return activeWaveLineUp != null ? activeWaveLineUp.transform : transform;
 		}
 
 		/// <summary>Shows the line-up of the given stage's waves (the secret stage has its own).</summary>
@@ -407,7 +402,7 @@ namespace TelreVo
 		}
 
 		/// <summary>A text that rises from position and fades (stays in place when rise is false).</summary>
-		public void SpawnFloatingText(string text, Vector3 position, Color color, float duration, bool rise = true)
+		public void SpawnFloatingText(string text, Vector3 position, Color color, float duration = 1f, bool rise = true)
 		{
 			if (floatingText == null)
 				return;
