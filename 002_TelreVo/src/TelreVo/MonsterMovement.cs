@@ -49,7 +49,7 @@ namespace TelreVo {
 				string classType = "TelreVo.MonsterMovement_" + props.PartId;
 				movement = (MonsterMovement)Activator.CreateInstance(
 					"Assembly-CSharp", classType, true, System.Reflection.BindingFlags.CreateInstance, null, parameters,
-					null, null, null).Unwrap();
+					null, null).Unwrap();
 			} catch (System.Exception) {
 				// Any creation failure falls back to the null movement, so a bad PartId gives a
 				// monster that never moves.

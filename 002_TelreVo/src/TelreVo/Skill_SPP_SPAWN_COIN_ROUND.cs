@@ -144,8 +144,8 @@ namespace TelreVo {
 			
 			
 			// Visual
-			coinStackLeft[0] = Instantiate(ActiveScreenVfx, Vector3.zero, Quaternion.identity) as GameObject;
-			coinStackRight[0] = Instantiate(ActiveScreenVfx, Vector3.zero, Quaternion.identity) as GameObject;
+			coinStackLeft[0] = GameObject.Instantiate(ActiveScreenVfx, Vector3.zero, Quaternion.identity) as GameObject;
+			coinStackRight[0] = GameObject.Instantiate(ActiveScreenVfx, Vector3.zero, Quaternion.identity) as GameObject;
 			coinStackLeft[0].transform.parent = AnchorTransforms[(int)Anchor.MidLeft];
 			coinStackRight[0].transform.parent = AnchorTransforms[(int)Anchor.MidRight];
 			coinStackLeft[0].transform.localPosition = coinLeftPosOffset;
@@ -259,7 +259,7 @@ namespace TelreVo {
 			situated.FreeBlock();
 			BlockProps_BTY_COIN props = BlockProperties.Create(BlockType.BTY_COIN, null) as BlockProps_BTY_COIN;
 			// Rank 3 shows red coins. Every other rank shows gold coins.
-			props.Type = (Rank == 3) ? eCoinVisualType.RED : eCoinVisualType.GOLD;
+			props.Type = (Rank == 3) ? eCoinVisualType.BIG_COIN : eCoinVisualType.COIN;
 
 			block = BlockPool.Instance.Allocate(BlockType.BTY_COIN, id, position, props,
 			                                    true, // add collider
