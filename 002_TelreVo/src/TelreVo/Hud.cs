@@ -14,7 +14,6 @@ namespace TelreVo
 		public static readonly Color DarkFieldColor = new Color(0f, 0f, 0f, 0.6f);
 		public static readonly Color DarkFieldColorDeep = new Color(0f, 0f, 0f, 0.85f);
 
-		const float ComboTextDuration = 1f;
 		const float FingerHintDuration = 3f;
 
 		public Camera camera2d;
@@ -73,6 +72,8 @@ namespace TelreVo
 		public GameObject monsterBubble;
 		public GameObject rescueThanksBubble;
 		public GameObject floatingText;
+		public GameObject hitText;
+		public GameObject weakHitText;
 		public GameObject LuckySprite;
 		public Transform CandyBag;
 		public GameObject starAppearVFX;
@@ -443,10 +444,14 @@ namespace TelreVo
 				ComboFeedbackShared.transform.position = new Vector3(position.x, position.y, UIDepthDefinition.FloatingText);
 		}
 
+		/// <summary>Shows the hit label over a damaged monster: the weak-element one for a hit on its weakness.</summary>
 		public void RequestDamageHitText(Vector3 position, bool isJet, bool isWeak)
 		{
-			if (isWeak)
-				SpawnFloatingText("WEAK!", position + Vector3.up * 60f, Color.yellow, ComboTextDuration);
+			GameObject prefab = isWeak ? weakHitText : hitText;
+			if (prefab == null)
+				return;
+			position.z = UIDepthDefinition.FloatingText;
+			spawnedTexts.Add(ObjectPool.Instance.SpawnObject(prefab, position + Vector3.up * HexUtils.HalfHeight));
 		}
 
 		public void RequestKOFeedback(Vector3 position)
