@@ -45,7 +45,7 @@ namespace TelreVo
 		/// </summary>
 		public static void GetShuffledIndices(int start, int end, out int[] indices)
 		{
-			indices = new int[Math.Max(end - start, 0)];
+			indices = new int[System.Math.Max(end - start, 0)];
 			for (int i = 0; i < indices.Length; i++)
 			{
 				indices[i] = start + i;
