@@ -20,6 +20,11 @@ public class UIEntity : MonoBehaviour
     public bool enablePickup = false;
     public bool enableDrop = false;
 
+    /// <summary>
+    /// OnUIUpdate is called each frame only once an entity has turned this on.
+    /// </summary>
+    protected bool isEnableUpdateUICallBack = false;
+
     protected bool isDown = false;
     protected float holdTime = 0f;
     protected Vector2 lastTouchPos;
@@ -56,7 +61,10 @@ public class UIEntity : MonoBehaviour
             OnHold(lastTouchPos, holdTime);
         }
 
-        OnUIUpdate();
+        if (isEnableUpdateUICallBack)
+        {
+            OnUIUpdate();
+        }
     }
 
     public virtual void OnUIUpdate()
@@ -219,11 +227,11 @@ public class UIEntity : MonoBehaviour
     }
 
     /// <summary>
-    /// Size in local units; update measures it again from the collider first.
+    /// Size in local units; update (or a size not known yet) measures it from the collider first.
     /// </summary>
     public Vector2 GetSize(bool update = false)
     {
-        if (update)
+        if (update || boundingSize == Vector2.zero)
         {
             UpdateBoundingSize();
         }
@@ -236,7 +244,8 @@ public class UIEntity : MonoBehaviour
     public Rect GetRect()
     {
         Vector3 scale = transform.lossyScale;
-        Vector2 size = new Vector2(Mathf.Abs(boundingSize.x * scale.x), Mathf.Abs(boundingSize.y * scale.y));
+        Vector2 local = GetSize();
+        Vector2 size = new Vector2(Mathf.Abs(local.x * scale.x), Mathf.Abs(local.y * scale.y));
         Vector3 pos = transform.position;
         return new Rect(pos.x - size.x * 0.5f, pos.y - size.y * 0.5f, size.x, size.y);
     }
