@@ -1,16 +1,90 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Billing;
+using TelreVo.Game.ServiceModel.Dtos;
+using TelreVo.Game.Shared;
+using TelreVo.Purchase;
 using UnityEngine;
 using Xunit;
 
 namespace TelreVo.Tests
 {
     /// <summary>
-    /// The services part: jobs on the engine stand-in's frame loop, the input replay buffer.
+    /// The services part: jobs on the engine stand-in's frame loop, the input replay buffer, and
+    /// purchases and campaigns through the connection against a service on this machine.
     /// </summary>
     [Collection("Host")]
     public class ServicesTests
     {
+        /// <summary>
+        /// A game service on this machine: answers each request by its path, and keeps what it got.
+        /// </summary>
+        sealed class LocalService : IDisposable
+        {
+            readonly HttpListener listener = new HttpListener();
+            readonly Func<string, string> answer;
+            public readonly string Url;
+            public readonly List<KeyValuePair<string, string>> Received = new List<KeyValuePair<string, string>>();
+
+            public LocalService(Func<string, string> answer)
+            {
+                this.answer = answer;
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                Url = "http://127.0.0.1:" + port + "/";
+                listener.Prefixes.Add(Url);
+                listener.Start();
+                new Thread(Serve) { IsBackground = true }.Start();
+            }
+
+            void Serve()
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext context;
+                    try { context = listener.GetContext(); }
+                    catch (Exception) { return; }
+                    string path = context.Request.Url.AbsolutePath.ToLowerInvariant();
+                    string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                    lock (Received) Received.Add(new KeyValuePair<string, string>(path, body));
+                    byte[] reply = Encoding.UTF8.GetBytes(answer(path) ?? "{}");
+                    context.Response.ContentType = "application/json";
+                    context.Response.OutputStream.Write(reply, 0, reply.Length);
+                    context.Response.Close();
+                }
+            }
+
+            public List<string> BodiesTo(string name)
+            {
+                lock (Received) return Received.FindAll(r => r.Key.EndsWith(name)).ConvertAll(r => r.Value);
+            }
+
+            public void Dispose()
+            {
+                listener.Stop();
+                listener.Close();
+            }
+        }
+
+        static void ConnectTo(string url)
+        {
+            Host.Reset();
+            string dir = Path.Combine(Path.GetTempPath(), "services-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "connection.json"), "{\"Url\":\"" + url + "\"}");
+            Host.PersistentDataPath = dir;
+            Connection.Instance.Initialize();
+            Connection.Instance.BeginMessagePump();
+        }
+
         static IEnumerator Steps(string name, int count, List<string> log)
         {
             for (int i = 0; i < count; i++)
@@ -110,6 +184,103 @@ namespace TelreVo.Tests
             Assert.Equal(0.5f, replayed[2][0].beganTime);
             Assert.Equal(2, replayed[2][1].fingerId);
             Assert.Equal(TouchPhase.Ended, replayed[5][0].phase);
+        }
+
+        [Fact]
+        public void PurchaseCountsOnlyWhenTheStoreIsPaidAndTheServerTakesTheReceipt()
+        {
+            bool receiptValid = true;
+            using (var service = new LocalService(path =>
+                path.EndsWith("getpurchasepayload") ? "{\"Payload\":\"payload-7\"}" :
+                path.EndsWith("verifypayment") ? "{\"IsValid\":" + (receiptValid ? "true" : "false") + ",\"ProductId\":\"shop.diamond.1\"}" :
+                "\"\""))
+            {
+                ConnectTo(service.Url);
+                BillingStore.AddProduct("shop.diamond.1", "1.99", "USD");
+                BillingStore.SetPaid(false);
+                var outcomes = new List<string>();
+                Action<string> paid = id => outcomes.Add("paid " + id);
+                Action<PurchaseError> failed = e => outcomes.Add("failed " + e.ProductId);
+                Action<PurchaseError> cancelled = e => outcomes.Add("cancelled " + e.ProductId);
+                PurchaseManager.PurchaseSuccessfulEvent += paid;
+                PurchaseManager.PurchaseFailedEvent += failed;
+                PurchaseManager.PurchaseCancelledEvent += cancelled;
+                try
+                {
+                    PurchaseManager.Purchase("shop.diamond.1");
+                    Assert.Equal(new[] { "failed shop.diamond.1" }, outcomes);
+
+                    PurchaseManager.Initialize();
+                    PurchaseManager.Purchase("shop.diamond.1");
+                    Assert.True(Host.RunUntil(() => outcomes.Count == 2, 600));
+                    Assert.Equal("cancelled shop.diamond.1", outcomes[1]);
+                    Assert.Empty(service.BodiesTo("verifypayment"));
+
+                    BillingStore.SetPaid(true);
+                    PurchaseManager.Purchase("shop.diamond.1");
+                    Assert.True(Host.RunUntil(() => outcomes.Count == 3, 600));
+                    Assert.Equal("paid shop.diamond.1", outcomes[2]);
+                    Assert.Contains("payload-7", Assert.Single(service.BodiesTo("verifypayment")));
+
+                    receiptValid = false;
+                    PurchaseManager.Purchase("shop.diamond.1");
+                    Assert.True(Host.RunUntil(() => outcomes.Count == 4, 600));
+                    Assert.Equal("failed shop.diamond.1", outcomes[3]);
+                }
+                finally
+                {
+                    PurchaseManager.PurchaseSuccessfulEvent -= paid;
+                    PurchaseManager.PurchaseFailedEvent -= failed;
+                    PurchaseManager.PurchaseCancelledEvent -= cancelled;
+                    PurchaseManager.Shutdown();
+                    BillingStore.SetPaid(false);
+                }
+            }
+        }
+
+        [Fact]
+        public void CampaignsComeFromTheServerOnceASessionAndOnlyRunningOnesCount()
+        {
+            Func<int, string> day = d => DateTime.UtcNow.AddDays(d).ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
+            string campaigns = "{\"Campaigns\":[" +
+                "{\"CampaignId\":\"COIN_SALE\",\"StartDate\":\"" + day(-1) + "\",\"EndDate\":\"" + day(1) + "\",\"Enabled\":true}," +
+                "{\"CampaignId\":\"ELIXIR_SALE\",\"StartDate\":\"" + day(-3) + "\",\"EndDate\":\"" + day(-2) + "\",\"Enabled\":true}," +
+                "{\"CampaignId\":\"DIAMOND_SALE\",\"StartDate\":\"" + day(-1) + "\",\"EndDate\":\"" + day(1) + "\",\"Enabled\":false}," +
+                "{\"CampaignId\":\"BEGINNER_SALE\",\"StartDate\":\"" + day(-1) + "\",\"EndDate\":\"" + day(1) + "\",\"Enabled\":true}]}";
+            using (var service = new LocalService(path => path.EndsWith("getcampaign") ? campaigns : "\"\""))
+            {
+                ConnectTo(service.Url);
+                CampaignManager campaign = CampaignManager.instance;
+                int complete = 0, none = 0;
+                VoidEventHandler onComplete = () => complete++;
+                VoidEventHandler onNone = () => none++;
+                campaign.CampaignComplete += onComplete;
+                campaign.CampaignNone += onNone;
+                try
+                {
+                    campaign.ShowOngoingCampaignOnce();
+                    Assert.True(Host.RunUntil(() => complete == 1, 600));
+                    Assert.Equal(1, none);
+
+                    Assert.NotNull(campaign.GetCampaign(eCampaignId.COIN_SALE));
+                    Assert.Null(campaign.GetCampaign(eCampaignId.ELIXIR_SALE));
+                    Assert.Null(campaign.GetCampaign(eCampaignId.DIAMOND_SALE));
+                    var player = new PlayerDto();
+                    Assert.True(campaign.HasBeginnerCampaign(player));
+                    player.CampaignParam[eCampaignId.BEGINNER_SALE.ToString()] = day(0);
+                    Assert.False(campaign.HasBeginnerCampaign(player));
+
+                    campaign.ShowOngoingCampaignOnce();
+                    Assert.Equal(2, complete);
+                    Host.Run(30);
+                    Assert.Single(service.BodiesTo("getcampaign"));
+                }
+                finally
+                {
+                    campaign.CampaignComplete -= onComplete;
+                    campaign.CampaignNone -= onNone;
+                }
+            }
         }
     }
 }
