@@ -16,7 +16,7 @@ namespace TelreVo.Tests
             return go.AddComponent<T>();
         }
 
-        static Board BuildBoard()
+        internal static Board BuildBoard()
         {
             Host.Reset();
             GameObject camera = new GameObject("Camera");
@@ -91,7 +91,7 @@ namespace TelreVo.Tests
             return board;
         }
 
-        static Block Place(Board board, int q, int r, BlockId id)
+        internal static Block Place(Board board, int q, int r, BlockId id)
         {
             Slot slot = board.GetSlot(q, r);
             Block block = BlockPool.Instance.Allocate(BlockType.BTY_TRANSFORMATION, id, slot.Position, null, true, slot);
