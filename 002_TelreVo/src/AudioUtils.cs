@@ -4,13 +4,10 @@ using DarkTonic.MasterAudio;
 
 /// <summary>
 /// The game's calls into Master Audio: sound events, the playlist controller's songs and the mute
-/// preferences, which are kept in PlayerPrefs.
+/// preferences (PlayerPreference's soundMuted and musicMuted, which the boot reads too).
 /// </summary>
 public static class AudioUtils
 {
-	// The keys of PlayerPreference.ePreferences.soundMuted and musicMuted, which the boot reads too.
-	private const string MixerMutedPref = "soundMuted";
-	private const string PlaylistsMutedPref = "musicMuted";
 	private const float PlaylistFadeTime = 1.0f;
 
 	private static bool isShuttingDown;
@@ -37,12 +34,14 @@ public static class AudioUtils
 	/// </summary>
 	public static bool IsSoundMuted()
 	{
-		return PlayerPrefs.GetString(MixerMutedPref, bool.FalseString) == bool.TrueString;
+		bool muted;
+		return bool.TryParse(PlayerPreference.Get(PlayerPreference.ePreferences.soundMuted), out muted) && muted;
 	}
 
 	public static bool IsMusicMuted()
 	{
-		return PlayerPrefs.GetString(PlaylistsMutedPref, bool.FalseString) == bool.TrueString;
+		bool muted;
+		return bool.TryParse(PlayerPreference.Get(PlayerPreference.ePreferences.musicMuted), out muted) && muted;
 	}
 
 	public static void LoadPreferences()
@@ -53,9 +52,8 @@ public static class AudioUtils
 
 	public static void SavePreferences()
 	{
-		PlayerPrefs.SetString(MixerMutedPref, MixerMuted.ToString());
-		PlayerPrefs.SetString(PlaylistsMutedPref, PlaylistsMuted.ToString());
-		PlayerPrefs.Save();
+		PlayerPreference.Set(PlayerPreference.ePreferences.soundMuted, MixerMuted.ToString());
+		PlayerPreference.Set(PlayerPreference.ePreferences.musicMuted, PlaylistsMuted.ToString());
 	}
 
 	/// <summary>
