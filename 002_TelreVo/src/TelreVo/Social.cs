@@ -41,9 +41,18 @@ namespace TelreVo
 		public string Username { get; private set; }
 		public string UserId { get; private set; }
 
+		/// <summary>
+		/// Starts the SDK; a Facebook session kept from before makes its user known again.
+		/// </summary>
 		public void Initialize()
 		{
-			FB.Init(null);
+			FB.Init(() =>
+			{
+				if (FB.IsLoggedIn)
+				{
+					ReadUser(null);
+				}
+			});
 		}
 
 		/// <summary>
@@ -59,16 +68,13 @@ namespace TelreVo
 					Answer(callback, false);
 					return;
 				}
-				FB.API("/me?fields=id,first_name", Facebook.HttpMethod.GET, me =>
+				ReadUser(read =>
 				{
-					if (!string.IsNullOrEmpty(me.Error))
+					if (!read)
 					{
 						Answer(callback, false);
 						return;
 					}
-					FacebookApiDto.MeResponse meResponse = JSONWrapper.Deserialize<FacebookApiDto.MeResponse>(me.Text);
-					UserId = meResponse.id;
-					Username = meResponse.first_name;
 					Connection.Instance.Server.LinkFacebook(UserId, Username, Connection.Instance.Password, response =>
 					{
 						Player.Instance.UserState.OnSocialLogin();
@@ -80,6 +86,25 @@ namespace TelreVo
 						return true;
 					});
 				});
+			});
+		}
+
+		/// <summary>
+		/// Reads the logged-in user's id and first name from Facebook.
+		/// </summary>
+		private void ReadUser(Action<bool> callback)
+		{
+			FB.API("/me?fields=id,first_name", Facebook.HttpMethod.GET, me =>
+			{
+				if (!string.IsNullOrEmpty(me.Error))
+				{
+					Answer(callback, false);
+					return;
+				}
+				FacebookApiDto.MeResponse meResponse = JSONWrapper.Deserialize<FacebookApiDto.MeResponse>(me.Text);
+				UserId = meResponse.id;
+				Username = meResponse.first_name;
+				Answer(callback, true);
 			});
 		}
 
