@@ -332,7 +332,7 @@ public class MultiplayerFriendResultState : GameState
         {
             // Natural and None have no attack counts. Each other element maps to the pair {All,
             // Clear}.
-            if (element == eElementTypeId.ETY_TREE || element == eElementTypeId.NULL)
+            if (element == eElementTypeId.COUNT || element == eElementTypeId.NULL)
             {
                 continue;
             }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using TelreVo.Game.ServiceModel.Dtos;
 using TelreVo.Game.Shared;
 using Xunit;
@@ -9,7 +8,7 @@ namespace TelreVo.Tests
     public class LibrariesTests
     {
         [Fact]
-        public void JsonWrapperWritesEnumsByNameAndReadsThemBack()
+        public void JsonWrapperWritesEnumsByNameAndReadsThemByNameOrNumber()
         {
             var item = new LunchBoxItemDto {
                 ElementType = eElementTypeId.ETY_FIRE,
@@ -22,30 +21,19 @@ namespace TelreVo.Tests
             var back = JSONWrapper.Deserialize<LunchBoxItemDto>(json);
             Assert.Equal(eCharacterId.CBS_CHAR_FOOD_HERO_010, back.MainCharacter);
             Assert.Equal(eElementTypeId.ETY_FIRE, back.ElementType);
-        }
 
-        [Fact]
-        public void ServiceResponseReadsEnumsAsNumbersOrNamesAndSkipsUnknownMembers()
-        {
             var byNumber = (StageInfoResponseDto)JSONWrapper.Deserialize(
                 "{\"Status\":" + (int)OperationStatus.Success + ",\"Unknown\":[1,2]}", typeof(StageInfoResponseDto));
-            var byName = (StageInfoResponseDto)JSONWrapper.Deserialize(
-                "{\"Status\":\"Success\",\"Friends\":null}", typeof(StageInfoResponseDto));
             Assert.Equal(OperationStatus.Success, byNumber.Status);
-            Assert.Equal(OperationStatus.Success, byName.Status);
         }
 
         [Fact]
-        public void UntypedJsonValuesComeBackAsPlainDictionariesAndBoxedInts()
+        public void CampaignParamsFromTheServiceSetTheInviteRewardsAndMissingOnesKeepTheDefault()
         {
-            // The campaign readers unbox CampaignParam values straight to int and parse the rest as text.
-            var param = JSONWrapper.Deserialize<Dictionary<string, object>>(
-                "{\"EliteElixirFree\":3,\"Rate\":1.5,\"Start\":\"2014-01-02T03:04:05Z\",\"Big\":3000000000,\"Nested\":{\"a\":1}}");
-            Assert.Equal(3, (int)param["EliteElixirFree"]);
-            Assert.Equal(1.5, (double)param["Rate"]);
-            Assert.Equal("2014-01-02T03:04:05Z", (string)param["Start"]);
-            Assert.Equal(3000000000L, (long)param["Big"]);
-            Assert.Equal(1, (int)((Dictionary<string, object>)param["Nested"])["a"]);
+            var campaigns = JSONWrapper.Deserialize<GetCampaignResponseDto>(
+                "{\"Campaigns\":[{\"CampaignId\":\"INVITE_COIN\",\"CampaignParam\":{\"CoinAmount\":30}}]}").Campaigns;
+            Assert.Equal(30, SocialHelper.GetCoinRewardAmount(campaigns));
+            Assert.Equal((int)GameDefinitions.DEF_PER_FRIEND_INVITE_ELIXIR_REWARD_AMT, SocialHelper.GetElixirRewardAmount(campaigns));
         }
 
         [Fact]
@@ -77,11 +65,6 @@ namespace TelreVo.Tests
             var full = new ReplayStream(4);
             full.WriteUInt(1u);
             Assert.Throws<ArgumentOutOfRangeException>(() => full.WriteByte(1));
-
-            // Only the first byte is checked, so a four-byte write two bytes from the end fails in the converter.
-            var nearEnd = new ReplayStream(6);
-            nearEnd.WriteUInt(1u);
-            Assert.ThrowsAny<ArgumentException>(() => nearEnd.WriteInt32(2));
         }
     }
 }

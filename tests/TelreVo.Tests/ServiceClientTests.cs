@@ -145,39 +145,6 @@ namespace TelreVo.Tests
         }
 
         [Fact]
-        public void AFailedRequestHoldsTheQueueUntilRetriedAndIsThenSentAgain()
-        {
-            int playerCalls = 0;
-            service.Handler = (call, response) =>
-            {
-                if (call.Path.EndsWith("/GetPlayer") && ++playerCalls == 1)
-                {
-                    response.StatusCode = 500;
-                }
-                return call.Path.EndsWith("/GetServiceUrl") ? Json(service.Url) : "{}";
-            };
-            ServiceClient client = StartClient((request, error) => false);
-
-            bool gotPlayer = false;
-            bool keptAlive = false;
-            client.GetPlayer(false, false, response => gotPlayer = true, null);
-            client.KeepAlive(response => keptAlive = true);
-
-            Assert.True(Host.RunUntil(() => globalErrors.Count == 1, 600));
-            Host.Run(30);
-            Assert.Equal("GetPlayer", globalErrors[0].Url);
-            Assert.StartsWith("500", globalErrors[0].ResponseStatus.ErrorCode);
-            Assert.False(gotPlayer);
-            Assert.DoesNotContain("/json/reply/KeepAlive", service.Paths());
-
-            client.RetryErrorRequest();
-
-            Assert.True(Host.RunUntil(() => keptAlive, 600));
-            Assert.True(gotPlayer);
-            Assert.Equal(new[] { "/json/reply/GetServiceUrl", "/json/reply/GetPlayer", "/json/reply/GetPlayer", "/json/reply/KeepAlive" }, service.Paths());
-        }
-
-        [Fact]
         public void ARequestRemovedWhileQueuedIsNeverSent()
         {
             service.Handler = (call, response) => call.Path.EndsWith("/GetServiceUrl") ? Json(service.Url) : "{}";
@@ -425,15 +392,20 @@ namespace TelreVo.Tests
             Connection.Instance.BeginMessagePump();
 
             bool answered = false;
+            bool nextAnswered = false;
             Connection.Instance.Server.GetLeaderboard(eRankingId.NULL, response => answered = true, error => false);
+            Connection.Instance.Server.StageInfo(eStageId.NULL, response => nextAnswered = true, null);
 
             Assert.True(Host.RunUntil(() => manager.current is OfflineRetryGameState, 600));
+            Host.Run(30);
             Assert.Equal("/GetLeaderboard", ((OfflineRetryGameState)manager.current).failedRequest.Url);
             Assert.False(answered);
+            Assert.DoesNotContain("/json/reply/StageInfo", service.Paths());
 
             Connection.Instance.RetryErrorRequest();
 
-            Assert.True(Host.RunUntil(() => answered, 600));
+            Assert.True(Host.RunUntil(() => nextAnswered, 600));
+            Assert.True(answered);
             Assert.Equal(2, calls);
         }
 

@@ -739,7 +739,7 @@ namespace TelreVo {
                     // equals responses.Count and this check does not single out the first panel.
                     if(i == 0) {
                         panel.evOnPopped += () => {
-                            GuiManager.Instance.ForceFetchQueuedPanel(true);
+                            GuiManager.Instance.ForceFetchQueuedPanel();
                         };
                     }
                     dto.ShowWorldRankingResult = false;

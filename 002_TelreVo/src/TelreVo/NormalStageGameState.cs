@@ -141,7 +141,7 @@ namespace TelreVo {
             if ((this.stageHint == null) || (isHintInit == false)) {
                 if (this.stageHint == null) {
                     var stageHintPref = Resources.Load<UIStageHint>("UI/StageHint");
-                    var stageHintGo = ObjectPool.Instance.SpawnObject(stageHintPref.gameObject, Vector3.zero);
+                    var stageHintGo = ObjectPool.Instance.SpawnObject(stageHintPref.gameObject);
                     this.stageHint = stageHintGo.GetComponent<UIStageHint>();
                 }
 
