@@ -11,8 +11,6 @@ public static class Spline
 	public class Path
 	{
 		public Vector3[] path;
-
-		public int Length { get { return path != null ? path.Length : 0; } }
 	}
 
 	/// <summary>Eases t in [0, 1]: in, out or both.</summary>

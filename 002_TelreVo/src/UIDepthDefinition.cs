@@ -14,7 +14,7 @@ public static class UIDepthDefinition
 	public const float BlockConnectors = 0.5f;
 
 	// Offsets toward the camera.
-	public const float MonsterDamageOffset = -1f;
+	public static readonly Vector3 MonsterDamageOffset = new Vector3(0f, 0f, -1f);
 	public const float HiddenStairs = -2f;
 	public const float MonsterFace = -8f;
 	public const float IceBreakParticle = -12f;

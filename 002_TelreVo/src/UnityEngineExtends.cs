@@ -12,11 +12,6 @@ public static class UnityEngineExtends
 		return (T)Object.Instantiate(original);
 	}
 
-	public static GameObject Instantiate(GameObject original)
-	{
-		return (GameObject)Object.Instantiate(original);
-	}
-
 	/// <summary>Sets localScale so that the world (lossy) scale becomes scale.</summary>
 	public static void SetLossyScale(this Transform tr, Vector3 scale)
 	{

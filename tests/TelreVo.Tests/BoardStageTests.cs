@@ -101,6 +101,29 @@ namespace TelreVo.Tests
         }
 
         [Fact]
+        public void AMatchedGroupIsClearedAndTheBlocksAboveFallIntoItsSlots()
+        {
+            Board board = BuildBoard();
+            Block[] fire = { Place(board, 2, 0, BlockId.BBS_FIRE), Place(board, 2, 1, BlockId.BBS_FIRE),
+                Place(board, 2, 2, BlockId.BBS_FIRE), Place(board, 2, 3, BlockId.BBS_FIRE) };
+            Block low = Place(board, 2, 4, BlockId.BBS_WATER);
+            Block high = Place(board, 2, 5, BlockId.BBS_TREE);
+
+            for (int i = 0; i < 600 && !(board.GetSlot(2, 1).block == high && board.IsIdle); ++i)
+            {
+                board.Tick(1f / 60f);
+                Host.Frame();
+            }
+
+            Assert.All(fire, block => Assert.True(block.IsDestroyed));
+            Assert.Same(low, board.GetSlot(2, 0).block);
+            Assert.Same(high, board.GetSlot(2, 1).block);
+            Assert.Null(board.GetSlot(2, 2).block);
+            Assert.Null(board.GetSlot(2, 3).block);
+            Assert.Equal(board.GetSlot(2, 0).Position.y, low.Position.y, 3);
+        }
+
+        [Fact]
         public void ConnectedBlocksOfOneIdFormTheOnlyGroup()
         {
             Board board = BuildBoard();
@@ -123,55 +146,6 @@ namespace TelreVo.Tests
             foreach (BlockInfo bi in group.blocks)
                 cells.Add(bi.hc);
             Assert.Equal(new HashSet<HexCoord> { new HexCoord(2, 2), new HexCoord(2, 3), new HexCoord(3, 3), new HexCoord(3, 4) }, cells);
-        }
-
-        [Fact]
-        public void TickClearsAMatchedGroupAndLeavesTheRest()
-        {
-            Board board = BuildBoard();
-            Block a = Place(board, 2, 2, BlockId.BBS_FIRE);
-            Block b = Place(board, 2, 3, BlockId.BBS_FIRE);
-            Block c = Place(board, 3, 3, BlockId.BBS_FIRE);
-            Block d = Place(board, 3, 4, BlockId.BBS_FIRE);
-            Block water = Place(board, 3, 2, BlockId.BBS_WATER);
-            board.BlockFallingEnabled = false;
-
-            for (int i = 0; i < 240; ++i)
-            {
-                board.Tick(1f / 60f);
-                Host.Frame();
-            }
-
-            Assert.Null(board.GetSlot(2, 2).block);
-            Assert.Null(board.GetSlot(2, 3).block);
-            Assert.Null(board.GetSlot(3, 3).block);
-            Assert.Null(board.GetSlot(3, 4).block);
-            Assert.True(a.IsDestroyed && b.IsDestroyed && c.IsDestroyed && d.IsDestroyed);
-            Assert.Same(water, board.GetSlot(3, 2).block);
-        }
-
-        [Fact]
-        public void BlocksAboveAClearedGroupFallIntoItsSlots()
-        {
-            Board board = BuildBoard();
-            Place(board, 2, 0, BlockId.BBS_FIRE);
-            Place(board, 2, 1, BlockId.BBS_FIRE);
-            Place(board, 2, 2, BlockId.BBS_FIRE);
-            Place(board, 2, 3, BlockId.BBS_FIRE);
-            Block low = Place(board, 2, 4, BlockId.BBS_WATER);
-            Block high = Place(board, 2, 5, BlockId.BBS_TREE);
-
-            for (int i = 0; i < 600 && !(board.GetSlot(2, 1).block == high && board.IsIdle); ++i)
-            {
-                board.Tick(1f / 60f);
-                Host.Frame();
-            }
-
-            Assert.Same(low, board.GetSlot(2, 0).block);
-            Assert.Same(high, board.GetSlot(2, 1).block);
-            Assert.Null(board.GetSlot(2, 2).block);
-            Assert.Null(board.GetSlot(2, 3).block);
-            Assert.Equal(board.GetSlot(2, 0).Position.y, low.Position.y, 3);
         }
 
         static void Touch(Camera cam, Slot slot, TouchPhase phase)

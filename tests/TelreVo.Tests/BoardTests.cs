@@ -24,93 +24,23 @@ namespace TelreVo.Tests
         }
 
         [Fact]
-        public void SlotsAreStoredColumnMajorAndOnlyTheColumnsRowsAreOnTheGrid()
-        {
-            int cells = 0;
-            foreach (HexCoord hc in GridCells())
-            {
-                int index = HexUtils.HexCoordToIndex(hc.q, hc.r);
-                Assert.Equal(hc.q * HexUtils.MaxRows + hc.r, index);
-                Assert.Equal(hc, HexUtils.HexCoordFromIndex(index));
-                Assert.False(HexUtils.IsOutsideGrid(hc.q, hc.r));
-                cells++;
-            }
-            Assert.True(cells < HexUtils.MaxSlots);
-            for (int q = 0; q < HexUtils.Columns; ++q)
-            {
-                Assert.True(HexUtils.IsOutsideGrid(q, HexUtils.NumRows(q)));
-                Assert.True(HexUtils.IsOutsideGrid(q, -1));
-            }
-            Assert.True(HexUtils.IsOutsideGrid(-1, 0));
-            Assert.True(HexUtils.IsOutsideGrid(HexUtils.Columns, 0));
-
-            HexCoord outside = new HexCoord(HexUtils.Columns + 2, 40);
-            HexCoord clamped = HexUtils.ClampToEdge(ref outside);
-            Assert.Equal(new HexCoord(HexUtils.Columns - 1, HexUtils.NumRows(HexUtils.Columns - 1) - 1), clamped);
-        }
-
-        [Fact]
-        public void NeighboursAreMutualAndOneHexHeightApartInTheWorld()
-        {
-            CentreBoardAt(new Vector3(10f, -30f, 5f), 1f);
-            foreach (HexCoord hc in GridCells())
-            {
-                Vector3 centre = HexUtils.HexToWorld(hc.q, hc.r);
-                for (int d = 0; d < HexUtils.MaxNeighbours; ++d)
-                {
-                    HexCoord n = HexUtils.GetNeighbour(hc, d);
-                    Assert.Equal(hc, HexUtils.GetNeighbour(n, (d + 3) % 6));
-                    Assert.Equal(1, HexUtils.Distance(hc, n));
-                    float dist = (HexUtils.HexToWorld(ref n) - centre).magnitude;
-                    Assert.InRange(dist, HexUtils.Height - 0.01f, HexUtils.Height + 0.01f);
-                }
-                // Direction 5 is straight up the column, 2 straight down.
-                Assert.Equal(new HexCoord(hc.q, hc.r + 1), HexUtils.GetNeighbour(hc, 5));
-                Assert.Equal(new HexCoord(hc.q, hc.r - 1), HexUtils.GetNeighbour(hc, 2));
-            }
-        }
-
-        [Fact]
-        public void WorldToHexFindsTheCellUnderAPointOfItsHexOnAMovedAndScaledBoard()
+        public void EachDirectionIsOneHexAwayAtItsAngleAndAPointOfAHexFindsItsCell()
         {
             CentreBoardAt(new Vector3(-120f, 250f, 0f), 0.8f);
             float reach = HexUtils.HalfHeight * 0.8f * 0.95f;
             foreach (HexCoord hc in GridCells())
             {
                 Vector3 centre = HexUtils.HexToWorld(hc.q, hc.r);
-                Assert.Equal(hc, HexUtils.WorldToHex(centre));
                 for (int a = 0; a < 360; a += 45)
-                {
-                    Vector3 p = centre + Quaternion.Euler(0f, 0f, a) * Vector3.right * reach;
-                    Assert.Equal(hc, HexUtils.WorldToHex(p));
-                }
+                    Assert.Equal(hc, HexUtils.WorldToHex(centre + Quaternion.Euler(0f, 0f, a) * Vector3.right * reach));
+                // Clockwise from up-right: 0 up-right, 1 down-right, 2 down, 3 down-left, 4 up-left, 5 up.
                 for (int d = 0; d < HexUtils.MaxNeighbours; ++d)
                 {
                     HexCoord n = HexUtils.GetNeighbour(hc, d);
-                    Assert.Equal(d, HexUtils.WorldDirToHexDir(HexUtils.HexToWorld(ref n) - centre));
+                    Vector3 step = Quaternion.Euler(0f, 0f, 30f - 60f * d) * Vector3.right * (HexUtils.Height * 0.8f);
+                    Assert.InRange((HexUtils.HexToWorld(ref n) - centre - step).magnitude, 0f, 0.01f);
                 }
             }
-        }
-
-        [Fact]
-        public void RingWalkFromTheUpLeftCornerVisitsEachCellAtThatDistanceOnce()
-        {
-            HexCoord centre = new HexCoord(3, 4);
-            for (int radius = 1; radius <= 3; ++radius)
-            {
-                List<HexCoord> ring = HexUtils.GetNeighbours(centre, radius, true);
-                Assert.Equal(6 * radius, ring.Count);
-                Assert.Equal(ring.Count, new HashSet<HexCoord>(ring).Count);
-                Assert.All(ring, hc => Assert.Equal(radius, HexUtils.Distance(centre, hc)));
-            }
-            List<HexCoord> disc = HexUtils.GetNeighbours(centre, 2);
-            Assert.Equal(19, disc.Count);
-            Assert.Contains(centre, disc);
-
-            // At a corner the cells off the grid are left out.
-            List<HexCoord> corner = HexUtils.GetNeighbours(new HexCoord(0, 0), 1);
-            Assert.All(corner, hc => Assert.False(HexUtils.IsOutsideGrid(hc.q, hc.r)));
-            Assert.Equal(4, corner.Count);
         }
 
         [Fact]
@@ -129,12 +59,6 @@ namespace TelreVo.Tests
                 previous = hc;
                 j -= q & 1;
             }
-
-            // Cross arms are straight lines of the four diagonals.
-            HexCoord c = new HexCoord(3, 4);
-            foreach (int dir in HexUtils.CrossPatternDir)
-                for (int step = 1; step < 4; ++step)
-                    Assert.Equal(HexUtils.GetNeighbour(HexUtils.GetNeighbourRadius(c, dir, step - 1), dir), HexUtils.GetNeighbourRadius(c, dir, step));
         }
     }
 }

@@ -49,7 +49,6 @@ namespace TelreVo
 		public GameObject bombReplaceIcon;
 		public GameObject bombSplode;
 		public GameObject charXPIcon;
-		public GameObject circleDust;
 		public GameObject circleDustGeneric;
 		public GameObject circleDust3FX;
 		public GameObject deathSecondaryIce;

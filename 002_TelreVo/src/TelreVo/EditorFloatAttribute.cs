@@ -12,7 +12,7 @@ namespace TelreVo
 		public float Min { get; private set; }
 		public float Max { get; private set; }
 
-		public EditorFloatAttribute(string label, float min = float.MinValue, float max = float.MaxValue)
+		public EditorFloatAttribute(string label, float min, float max = float.MaxValue)
 		{
 			Label = label;
 			Min = min;

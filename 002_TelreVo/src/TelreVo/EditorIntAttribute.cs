@@ -12,7 +12,7 @@ namespace TelreVo
 		public int Min { get; private set; }
 		public int Max { get; private set; }
 
-		public EditorIntAttribute(string label, int min = int.MinValue, int max = int.MaxValue)
+		public EditorIntAttribute(string label, int min, int max = int.MaxValue)
 		{
 			Label = label;
 			Min = min;

@@ -12,7 +12,7 @@ namespace TelreVo
 		public int Min { get; private set; }
 		public int Max { get; private set; }
 
-		public EditorIntSliderAttribute(string label, int min = 0, int max = 100)
+		public EditorIntSliderAttribute(string label, int min, int max)
 		{
 			Label = label;
 			Min = min;

@@ -12,7 +12,7 @@ namespace TelreVo
 		public float Min { get; private set; }
 		public float Max { get; private set; }
 
-		public EditorPercentAttribute(string label, float min = 0f, float max = 100f)
+		public EditorPercentAttribute(string label, float min, float max)
 		{
 			Label = label;
 			Min = min;

@@ -18,7 +18,6 @@ namespace TelreVo
 		public const int MaxSlots = Columns * MaxRows;
 		public const int ColumnMidIndex = Columns / 2;
 		public const int MaxNeighbours = 6;
-		public const int NeighbourCount = MaxNeighbours;
 
 		/// <summary>Centre to corner of a hex, in world units.</summary>
 		public const float Size = 50f;

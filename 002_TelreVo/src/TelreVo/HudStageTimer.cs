@@ -26,7 +26,6 @@ namespace TelreVo
 		public SpriteRenderer flash;
 		public Animation animator;
 
-		float fillRatio = 1f;
 		float flashTimer;
 		float flashDuration;
 		Color flashColor = Color.white;
@@ -40,7 +39,6 @@ namespace TelreVo
 		public bool CoroutineLock { get; set; }
 		public bool IsShakeDone { get { return shakeTimer <= 0f; } }
 		public bool IsShatterDone { get { return shatterTimer == 0f; } }
-		public float FillRatio { get { return fillRatio; } }
 
 		void Awake()
 		{
@@ -101,7 +99,7 @@ namespace TelreVo
 			if (stage == null || CurrentState != State.Normal)
 				return;
 			float duration = stage.PlayTimer.Duration;
-			fillRatio = duration > 0f ? Mathf.Clamp01(stage.PlayTimer.TimeLeft / duration) : 0f;
+			float fillRatio = duration > 0f ? Mathf.Clamp01(stage.PlayTimer.TimeLeft / duration) : 0f;
 			if (fill != null)
 				fill.localScale = new Vector3(1f, fillRatio, 1f);
 			if (delta > 0f)

@@ -11,13 +11,12 @@ namespace TelreVo
 		public TextMesh text;
 
 		public int Bonus { get; private set; }
-		public int ShownBonus { get; private set; }
 
 		public void SetActive(bool active)
 		{
 			gameObject.SetActive(active);
 			if (!active)
-				Bonus = ShownBonus = 0;
+				Bonus = 0;
 		}
 
 		public void SetBonus(int bonus)
@@ -27,11 +26,10 @@ namespace TelreVo
 
 		public void Sync()
 		{
-			ShownBonus = Bonus;
 			if (text != null)
-				text.text = "x" + ShownBonus;
+				text.text = "x" + Bonus;
 			if (label != null)
-				label.SetActive(ShownBonus > 0);
+				label.SetActive(Bonus > 0);
 		}
 	}
 }

@@ -93,7 +93,7 @@ namespace TelreVo
 			enableShield = (GameData.Instance.SkillData.GetVisualRank(Monster.Skill.Props, Monster.Skill.Level) != 1);
 			if (enableShield == true)
 			{
-				GameObject hintObj = ObjectPool.Instance.SpawnObject(BoardVfx.Instance.bombHintGet.gameObject, Vector3.zero);
+				GameObject hintObj = ObjectPool.Instance.SpawnObject(BoardVfx.Instance.bombHintGet.gameObject);
 				hint = hintObj.GetComponent<BombHintGetText>();
 				hint.transform.parent = Monster.transform;
 				hint.transform.localPosition = new Vector3(0f, -20f, UIDepthDefinition.StageElements);

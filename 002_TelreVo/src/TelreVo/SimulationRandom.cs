@@ -8,7 +8,6 @@ namespace TelreVo
 	/// </summary>
 	public class SimulationRandom
 	{
-		public int Seed { get; private set; }
 		public System.Random Rand { get; private set; }
 
 		public SimulationRandom() : this(UnityEngine.Random.Range(0, int.MaxValue))
@@ -17,7 +16,6 @@ namespace TelreVo
 
 		public SimulationRandom(int seed)
 		{
-			Seed = seed;
 			Rand = new System.Random(seed);
 		}
 

@@ -45,7 +45,7 @@ namespace TelreVo
 			// CharBaseScore is treated as already multiplied. For example, 300 with multiplier 3
 			// shows "100 x 3", then "300".
 			int score = groupAccumulatingScore.CharBaseScore / scoreBonusMultiplier;
-			Vector3 pos = groupAccumulatingScore.GetWorldCenter() + Vector3.forward * UIDepthDefinition.MonsterDamageOffset;
+			Vector3 pos = groupAccumulatingScore.GetWorldCenter() + UIDepthDefinition.MonsterDamageOffset;
 			
 			JobManager.CreateAndStart(PlayScoreAnim (score, scoreBonusMultiplier, pos));
 		}

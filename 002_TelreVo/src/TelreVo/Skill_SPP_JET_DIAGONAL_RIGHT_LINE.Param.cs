@@ -5,7 +5,6 @@ namespace TelreVo
 		/// <summary>Indices of this skill's level params.</summary>
 		public enum Param
 		{
-			Time = 0,
 			Width = 1,
 		}
 	}

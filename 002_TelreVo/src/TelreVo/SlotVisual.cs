@@ -21,8 +21,6 @@ namespace TelreVo
 		float targetAlpha;
 		float flashTimer;
 
-		public bool IsShown { get { return targetAlpha > 0f; } }
-
 		public void Show(bool show, bool immediate)
 		{
 			targetAlpha = show ? 1f : 0f;

@@ -1791,7 +1791,7 @@ namespace TelreVo {
                     for (int i = 0; i < attackGroup.blocks.Count; ++i) {
                         BlockInfo blockInfo = attackGroup.blocks[i];
 
-                        for (int j = 0; j < HexUtils.NeighbourCount; j++) {
+                        for (int j = 0; j < HexUtils.MaxNeighbours; j++) {
                             HexCoord nhc = HexUtils.GetNeighbour(blockInfo.hc, j);
 
                             if (attackGroup.Contains(nhc)) {
