@@ -109,8 +109,8 @@ public class UIFacebookLogin : UIEntity
 
 				// Sync the facebook logout
 				Connection.Instance.Server.UpdatePlayerPreference( 
-																   PlayerPreferenceDto.ePrivacyLevel.SHOW_BEST_FRIEND ,
-																   PlayerPreferenceDto.ePrivacyLevel.SHOW_BEST_FRIEND ,
+																   PlayerPreferenceDto.ePrivacyLevel.SHOW_FACEBOOK_FRIEND ,
+																   PlayerPreferenceDto.ePrivacyLevel.SHOW_FACEBOOK_FRIEND ,
 																   delegate( Response res ) { 
 							// Runs only after the server has accepted the private preference.
 							Player.SyncToOfflinePlayer( Player.Instance.UserState );

@@ -65,5 +65,69 @@ namespace TelreVo.Tests
             Assert.True(world.IsDoneAdding(399));
             Assert.True(friends.IsDoneAdding(1000));
         }
+        // Ids 1 and 2 are fire heroes, 3 a water hero, 65 a fire monster; levelProps[0] is unused.
+        static CharacterData Characters()
+        {
+            var props = new CharacterProperties[(int)eCharacterId.COUNT];
+            props[1] = Character(eCharacterTypeId.CTY_CHAR_FOOD_HERO, eElementTypeId.ETY_FIRE, 10f, 20f, 30f);
+            props[2] = Character(eCharacterTypeId.CTY_CHAR_SEALED_HERO, eElementTypeId.ETY_FIRE, 5f, 15f, 25f);
+            props[3] = Character(eCharacterTypeId.CTY_CHAR_FOOD_HERO, eElementTypeId.ETY_WATER, 100f, 100f, 100f);
+            props[65] = Character(eCharacterTypeId.CTY_CHAR_CANDY_MONSTER, eElementTypeId.ETY_FIRE, 200f, 200f, 200f);
+            return new CharacterData { properties = props };
+        }
+
+        static CharacterProperties Character(eCharacterTypeId type, eElementTypeId element, params float[] attackByLevel)
+        {
+            var levels = new List<CharacterLevelProperties> { new CharacterLevelProperties() };
+            foreach (float attack in attackByLevel)
+            {
+                levels.Add(new CharacterLevelProperties { attackPower = attack, enemyScore = 10f });
+            }
+            return new CharacterProperties { type = type, elementType = element, levelProps = levels };
+        }
+
+        static InventoryDto Owning(params int[] idAndLevel)
+        {
+            var inventory = new InventoryDto();
+            for (int i = 0; i < idAndLevel.Length; i += 2)
+            {
+                inventory.Characters.Add(new CharacterDto { Id = (eCharacterId)idAndLevel[i], Level = idAndLevel[i + 1], SkillLevel = 1 });
+            }
+            return inventory;
+        }
+
+        [Fact]
+        public void InventoryBestCharacterIsTheStrongestOfTheElementAndKindAtItsOwnLevel()
+        {
+            var data = Characters();
+            var inventory = Owning(1, 1, 2, 3, 3, 3, 65, 3);
+            float power;
+
+            Assert.Equal((eCharacterId)2, InventoryHelper.GetBestCharacter(inventory, eElementTypeId.ETY_FIRE, true, data, out power));
+            Assert.Equal(25f, power);
+            Assert.Equal((eCharacterId)65, InventoryHelper.GetBestCharacter(inventory, eElementTypeId.ETY_FIRE, false, data, out power));
+
+            Assert.Equal(eCharacterId.NULL, InventoryHelper.GetBestCharacter(inventory, eElementTypeId.ETY_DARK, true, data, out power));
+            Assert.Equal(-1f, power);
+
+            Assert.Equal(3, InventoryHelper.GetHeroCount(inventory, data));
+            Assert.Equal(1, InventoryHelper.GetMonsterCount(inventory, data));
+        }
+
+        [Fact]
+        public void InventoryExpRewardNeverHandsOutMoreThanTheEnemyScore()
+        {
+            var record = new AttackerRecordDto { CharId = (eCharacterId)1, SkillLevel = 1 };
+            record.AttackersMain[(int)eElementTypeId.ETY_FIRE] = 1;
+            record.AttackersSub[(int)eElementTypeId.ETY_WATER] = 2;
+            Dictionary<eElementTypeId, int[]> result;
+
+            InventoryHelper.CalculateEXPReward(new Dictionary<int, AttackerRecordDto> { { 0, record } }, out result, Characters());
+
+            // 1 of 3 attacks rounds up to 4 of the 10 points; the sub share, 7, is cut to the 6 left.
+            Assert.Equal(4, result[eElementTypeId.ETY_FIRE][0]);
+            Assert.Equal(6, result[eElementTypeId.ETY_WATER][1]);
+            Assert.Equal(0, result[eElementTypeId.ETY_DARK][0]);
+        }
     }
 }
