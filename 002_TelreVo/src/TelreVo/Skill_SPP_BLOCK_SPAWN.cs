@@ -114,7 +114,7 @@ namespace TelreVo
 				blockList.RemoveAt(randIndex);
 
 				// Queens and blocks sitting under a stage element are never converted.
-				if (b.Type == BlockType.BTY_HERO)
+				if (b.Type == BlockType.BTY_BIG_BLOCK)
 				{
 					continue;
 				}
@@ -142,7 +142,7 @@ namespace TelreVo
 					var b = blocks[randIndex];
 					blocks.RemoveAt(randIndex);
 
-					if (b.Type == BlockType.BTY_HERO)
+					if (b.Type == BlockType.BTY_BIG_BLOCK)
 					{
 						continue;
 					}
