@@ -10,7 +10,6 @@ public class Goo : MonoBehaviour
 {
 	public eAreaId areaId;
 	public MeshFilter mf;
-	public float stageClearRadius = 400f;
 	public float clearRadius = 600f;
 	public float clearDuration = 1f;
 
@@ -63,50 +62,6 @@ public class Goo : MonoBehaviour
 			if (Mathf.Abs(mf.transform.TransformPoint(verts[i]).x - x) <= radius)
 			{
 				cols[i].a = 1f;
-			}
-		}
-		mf.mesh.colors = cols;
-	}
-
-	/// <summary>
-	/// Clears the goo around a stage the player has passed; animate lets the clearing grow from the
-	/// stage over clearDuration.
-	/// </summary>
-	public void InitGoo(Component stage, bool animate)
-	{
-		Vector3 center = stage.transform.position;
-		if (animate)
-		{
-			StartCoroutine(AnimateClear(center));
-		}
-		else
-		{
-			ClearAround(center, stageClearRadius);
-		}
-	}
-
-	private IEnumerator AnimateClear(Vector3 center)
-	{
-		float t = 0f;
-		while (t < 1f)
-		{
-			t = Mathf.Clamp01(t + Time.deltaTime / clearDuration);
-			ClearAround(center, stageClearRadius * t);
-			yield return null;
-		}
-	}
-
-	private void ClearAround(Vector3 center, float radius)
-	{
-		Color[] cols = Colors;
-		Vector3[] verts = mf.mesh.vertices;
-		for (int i = 0; i < verts.Length; i++)
-		{
-			Vector3 offset = mf.transform.TransformPoint(verts[i]) - center;
-			offset.z = 0f;
-			if (offset.sqrMagnitude <= radius * radius)
-			{
-				cols[i].a = 0f;
 			}
 		}
 		mf.mesh.colors = cols;

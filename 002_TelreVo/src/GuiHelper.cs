@@ -43,7 +43,7 @@ public static class GuiHelper
 				Localization localization = GameData.Instance.Localization;
 				// Retry is wired to the confirm slot and stay-offline to the second slot, so
 				// swapping the two handler arguments swaps the button meanings.
-				uIMessageBox._Show(localization.Get(eLocalizationId.LOCALIZATION_635), localization.Get(eLocalizationId.LOCALIZATION_636), delay_callback, HandleRetry, HandleStayOffline, null, localization.Get(eLocalizationId.LOCALIZATION_637), localization.Get(eLocalizationId.LOCALIZATION_7352), false, false, string.Empty);
+				uIMessageBox._Show(localization.Get(eLocalizationId.LOCALIZATION_635), localization.Get(eLocalizationId.LOCALIZATION_636), delay_callback, HandleRetry, HandleStayOffline, null, localization.Get(eLocalizationId.LOCALIZATION_637), localization.Get(eLocalizationId.LOCALIZATION_7352), false, false);
 				uIMessageBox.btnClose.SetActive(false);
 				Vector3 position = uIMessageBox.gameObject.transform.position;
 				// The box is pushed to z = -3000 so that it draws in front of the rest of the

@@ -235,7 +235,7 @@ public class UICharacterIcon : UIClippingSpriteWrapper {
 	    ResourcesManager.Unload(sprite.sprite);
 	}
 
-	public void SetVisualRank(eCharacterId id, int rank = 1, bool needs_rank4_vfx = true)
+	public void SetVisualRank(eCharacterId id, int rank, bool needs_rank4_vfx = true)
 	{
 		this.characterId = id;
 

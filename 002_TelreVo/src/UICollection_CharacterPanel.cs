@@ -579,7 +579,7 @@ public class UICollection_CharacterPanel: UIEntity {
 
     InputManager.Instance.Enabled = true;
 
-    var msg_box = UIMessageBox.Open(title_str, desc_str, false, null);
+    var msg_box = UIMessageBox.Open(title_str, desc_str);
     if (msg_box != null) {
       msg_box.btnClose.SetActive(false);
     }

@@ -264,18 +264,18 @@ public class UIGacha_Result : UIPanel
         // The card starts at the pre-draw rank and level; TickProgress switches it to the new
         // level later.
         cardInfo.Initialize(
-            characterId, 
-            pre_skill_visual, 
-            char_dto, 
-            skill_prop.Id);
+            characterId: characterId, 
+            rarity: pre_skill_visual, 
+            charDto: char_dto, 
+            skillId: skill_prop.Id);
 
         cardInfo.SetSkillText(
-            GameData.Instance.Localization,
-            skill_data,
-            prop,
-            skill_prop,
-            max_rank_lv,
-            preSkillLv);
+            local_data: GameData.Instance.Localization,
+            skilldata: skill_data,
+            charprop: prop,
+            skillprop: skill_prop,
+            maxlevel: max_rank_lv,
+            cur_level: preSkillLv);
         
         // Skill title and description stay hidden here and are shown during TickProgress.
         cardInfo.skillTitleText.transform.parent.gameObject.SetActive(false);
@@ -411,12 +411,12 @@ public class UIGacha_Result : UIPanel
         cardInfo.skillTitleText.transform.parent.gameObject.SetActive(true);
 
         cardInfo.SetSkillText(
-            GameData.Instance.Localization, 
-            GameData.Instance.SkillData,
-            char_prop,
-            skill_prop, 
-            max_rank_lv, 
-            preSkillLv);
+            local_data: GameData.Instance.Localization, 
+            skilldata: GameData.Instance.SkillData,
+            charprop: char_prop,
+            skillprop: skill_prop, 
+            maxlevel: max_rank_lv, 
+            cur_level: preSkillLv);
         if (isNew) {
             if (is_rare == true) {
                 characterDescText.SetActive(false);
@@ -445,12 +445,12 @@ public class UIGacha_Result : UIPanel
                 displayRank = GameData.Instance.SkillData.GetVisualRank(skill_prop, skillLv);
                 max_rank_lv = GetVisualSkillMaxRankLevel(char_prop.skillId, displayRank);
                 cardInfo.SetSkillText(
-                    GameData.Instance.Localization, 
-                    GameData.Instance.SkillData,
-                    char_prop,
-                    skill_prop, 
-                    max_rank_lv, 
-                    skillLv);
+                    local_data: GameData.Instance.Localization, 
+                    skilldata: GameData.Instance.SkillData,
+                    charprop: char_prop,
+                    skillprop: skill_prop, 
+                    maxlevel: max_rank_lv, 
+                    cur_level: skillLv);
 
                 if ( gachaCharacter == null 
                      || gachaCharacter.OwnerUI.SkipBallAnim == false) {

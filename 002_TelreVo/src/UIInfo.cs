@@ -105,7 +105,7 @@ public class UIInfo : UIPanel
         }
 
 
-        cardInfo.Initialize(charId, displayRank, charDto, maxLevelStatOfType, charProp, UICollection_CharacterItem.eCollectionStat.AVAILABLE, false);
+        cardInfo.Initialize(charId, displayRank, charDto, maxLevelStatOfType, charProp);
     }
 
     public void SetFriendCharacter(eCharacterId charId, TelreVo.Game.ServiceModel.Dtos.CharacterDto charDto, int displayRank = -1)
@@ -134,7 +134,7 @@ public class UIInfo : UIPanel
         }
 
 
-        cardInfo.Initialize(charId, displayRank, charDto, maxLevelStatOfType, charProp, UICollection_CharacterItem.eCollectionStat.AVAILABLE, false);
+        cardInfo.Initialize(charId, displayRank, charDto, maxLevelStatOfType, charProp);
     }
 
     void SetLunchBoxCard(TelreVo.Game.ServiceModel.Dtos.CharacterDto charDto, CharacterProperties char_prop, int visualRank)

@@ -216,7 +216,7 @@ public class UIStageLeaderboard_Item : UIEntity, ISocialEntity
 
         // The name is cut with dots 20 units short of the wrap width, which leaves a margin inside
         // the text box.
-        playerName = StringUtils.TrimOverflowWithDots( this.playerName.MainTextMesh, playerName, this.playerName.textWrapWidth - 20.0f, false );
+        playerName = StringUtils.TrimOverflowWithDots( this.playerName.MainTextMesh, playerName, this.playerName.textWrapWidth - 20.0f );
         this.playerName.SetText(playerName);
 
         SetProfileFrameColor( mainChar );

@@ -27,21 +27,17 @@ public class UILunchBox_Element : UIButton
 	}
 
 	/// <summary>
-	/// NULL leaves the seat empty.
+	/// NULL leaves the seat empty: its icon stays, blank, so a character can still be dropped on it
+	/// (the lunch box only takes drops on a seat whose icon is shown).
 	/// </summary>
 	public void SetCharacter(eCharacterId charId, int level, int skillLevel)
 	{
 		characterId = charId;
 		characterIcon.sprite.color = Color.white;
 		if (charId == eCharacterId.NULL)
-		{
-			characterIcon.gameObject.SetActive(false);
-			ToggleNewDisplay(false);
-			return;
-		}
-
-		characterIcon.gameObject.SetActive(true);
-		characterIcon.Set(charId, level, skillLevel);
+			characterIcon.Set(charId, 0, eSkillId.NULL, 1);
+		else
+			characterIcon.Set(charId, level, skillLevel);
 		ToggleNewDisplay(isNew);
 	}
 

@@ -41,7 +41,7 @@ public class UIMultiplayerRoom_Item : UIEntity{
 		if(!isLocked){
 			btnClientOpen.SetActive(true);
 			btnClientOpen.SetSpriteColor(elementColor);
-			targetMsg = StringUtils.TrimOverflowWithDots(btnClientOpen.label.MainTextMesh, name, fMaxLabelWidth, false);
+			targetMsg = StringUtils.TrimOverflowWithDots(btnClientOpen.label.MainTextMesh, name, fMaxLabelWidth);
 			btnClientOpen.SetText(targetMsg);
 			btnClientOpen.AddUniqueEventHandler(OnBtnClientOpenClicked);
 			
@@ -68,7 +68,7 @@ public class UIMultiplayerRoom_Item : UIEntity{
 		} else {
 			btnClientLocked.SetActive(true);
 			btnClientLocked.SetSpriteColor(elementColor);
-			targetMsg = StringUtils.TrimOverflowWithDots(btnClientLocked.label.MainTextMesh, name, fMaxLabelWidth, false);
+			targetMsg = StringUtils.TrimOverflowWithDots(btnClientLocked.label.MainTextMesh, name, fMaxLabelWidth);
 			btnClientLocked.SetText(targetMsg);
 			btnClientLocked.AddUniqueEventHandler(OnBtnClientLockedClicked);
 			targetParent = btnClientLocked.transform;

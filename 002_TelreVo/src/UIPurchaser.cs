@@ -252,7 +252,7 @@ public class UIPurchaser : UIPanel
         // time it gains focus, it pulls the next queued panel.
         GuiManager.Instance.OpenUIPanel(eGUI_Id.GUI_EMPTY, eGUI_Control.GUI_KEEP_PREVIOUS_ACTIVE, (panel) => {
             panel.evOnFocus += delegate {
-                GuiManager.Instance.ForceFetchQueuedPanel(true);
+                GuiManager.Instance.ForceFetchQueuedPanel();
             };
         }, "TransitionCircleTeethBg", (t) => {
             UITransitionPackageWithBg tp = t as UITransitionPackageWithBg;

@@ -538,8 +538,7 @@ public class UITotalGachaPointUp : UIPanel
         ingredientText = StringUtils.TrimOverflowWithDots(
             charaSelect.ingredientText.MainTextMesh,
             ingredientText,
-            charaSelect.ingredientText.textWrapWidth,
-            false);
+            charaSelect.ingredientText.textWrapWidth);
         charaSelect.ingredientText.SetText(ingredientText);
 
         yield return StartCoroutine(GuiHelper.ScaleTo(btnInfo.gameObject, Vector3.one * 1, 0.5f, EasingType.Quadratic));

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -6,7 +7,8 @@ namespace TelreVo.Tests
 {
 	/// <summary>
 	/// The UI framework on the engine stand-in: GuiManager's panel stack with the eGUI_Control modes,
-	/// touches reaching the entities through InputManager, and a scrolled grid.
+	/// touches reaching the entities through InputManager, a scrolled grid, and the panel transitions
+	/// that GuiManager waits on.
 	/// </summary>
 	[Collection("Host")]
 	public class UITests
@@ -197,6 +199,43 @@ namespace TelreVo.Tests
 			Assert.False(scroll.IsAutoScrolling);
 			Assert.Equal(y0, first.position.y, 2);
 			Assert.Empty(Host.Exceptions);
+		}
+
+		static UITransition Step(string name, Transform parent, List<string> log)
+		{
+			var step = new GameObject(name).AddComponent<UITransition>();
+			step.transform.parent = parent;
+			step.evOnTransitionIn += () => log.Add(name + " in");
+			step.evOnTransitionOut += () => log.Add(name + " out");
+			return step;
+		}
+
+		[Fact]
+		public void TransitionChainEntersInOrderAndLeavesBackward()
+		{
+			Host.Reset();
+			var log = new List<string>();
+			var chain = new GameObject("chain").AddComponent<UITransitionChain>();
+			UITransition first = Step("first", chain.transform, log);
+			UITransition second = Step("second", chain.transform, log);
+			chain.transitionList.Add(first);
+			chain.transitionList.Add(second);
+			chain.evOnTransitionIn += () => log.Add("chain in");
+			chain.evOnTransitionOut += () => log.Add("chain out");
+
+			chain.TransitIn();
+			Host.Frame();
+			Assert.Equal(UITransition.State.transitionIn, first.curState);
+			Assert.Equal(UITransition.State.done, second.curState);
+
+			Assert.True(Host.RunUntil(() => chain.curState == UITransition.State.done, 200));
+			Assert.Equal(new[] { "first in", "second in", "chain in" }, log);
+
+			log.Clear();
+			chain.TransitOut();
+			Assert.True(Host.RunUntil(() => chain.curState == UITransition.State.done, 200));
+			Assert.Equal(new[] { "second out", "first out", "chain out" }, log);
+			Assert.False(chain.gameObject.activeSelf);
 		}
 	}
 }
