@@ -63,7 +63,7 @@ public class NewFlags
         UpdateBoostItems(MedalShopItems, boostId, lv, add);
     }
 
-    public void UpdateNewDecoration(eSkillId boostId, int lv, bool add = true)
+    public void UpdateNewDecoration(eSkillId boostId, int lv, bool add)
     {
         UpdateBoostItems(Decorations, boostId, lv, add);
     }

@@ -264,7 +264,7 @@ public class PlayerState
         SaveNewFlags(newFlags);
     }
 
-    public static void UpdateNewCharacter(eCharacterId charId, bool add = true, bool leader_updated = false)
+    public static void UpdateNewCharacter(eCharacterId charId, bool add, bool leader_updated = false)
     {
         if (charId == eCharacterId.NULL) {
             return;
@@ -291,7 +291,7 @@ public class PlayerState
 		SaveNewFlags(newFlags);
 	}
 
-    public static void UpdateNewCollection(eCharacterId charId, int visualRank = 1, bool add = true)
+    public static void UpdateNewCollection(eCharacterId charId, int visualRank, bool add)
     {
         if (charId == eCharacterId.NULL)
         {

@@ -391,7 +391,7 @@ namespace TelreVo.Multiplayer
 		//------------------------------------------------------------------------------------
 		// Multiplayer Sound Control
 		//------------------------------------------------------------------------------------
-		public void StartMultiplayerMapMusic (bool bStopPlaylist = true)
+		public void StartMultiplayerMapMusic (bool bStopPlaylist)
 		{
 			if(AudioUtils.OnlyPlaylistController.PlaylistName == "bgm.of.full.course.main")
 			{
