@@ -16,8 +16,6 @@ namespace UnityEngine
 			m_Args = args;
 		}
 
-		public void Call(string methodName, params object[] args) { }
-
 		public T Call<T>(string methodName, params object[] args)
 		{
 			if (m_ClassName == "android.os.StatFs" && m_Args.Length > 0)

@@ -9,8 +9,6 @@ namespace UnityEngine
 	{
 		public AnimationClip clip;
 		public WrapMode wrapMode;
-		List<AnimationClip> m_Clips = new List<AnimationClip>();
-		List<string> m_ClipNames = new List<string>();
 		[NonSerialized] Dictionary<string, AnimationState> m_States;
 		[NonSerialized] List<string> m_Queue;
 
@@ -22,10 +20,8 @@ namespace UnityEngine
 				{
 					m_States = new Dictionary<string, AnimationState>();
 					m_Queue = new List<string>();
-					if (clip != null && !m_ClipNames.Contains(clip.name))
+					if (clip != null)
 						Make(clip.name, clip);
-					for (int i = 0; i < m_Clips.Count; i++)
-						Make(m_ClipNames[i], m_Clips[i]);
 				}
 				return m_States;
 			}
@@ -54,14 +50,6 @@ namespace UnityEngine
 				}
 				return s;
 			}
-		}
-
-		public void AddClip(AnimationClip clip, string newName)
-		{
-			m_Clips.Add(clip);
-			m_ClipNames.Add(newName);
-			if (m_States != null)
-				Make(newName, clip);
 		}
 
 		public AnimationClip GetClip(string name)
@@ -143,8 +131,6 @@ namespace UnityEngine
 			return s;
 		}
 		public AnimationState CrossFadeQueued(string animation) { return PlayQueued(animation); }
-		public AnimationState CrossFadeQueued(string animation, float fadeLength) { return PlayQueued(animation); }
-		public AnimationState CrossFadeQueued(string animation, float fadeLength, QueueMode queue) { return PlayQueued(animation, queue); }
 
 		public void Stop()
 		{
@@ -167,7 +153,6 @@ namespace UnityEngine
 			foreach (AnimationState s in States.Values)
 				s.time = 0f;
 		}
-		public void Rewind(string name) { this[name].time = 0f; }
 
 		public void Sample() { }
 

@@ -4,6 +4,5 @@ namespace UnityEngine
 	public enum AnimationBlendMode
 	{
 		Blend = 0,
-		Additive = 1,
 	}
 }

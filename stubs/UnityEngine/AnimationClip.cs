@@ -1,12 +1,10 @@
-// Stand-in for the Unity engine: AnimationClip (a name, a length and a wrap mode).
+// Stand-in for the Unity engine: AnimationClip (a name and a wrap mode; no curves, so no length).
 namespace UnityEngine
 {
 	public sealed class AnimationClip : Object
 	{
-		internal float m_Length;
-
 		public WrapMode wrapMode;
 
-		public float length { get { return m_Length; } }
+		public float length { get { return 0f; } }
 	}
 }

@@ -22,14 +22,5 @@ namespace UnityEngine
 		public static AsyncOperation LoadLevelAdditiveAsync(string name) { return Loop.LoadLevel(name, true); }
 
 		public static void OpenURL(string url) { Host.OpenedURLs.Add(url); }
-
-		public static void Quit()
-		{
-			if (Host.HasQuit)
-				return;
-			Host.HasQuit = true;
-			Loop.SendToAll("OnApplicationQuit", null);
-			PlayerPrefs.Save();
-		}
 	}
 }

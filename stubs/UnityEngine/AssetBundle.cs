@@ -48,7 +48,6 @@ namespace UnityEngine
 			return File.Exists(path) ? FromBytes(File.ReadAllBytes(path)) : null;
 		}
 
-		public Object Load(string name) { return Load(name, typeof(Object)); }
 		public Object Load(string name, Type type)
 		{
 			KeyValuePair<string, byte[]> e;
@@ -64,7 +63,7 @@ namespace UnityEngine
 		public AssetBundleRequest LoadAsync(string name, Type type)
 		{
 			AssetBundleRequest r = new AssetBundleRequest();
-			r.m_Asset = Load(name, type);
+			Load(name, type);
 			r.m_Done = true;
 			return r;
 		}

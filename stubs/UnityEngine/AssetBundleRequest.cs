@@ -3,8 +3,5 @@ namespace UnityEngine
 {
 	public sealed class AssetBundleRequest : AsyncOperation
 	{
-		internal Object m_Asset;
-
-		public Object asset { get { return m_Asset; } }
 	}
 }

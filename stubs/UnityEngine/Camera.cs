@@ -8,19 +8,13 @@ namespace UnityEngine
 		const float FieldOfView = 60f;
 		const float NearClipPlane = 0.3f;
 
-		float m_Aspect = -1f;
-
 		public float orthographicSize = 5f;
 		public bool orthographic = true;
 		public int cullingMask = -1;
 		public Color backgroundColor = new Color(0.192f, 0.302f, 0.475f, 0f);
 
-		public bool isOrthoGraphic { get { return orthographic; } set { orthographic = value; } }
-		public float aspect
-		{
-			get { return m_Aspect > 0f ? m_Aspect : (float)Screen.width / Screen.height; }
-			set { m_Aspect = value; }
-		}
+		public bool isOrthoGraphic { get { return orthographic; } }
+		public float aspect { get { return (float)Screen.width / Screen.height; } }
 
 		public static Camera main
 		{

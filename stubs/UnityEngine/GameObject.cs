@@ -56,7 +56,7 @@ namespace UnityEngine
 		public Component AddComponent(Type componentType)
 		{
 			foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (Type t in new Type[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+				foreach (Type t in new Type[] { req.m_Type0, req.m_Type1 })
 					if (t != null && GetComponent(t) == null)
 						AddComponent(t);
 			Component c = (Component)Activator.CreateInstance(componentType, true);
@@ -80,21 +80,6 @@ namespace UnityEngine
 			return null;
 		}
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-		public Component GetComponent(string type)
-		{
-			foreach (Component c in m_Components)
-				if (c.GetType().Name == type && !c.m_Destroyed)
-					return c;
-			return null;
-		}
-
-		public Component[] GetComponents(Type type)
-		{
-			List<Component> r = new List<Component>();
-			Collect(type, r, false, true);
-			return r.ToArray();
-		}
-		public T[] GetComponents<T>() { return Cast<T>(GetComponents(typeof(T))); }
 
 		public Component GetComponentInChildren(Type type)
 		{
@@ -103,11 +88,10 @@ namespace UnityEngine
 		}
 		public T GetComponentInChildren<T>() { return (T)(object)GetComponentInChildren(typeof(T)); }
 
-		public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive)
 		{
 			List<Component> r = new List<Component>();
-			Collect(type, r, true, includeInactive);
+			Collect(type, r, includeInactive);
 			return r.ToArray();
 		}
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
@@ -127,16 +111,15 @@ namespace UnityEngine
 		}
 		public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
 
-		void Collect(Type type, List<Component> into, bool children, bool includeInactive)
+		void Collect(Type type, List<Component> into, bool includeInactive)
 		{
-			if (children && !includeInactive && !activeInHierarchy)
+			if (!includeInactive && !activeInHierarchy)
 				return;
 			foreach (Component c in m_Components)
 				if (type.IsInstanceOfType(c) && !c.m_Destroyed)
 					into.Add(c);
-			if (children)
-				foreach (Transform child in m_Transform.m_Children)
-					child.m_GameObject.Collect(type, into, true, includeInactive);
+			foreach (Transform child in m_Transform.m_Children)
+				child.m_GameObject.Collect(type, into, includeInactive);
 		}
 
 		static T[] Cast<T>(Component[] all)

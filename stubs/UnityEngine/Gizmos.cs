@@ -6,7 +6,6 @@ namespace UnityEngine
 		public static Color color = Color.white;
 
 		public static void DrawLine(Vector3 from, Vector3 to) { }
-		public static void DrawIcon(Vector3 center, string name) { }
 		public static void DrawIcon(Vector3 center, string name, bool allowScaling) { }
 		public static void DrawCube(Vector3 center, Vector3 size) { }
 		public static void DrawWireCube(Vector3 center, Vector3 size) { }

@@ -11,10 +11,7 @@ namespace UnityEngine
 	{
 		public static List<Exception> Exceptions = new List<Exception>();
 		public static List<string> OpenedURLs = new List<string>();
-		public static bool HasQuit;
-		public static string[] LayerNames = new string[0];
 		public static string ResourcesPath;
-		public static float NetworkWaitSeconds = 30f;
 
 		public static string PersistentDataPath
 		{
@@ -36,24 +33,11 @@ namespace UnityEngine
 		/// <summary>Registers what Resources.Load(path) returns; objects made while load runs are assets, outside the scene.</summary>
 		public static void RegisterAsset(string path, Func<Object> load) { Resources.s_Registered[path] = load; }
 
-		/// <summary>Makes an animation clip of a given length, for the views the host builds.</summary>
-		public static AnimationClip MakeClip(string name, float length, WrapMode wrapMode)
-		{
-			AnimationClip clip = new AnimationClip();
-			clip.name = name;
-			clip.m_Length = length;
-			clip.wrapMode = wrapMode;
-			return clip;
-		}
-
-		/// <summary>Loads a scene at once, as Application.LoadLevel does at the end of a frame.</summary>
-		public static void LoadScene(string name) { Loop.LoadNow(name, false); }
-
 		public static void Frame() { Loop.Frame(); }
 
 		public static void Run(int frames)
 		{
-			for (int i = 0; i < frames && !HasQuit; i++)
+			for (int i = 0; i < frames; i++)
 				Loop.Frame();
 		}
 
@@ -96,8 +80,12 @@ namespace UnityEngine
 			Screen.s_Height = height;
 		}
 
-		public static void Pause(bool paused) { Loop.SendToAll("OnApplicationPause", paused); }
-		public static void Focus(bool focused) { Loop.SendToAll("OnApplicationFocus", focused); }
+		/// <summary>Sends OnApplicationQuit and saves PlayerPrefs, as quitting the application does.</summary>
+		public static void Quit()
+		{
+			Loop.SendToAll("OnApplicationQuit");
+			PlayerPrefs.Save();
+		}
 
 		/// <summary>Destroys every object and resets Time, Input, Screen, Random and the loaded assets.</summary>
 		public static void Reset()
@@ -113,7 +101,6 @@ namespace UnityEngine
 			Application.s_LoadedLevelName = "";
 			Exceptions.Clear();
 			OpenedURLs.Clear();
-			HasQuit = false;
 		}
 	}
 }

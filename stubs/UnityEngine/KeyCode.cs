@@ -13,14 +13,6 @@ namespace UnityEngine
 		Period = 46,
 		Slash = 47,
 		Alpha0 = 48,
-		Alpha1 = 49,
-		Alpha2 = 50,
-		Alpha3 = 51,
-		Alpha4 = 52,
-		Alpha5 = 53,
-		Alpha6 = 54,
-		Alpha7 = 55,
-		Alpha8 = 56,
 		Alpha9 = 57,
 		Semicolon = 59,
 		Equals = 61,
@@ -67,6 +59,5 @@ namespace UnityEngine
 		Keypad9 = 265,
 		RightShift = 303,
 		LeftShift = 304,
-		Mouse0 = 323,
 	}
 }

@@ -17,7 +17,7 @@ namespace UnityEngine
 		static List<Coroutine> coroutines = new List<Coroutine>();
 		static List<Coroutine> endOfFrame = new List<Coroutine>();
 		static List<Invocation> invokes = new List<Invocation>();
-		static List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
+		static List<Object> destroyQueue = new List<Object>();
 		static List<KeyValuePair<string, AsyncOperation>> loads = new List<KeyValuePair<string, AsyncOperation>>();
 		static List<bool> loadAdditive = new List<bool>();
 		static Dictionary<Type, Dictionary<string, MethodInfo>> messageCache = new Dictionary<Type, Dictionary<string, MethodInfo>>();
@@ -30,6 +30,8 @@ namespace UnityEngine
 			public float repeat;
 		}
 
+		// Times summed frame by frame drift from the exact multiples of the step; waits allow for it.
+		const float Epsilon = 1E-04f;
 		const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
 		// Finds a method by name on the class or its bases (private ones included), as Unity's messages do.
@@ -87,17 +89,6 @@ namespace UnityEngine
 				Report(e);
 				return null;
 			}
-		}
-
-		internal static object CallByName(MonoBehaviour mb, string name, object value)
-		{
-			MethodInfo m = FindMethod(mb.GetType(), name);
-			if (m == null)
-			{
-				Debug.LogError("Method " + name + " not found on " + mb.GetType().Name);
-				return null;
-			}
-			return CallMethod(mb, m, value == null ? null : new object[] { value });
 		}
 
 		static Action Bind(MonoBehaviour mb, string name)
@@ -316,7 +307,7 @@ namespace UnityEngine
 				if (w is Coroutine || w is WaitForEndOfFrame)
 					ready = false;
 				else if (w is WaitForSeconds)
-					ready = Time.time >= co.m_Until && Time.frameCount > co.m_Frame;
+					ready = Time.time + Epsilon >= co.m_Until && Time.frameCount > co.m_Frame;
 				else if (w is WWW)
 					ready = ((WWW)w).isDone;
 				else if (w is AsyncOperation)
@@ -364,7 +355,7 @@ namespace UnityEngine
 					invokes.Remove(i);
 					continue;
 				}
-				if (Time.time < i.time || !i.owner.m_GameObject.activeInHierarchy || !invokes.Contains(i))
+				if (Time.time + Epsilon < i.time || !i.owner.m_GameObject.activeInHierarchy || !invokes.Contains(i))
 					continue;
 				if (i.repeat > 0f)
 					i.time += i.repeat;
@@ -374,26 +365,21 @@ namespace UnityEngine
 			}
 		}
 
-		internal static void Destroy(Object obj, float t)
+		internal static void Destroy(Object obj)
 		{
-			if (obj == null)
-				return;
-			destroyQueue.Add(new KeyValuePair<Object, float>(obj, Time.time + t));
+			if (obj != null)
+				destroyQueue.Add(obj);
 		}
 
+		// Destroys what was queued during the frame, and what their OnDestroy queues in turn.
 		static void ProcessDestroys()
 		{
-			bool any = true;
-			while (any)
+			while (destroyQueue.Count > 0)
 			{
-				any = false;
-				foreach (KeyValuePair<Object, float> p in destroyQueue.ToArray())
-					if (p.Value <= Time.time + 1E-05f)
-					{
-						destroyQueue.Remove(p);
-						DestroyNow(p.Key);
-						any = true;
-					}
+				Object[] due = destroyQueue.ToArray();
+				destroyQueue.Clear();
+				foreach (Object o in due)
+					DestroyNow(o);
 			}
 			objects.RemoveAll(g => g.m_Destroyed);
 			behaviours.RemoveAll(b => b.m_Destroyed);
@@ -533,11 +519,11 @@ namespace UnityEngine
 			}
 		}
 
-		internal static void SendToAll(string message, object arg)
+		internal static void SendToAll(string message)
 		{
 			foreach (MonoBehaviour mb in behaviours.ToArray())
 				if (mb.m_Live)
-					Call(mb, message, arg);
+					Call(mb, message);
 		}
 
 		internal static void Reset()

@@ -14,12 +14,6 @@ namespace UnityEngine
 		[NonSerialized] internal Action m_FixedUpdate;
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return Loop.StartCoroutine(this, routine, null); }
-		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
-		public Coroutine StartCoroutine(string methodName, object value)
-		{
-			object r = Loop.CallByName(this, methodName, value);
-			return r is IEnumerator ? Loop.StartCoroutine(this, (IEnumerator)r, methodName) : null;
-		}
 
 		public void StopCoroutine(IEnumerator routine) { Loop.StopCoroutines(this, routine, null); }
 		public void StopCoroutine(string methodName) { Loop.StopCoroutines(this, null, methodName); }
@@ -35,6 +29,5 @@ namespace UnityEngine
 		public void CancelInvoke() { Loop.CancelInvoke(this, null); }
 		public void CancelInvoke(string methodName) { Loop.CancelInvoke(this, methodName); }
 		public bool IsInvoking() { return Loop.IsInvoking(this, null); }
-		public bool IsInvoking(string methodName) { return Loop.IsInvoking(this, methodName); }
 	}
 }

@@ -58,10 +58,8 @@ namespace UnityEngine
 		}
 		public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
 
-		public static void Destroy(Object obj) { Loop.Destroy(obj, 0f); }
-		public static void Destroy(Object obj, float t) { Loop.Destroy(obj, t); }
-		public static void DestroyObject(Object obj) { Loop.Destroy(obj, 0f); }
-		public static void DestroyObject(Object obj, float t) { Loop.Destroy(obj, t); }
+		public static void Destroy(Object obj) { Loop.Destroy(obj); }
+		public static void DestroyObject(Object obj) { Loop.Destroy(obj); }
 		public static void DestroyImmediate(Object obj) { Loop.DestroyNow(obj); }
 		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { Loop.DestroyNow(obj); }
 

@@ -50,7 +50,6 @@ namespace UnityEngine
 		}
 
 		public void Clear() { }
-		public void Clear(bool withChildren) { }
 
 		public bool IsAlive() { return IsAlive(true); }
 		public bool IsAlive(bool withChildren)

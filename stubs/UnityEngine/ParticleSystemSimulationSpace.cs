@@ -4,6 +4,5 @@ namespace UnityEngine
 	public enum ParticleSystemSimulationSpace
 	{
 		Local = 0,
-		World = 1,
 	}
 }

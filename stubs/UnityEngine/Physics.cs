@@ -18,8 +18,6 @@ namespace UnityEngine
 				{
 					best = d;
 					hitInfo.m_Collider = c;
-					hitInfo.m_Distance = d;
-					hitInfo.m_Point = ray.GetPoint(d);
 				}
 			}
 			return hitInfo.m_Collider != null;

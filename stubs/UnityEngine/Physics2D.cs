@@ -3,10 +3,6 @@ namespace UnityEngine
 {
 	public static class Physics2D
 	{
-		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction)
-		{
-			return Raycast(origin, direction, float.PositiveInfinity, -1, float.NegativeInfinity, float.PositiveInfinity);
-		}
 		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask)
 		{
 			return Raycast(origin, direction, distance, layerMask, float.NegativeInfinity, float.PositiveInfinity);

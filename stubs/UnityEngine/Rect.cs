@@ -21,16 +21,8 @@ namespace UnityEngine
 		public float yMin { get { return m_YMin; } set { float ymax = yMax; m_YMin = value; m_Height = ymax - m_YMin; } }
 		public float xMax { get { return m_Width + m_XMin; } set { m_Width = value - m_XMin; } }
 		public float yMax { get { return m_Height + m_YMin; } set { m_Height = value - m_YMin; } }
-		public Vector2 center
-		{
-			get { return new Vector2(x + m_Width / 2f, y + m_Height / 2f); }
-			set { m_XMin = value.x - m_Width / 2f; m_YMin = value.y - m_Height / 2f; }
-		}
-		public Vector2 size
-		{
-			get { return new Vector2(m_Width, m_Height); }
-			set { m_Width = value.x; m_Height = value.y; }
-		}
+		public Vector2 center { get { return new Vector2(x + m_Width / 2f, y + m_Height / 2f); } }
+		public Vector2 size { get { return new Vector2(m_Width, m_Height); } }
 
 		public bool Contains(Vector2 point)
 		{

@@ -9,7 +9,6 @@ namespace UnityEngine
 		float m_PixelsPerUnit = 100f;
 
 		public Texture2D texture { get { return m_Texture; } }
-		public Rect rect { get { return m_Rect; } }
 		public Rect textureRect { get { return m_Rect; } }
 		public float pixelsPerUnit { get { return m_PixelsPerUnit; } }
 		public Bounds bounds
@@ -33,6 +32,5 @@ namespace UnityEngine
 				s.name = texture.name;
 			return s;
 		}
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return Create(texture, rect, pivot, 100f); }
 	}
 }

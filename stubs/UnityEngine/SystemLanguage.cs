@@ -5,11 +5,7 @@ namespace UnityEngine
 	{
 		Chinese = 6,
 		English = 10,
-		French = 14,
-		German = 15,
 		Japanese = 22,
 		Korean = 23,
-		Spanish = 34,
-		Unknown = 42,
 	}
 }

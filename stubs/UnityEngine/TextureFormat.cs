@@ -4,7 +4,6 @@ namespace UnityEngine
 	public enum TextureFormat
 	{
 		Alpha8 = 1,
-		RGB24 = 3,
 		RGBA32 = 4,
 		ARGB32 = 5,
 	}

@@ -4,6 +4,5 @@ namespace UnityEngine
 	public enum TextureWrapMode
 	{
 		Repeat = 0,
-		Clamp = 1,
 	}
 }

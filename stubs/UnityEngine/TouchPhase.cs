@@ -5,7 +5,6 @@ namespace UnityEngine
 	{
 		Began = 0,
 		Moved = 1,
-		Stationary = 2,
 		Ended = 3,
 		Canceled = 4,
 	}

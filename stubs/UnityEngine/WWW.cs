@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -12,6 +11,7 @@ namespace UnityEngine
 	{
 		static readonly HttpClient s_Client = new HttpClient();
 		static readonly List<Task> s_Pending = new List<Task>();
+		const int NetworkWaitSeconds = 30;
 
 		volatile bool m_Done;
 		string m_Error;
@@ -24,7 +24,6 @@ namespace UnityEngine
 
 		public WWW(string url) : this(url, (byte[])null, null) { }
 		public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
-		public WWW(string url, byte[] postData) : this(url, postData, null) { }
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
 		{
 			this.url = url;
@@ -86,7 +85,7 @@ namespace UnityEngine
 			}
 		}
 
-		// Waits (in real time, up to Host.NetworkWaitSeconds) for the requests in flight, so that a frame
+		// Waits (in real time, up to NetworkWaitSeconds) for the requests in flight, so that a frame
 		// sees every answer to a request made in an earlier frame and runs repeat.
 		internal static void WaitForPending()
 		{
@@ -97,7 +96,7 @@ namespace UnityEngine
 				s_Pending.Clear();
 			}
 			if (tasks.Length > 0)
-				Task.WaitAll(tasks, TimeSpan.FromSeconds(Host.NetworkWaitSeconds));
+				Task.WaitAll(tasks, TimeSpan.FromSeconds(NetworkWaitSeconds));
 			lock (s_Pending)
 				foreach (Task t in tasks)
 					if (!t.IsCompleted)
@@ -125,14 +124,6 @@ namespace UnityEngine
 		public float progress { get { return m_Done ? 1f : 0f; } }
 		public string error { get { return m_Done ? m_Error : null; } }
 		public byte[] bytes { get { return m_Done ? m_Bytes : new byte[0]; } }
-		public string text
-		{
-			get
-			{
-				string s = Encoding.UTF8.GetString(bytes);
-				return s.Length > 0 && s[0] == '\uFEFF' ? s.Substring(1) : s;
-			}
-		}
 		public Dictionary<string, string> responseHeaders { get { return m_Done ? m_Headers : new Dictionary<string, string>(); } }
 
 		public AssetBundle assetBundle

@@ -15,7 +15,6 @@ namespace UnityEngine
 				m_Body.Append('&');
 			m_Body.Append(Uri.EscapeDataString(fieldName)).Append('=').Append(Uri.EscapeDataString(value ?? ""));
 		}
-		public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
 
 		public byte[] data { get { return Encoding.UTF8.GetBytes(m_Body.ToString()); } }
 

@@ -49,6 +49,23 @@ namespace TelreVo.Tests
         }
 
         [Fact]
+        public void CsvReadsQuotedFieldsByHeaderAndCountsDataRows()
+        {
+            string content = "Id,Name,Count\r\n1,\"Fire, Red\",\"\"\r\n\r\n2,\"Say \"\"hi\"\"\nagain\", 7 \n";
+            Assert.Equal(2, TelreVo.Csv.GetRowCount(content));
+
+            var csv = new TelreVo.Csv(content);
+            Assert.True(csv.reader.ReadNextRecord());
+            Assert.Equal("Fire, Red", csv.Get("Name"));
+            Assert.Equal(0, csv.GetInt("Count"));
+            Assert.True(csv.reader.ReadNextRecord());
+            Assert.Equal("Say \"hi\"\nagain", csv.Get("Name"));
+            Assert.Equal(7, csv.GetInt("Count"));
+            Assert.Throws<ArgumentException>(() => csv.Get("Missing"));
+            Assert.False(csv.reader.ReadNextRecord());
+        }
+
+        [Fact]
         public void ReplayStreamWritesLittleEndianAndReadsItBack()
         {
             var record = new ReplayStream(16);

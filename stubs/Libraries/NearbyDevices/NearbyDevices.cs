@@ -6,7 +6,6 @@ public class NearbyDevices
 	private static readonly NearbyDevices instance = new NearbyDevices();
 	private bool connected;
 	private byte[] published;
-	private bool subscribed;
 
 	public static NearbyDevices Instance
 	{
@@ -57,7 +56,6 @@ public class NearbyDevices
 		{
 			return;
 		}
-		subscribed = true;
 		if (OnSubscribe != null)
 		{
 			OnSubscribe();
@@ -66,13 +64,11 @@ public class NearbyDevices
 
 	public void Unsubscribe()
 	{
-		subscribed = false;
 	}
 
 	public void Shutdown()
 	{
 		published = null;
-		subscribed = false;
 		connected = false;
 	}
 }

@@ -2,7 +2,6 @@
 [System.Flags]
 public enum exUpdateFlags
 {
-	None = 0,
 	Vertex = 1,
 	UV = 2,
 	Color = 4,
