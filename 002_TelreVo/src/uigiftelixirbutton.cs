@@ -104,7 +104,7 @@ public class UIGiftElixirButton : UIButton
 	
 		// A new pooled icon is spawned on each click, but iconSpr keeps only the latest one for
 		// Shutdown to return.
-		iconSpr = ObjectPool.Instance.SpawnObject(sprSend.gameObject, Vector3.zero);
+		iconSpr = ObjectPool.Instance.SpawnObject(sprSend.gameObject);
 		iconSpr.transform.localScale = Vector3.one * 2;
 		
 		Vector3 labelPosition = Vector3.up * 80 + Vector3.back;

@@ -150,7 +150,7 @@ namespace TelreVo
             int skillLevel = props.CharSkillLevel;
 
             // Create Monster
-            monster = CharacterPool.Instance.AllocateMonster(props.CharId, level, skillLevel, false);
+            monster = CharacterPool.Instance.AllocateMonster(props.CharId, level, skillLevel);
             monster.transform.parent = cachedTransform;
             Vector3 monsterPosition = Vector3.zero;
             // A z offset of -0.1 puts the preview just in front of the box.
