@@ -107,10 +107,59 @@ namespace UnityEngine
 					if (!engine && (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))))
 						continue;
 					object v = Copy(f.GetValue(src), map, depth, engine);
+					if (v == null && !engine)
+						v = Default(f.FieldType, depth);
 					if (v != Skip)
 						f.SetValue(dst, v);
 				}
 			}
+		}
+
+		// The fields Unity serializes of a game class: public or [SerializeField], not static, readonly or [NonSerialized].
+		internal static List<FieldInfo> SerializedFields(Type type)
+		{
+			List<FieldInfo> r = new List<FieldInfo>();
+			for (Type t = type; t != null && t != typeof(Component) && t != typeof(Object) && t != typeof(object) && !IsEngine(t); t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(Fields))
+					if (!f.IsStatic && !f.IsLiteral && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false)
+						&& (f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
+						r.Add(f);
+			return r;
+		}
+
+		// Gives the serialized fields left null Unity's defaults: empty arrays and lists, "" strings, new [Serializable] objects.
+		internal static void Defaults(object o, int depth)
+		{
+			foreach (FieldInfo f in SerializedFields(o.GetType()))
+				if (f.GetValue(o) == null)
+				{
+					object v = Default(f.FieldType, depth);
+					if (v != Skip)
+						f.SetValue(o, v);
+				}
+		}
+
+		static object Default(Type t, int depth)
+		{
+			if (t == typeof(string))
+				return "";
+			if (t.IsArray && t.GetArrayRank() == 1 && Serialized(t.GetElementType()))
+				return Array.CreateInstance(t.GetElementType(), 0);
+			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) && Serialized(t.GetGenericArguments()[0]))
+				return Activator.CreateInstance(t);
+			if (depth < 7 && !t.IsValueType && !t.IsAbstract && Serialized(t) && !typeof(Object).IsAssignableFrom(t))
+			{
+				object n = Create(t);
+				Defaults(n, depth + 1);
+				return n;
+			}
+			return Skip;
+		}
+
+		static bool Serialized(Type t)
+		{
+			return t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || (t.IsValueType && IsEngine(t))
+				|| (t.IsDefined(typeof(SerializableAttribute), false) && (t.Namespace == null || !t.Namespace.StartsWith("System")));
 		}
 
 		static object Copy(object value, Dictionary<object, object> map, int depth, bool engine)

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Resources (assets the host registered, else files under Host.ResourcesPath).
+// Stand-in for the Unity engine: Resources (assets the host registered, else files under Host.ResourcesPath; .view files: ViewLoader).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -86,6 +86,18 @@ namespace UnityEngine
 			if (files.Count == 0)
 				return null;
 			files.Sort(StringComparer.Ordinal);
+			if (files[0].EndsWith(".view"))
+			{
+				Loop.assetDepth++;
+				try
+				{
+					return ViewLoader.Load(files[0]);
+				}
+				finally
+				{
+					Loop.assetDepth--;
+				}
+			}
 			return FromBytes(name, Path.GetExtension(files[0]), File.ReadAllBytes(files[0]), typeof(Object));
 		}
 

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: TextMesh.
 namespace UnityEngine
 {
+	[RequireComponent(typeof(MeshRenderer))]
 	public sealed class TextMesh : Component
 	{
 		public string text = "";
