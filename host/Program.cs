@@ -1,0 +1,64 @@
+// The engine's part for the game: sets the Resources folder and the data dir, builds each scene from its views,
+// loads MicroBootstrap and runs frames between the commands typed on standard input.
+using System;
+using System.IO;
+using UnityEngine;
+
+namespace GameHost
+{
+	static class Program
+	{
+		static readonly string[] SceneNames = { "MicroBootstrap", "Boot", "SplashLoader", "Loader", "Main", "NormalStage", "MultiplayerMain" };
+
+		static int Main(string[] args)
+		{
+			string dataDir = Path.GetFullPath(args.Length > 0 ? args[0] : "data");
+			Directory.CreateDirectory(dataDir);
+			Host.ResourcesPath = FindResources();
+			Host.PersistentDataPath = dataDir;
+			foreach (string name in SceneNames)
+			{
+				string scene = name;
+				Host.RegisterScene(scene, () => BuildScene(scene));
+			}
+			Application.LoadLevel("MicroBootstrap");
+			Host.Frame();
+			string line;
+			while ((line = Console.ReadLine()) != null)
+			{
+				Console.WriteLine("> " + line);
+				if (!Commands.Run(line.Trim()))
+					break;
+			}
+			Host.Quit();
+			return 0;
+		}
+
+		// A scene is every view under Resources/Scenes/<scene>/, instantiated in name order, each root keeping its name.
+		static void BuildScene(string scene)
+		{
+			string dir = Path.Combine(Host.ResourcesPath, "Scenes", scene);
+			if (!Directory.Exists(dir))
+				return;
+			string[] files = Directory.GetFiles(dir, "*.view");
+			Array.Sort(files, StringComparer.Ordinal);
+			foreach (string file in files)
+			{
+				GameObject view = Resources.Load<GameObject>("Scenes/" + scene + "/" + Path.GetFileNameWithoutExtension(file));
+				GameObject root = (GameObject)UnityEngine.Object.Instantiate(view);
+				root.name = view.name;
+			}
+		}
+
+		static string FindResources()
+		{
+			for (string dir = AppContext.BaseDirectory; dir != null; dir = Path.GetDirectoryName(dir))
+			{
+				string res = Path.Combine(dir, "002_TelreVo", "Resources");
+				if (Directory.Exists(res))
+					return res;
+			}
+			return Path.GetFullPath(Path.Combine("002_TelreVo", "Resources"));
+		}
+	}
+}
