@@ -1,0 +1,167 @@
+// Stands in for the game's service and CDN: POST /json/reply/<Request> answered from the players it keeps, GET files under /cdn.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Reflection;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using JsonFx.Json;
+using TelreVo.Game.ServiceModel.Dtos;
+
+namespace TelreVo.Server
+{
+	/// <summary>
+	/// Listens on 127.0.0.1 and answers one request at a time. Each group of requests registers its
+	/// handlers by name (see Accounts, Players); names are matched without regard to case.
+	/// </summary>
+	public class GameServer
+	{
+		const string ReplyPath = "/json/reply/";
+		const string CdnPath = "/cdn";
+
+		readonly HttpListener listener = new HttpListener();
+		readonly Dictionary<string, Func<string, HttpListenerContext, object>> handlers = new Dictionary<string, Func<string, HttpListenerContext, object>>();
+		readonly string cdnFolder;
+
+		public readonly PlayerStore Store = new PlayerStore();
+		public readonly ServerGameData Data;
+		public string Url { get; private set; }
+
+		public GameServer(string resourcesFolder, string cdnFolder)
+		{
+			Data = new ServerGameData(resourcesFolder);
+			this.cdnFolder = cdnFolder;
+			Accounts.Register(this);
+			Players.Register(this);
+		}
+
+		/// <summary>
+		/// A request anyone may send: its body read into TRequest, the reply written as JSON.
+		/// </summary>
+		public void Add<TRequest>(string name, Func<TRequest, HttpListenerContext, object> handler)
+		{
+			handlers[name.ToLowerInvariant()] = (body, context) => handler(JsonReader.Deserialize<TRequest>(body), context);
+		}
+
+		/// <summary>
+		/// A request of a signed-in player, found by the ss-id cookie. A session that a later login of
+		/// the same account replaced gets DRSTATUS MultipleLogin; an unknown one is refused (ReAuth).
+		/// </summary>
+		public void Add<TRequest, TReply>(string name, Func<TRequest, Account, TReply> handler) where TReply : new()
+		{
+			Add<TRequest>(name, (request, context) =>
+			{
+				bool replaced;
+				Account account = Store.FindSession(context.Request.Headers["Cookie"], out replaced);
+				if (account != null)
+				{
+					return handler(request, account);
+				}
+				if (replaced)
+				{
+					context.Response.AddHeader("DRSTATUS", "MultipleLogin");
+				}
+				return Refused<TReply>(OperationStatus.ReAuth);
+			});
+		}
+
+		/// <summary>
+		/// A reply with its status (Status or status) set to a refusal.
+		/// </summary>
+		static TReply Refused<TReply>(OperationStatus status) where TReply : new()
+		{
+			TReply reply = new TReply();
+			PropertyInfo property = typeof(TReply).GetProperty("Status", BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+			if (property != null && property.PropertyType == typeof(OperationStatus))
+			{
+				property.SetValue(reply, status);
+			}
+			return reply;
+		}
+
+		public void Start(int port)
+		{
+			Url = "http://127.0.0.1:" + port + "/";
+			listener.Prefixes.Add(Url);
+			listener.Start();
+			Task.Run(Serve);
+		}
+
+		public void Stop()
+		{
+			listener.Stop();
+		}
+
+		async Task Serve()
+		{
+			while (listener.IsListening)
+			{
+				try
+				{
+					Answer(await listener.GetContextAsync());
+				}
+				catch (Exception)
+				{
+					// Stopped, or a request that the listener has already turned away (411).
+				}
+			}
+		}
+
+		void Answer(HttpListenerContext context)
+		{
+			string path = Regex.Replace(context.Request.Url.AbsolutePath, "/+", "/");
+			byte[] bytes = null;
+			try
+			{
+				if (path.StartsWith(ReplyPath, StringComparison.OrdinalIgnoreCase))
+				{
+					bytes = Reply(path.Substring(ReplyPath.Length).ToLowerInvariant(), context);
+				}
+				else if (path.StartsWith(CdnPath) && cdnFolder != null)
+				{
+					// The CDN root is /cdn/; its uncached variant /cdn.nocache/ is the folder's .nocache.
+					string file = Path.Combine(cdnFolder, Uri.UnescapeDataString(path.Substring(CdnPath.Length)).TrimStart('/'));
+					if (File.Exists(file))
+					{
+						bytes = File.ReadAllBytes(file);
+					}
+				}
+				if (bytes == null)
+				{
+					context.Response.StatusCode = 404;
+				}
+			}
+			catch (Exception e)
+			{
+				context.Response.StatusCode = 500;
+				bytes = Encoding.UTF8.GetBytes(e.Message);
+				Console.WriteLine(e);
+			}
+			Console.WriteLine(context.Request.HttpMethod + " " + path + " " + context.Response.StatusCode);
+			if (bytes != null)
+			{
+				context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+			}
+			context.Response.Close();
+		}
+
+		byte[] Reply(string name, HttpListenerContext context)
+		{
+			Func<string, HttpListenerContext, object> handler;
+			if (!handlers.TryGetValue(name, out handler))
+			{
+				return null;
+			}
+			string body;
+			using (StreamReader reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+			{
+				body = reader.ReadToEnd();
+			}
+			object reply = handler(string.IsNullOrEmpty(body) ? "{}" : body, context);
+			context.Response.ContentType = "application/json";
+			return Encoding.UTF8.GetBytes(JsonWriter.Serialize(reply));
+		}
+	}
+}

@@ -1,0 +1,28 @@
+// Stands in for the game's server process: `dotnet run --project stubs/GameServer -- <port> [Resources folder]`.
+using System;
+using System.IO;
+using System.Threading;
+
+namespace TelreVo.Server
+{
+	public static class Program
+	{
+		/// <summary>
+		/// Serves until stopped (Ctrl+C). The game data comes from the repository's
+		/// 002_TelreVo/Resources unless another folder is given; the CDN files from stubs/GameServer/cdn.
+		/// </summary>
+		public static void Main(string[] args)
+		{
+			string root = AppContext.BaseDirectory;
+			while (!File.Exists(Path.Combine(root, "TelreVo.sln")))
+			{
+				root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+			}
+			string resources = args.Length > 1 ? args[1] : Path.Combine(root, "002_TelreVo", "Resources");
+			GameServer server = new GameServer(resources, Path.Combine(root, "stubs", "GameServer", "cdn"));
+			server.Start(int.Parse(args[0]));
+			Console.WriteLine("Game server stand-in on " + server.Url + " (CDN " + server.Url + "cdn/), game data version " + server.Data.Version + " from " + resources);
+			new ManualResetEvent(false).WaitOne();
+		}
+	}
+}
