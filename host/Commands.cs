@@ -1,22 +1,54 @@
 // The host's typed commands: each runs its input through the engine stand-in, then the frames it takes.
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Globalization;
+using System.Reflection;
+using System.Text;
 using UnityEngine;
 
 namespace GameHost
 {
 	static class Commands
 	{
+		const int Settle = 10;
+		const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
+
 		/// <summary>Runs one command line; false ends the input.</summary>
 		public static bool Run(string line)
 		{
 			string[] a = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 			if (a.Length == 0 || a[0].StartsWith("#"))
 				return true;
+			string rest = line.Substring(a[0].Length).Trim();
 			switch (a[0])
 			{
 				case "wait":
-					Host.Run((int)Math.Round(float.Parse(a[1], CultureInfo.InvariantCulture) * 60f));
+					Host.Run((int)Math.Round(F(a[1]) * 60f));
+					return true;
+				case "tap":
+					Tap(rest);
+					return true;
+				case "touch":
+					Touch(new Vector2(F(a[1]), F(a[2])), new Vector2(F(a[1]), F(a[2])));
+					return true;
+				case "drag":
+					Touch(new Vector2(F(a[1]), F(a[2])), new Vector2(F(a[3]), F(a[4])));
+					return true;
+				case "back":
+					Host.PressKey(KeyCode.Escape);
+					Host.Run(Settle);
+					return true;
+				case "answer":
+					Answer(rest);
+					return true;
+				case "type":
+					if (!Host.Type(rest))
+						Console.WriteLine("no keyboard open");
+					Host.Run(Settle);
+					return true;
+				case "screen":
+					PrintScreen();
 					return true;
 				case "quit":
 					return false;
@@ -24,6 +56,176 @@ namespace GameHost
 					Console.WriteLine("unknown command " + a[0]);
 					return true;
 			}
+		}
+
+		static float F(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+
+		// A touch from one screen point to another: began, a moved step a frame, ended, then the frames it settles in.
+		static void Touch(Vector2 from, Vector2 to)
+		{
+			Host.AddTouch(0, from, TouchPhase.Began, Vector2.zero);
+			Host.Frame();
+			const int steps = 10;
+			Vector2 last = from;
+			for (int i = 1; from != to && i <= steps; i++)
+			{
+				Vector2 p = Vector2.Lerp(from, to, (float)i / steps);
+				Host.AddTouch(0, p, TouchPhase.Moved, p - last);
+				Host.Frame();
+				last = p;
+			}
+			Host.AddTouch(0, to, TouchPhase.Ended, Vector2.zero);
+			Host.Run(Settle);
+		}
+
+		// The object of that name or path (a/b/c, matched from its end), nearest the cameras when several are shown;
+		// touched at its screen point through a camera that sees its layer.
+		static void Tap(string path)
+		{
+			string[] parts = path.Split('/');
+			Transform target = null;
+			foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
+				if (Matches(t, parts) && (target == null || t.position.z < target.position.z))
+					target = t;
+			if (target == null)
+			{
+				Console.WriteLine("no object " + path);
+				return;
+			}
+			Camera cam = null;
+			Vector3 point = Vector3.zero;
+			foreach (Camera c in UnityEngine.Object.FindObjectsOfType<Camera>())
+			{
+				if (!c.enabled || (c.cullingMask & (1 << target.gameObject.layer)) == 0)
+					continue;
+				Vector3 p = c.WorldToScreenPoint(target.position);
+				bool onScreen = p.x >= 0 && p.y >= 0 && p.x <= UnityEngine.Screen.width && p.y <= UnityEngine.Screen.height;
+				// The camera that shows only the fewest layers (the UI camera) before one that shows all.
+				if (onScreen && (cam == null || Bits(c.cullingMask) < Bits(cam.cullingMask)))
+				{
+					cam = c;
+					point = p;
+				}
+			}
+			if (cam == null)
+			{
+				Console.WriteLine("no camera shows " + path);
+				return;
+			}
+			Console.WriteLine("tap " + Path(target, null) + " at " + point.x.ToString("0", CultureInfo.InvariantCulture) + "," + point.y.ToString("0", CultureInfo.InvariantCulture));
+			Touch(point, point);
+		}
+
+		static bool Matches(Transform t, string[] parts)
+		{
+			for (int i = parts.Length - 1; i >= 0; i--, t = t.parent)
+				if (t == null || t.name != parts[i])
+					return false;
+			return true;
+		}
+
+		static int Bits(int mask)
+		{
+			int n = 0;
+			for (uint m = (uint)mask; m != 0; m &= m - 1)
+				n++;
+			return n;
+		}
+
+		// Presses the button of that text on the open native dialog, as the plug-in reports it.
+		static void Answer(string text)
+		{
+			foreach (AndroidDialog d in UnityEngine.Object.FindObjectsOfType<AndroidDialog>())
+				if (text == d.yes || text == d.no)
+				{
+					d.onPopUpCallBack(text == d.yes ? "0" : "1");
+					Host.Run(Settle);
+					return;
+				}
+			foreach (AndroidMessage m in UnityEngine.Object.FindObjectsOfType<AndroidMessage>())
+				if (text == m.ok)
+				{
+					m.onPopUpCallBack("0");
+					Host.Run(Settle);
+					return;
+				}
+			Console.WriteLine("no dialog button " + text);
+		}
+
+		// The loaded scene, the game states (bottom first), the open panels (top last), the top panel's active
+		// buttons and labels (the scene's buttons when no panel is open) and an open native dialog.
+		static void PrintScreen()
+		{
+			Console.WriteLine("scene " + Application.loadedLevelName);
+			StringBuilder b = new StringBuilder("states");
+			if (GameStateManager.Instance != null)
+				foreach (object s in BottomFirst(GameStateManager.Instance, "stateStack"))
+					b.Append(' ').Append(s.GetType().Name);
+			Console.WriteLine(b);
+			UIPanel top = null;
+			b = new StringBuilder("panels");
+			if (GuiManager.Instance != null)
+				foreach (UIPanel p in BottomFirst(GuiManager.Instance, "panelStack"))
+				{
+					b.Append(' ').Append(p.GUI_Id.ToString().Substring(4));
+					top = p;
+				}
+			Console.WriteLine(b);
+			if (top != null)
+				PrintView(top.transform, top.transform);
+			else
+				foreach (UIButton button in UnityEngine.Object.FindObjectsOfType<UIButton>())
+					Console.WriteLine("  button " + Path(button.transform, null) + Texts(button.transform));
+			foreach (AndroidMessage m in UnityEngine.Object.FindObjectsOfType<AndroidMessage>())
+				Console.WriteLine("dialog \"" + m.title + "\": " + m.message + " [" + m.ok + "]");
+			foreach (AndroidDialog d in UnityEngine.Object.FindObjectsOfType<AndroidDialog>())
+				Console.WriteLine("dialog \"" + d.title + "\": " + d.message + " [" + d.yes + "] [" + d.no + "]");
+		}
+
+		static IEnumerable BottomFirst(object owner, string field)
+		{
+			object[] items = new ArrayList((ICollection)owner.GetType().GetField(field, Private).GetValue(owner)).ToArray();
+			Array.Reverse(items);
+			return items;
+		}
+
+		static void PrintView(Transform t, Transform panel)
+		{
+			if (!t.gameObject.activeInHierarchy)
+				return;
+			if (t.GetComponent<UIButton>() != null)
+			{
+				Console.WriteLine("  button " + Path(t, panel) + Texts(t));
+				return;
+			}
+			if (t.GetComponent<UITextIcon>() != null || t.GetComponent<TextMesh>() != null)
+			{
+				string texts = Texts(t);
+				if (texts.Length > 0)
+					Console.WriteLine("  label " + Path(t, panel) + texts);
+				return;
+			}
+			foreach (Transform child in t)
+				PrintView(child, panel);
+		}
+
+		// The texts of the active text meshes at and below t.
+		static string Texts(Transform t)
+		{
+			StringBuilder b = new StringBuilder();
+			foreach (TextMesh m in t.GetComponentsInChildren<TextMesh>())
+				if (!string.IsNullOrEmpty(m.text))
+					b.Append(b.Length == 0 ? " \"" : " ").Append(m.text.Replace("\n", " "));
+			return b.Length == 0 ? "" : b.Append('"').ToString();
+		}
+
+		// The path of t below root (from its scene root when root is null), as tap takes it.
+		static string Path(Transform t, Transform root)
+		{
+			string path = t.name;
+			for (Transform p = t.parent; p != null && p != root && t != root; p = p.parent)
+				path = p.name + "/" + path;
+			return path;
 		}
 	}
 }

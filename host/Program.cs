@@ -2,6 +2,7 @@
 // loads MicroBootstrap and runs frames between the commands typed on standard input.
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 
 namespace GameHost
@@ -14,6 +15,9 @@ namespace GameHost
 		{
 			string dataDir = Path.GetFullPath(args.Length > 0 ? args[0] : "data");
 			Directory.CreateDirectory(dataDir);
+			// Views name the types of the game and of the libraries: their assemblies are loaded before the first view.
+			foreach (AssemblyName name in typeof(Program).Assembly.GetReferencedAssemblies())
+				Assembly.Load(name);
 			Host.ResourcesPath = FindResources();
 			Host.PersistentDataPath = dataDir;
 			foreach (string name in SceneNames)
@@ -27,8 +31,15 @@ namespace GameHost
 			while ((line = Console.ReadLine()) != null)
 			{
 				Console.WriteLine("> " + line);
-				if (!Commands.Run(line.Trim()))
-					break;
+				try
+				{
+					if (!Commands.Run(line.Trim()))
+						break;
+				}
+				catch (Exception e)
+				{
+					Console.Error.WriteLine("Exception: " + e);
+				}
 			}
 			Host.Quit();
 			return 0;

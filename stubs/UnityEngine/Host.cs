@@ -67,6 +67,9 @@ namespace UnityEngine
 		/// <summary>Feeds a key press that Input reports during the next frame.</summary>
 		public static void PressKey(KeyCode key) { Input.s_PendingKeys.Add(key); }
 
+		/// <summary>Types text into the open on-screen keyboard, which then closes done; false if none is open.</summary>
+		public static bool Type(string text) { return TouchScreenKeyboard.Type(text); }
+
 		/// <summary>Feeds a mouse button press at a screen position for the next frame.</summary>
 		public static void Click(int button, Vector3 mousePosition)
 		{
@@ -87,7 +90,7 @@ namespace UnityEngine
 			PlayerPrefs.Save();
 		}
 
-		/// <summary>Destroys every object and resets Time, Input, Screen, Random and the loaded assets.</summary>
+		/// <summary>Destroys every object and resets Time, Input, Screen, Random and the registered and loaded assets.</summary>
 		public static void Reset()
 		{
 			Loop.Reset();
@@ -97,6 +100,7 @@ namespace UnityEngine
 			Resources.Reset();
 			PlayerPrefs.Reset();
 			Caching.s_Cache.Clear();
+			TouchScreenKeyboard.s_Open = null;
 			Random.seed = 0;
 			Application.s_LoadedLevelName = "";
 			Exceptions.Clear();

@@ -102,7 +102,7 @@ namespace UnityEngine
 		}
 
 		// Makes an asset of a file's bytes: an image gives a Texture2D (or a Sprite), a sound an AudioClip,
-		// a font a Font, anything else a TextAsset.
+		// a font a Font (with its material, as an imported font has), anything else a TextAsset.
 		internal static Object FromBytes(string name, string extension, byte[] data, Type type)
 		{
 			extension = extension.ToLowerInvariant();
@@ -116,7 +116,7 @@ namespace UnityEngine
 			else if (Array.IndexOf(AudioExtensions, extension) >= 0 || type == typeof(AudioClip))
 				asset = new AudioClip();
 			else if (extension == ".ttf" || extension == ".otf" || type == typeof(Font))
-				asset = new Font();
+				asset = new Font() { material = new Material((Shader)null) };
 			else
 			{
 				TextAsset text = new TextAsset();
@@ -140,6 +140,10 @@ namespace UnityEngine
 			return null;
 		}
 
-		internal static void Reset() { s_Loaded.Clear(); }
+		internal static void Reset()
+		{
+			s_Loaded.Clear();
+			s_Registered.Clear();
+		}
 	}
 }
