@@ -7,7 +7,8 @@ using TelreVo.Game.ServiceModel.Dtos;
 
 /// <summary>
 /// Holds the campaigns the server sent and shows the ongoing ones, one popup after another.
-/// CampaignLoaded fires when the list arrives, CampaignNone when there was nothing to show, and
+/// The wait screen shown while the list loads closes when it arrives; CampaignLoaded fires then,
+/// CampaignNone when there was nothing to show, and
 /// CampaignComplete when the showing is over (after CampaignNone too).
 /// </summary>
 public class CampaignManager
@@ -104,6 +105,8 @@ public class CampaignManager
 		{
 			GetCampaignResponseDto dto = response.Object as GetCampaignResponseDto;
 			campaigns = dto != null && dto.Campaigns != null ? dto.Campaigns : new List<CampaignDto>();
+			if (GuiManager.Instance != null)
+				GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_WAIT, eGUI_Control.GUI_NORMAL, true);
 			Fire(CampaignLoaded);
 
 			toShow.Clear();

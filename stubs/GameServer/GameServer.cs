@@ -35,6 +35,7 @@ namespace TelreVo.Server
 			this.cdnFolder = cdnFolder;
 			Accounts.Register(this);
 			Players.Register(this);
+			WorldMap.Register(this);
 		}
 
 		/// <summary>

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Animation (states keep time; an unknown clip gives a zero-length state).
+// Stand-in for the Unity engine: Animation (states keep time; an unknown clip gives a zero-length state; clip events are sent as time passes).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,6 +9,8 @@ namespace UnityEngine
 	{
 		public AnimationClip clip;
 		public WrapMode wrapMode;
+		[SerializeField] AnimationClip[] m_Animations;
+		static List<AnimationState> s_Playing = new List<AnimationState>();
 		[NonSerialized] Dictionary<string, AnimationState> m_States;
 		[NonSerialized] List<string> m_Queue;
 
@@ -22,6 +24,10 @@ namespace UnityEngine
 					m_Queue = new List<string>();
 					if (clip != null)
 						Make(clip.name, clip);
+					if (m_Animations != null)
+						foreach (AnimationClip c in m_Animations)
+							if (c != null)
+								Make(c.name, c);
 				}
 				return m_States;
 			}
@@ -77,6 +83,36 @@ namespace UnityEngine
 			{
 				s.time = 0f;
 				s.enabled = true;
+				s.m_Fired = -1f;
+				if (s.clip != null && s.clip.events.Length > 0 && !s_Playing.Contains(s))
+					s_Playing.Add(s);
+			}
+		}
+
+		// Once a frame, after the coroutines: each playing clip sends the events that its time has passed.
+		internal static void FireEvents()
+		{
+			foreach (AnimationState s in s_Playing.ToArray())
+			{
+				GameObject go = s.m_Animation.m_GameObject;
+				if (go == null || go.m_Destroyed || !s.enabled)
+					s_Playing.Remove(s);
+				else if (go.activeInHierarchy)
+					s.Fire(s.time);
+			}
+		}
+
+		internal void Send(AnimationEvent e)
+		{
+			foreach (Component c in m_GameObject.m_Components.ToArray())
+			{
+				System.Reflection.MethodInfo m = c is MonoBehaviour ? Loop.FindMethod(c.GetType(), e.functionName) : null;
+				if (m == null)
+					continue;
+				System.Reflection.ParameterInfo[] ps = m.GetParameters();
+				Type t = ps.Length == 0 ? null : ps[0].ParameterType;
+				object arg = t == typeof(string) ? e.stringParameter : t == typeof(float) ? e.floatParameter : t == typeof(int) ? e.intParameter : (object)e;
+				Loop.Call(c, e.functionName, arg);
 			}
 		}
 

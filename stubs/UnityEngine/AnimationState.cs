@@ -8,6 +8,7 @@ namespace UnityEngine
 		float m_Since;
 		bool m_Enabled;
 		WrapMode m_WrapMode;
+		internal float m_Fired;
 
 		public string name;
 		public AnimationClip clip;
@@ -40,6 +41,7 @@ namespace UnityEngine
 				// A clip that plays once stops and rewinds when its length has passed.
 				if (m_Enabled && !Endless && (speed >= 0f ? Raw >= length : Raw <= 0f))
 				{
+					Fire(length);
 					m_Enabled = false;
 					m_Time = 0f;
 				}
@@ -53,6 +55,18 @@ namespace UnityEngine
 				m_Since = Time.time;
 				m_Enabled = value;
 			}
+		}
+
+		// Sends the clip's events after the last time sent, up to upTo.
+		internal void Fire(float upTo)
+		{
+			if (clip == null || m_Animation == null)
+				return;
+			float from = m_Fired;
+			m_Fired = upTo;
+			foreach (AnimationEvent e in clip.events)
+				if (e.time > from && e.time <= upTo)
+					m_Animation.Send(e);
 		}
 
 		float Raw { get { return m_Enabled ? m_Time + (Time.time - m_Since) * speed : m_Time; } }

@@ -79,7 +79,7 @@ namespace UnityEngine
 			return dst;
 		}
 
-		static object Create(Type type)
+		internal static object Create(Type type)
 		{
 			try
 			{

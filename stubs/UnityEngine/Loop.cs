@@ -161,6 +161,7 @@ namespace UnityEngine
 					Run(mb.m_Update);
 			RunInvokes();
 			RunCoroutines();
+			Animation.FireEvents();
 			RunStarts();
 			foreach (MonoBehaviour mb in behaviours.ToArray())
 				if (mb.m_Live && mb.m_Started && mb.m_LateUpdate != null)

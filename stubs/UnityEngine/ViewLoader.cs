@@ -3,7 +3,7 @@
 // One line an object, two spaces of indentation a level of the tree ("#" starts a comment line):
 //   name [@x,y[,z]] [*sx,sy[,sz]] [#w,h] [-] [!tag] [%layer] [: Type k=v ... [; Type k=v ...]]
 // @ local position, * local scale, # a BoxCollider2D of that size, - inactive, ! tag, % layer (name or number).
-// A root line whose type is a ScriptableObject makes that asset instead of a GameObject.
+// A root line whose type is a ScriptableObject (or AnimationClip) makes that asset instead of a GameObject.
 // Values: numbers, true/false, enum names (a|b for flags), x,y[,z[,w]] vectors and colours, "text" or a bare word,
 // &name (the first object of that name in the view) or &a/b (a path from the root), $path (Resources.Load), null,
 // [v v ...] arrays and lists, {k=v ...} a [Serializable] object.
@@ -99,7 +99,7 @@ namespace UnityEngine
 		static object MakeObject(GameObject parent, List<string> tokens, List<Pending> refs)
 		{
 			int colon = tokens.IndexOf(":");
-			if (parent == null && colon >= 0 && typeof(ScriptableObject).IsAssignableFrom(FindType(tokens[colon + 1])))
+			if (parent == null && colon >= 0 && IsAsset(FindType(tokens[colon + 1])))
 			{
 				Object so = (Object)Activator.CreateInstance(FindType(tokens[colon + 1]), true);
 				so.name = tokens[0];
@@ -193,7 +193,7 @@ namespace UnityEngine
 			}
 			object value = Get(target, m);
 			if (value == null)
-				Set(target, m, value = Activator.CreateInstance(t, true));
+				Set(target, m, value = Cloner.Create(t));
 			SetFields(value, tokens, 1, tokens.Count, refs);
 			return value;
 		}
@@ -204,7 +204,8 @@ namespace UnityEngine
 			object row;
 			if (IsSerializable(type))
 			{
-				row = Activator.CreateInstance(type, true);
+				row = Cloner.Create(type);
+				Cloner.Defaults(row, 1);
 				SetFields(row, Tokens(text), 0, Tokens(text).Count, refs);
 			}
 			else
@@ -332,7 +333,8 @@ namespace UnityEngine
 			}
 			if (s[0] == '{' && IsSerializable(type))
 			{
-				object o = Activator.CreateInstance(type, true);
+				object o = Cloner.Create(type);
+				Cloner.Defaults(o, 1);
 				List<Pending> inner = new List<Pending>();
 				List<string> tokens = Tokens(s.Substring(1, s.Length - 2));
 				SetFields(o, tokens, 0, tokens.Count, inner);
@@ -475,7 +477,8 @@ namespace UnityEngine
 		static bool IsList(Type t) { return t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>); }
 		static Type ElementType(Type t) { return t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0]; }
 		static bool IsReference(Type t) { return t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t); }
-		static bool IsSerializable(Type t) { return !t.IsPrimitive && !t.IsEnum && t != typeof(string) && t.Assembly != typeof(ViewLoader).Assembly && t.IsDefined(typeof(SerializableAttribute), false); }
+		static bool IsSerializable(Type t) { return !t.IsPrimitive && !t.IsEnum && t != typeof(string) && (t.Assembly != typeof(ViewLoader).Assembly || t.IsClass) && t.IsDefined(typeof(SerializableAttribute), false); }
+		static bool IsAsset(Type t) { return typeof(ScriptableObject).IsAssignableFrom(t) || t == typeof(AnimationClip); }
 		static int Count(object v) { return v == null ? 0 : ((ICollection)v).Count; }
 
 		static object Convert(Type type, IList items)

@@ -34,6 +34,9 @@ namespace TelreVo.Tests
 			GameData.Instance.CheckPreferredLanguage();
 			Assert.True(Host.RunUntil(() => ResourcesManager.Instance.IsLanguageBundleReady(GameData.Instance.currentLanguage), 600));
 			Assert.True(GameData.Instance.Initialize());
+			LoaderState state = LoaderState.Loading;
+			GameData.Instance.StartLoadFromServer(null, args => state = args.State);
+			Assert.True(Host.RunUntil(() => state == LoaderState.Idle, 100));
 
 			Camera cam = new GameObject("UICamera").AddComponent<Camera>();
 			cam.gameObject.AddComponent<FluidUICamera>();
