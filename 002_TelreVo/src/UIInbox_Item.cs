@@ -558,7 +558,7 @@ public class UIInbox_Item : UIEntity
 				
 				if(paraArr[0].StartsWith("ITY_") == true)
 				{
-					TelreVo.Game.Shared.eItemTypeId itemType = (TelreVo.Game.Shared.eItemTypeId)System.Enum.Parse(typeof(TelreVo.Game.Shared.eItemTypeId), paraArr[0]);
+					TelreVo.Game.Shared.eItemTypeId itemType = (TelreVo.Game.Shared.eItemTypeId)System.Enum.Parse(typeof(TelreVo.Game.Shared.eItemTypeId), paraArr[0].Substring(4));
 					
 					// An invitation addon is not drawn as a reward. It reveals the invitation
 					// anchor and moves the logo down by 26 to make room.

@@ -20,6 +20,7 @@ public class UIScrollView : MonoBehaviour
     private exClipping clipping;
 
     private Vector2 curPos = Vector2.zero;
+    private Rect laidOutView;
     private Vector2 velocity = Vector2.zero;
     private bool isDragging = false;
 
@@ -274,9 +275,12 @@ public class UIScrollView : MonoBehaviour
                 velocity = Vector2.zero;
         }
 
-        if (box.dirty)
+        // Laid out again when the view moves or scales too (a panel opening from a small scale).
+        Rect view = GetClippingRect();
+        if (box.dirty || view != laidOutView)
         {
-            box.SetViewRect(curPos, GetClippingRect());
+            laidOutView = view;
+            box.SetViewRect(curPos, view);
         }
     }
 }

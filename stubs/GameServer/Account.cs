@@ -16,5 +16,12 @@ namespace TelreVo.Server
 		public PlayerDto Player;
 		public List<ProgressionDto> Progression;
 		public PlayerSummaryDto Summary;
+
+		/// <summary>
+		/// The player's friends and invites, the likes it gave and its inbox (Friends, Inbox).
+		/// </summary>
+		public FriendListDto Friends = new FriendListDto();
+		public LikeDto Likes = new LikeDto { Version = LikeDto.CurrentVersion, LikedPlayerIds = new List<string>(), ClaimedPlayerIds = new List<string>() };
+		public List<MessageDto> Inbox = new List<MessageDto>();
 	}
 }

@@ -36,6 +36,9 @@ namespace TelreVo.Server
 			Accounts.Register(this);
 			Players.Register(this);
 			WorldMap.Register(this);
+			Friends.Register(this);
+			Inbox.Register(this);
+			Rankings.Register(this);
 		}
 
 		/// <summary>
