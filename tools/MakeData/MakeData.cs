@@ -13,7 +13,8 @@ namespace TelreVo.Tools
 	/// Reads the CSV sources (ShopData.Parse for the shop, TelreVo.Csv for the rest, enum cells by
 	/// member name) into the game's table classes and writes, under 002_TelreVo/Resources:
 	/// GameData/GameData (base64 of a zip of the 11 protobuf tables), GameData/ShopData,
-	/// GameData/Hints, a language bundle per eLanguages member, and Build/_TelreVoVersion, whose
+	/// GameData/Hints, a language bundle per eLanguages member (its table and a blank font under the name the
+	/// labels ask for: the font table's fallback "Arial"), and Build/_TelreVoVersion, whose
 	/// number goes up whenever GameData changes so that the cached copy is dropped. Tables indexed by
 	/// an enum value get an entry for every value, since protobuf drops null elements.
 	/// </summary>
@@ -65,7 +66,7 @@ namespace TelreVo.Tools
 			for (eLanguages lang = 0; lang < eLanguages.COUNT; lang++)
 			{
 				File.WriteAllBytes(Output("Platform/Android/Bundles/" + lang + ".bytes"),
-					Zip(new Dictionary<string, byte[]> { { lang + ".bytes", language } }));
+					Zip(new Dictionary<string, byte[]> { { lang + ".bytes", language }, { "Arial_" + lang + "_sdf.ttf", new byte[0] } }));
 			}
 		}
 
