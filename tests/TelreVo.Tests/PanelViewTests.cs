@@ -1,6 +1,8 @@
 using System;
+using System.Linq;
 using System.IO;
 using TelreVo;
+using TelreVo.Game.Shared;
 using UnityEngine;
 using Xunit;
 
@@ -21,6 +23,12 @@ namespace TelreVo.Tests
 			throw new DirectoryNotFoundException("002_TelreVo/Resources");
 		}
 
+		/// <summary>
+		/// Panels that open only with what their caller gives them (a friend, a list, a message, a board's
+		/// rewards, the world map's HUD); the issue tests open them through their callers.
+		/// </summary>
+		static readonly string[] OpenedByCallers = { "CONFIRM_INBOX_REWARD", "FRIEND_DETAILS", "FRIEND_LIST", "FRIEND_RANKING_REWARD_INFO", "FRIEND_REQUEST", "INBOX", "WORLD_RANKING_REWARD_INFO" };
+
 		[Fact]
 		public void EveryShippedPanelOpensAndCloses()
 		{
@@ -34,9 +42,17 @@ namespace TelreVo.Tests
 			GameData.Instance.CheckPreferredLanguage();
 			Assert.True(Host.RunUntil(() => ResourcesManager.Instance.IsLanguageBundleReady(GameData.Instance.currentLanguage), 600));
 			Assert.True(GameData.Instance.Initialize());
+			// The game data and a player in the start state with a first character, as the world map has them.
+			Connection.Instance.Initialize();
 			LoaderState state = LoaderState.Loading;
 			GameData.Instance.StartLoadFromServer(null, args => state = args.State);
 			Assert.True(Host.RunUntil(() => state == LoaderState.Idle, 100));
+			GameData.Instance.LoadClientOnlyData();
+			Player.CreateInstance();
+			Player.Instance.InitializeFromServerLocal(Player.CreateLocalPlayerState());
+			PlayerHelper.SelectCharacter(Player.Instance.UserState.Dto, eCharacterId.CBS_CHAR_FOOD_HERO_001, GameData.Instance.CharacterData);
+			Player.Instance.UserState.Summary.MainHero = InventoryHelper.GetCharacter(Player.Instance.UserState.Dto.Inventory, eCharacterId.CBS_CHAR_FOOD_HERO_001);
+			new GameObject("GameStateManager").AddComponent<GameStateManager>();
 
 			Camera cam = new GameObject("UICamera").AddComponent<Camera>();
 			cam.gameObject.AddComponent<FluidUICamera>();
@@ -53,13 +69,13 @@ namespace TelreVo.Tests
 			int opened = 0;
 			foreach (GuiEnumMapping row in Resources.Load<GuiNameTable>("UI/_GuiNameTable").nameTable)
 			{
-				if (!File.Exists(Path.Combine(Host.ResourcesPath, "UI", row.name + ".view")))
+				if (!File.Exists(Path.Combine(Host.ResourcesPath, "UI", row.name + ".view")) || OpenedByCallers.Contains(row.name))
 					continue;
 				gm.OpenUIPanel(row.id);
 				Host.Run(60);
 				UIPanel panel = gm.GetPanelInStack(row.id);
 				Assert.True(panel != null && panel.gameObject.activeSelf, row.name);
-				gm.CloseUIPanel(row.id);
+				gm.CloseUIPanel(eGUI_Id.GUI_NULL, eGUI_Control.GUI_PURGE_ALL);
 				Host.Run(60);
 				Assert.True(gm.GetPanelInStack(row.id) == null, row.name);
 				opened++;

@@ -1,0 +1,288 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using JsonFx.Json;
+using TelreVo.Game.ServiceModel.Dtos;
+using TelreVo.Game.Shared;
+using TelreVo.Server;
+using UnityEngine;
+using Xunit;
+
+namespace TelreVo.Tests
+{
+	/// <summary>
+	/// The social jobs on the world map: the game logs in to the server stand-in as player A, and a second player
+	/// (B) of the same server sends its requests over HTTP; A's side goes through the panels, tapped as the host
+	/// taps them.
+	/// </summary>
+	[Collection("Host")]
+	public class SocialTests : IDisposable
+	{
+		/// <summary>
+		/// Ticks the map's flying elements, as WorldGameState does each frame.
+		/// </summary>
+		class WorldTicker : MonoBehaviour
+		{
+			void Update() { World.Instance.Tick(Time.deltaTime); }
+		}
+
+		readonly GameServer server;
+		readonly HttpClient b = new HttpClient();
+		readonly string bId;
+		readonly string aId;
+
+		public SocialTests()
+		{
+			Host.Reset();
+			for (string dir = AppContext.BaseDirectory; Host.ResourcesPath == null; dir = Path.GetDirectoryName(dir))
+				if (File.Exists(Path.Combine(dir, "TelreVo.sln")))
+					Host.ResourcesPath = Path.Combine(dir, "002_TelreVo", "Resources");
+			Host.PersistentDataPath = Path.Combine(Path.GetTempPath(), "SocialTests" + Guid.NewGuid());
+			Directory.CreateDirectory(Host.PersistentDataPath);
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			server = new GameServer(Host.ResourcesPath, null);
+			server.Start(port);
+			File.WriteAllText(Path.Combine(Host.PersistentDataPath, "connection.json"), "{\"Url\":\"" + server.Url + "\"}");
+
+			b.BaseAddress = new Uri(server.Url + "json/reply/");
+			Post<CreateUserResponseDto>("CreateUser", new CreateUser { Username = "b", Password = "p" });
+			string session = Post<AuthenticateUserResponse>("auth/credentials", new AuthenticateUser { UserName = JsonWriter.Serialize(new ConnectDto { UserName = "b" }), Password = "p" }).SessionId;
+			b.DefaultRequestHeaders.Add("Cookie", "ss-id=" + session);
+			bId = Post<GetPlayerResponseDto>("selectinitialcharacter", new SelectInitialCharacter { InitialCharacter = eCharacterId.CBS_CHAR_FOOD_HERO_002 }).Summary.PlayerId;
+
+			new GameObject("Clock").AddComponent<WorldClock>();
+			GameData.CreateInstance();
+			GameData.Instance.fontSizeTable = Resources.Load<FontSizeTable>("UI/Font/_FontSizeTable");
+			Connection.Instance.Initialize();
+			new GameObject("Resources").AddComponent<ResourcesManager>();
+			GameData.Instance.CheckPreferredLanguage();
+			Assert.True(Host.RunUntil(() => ResourcesManager.Instance.IsLanguageBundleReady(GameData.Instance.currentLanguage), 600));
+			Assert.True(GameData.Instance.Initialize());
+			LoaderState state = LoaderState.Loading;
+			GameData.Instance.StartLoadFromServer(null, args => state = args.State);
+			Assert.True(Host.RunUntil(() => state == LoaderState.Idle, 100));
+			Connection.Instance.BeginMessagePump();
+			GetPlayerResponseDto login = null;
+			Connection.Instance.Login((dto, latency) => login = dto);
+			Assert.True(Host.RunUntil(() => login != null, 600));
+			Connection.Instance.Server.SelectCharacterInitial(eCharacterId.CBS_CHAR_FOOD_HERO_001, r => login = (GetPlayerResponseDto)r.Object, null);
+			Assert.True(Host.RunUntil(() => login.Player.LunchBoxSelection[0].MainCharacter != eCharacterId.NULL, 600));
+			Player.CreateInstance();
+			Player.Instance.InitializeFromServerLocal(login);
+			WorldClock.Instance.SetServerTime(login.ServerTicks, 0);
+			Friends.OnLogin(login);
+			aId = login.Summary.PlayerId;
+			UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scenes/Main/Main"));
+			InputManager.Instance.Enabled = true;
+			new GameObject("WorldTicker").AddComponent<WorldTicker>();
+			Host.Run(2);
+		}
+
+		public void Dispose()
+		{
+			server.Stop();
+			b.Dispose();
+			Assert.Empty(Host.Exceptions);
+			Host.Reset();
+		}
+
+		T Post<T>(string name, object request)
+		{
+			HttpResponseMessage reply = b.PostAsync(name, new StringContent(JsonWriter.Serialize(request))).Result;
+			return JsonReader.Deserialize<T>(reply.Content.ReadAsStringAsync().Result);
+		}
+
+		Account A { get { return TelreVo.Server.Friends.FindPlayer(server, aId); } }
+
+		// A tap on the shown object of that name nearest the camera, as the host taps it; then the frames it settles in.
+		static void Tap(string name, float seconds = 2)
+		{
+			Transform target = null;
+			foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
+				if (t.name == name && t.gameObject.activeInHierarchy && (target == null || t.position.z < target.position.z))
+					target = t;
+			Assert.True(target != null, name);
+			Vector3 p = GuiManager.Instance.cameras[0].WorldToScreenPoint(target.position);
+			Host.AddTouch(0, p, TouchPhase.Began, Vector2.zero);
+			Host.Frame();
+			Host.AddTouch(0, p, TouchPhase.Ended, Vector2.zero);
+			Host.Run((int)(seconds * 60));
+		}
+
+		static UIPanel Open(eGUI_Id id)
+		{
+			UIPanel panel = GuiManager.Instance.OpenUIPanel(id);
+			Host.Run(120);
+			return panel;
+		}
+
+		static UIPanel Shown(eGUI_Id id)
+		{
+			return GuiManager.Instance.GetPanelInStack(id);
+		}
+
+		// B asks A to be friends; A accepts it from the inbox.
+		void BefriendThroughInbox()
+		{
+			Assert.Equal(OperationStatus.Success, Post<SendFriendRequestResponseDto>("SendFriendRequest", new SendFriendRequest { ToPlayerId = aId }).Status);
+			Open(eGUI_Id.GUI_INBOX);
+			Tap("btnClaim");
+			Assert.NotNull(Shown(eGUI_Id.GUI_CONFIRM_FRIEND_REQUEST));
+			Tap("btnOk");
+			Tap("btnOkay");
+		}
+
+		// The best friends' list; its first row's details.
+		UIFriendDetails BestFriendDetails()
+		{
+			GuiManager.Instance.OpenUIPanel(eGUI_Id.GUI_FRIEND_LIST, eGUI_Control.GUI_NORMAL, p => ((UIFriendList)p).Initialize(eLocalizationId.FB_FRIENDS_BEST, eLocalizationId.FB_FRIENDS_BEST_DESC, true, false, false));
+			Host.Run(120);
+			Tap("friendButton");
+			return (UIFriendDetails)Shown(eGUI_Id.GUI_FRIEND_DETAILS);
+		}
+
+		// B's score of this week, as a stage clear keeps it.
+		void ScoreB(int score)
+		{
+			Account account = TelreVo.Server.Friends.FindPlayer(server, bId);
+			string weekEnd = LeaderboardHelper.GetStartOfWeek(DateTime.UtcNow.AddDays(7));
+			account.Summary.Score.Weekly.Add(new PlayerScoreDto.Stats(weekEnd, eStageId.NULL) { Score = score });
+		}
+
+		[Fact]
+		public void AFriendRequestAcceptedFromTheInboxMakesBestFriendsUntilOneStopsFollowing()
+		{
+			int diamonds = A.Player.Inventory.FreeDiamond;
+			BefriendThroughInbox();
+			Assert.True(TelreVo.Server.Friends.Relation(A, bId).IsFriend);
+			Assert.Equal(diamonds + (int)GameDefinitions.DEF_BEST_FRIEND_REWARD_DIAMOND_AMT, A.Player.Inventory.FreeDiamond);
+			Assert.Single(Post<GetFriendsResponseDto>("GetFriends", new GetFriends { BestFriends = true }).Friends, f => f.PlayerId == aId);
+
+			// A best friend who scored more this week may be left.
+			ScoreB(500);
+			Assert.Equal(bId, BestFriendDetails().friend.Dto.PlayerId);
+			Tap("btnStopFollowing");
+			Tap("btnOkay");
+			Assert.False(TelreVo.Server.Friends.Relation(A, bId).IsFriend);
+			Assert.Empty(Post<GetFriendsResponseDto>("GetFriends", new GetFriends { BestFriends = true }).Friends);
+			Assert.Equal(OperationStatus.Failure, Post<SendFriendRequestResponseDto>("SendFriendRequest", new SendFriendRequest { ToPlayerId = "player_999" }).Status);
+		}
+
+		[Fact]
+		public void ALikeCountsForTheFriendAndTheirLikedRewardAndCanBeTakenBack()
+		{
+			BefriendThroughInbox();
+			UIFriendDetails details = BestFriendDetails();
+			Tap("btnLike");
+			Assert.Equal("1", details.txtLikeCount.GetComponent<TextMesh>().text);
+			CheckForLikedRewardResponseDto liked = Post<CheckForLikedRewardResponseDto>("CheckForLikedReward", new CheckForLikedReward { playerId = bId });
+			Assert.Equal(1, liked.CurrentLikeCount);
+			Assert.Equal(1, liked.RewardGained);
+			Assert.Equal(eLikeStatus.Give_Like, Post<GetLikeResponseDto>("getlike", new GetLike { playerId = aId }).LikeStatus);
+
+			Tap("btnUnlike");
+			Tap("btnOkay");
+			Assert.Equal("0", details.txtLikeCount.GetComponent<TextMesh>().text);
+		}
+
+		[Fact]
+		public void InvitesShareByLineAndCountTheFriendWhoCameByIt()
+		{
+			Open(eGUI_Id.GUI_FRIEND_INVITE);
+			Tap("btnInvite");
+			Tap("btnLineInvite");
+			Assert.True(A.Friends.SharedViaLine);
+			Assert.Contains(Host.OpenedURLs, url => url.StartsWith("http://line.me/"));
+
+			Assert.Equal(OperationStatus.Success, Post<ReferredByLineResponseDto>("referredbyline", new ReferredByLine { ReferById = aId.Replace("player_", "") }).status);
+			GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_NULL, eGUI_Control.GUI_PURGE_ALL);
+			UIFriendInvite invite = (UIFriendInvite)Open(eGUI_Id.GUI_FRIEND_INVITE);
+			Assert.Contains(" 1", invite.progressBar.text.GetComponent<TextMesh>().text);
+			Tap("btnInvite");
+			Tap("btnResult");
+			Assert.NotNull(Shown(eGUI_Id.GUI_FRIENDS_INVITED));
+		}
+
+		[Fact]
+		public void AnElixirGiftFromAFriendIsClaimedFromTheInboxAndASecondOneWaitsForTheCooldown()
+		{
+			BefriendThroughInbox();
+			Assert.Equal(OperationStatus.Success, Post<SendElixirGiftResponseDto>("SendElixirGift", new SendElixirGift { ToPlayerId = aId }).Status);
+			Assert.Equal(OperationStatus.Failure, Post<SendElixirGiftResponseDto>("SendElixirGift", new SendElixirGift { ToPlayerId = aId }).Status);
+			int elixir = Player.Instance.UserState.Dto.Inventory.Elixir;
+			Open(eGUI_Id.GUI_INBOX);
+			Tap("btnClaim", 4);
+			Assert.NotNull(Shown(eGUI_Id.GUI_CONFIRM_INBOX_REWARD));
+			Assert.Equal(elixir + 1, Player.Instance.UserState.Dto.Inventory.Elixir);
+			Assert.Equal(elixir + 1, A.Player.Inventory.Elixir);
+			Assert.Empty(A.Inbox);
+		}
+
+		[Fact]
+		public void TheFriendsBoardRanksBothPlayersByTheirWeeksScore()
+		{
+			BefriendThroughInbox();
+			ScoreB(700);
+			GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_NULL, eGUI_Control.GUI_PURGE_ALL);
+			UILeaderboard board = (UILeaderboard)GuiManager.Instance.OpenUIPanel(eGUI_Id.GUI_FRIEND_RANKING);
+			board.Initialize();
+			Host.Run(120);
+			UILeaderboard_Item[] rows = board.GetComponentsInChildren<UILeaderboard_Item>();
+			Assert.Equal(new[] { 700, 0 }, Array.ConvertAll(rows, r => r.score.value));
+		}
+
+		[Fact]
+		public void AWorldLeagueInvitationIsClaimedAndJoinedAndTheLeaguesBoardRanksItsPlayers()
+		{
+			RankingConfigDto config = LeaderboardHelper.Config;
+			// A league open all week, so that it runs now.
+			LeaderboardHelper.Config = new RankingConfigDto { WorldStartOffset = TimeSpan.FromMinutes(1), WorldTimeSpan = TimeSpan.FromDays(6.9) };
+			try
+			{
+				GetLeaderboardResponseDto bBoard = Post<GetLeaderboardsResponseDto>("GetLeaderboards", new GetLeaderboards { ParamsList = new System.Collections.Generic.List<GetLeaderboards.Params> { new GetLeaderboards.Params { Type = eRankingId.GRK_FRIEND } } }).ResponseList[0];
+				Post<InboxClaimItemResponseDto>("inboxclaimitem", new InboxClaimItem { MessageContentKey = "ClaimAll" });
+				Assert.Equal(OperationStatus.Success, Post<JoinWorldRankingResponseDto>("JoinWorldRanking", new JoinWorldRanking()).Status);
+				TelreVo.Server.Friends.FindPlayer(server, bId).Summary.Score.World.Add(new PlayerScoreDto.Stats(bBoard.WorldRankingEndDate, eStageId.NULL) { Score = 900 });
+
+				// The leaderboards as the main menu opens them: the invitation first.
+				Connection.Instance.Server.GetLeaderboards(new System.Collections.Generic.List<GetLeaderboards.Params> { new GetLeaderboards.Params { Type = eRankingId.GRK_FRIEND }, new GetLeaderboards.Params { Type = eRankingId.GRK_WORLD, ResultOnly = true } }, r =>
+				{
+					GetLeaderboardsResponseDto boards = (GetLeaderboardsResponseDto)r.Object;
+					Player.Instance.UserState.Summary = boards.Summary;
+					Friends.ShowLeaderboards(boards.ResponseList);
+				}, null);
+				Host.Run(120);
+				Tap("claimBtn", 3);
+				Tap("btnClaim", 4);
+				Tap("btnOk");
+				Assert.NotNull(Shown(eGUI_Id.GUI_WORLD_RANKING_INBOX_INVITE));
+				Tap("btnOk");
+				Tap("joinBtn", 3);
+				UILeaderboard_Item[] rows = Shown(eGUI_Id.GUI_WORLD_LEADERBOARD).GetComponentsInChildren<UILeaderboard_Item>();
+				Assert.Equal(new[] { 900, 0 }, Array.ConvertAll(rows, r => r.score.value));
+			}
+			finally
+			{
+				LeaderboardHelper.Config = config;
+			}
+		}
+
+		[Fact]
+		public void FacebookNeverSignsInSoItsInviteEndsInTheFailedLoginMessageAndNothingIsLinked()
+		{
+			Open(eGUI_Id.GUI_FRIEND_INVITE);
+			Tap("btnInvite");
+			Tap("btnFbInvite");
+			Assert.NotNull(Shown(eGUI_Id.GUI_MESSAGE_BOX));
+			Tap("btnOkay");
+			Assert.Null(Shown(eGUI_Id.GUI_MESSAGE_BOX));
+			Assert.False(FB.IsLoggedIn);
+			Assert.Null(A.Summary.FacebookId);
+		}
+	}
+}
