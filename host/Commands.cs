@@ -153,7 +153,7 @@ namespace GameHost
 		}
 
 		// The loaded scene, the game states (bottom first), the open panels (top last), the top panel's active
-		// buttons and labels (the scene's buttons when no panel is open) and an open native dialog.
+		// buttons, labels and graphic numbers (the scene's buttons when no panel is open) and an open native dialog.
 		static void PrintScreen()
 		{
 			Console.WriteLine("scene " + Application.loadedLevelName);
@@ -196,6 +196,12 @@ namespace GameHost
 			if (t.GetComponent<UIButton>() != null)
 			{
 				Console.WriteLine("  button " + Path(t, panel) + Texts(t));
+				return;
+			}
+			UIGraphicNumber number = t.GetComponent<UIGraphicNumber>();
+			if (number != null)
+			{
+				Console.WriteLine("  number " + Path(t, panel) + " " + (number.valueText ?? number.value.ToString()));
 				return;
 			}
 			if (t.GetComponent<UITextIcon>() != null || t.GetComponent<TextMesh>() != null)

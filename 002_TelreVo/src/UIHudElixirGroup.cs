@@ -91,7 +91,8 @@ public class UIHudElixirGroup : MonoBehaviour
     }
 
     /// <summary>
-    /// Spends one elixir; a copy of the last full icon flies to target while the gauge drops.
+    /// Spends one elixir; a copy of the last full icon flies to target while the gauge drops. Without
+    /// any, the out-of-elixir panel opens.
     /// </summary>
     public IEnumerator ConsumeElixir(Vector3 target)
     {
@@ -112,6 +113,9 @@ public class UIHudElixirGroup : MonoBehaviour
         else
         {
             Refresh();
+            // Nothing to spend: the player may ask friends for elixir or buy some.
+            if (total == 0)
+                GuiManager.Instance.OpenUIPanel(eGUI_Id.GUI_OUT_OF_ELIXIR);
         }
     }
 
