@@ -1,4 +1,4 @@
-// Stands in for the service's friend requests: friends and follows, likes, and invites by Line.
+// Stands in for the service's friend requests: friends and follows, their progression, likes, and invites by Line.
 using System;
 using System.Collections.Generic;
 using TelreVo.Game.ServiceModel.Dtos;
@@ -168,6 +168,12 @@ namespace TelreVo.Server
 				theirs.IsFriend = theirs.IsFollower = theirs.IsNewFriend = theirs.IsNewFollower = false;
 				theirs.TheirCloseness = 0;
 				return new GetFriendsResponseDto { Status = OperationStatus.Success, Friends = new List<FriendDetailsDto> { Details(account, other) } };
+			});
+
+			// Each friend's progression, in the order asked (for their avatars on the map); none for an unknown id.
+			server.Add<GetFriendsProgression, GetFriendsProgressionResponseDto>("getfriendsprogression", (request, account) => new GetFriendsProgressionResponseDto
+			{
+				Progression = request.FriendsPlayerId.ConvertAll(id => FindPlayer(server, id) == null ? null : FindPlayer(server, id).Progression)
 			});
 
 			server.Add<GetLike, GetLikeResponseDto>("getlike", (request, account) =>

@@ -38,12 +38,13 @@ namespace TelreVo.Tests
 			Host.SystemLanguage = SystemLanguage.English;
 			GameData.CreateInstance();
 			GameData.Instance.fontSizeTable = Resources.Load<FontSizeTable>("UI/Font/_FontSizeTable");
+			// The language bundle is keyed by the connection's CDN address, as at the start.
+			Connection.Instance.Initialize();
 			new GameObject("Resources").AddComponent<ResourcesManager>();
 			GameData.Instance.CheckPreferredLanguage();
 			Assert.True(Host.RunUntil(() => ResourcesManager.Instance.IsLanguageBundleReady(GameData.Instance.currentLanguage), 600));
 			Assert.True(GameData.Instance.Initialize());
 			// The game data and a player in the start state with a first character, as the world map has them.
-			Connection.Instance.Initialize();
 			LoaderState state = LoaderState.Loading;
 			GameData.Instance.StartLoadFromServer(null, args => state = args.State);
 			Assert.True(Host.RunUntil(() => state == LoaderState.Idle, 100));
