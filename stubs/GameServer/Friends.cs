@@ -45,7 +45,7 @@ namespace TelreVo.Server
 		public static FriendDetailsDto Details(Account account, Account other)
 		{
 			PlayerSummaryDto s = other.Summary;
-			FriendDto f = Relation(account, s.PlayerId);
+			FriendDto f = account.Friends.Friends.Find(r => r.PlayerId == s.PlayerId) ?? new FriendDto(s.PlayerId);
 			return new FriendDetailsDto
 			{
 				PlayerId = s.PlayerId, Name = s.Name, Xp = s.Xp, Class = s.Class, FacebookId = s.FacebookId, FacebookProfilePictureId = s.FacebookId,
