@@ -47,6 +47,13 @@ namespace GameHost
 						Console.WriteLine("no keyboard open");
 					Host.Run(Settle);
 					return true;
+				case "link":
+					// The app opened from a link, as the native plug-in hands it over: the launch URL kept, then the
+					// app becomes active.
+					PlayerPrefs.SetString("DR_Launch_Url", rest);
+					GameStateManager.Instance.OnApplicationDidBecomeActive(rest);
+					Host.Run(Settle);
+					return true;
 				case "screen":
 					PrintScreen();
 					return true;
@@ -153,7 +160,8 @@ namespace GameHost
 		}
 
 		// The loaded scene, the game states (bottom first), the open panels (top last), the top panel's active
-		// buttons, labels and graphic numbers (the scene's buttons when no panel is open) and an open native dialog.
+		// buttons, labels and graphic numbers (the scene's buttons when no panel is open), an open native dialog and
+		// the pages opened since the last screen.
 		static void PrintScreen()
 		{
 			Console.WriteLine("scene " + Application.loadedLevelName);
@@ -180,6 +188,9 @@ namespace GameHost
 				Console.WriteLine("dialog \"" + m.title + "\": " + m.message + " [" + m.ok + "]");
 			foreach (AndroidDialog d in UnityEngine.Object.FindObjectsOfType<AndroidDialog>())
 				Console.WriteLine("dialog \"" + d.title + "\": " + d.message + " [" + d.yes + "] [" + d.no + "]");
+			foreach (string url in Host.OpenedURLs)
+				Console.WriteLine("opened " + url);
+			Host.OpenedURLs.Clear();
 		}
 
 		static IEnumerable BottomFirst(object owner, string field)
