@@ -59,6 +59,24 @@ namespace TelreVo.Server
 			};
 		}
 
+		/// <summary>
+		/// The blocks offered at a stage's start: the other players who have a character, best friends first,
+		/// then those the player follows.
+		/// </summary>
+		public static List<FriendDetailsDto> BlockSelection(GameServer server, Account account)
+		{
+			List<FriendDetailsDto> list = new List<FriendDetailsDto>();
+			foreach (Account other in server.Store.All)
+			{
+				if (other != account && other.Summary.MainHero.Id != eCharacterId.NULL)
+				{
+					list.Add(Details(account, other));
+				}
+			}
+			list.Sort((x, y) => (y.IsFriend ? 2 : y.IsFollowing ? 1 : 0).CompareTo(x.IsFriend ? 2 : x.IsFollowing ? 1 : 0));
+			return list;
+		}
+
 		static List<FriendDetailsDto> List(GameServer server, Account account, bool bestFriends, bool follows, bool followers)
 		{
 			List<FriendDetailsDto> list = new List<FriendDetailsDto>();

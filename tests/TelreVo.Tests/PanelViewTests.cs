@@ -24,10 +24,10 @@ namespace TelreVo.Tests
 		}
 
 		/// <summary>
-		/// Panels that open only with what their caller gives them (a friend, a list, a message, a board's
-		/// rewards, the world map's HUD); the issue tests open them through their callers.
+		/// Panels that open only with what their caller gives them (the stage's blocks, a friend, a list, a message, a
+		/// board's rewards, the world map's HUD); the issue tests open them through their callers.
 		/// </summary>
-		static readonly string[] OpenedByCallers = { "CONFIRM_INBOX_REWARD", "FRIEND_DETAILS", "FRIEND_LIST", "FRIEND_RANKING_REWARD_INFO", "FRIEND_REQUEST", "INBOX", "WORLD_RANKING_REWARD_INFO" };
+		static readonly string[] OpenedByCallers = { "CONFIRM_INBOX_REWARD", "FRIEND_BLOCK_SELECTION", "FRIEND_DETAILS", "FRIEND_LIST", "FRIEND_RANKING_REWARD_INFO", "FRIEND_REQUEST", "INBOX", "WORLD_RANKING_REWARD_INFO" };
 
 		[Fact]
 		public void EveryShippedPanelOpensAndCloses()
