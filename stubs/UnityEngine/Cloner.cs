@@ -127,7 +127,7 @@ namespace UnityEngine
 			return r;
 		}
 
-		// Gives the serialized fields left null Unity's defaults: empty arrays and lists, "" strings, new [Serializable] objects.
+		// Gives the serialized fields left null Unity's defaults: empty arrays and lists, "" strings, new [Serializable] objects (also inside [Serializable] structs).
 		internal static void Defaults(object o, int depth)
 		{
 			foreach (FieldInfo f in SerializedFields(o.GetType()))
@@ -136,6 +136,12 @@ namespace UnityEngine
 					object v = Default(f.FieldType, depth);
 					if (v != Skip)
 						f.SetValue(o, v);
+				}
+				else if (depth < 7 && f.FieldType.IsValueType && !f.FieldType.IsPrimitive && !IsEngine(f.FieldType) && f.FieldType.IsDefined(typeof(SerializableAttribute), false))
+				{
+					object v = f.GetValue(o);
+					Defaults(v, depth + 1);
+					f.SetValue(o, v);
 				}
 		}
 

@@ -110,7 +110,7 @@ namespace UnityEngine
 			pendingStart.Add(mb);
 		}
 
-		// Sends Awake, OnEnable and OnDisable to the behaviours under go whose state has changed.
+		// Sends Awake, OnEnable and OnDisable to the behaviours under go whose state has changed (and starts or stops its particle systems).
 		internal static void Refresh(GameObject go)
 		{
 			if (go.m_IsAsset || go.m_Destroyed)
@@ -118,6 +118,8 @@ namespace UnityEngine
 			foreach (Component c in go.m_Components.ToArray())
 				if (c is MonoBehaviour)
 					Refresh((MonoBehaviour)c);
+				else if (c is ParticleSystem)
+					((ParticleSystem)c).Activate(go.activeInHierarchy);
 			foreach (Transform child in go.m_Transform.m_Children.ToArray())
 				Refresh(child.m_GameObject);
 		}
@@ -191,21 +193,23 @@ namespace UnityEngine
 		{
 			if (pendingStart.Count == 0)
 				return;
+			HashSet<object> done = new HashSet<object>(ReferenceEqualityComparer.Instance);
 			foreach (MonoBehaviour mb in pendingStart.ToArray())
 			{
 				if (mb.m_Destroyed)
 				{
-					pendingStart.Remove(mb);
+					done.Add(mb);
 					continue;
 				}
 				if (!mb.m_Live)
 					continue;
-				pendingStart.Remove(mb);
+				done.Add(mb);
 				mb.m_Started = true;
 				object r = Call(mb, "Start");
 				if (r is IEnumerator)
 					StartCoroutine(mb, (IEnumerator)r, "Start");
 			}
+			pendingStart.RemoveAll(done.Contains);
 		}
 
 		internal static Coroutine StartCoroutine(MonoBehaviour mb, IEnumerator routine, string method)

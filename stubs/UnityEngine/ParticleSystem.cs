@@ -1,10 +1,11 @@
-// Stand-in for the Unity engine: ParticleSystem (play state kept; emits no particles).
+// Stand-in for the Unity engine: ParticleSystem (play state kept, playing on activation; emits no particles).
 namespace UnityEngine
 {
 	public sealed class ParticleSystem : Component
 	{
 		float m_Duration = 5f;
 		bool m_Playing;
+		bool m_Active;
 		float m_PlayTime;
 
 		public Color startColor = Color.white;
@@ -50,6 +51,19 @@ namespace UnityEngine
 		}
 
 		public void Clear() { }
+
+		// Unity's Play On Awake: a system plays when its GameObject becomes active and stops when it goes inactive.
+		internal void Activate(bool active)
+		{
+			if (active != m_Active)
+			{
+				if (active)
+					Play(false);
+				else
+					Stop(false);
+			}
+			m_Active = active;
+		}
 
 		public bool IsAlive() { return IsAlive(true); }
 		public bool IsAlive(bool withChildren)

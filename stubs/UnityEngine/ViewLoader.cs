@@ -3,7 +3,7 @@
 // One line an object, two spaces of indentation a level of the tree ("#" starts a comment line):
 //   name [@x,y[,z]] [*sx,sy[,sz]] [#w,h] [-] [!tag] [%layer] [: Type k=v ... [; Type k=v ...]]
 // @ local position, * local scale, # a BoxCollider2D of that size, - inactive, ! tag, % layer (name or number).
-// A root line whose type is a ScriptableObject makes that asset instead of a GameObject.
+// A root line whose type is a ScriptableObject (or an AnimationClip) makes that asset instead of a GameObject.
 // Values: numbers, true/false, enum names (a|b for flags), x,y[,z[,w]] vectors and colours, "text" or a bare word,
 // &name (the first object of that name in the view) or &a/b (a path from the root), $path (Resources.Load), null,
 // [v v ...] arrays and lists, {k=v ...} a [Serializable] object.
@@ -99,7 +99,7 @@ namespace UnityEngine
 		static object MakeObject(GameObject parent, List<string> tokens, List<Pending> refs)
 		{
 			int colon = tokens.IndexOf(":");
-			if (parent == null && colon >= 0 && typeof(ScriptableObject).IsAssignableFrom(FindType(tokens[colon + 1])))
+			if (parent == null && colon >= 0 && IsAsset(FindType(tokens[colon + 1])))
 			{
 				Object so = (Object)Activator.CreateInstance(FindType(tokens[colon + 1]), true);
 				so.name = tokens[0];
@@ -475,6 +475,7 @@ namespace UnityEngine
 		static bool IsList(Type t) { return t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>); }
 		static Type ElementType(Type t) { return t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0]; }
 		static bool IsReference(Type t) { return t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t); }
+		static bool IsAsset(Type t) { return typeof(ScriptableObject).IsAssignableFrom(t) || t == typeof(AnimationClip); }
 		static bool IsSerializable(Type t) { return !t.IsPrimitive && !t.IsEnum && t != typeof(string) && t.Assembly != typeof(ViewLoader).Assembly && t.IsDefined(typeof(SerializableAttribute), false); }
 		static int Count(object v) { return v == null ? 0 : ((ICollection)v).Count; }
 

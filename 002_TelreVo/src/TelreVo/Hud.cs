@@ -153,7 +153,10 @@ namespace TelreVo
 			if (dragHint != null && stage != null)
 				dragHint.Initialize(stage.Logic);
 			if (skillBar != null && stage != null && stage.SkillBar != null)
+			{
 				skillBar.Initialize(stage.SkillBar.Skill);
+				stage.SkillBar.SkillChargedEvent += OnSkillCharged;
+			}
 			activeWaveLineUp = waveLineUp;
 			if (activeWaveLineUp != null && stage != null && stage.MonsterWaves != null)
 				activeWaveLineUp.Populate(stage.MonsterWaves);
@@ -178,6 +181,8 @@ namespace TelreVo
 				dragHint.Shutdown(stage.Logic);
 			if (skillBar != null)
 				skillBar.Shutdown();
+			if (stage != null && stage.SkillBar != null)
+				stage.SkillBar.SkillChargedEvent -= OnSkillCharged;
 			if (boardOutline != null)
 			{
 				boardOutline.Clear();
@@ -191,6 +196,12 @@ namespace TelreVo
 			spawnedTexts.Clear();
 			WaveSequencer = null;
 			IsInitialized = false;
+		}
+
+		/// <summary>The stage skill's charge moved: the rank buttons follow it, their bars starting from rest.</summary>
+		void OnSkillCharged(Vector3 position)
+		{
+			skillBar.OnSkillChanged(1f, true);
 		}
 
 		public void Tick(float dt)

@@ -286,6 +286,8 @@ public class TutorialStageGameState : GameState
 
 		stage.Tick(dt);
 		// Resetting every frame keeps fever from ever triggering in the tutorial.
+		if( stage.FeverTime.IsActive )
+			stage.Logic.DisableFeverTime();
 		stage.FeverTime.Reset();
 		Hud.Instance.Tick(dt);
 
