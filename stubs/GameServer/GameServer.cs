@@ -24,6 +24,7 @@ namespace TelreVo.Server
 		readonly HttpListener listener = new HttpListener();
 		readonly Dictionary<string, Func<string, HttpListenerContext, object>> handlers = new Dictionary<string, Func<string, HttpListenerContext, object>>();
 		readonly string cdnFolder;
+		string refusal = "";
 
 		public readonly PlayerStore Store = new PlayerStore();
 		public readonly ServerGameData Data;
@@ -117,6 +118,7 @@ namespace TelreVo.Server
 		{
 			string path = Regex.Replace(context.Request.Url.AbsolutePath, "/+", "/");
 			byte[] bytes = null;
+			refusal = "";
 			try
 			{
 				if (path.StartsWith(ReplyPath, StringComparison.OrdinalIgnoreCase))
@@ -143,7 +145,7 @@ namespace TelreVo.Server
 				bytes = Encoding.UTF8.GetBytes(e.Message);
 				Console.WriteLine(e);
 			}
-			Console.WriteLine(context.Request.HttpMethod + " " + path + " " + context.Response.StatusCode);
+			Console.WriteLine(context.Request.HttpMethod + " " + path + " " + context.Response.StatusCode + refusal);
 			if (bytes != null)
 			{
 				context.Response.OutputStream.Write(bytes, 0, bytes.Length);
@@ -164,6 +166,9 @@ namespace TelreVo.Server
 				body = reader.ReadToEnd();
 			}
 			object reply = handler(string.IsNullOrEmpty(body) ? "{}" : body, context);
+			// A refusal (a failing Status) is logged with the request.
+			PropertyInfo status = reply == null ? null : reply.GetType().GetProperty("Status", BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+			refusal = status != null && status.PropertyType == typeof(OperationStatus) && (OperationStatus)status.GetValue(reply) != OperationStatus.Success ? " " + status.GetValue(reply) : "";
 			context.Response.ContentType = "application/json";
 			return Encoding.UTF8.GetBytes(JsonWriter.Serialize(reply));
 		}

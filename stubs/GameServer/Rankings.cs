@@ -193,7 +193,7 @@ namespace TelreVo.Server
 			server.Add<JoinWorldRanking, JoinWorldRankingResponseDto>("JoinWorldRanking", (request, account) =>
 			{
 				PlayerSummaryDto s = account.Summary;
-				if (!LeaderboardHelper.HasPendingWorldRankingInvite(s))
+				if (string.IsNullOrEmpty(s.PendingWorldRankingEndDate) || s.PendingWorldRankingEndDate.FromIso8601String() < DateTime.UtcNow)
 				{
 					return new JoinWorldRankingResponseDto { Status = OperationStatus.Failure };
 				}
