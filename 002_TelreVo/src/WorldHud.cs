@@ -62,6 +62,9 @@ public class WorldHud : MonoBehaviour
     protected virtual void Awake()
     {
         Instance = this;
+        // The inbox button opens the inbox.
+        if (btnInbox != null)
+            btnInbox.AddUniqueEventHandler(b => GuiManager.Instance.OpenUIPanel(eGUI_Id.GUI_INBOX));
     }
 
     protected virtual void Start()

@@ -126,15 +126,16 @@ namespace TelreVo.Tests
 			return GuiManager.Instance.GetPanelInStack(id);
 		}
 
-		// B asks A to be friends; A accepts it from the inbox.
+		// B asks A to be friends; A accepts it from the inbox, then closes it.
 		void BefriendThroughInbox()
 		{
 			Assert.Equal(OperationStatus.Success, Post<SendFriendRequestResponseDto>("SendFriendRequest", new SendFriendRequest { ToPlayerId = aId }).Status);
-			Open(eGUI_Id.GUI_INBOX);
+			Tap("btnInbox");
 			Tap("btnClaim");
 			Assert.NotNull(Shown(eGUI_Id.GUI_CONFIRM_FRIEND_REQUEST));
 			Tap("btnOk");
 			Tap("btnOkay");
+			Tap("btnClose");
 		}
 
 		// The best friends' list; its first row's details.
@@ -215,7 +216,7 @@ namespace TelreVo.Tests
 			Assert.Equal(OperationStatus.Success, Post<SendElixirGiftResponseDto>("SendElixirGift", new SendElixirGift { ToPlayerId = aId }).Status);
 			Assert.Equal(OperationStatus.Failure, Post<SendElixirGiftResponseDto>("SendElixirGift", new SendElixirGift { ToPlayerId = aId }).Status);
 			int elixir = Player.Instance.UserState.Dto.Inventory.Elixir;
-			Open(eGUI_Id.GUI_INBOX);
+			Tap("btnInbox");
 			Tap("btnClaim", 4);
 			Assert.NotNull(Shown(eGUI_Id.GUI_CONFIRM_INBOX_REWARD));
 			Assert.Equal(elixir + 1, Player.Instance.UserState.Dto.Inventory.Elixir);
