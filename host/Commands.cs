@@ -176,10 +176,43 @@ namespace GameHost
 			else
 				foreach (UIButton button in UnityEngine.Object.FindObjectsOfType<UIButton>())
 					Console.WriteLine("  button " + Path(button.transform, null) + Texts(button.transform));
+			TelreVo.Stage stage = TelreVo.Stage.Current;
+			if (stage != null && stage.Board != null && stage.Board.Slots[0] != null && TelreVo.InputManager.Instance != null)
+				PrintBoard(stage, TelreVo.InputManager.Instance.uiCamera);
 			foreach (AndroidMessage m in UnityEngine.Object.FindObjectsOfType<AndroidMessage>())
 				Console.WriteLine("dialog \"" + m.title + "\": " + m.message + " [" + m.ok + "]");
 			foreach (AndroidDialog d in UnityEngine.Object.FindObjectsOfType<AndroidDialog>())
 				Console.WriteLine("dialog \"" + d.title + "\": " + d.message + " [" + d.yes + "] [" + d.no + "]");
+		}
+
+		// The stage's tutorial step and texts, and its board, a row a line from the top: each slot's block (its id without
+		// BBS_) at its screen point, and the monsters' slots.
+		static void PrintBoard(TelreVo.Stage stage, Camera cam)
+		{
+			UITutorialController tutorial = UnityEngine.Object.FindObjectOfType<UITutorialController>();
+			if (tutorial != null && tutorial.currentStep != null)
+				Console.WriteLine("tutorial " + tutorial.currentStep + " (" + tutorial.currentMode + ")" + Texts(tutorial.transform));
+			Console.WriteLine("board " + stage.State + (stage.Board.InputEnabled ? ", input on" : ", input off"));
+			for (int r = TelreVo.HexUtils.MaxRows - 1; r >= 0; r--)
+			{
+				StringBuilder b = new StringBuilder("  row " + r + ":");
+				for (int q = 0; q < TelreVo.HexUtils.Columns; q++)
+				{
+					TelreVo.Slot slot = stage.Board.GetSlot(q, r);
+					if (slot == null)
+						continue;
+					Vector3 p = cam.WorldToScreenPoint(slot.Position);
+					string block = slot.block == null ? "-" : slot.block.Id.ToString().Replace("BBS_", "");
+					b.Append(' ').Append(block).Append('@').Append(p.x.ToString("0", CultureInfo.InvariantCulture)).Append(',').Append(p.y.ToString("0", CultureInfo.InvariantCulture));
+				}
+				Console.WriteLine(b);
+			}
+			foreach (TelreVo.StageMonster m in stage.Monsters)
+				if (m != null && !m.IsDead)
+				{
+					TelreVo.HexCoord hc = TelreVo.HexUtils.WorldToHex(m.Position);
+					Console.WriteLine("  monster " + m.characterId + " on row " + hc.r + " column " + hc.q);
+				}
 		}
 
 		static IEnumerable BottomFirst(object owner, string field)

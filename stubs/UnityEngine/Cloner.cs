@@ -179,6 +179,13 @@ namespace UnityEngine
 				return map.TryGetValue(o, out clone) ? clone : o;
 			}
 			Type t = value.GetType();
+			if (t.IsValueType && !t.IsPrimitive && !engine && !IsEngine(t) && t.IsDefined(typeof(SerializableAttribute), false))
+			{
+				// A [Serializable] struct of the game's: its references are pointed at the clones too.
+				object n = Activator.CreateInstance(t);
+				CopyFields(value, n, map, depth + 1);
+				return n;
+			}
 			if (t.IsValueType || value is string)
 				return value;
 			if (depth > 8 || value is Delegate)

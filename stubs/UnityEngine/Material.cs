@@ -14,6 +14,9 @@ namespace UnityEngine
 		public Shader shader;
 		public Color color = Color.white;
 
+		// A material asset, as a view makes it.
+		Material() { }
+
 		public Material(Shader shader)
 		{
 			this.shader = shader;

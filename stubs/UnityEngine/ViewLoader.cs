@@ -3,7 +3,7 @@
 // One line an object, two spaces of indentation a level of the tree ("#" starts a comment line):
 //   name [@x,y[,z]] [*sx,sy[,sz]] [#w,h] [-] [!tag] [%layer] [: Type k=v ... [; Type k=v ...]]
 // @ local position, * local scale, # a BoxCollider2D of that size, - inactive, ! tag, % layer (name or number).
-// A root line whose type is a ScriptableObject (or AnimationClip) makes that asset instead of a GameObject.
+// A root line whose type is a ScriptableObject (or AnimationClip or Material) makes that asset instead of a GameObject.
 // Values: numbers, true/false, enum names (a|b for flags), x,y[,z[,w]] vectors and colours, "text" or a bare word,
 // &name (the first object of that name in the view) or &a/b (a path from the root), $path (Resources.Load), null,
 // [v v ...] arrays and lists, {k=v ...} a [Serializable] object.
@@ -419,7 +419,8 @@ namespace UnityEngine
 
 		static Type FindType(string name)
 		{
-			if (s_Types == null)
+			// Assemblies load as they are first used, so a name not seen yet is looked for again among those loaded since.
+			if (s_Types == null || !s_Types.ContainsKey(name))
 			{
 				s_Types = new Dictionary<string, Type>();
 				foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
@@ -478,7 +479,7 @@ namespace UnityEngine
 		static Type ElementType(Type t) { return t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0]; }
 		static bool IsReference(Type t) { return t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t); }
 		static bool IsSerializable(Type t) { return !t.IsPrimitive && !t.IsEnum && t != typeof(string) && (t.Assembly != typeof(ViewLoader).Assembly || t.IsClass) && t.IsDefined(typeof(SerializableAttribute), false); }
-		static bool IsAsset(Type t) { return typeof(ScriptableObject).IsAssignableFrom(t) || t == typeof(AnimationClip); }
+		static bool IsAsset(Type t) { return typeof(ScriptableObject).IsAssignableFrom(t) || t == typeof(AnimationClip) || t == typeof(Material); }
 		static int Count(object v) { return v == null ? 0 : ((ICollection)v).Count; }
 
 		static object Convert(Type type, IList items)

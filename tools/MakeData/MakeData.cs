@@ -99,8 +99,9 @@ namespace TelreVo.Tools
 		}
 
 		/// <summary>
-		/// A stage gets one Properties entry per star score (its star stick threshold) and one setup
-		/// holding the waves of StageWaves.csv; the jet score table is indexed by block count.
+		/// A stage gets one Properties entry per star score (its star stick threshold) and its setups:
+		/// the waves of StageWaves.csv and the blocks of StageBoards.csv (a row a board column, its
+		/// element blocks from the bottom row up); the jet score table is indexed by block count.
 		/// </summary>
 		static StageData Stages()
 		{
@@ -132,7 +133,7 @@ namespace TelreVo.Tools
 			}
 			foreach (Csv row in Rows("StageWaves.csv"))
 			{
-				List<StageMonsterWaveResource> waves = stages.FindStage(Enum<eStageId>(row, "Stage")).Setups[0].MonsterWaves;
+				List<StageMonsterWaveResource> waves = Setup(stages, row).MonsterWaves;
 				while (waves.Count <= row.GetInt("Wave"))
 				{
 					waves.Add(new StageMonsterWaveResource());
@@ -147,6 +148,15 @@ namespace TelreVo.Tools
 					HasBossFlag = row.GetBool("HasBossFlag"),
 					SlotIndex = row.GetInt("Slot"),
 				});
+			}
+			foreach (Csv row in Rows("StageBoards.csv"))
+			{
+				List<StageSlotResource> slots = Setup(stages, row).Slots;
+				int index = HexUtils.HexCoordToIndex(row.GetInt("Column"), 0);
+				foreach (BlockId id in Enums<BlockId>(row.Get("Blocks"), '|'))
+				{
+					slots.Add(new StageSlotResource { SlotIndex = index++, BlockType = BlockType.BTY_HERO, BlockId = id });
+				}
 			}
 			List<StageJetScore> jets = new List<StageJetScore>();
 			foreach (Csv row in Rows("JetScores.csv"))
@@ -164,6 +174,20 @@ namespace TelreVo.Tools
 			}
 			stages.JetScoreTable = jets.ToArray();
 			return stages;
+		}
+
+		/// <summary>
+		/// The setup a row of StageWaves.csv or StageBoards.csv names (Setup, 0 when empty), the setups
+		/// before it made empty.
+		/// </summary>
+		static StageSetupResource Setup(StageData stages, Csv row)
+		{
+			List<StageSetupResource> setups = stages.FindStage(Enum<eStageId>(row, "Stage")).Setups;
+			while (setups.Count <= row.GetInt("Setup"))
+			{
+				setups.Add(new StageSetupResource());
+			}
+			return setups[row.GetInt("Setup")];
 		}
 
 		/// <summary>
