@@ -92,8 +92,7 @@ namespace TelreVo.Server
 		}
 
 		/// <summary>
-		/// Players that playerId likes count for it; status tells whether account likes it, or may
-		/// like it back for the reward.
+		/// The likes of playerId: the players who like it.
 		/// </summary>
 		static int LikeCount(GameServer server, string playerId)
 		{
@@ -105,6 +104,9 @@ namespace TelreVo.Server
 			return count;
 		}
 
+		/// <summary>
+		/// Whether account likes other, or may like them back (other likes account) for the reward.
+		/// </summary>
 		static eLikeStatus LikeStatus(Account account, Account other)
 		{
 			if (account.Likes.LikedPlayerIds.Contains(other.Summary.PlayerId))
