@@ -1,8 +1,11 @@
 // The engine's part for the game: sets the Resources folder and the data dir, builds each scene from its views,
 // loads MicroBootstrap and runs frames between the commands typed on standard input.
 using System;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
+using Billing;
+using TelreVo.Game.Shared;
 using UnityEngine;
 
 namespace GameHost
@@ -20,6 +23,10 @@ namespace GameHost
 				Assembly.Load(name);
 			Host.ResourcesPath = FindResources();
 			Host.PersistentDataPath = dataDir;
+			// The app store sells the game's in-app products: the shop rows paid with money, at their price in dollars.
+			foreach (ShopData.ShopItem item in ProtoBuf.Serializer.Deserialize<ShopData>(new MemoryStream(Resources.Load<TextAsset>("GameData/ShopData").bytes)).data)
+				if (item.payType == eItemTypeId.IAP)
+					BillingStore.AddProduct(ShopData.ShopIdToIAP(item.id), item.payAmount.ToString(CultureInfo.InvariantCulture), "USD");
 			foreach (string name in SceneNames)
 			{
 				string scene = name;

@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using System.Web;
 using JsonFx.Json;
 using TelreVo.Game.ServiceModel.Dtos;
 
@@ -23,6 +24,7 @@ namespace TelreVo.Server
 
 		readonly HttpListener listener = new HttpListener();
 		readonly Dictionary<string, Func<string, HttpListenerContext, object>> handlers = new Dictionary<string, Func<string, HttpListenerContext, object>>();
+		readonly Dictionary<string, Func<string, object>> adminCalls = new Dictionary<string, Func<string, object>>();
 		readonly string cdnFolder;
 
 		public readonly PlayerStore Store = new PlayerStore();
@@ -35,6 +37,8 @@ namespace TelreVo.Server
 			this.cdnFolder = cdnFolder;
 			Accounts.Register(this);
 			Players.Register(this);
+			Shop.Register(this);
+			Settings.Register(this);
 		}
 
 		/// <summary>
@@ -65,6 +69,15 @@ namespace TelreVo.Server
 				}
 				return Refused<TReply>(OperationStatus.ReAuth);
 			});
+		}
+
+		/// <summary>
+		/// An admin call: a form POSTed to /&lt;name&gt; at the service's root, naming its player by PlayerId.
+		/// A null reply (no such player) is 404.
+		/// </summary>
+		public void AddAdmin(string name, Func<string, object> handler)
+		{
+			adminCalls[name.ToLowerInvariant()] = handler;
 		}
 
 		/// <summary>
@@ -118,6 +131,12 @@ namespace TelreVo.Server
 				if (path.StartsWith(ReplyPath, StringComparison.OrdinalIgnoreCase))
 				{
 					bytes = Reply(path.Substring(ReplyPath.Length).ToLowerInvariant(), context);
+				}
+				else if (adminCalls.ContainsKey(path.Substring(1).ToLowerInvariant()))
+				{
+					string form = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
+					object reply = adminCalls[path.Substring(1).ToLowerInvariant()](HttpUtility.ParseQueryString(form)["PlayerId"]);
+					bytes = reply == null ? null : Encoding.UTF8.GetBytes(JsonWriter.Serialize(reply));
 				}
 				else if (path.StartsWith(CdnPath) && cdnFolder != null)
 				{

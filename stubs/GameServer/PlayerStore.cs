@@ -26,6 +26,18 @@ namespace TelreVo.Server
 			return username != null && accounts.TryGetValue(username, out account) ? account : null;
 		}
 
+		public Account FindPlayer(string playerId)
+		{
+			foreach (Account account in accounts.Values)
+			{
+				if (account.Summary.PlayerId == playerId)
+				{
+					return account;
+				}
+			}
+			return null;
+		}
+
 		public void Add(Account account)
 		{
 			accounts.Add(account.Username, account);

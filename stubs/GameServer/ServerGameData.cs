@@ -8,7 +8,7 @@ namespace TelreVo.Server
 {
 	/// <summary>
 	/// GameData/GameData (base64 of a zip of protobuf tables) and the version in
-	/// Build/_TelreVoVersion ("…r&lt;n&gt;"), found as Resources finds them: any extension.
+	/// Build/_TelreVoVersion ("…r&lt;n&gt;"), and GameData/ShopData (protobuf), found as Resources finds them: any extension.
 	/// Without the GameData file the tables stay empty and the clients keep their bundled data.
 	/// </summary>
 	public class ServerGameData
@@ -48,6 +48,9 @@ namespace TelreVo.Server
 				Tables.StampData = GameData.LoadProtoBuf<StampData>(zip, "GameData/StampData");
 				Tables.SnipeBonusData = GameData.LoadProtoBuf<SnipeBonusData>(zip, "GameData/SnipeComboBonus");
 			}
+			string shop = Find(resourcesFolder, "GameData", "ShopData");
+			if (shop != null)
+				Tables.ShopData = ProtoBuf.Serializer.Deserialize<ShopData>(new MemoryStream(File.ReadAllBytes(shop)));
 		}
 
 		static string Find(string resourcesFolder, string folder, string name)

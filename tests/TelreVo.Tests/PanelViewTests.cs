@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using TelreVo;
+using TelreVo.Game.Shared;
 using UnityEngine;
 using Xunit;
 
@@ -34,6 +35,17 @@ namespace TelreVo.Tests
 			GameData.Instance.CheckPreferredLanguage();
 			Assert.True(Host.RunUntil(() => ResourcesManager.Instance.IsLanguageBundleReady(GameData.Instance.currentLanguage), 600));
 			Assert.True(GameData.Instance.Initialize());
+			// The game data and a player in the start state with a first character, as the world map has them.
+			Connection.Instance.Initialize();
+			LoaderState state = LoaderState.Loading;
+			GameData.Instance.StartLoadFromServer(null, args => state = args.State);
+			Assert.True(Host.RunUntil(() => state == LoaderState.Idle, 100));
+			GameData.Instance.LoadClientOnlyData();
+			Player.CreateInstance();
+			Player.Instance.InitializeFromServerLocal(Player.CreateLocalPlayerState());
+			PlayerHelper.SelectCharacter(Player.Instance.UserState.Dto, eCharacterId.CBS_CHAR_FOOD_HERO_001, GameData.Instance.CharacterData);
+			Player.Instance.UserState.Summary.MainHero = InventoryHelper.GetCharacter(Player.Instance.UserState.Dto.Inventory, eCharacterId.CBS_CHAR_FOOD_HERO_001);
+			new GameObject("GameStateManager").AddComponent<GameStateManager>();
 
 			Camera cam = new GameObject("UICamera").AddComponent<Camera>();
 			cam.gameObject.AddComponent<FluidUICamera>();
@@ -56,12 +68,13 @@ namespace TelreVo.Tests
 				Host.Run(60);
 				UIPanel panel = gm.GetPanelInStack(row.id);
 				Assert.True(panel != null && panel.gameObject.activeSelf, row.name);
-				gm.CloseUIPanel(row.id);
+				gm.CloseUIPanel(eGUI_Id.GUI_NULL, eGUI_Control.GUI_PURGE_ALL);
 				Host.Run(60);
 				Assert.True(gm.GetPanelInStack(row.id) == null, row.name);
 				opened++;
 			}
 			Assert.True(opened >= 3);
+			foreach (var e in Host.Exceptions) System.Console.WriteLine("EXC " + e.ToString().Split('\n')[0] + " | " + e.ToString().Split('\n')[1]);
 			Assert.Empty(Host.Exceptions);
 		}
 	}

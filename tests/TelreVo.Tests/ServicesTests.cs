@@ -216,7 +216,7 @@ namespace TelreVo.Tests
                     PurchaseManager.Initialize();
                     PurchaseManager.Purchase("shop.diamond.1");
                     Assert.True(Host.RunUntil(() => outcomes.Count == 2, 600));
-                    Assert.Equal("cancelled shop.diamond.1", outcomes[1]);
+                    Assert.Equal("failed shop.diamond.1", outcomes[1]);
                     Assert.Empty(service.BodiesTo("verifypayment"));
 
                     BillingStore.SetPaid(true);

@@ -1,4 +1,4 @@
-// Stands in for the web view plug-in's WebViewObject: keeps the page address, margins and visibility; no page is shown or run.
+// Stands in for the web view plug-in's WebViewObject: keeps (and prints) the page address, margins and visibility; no page is shown or run.
 using System;
 using UnityEngine;
 
@@ -20,6 +20,7 @@ public class WebViewObject : MonoBehaviour
 	public void LoadURL(string url)
 	{
 		this.url = url;
+		Debug.Log("Web view loads " + url);
 	}
 
 	public void EvaluateJS(string js)

@@ -65,7 +65,7 @@ namespace TelreVo.Purchase {
                         Verify(new Transaction { TransactionId = transactionId, ProductId = productId, Receipt = receipt });
                     },
                     delegate(string reason) {
-                        Raise(PurchaseCancelledEvent, new PurchaseError(reason, productId));
+                        Raise(PurchaseFailedEvent, new PurchaseError(reason, productId));
                     },
                     delegate(string reason) {
                         Raise(PurchaseFailedEvent, new PurchaseError(reason, productId));
