@@ -37,6 +37,7 @@ namespace TelreVo.Server
 			this.cdnFolder = cdnFolder;
 			Accounts.Register(this);
 			Players.Register(this);
+			WorldMap.Register(this);
 			Shop.Register(this);
 			Settings.Register(this);
 		}
