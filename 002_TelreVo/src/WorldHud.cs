@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using TelreVo.Game.ServiceModel.Dtos;
 
 /// <summary>
-/// The HUD over the world map: the coin, diamond and elixir counters, the gacha and inbox buttons
+/// The HUD over the world map: the coin, diamond and elixir counters (each opening its shop), the gacha and inbox buttons
 /// and the lunch box with its new-character flag. Refresh redraws it from the player's inventory.
 /// </summary>
 public class WorldHud : MonoBehaviour
@@ -22,6 +22,8 @@ public class WorldHud : MonoBehaviour
     public UITextMeshShadow textTotalNewOrUnreadMessages;
 
     public UIButton btnCoin;
+    public UIButton btnDiamond;
+    public UIButton btnElixir;
     public UIButton btnGacha;
     public UIButton btnInbox;
 
@@ -67,6 +69,18 @@ public class WorldHud : MonoBehaviour
     protected virtual void Start()
     {
         Refresh();
+        OpenOnClick(btnCoin, eGUI_Id.GUI_COINSHOP);
+        OpenOnClick(btnDiamond, eGUI_Id.GUI_DIAMONDSHOP);
+        OpenOnClick(btnElixir, eGUI_Id.GUI_ELIXIRSHOP);
+    }
+
+    /// <summary>
+    /// A counter's button opens the shop of its currency.
+    /// </summary>
+    static void OpenOnClick(UIButton button, eGUI_Id shop)
+    {
+        if (button != null)
+            button.AddUniqueEventHandler(b => GuiManager.Instance.OpenUIPanel(shop));
     }
 
     protected virtual void OnDestroy()
