@@ -38,6 +38,9 @@ namespace TelreVo.Server
 			Accounts.Register(this);
 			Players.Register(this);
 			WorldMap.Register(this);
+			Friends.Register(this);
+			Inbox.Register(this);
+			Rankings.Register(this);
 			Shop.Register(this);
 			Settings.Register(this);
 		}

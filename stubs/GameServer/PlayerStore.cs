@@ -20,22 +20,15 @@ namespace TelreVo.Server
 			get { return accounts.Count; }
 		}
 
+		public IEnumerable<Account> All
+		{
+			get { return accounts.Values; }
+		}
+
 		public Account Find(string username)
 		{
 			Account account;
 			return username != null && accounts.TryGetValue(username, out account) ? account : null;
-		}
-
-		public Account FindPlayer(string playerId)
-		{
-			foreach (Account account in accounts.Values)
-			{
-				if (account.Summary.PlayerId == playerId)
-				{
-					return account;
-				}
-			}
-			return null;
 		}
 
 		public void Add(Account account)

@@ -8,7 +8,7 @@ namespace TelreVo.Server
 {
 	/// <summary>
 	/// GameData/GameData (base64 of a zip of protobuf tables) and the version in
-	/// Build/_TelreVoVersion ("…r&lt;n&gt;"), and GameData/ShopData (protobuf), found as Resources finds them: any extension.
+	/// Build/_TelreVoVersion ("…r&lt;n&gt;"), found as Resources finds them: any extension.
 	/// Without the GameData file the tables stay empty and the clients keep their bundled data.
 	/// </summary>
 	public class ServerGameData
@@ -19,6 +19,10 @@ namespace TelreVo.Server
 		/// The zip as the client's GameDataDto carries it.
 		/// </summary>
 		public string Data { get; private set; }
+		/// <summary>
+		/// The shop's items (GameData/ShopData, protobuf), as the client reads them.
+		/// </summary>
+		public readonly ShopData Shop = new ShopData();
 
 		public ServerGameData(string resourcesFolder)
 		{
@@ -26,6 +30,11 @@ namespace TelreVo.Server
 			if (version != null)
 			{
 				Version = int.Parse(File.ReadAllText(version).Trim().Split('r')[1]);
+			}
+			string shop = Find(resourcesFolder, "GameData", "ShopData");
+			if (shop != null)
+			{
+				Shop = ProtoBuf.Serializer.Deserialize<ShopData>(new MemoryStream(File.ReadAllBytes(shop)));
 			}
 			string data = Find(resourcesFolder, "GameData", "GameData");
 			if (data == null)
@@ -48,9 +57,6 @@ namespace TelreVo.Server
 				Tables.StampData = GameData.LoadProtoBuf<StampData>(zip, "GameData/StampData");
 				Tables.SnipeBonusData = GameData.LoadProtoBuf<SnipeBonusData>(zip, "GameData/SnipeComboBonus");
 			}
-			string shop = Find(resourcesFolder, "GameData", "ShopData");
-			if (shop != null)
-				Tables.ShopData = ProtoBuf.Serializer.Deserialize<ShopData>(new MemoryStream(File.ReadAllBytes(shop)));
 		}
 
 		static string Find(string resourcesFolder, string folder, string name)

@@ -74,7 +74,6 @@ namespace TelreVo.Tests
 				opened++;
 			}
 			Assert.True(opened >= 3);
-			foreach (var e in Host.Exceptions) System.Console.WriteLine("EXC " + e.ToString().Split('\n')[0] + " | " + e.ToString().Split('\n')[1]);
 			Assert.Empty(Host.Exceptions);
 		}
 	}
