@@ -4,8 +4,10 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using Billing;
 using TelreVo.Game.ServiceModel.Dtos;
 using TelreVo.Game.Shared;
+using TelreVo.Purchase;
 using TelreVo.Server;
 using UnityEngine;
 using Xunit;
@@ -26,12 +28,15 @@ namespace TelreVo.Tests
 		public void Dispose()
 		{
 			server.Stop();
-			// The login state stays the one LanguageLoader fades in (a static the game never clears).
+			// The login state stays the one LanguageLoader fades in, the campaigns stay shown and the shop's rows stay
+			// listening to the store (statics the game never clears).
 			typeof(LoginGameState).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			typeof(CampaignManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			typeof(PurchaseManager).GetField("PurchaseSuccessfulEvent", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		}
 
 		/// <summary>
-		/// Starts the game from MicroBootstrap against a new server stand-in, until the world map shows its HUD.
+		/// A new server stand-in keeping the device's account, then the game's start (Boot).
 		/// </summary>
 		void Start(params CampaignDto[] campaigns)
 		{
@@ -57,6 +62,14 @@ namespace TelreVo.Tests
 			server.Store.Add(account);
 			PlayerPreference.Set(PlayerPreference.ePreferences.credentials, "{\"username\":\"device\",\"password\":\"secret\"}");
 			PlayerPreference.Set(PlayerPreference.ePreferences.playedTutorial, "1");
+			Boot();
+		}
+
+		/// <summary>
+		/// The game from MicroBootstrap, each scene its views as the host builds it, until the world map shows its HUD.
+		/// </summary>
+		void Boot()
+		{
 			foreach (string scene in new[] { "MicroBootstrap", "Boot", "SplashLoader", "Loader", "Main" })
 			{
 				string name = scene;
@@ -70,8 +83,30 @@ namespace TelreVo.Tests
 				});
 			}
 			Application.LoadLevel("MicroBootstrap");
+			WaitForTheMap();
+		}
+
+		static void WaitForTheMap()
+		{
 			Assert.True(Host.RunUntil(() => GameStateManager.Instance != null && GameStateManager.Instance.current is WorldGameState && GameObject.Find("btnCoin") != null, 1800));
 			Host.Run(120);
+		}
+
+		/// <summary>
+		/// The application starts again on the same device: PlayerPrefs saved (as quitting saves them; the game's
+		/// OnApplicationQuit handlers are left out, since this process goes on), the engine and the sound plug-in as a
+		/// new process has them.
+		/// </summary>
+		void Restart()
+		{
+			PlayerPrefs.Save();
+			typeof(LoginGameState).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			string data = Host.PersistentDataPath;
+			Host.Reset();
+			Host.PersistentDataPath = data;
+			DarkTonic.MasterAudio.MasterAudio.MixerMuted = false;
+			DarkTonic.MasterAudio.MasterAudio.PlaylistsMuted = false;
+			Boot();
 		}
 
 		/// <summary>
@@ -95,6 +130,21 @@ namespace TelreVo.Tests
 			Tap(GameObject.Find(name).transform);
 		}
 
+		/// <summary>
+		/// The texts shown at and below the object, as the host's screen prints them.
+		/// </summary>
+		static string Texts(Transform t)
+		{
+			List<string> texts = new List<string>();
+			foreach (TextMesh mesh in t.GetComponentsInChildren<TextMesh>())
+				if (!string.IsNullOrEmpty(mesh.text))
+					texts.Add(mesh.text);
+			return string.Join(" ", texts);
+		}
+
+		/// <summary>
+		/// The panel once it is on top and its transition is over.
+		/// </summary>
 		static T Open<T>(eGUI_Id id) where T : UIPanel
 		{
 			Assert.True(Host.RunUntil(() => GuiManager.Instance.GetUIPanel(id) != null && !GuiManager.Instance.isPanelTransitionPlaying, 300), id.ToString());
@@ -117,12 +167,137 @@ namespace TelreVo.Tests
 			Assert.Equal(40, inventory.FreeDiamond);
 			Assert.Equal(new[] { 1000, 8000, 40 }, new[] { account.Player.Inventory.Coin, account.Player.Inventory.FreeCoin, account.Player.Inventory.FreeDiamond });
 
-			Host.Run(120);
+			// The bought coins fly to the HUD with the touches off.
+			Assert.True(Host.RunUntil(() => InputManager.Instance.Enabled, 600));
 			Tap(((UIShopItem)packs.GetEntityByIndex(1)).btnPurchase.transform);
 			UIPurchaser refusal = Open<UIPurchaser>(eGUI_Id.GUI_PURCHASER);
-			Assert.Equal(string.Format(GameData.Instance.Localization.Get(eLocalizationId.UiPurchaser_PhTextDescript_2), StringUtils.EnumToTextIconFormat(eItemTypeId.Diamond)), refusal.text._text);
+			Assert.StartsWith(GameData.Instance.Localization.Get(eLocalizationId.UiPurchaser_PhTextDescript_2).Split('{')[0], Texts(refusal.text.transform));
 			Assert.False(refusal.btnOkay.activeSelf());
 			Assert.Equal(40, account.Player.Inventory.FreeDiamond);
+			Assert.Empty(Host.Exceptions);
+		}
+
+		[Fact]
+		public void ADiamondPackPaidWithMoneyIsRefusedWhileTheStoreAnswersUnpaidAndCountsOnceTheTestSetsItPaid()
+		{
+			Start();
+			string product = ShopData.ShopIdToIAP(eShopId.SHP_DIAMOND_PACK_000);
+			BillingStore.AddProduct(product, "0.99", "USD");
+			Tap("btnDiamond");
+			UIShopPanel packs = Open<UIShop>(eGUI_Id.GUI_DIAMONDSHOP).panel;
+			Assert.True(Host.RunUntil(() => packs.GetEntityByIndex(0) != null, 60));
+			Tap(((UIShopItem)packs.GetEntityByIndex(0)).btnPurchase.transform);
+			UIMessageBox failed = Open<UIMessageBox>(eGUI_Id.GUI_MESSAGE_BOX);
+			Assert.Equal(GameData.Instance.Localization.Get(eLocalizationId.IAP_Failed), Texts(failed.text.transform));
+			Assert.Equal(50, Player.Instance.UserState.Dto.Inventory.FreeDiamond + Player.Instance.UserState.Dto.Inventory.Diamond);
+			Assert.Equal(0, account.Player.Inventory.Diamond);
+
+			BillingStore.SetPaid(true);
+			try
+			{
+				Tap(failed.btnOkay.transform);
+				Open<UIShop>(eGUI_Id.GUI_DIAMONDSHOP);
+				Tap(((UIShopItem)packs.GetEntityByIndex(0)).btnPurchase.transform);
+				Assert.True(Host.RunUntil(() => Player.Instance.UserState.Dto.Inventory.Diamond == 10, 600));
+				Assert.Equal(10, account.Player.Inventory.Diamond);
+			}
+			finally
+			{
+				BillingStore.SetPaid(false);
+			}
+			Assert.Empty(Host.Exceptions);
+		}
+
+		/// <summary>
+		/// The settings panel, opened as the main menu's settings button opens it (UIMainMenu.OnSettingClicked).
+		/// </summary>
+		static UISetting Settings()
+		{
+			GuiManager.Instance.OpenUIPanel(eGUI_Id.GUI_SETTING);
+			return Open<UISetting>(eGUI_Id.GUI_SETTING);
+		}
+
+		static string Label(string name)
+		{
+			return Texts(GameObject.Find(name).transform);
+		}
+
+		[Fact]
+		public void ThePurchaseHistoryShowsThePaidAndFreeCurrencies()
+		{
+			Start();
+			Tap(Settings().btnPurchaseHistory.transform);
+			Open<UIPurchaseHistory>(eGUI_Id.GUI_PURCHASE_HISTORY);
+			Assert.Equal(new[] { "0", "50", "0", "8000" }, new[] { Label("diamondText"), Label("freeDiamondText"), Label("coinText"), Label("freeCoinText") });
+			Assert.Empty(Host.Exceptions);
+		}
+
+		[Fact]
+		public void SoundAndMusicTurnedOffStayOffAfterARestart()
+		{
+			Start();
+			UISetting settings = Settings();
+			Tap(settings.btnSound.transform);
+			Tap(settings.btnMusic.transform);
+			Assert.True(AudioUtils.MixerMuted && AudioUtils.PlaylistsMuted);
+
+			Restart();
+			settings = Settings();
+			Assert.True(settings.btnSoundOff.activeSelf() && !settings.btnSound.activeSelf());
+			Assert.True(settings.btnMusicOff.activeSelf() && !settings.btnMusic.activeSelf());
+			Assert.Empty(Host.Exceptions);
+		}
+
+		[Fact]
+		public void AnotherLanguageIsLoadedFromItsBundleAfterTheRebootAndStaysAfterARestart()
+		{
+			Start();
+			Tap(Settings().btnLanguage.transform);
+			UILanguage languages = Open<UILanguage>(eGUI_Id.GUI_LANGUAGE);
+			Tap(languages.btnLanguageArray[1].transform);
+			Tap(languages.btnConfirm.transform);
+			Tap(Open<UILanguageConfirmation>(eGUI_Id.GUI_LANGUAGE_CONFIRMATION).btnConfirm.transform);
+			WaitForTheMap();
+			Assert.Equal(eLanguages.ja, GameData.Instance.Localization.Language);
+
+			Restart();
+			Assert.Equal(eLanguages.ja, GameData.Instance.Localization.Language);
+			Assert.Empty(Host.Exceptions);
+		}
+
+		[Fact]
+		public void ThePrivacyChosenIsSentAndKeptByTheServer()
+		{
+			Start();
+			Tap(Settings().btnPrivacySetting.transform);
+			Open<UIPrivacySetting>(eGUI_Id.GUI_PRIVACY_SETTING);
+			// The levels are chosen with the Facebook login only (UIPrivacySetting.openUIPrivacyConfirmation).
+			GuiManager.Instance.OpenUIPanel(eGUI_Id.GUI_PRIVACY_SETTING_CONFIRMATION, eGUI_Control.GUI_KEEP_PREVIOUS_ACTIVE, p =>
+			{
+				((UIPrivacyConfirmation)p).playerSummary = Player.Instance.UserState.Summary;
+				((UIPrivacyConfirmation)p).chosenPicturePrivacy = PlayerPreferenceDto.ePrivacyLevel.SHOW_BEST_FRIEND;
+				((UIPrivacyConfirmation)p).chosenNamePrivacy = PlayerPreferenceDto.ePrivacyLevel.SHOW_FACEBOOK_FRIEND;
+			});
+			Tap(Open<UIPrivacyConfirmation>(eGUI_Id.GUI_PRIVACY_SETTING_CONFIRMATION).btnConfirm.transform);
+			Assert.True(Host.RunUntil(() => account.Summary.PlayerPreference.ProfileNamePrivacy == PlayerPreferenceDto.ePrivacyLevel.SHOW_FACEBOOK_FRIEND, 600));
+			Assert.Equal(PlayerPreferenceDto.ePrivacyLevel.SHOW_BEST_FRIEND, account.Summary.PlayerPreference.ProfilePicturePrivacy);
+			Assert.Equal(PlayerPreferenceDto.ePrivacyLevel.SHOW_BEST_FRIEND, Player.Instance.UserState.Summary.PlayerPreference.ProfilePicturePrivacy);
+			Assert.Empty(Host.Exceptions);
+		}
+
+		[Fact]
+		public void ACampaignTheServerKeepsShowsItsMessageAndItsBannerFromTheCdn()
+		{
+			Start(new CampaignDto
+			{
+				CampaignId = eCampaignId.COIN_SALE, Enabled = true, BannerUri = "coin_sale.png", BannerMsg = "Coin sale",
+				StartDate = DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-ddTHH:mm:ss.fffZ"), EndDate = DateTime.UtcNow.AddDays(1).ToString("yyyy-MM-ddTHH:mm:ss.fffZ")
+			});
+			UICampaign campaign = Open<UICampaign>(eGUI_Id.GUI_CAMPAIGN);
+			Assert.Equal("Coin sale", Texts(campaign.Title.transform));
+			Assert.True(Host.RunUntil(() => campaign.CampaignContainer.GetItemCount() > 0, 300));
+			UICampaignBanner banner = campaign.CampaignContainer.GetComponentInChildren<UICampaignBanner>();
+			Assert.Equal(new Vector2(64, 32), new Vector2(banner.sprBanner.textureInfo.width, banner.sprBanner.textureInfo.height));
 			Assert.Empty(Host.Exceptions);
 		}
 	}

@@ -26,7 +26,7 @@ namespace Billing
 		}
 
 		/// <summary>
-		/// Answers with the requested products that are on sale; ids the store doesn't sell are left out.
+		/// Answers, on the next frame, with the requested products that are on sale; ids the store doesn't sell are left out.
 		/// </summary>
 		public static void RequestProducts(IList<string> productIds, Action<List<BillingProduct>> onReceived)
 		{
@@ -39,7 +39,7 @@ namespace Billing
 					found.Add(product);
 				}
 			}
-			onReceived(found);
+			BillingListener.Post(() => onReceived(found));
 		}
 
 		/// <summary>

@@ -31,13 +31,10 @@ namespace TelreVo.Purchase {
         }
 
         /// <summary>
-        /// Asks the store for the products; ids that it doesn't sell are left out of the list.
+        /// Asks the store for the products (the shop asks before it initializes the store); ids that it doesn't
+        /// sell are left out of the list.
         /// </summary>
         public static void RequestProducts(List<string> productIds) {
-            if (!initialized) {
-                Raise(ProductListRequestFailedEvent, new PurchaseError("The store is not initialized"));
-                return;
-            }
             BillingStore.RequestProducts(productIds, delegate(List<BillingProduct> found) {
                 List<Product> list = found.ConvertAll(p => new Product { Id = p.Id, Price = p.Price, CurrencyCode = p.CurrencyCode });
                 foreach (Product product in list) {
