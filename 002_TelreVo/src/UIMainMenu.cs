@@ -20,6 +20,7 @@ public class UIMainMenu : UIPanel {
     public UIButton btnNotification;
     public UIButton btnSetting;
     public UIButton btnTutorial;
+    public UIButton btnCode;
     public UITextMeshShadow txtClearNewCount;
     public UITextMeshShadow txtFriendNewCount;
     public UITextMeshShadow txtCollectionNewCount;
@@ -42,6 +43,7 @@ public class UIMainMenu : UIPanel {
         btnNotification.AddUniqueEventHandler((UIButton.ButtonEventHandler)OnNotificationClicked);
         btnClearlist.AddUniqueEventHandler((UIButton.ButtonEventHandler)OnClearlistClicked);
         btnTutorial.AddUniqueEventHandler((UIButton.ButtonEventHandler)OnBtnTutorialClick);
+        btnCode.AddUniqueEventHandler((UIButton.ButtonEventHandler)OnCodeClicked);
         // The lunchbox handler is added here but is not removed in OnPopped, unlike the button
         // handlers.
         lunchBox.AddUniqueEventHandler((UIButton.ButtonEventHandler)OnLunchboxClick);

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using TelreVo.Game.ServiceModel.Dtos;
 
 /// <summary>
-/// The HUD over the world map: the coin, diamond and elixir counters (each opening its shop), the gacha and inbox buttons
+/// The HUD over the world map: the coin, diamond and elixir counters (each opening its shop), the main menu, gacha and inbox buttons
 /// and the lunch box with its new-character flag. Refresh redraws it from the player's inventory.
 /// </summary>
 public class WorldHud : MonoBehaviour
@@ -24,6 +24,7 @@ public class WorldHud : MonoBehaviour
     public UIButton btnCoin;
     public UIButton btnDiamond;
     public UIButton btnElixir;
+    public UIButton btnMenu;
     public UIButton btnGacha;
     public UIButton btnInbox;
 
@@ -72,10 +73,11 @@ public class WorldHud : MonoBehaviour
         OpenOnClick(btnCoin, eGUI_Id.GUI_COINSHOP);
         OpenOnClick(btnDiamond, eGUI_Id.GUI_DIAMONDSHOP);
         OpenOnClick(btnElixir, eGUI_Id.GUI_ELIXIRSHOP);
+        OpenOnClick(btnMenu, eGUI_Id.GUI_MAIN_MENU);
     }
 
     /// <summary>
-    /// A counter's button opens the shop of its currency.
+    /// A counter's button opens the shop of its currency; the menu button, the main menu.
     /// </summary>
     static void OpenOnClick(UIButton button, eGUI_Id shop)
     {

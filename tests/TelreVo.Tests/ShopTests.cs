@@ -209,11 +209,17 @@ namespace TelreVo.Tests
 		}
 
 		/// <summary>
-		/// The settings panel, opened as the main menu's settings button opens it (UIMainMenu.OnSettingClicked).
+		/// The main menu, from the HUD's menu button.
 		/// </summary>
+		static UIMainMenu Menu()
+		{
+			Tap("btnMenu");
+			return Open<UIMainMenu>(eGUI_Id.GUI_MAIN_MENU);
+		}
+
 		static UISetting Settings()
 		{
-			GuiManager.Instance.OpenUIPanel(eGUI_Id.GUI_SETTING);
+			Tap(Menu().btnSetting.transform);
 			return Open<UISetting>(eGUI_Id.GUI_SETTING);
 		}
 
@@ -298,6 +304,17 @@ namespace TelreVo.Tests
 			Assert.True(Host.RunUntil(() => campaign.CampaignContainer.GetItemCount() > 0, 300));
 			UICampaignBanner banner = campaign.CampaignContainer.GetComponentInChildren<UICampaignBanner>();
 			Assert.Equal(new Vector2(64, 32), new Vector2(banner.sprBanner.textureInfo.width, banner.sprBanner.textureInfo.height));
+			Assert.Empty(Host.Exceptions);
+		}
+
+		[Fact]
+		public void TheCouponPageOfThePlayerIsHandedToTheWebView()
+		{
+			Start();
+			Tap(Menu().btnCode.transform);
+			UIClaimCode coupons = Open<UIClaimCode>(eGUI_Id.GUI_CLAIM_CODE);
+			Assert.Equal(server.Url + "web/en/coupon?uu=" + TelreVo.DrUtils.DetectUDID() + "&u=" + account.Summary.LastUserId,
+				typeof(WebViewObject).GetField("url", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(coupons.webViewObject));
 			Assert.Empty(Host.Exceptions);
 		}
 	}
