@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.IO;
 using TelreVo;
 using TelreVo.Game.Shared;
@@ -22,6 +23,12 @@ namespace TelreVo.Tests
 			throw new DirectoryNotFoundException("002_TelreVo/Resources");
 		}
 
+		/// <summary>
+		/// Panels that open only with what their caller gives them (a friend, a list, a message, a board's
+		/// rewards, the world map's HUD); the issue tests open them through their callers.
+		/// </summary>
+		static readonly string[] OpenedByCallers = { "CONFIRM_INBOX_REWARD", "FRIEND_DETAILS", "FRIEND_LIST", "FRIEND_RANKING_REWARD_INFO", "FRIEND_REQUEST", "INBOX", "WORLD_RANKING_REWARD_INFO" };
+
 		[Fact]
 		public void EveryShippedPanelOpensAndCloses()
 		{
@@ -31,12 +38,13 @@ namespace TelreVo.Tests
 			Host.SystemLanguage = SystemLanguage.English;
 			GameData.CreateInstance();
 			GameData.Instance.fontSizeTable = Resources.Load<FontSizeTable>("UI/Font/_FontSizeTable");
+			// The language bundle is keyed by the connection's CDN address, as at the start.
+			Connection.Instance.Initialize();
 			new GameObject("Resources").AddComponent<ResourcesManager>();
 			GameData.Instance.CheckPreferredLanguage();
 			Assert.True(Host.RunUntil(() => ResourcesManager.Instance.IsLanguageBundleReady(GameData.Instance.currentLanguage), 600));
 			Assert.True(GameData.Instance.Initialize());
 			// The game data and a player in the start state with a first character, as the world map has them.
-			Connection.Instance.Initialize();
 			LoaderState state = LoaderState.Loading;
 			GameData.Instance.StartLoadFromServer(null, args => state = args.State);
 			Assert.True(Host.RunUntil(() => state == LoaderState.Idle, 100));
@@ -62,7 +70,7 @@ namespace TelreVo.Tests
 			int opened = 0;
 			foreach (GuiEnumMapping row in Resources.Load<GuiNameTable>("UI/_GuiNameTable").nameTable)
 			{
-				if (!File.Exists(Path.Combine(Host.ResourcesPath, "UI", row.name + ".view")))
+				if (!File.Exists(Path.Combine(Host.ResourcesPath, "UI", row.name + ".view")) || OpenedByCallers.Contains(row.name))
 					continue;
 				gm.OpenUIPanel(row.id);
 				Host.Run(60);
