@@ -54,6 +54,8 @@ namespace TelreVo.Tests
 			PlayerHelper.SelectCharacter(Player.Instance.UserState.Dto, eCharacterId.CBS_CHAR_FOOD_HERO_001, GameData.Instance.CharacterData);
 			Player.Instance.UserState.Summary.MainHero = InventoryHelper.GetCharacter(Player.Instance.UserState.Dto.Inventory, eCharacterId.CBS_CHAR_FOOD_HERO_001);
 			new GameObject("GameStateManager").AddComponent<GameStateManager>();
+			// No campaigns yet, as at the start (another test's may linger in the static manager).
+			typeof(CampaignManager).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 
 			Camera cam = new GameObject("UICamera").AddComponent<Camera>();
 			cam.gameObject.AddComponent<FluidUICamera>();
