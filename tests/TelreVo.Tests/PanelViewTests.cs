@@ -25,9 +25,9 @@ namespace TelreVo.Tests
 
 		/// <summary>
 		/// Panels that open only with what their caller gives them (the stage's blocks, a friend, a list, a message, a
-		/// board's rewards, the world map's HUD); the issue tests open them through their callers.
+		/// board's rewards, the world map's HUD, a stage's offer); the issue tests open them through their callers.
 		/// </summary>
-		static readonly string[] OpenedByCallers = { "CONFIRM_INBOX_REWARD", "FRIEND_BLOCK_SELECTION", "FRIEND_DETAILS", "FRIEND_LIST", "FRIEND_RANKING_REWARD_INFO", "FRIEND_REQUEST", "INBOX", "WORLD_RANKING_REWARD_INFO" };
+		static readonly string[] OpenedByCallers = { "CONFIRM_INBOX_REWARD", "FRIEND_BLOCK_SELECTION", "FRIEND_DETAILS", "FRIEND_LIST", "FRIEND_RANKING_REWARD_INFO", "FRIEND_REQUEST", "INBOX", "WORLD_RANKING_REWARD_INFO", "SECRET_SHOP" };
 
 		[Fact]
 		public void EveryShippedPanelOpensAndCloses()
@@ -54,6 +54,8 @@ namespace TelreVo.Tests
 			PlayerHelper.SelectCharacter(Player.Instance.UserState.Dto, eCharacterId.CBS_CHAR_FOOD_HERO_001, GameData.Instance.CharacterData);
 			Player.Instance.UserState.Summary.MainHero = InventoryHelper.GetCharacter(Player.Instance.UserState.Dto.Inventory, eCharacterId.CBS_CHAR_FOOD_HERO_001);
 			new GameObject("GameStateManager").AddComponent<GameStateManager>();
+			// No campaigns yet, as at the start (another test's may linger in the static manager).
+			typeof(CampaignManager).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 
 			Camera cam = new GameObject("UICamera").AddComponent<Camera>();
 			cam.gameObject.AddComponent<FluidUICamera>();

@@ -31,13 +31,10 @@ namespace TelreVo.Purchase {
         }
 
         /// <summary>
-        /// Asks the store for the products; ids that it doesn't sell are left out of the list.
+        /// Asks the store for the products (the shop asks before it initializes the store); ids that it doesn't
+        /// sell are left out of the list.
         /// </summary>
         public static void RequestProducts(List<string> productIds) {
-            if (!initialized) {
-                Raise(ProductListRequestFailedEvent, new PurchaseError("The store is not initialized"));
-                return;
-            }
             BillingStore.RequestProducts(productIds, delegate(List<BillingProduct> found) {
                 List<Product> list = found.ConvertAll(p => new Product { Id = p.Id, Price = p.Price, CurrencyCode = p.CurrencyCode });
                 foreach (Product product in list) {
@@ -65,7 +62,7 @@ namespace TelreVo.Purchase {
                         Verify(new Transaction { TransactionId = transactionId, ProductId = productId, Receipt = receipt });
                     },
                     delegate(string reason) {
-                        Raise(PurchaseCancelledEvent, new PurchaseError(reason, productId));
+                        Raise(PurchaseFailedEvent, new PurchaseError(reason, productId));
                     },
                     delegate(string reason) {
                         Raise(PurchaseFailedEvent, new PurchaseError(reason, productId));
