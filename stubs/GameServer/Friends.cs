@@ -77,6 +77,15 @@ namespace TelreVo.Server
 			return list;
 		}
 
+		/// <summary>
+		/// For StageClear: whether the result offers a friend request to the player whose block helped
+		/// (reply.ShowFriendRequest), that is a player kept here whom the player does not follow yet.
+		/// </summary>
+		public static bool OffersFriendRequest(GameServer server, Account account, string friendPlayerId)
+		{
+			return !string.IsNullOrEmpty(friendPlayerId) && FindPlayer(server, friendPlayerId) != null && !Relation(account, friendPlayerId).IsFollowing;
+		}
+
 		static List<FriendDetailsDto> List(GameServer server, Account account, bool bestFriends, bool follows, bool followers)
 		{
 			List<FriendDetailsDto> list = new List<FriendDetailsDto>();

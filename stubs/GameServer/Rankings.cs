@@ -51,6 +51,31 @@ namespace TelreVo.Server
 			return stats == null ? 0 : stats.Score;
 		}
 
+		/// <summary>
+		/// For StageClear: a cleared stage's score added to the player's week (stats whose Id is the week's end) and,
+		/// while the player's league runs, to the league (Id its end), where the boards read them.
+		/// </summary>
+		public static void AddScore(Account account, int score)
+		{
+			PlayerSummaryDto s = account.Summary;
+			AddTo(s.Score.Weekly, Add(WeekStart(), LeaderboardHelper.Config.WeekTimeSpan), score);
+			if (!string.IsNullOrEmpty(s.WorldRankingEndDate) && s.WorldRankingEndDate.FromIso8601String() > DateTime.UtcNow)
+			{
+				AddTo(s.Score.World, s.WorldRankingEndDate, score);
+			}
+		}
+
+		static void AddTo(List<PlayerScoreDto.Stats> list, string id, int score)
+		{
+			PlayerScoreDto.Stats stats = RankingHelper.FindStatsByDateId(list, id);
+			if (stats == null)
+			{
+				stats = new PlayerScoreDto.Stats(id, eStageId.NULL);
+				list.Add(stats);
+			}
+			stats.Score += score;
+		}
+
 		static int WorldScore(PlayerSummaryDto summary, string start)
 		{
 			PlayerScoreDto.Stats stats = RankingHelper.FindWorldStats(summary.Score, start);

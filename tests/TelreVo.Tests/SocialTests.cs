@@ -150,16 +150,17 @@ namespace TelreVo.Tests
 		// B's score of this week, as a stage clear keeps it.
 		void ScoreB(int score)
 		{
-			Account account = TelreVo.Server.Friends.FindPlayer(server, bId);
-			string weekEnd = LeaderboardHelper.GetStartOfWeek(DateTime.UtcNow.AddDays(7));
-			account.Summary.Score.Weekly.Add(new PlayerScoreDto.Stats(weekEnd, eStageId.NULL) { Score = score });
+			Rankings.AddScore(TelreVo.Server.Friends.FindPlayer(server, bId), score);
 		}
 
 		[Fact]
 		public void AFriendRequestAcceptedFromTheInboxMakesBestFriendsUntilOneStopsFollowing()
 		{
 			int diamonds = A.Player.Inventory.FreeDiamond;
+			Account b = TelreVo.Server.Friends.FindPlayer(server, bId);
+			Assert.True(TelreVo.Server.Friends.OffersFriendRequest(server, b, aId));
 			BefriendThroughInbox();
+			Assert.False(TelreVo.Server.Friends.OffersFriendRequest(server, b, aId));
 			Assert.True(TelreVo.Server.Friends.Relation(A, bId).IsFriend);
 			Assert.Equal(diamonds + (int)GameDefinitions.DEF_BEST_FRIEND_REWARD_DIAMOND_AMT, A.Player.Inventory.FreeDiamond);
 			Assert.Single(Post<GetFriendsResponseDto>("GetFriends", new GetFriends { BestFriends = true }).Friends, f => f.PlayerId == aId);
@@ -245,10 +246,10 @@ namespace TelreVo.Tests
 			LeaderboardHelper.Config = new RankingConfigDto { WorldStartOffset = TimeSpan.FromMinutes(1), WorldTimeSpan = TimeSpan.FromDays(6.9) };
 			try
 			{
-				GetLeaderboardResponseDto bBoard = Post<GetLeaderboardsResponseDto>("GetLeaderboards", new GetLeaderboards { ParamsList = new System.Collections.Generic.List<GetLeaderboards.Params> { new GetLeaderboards.Params { Type = eRankingId.GRK_FRIEND } } }).ResponseList[0];
+				Post<GetLeaderboardsResponseDto>("GetLeaderboards", new GetLeaderboards { ParamsList = new System.Collections.Generic.List<GetLeaderboards.Params> { new GetLeaderboards.Params { Type = eRankingId.GRK_FRIEND } } });
 				Post<InboxClaimItemResponseDto>("inboxclaimitem", new InboxClaimItem { MessageContentKey = "ClaimAll" });
 				Assert.Equal(OperationStatus.Success, Post<JoinWorldRankingResponseDto>("JoinWorldRanking", new JoinWorldRanking()).Status);
-				TelreVo.Server.Friends.FindPlayer(server, bId).Summary.Score.World.Add(new PlayerScoreDto.Stats(bBoard.WorldRankingEndDate, eStageId.NULL) { Score = 900 });
+				ScoreB(900);
 
 				// The leaderboards as the main menu opens them: the invitation first.
 				Connection.Instance.Server.GetLeaderboards(new System.Collections.Generic.List<GetLeaderboards.Params> { new GetLeaderboards.Params { Type = eRankingId.GRK_FRIEND }, new GetLeaderboards.Params { Type = eRankingId.GRK_WORLD, ResultOnly = true } }, r =>
