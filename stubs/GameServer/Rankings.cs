@@ -53,16 +53,52 @@ namespace TelreVo.Server
 
 		/// <summary>
 		/// For StageClear: a cleared stage's score added to the player's week (stats whose Id is the week's end) and,
-		/// while the player's league runs, to the league (Id its end), where the boards read them.
+		/// while the player's league runs, to the league (Id its end), where the boards read them. Returns the
+		/// overtake the result shows (reply.WeeklyRankingUp): the best friend ranked highest of those the week's
+		/// score passed, or null.
 		/// </summary>
-		public static void AddScore(Account account, int score)
+		public static RankingUpDto AddScore(GameServer server, Account account, int score)
 		{
 			PlayerSummaryDto s = account.Summary;
+			int before = WeeklyScore(s);
 			AddTo(s.Score.Weekly, Add(WeekStart(), LeaderboardHelper.Config.WeekTimeSpan), score);
 			if (!string.IsNullOrEmpty(s.WorldRankingEndDate) && s.WorldRankingEndDate.FromIso8601String() > DateTime.UtcNow)
 			{
 				AddTo(s.Score.World, s.WorldRankingEndDate, score);
 			}
+			int after = WeeklyScore(s);
+			List<int> friends = new List<int>();
+			Account passed = null;
+			foreach (FriendDto f in account.Friends.Friends)
+			{
+				Account other = f.IsFriend ? Friends.FindPlayer(server, f.PlayerId) : null;
+				if (other != null)
+				{
+					int w = WeeklyScore(other.Summary);
+					friends.Add(w);
+					passed = before <= w && w < after && (passed == null || w > WeeklyScore(passed.Summary)) ? other : passed;
+				}
+			}
+			if (passed == null)
+			{
+				return null;
+			}
+			int rating = WeeklyScore(passed.Summary);
+			return new RankingUpDto
+			{
+				Me = Entry(account, 1 + friends.FindAll(w => w > before).Count, 1 + friends.FindAll(w => w > after).Count, before, after),
+				Friend = Entry(passed, 1 + friends.FindAll(w => w > rating).Count + (before > rating ? 1 : 0), 2 + friends.FindAll(w => w > rating).Count, rating, rating)
+			};
+		}
+
+		static RankingUpDto.Entry Entry(Account player, int prevRank, int rank, int prevRating, int rating)
+		{
+			PlayerSummaryDto s = player.Summary;
+			return new RankingUpDto.Entry
+			{
+				PlayerId = s.PlayerId, Name = s.Name, FacebookId = s.FacebookId, PrevRank = prevRank, Rank = rank, PrevRating = prevRating, Rating = rating,
+				MainCharacter = s.MainHero, SubCharacter = s.SubHero
+			};
 		}
 
 		static void AddTo(List<PlayerScoreDto.Stats> list, string id, int score)

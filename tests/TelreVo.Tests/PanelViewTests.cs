@@ -25,9 +25,9 @@ namespace TelreVo.Tests
 
 		/// <summary>
 		/// Panels that open only with what their caller gives them (the stage's blocks, a friend, a list, a message, a
-		/// board's rewards, the world map's HUD, a stage's offer); the issue tests open them through their callers.
+		/// board's rewards, an overtake, the world map's HUD, a stage's offer); the issue tests open them through their callers.
 		/// </summary>
-		static readonly string[] OpenedByCallers = { "CONFIRM_INBOX_REWARD", "FRIEND_BLOCK_SELECTION", "FRIEND_DETAILS", "FRIEND_LIST", "FRIEND_RANKING_REWARD_INFO", "FRIEND_REQUEST", "INBOX", "WORLD_RANKING_REWARD_INFO", "SECRET_SHOP" };
+		static readonly string[] OpenedByCallers = { "CONFIRM_INBOX_REWARD", "FRIEND_BLOCK_SELECTION", "FRIEND_DETAILS", "FRIEND_LIST", "FRIEND_RANKING_OVERTAKE", "FRIEND_RANKING_REWARD_INFO", "FRIEND_REQUEST", "INBOX", "WORLD_RANKING_REWARD_INFO", "SECRET_SHOP" };
 
 		[Fact]
 		public void EveryShippedPanelOpensAndCloses()

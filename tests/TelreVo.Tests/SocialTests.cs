@@ -150,7 +150,7 @@ namespace TelreVo.Tests
 		// B's score of this week, as a stage clear keeps it.
 		void ScoreB(int score)
 		{
-			Rankings.AddScore(TelreVo.Server.Friends.FindPlayer(server, bId), score);
+			Rankings.AddScore(server, TelreVo.Server.Friends.FindPlayer(server, bId), score);
 		}
 
 		[Fact]
@@ -236,6 +236,14 @@ namespace TelreVo.Tests
 			Host.Run(120);
 			UILeaderboard_Item[] rows = board.GetComponentsInChildren<UILeaderboard_Item>();
 			Assert.Equal(new[] { 700, 0 }, Array.ConvertAll(rows, r => r.score.value));
+
+			// A's stage scores 800: the result's overtake shows B's card over A's before they swap.
+			RankingUpDto up = Rankings.AddScore(server, A, 800);
+			UIFriendRankingOvertake overtake = (UIFriendRankingOvertake)GuiManager.Instance.OpenUIPanel(eGUI_Id.GUI_FRIEND_RANKING_OVERTAKE, eGUI_Control.GUI_NORMAL, p => ((UIFriendRankingOvertake)p).WeeklyRankingUp = up);
+			Host.Run(30);
+			Assert.Equal(new[] { "1", "2" }, new[] { overtake.topItem.rank.GetComponent<TextMesh>().text, overtake.bottomItem.rank.GetComponent<TextMesh>().text });
+			Assert.Equal(new[] { 1, 2, 0, 800 }, new[] { up.Me.Rank, up.Friend.Rank, up.Me.PrevRating, up.Me.Rating });
+			GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_NULL, eGUI_Control.GUI_PURGE_ALL);
 		}
 
 		[Fact]
