@@ -16,5 +16,9 @@ namespace TelreVo.Server
 		public PlayerDto Player;
 		public List<ProgressionDto> Progression;
 		public PlayerSummaryDto Summary;
+		/// <summary>
+		/// The players who like this one, by player id.
+		/// </summary>
+		public readonly List<string> LikedBy = new List<string>();
 	}
 }

@@ -36,6 +36,8 @@ namespace TelreVo.Server
 			Accounts.Register(this);
 			Players.Register(this);
 			WorldMap.Register(this);
+			Gacha.Register(this);
+			LunchBox.Register(this);
 		}
 
 		/// <summary>

@@ -477,7 +477,7 @@ namespace UnityEngine
 		static bool IsList(Type t) { return t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>); }
 		static Type ElementType(Type t) { return t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0]; }
 		static bool IsReference(Type t) { return t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t); }
-		static bool IsSerializable(Type t) { return !t.IsPrimitive && !t.IsEnum && t != typeof(string) && (t.Assembly != typeof(ViewLoader).Assembly || t.IsClass) && t.IsDefined(typeof(SerializableAttribute), false); }
+		static bool IsSerializable(Type t) { return !t.IsPrimitive && !t.IsEnum && t != typeof(string) && (t.Assembly != typeof(ViewLoader).Assembly || t.IsClass || t == typeof(Keyframe)) && t.IsDefined(typeof(SerializableAttribute), false); }
 		static bool IsAsset(Type t) { return typeof(ScriptableObject).IsAssignableFrom(t) || t == typeof(AnimationClip); }
 		static int Count(object v) { return v == null ? 0 : ((ICollection)v).Count; }
 

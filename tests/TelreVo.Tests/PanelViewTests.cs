@@ -21,6 +21,10 @@ namespace TelreVo.Tests
 			throw new DirectoryNotFoundException("002_TelreVo/Resources");
 		}
 
+		// Panels that act on their opener's data or ask the server as they open (a draw, its result, the lunch box's
+		// like count); the jobs' tests open them (GachaTests).
+		static readonly eGUI_Id[] OpenedWithTheirCallersData = { eGUI_Id.GUI_GACHA_IN_PORGRESS, eGUI_Id.GUI_GACHA_RESULT, eGUI_Id.GUI_LUNCH_BOX };
+
 		[Fact]
 		public void EveryShippedPanelOpensAndCloses()
 		{
@@ -38,22 +42,22 @@ namespace TelreVo.Tests
 			GameData.Instance.StartLoadFromServer(null, args => state = args.State);
 			Assert.True(Host.RunUntil(() => state == LoaderState.Idle, 100));
 
-			Camera cam = new GameObject("UICamera").AddComponent<Camera>();
-			cam.gameObject.AddComponent<FluidUICamera>();
-			new GameObject("Curves").AddComponent<CurveHelper>();
-			InputManager input = new GameObject("Input").AddComponent<InputManager>();
-			input.uiCamera = cam;
-			GameObject guiGo = new GameObject("Gui");
-			guiGo.SetActive(false);
-			GuiManager gm = guiGo.AddComponent<GuiManager>();
-			gm.cameras = new Camera[] { cam };
-			guiGo.SetActive(true);
+			// A player on the world map: the tables, an offline player in the start state, the Main scene's views.
+			LoaderState loaded = LoaderState.Loading;
+			GameData.Instance.StartLoadFromServer(null, args => loaded = args.State);
+			Assert.True(Host.RunUntil(() => loaded == LoaderState.Idle, 100));
+			GameData.Instance.LoadClientOnlyData();
+			Player.CreateInstance();
+			Player.Instance.InitializeFromServerLocal(Player.CreateLocalPlayerState());
+			new GameObject("WorldClock").AddComponent<WorldClock>();
+			UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scenes/Main/Main"));
+			GuiManager gm = GuiManager.Instance;
 			Host.Run(2);
 
 			int opened = 0;
 			foreach (GuiEnumMapping row in Resources.Load<GuiNameTable>("UI/_GuiNameTable").nameTable)
 			{
-				if (!File.Exists(Path.Combine(Host.ResourcesPath, "UI", row.name + ".view")))
+				if (!File.Exists(Path.Combine(Host.ResourcesPath, "UI", row.name + ".view")) || Array.IndexOf(OpenedWithTheirCallersData, row.id) >= 0)
 					continue;
 				gm.OpenUIPanel(row.id);
 				Host.Run(60);

@@ -600,7 +600,7 @@ namespace TelreVo.Game.Shared
 				break;
 			}
 			// This boost passes through with no level change; it is only moved onto the character.
-			case eSkillId.SKL_DEFENSE_UP_EFFECT:
+			case eSkillId.SBS_LegendSpice:
 				break;
 			default:
 				return false;
