@@ -354,7 +354,7 @@ public class UIGacha_InProgress : UIPanel
                 {
                     GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_MESSAGE_BOX, eGUI_Control.GUI_NORMAL, true);
                     DoFinish();
-                }, localization.Get(eLocalizationId.LABEL_CANCEL), localization.Get(eLocalizationId.GUI_GACHA_RETRY_YES_BUTTON));
+                }, localization.Get(eLocalizationId.LABEL_CANCEL), localization.Get(eLocalizationId.GUI_GACHA_RETRY_YES_BUTTON), true);
                 msgBox.btnClose.SetActive(false);
                 msgBox.SetActive(false);
             }, null);
