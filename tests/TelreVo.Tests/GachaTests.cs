@@ -223,10 +223,12 @@ namespace TelreVo.Tests
 				bool isNew;
 				GachaHelper.AddCharacter(a.Player.Inventory, eCharacterId.CBS_CHAR_FOOD_HERO_002, server.Data.Tables, out isNew);
 				PlayerHelper.AutoAddCharacterToLunchBox(a.Player.LunchBoxSelection, eCharacterId.CBS_CHAR_FOOD_HERO_002, server.Data.Tables.CharacterData);
-				a.LikedBy.AddRange(new[] { "player_2", "player_3", "player_4", "player_5", "player_6" });
+				Account fan = Players.Create(new CreateUser { Username = "fan", Password = "fan" }, server.Data, 2);
+				fan.Likes.LikedPlayerIds.Add(a.Summary.PlayerId);
+				server.Store.Add(fan);
 			});
 			OpenLunchBox();
-			// Five likes reach the likes decoration's first level, which comes with its panel.
+			// A player's like reaches the likes decoration's first level, which comes with its panel.
 			Assert.True(Host.RunUntil(() => Open(eGUI_Id.GUI_DECORATION_NOTHING), 300));
 			Assert.Equal(1, InventoryHelper.GetBoostAmount(account.Player.Inventory.DecorationBoosts, eSkillId.DECORATION_LIKES_BOOST));
 			Tap("btnOk");

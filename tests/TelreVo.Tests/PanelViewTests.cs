@@ -1,6 +1,8 @@
 using System;
+using System.Linq;
 using System.IO;
 using TelreVo;
+using TelreVo.Game.Shared;
 using UnityEngine;
 using Xunit;
 
@@ -21,9 +23,11 @@ namespace TelreVo.Tests
 			throw new DirectoryNotFoundException("002_TelreVo/Resources");
 		}
 
-		// Panels that act on their opener's data or ask the server as they open (a draw, its result, the lunch box's
-		// like count); the jobs' tests open them (GachaTests).
-		static readonly eGUI_Id[] OpenedWithTheirCallersData = { eGUI_Id.GUI_GACHA_IN_PORGRESS, eGUI_Id.GUI_GACHA_RESULT, eGUI_Id.GUI_LUNCH_BOX };
+		/// <summary>
+		/// Panels that open only with what their caller gives them (a friend, a list, a message, a board's
+		/// rewards, the world map's HUD); the issue tests open them through their callers.
+		/// </summary>
+		static readonly string[] OpenedByCallers = { "CONFIRM_INBOX_REWARD", "FRIEND_DETAILS", "FRIEND_LIST", "FRIEND_RANKING_REWARD_INFO", "FRIEND_REQUEST", "INBOX", "WORLD_RANKING_REWARD_INFO", "GACHA_IN_PORGRESS", "GACHA_RESULT", "LUNCH_BOX" };
 
 		[Fact]
 		public void EveryShippedPanelOpensAndCloses()
@@ -34,36 +38,45 @@ namespace TelreVo.Tests
 			Host.SystemLanguage = SystemLanguage.English;
 			GameData.CreateInstance();
 			GameData.Instance.fontSizeTable = Resources.Load<FontSizeTable>("UI/Font/_FontSizeTable");
+			// The language bundle is keyed by the connection's CDN address, as at the start.
+			Connection.Instance.Initialize();
 			new GameObject("Resources").AddComponent<ResourcesManager>();
 			GameData.Instance.CheckPreferredLanguage();
 			Assert.True(Host.RunUntil(() => ResourcesManager.Instance.IsLanguageBundleReady(GameData.Instance.currentLanguage), 600));
 			Assert.True(GameData.Instance.Initialize());
+			// The game data and a player in the start state with a first character, as the world map has them.
 			LoaderState state = LoaderState.Loading;
 			GameData.Instance.StartLoadFromServer(null, args => state = args.State);
 			Assert.True(Host.RunUntil(() => state == LoaderState.Idle, 100));
-
-			// A player on the world map: the tables, an offline player in the start state, the Main scene's views.
-			LoaderState loaded = LoaderState.Loading;
-			GameData.Instance.StartLoadFromServer(null, args => loaded = args.State);
-			Assert.True(Host.RunUntil(() => loaded == LoaderState.Idle, 100));
 			GameData.Instance.LoadClientOnlyData();
 			Player.CreateInstance();
 			Player.Instance.InitializeFromServerLocal(Player.CreateLocalPlayerState());
-			new GameObject("WorldClock").AddComponent<WorldClock>();
-			UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scenes/Main/Main"));
-			GuiManager gm = GuiManager.Instance;
+			PlayerHelper.SelectCharacter(Player.Instance.UserState.Dto, eCharacterId.CBS_CHAR_FOOD_HERO_001, GameData.Instance.CharacterData);
+			Player.Instance.UserState.Summary.MainHero = InventoryHelper.GetCharacter(Player.Instance.UserState.Dto.Inventory, eCharacterId.CBS_CHAR_FOOD_HERO_001);
+			new GameObject("GameStateManager").AddComponent<GameStateManager>();
+
+			Camera cam = new GameObject("UICamera").AddComponent<Camera>();
+			cam.gameObject.AddComponent<FluidUICamera>();
+			new GameObject("Curves").AddComponent<CurveHelper>();
+			InputManager input = new GameObject("Input").AddComponent<InputManager>();
+			input.uiCamera = cam;
+			GameObject guiGo = new GameObject("Gui");
+			guiGo.SetActive(false);
+			GuiManager gm = guiGo.AddComponent<GuiManager>();
+			gm.cameras = new Camera[] { cam };
+			guiGo.SetActive(true);
 			Host.Run(2);
 
 			int opened = 0;
 			foreach (GuiEnumMapping row in Resources.Load<GuiNameTable>("UI/_GuiNameTable").nameTable)
 			{
-				if (!File.Exists(Path.Combine(Host.ResourcesPath, "UI", row.name + ".view")) || Array.IndexOf(OpenedWithTheirCallersData, row.id) >= 0)
+				if (!File.Exists(Path.Combine(Host.ResourcesPath, "UI", row.name + ".view")) || OpenedByCallers.Contains(row.name))
 					continue;
 				gm.OpenUIPanel(row.id);
 				Host.Run(60);
 				UIPanel panel = gm.GetPanelInStack(row.id);
 				Assert.True(panel != null && panel.gameObject.activeSelf, row.name);
-				gm.CloseUIPanel(row.id);
+				gm.CloseUIPanel(eGUI_Id.GUI_NULL, eGUI_Control.GUI_PURGE_ALL);
 				Host.Run(60);
 				Assert.True(gm.GetPanelInStack(row.id) == null, row.name);
 				opened++;
