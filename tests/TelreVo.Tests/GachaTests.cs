@@ -155,7 +155,7 @@ namespace TelreVo.Tests
 		{
 			Start();
 			OpenLunchBox();
-			Tap("btnGacha");
+			Tap("LunchBox(Clone)/btnGacha");
 			Assert.True(Host.RunUntil(() => Open(eGUI_Id.GUI_GACHA), 600));
 			Tap("btnStartGacha");
 			Tap("btnDiamondPay");
@@ -183,9 +183,9 @@ namespace TelreVo.Tests
 		public void TheCollectionShowsOwnedAndUnownedCharactersAndTheCardOfOne()
 		{
 			Start();
-			// As the main menu's collection button opens it.
-			GuiManager.Instance.OpenUIPanel(eGUI_Id.GUI_COLLECTION, eGUI_Control.GUI_NORMAL, p => ((UICollection)p).characterPanel.btnGoBack.gameObject.SetActive(true), null, null);
-			Host.Run(60);
+			Tap("WorldHud/btnMenu");
+			Tap("btnCollection");
+			Assert.True(Host.RunUntil(() => Open(eGUI_Id.GUI_COLLECTION), 600));
 			Tap("btnHero");
 			UICollection collection = (UICollection)GuiManager.Instance.GetPanelInStack(eGUI_Id.GUI_COLLECTION);
 			List<UICollection_CharacterItem> items = new List<UICollection_CharacterItem>(collection.characterPanel.characters.GetComponentsInChildren<UICollection_CharacterItem>());
@@ -242,12 +242,17 @@ namespace TelreVo.Tests
 		}
 
 		[Fact]
-		public void AnOwnedDecorationDraggedOntoTheLunchBoxIsSavedWithIt()
+		public void ADecorationBoughtWithAMedalAndDraggedOntoTheLunchBoxIsSavedWithIt()
 		{
-			Start(a => a.Player.Inventory.DecorationBoosts.Add(new BoostDto { Id = eSkillId.DECORATION_SCORE_BOOST, Amount = 1 }));
+			Start(a => a.Player.Inventory.Medal = 1);
 			OpenLunchBox();
 			Tap("btnMedals");
 			UILunchBox lunchBox = GuiManager.Instance.GetUILunchBox();
+			Tap(lunchBox.medalShop.GetBoostByIndex(0).transform);
+			Tap("btnPurchase", 120);
+			Assert.Equal(1, InventoryHelper.GetBoostAmount(account.Player.Inventory.DecorationBoosts, eSkillId.DECORATION_SCORE_BOOST));
+			Assert.Equal(0, account.Player.Inventory.Medal);
+
 			Drag(lunchBox.medalShop.GetBoostByIndex(0).transform, "centerBox");
 			Tap("LunchBox(Clone)/btnClose");
 			Tap("MessageBox(Clone)/btnOkay", 180);

@@ -25,9 +25,10 @@ namespace TelreVo.Tests
 
 		/// <summary>
 		/// Panels that open only with what their caller gives them (a friend, a list, a message, a board's
-		/// rewards, the world map's HUD); the issue tests open them through their callers.
+		/// rewards, the world map's HUD, a draw and its result, a level cap, the lunch box asking the server); the issue
+		/// tests open them through their callers.
 		/// </summary>
-		static readonly string[] OpenedByCallers = { "CONFIRM_INBOX_REWARD", "FRIEND_DETAILS", "FRIEND_LIST", "FRIEND_RANKING_REWARD_INFO", "FRIEND_REQUEST", "INBOX", "WORLD_RANKING_REWARD_INFO", "GACHA_IN_PORGRESS", "GACHA_RESULT", "LUNCH_BOX" };
+		static readonly string[] OpenedByCallers = { "CONFIRM_INBOX_REWARD", "FRIEND_DETAILS", "FRIEND_LIST", "FRIEND_RANKING_REWARD_INFO", "FRIEND_REQUEST", "INBOX", "WORLD_RANKING_REWARD_INFO", "CHARACTER_MAX_LV_UP", "GACHA", "GACHA_IN_PORGRESS", "GACHA_RESULT", "LUNCH_BOX" };
 
 		[Fact]
 		public void EveryShippedPanelOpensAndCloses()
