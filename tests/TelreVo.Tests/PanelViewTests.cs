@@ -25,10 +25,11 @@ namespace TelreVo.Tests
 
 		/// <summary>
 		/// Panels that open only with what their caller gives them (a friend, a list, a message, a board's
-		/// rewards, the world map's HUD, a draw and its result, a level cap, the lunch box asking the server); the issue
-		/// tests open them through their callers.
+		/// rewards, the world map's HUD, a stage's offer, a draw and its result, a level cap, the lunch box asking the
+		/// server); the issue tests open them through their callers.
 		/// </summary>
-		static readonly string[] OpenedByCallers = { "CONFIRM_INBOX_REWARD", "FRIEND_DETAILS", "FRIEND_LIST", "FRIEND_RANKING_REWARD_INFO", "FRIEND_REQUEST", "INBOX", "WORLD_RANKING_REWARD_INFO", "CHARACTER_MAX_LV_UP", "GACHA", "GACHA_IN_PORGRESS", "GACHA_RESULT", "LUNCH_BOX" };
+		static readonly string[] OpenedByCallers = { "CONFIRM_INBOX_REWARD", "FRIEND_DETAILS", "FRIEND_LIST", "FRIEND_RANKING_REWARD_INFO", "FRIEND_REQUEST", "INBOX", "WORLD_RANKING_REWARD_INFO", "SECRET_SHOP",
+			"CHARACTER_MAX_LV_UP", "GACHA", "GACHA_IN_PORGRESS", "GACHA_RESULT", "LUNCH_BOX" };
 
 		[Fact]
 		public void EveryShippedPanelOpensAndCloses()
@@ -55,7 +56,7 @@ namespace TelreVo.Tests
 			PlayerHelper.SelectCharacter(Player.Instance.UserState.Dto, eCharacterId.CBS_CHAR_FOOD_HERO_001, GameData.Instance.CharacterData);
 			Player.Instance.UserState.Summary.MainHero = InventoryHelper.GetCharacter(Player.Instance.UserState.Dto.Inventory, eCharacterId.CBS_CHAR_FOOD_HERO_001);
 			new GameObject("GameStateManager").AddComponent<GameStateManager>();
-			// No campaigns an earlier test left in the game's static campaign list (the shops read it).
+			// No campaigns yet, as at the start (another test's may linger in the static manager).
 			typeof(CampaignManager).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 
 			Camera cam = new GameObject("UICamera").AddComponent<Camera>();
