@@ -44,6 +44,8 @@ namespace TelreVo.Server
 			Rankings.Register(this);
 			Shop.Register(this);
 			Settings.Register(this);
+			Gacha.Register(this);
+			LunchBox.Register(this);
 		}
 
 		/// <summary>
