@@ -170,7 +170,8 @@ public class UIScrollView : MonoBehaviour
     }
 
     /// <summary>
-    /// Puts content that is smaller than the view in its middle.
+    /// Puts content that is smaller than the view in its middle; the items move at the next update
+    /// (UIStageLeaderboard_Panel.Initialize centres before it can take new items).
     /// </summary>
     public void CenterChildren()
     {
@@ -182,7 +183,8 @@ public class UIScrollView : MonoBehaviour
         if (vScroll)
             pos.y = -(view.y - content.y) * 0.5f;
         StopScroll();
-        SetPos(pos);
+        curPos = pos;
+        if (box != null) box.SetDirty();
     }
 
     public void CenterChildrenIfNotEnoughContent()

@@ -405,6 +405,7 @@ public class UIStageButton : UIMapClickable
 		} else {
 			isOpeningPanel = false;
 			isEnabled = true;
+			GuiManager.Instance.OpenUIPanel(eGUI_Id.GUI_OUT_OF_ELIXIR);
 			// Without energy the current sequence is cast to StartStageOpen and told the GUI check
 			// is not needed.
 			StartStageOpen sequence = (StartStageOpen)SequenceManager.Instance.CurrentSequence;

@@ -36,6 +36,7 @@ namespace TelreVo.Server
 			Accounts.Register(this);
 			Players.Register(this);
 			WorldMap.Register(this);
+			Stages.Register(this); Map.Register(this);
 		}
 
 		/// <summary>

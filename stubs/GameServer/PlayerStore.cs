@@ -20,6 +20,11 @@ namespace TelreVo.Server
 			get { return accounts.Count; }
 		}
 
+		public IEnumerable<Account> All
+		{
+			get { return accounts.Values; }
+		}
+
 		public Account Find(string username)
 		{
 			Account account;

@@ -19,6 +19,10 @@ namespace TelreVo.Server
 		/// The zip as the client's GameDataDto carries it.
 		/// </summary>
 		public string Data { get; private set; }
+		/// <summary>
+		/// The shop's items (GameData/ShopData, protobuf), as the client reads them.
+		/// </summary>
+		public readonly ShopData Shop = new ShopData();
 
 		public ServerGameData(string resourcesFolder)
 		{
@@ -26,6 +30,11 @@ namespace TelreVo.Server
 			if (version != null)
 			{
 				Version = int.Parse(File.ReadAllText(version).Trim().Split('r')[1]);
+			}
+			string shop = Find(resourcesFolder, "GameData", "ShopData");
+			if (shop != null)
+			{
+				Shop = ProtoBuf.Serializer.Deserialize<ShopData>(new MemoryStream(File.ReadAllBytes(shop)));
 			}
 			string data = Find(resourcesFolder, "GameData", "GameData");
 			if (data == null)

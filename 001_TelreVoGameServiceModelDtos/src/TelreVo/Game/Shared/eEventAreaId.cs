@@ -58,6 +58,7 @@ namespace TelreVo.Game.Shared
 	    ,SBS_AREA08_NEW_STAGE01 = 46
 	    ,SBS_AREA09_NEW_STAGE01 = 47
 	    ,SBS_AREA10_NEW_STAGE01 = 48
-	    ,COUNT = 49
+	    ,SBS_AREA01_NEW_REWARD01 = 49
+	    ,COUNT = 50
     };
 }
