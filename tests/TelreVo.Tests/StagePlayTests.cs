@@ -1,0 +1,150 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using TelreVo.Game.ServiceModel.Dtos;
+using TelreVo.Game.Shared;
+using TelreVo.Server;
+using UnityEngine;
+using Xunit;
+
+namespace TelreVo.Tests
+{
+	/// <summary>
+	/// The world map, a stage's start, play and result, run from the game's start against the server stand-in: the
+	/// player is one the server keeps with its first character and the area tutorial behind it, and each test taps
+	/// as a finger does.
+	/// </summary>
+	[Collection("Host")]
+	public class StagePlayTests : IDisposable
+	{
+		readonly GameServer server;
+		readonly Account account;
+
+		public StagePlayTests()
+		{
+			Host.Reset();
+			for (string dir = AppContext.BaseDirectory; Host.ResourcesPath == null; dir = Path.GetDirectoryName(dir))
+				if (File.Exists(Path.Combine(dir, "TelreVo.sln")))
+					Host.ResourcesPath = Path.Combine(dir, "002_TelreVo", "Resources");
+			Host.PersistentDataPath = Path.Combine(Path.GetTempPath(), "StagePlayTests" + Guid.NewGuid());
+			Directory.CreateDirectory(Host.PersistentDataPath);
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			server = new GameServer(Host.ResourcesPath, Path.Combine(Host.ResourcesPath, "..", "..", "stubs", "GameServer", "cdn"));
+			server.Start(port);
+			File.WriteAllText(Path.Combine(Host.PersistentDataPath, "connection.json"), "{\"Url\":\"" + server.Url + "\",\"FallbackUrl\":\"" + server.Url
+				+ "\",\"CdnUrl\":\"" + server.Url + "cdn/\",\"FallbackCdnUrl\":\"" + server.Url + "cdn/\"}");
+			account = Players.Create(new CreateUser { Username = "tester", Password = "secret" }, server.Data, 1);
+			PlayerHelper.SelectCharacter(account.Player, eCharacterId.CBS_CHAR_FOOD_HERO_001, server.Data.Tables.CharacterData);
+			account.Summary.MainHero = InventoryHelper.GetCharacter(account.Player.Inventory, eCharacterId.CBS_CHAR_FOOD_HERO_001);
+			foreach (string tutorial in new[] { "ABS_AREA01_00", "GUI_START_STAGE" })
+				PlayerHelper.OnFinishTutorial(account.Player, tutorial);
+			server.Store.Add(account);
+			PlayerPreference.Set(PlayerPreference.ePreferences.playedTutorial, "1");
+			PlayerPreference.Set(PlayerPreference.ePreferences.credentials, "{\"username\":\"tester\",\"password\":\"secret\"}");
+			foreach (string scene in new[] { "MicroBootstrap", "Boot", "SplashLoader", "Loader", "Main", "NormalStage" })
+			{
+				string name = scene;
+				Host.RegisterScene(name, () =>
+				{
+					foreach (string file in Directory.GetFiles(Path.Combine(Host.ResourcesPath, "Scenes", name), "*.view"))
+					{
+						GameObject view = Resources.Load<GameObject>("Scenes/" + name + "/" + Path.GetFileNameWithoutExtension(file));
+						((GameObject)UnityEngine.Object.Instantiate(view)).name = view.name;
+					}
+				});
+			}
+		}
+
+		public void Dispose()
+		{
+			server.Stop();
+			typeof(LoginGameState).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		}
+
+		/// <summary>
+		/// From MicroBootstrap to the world map, its area and stage buttons set up.
+		/// </summary>
+		void StartToMap()
+		{
+			Application.LoadLevel("MicroBootstrap");
+			Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<UIStageButton>() != null, 1800));
+			Host.Run(180);
+		}
+
+		/// <summary>
+		/// A finger's tap on the active object of that name, through the camera that sees its layer.
+		/// </summary>
+		static void Tap(string name)
+		{
+			Transform target = null;
+			foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
+				if (t.name == name && t.gameObject.activeInHierarchy)
+					target = t;
+			Tap(target);
+		}
+
+		static void Tap(Transform target)
+		{
+			Assert.NotNull(target);
+			foreach (Camera camera in UnityEngine.Object.FindObjectsOfType<Camera>())
+				if ((camera.cullingMask & (1 << target.gameObject.layer)) != 0 && camera.cullingMask != -1)
+				{
+					Vector3 point = camera.WorldToScreenPoint(target.position);
+					Host.AddTouch(0, point, TouchPhase.Began, Vector2.zero);
+					Host.Frame();
+					Host.AddTouch(0, point, TouchPhase.Ended, Vector2.zero);
+					Host.Run(10);
+					return;
+				}
+			Assert.Fail("no camera shows " + target.name);
+		}
+
+		[Fact]
+		public void TheMapRefusesALockedStageAndGivesAClearedStagesReward()
+		{
+			PlayerHelper.OnClearStage(account.Progression, eStageId.SBS_AREA01_NORMAL_STAGE01, server.Data.Tables, server.Data.Tables.ProgressionData, server.Data.Tables.RewardPackData);
+			PlayerHelper.GetStageDto(eStageId.SBS_AREA01_NORMAL_STAGE01, account.Progression).CollectedCoinReward = true;
+			int coins = account.Player.Inventory.Coin + account.Player.Inventory.FreeCoin;
+			StartToMap();
+
+			Tap("stage03");
+			Host.Run(60);
+			Assert.Null(GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_START_STAGE));
+
+			UIRewardButton reward = World.Instance.areaManager.GetAreaMap("ABS_AREA01_00").rewardNodes[0];
+			Tap("reward1");
+			Assert.True(Host.RunUntil(() => !reward.gameObject.activeSelf, 300));
+			Host.Run(180);
+			Assert.Equal(coins + 200, account.Player.Inventory.Coin + account.Player.Inventory.FreeCoin);
+			Assert.Equal(coins + 200, Player.Instance.UserState.Dto.Inventory.Coin + Player.Instance.UserState.Dto.Inventory.FreeCoin);
+			Assert.Empty(Host.Exceptions);
+		}
+	
+		[Fact]
+		public void AStageStartsWithABoostBoughtAndAnElixirSpent()
+		{
+			ProgressionStageDto stage = PlayerHelper.GetStageDto(eStageId.SBS_AREA01_NORMAL_STAGE01, account.Progression);
+			stage.CollectedCoinReward = true;
+			stage.Attempts = 1;
+			InventoryDto inventory = account.Player.Inventory;
+			int coins = inventory.Coin + inventory.FreeCoin;
+			int elixir = PlayerHelper.GetTotalElixir(account.Player);
+			StartToMap();
+
+			Tap("stage01");
+			Assert.True(Host.RunUntil(() => GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_START_STAGE) != null, 300));
+			Host.Run(120);
+			Tap(Array.Find(UnityEngine.Object.FindObjectsOfType<UIBoostCollection_Item>(), b => b.boostId == eSkillId.BoosterSep_CharXP).transform);
+			Assert.Contains(eSkillId.BoosterSep_CharXP, Player.Instance.UserState.PreStageBoostSelection);
+			Tap("btnPlay");
+			Assert.True(Host.RunUntil(() => stage.Attempts == 2, 300));
+			Assert.Equal(coins - 500, inventory.Coin + inventory.FreeCoin);
+			Assert.Equal(elixir - 1, PlayerHelper.GetTotalElixir(account.Player));
+		}
+	}
+}
