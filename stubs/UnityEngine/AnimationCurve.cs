@@ -8,6 +8,7 @@ namespace UnityEngine
 	{
 		public Keyframe[] keys = new Keyframe[0];
 
+		public AnimationCurve() { }
 		public AnimationCurve(params Keyframe[] keys) { this.keys = (Keyframe[])keys.Clone(); }
 
 		public int length { get { return keys.Length; } }
