@@ -77,7 +77,7 @@ namespace TelreVo.Tests
             Assert.Equal(2, GameData.LoadProtoBuf<HintData>("GameData/Hints").data.Count);
 
             // Area 1: each stage after the first unlocks by clearing the one before, and has its row.
-            List<EventArea> unlocks = Assert.Single(data.ProgressionData.areas).unlocks;
+            List<EventArea> unlocks = Assert.Single(data.ProgressionData.areas).unlocks.FindAll(u => u.eventType == eEventAreaTypeId.EAT_STAGE);
             Assert.Equal(6, unlocks.Count);
             for (int i = 2; i < unlocks.Count; i++)
                 Assert.Equal(new[] { unlocks[i - 1].eventId }, unlocks[i].unlockRequirements[0].param);

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.IO;
 using TelreVo;
 using UnityEngine;
@@ -20,6 +21,12 @@ namespace TelreVo.Tests
 					return Path.Combine(dir, "002_TelreVo", "Resources");
 			throw new DirectoryNotFoundException("002_TelreVo/Resources");
 		}
+
+		/// <summary>
+		/// Panels that open only with what their caller gives them (a stage, the friend blocks, the world map); the
+		/// issue tests open them through their callers.
+		/// </summary>
+		static readonly string[] OpenedByCallers = { "FRIEND_BLOCK_SELECTION", "STAGE_GOAL", "START_STAGE" };
 
 		[Fact]
 		public void EveryShippedPanelOpensAndCloses()
@@ -53,7 +60,7 @@ namespace TelreVo.Tests
 			int opened = 0;
 			foreach (GuiEnumMapping row in Resources.Load<GuiNameTable>("UI/_GuiNameTable").nameTable)
 			{
-				if (!File.Exists(Path.Combine(Host.ResourcesPath, "UI", row.name + ".view")))
+				if (!File.Exists(Path.Combine(Host.ResourcesPath, "UI", row.name + ".view")) || OpenedByCallers.Contains(row.name))
 					continue;
 				gm.OpenUIPanel(row.id);
 				Host.Run(60);

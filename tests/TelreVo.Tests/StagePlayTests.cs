@@ -63,7 +63,9 @@ namespace TelreVo.Tests
 		public void Dispose()
 		{
 			server.Stop();
+			// Statics the game never clears in one run: the login state, the campaigns shown once a session.
 			typeof(LoginGameState).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			typeof(CampaignManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		}
 
 		/// <summary>
