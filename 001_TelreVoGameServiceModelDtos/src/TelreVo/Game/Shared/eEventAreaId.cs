@@ -59,6 +59,7 @@ namespace TelreVo.Game.Shared
 	    ,SBS_AREA09_NEW_STAGE01 = 47
 	    ,SBS_AREA10_NEW_STAGE01 = 48
 	    ,SBS_AREA01_NEW_REWARD01 = 49
-	    ,COUNT = 50
+	    ,SBS_AREA01_NEW_SEALED_HERO01 = 50
+	    ,COUNT = 51
     };
 }
