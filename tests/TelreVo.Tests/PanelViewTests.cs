@@ -23,10 +23,10 @@ namespace TelreVo.Tests
 		}
 
 		/// <summary>
-		/// Panels that open only with what their caller gives them (a stage, the friend blocks, the world map); the
+		/// Panels that open only with what their caller gives them (a stage, the friend blocks, the player, the world map); the
 		/// issue tests open them through their callers.
 		/// </summary>
-		static readonly string[] OpenedByCallers = { "FRIEND_BLOCK_SELECTION", "STAGE_GOAL", "START_STAGE" };
+		static readonly string[] OpenedByCallers = { "FRIEND_BLOCK_SELECTION", "STAGE_GOAL", "STAMP", "START_STAGE" };
 
 		[Fact]
 		public void EveryShippedPanelOpensAndCloses()
