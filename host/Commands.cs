@@ -176,10 +176,39 @@ namespace GameHost
 			else
 				foreach (UIButton button in UnityEngine.Object.FindObjectsOfType<UIButton>())
 					Console.WriteLine("  button " + Path(button.transform, null) + Texts(button.transform));
+			PrintBoard();
 			foreach (AndroidMessage m in UnityEngine.Object.FindObjectsOfType<AndroidMessage>())
 				Console.WriteLine("dialog \"" + m.title + "\": " + m.message + " [" + m.ok + "]");
 			foreach (AndroidDialog d in UnityEngine.Object.FindObjectsOfType<AndroidDialog>())
 				Console.WriteLine("dialog \"" + d.title + "\": " + d.message + " [" + d.yes + "] [" + d.no + "]");
+		}
+
+		// A stage's board while it plays: the timer, score and monsters, then each column's blocks from the bottom
+		// (their block id, or type when other than a plain block) at their screen points, for drags.
+		static void PrintBoard()
+		{
+			TelreVo.Stage stage = TelreVo.Stage.Current;
+			if (stage == null || stage.Board == null || stage.Board.Slots == null || TelreVo.Hud.Instance == null)
+				return;
+			StringBuilder b = new StringBuilder("stage " + stage.Resource.Id + " " + stage.State + " time " + stage.PlayTimer.TimeLeft.ToString("0.0", CultureInfo.InvariantCulture) + " score " + stage.Score + " coins " + stage.Coins + " monsters");
+			foreach (TelreVo.StageMonster m in stage.Monsters)
+				b.Append(' ').Append(m.characterId.ToString().Replace("CBS_CHAR_", "")).Append(m.IsDead ? "(down)" : "(" + ((int)m.Health) + ")");
+			Console.WriteLine(b);
+			Camera cam = TelreVo.Hud.Instance.camera2d;
+			for (int q = 0; q < TelreVo.HexUtils.Columns; q++)
+			{
+				b = new StringBuilder("  column " + q + ":");
+				for (int r = 0; r < TelreVo.HexUtils.NumRows(q); r++)
+				{
+					TelreVo.Slot slot = stage.Board.Slots[TelreVo.HexUtils.HexCoordToIndex(q, r)];
+					if (slot == null || slot.block == null)
+						continue;
+					Vector3 p = cam.WorldToScreenPoint(slot.transform.position);
+					string kind = slot.block.Type == TelreVo.Game.Shared.BlockType.BTY_HERO ? slot.block.Id.ToString() : slot.block.Type.ToString();
+					b.Append(' ').Append(kind.Replace("BBS_", "").Replace("BTY_", "")).Append('@').Append(p.x.ToString("0", CultureInfo.InvariantCulture)).Append(',').Append(p.y.ToString("0", CultureInfo.InvariantCulture));
+				}
+				Console.WriteLine(b);
+			}
 		}
 
 		static IEnumerable BottomFirst(object owner, string field)

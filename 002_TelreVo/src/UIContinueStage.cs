@@ -43,7 +43,7 @@ public class UIContinueStage : UIPanel
 		continueItem = GameData.Instance.ShopData.data.Find(item => multiplayer ? item.continueMultiplayerStageFlag : item.continueStageFlag);
 
 		if (btnContinue != null)
-			btnContinue.SetActive(continueItem != null && Stage.Current != null && Stage.Current.State == StageState.PendingContinue);
+			btnContinue.SetActive(continueItem != null);
 		if (continueItem != null)
 		{
 			if (priceText != null)

@@ -102,7 +102,7 @@ namespace UnityEngine
 		}
 
 		// Makes an asset of a file's bytes: an image gives a Texture2D (or a Sprite), a sound an AudioClip,
-		// a font a Font (with its material, as an imported font has), anything else a TextAsset.
+		// a font a Font (with its material, as an imported font has), a material (.mat) a Material, anything else a TextAsset.
 		internal static Object FromBytes(string name, string extension, byte[] data, Type type)
 		{
 			extension = extension.ToLowerInvariant();
@@ -117,6 +117,8 @@ namespace UnityEngine
 				asset = new AudioClip();
 			else if (extension == ".ttf" || extension == ".otf" || type == typeof(Font))
 				asset = new Font() { material = new Material((Shader)null) };
+			else if (extension == ".mat" || type == typeof(Material))
+				asset = new Material((Shader)null);
 			else
 			{
 				TextAsset text = new TextAsset();

@@ -123,6 +123,7 @@ namespace TelreVo.Tools
 						StarstickUnlock = new StageStarstickUnlockReq { ReqType = eUnlockRequireType.URT_STAGE_SCORE, ReqValues = new[] { int.Parse(score) } },
 						TreasureBoxActualUnlock = new StageTreasureBoxUnlockReq(),
 						Duration = row.GetFloat("Duration"),
+						StartTime = row.GetFloat("Duration"),
 						BlockIdPriorityList = Enums<BlockId>(row.Get("Blocks"), '|'),
 						MaxBlockIds = row.GetInt("MaxBlockIds"),
 					});
