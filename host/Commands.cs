@@ -183,18 +183,23 @@ namespace GameHost
 				Console.WriteLine("dialog \"" + d.title + "\": " + d.message + " [" + d.yes + "] [" + d.no + "]");
 		}
 
-		// A stage's board while it plays: the timer, score and monsters, then each column's blocks from the bottom
-		// (their block id, or type when other than a plain block) at their screen points, for drags.
+		// A stage's board while it plays: the timer, score and monsters (a monster that is down is tapped to finish
+		// it), then each column's blocks from the bottom (their block id, or type when other than a plain block), at
+		// their screen points, for taps and drags.
 		static void PrintBoard()
 		{
 			TelreVo.Stage stage = TelreVo.Stage.Current;
 			if (stage == null || stage.Board == null || stage.Board.Slots == null || TelreVo.Hud.Instance == null)
 				return;
 			StringBuilder b = new StringBuilder("stage " + stage.Resource.Id + " " + stage.State + " time " + stage.PlayTimer.TimeLeft.ToString("0.0", CultureInfo.InvariantCulture) + " score " + stage.Score + " coins " + stage.Coins + " monsters");
-			foreach (TelreVo.StageMonster m in stage.Monsters)
-				b.Append(' ').Append(m.characterId.ToString().Replace("CBS_CHAR_", "")).Append(m.IsDead ? "(down)" : "(" + ((int)m.Health) + ")");
-			Console.WriteLine(b);
 			Camera cam = TelreVo.Hud.Instance.camera2d;
+			foreach (TelreVo.StageMonster m in stage.Monsters)
+			{
+				Vector3 p = cam.WorldToScreenPoint(m.Position);
+				b.Append(' ').Append(m.characterId.ToString().Replace("CBS_CHAR_", "")).Append(m.IsDead ? "(down)" : "(" + ((int)m.Health) + ")");
+				b.Append('@').Append(p.x.ToString("0", CultureInfo.InvariantCulture)).Append(',').Append(p.y.ToString("0", CultureInfo.InvariantCulture));
+			}
+			Console.WriteLine(b);
 			for (int q = 0; q < TelreVo.HexUtils.Columns; q++)
 			{
 				b = new StringBuilder("  column " + q + ":");

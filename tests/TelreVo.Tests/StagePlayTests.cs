@@ -93,17 +93,16 @@ namespace TelreVo.Tests
 		static void Tap(Transform target)
 		{
 			Assert.NotNull(target);
-			foreach (Camera camera in UnityEngine.Object.FindObjectsOfType<Camera>())
-				if ((camera.cullingMask & (1 << target.gameObject.layer)) != 0 && camera.cullingMask != -1)
-				{
-					Vector3 point = camera.WorldToScreenPoint(target.position);
-					Host.AddTouch(0, point, TouchPhase.Began, Vector2.zero);
-					Host.Frame();
-					Host.AddTouch(0, point, TouchPhase.Ended, Vector2.zero);
-					Host.Run(10);
-					return;
-				}
-			Assert.Fail("no camera shows " + target.name);
+			// The camera that sees its layer and the fewest others (the UI camera before the world's).
+			Camera camera = null;
+			foreach (Camera c in UnityEngine.Object.FindObjectsOfType<Camera>())
+				if ((c.cullingMask & (1 << target.gameObject.layer)) != 0 && (camera == null || (uint)c.cullingMask < (uint)camera.cullingMask))
+					camera = c;
+			Vector3 point = camera.WorldToScreenPoint(target.position);
+			Host.AddTouch(0, point, TouchPhase.Began, Vector2.zero);
+			Host.Frame();
+			Host.AddTouch(0, point, TouchPhase.Ended, Vector2.zero);
+			Host.Run(10);
 		}
 
 		[Fact]
@@ -147,6 +146,58 @@ namespace TelreVo.Tests
 			Assert.True(Host.RunUntil(() => stage.Attempts == 2, 300));
 			Assert.Equal(coins - 500, inventory.Coin + inventory.FreeCoin);
 			Assert.Equal(elixir - 1, PlayerHelper.GetTotalElixir(account.Player));
+		}
+	
+		/// <summary>
+		/// From the map into stage 1 (its goal panel tapped away), until the stage is playing.
+		/// </summary>
+		void StartStage1()
+		{
+			ProgressionStageDto stage = PlayerHelper.GetStageDto(eStageId.SBS_AREA01_NORMAL_STAGE01, account.Progression);
+			stage.CollectedCoinReward = true;
+			stage.Attempts = 1;
+			StartToMap();
+			Tap("stage01");
+			Assert.True(Host.RunUntil(() => GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_START_STAGE) != null, 300));
+			Host.Run(120);
+			Tap("btnPlay");
+			Assert.True(Host.RunUntil(() => GuiManager.Instance != null && GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_STAGE_GOAL) != null, 1200));
+			Host.Run(120);
+			Tap("begin");
+			Assert.True(Host.RunUntil(() => TelreVo.Stage.Current.State == StageState.Play, 1800));
+		}
+
+		[Fact]
+		public void AWonStageGivesItsRewardsAndOpensTheNextStage()
+		{
+			StartStage1();
+			// Every monster that comes is knocked down and finished as the player's hits and taps would.
+			Assert.True(Host.RunUntil(() =>
+			{
+				foreach (TelreVo.StageMonster m in TelreVo.Stage.Current.Monsters.ToArray())
+					if (!m.IsDead && TelreVo.Stage.Current.State == StageState.Play)
+						m.InflictDamage(null, null, 100000f, m.Position, new DamageMetadata());
+					else if (m.IsDead)
+						m.OnTouch();
+				return GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_CHARACTER_LEVEL_UP) != null;
+			}, 6000));
+			Assert.True(PlayerHelper.GetStageDto(eStageId.SBS_AREA01_NORMAL_STAGE02, account.Progression) != null);
+			Assert.True(InventoryHelper.GetCharacter(account.Player.Inventory, eCharacterId.CBS_CHAR_FOOD_HERO_001).Level > 1);
+			// The level-up panel goes on by itself; the panels after it are closed as a player would.
+			for (int i = 0; i < 40 && GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_RESULT) == null; i++)
+			{
+				Host.Run(120);
+				UIPanel top = Array.Find(UnityEngine.Object.FindObjectsOfType<UIPanel>(), p => p.btnClose != null && p.btnClose.gameObject.activeInHierarchy);
+				if (top != null)
+					Tap(top.btnClose.transform);
+			}
+			Assert.NotNull(GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_RESULT));
+			Host.Run(600);
+			Tap("btnBack");
+			Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<UIStageButton>() != null, 1800));
+			Host.Run(180);
+			Assert.True(World.Instance.GetStageButton(eStageId.SBS_AREA01_NORMAL_STAGE02.ToString()).available);
+			Assert.Empty(Host.Exceptions);
 		}
 	}
 }

@@ -43,6 +43,7 @@ namespace TelreVo
         public MPBosstakeWaveAnimator bosstakeComponent;
 
         void Awake() {
+            Instance = this;
         }
 
         public void Tick(float dt)
