@@ -199,5 +199,86 @@ namespace TelreVo.Tests
 			Assert.True(World.Instance.GetStageButton(eStageId.SBS_AREA01_NORMAL_STAGE02.ToString()).available);
 			Assert.Empty(Host.Exceptions);
 		}
+	
+		/// <summary>
+		/// Drags a block onto a neighbour where it makes a group of four or more of its kind, as a player picks one.
+		/// </summary>
+		static void DragToMatch()
+		{
+			Board board = TelreVo.Stage.Current.Board;
+			foreach (Slot a in board.Slots)
+				for (int d = 0; a != null && a.block != null && a.block.Type == BlockType.BTY_HERO && d < 6; d++)
+				{
+					Slot b = board.GetSlot(HexUtils.GetNeighbour(a.hc, d));
+					if (b == null || b.block == null || b.block.Id == a.block.Id || GroupSize(board, b, a) < 4)
+						continue;
+					Camera camera = TelreVo.Hud.Instance.camera2d;
+					Vector2 from = camera.WorldToScreenPoint(a.transform.position), to = camera.WorldToScreenPoint(b.transform.position);
+					Host.AddTouch(0, from, TouchPhase.Began, Vector2.zero);
+					Host.Frame();
+					for (int i = 1; i <= 10; i++, Host.Frame())
+						Host.AddTouch(0, Vector2.Lerp(from, to, i / 10f), TouchPhase.Moved, (to - from) / 10f);
+					Host.AddTouch(0, to, TouchPhase.Ended, Vector2.zero);
+					Host.Run(60);
+					return;
+				}
+			Assert.Fail("no move makes a group");
+		}
+
+		/// <summary>
+		/// The group a's block would join at b, were the two swapped.
+		/// </summary>
+		static int GroupSize(Board board, Slot b, Slot a)
+		{
+			Func<Slot, BlockId> kind = s => s == b ? a.block.Id : s == a ? b.block.Id : s.block != null && s.block.Type == BlockType.BTY_HERO ? s.block.Id : BlockId.NULL;
+			System.Collections.Generic.List<Slot> group = new System.Collections.Generic.List<Slot> { b };
+			for (int i = 0; i < group.Count; i++)
+				for (int d = 0; d < 6; d++)
+				{
+					Slot n = board.GetSlot(HexUtils.GetNeighbour(group[i].hc, d));
+					if (n != null && !group.Contains(n) && kind(n) == a.block.Id)
+						group.Add(n);
+				}
+			return group.Count;
+		}
+
+		[Fact]
+		public void AStagePlaysUntilItsTimeRunsOutAndIsLost()
+		{
+			StartStage1();
+			TelreVo.Stage stage = TelreVo.Stage.Current;
+			float time = stage.PlayTimer.TimeLeft;
+			DragToMatch();
+			Assert.True(stage.Score > 0);
+			Assert.True(stage.PlayTimer.TimeLeft < time);
+			Assert.True(Host.RunUntil(() => GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_CONTINUE_STAGE) != null, 5400));
+			Host.Run(60);
+			Tap("btnClose");
+			Assert.True(Host.RunUntil(() => GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_RESULT) != null, 1200));
+			Assert.Null(PlayerHelper.GetStageDto(eStageId.SBS_AREA01_NORMAL_STAGE02, account.Progression));
+			Assert.Equal(2, PlayerHelper.GetStageDto(eStageId.SBS_AREA01_NORMAL_STAGE01, account.Progression).Attempts);
+		}
+	
+		[Fact]
+		public void TenStarsFreeTheAreasSealedHeroFromItsStamp()
+		{
+			// Ten star sticks over area 1's first stages, and the stamps they reached, as StageClear leaves them.
+			foreach (eStageId id in new[] { eStageId.SBS_AREA01_NORMAL_STAGE01, eStageId.SBS_AREA01_NORMAL_STAGE02, eStageId.SBS_AREA01_NORMAL_STAGE03, eStageId.SBS_AREA01_MIDBOSS_STAGE01 })
+			{
+				PlayerHelper.OnClearStage(account.Progression, id, server.Data.Tables, server.Data.Tables.ProgressionData, server.Data.Tables.RewardPackData);
+				ProgressionStageDto stage = PlayerHelper.GetStageDto(id, account.Progression);
+				stage.StarStickCount = id == eStageId.SBS_AREA01_MIDBOSS_STAGE01 ? 1 : 3;
+				stage.CollectedCoinReward = true;
+			}
+			for (int stars = 1; stars <= 10; stars++)
+				account.Player.StampDto.achieved.Add(new StampItem { StarAmount = stars });
+			StartToMap();
+
+			Tap("sealedHero1");
+			Assert.True(Host.RunUntil(() => InventoryHelper.GetCharacter(account.Player.Inventory, eCharacterId.CBS_CHAR_FOOD_HERO_006) != null, 600));
+			Assert.NotEqual(0, account.Player.StampDto.achieved.Find(a => a.StarAmount == 10).ClaimTicks);
+			Assert.NotNull(InventoryHelper.GetCharacter(Player.Instance.UserState.Dto.Inventory, eCharacterId.CBS_CHAR_FOOD_HERO_006));
+			Assert.Empty(Host.Exceptions);
+		}
 	}
 }
