@@ -23,10 +23,10 @@ namespace TelreVo.Tests
 		}
 
 		/// <summary>
-		/// Panels that open only with what their caller gives them (a stage, the friend blocks, the player, the world map); the
+		/// Panels that open only with what their caller gives them (a stage and its result, the friend blocks, the player, the world map); the
 		/// issue tests open them through their callers.
 		/// </summary>
-		static readonly string[] OpenedByCallers = { "FRIEND_BLOCK_SELECTION", "STAGE_GOAL", "STAMP", "START_STAGE" };
+		static readonly string[] OpenedByCallers = { "AREA_CLEAR", "CHARACTER_LEVEL_UP", "CHARACTER_LEVELUP_POPUP", "CONTINUE_STAGE", "FRIEND_BLOCK_SELECTION", "HIGHSCORE", "PLAYER_RANK_UP", "RESULT", "STAGE_GOAL", "STAGE_UPGRADE", "STAMP", "START_STAGE", "TREASURE_GET" };
 
 		[Fact]
 		public void EveryShippedPanelOpensAndCloses()
