@@ -183,34 +183,41 @@ namespace GameHost
 				Console.WriteLine("dialog \"" + d.title + "\": " + d.message + " [" + d.yes + "] [" + d.no + "]");
 		}
 
-		// A stage's board while it plays: the timer, score and monsters (a monster that is down is tapped to finish
-		// it), then each column's blocks from the bottom (their block id, or type when other than a plain block), at
-		// their screen points, for taps and drags.
+		// A stage while it plays: its tutorial step and texts; the timer, score and monsters (a monster that is down is
+		// tapped to finish it); then the board a row a line from the top: each slot's block (its id without BBS_ for an
+		// element block, else its type without BTY_; "-" for none) at its screen point, for taps and drags.
 		static void PrintBoard()
 		{
 			TelreVo.Stage stage = TelreVo.Stage.Current;
-			if (stage == null || stage.Board == null || stage.Board.Slots == null || TelreVo.Hud.Instance == null)
+			if (stage == null || stage.Board == null || stage.Board.Slots == null || stage.Board.Slots[0] == null || TelreVo.InputManager.Instance == null)
 				return;
-			StringBuilder b = new StringBuilder("stage " + stage.Resource.Id + " " + stage.State + " time " + stage.PlayTimer.TimeLeft.ToString("0.0", CultureInfo.InvariantCulture) + " score " + stage.Score + " coins " + stage.Coins + " monsters");
-			Camera cam = TelreVo.Hud.Instance.camera2d;
+			Camera cam = TelreVo.InputManager.Instance.uiCamera;
+			UITutorialController tutorial = UnityEngine.Object.FindObjectOfType<UITutorialController>();
+			if (tutorial != null && tutorial.currentStep != null)
+				Console.WriteLine("tutorial " + tutorial.currentStep + " (" + tutorial.currentMode + ")" + Texts(tutorial.transform));
+			StringBuilder b = new StringBuilder("stage " + stage.Resource.Id + " " + stage.State + (stage.Board.InputEnabled ? ", input on" : ", input off") + " time " + stage.PlayTimer.TimeLeft.ToString("0.0", CultureInfo.InvariantCulture) + " score " + stage.Score + " coins " + stage.Coins + " monsters");
 			foreach (TelreVo.StageMonster m in stage.Monsters)
 			{
+				if (m == null)
+					continue;
 				Vector3 p = cam.WorldToScreenPoint(m.Position);
+				TelreVo.HexCoord hc = TelreVo.HexUtils.WorldToHex(m.Position);
 				b.Append(' ').Append(m.characterId.ToString().Replace("CBS_CHAR_", "")).Append(m.IsDead ? "(down)" : "(" + ((int)m.Health) + ")");
 				b.Append('@').Append(p.x.ToString("0", CultureInfo.InvariantCulture)).Append(',').Append(p.y.ToString("0", CultureInfo.InvariantCulture));
+				b.Append(" on row ").Append(hc.r).Append(" column ").Append(hc.q);
 			}
 			Console.WriteLine(b);
-			for (int q = 0; q < TelreVo.HexUtils.Columns; q++)
+			for (int r = TelreVo.HexUtils.MaxRows - 1; r >= 0; r--)
 			{
-				b = new StringBuilder("  column " + q + ":");
-				for (int r = 0; r < TelreVo.HexUtils.NumRows(q); r++)
+				b = new StringBuilder("  row " + r + ":");
+				for (int q = 0; q < TelreVo.HexUtils.Columns; q++)
 				{
-					TelreVo.Slot slot = stage.Board.Slots[TelreVo.HexUtils.HexCoordToIndex(q, r)];
-					if (slot == null || slot.block == null)
+					TelreVo.Slot slot = stage.Board.GetSlot(q, r);
+					if (slot == null)
 						continue;
-					Vector3 p = cam.WorldToScreenPoint(slot.transform.position);
-					string kind = slot.block.Type == TelreVo.Game.Shared.BlockType.BTY_HERO ? slot.block.Id.ToString() : slot.block.Type.ToString();
-					b.Append(' ').Append(kind.Replace("BBS_", "").Replace("BTY_", "")).Append('@').Append(p.x.ToString("0", CultureInfo.InvariantCulture)).Append(',').Append(p.y.ToString("0", CultureInfo.InvariantCulture));
+					Vector3 p = cam.WorldToScreenPoint(slot.Position);
+					string kind = slot.block == null ? "-" : slot.block.Type == TelreVo.Game.Shared.BlockType.BTY_HERO ? slot.block.Id.ToString().Replace("BBS_", "") : slot.block.Type.ToString().Replace("BTY_", "");
+					b.Append(' ').Append(kind).Append('@').Append(p.x.ToString("0", CultureInfo.InvariantCulture)).Append(',').Append(p.y.ToString("0", CultureInfo.InvariantCulture));
 				}
 				Console.WriteLine(b);
 			}
