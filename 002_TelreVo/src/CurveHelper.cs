@@ -11,7 +11,8 @@ public class CurveHelper : MonoBehaviour
 	public AnimationCurve UIButtonUp = new AnimationCurve(new Keyframe(0f, 0.9f), new Keyframe(0.15f, 1f));
 	public AnimationCurve UIBounceBack = new AnimationCurve(new Keyframe(0f, 1.2f), new Keyframe(0.3f, 1f));
 	public AnimationCurve UISteepEaseOut = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
-	public AnimationCurve UISmoothScrollOut = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 0f));
+	// The share of a flick's speed lost after t seconds (World.CameraTick lerps the speed to zero by it): all of it after one.
+	public AnimationCurve UISmoothScrollOut = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
 	public AnimationCurve UIHealthbarBounce = new AnimationCurve(new Keyframe(0f, 1.2f), new Keyframe(1f, 1f));
 	// One second of the idle dance of characters on the map (UICharacterDance): a small hop with a
 	// squash, offsets from the rest pose.

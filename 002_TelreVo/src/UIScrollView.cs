@@ -141,6 +141,17 @@ public class UIScrollView : MonoBehaviour
     {
         if (!hScroll) delta.x = 0f;
         if (!vScroll) delta.y = 0f;
+        // A box that lays out none of its items (UIBoxCommon's SetViewRect, as the result's lineup) has the
+        // entities below it moved instead, as far as it asks: it bounds the scroll itself.
+        if (box != null && box.GetType().GetMethod("SetViewRect").DeclaringType == typeof(UIBoxCommon))
+        {
+            foreach (Transform child in transform)
+                if (child.GetComponent<UIEntity>() != null)
+                    child.localPosition += (Vector3)delta;
+            curPos += delta;
+            box.OnChildrenMove(curPos);
+            return;
+        }
         SetPos(Clamp(curPos + delta));
     }
 

@@ -192,7 +192,9 @@ namespace TelreVo.Tests
 					Tap(top.btnClose.transform);
 			}
 			Assert.NotNull(GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_RESULT));
-			Host.Run(600);
+			// The lineup runs past the downed monsters, each paying its share of the stage's coins into the label.
+			TextMesh coins = ((UIResult)GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_RESULT)).textCoin.GetComponent<TextMesh>();
+			Assert.True(Host.RunUntil(() => coins.text == TelreVo.Stage.Current.Coins.ToString() && coins.text != "0", 900));
 			Tap("btnBack");
 			Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<UIStageButton>() != null, 1800));
 			Host.Run(180);
