@@ -184,9 +184,7 @@ namespace GameHost
 			else
 				foreach (UIButton button in UnityEngine.Object.FindObjectsOfType<UIButton>())
 					Console.WriteLine("  button " + Path(button.transform, null) + Texts(button.transform));
-			TelreVo.Stage stage = TelreVo.Stage.Current;
-			if (stage != null && stage.Board != null && stage.Board.Slots[0] != null && TelreVo.InputManager.Instance != null)
-				PrintBoard(stage, TelreVo.InputManager.Instance.uiCamera);
+			PrintBoard();
 			foreach (AndroidMessage m in UnityEngine.Object.FindObjectsOfType<AndroidMessage>())
 				Console.WriteLine("dialog \"" + m.title + "\": " + m.message + " [" + m.ok + "]");
 			foreach (AndroidDialog d in UnityEngine.Object.FindObjectsOfType<AndroidDialog>())
@@ -196,34 +194,44 @@ namespace GameHost
 			Host.OpenedURLs.Clear();
 		}
 
-		// The stage's tutorial step and texts, and its board, a row a line from the top: each slot's block (its id without
-		// BBS_) at its screen point, and the monsters' slots.
-		static void PrintBoard(TelreVo.Stage stage, Camera cam)
+		// A stage while it plays: its tutorial step and texts; the timer, score and monsters (a monster that is down is
+		// tapped to finish it); then the board a row a line from the top: each slot's block (its id without BBS_ for an
+		// element block, else its type without BTY_; "-" for none) at its screen point, for taps and drags.
+		static void PrintBoard()
 		{
+			TelreVo.Stage stage = TelreVo.Stage.Current;
+			if (stage == null || stage.Board == null || stage.Board.Slots == null || stage.Board.Slots[0] == null || TelreVo.InputManager.Instance == null)
+				return;
+			Camera cam = TelreVo.InputManager.Instance.uiCamera;
 			UITutorialController tutorial = UnityEngine.Object.FindObjectOfType<UITutorialController>();
 			if (tutorial != null && tutorial.currentStep != null)
 				Console.WriteLine("tutorial " + tutorial.currentStep + " (" + tutorial.currentMode + ")" + Texts(tutorial.transform));
-			Console.WriteLine("board " + stage.State + (stage.Board.InputEnabled ? ", input on" : ", input off"));
+			StringBuilder b = new StringBuilder("stage " + stage.Resource.Id + " " + stage.State + (stage.Board.InputEnabled ? ", input on" : ", input off") + " time " + stage.PlayTimer.TimeLeft.ToString("0.0", CultureInfo.InvariantCulture) + " score " + stage.Score + " coins " + stage.Coins + " monsters");
+			foreach (TelreVo.StageMonster m in stage.Monsters)
+			{
+				if (m == null)
+					continue;
+				Vector3 p = cam.WorldToScreenPoint(m.Position);
+				TelreVo.HexCoord hc = TelreVo.HexUtils.WorldToHex(m.Position);
+				b.Append(' ').Append(m.characterId.ToString().Replace("CBS_CHAR_", "")).Append(m.IsDead ? "(down)" : "(" + ((int)m.Health) + ")");
+				b.Append('@').Append(p.x.ToString("0", CultureInfo.InvariantCulture)).Append(',').Append(p.y.ToString("0", CultureInfo.InvariantCulture));
+				b.Append(" on row ").Append(hc.r).Append(" column ").Append(hc.q);
+			}
+			Console.WriteLine(b);
 			for (int r = TelreVo.HexUtils.MaxRows - 1; r >= 0; r--)
 			{
-				StringBuilder b = new StringBuilder("  row " + r + ":");
+				b = new StringBuilder("  row " + r + ":");
 				for (int q = 0; q < TelreVo.HexUtils.Columns; q++)
 				{
 					TelreVo.Slot slot = stage.Board.GetSlot(q, r);
 					if (slot == null)
 						continue;
 					Vector3 p = cam.WorldToScreenPoint(slot.Position);
-					string block = slot.block == null ? "-" : slot.block.Id.ToString().Replace("BBS_", "");
-					b.Append(' ').Append(block).Append('@').Append(p.x.ToString("0", CultureInfo.InvariantCulture)).Append(',').Append(p.y.ToString("0", CultureInfo.InvariantCulture));
+					string kind = slot.block == null ? "-" : slot.block.Type == TelreVo.Game.Shared.BlockType.BTY_HERO ? slot.block.Id.ToString().Replace("BBS_", "") : slot.block.Type.ToString().Replace("BTY_", "");
+					b.Append(' ').Append(kind).Append('@').Append(p.x.ToString("0", CultureInfo.InvariantCulture)).Append(',').Append(p.y.ToString("0", CultureInfo.InvariantCulture));
 				}
 				Console.WriteLine(b);
 			}
-			foreach (TelreVo.StageMonster m in stage.Monsters)
-				if (m != null && !m.IsDead)
-				{
-					TelreVo.HexCoord hc = TelreVo.HexUtils.WorldToHex(m.Position);
-					Console.WriteLine("  monster " + m.characterId + " on row " + hc.r + " column " + hc.q);
-				}
 		}
 
 		static IEnumerable BottomFirst(object owner, string field)

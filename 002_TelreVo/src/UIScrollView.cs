@@ -142,6 +142,17 @@ public class UIScrollView : MonoBehaviour
     {
         if (!hScroll) delta.x = 0f;
         if (!vScroll) delta.y = 0f;
+        // A box that lays out none of its items (UIBoxCommon's SetViewRect, as the result's lineup) has the
+        // entities below it moved instead, as far as it asks: it bounds the scroll itself.
+        if (box != null && box.GetType().GetMethod("SetViewRect").DeclaringType == typeof(UIBoxCommon))
+        {
+            foreach (Transform child in transform)
+                if (child.GetComponent<UIEntity>() != null)
+                    child.localPosition += (Vector3)delta;
+            curPos += delta;
+            box.OnChildrenMove(curPos);
+            return;
+        }
         SetPos(Clamp(curPos + delta));
     }
 
@@ -171,7 +182,8 @@ public class UIScrollView : MonoBehaviour
     }
 
     /// <summary>
-    /// Puts content that is smaller than the view in its middle.
+    /// Puts content that is smaller than the view in its middle; the items move at the next update
+    /// (UIStageLeaderboard_Panel.Initialize centres before it can take new items).
     /// </summary>
     public void CenterChildren()
     {
@@ -183,7 +195,8 @@ public class UIScrollView : MonoBehaviour
         if (vScroll)
             pos.y = -(view.y - content.y) * 0.5f;
         StopScroll();
-        SetPos(pos);
+        curPos = pos;
+        if (box != null) box.SetDirty();
     }
 
     public void CenterChildrenIfNotEnoughContent()

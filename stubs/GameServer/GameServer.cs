@@ -46,6 +46,8 @@ namespace TelreVo.Server
 			Settings.Register(this);
 			Gacha.Register(this);
 			LunchBox.Register(this);
+			Stages.Register(this);
+			Map.Register(this);
 		}
 
 		/// <summary>

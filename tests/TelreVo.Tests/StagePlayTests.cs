@@ -1,0 +1,286 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using TelreVo.Game.ServiceModel.Dtos;
+using TelreVo.Game.Shared;
+using TelreVo.Server;
+using UnityEngine;
+using Xunit;
+
+namespace TelreVo.Tests
+{
+	/// <summary>
+	/// The world map, a stage's start, play and result, run from the game's start against the server stand-in: the
+	/// player is one the server keeps with its first character and the area tutorial behind it, and each test taps
+	/// as a finger does.
+	/// </summary>
+	[Collection("Host")]
+	public class StagePlayTests : IDisposable
+	{
+		readonly GameServer server;
+		readonly Account account;
+
+		public StagePlayTests()
+		{
+			Host.Reset();
+			for (string dir = AppContext.BaseDirectory; Host.ResourcesPath == null; dir = Path.GetDirectoryName(dir))
+				if (File.Exists(Path.Combine(dir, "TelreVo.sln")))
+					Host.ResourcesPath = Path.Combine(dir, "002_TelreVo", "Resources");
+			Host.PersistentDataPath = Path.Combine(Path.GetTempPath(), "StagePlayTests" + Guid.NewGuid());
+			Directory.CreateDirectory(Host.PersistentDataPath);
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			server = new GameServer(Host.ResourcesPath, Path.Combine(Host.ResourcesPath, "..", "..", "stubs", "GameServer", "cdn"));
+			server.Start(port);
+			File.WriteAllText(Path.Combine(Host.PersistentDataPath, "connection.json"), "{\"Url\":\"" + server.Url + "\",\"FallbackUrl\":\"" + server.Url
+				+ "\",\"CdnUrl\":\"" + server.Url + "cdn/\",\"FallbackCdnUrl\":\"" + server.Url + "cdn/\"}");
+			account = Players.Create(new CreateUser { Username = "tester", Password = "secret" }, server.Data, 1);
+			PlayerHelper.SelectCharacter(account.Player, eCharacterId.CBS_CHAR_FOOD_HERO_001, server.Data.Tables.CharacterData);
+			account.Summary.MainHero = InventoryHelper.GetCharacter(account.Player.Inventory, eCharacterId.CBS_CHAR_FOOD_HERO_001);
+			foreach (string tutorial in new[] { "ABS_AREA01_00", "GUI_START_STAGE" })
+				PlayerHelper.OnFinishTutorial(account.Player, tutorial);
+			server.Store.Add(account);
+			PlayerPreference.Set(PlayerPreference.ePreferences.playedTutorial, "1");
+			PlayerPreference.Set(PlayerPreference.ePreferences.credentials, "{\"username\":\"tester\",\"password\":\"secret\"}");
+			foreach (string scene in new[] { "MicroBootstrap", "Boot", "SplashLoader", "Loader", "Main", "NormalStage" })
+			{
+				string name = scene;
+				Host.RegisterScene(name, () =>
+				{
+					foreach (string file in Directory.GetFiles(Path.Combine(Host.ResourcesPath, "Scenes", name), "*.view"))
+					{
+						GameObject view = Resources.Load<GameObject>("Scenes/" + name + "/" + Path.GetFileNameWithoutExtension(file));
+						((GameObject)UnityEngine.Object.Instantiate(view)).name = view.name;
+					}
+				});
+			}
+		}
+
+		public void Dispose()
+		{
+			server.Stop();
+			// Statics the game never clears in one run: the login state, the campaigns shown once a session.
+			typeof(LoginGameState).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			typeof(CampaignManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		}
+
+		/// <summary>
+		/// From MicroBootstrap to the world map, its area and stage buttons set up.
+		/// </summary>
+		void StartToMap()
+		{
+			Application.LoadLevel("MicroBootstrap");
+			Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<UIStageButton>() != null, 1800));
+			Host.Run(180);
+		}
+
+		/// <summary>
+		/// A finger's tap on the active object of that name, through the camera that sees its layer.
+		/// </summary>
+		static void Tap(string name)
+		{
+			Transform target = null;
+			foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
+				if (t.name == name && t.gameObject.activeInHierarchy)
+					target = t;
+			Tap(target);
+		}
+
+		static void Tap(Transform target)
+		{
+			Assert.NotNull(target);
+			// The camera that sees its layer and the fewest others (the UI camera before the world's).
+			Camera camera = null;
+			foreach (Camera c in UnityEngine.Object.FindObjectsOfType<Camera>())
+				if ((c.cullingMask & (1 << target.gameObject.layer)) != 0 && (camera == null || (uint)c.cullingMask < (uint)camera.cullingMask))
+					camera = c;
+			Vector3 point = camera.WorldToScreenPoint(target.position);
+			Host.AddTouch(0, point, TouchPhase.Began, Vector2.zero);
+			Host.Frame();
+			Host.AddTouch(0, point, TouchPhase.Ended, Vector2.zero);
+			Host.Run(10);
+		}
+
+		[Fact]
+		public void TheMapRefusesALockedStageAndGivesAClearedStagesReward()
+		{
+			PlayerHelper.OnClearStage(account.Progression, eStageId.SBS_AREA01_NORMAL_STAGE01, server.Data.Tables, server.Data.Tables.ProgressionData, server.Data.Tables.RewardPackData);
+			PlayerHelper.GetStageDto(eStageId.SBS_AREA01_NORMAL_STAGE01, account.Progression).CollectedCoinReward = true;
+			int coins = account.Player.Inventory.Coin + account.Player.Inventory.FreeCoin;
+			StartToMap();
+
+			Tap("stage03");
+			Host.Run(60);
+			Assert.Null(GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_START_STAGE));
+
+			UIRewardButton reward = World.Instance.areaManager.GetAreaMap("ABS_AREA01_00").rewardNodes[0];
+			Tap("reward1");
+			Assert.True(Host.RunUntil(() => !reward.gameObject.activeSelf, 300));
+			Host.Run(180);
+			Assert.Equal(coins + 200, account.Player.Inventory.Coin + account.Player.Inventory.FreeCoin);
+			Assert.Equal(coins + 200, Player.Instance.UserState.Dto.Inventory.Coin + Player.Instance.UserState.Dto.Inventory.FreeCoin);
+			Assert.Empty(Host.Exceptions);
+		}
+	
+		[Fact]
+		public void AStageStartsWithABoostBoughtAndAnElixirSpent()
+		{
+			ProgressionStageDto stage = PlayerHelper.GetStageDto(eStageId.SBS_AREA01_NORMAL_STAGE01, account.Progression);
+			stage.CollectedCoinReward = true;
+			stage.Attempts = 1;
+			InventoryDto inventory = account.Player.Inventory;
+			int coins = inventory.Coin + inventory.FreeCoin;
+			int elixir = PlayerHelper.GetTotalElixir(account.Player);
+			StartToMap();
+
+			Tap("stage01");
+			Assert.True(Host.RunUntil(() => GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_START_STAGE) != null, 300));
+			Host.Run(120);
+			Tap(Array.Find(UnityEngine.Object.FindObjectsOfType<UIBoostCollection_Item>(), b => b.boostId == eSkillId.BoosterSep_CharXP).transform);
+			Assert.Contains(eSkillId.BoosterSep_CharXP, Player.Instance.UserState.PreStageBoostSelection);
+			Tap("btnPlay");
+			Assert.True(Host.RunUntil(() => stage.Attempts == 2, 300));
+			Assert.Equal(coins - 500, inventory.Coin + inventory.FreeCoin);
+			Assert.Equal(elixir - 1, PlayerHelper.GetTotalElixir(account.Player));
+		}
+	
+		/// <summary>
+		/// From the map into stage 1 (its goal panel tapped away), until the stage is playing.
+		/// </summary>
+		void StartStage1()
+		{
+			ProgressionStageDto stage = PlayerHelper.GetStageDto(eStageId.SBS_AREA01_NORMAL_STAGE01, account.Progression);
+			stage.CollectedCoinReward = true;
+			stage.Attempts = 1;
+			StartToMap();
+			Tap("stage01");
+			Assert.True(Host.RunUntil(() => GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_START_STAGE) != null, 300));
+			Host.Run(120);
+			Tap("btnPlay");
+			Assert.True(Host.RunUntil(() => GuiManager.Instance != null && GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_STAGE_GOAL) != null, 1200));
+			Host.Run(120);
+			Tap("begin");
+			Assert.True(Host.RunUntil(() => TelreVo.Stage.Current.State == StageState.Play, 1800));
+		}
+
+		[Fact]
+		public void AWonStageGivesItsRewardsAndOpensTheNextStage()
+		{
+			StartStage1();
+			// Every monster that comes is knocked down and finished as the player's hits and taps would.
+			Assert.True(Host.RunUntil(() =>
+			{
+				foreach (TelreVo.StageMonster m in TelreVo.Stage.Current.Monsters.ToArray())
+					if (!m.IsDead && TelreVo.Stage.Current.State == StageState.Play)
+						m.InflictDamage(null, null, 100000f, m.Position, new DamageMetadata());
+					else if (m.IsDead)
+						m.OnTouch();
+				return GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_CHARACTER_LEVEL_UP) != null;
+			}, 6000));
+			Assert.True(PlayerHelper.GetStageDto(eStageId.SBS_AREA01_NORMAL_STAGE02, account.Progression) != null);
+			Assert.True(InventoryHelper.GetCharacter(account.Player.Inventory, eCharacterId.CBS_CHAR_FOOD_HERO_001).Level > 1);
+			// The level-up panel goes on by itself; the panels after it are closed as a player would.
+			for (int i = 0; i < 40 && GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_RESULT) == null; i++)
+			{
+				Host.Run(120);
+				UIPanel top = Array.Find(UnityEngine.Object.FindObjectsOfType<UIPanel>(), p => p.btnClose != null && p.btnClose.gameObject.activeInHierarchy);
+				if (top != null)
+					Tap(top.btnClose.transform);
+			}
+			Assert.NotNull(GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_RESULT));
+			// The lineup runs past the downed monsters, each paying its share of the stage's coins into the label.
+			TextMesh coins = ((UIResult)GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_RESULT)).textCoin.GetComponent<TextMesh>();
+			Assert.True(Host.RunUntil(() => coins.text == TelreVo.Stage.Current.Coins.ToString() && coins.text != "0", 900));
+			Tap("btnBack");
+			Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<UIStageButton>() != null, 1800));
+			Host.Run(180);
+			Assert.True(World.Instance.GetStageButton(eStageId.SBS_AREA01_NORMAL_STAGE02.ToString()).available);
+			Assert.Empty(Host.Exceptions);
+		}
+	
+		/// <summary>
+		/// Drags a block onto a neighbour where it makes a group of four or more of its kind, as a player picks one.
+		/// </summary>
+		static void DragToMatch()
+		{
+			Board board = TelreVo.Stage.Current.Board;
+			foreach (Slot a in board.Slots)
+				for (int d = 0; a != null && a.block != null && a.block.Type == BlockType.BTY_HERO && d < 6; d++)
+				{
+					Slot b = board.GetSlot(HexUtils.GetNeighbour(a.hc, d));
+					if (b == null || b.block == null || b.block.Id == a.block.Id || GroupSize(board, b, a) < 4)
+						continue;
+					Camera camera = TelreVo.Hud.Instance.camera2d;
+					Vector2 from = camera.WorldToScreenPoint(a.transform.position), to = camera.WorldToScreenPoint(b.transform.position);
+					Host.AddTouch(0, from, TouchPhase.Began, Vector2.zero);
+					Host.Frame();
+					for (int i = 1; i <= 10; i++, Host.Frame())
+						Host.AddTouch(0, Vector2.Lerp(from, to, i / 10f), TouchPhase.Moved, (to - from) / 10f);
+					Host.AddTouch(0, to, TouchPhase.Ended, Vector2.zero);
+					Host.Run(60);
+					return;
+				}
+			Assert.Fail("no move makes a group");
+		}
+
+		/// <summary>
+		/// The group a's block would join at b, were the two swapped.
+		/// </summary>
+		static int GroupSize(Board board, Slot b, Slot a)
+		{
+			Func<Slot, BlockId> kind = s => s == b ? a.block.Id : s == a ? b.block.Id : s.block != null && s.block.Type == BlockType.BTY_HERO ? s.block.Id : BlockId.NULL;
+			System.Collections.Generic.List<Slot> group = new System.Collections.Generic.List<Slot> { b };
+			for (int i = 0; i < group.Count; i++)
+				for (int d = 0; d < 6; d++)
+				{
+					Slot n = board.GetSlot(HexUtils.GetNeighbour(group[i].hc, d));
+					if (n != null && !group.Contains(n) && kind(n) == a.block.Id)
+						group.Add(n);
+				}
+			return group.Count;
+		}
+
+		[Fact]
+		public void AStagePlaysUntilItsTimeRunsOutAndIsLost()
+		{
+			StartStage1();
+			TelreVo.Stage stage = TelreVo.Stage.Current;
+			float time = stage.PlayTimer.TimeLeft;
+			DragToMatch();
+			Assert.True(stage.Score > 0);
+			Assert.True(stage.PlayTimer.TimeLeft < time);
+			Assert.True(Host.RunUntil(() => GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_CONTINUE_STAGE) != null, 5400));
+			Host.Run(60);
+			Tap("btnClose");
+			Assert.True(Host.RunUntil(() => GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_RESULT) != null, 1200));
+			Assert.Null(PlayerHelper.GetStageDto(eStageId.SBS_AREA01_NORMAL_STAGE02, account.Progression));
+			Assert.Equal(2, PlayerHelper.GetStageDto(eStageId.SBS_AREA01_NORMAL_STAGE01, account.Progression).Attempts);
+		}
+	
+		[Fact]
+		public void TenStarsFreeTheAreasSealedHeroFromItsStamp()
+		{
+			// Ten star sticks over area 1's first stages, and the stamps they reached, as StageClear leaves them.
+			foreach (eStageId id in new[] { eStageId.SBS_AREA01_NORMAL_STAGE01, eStageId.SBS_AREA01_NORMAL_STAGE02, eStageId.SBS_AREA01_NORMAL_STAGE03, eStageId.SBS_AREA01_MIDBOSS_STAGE01 })
+			{
+				PlayerHelper.OnClearStage(account.Progression, id, server.Data.Tables, server.Data.Tables.ProgressionData, server.Data.Tables.RewardPackData);
+				ProgressionStageDto stage = PlayerHelper.GetStageDto(id, account.Progression);
+				stage.StarStickCount = id == eStageId.SBS_AREA01_MIDBOSS_STAGE01 ? 1 : 3;
+				stage.CollectedCoinReward = true;
+			}
+			for (int stars = 1; stars <= 10; stars++)
+				account.Player.StampDto.achieved.Add(new StampItem { StarAmount = stars });
+			StartToMap();
+
+			Tap("sealedHero1");
+			Assert.True(Host.RunUntil(() => InventoryHelper.GetCharacter(account.Player.Inventory, eCharacterId.CBS_CHAR_FOOD_HERO_006) != null, 600));
+			Assert.NotEqual(0, account.Player.StampDto.achieved.Find(a => a.StarAmount == 10).ClaimTicks);
+			Assert.NotNull(InventoryHelper.GetCharacter(Player.Instance.UserState.Dto.Inventory, eCharacterId.CBS_CHAR_FOOD_HERO_006));
+			Assert.Empty(Host.Exceptions);
+		}
+	}
+}
