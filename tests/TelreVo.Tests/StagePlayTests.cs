@@ -164,6 +164,10 @@ namespace TelreVo.Tests
 			Assert.True(Host.RunUntil(() => GuiManager.Instance != null && GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_STAGE_GOAL) != null, 1200));
 			Host.Run(120);
 			Tap("begin");
+			// A second try is offered the secret shop first.
+			Assert.True(Host.RunUntil(() => GuiManager.Instance.GetPanelInStack(eGUI_Id.GUI_SECRET_SHOP) != null, 600));
+			Host.Run(120);
+			Tap(GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_SECRET_SHOP).btnClose.transform);
 			Assert.True(Host.RunUntil(() => TelreVo.Stage.Current.State == StageState.Play, 1800));
 		}
 

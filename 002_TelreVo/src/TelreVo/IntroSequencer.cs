@@ -183,7 +183,7 @@ namespace TelreVo
 		void
 		TickPopulateLineup()
 		{
-			if( ( stageGoal != null )
+			if( ( (object)stageGoal != null ) // the goal panel may be closed and gone once the secret shop it handed over to is closed
 				&& stageGoal.IsDone
 			)
 			{
