@@ -15,7 +15,8 @@ using Xunit;
 namespace TelreVo.Tests
 {
 	/// <summary>
-	/// The shops, purchases, settings, language, privacy, coupons and campaigns, each from the game's start: the
+	/// The shops (a second try's secret shop, the out-of-elixir panel's), purchases, settings, language, privacy, coupons,
+	/// campaigns, the review prompt and the menu's tutorial, each from the game's start: the
 	/// device's account on the server stand-in is a player who has picked a character and played the area tutorial,
 	/// the game logs in and opens the world map, and the jobs are tapped from there.
 	/// </summary>
@@ -40,7 +41,17 @@ namespace TelreVo.Tests
 		/// </summary>
 		void Start(params CampaignDto[] campaigns)
 		{
+			Start(null, campaigns);
+		}
+
+		/// <summary>
+		/// As above, the account first set up as the server would have left it.
+		/// </summary>
+		void Start(Action<Account> setup, params CampaignDto[] campaigns)
+		{
 			Host.Reset();
+			// A new process holds no player yet (an earlier test's pre-stage boosts stay in the game's static one).
+			typeof(Player).GetProperty("Instance").SetValue(null, null);
 			for (string dir = AppContext.BaseDirectory; Host.ResourcesPath == null; dir = Path.GetDirectoryName(dir))
 				if (File.Exists(Path.Combine(dir, "TelreVo.sln")))
 					Host.ResourcesPath = Path.Combine(dir, "002_TelreVo", "Resources");
@@ -59,6 +70,8 @@ namespace TelreVo.Tests
 			PlayerHelper.SelectCharacter(account.Player, eCharacterId.CBS_CHAR_FOOD_HERO_001, server.Data.Tables.CharacterData);
 			account.Summary.MainHero = InventoryHelper.GetCharacter(account.Player.Inventory, eCharacterId.CBS_CHAR_FOOD_HERO_001);
 			PlayerHelper.OnFinishTutorial(account.Player, "ABS_AREA01_00");
+			if (setup != null)
+				setup(account);
 			server.Store.Add(account);
 			PlayerPreference.Set(PlayerPreference.ePreferences.credentials, "{\"username\":\"device\",\"password\":\"secret\"}");
 			PlayerPreference.Set(PlayerPreference.ePreferences.playedTutorial, "1");
@@ -70,7 +83,7 @@ namespace TelreVo.Tests
 		/// </summary>
 		void Boot()
 		{
-			foreach (string scene in new[] { "MicroBootstrap", "Boot", "SplashLoader", "Loader", "Main" })
+			foreach (string scene in new[] { "MicroBootstrap", "Boot", "SplashLoader", "Loader", "Main", "NormalStage" })
 			{
 				string name = scene;
 				Host.RegisterScene(name, () =>
@@ -315,6 +328,122 @@ namespace TelreVo.Tests
 			UIClaimCode coupons = Open<UIClaimCode>(eGUI_Id.GUI_CLAIM_CODE);
 			Assert.Equal(server.Url + "web/en/coupon?uu=" + TelreVo.DrUtils.DetectUDID() + "&u=" + account.Summary.LastUserId,
 				typeof(WebViewObject).GetField("url", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(coupons.webViewObject));
+			Assert.Empty(Host.Exceptions);
+		}
+
+		/// <summary>
+		/// Stage 1 ready on the map (its coin reward taken, the start panel's tutorial behind), tried as often as given.
+		/// </summary>
+		static void Stage1Tried(Account account, int attempts)
+		{
+			PlayerHelper.OnFinishTutorial(account.Player, "GUI_START_STAGE");
+			ProgressionStageDto stage = PlayerHelper.GetStageDto(eStageId.SBS_AREA01_NORMAL_STAGE01, account.Progression);
+			stage.CollectedCoinReward = true;
+			stage.Attempts = attempts;
+		}
+
+		/// <summary>
+		/// The start panel's play button, then the stage's goal panel tapped away.
+		/// </summary>
+		static void Play()
+		{
+			Open<UIStartStage>(eGUI_Id.GUI_START_STAGE);
+			Host.Run(120);
+			Tap("btnPlay");
+			Assert.True(Host.RunUntil(() => GuiManager.Instance != null && GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_STAGE_GOAL) != null, 1200));
+			// Its monsters come in, a boss the last.
+			Host.Run(180);
+			Tap("begin");
+		}
+
+		[Fact]
+		public void ASecondTrysSecretShopSellsItsBoostForDiamondsAndTheStageBeginsWithIt()
+		{
+			Start(a => Stage1Tried(a, 1));
+			Tap("stage01");
+			Play();
+			UISecretShop shop = Open<UISecretShop>(eGUI_Id.GUI_SECRET_SHOP);
+			Host.Run(120);
+			Tap(shop.btnPay.transform);
+			Assert.True(Host.RunUntil(() => TelreVo.Stage.Current.State == StageState.Play, 1800));
+			Assert.Contains(eSkillId.SBS_LegendSpice, Player.Instance.UserState.PreStageBoostSelection);
+			Assert.Equal(47, account.Player.Inventory.FreeDiamond);
+			Assert.Empty(Host.Exceptions);
+		}
+
+		[Fact]
+		public void AStageTappedWithNoElixirOffersTheElixirShopWhosePackLetsTheStageStart()
+		{
+			Start(a =>
+			{
+				Stage1Tried(a, 0);
+				while (PlayerHelper.ConsumeElixir(a.Player, DateTime.UtcNow.Ticks, "Test")) { }
+			});
+			Tap("stage01");
+			Tap(Open<UIOutOfElixirs>(eGUI_Id.GUI_OUT_OF_ELIXIR).btnPurchase.transform);
+			UIShop shop = Open<UIShop>(eGUI_Id.GUI_ELIXIRSHOP);
+			Assert.True(Host.RunUntil(() => shop.panel.GetEntityByIndex(0) != null, 60));
+			Tap(((UIShopItem)shop.panel.GetEntityByIndex(0)).btnPurchase.transform);
+			Assert.True(Host.RunUntil(() => PlayerHelper.GetTotalElixir(Player.Instance.UserState.Dto) == 5 && InputManager.Instance.Enabled, 600));
+			Tap(shop.btnClose.transform);
+			Host.Run(120);
+			Tap("stage01");
+			Play();
+			Assert.True(Host.RunUntil(() => PlayerHelper.GetStageDto(eStageId.SBS_AREA01_NORMAL_STAGE01, account.Progression).Attempts == 1, 600));
+			Assert.Equal(new[] { 4, 45 }, new[] { PlayerHelper.GetTotalElixir(account.Player), account.Player.Inventory.FreeDiamond });
+			Assert.Empty(Host.Exceptions);
+		}
+
+		[Fact]
+		public void ABossStagesResultInvitesAReviewWhileARateAppCampaignRunsAndTheYesIsKept()
+		{
+			Start(a =>
+			{
+				PlayerHelper.OnFinishTutorial(a.Player, "GUI_START_STAGE");
+				// Area 1's stages before its boss cleared, as StageClear leaves them.
+				foreach (eStageId id in new[] { eStageId.SBS_AREA01_NORMAL_STAGE01, eStageId.SBS_AREA01_NORMAL_STAGE02, eStageId.SBS_AREA01_NORMAL_STAGE03, eStageId.SBS_AREA01_MIDBOSS_STAGE01 })
+				{
+					PlayerHelper.OnClearStage(a.Progression, id, server.Data.Tables, server.Data.Tables.ProgressionData, server.Data.Tables.RewardPackData);
+					PlayerHelper.GetStageDto(id, a.Progression).CollectedCoinReward = true;
+				}
+				PlayerHelper.GetStageDto(eStageId.SBS_AREA01_BOSS_STAGE01, a.Progression).CollectedCoinReward = true;
+			}, new CampaignDto
+			{
+				CampaignId = eCampaignId.RATE_APP, Enabled = true,
+				StartDate = DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-ddTHH:mm:ss.fffZ"), EndDate = DateTime.UtcNow.AddDays(1).ToString("yyyy-MM-ddTHH:mm:ss.fffZ")
+			});
+			Tap("boss");
+			Play();
+			// Every monster that comes is knocked down and finished as the player's hits and taps would; the panels after it
+			// (the result, the gacha the area clear opens) are left as a player leaves them.
+			for (int i = 0; i < 200 && (GuiManager.Instance == null || GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_REVIEW_INVITE) == null); i++)
+			{
+				Host.Run(30);
+				if (TelreVo.Stage.Current != null && TelreVo.Stage.Current.State == StageState.Play)
+					foreach (TelreVo.StageMonster m in TelreVo.Stage.Current.Monsters.ToArray())
+						if (!m.IsDead)
+							m.InflictDamage(null, null, 100000f, m.Position, new DamageMetadata());
+						else
+							m.OnTouch();
+				string button = Array.Find(new[] { "btnBack", "btnGoBack", "btnClose" }, b => GameObject.Find(b) != null);
+				if (button != null)
+					Tap(button);
+			}
+			Tap(Open<UIReviewInvite>(eGUI_Id.GUI_REVIEW_INVITE).btnYes.transform);
+			Assert.True(Host.RunUntil(() => account.Summary.DoneAppReview, 600));
+			Assert.Contains("market://details?id=sg.telrevo.chubi", Host.OpenedURLs);
+			Assert.Empty(Host.Exceptions);
+		}
+
+		[Fact]
+		public void TheMenusTutorialButtonReplaysTheFirstStagesTutorial()
+		{
+			Start();
+			Tap(Menu().btnTutorial.transform);
+			// The stage's wave line-up and wave label come up with it.
+			Assert.True(Host.RunUntil(() => GameStateManager.Instance.current is TutorialStageGameState && UnityEngine.Object.FindObjectOfType<UITutorialController>() != null
+				&& "UITutorialStepInfo1" == "" + UnityEngine.Object.FindObjectOfType<UITutorialController>().currentStep, 1800));
+			Assert.Equal(StageState.Play, TelreVo.Stage.Current.State);
 			Assert.Empty(Host.Exceptions);
 		}
 	}
