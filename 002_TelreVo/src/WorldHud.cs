@@ -77,15 +77,17 @@ public class WorldHud : MonoBehaviour
         OpenOnClick(btnDiamond, eGUI_Id.GUI_DIAMONDSHOP);
         OpenOnClick(btnElixir, eGUI_Id.GUI_ELIXIRSHOP);
         OpenOnClick(btnMenu, eGUI_Id.GUI_MAIN_MENU);
+        // The gacha opens on its main screen (hero or monster), over the background its other openers give it.
+        OpenOnClick(btnGacha, eGUI_Id.GUI_GACHA, "TransitionCircleTeethBg");
     }
 
     /// <summary>
-    /// A counter's button opens the shop of its currency; the menu button, the main menu.
+    /// A counter's button opens the shop of its currency; the menu button, the main menu; the gacha button, the gacha.
     /// </summary>
-    static void OpenOnClick(UIButton button, eGUI_Id shop)
+    static void OpenOnClick(UIButton button, eGUI_Id shop, string bgTransition = null)
     {
         if (button != null)
-            button.AddUniqueEventHandler(b => GuiManager.Instance.OpenUIPanel(shop));
+            button.AddUniqueEventHandler(b => GuiManager.Instance.OpenUIPanel(shop, eGUI_Control.GUI_NORMAL, null, bgTransition));
     }
 
     protected virtual void OnDestroy()
