@@ -181,6 +181,42 @@ namespace TelreVo.Tests
 		}
 
 		[Fact]
+		public void TheHudsGachaButtonOpensTheGachaOnItsMainScreen()
+		{
+			Start();
+			Tap("WorldHud/btnGacha");
+			Assert.True(Host.RunUntil(() => Open(eGUI_Id.GUI_GACHA), 600));
+			Assert.Equal(UIGacha.State.main, ((UIGacha)GuiManager.Instance.GetPanelInStack(eGUI_Id.GUI_GACHA)).curState);
+			Assert.Empty(Host.Exceptions);
+		}
+
+		[Fact]
+		public void ADrawThatBringsTheCollectionToThreeRanksRaisesTheHeroesLevelCap()
+		{
+			Start(a =>
+			{
+				bool isNew;
+				GachaHelper.AddCharacter(a.Player.Inventory, eCharacterId.CBS_CHAR_FOOD_HERO_002, server.Data.Tables, out isNew);
+			});
+			Tap("WorldHud/btnGacha");
+			Tap("btnHeroGacha");
+			Tap("btnStartGacha");
+			Tap("btnDiamondPay");
+			Tap("MessageBox(Clone)/btnOkay");
+			Assert.True(Host.RunUntil(() => Open(eGUI_Id.GUI_GACHA_RESULT), 1800));
+			Assert.Equal(3, account.Player.Inventory.Characters.Count);
+			Host.Run(600);
+			Tap("Result(Clone)/btnClose", 600);
+			Tap("MessageBox(Clone)/btnOkay", 300);
+			// The cap table's step at 3 ranks: heroes 5 to 7, the first panel of the kinds it raised.
+			UICharacterMaxLvUp maxLvUp = (UICharacterMaxLvUp)GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_CHARACTER_MAX_LV_UP);
+			Assert.Equal(eCharacterTypeId.CTY_CHAR_FOOD_HERO, maxLvUp.characterType);
+			Assert.Equal(5, maxLvUp.preMaxLv);
+			Assert.Equal(7, maxLvUp.maxLv);
+			Assert.Empty(Host.Exceptions);
+		}
+
+		[Fact]
 		public void TheCollectionShowsOwnedAndUnownedCharactersAndTheCardOfOne()
 		{
 			Start();
