@@ -1,4 +1,3 @@
-using System.Collections;
 using UnityEngine;
 using TelreVo;
 using TelreVo.Game.Shared;
@@ -75,17 +74,6 @@ public class UIContinueStage : UIPanel
 		stage.Logic.AddTime(continueItem.itemAmount);
 		stage.State = StageState.Play;
 
-		StartCoroutine(CloseAfterPurchaser());
-	}
-
-	/// <summary>
-	/// The purchaser is still on top when it reports the purchase, and only the top panel closes: this
-	/// panel closes once the purchaser has gone.
-	/// </summary>
-	private IEnumerator CloseAfterPurchaser()
-	{
-		while (GuiManager.Instance.GetPanelInStack(eGUI_Id.GUI_PURCHASER) != null)
-			yield return null;
 		GuiManager.Instance.CloseUIPanel(GUI_Id, eGUI_Control.GUI_NORMAL, true);
 	}
 
