@@ -472,6 +472,7 @@ namespace TelreVo.Tests
         [Fact]
         public void TheLanguageStepReadsTheShippedBundleAndFallsBackFromALanguageItCannotGet()
         {
+            ResourcesManager.UnloadAssetBundles(); // bundles opened by earlier tests stay cached
             WriteBundledData();
             WriteLanguageBundle(eLanguages.en, "", "Buy {0}", "Log out");
             Host.SystemLanguage = SystemLanguage.Japanese;
