@@ -73,8 +73,17 @@ public class UIContinueStage : UIPanel
 			StageUtils.ApplySkill(skillId, null);
 		stage.Logic.AddTime(continueItem.itemAmount);
 		stage.State = StageState.Play;
+		stage.Logic.SetPauseStageTimer(false);
+		stage.SkillBar.Skill.SetSkillLock(false, Skill.SkillLockSource.StageEnd);
+		Hud.Instance.EnablePauseButton(true);
+		// The purchaser is still on top here; this panel closes when it has the focus again.
+	}
 
-		GuiManager.Instance.CloseUIPanel(GUI_Id, eGUI_Control.GUI_NORMAL, true);
+	public override void OnFocus()
+	{
+		base.OnFocus();
+		if (continued)
+			GuiManager.Instance.CloseUIPanel(GUI_Id, eGUI_Control.GUI_NORMAL, true);
 	}
 
 	/// <summary>

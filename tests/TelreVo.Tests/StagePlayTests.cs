@@ -266,6 +266,69 @@ namespace TelreVo.Tests
 		}
 	
 		[Fact]
+		public void AChargedSkillFiresAndItsJetsHitTheMonster()
+		{
+			// A leader whose skill (a cross of jets) shows the generic block visual and the dust circles.
+			PlayerHelper.SelectCharacter(account.Player, eCharacterId.CBS_CHAR_FOOD_HERO_002, server.Data.Tables.CharacterData);
+			StartStage1();
+			Host.Run(60);
+			TelreVo.Stage stage = TelreVo.Stage.Current;
+			TelreVo.StageMonster monster = stage.Monsters[0];
+			// Filled as the skill tutorial fills it, then fired by its button.
+			stage.SkillBar.Charge(float.MaxValue);
+			Host.Run(30);
+			Tap("activateButton");
+			Assert.True(Host.RunUntil(() => stage.SkillBar.Skill.IsActive, 300));
+			Assert.True(Host.RunUntil(() => monster.Health < monster.maxHealth, 1200));
+			Assert.Empty(Host.Exceptions);
+		}
+
+		[Fact]
+		public void APaidContinueClosesItsPanelAndPlayGoesOn()
+		{
+			InventoryDto inventory = account.Player.Inventory;
+			int diamonds = inventory.Diamond + inventory.FreeDiamond;
+			StartStage1();
+			TelreVo.Stage stage = TelreVo.Stage.Current;
+			Assert.True(Host.RunUntil(() => GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_CONTINUE_STAGE) != null, 5400));
+			Host.Run(60);
+			Tap("btnContinue");
+			Assert.True(Host.RunUntil(() => GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_PURCHASER) != null, 300));
+			Host.Run(60);
+			Tap("btnOkay");
+			Assert.True(Host.RunUntil(() => GuiManager.Instance.GetPanelInStack(eGUI_Id.GUI_CONTINUE_STAGE) == null, 600));
+			Assert.Equal(diamonds - 5, inventory.Diamond + inventory.FreeDiamond);
+			float time = stage.PlayTimer.TimeLeft;
+			DragToMatch();
+			Assert.Equal(StageState.Play, stage.State);
+			Assert.True(stage.PlayTimer.TimeLeft < time);
+		}
+
+		[Fact]
+		public void PauseHoldsTheStageAndItsQuitGoesBackToTheMap()
+		{
+			StartStage1();
+			Host.Run(60);
+			TelreVo.Stage stage = TelreVo.Stage.Current;
+			Tap("btnSettings");
+			Assert.True(Host.RunUntil(() => GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_SETTING) != null, 300));
+			float time = stage.PlayTimer.TimeLeft;
+			Host.Run(300);
+			Assert.Equal(time, stage.PlayTimer.TimeLeft);
+			Tap("btnClose");
+			Host.Run(120);
+			Assert.True(stage.PlayTimer.TimeLeft < time);
+			Tap("btnSettings");
+			Assert.True(Host.RunUntil(() => GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_SETTING) != null, 300));
+			Host.Run(60);
+			Tap("btnQuit");
+			Host.Run(60);
+			Tap("btnOkay");
+			Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<UIStageButton>() != null, 1800));
+			Assert.Empty(Host.Exceptions);
+		}
+
+		[Fact]
 		public void TenStarsFreeTheAreasSealedHeroFromItsStamp()
 		{
 			// Ten star sticks over area 1's first stages, and the stamps they reached, as StageClear leaves them.
