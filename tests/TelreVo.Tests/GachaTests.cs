@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using TelreVo.Game.ServiceModel.Dtos;
 using TelreVo.Game.Shared;
@@ -36,31 +33,11 @@ namespace TelreVo.Tests
 		/// </summary>
 		void Start(Action<Account> setup = null)
 		{
-			Host.Reset();
-			for (string dir = AppContext.BaseDirectory; Host.ResourcesPath == null; dir = Path.GetDirectoryName(dir))
-				if (File.Exists(Path.Combine(dir, "TelreVo.sln")))
-					Host.ResourcesPath = Path.Combine(dir, "002_TelreVo", "Resources");
-			Host.PersistentDataPath = Path.Combine(Path.GetTempPath(), "GachaTests" + Guid.NewGuid());
-			Directory.CreateDirectory(Host.PersistentDataPath);
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			server = new GameServer(Host.ResourcesPath, Path.Combine(Host.ResourcesPath, "..", "..", "stubs", "GameServer", "cdn"));
-			server.Start(port);
-			account = Players.Create(new CreateUser { Username = "device", Password = "secret" }, server.Data, 1);
-			PlayerHelper.SelectCharacter(account.Player, eCharacterId.CBS_CHAR_FOOD_HERO_001, server.Data.Tables.CharacterData);
-			account.Summary.MainHero = InventoryHelper.GetCharacter(account.Player.Inventory, eCharacterId.CBS_CHAR_FOOD_HERO_001);
-			PlayerHelper.OnFinishTutorial(account.Player, eAreaId.ABS_AREA01_00.ToString());
-			if (setup != null)
-				setup(account);
-			server.Store.Add(account);
-			File.WriteAllText(Path.Combine(Host.PersistentDataPath, "connection.json"), "{\"Url\":\"" + server.Url + "\",\"FallbackUrl\":\"" + server.Url
-				+ "\",\"CdnUrl\":\"" + server.Url + "cdn/\",\"FallbackCdnUrl\":\"" + server.Url + "cdn/\"}");
-			PlayerPreference.Set(PlayerPreference.ePreferences.playedTutorial, "1");
+			GameStart.NewDataDir("GachaTests");
+			server = GameStart.Server();
+			account = GameStart.Player(server, setup, "ABS_AREA01_00");
 			// The lunch box keeps the like count it fetched for the rest of the process.
 			typeof(UILunchBox).GetField("currentLikeCount", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -1);
-			PlayerPreference.Set(PlayerPreference.ePreferences.credentials, "{\"username\":\"device\",\"password\":\"secret\"}");
 			Boot();
 		}
 
@@ -69,18 +46,7 @@ namespace TelreVo.Tests
 		/// </summary>
 		static void Boot()
 		{
-			foreach (string scene in new[] { "MicroBootstrap", "Boot", "SplashLoader", "Loader", "Main", "NormalStage" })
-			{
-				string name = scene;
-				Host.RegisterScene(name, () =>
-				{
-					foreach (string file in Directory.GetFiles(Path.Combine(Host.ResourcesPath, "Scenes", name), "*.view"))
-					{
-						GameObject view = Resources.Load<GameObject>("Scenes/" + name + "/" + Path.GetFileNameWithoutExtension(file));
-						((GameObject)UnityEngine.Object.Instantiate(view)).name = view.name;
-					}
-				});
-			}
+			GameStart.RegisterScenes("MicroBootstrap", "Boot", "SplashLoader", "Loader", "Main", "NormalStage");
 			Application.LoadLevel("MicroBootstrap");
 			Assert.True(Host.RunUntil(() => GameStateManager.Instance != null && GameStateManager.Instance.current is WorldGameState, 1800));
 			Assert.True(Host.RunUntil(() => !World.Instance.waitForSetup, 600));

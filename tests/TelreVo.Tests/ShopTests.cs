@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using Billing;
 using TelreVo.Game.ServiceModel.Dtos;
@@ -49,32 +46,11 @@ namespace TelreVo.Tests
 		/// </summary>
 		void Start(Action<Account> setup, params CampaignDto[] campaigns)
 		{
-			Host.Reset();
 			// A new process holds no player yet (an earlier test's pre-stage boosts stay in the game's static one).
 			typeof(Player).GetProperty("Instance").SetValue(null, null);
-			for (string dir = AppContext.BaseDirectory; Host.ResourcesPath == null; dir = Path.GetDirectoryName(dir))
-				if (File.Exists(Path.Combine(dir, "TelreVo.sln")))
-					Host.ResourcesPath = Path.Combine(dir, "002_TelreVo", "Resources");
-			Host.PersistentDataPath = Path.Combine(Path.GetTempPath(), "ShopTests" + Guid.NewGuid());
-			Directory.CreateDirectory(Host.PersistentDataPath);
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			server = new GameServer(Host.ResourcesPath, Path.Combine(Host.ResourcesPath, "..", "..", "stubs", "GameServer", "cdn"));
-			server.Store.Campaigns.AddRange(campaigns);
-			server.Start(port);
-			File.WriteAllText(Path.Combine(Host.PersistentDataPath, "connection.json"), "{\"Url\":\"" + server.Url + "\",\"CdnUrl\":\"" + server.Url
-				+ "cdn/\",\"WebHostUrl\":\"" + server.Url + "web\",\"Config\":\"Local\"}");
-			account = Players.Create(new CreateUser { Username = "device", Password = "secret" }, server.Data, 1);
-			PlayerHelper.SelectCharacter(account.Player, eCharacterId.CBS_CHAR_FOOD_HERO_001, server.Data.Tables.CharacterData);
-			account.Summary.MainHero = InventoryHelper.GetCharacter(account.Player.Inventory, eCharacterId.CBS_CHAR_FOOD_HERO_001);
-			PlayerHelper.OnFinishTutorial(account.Player, "ABS_AREA01_00");
-			if (setup != null)
-				setup(account);
-			server.Store.Add(account);
-			PlayerPreference.Set(PlayerPreference.ePreferences.credentials, "{\"username\":\"device\",\"password\":\"secret\"}");
-			PlayerPreference.Set(PlayerPreference.ePreferences.playedTutorial, "1");
+			GameStart.NewDataDir("ShopTests");
+			server = GameStart.Server(s => s.Store.Campaigns.AddRange(campaigns));
+			account = GameStart.Player(server, setup, "ABS_AREA01_00");
 			Boot();
 		}
 
@@ -83,18 +59,7 @@ namespace TelreVo.Tests
 		/// </summary>
 		void Boot()
 		{
-			foreach (string scene in new[] { "MicroBootstrap", "Boot", "SplashLoader", "Loader", "Main", "NormalStage" })
-			{
-				string name = scene;
-				Host.RegisterScene(name, () =>
-				{
-					foreach (string file in Directory.GetFiles(Path.Combine(Host.ResourcesPath, "Scenes", name), "*.view"))
-					{
-						GameObject view = Resources.Load<GameObject>("Scenes/" + name + "/" + Path.GetFileNameWithoutExtension(file));
-						((GameObject)UnityEngine.Object.Instantiate(view)).name = view.name;
-					}
-				});
-			}
+			GameStart.RegisterScenes("MicroBootstrap", "Boot", "SplashLoader", "Loader", "Main", "NormalStage");
 			Application.LoadLevel("MicroBootstrap");
 			WaitForTheMap();
 		}

@@ -1,8 +1,5 @@
 using System;
-using System.IO;
-using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using JsonFx.Json;
 using TelreVo.Game.ServiceModel.Dtos;
 using TelreVo.Game.Shared;
@@ -35,19 +32,8 @@ namespace TelreVo.Tests
 
 		public SocialTests()
 		{
-			Host.Reset();
-			for (string dir = AppContext.BaseDirectory; Host.ResourcesPath == null; dir = Path.GetDirectoryName(dir))
-				if (File.Exists(Path.Combine(dir, "TelreVo.sln")))
-					Host.ResourcesPath = Path.Combine(dir, "002_TelreVo", "Resources");
-			Host.PersistentDataPath = Path.Combine(Path.GetTempPath(), "SocialTests" + Guid.NewGuid());
-			Directory.CreateDirectory(Host.PersistentDataPath);
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			server = new GameServer(Host.ResourcesPath, null);
-			server.Start(port);
-			File.WriteAllText(Path.Combine(Host.PersistentDataPath, "connection.json"), "{\"Url\":\"" + server.Url + "\"}");
+			GameStart.NewDataDir("SocialTests");
+			server = GameStart.Server();
 
 			b.BaseAddress = new Uri(server.Url + "json/reply/");
 			Post<CreateUserResponseDto>("CreateUser", new CreateUser { Username = "b", Password = "p" });

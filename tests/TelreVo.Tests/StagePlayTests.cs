@@ -1,7 +1,4 @@
 using System;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using TelreVo.Game.ServiceModel.Dtos;
 using TelreVo.Game.Shared;
@@ -24,40 +21,10 @@ namespace TelreVo.Tests
 
 		public StagePlayTests()
 		{
-			Host.Reset();
-			for (string dir = AppContext.BaseDirectory; Host.ResourcesPath == null; dir = Path.GetDirectoryName(dir))
-				if (File.Exists(Path.Combine(dir, "TelreVo.sln")))
-					Host.ResourcesPath = Path.Combine(dir, "002_TelreVo", "Resources");
-			Host.PersistentDataPath = Path.Combine(Path.GetTempPath(), "StagePlayTests" + Guid.NewGuid());
-			Directory.CreateDirectory(Host.PersistentDataPath);
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			server = new GameServer(Host.ResourcesPath, Path.Combine(Host.ResourcesPath, "..", "..", "stubs", "GameServer", "cdn"));
-			server.Start(port);
-			File.WriteAllText(Path.Combine(Host.PersistentDataPath, "connection.json"), "{\"Url\":\"" + server.Url + "\",\"FallbackUrl\":\"" + server.Url
-				+ "\",\"CdnUrl\":\"" + server.Url + "cdn/\",\"FallbackCdnUrl\":\"" + server.Url + "cdn/\"}");
-			account = Players.Create(new CreateUser { Username = "tester", Password = "secret" }, server.Data, 1);
-			PlayerHelper.SelectCharacter(account.Player, eCharacterId.CBS_CHAR_FOOD_HERO_001, server.Data.Tables.CharacterData);
-			account.Summary.MainHero = InventoryHelper.GetCharacter(account.Player.Inventory, eCharacterId.CBS_CHAR_FOOD_HERO_001);
-			foreach (string tutorial in new[] { "ABS_AREA01_00", "GUI_START_STAGE" })
-				PlayerHelper.OnFinishTutorial(account.Player, tutorial);
-			server.Store.Add(account);
-			PlayerPreference.Set(PlayerPreference.ePreferences.playedTutorial, "1");
-			PlayerPreference.Set(PlayerPreference.ePreferences.credentials, "{\"username\":\"tester\",\"password\":\"secret\"}");
-			foreach (string scene in new[] { "MicroBootstrap", "Boot", "SplashLoader", "Loader", "Main", "NormalStage" })
-			{
-				string name = scene;
-				Host.RegisterScene(name, () =>
-				{
-					foreach (string file in Directory.GetFiles(Path.Combine(Host.ResourcesPath, "Scenes", name), "*.view"))
-					{
-						GameObject view = Resources.Load<GameObject>("Scenes/" + name + "/" + Path.GetFileNameWithoutExtension(file));
-						((GameObject)UnityEngine.Object.Instantiate(view)).name = view.name;
-					}
-				});
-			}
+			GameStart.NewDataDir("StagePlayTests");
+			server = GameStart.Server();
+			account = GameStart.Player(server, null, "ABS_AREA01_00", "GUI_START_STAGE");
+			GameStart.RegisterScenes("MicroBootstrap", "Boot", "SplashLoader", "Loader", "Main", "NormalStage");
 		}
 
 		public void Dispose()

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.IO;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -58,27 +57,8 @@ namespace TelreVo.Tests
 		[Fact]
 		public void TheStepsArePlayedByTouchesAndTheEndSetsPlayedTutorialForTheWorld()
 		{
-			Host.Reset();
-			for (string dir = AppContext.BaseDirectory; Host.ResourcesPath == null; dir = Path.GetDirectoryName(dir))
-				if (File.Exists(Path.Combine(dir, "TelreVo.sln")))
-					Host.ResourcesPath = Path.Combine(dir, "002_TelreVo", "Resources");
-			Host.PersistentDataPath = Path.Combine(Path.GetTempPath(), "TutorialTests" + Guid.NewGuid());
-			Directory.CreateDirectory(Host.PersistentDataPath);
-			// Each scene is its views, as the host builds it.
-			foreach (string scene in new[] { "MicroBootstrap", "Boot", "SplashLoader", "Loader", "NormalStage" })
-			{
-				string name = scene;
-				Host.RegisterScene(name, () =>
-				{
-					string[] files = Directory.GetFiles(Path.Combine(Host.ResourcesPath, "Scenes", name), "*.view");
-					Array.Sort(files, StringComparer.Ordinal);
-					foreach (string file in files)
-					{
-						GameObject view = Resources.Load<GameObject>("Scenes/" + name + "/" + Path.GetFileNameWithoutExtension(file));
-						((GameObject)UnityEngine.Object.Instantiate(view)).name = view.name;
-					}
-				});
-			}
+			GameStart.NewDataDir("TutorialTests");
+			GameStart.RegisterScenes("MicroBootstrap", "Boot", "SplashLoader", "Loader", "NormalStage");
 			try
 			{
 				Application.LoadLevel("MicroBootstrap");

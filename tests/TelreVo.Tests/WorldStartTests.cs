@@ -1,7 +1,4 @@
 using System;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using TelreVo.Game.Shared;
 using TelreVo.Server;
@@ -21,34 +18,10 @@ namespace TelreVo.Tests
 		[Fact]
 		public void TheFirstCharacterIsPickedSentAndTheMapOpens()
 		{
-			Host.Reset();
-			for (string dir = AppContext.BaseDirectory; Host.ResourcesPath == null; dir = Path.GetDirectoryName(dir))
-				if (File.Exists(Path.Combine(dir, "TelreVo.sln")))
-					Host.ResourcesPath = Path.Combine(dir, "002_TelreVo", "Resources");
-			Host.PersistentDataPath = Path.Combine(Path.GetTempPath(), "WorldStartTests" + Guid.NewGuid());
-			Directory.CreateDirectory(Host.PersistentDataPath);
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			GameServer server = new GameServer(Host.ResourcesPath, Path.Combine(Host.ResourcesPath, "..", "..", "stubs", "GameServer", "cdn"));
-			server.Start(port);
-			File.WriteAllText(Path.Combine(Host.PersistentDataPath, "connection.json"), "{\"Url\":\"" + server.Url + "\",\"FallbackUrl\":\"" + server.Url
-				+ "\",\"CdnUrl\":\"" + server.Url + "cdn/\",\"FallbackCdnUrl\":\"" + server.Url + "cdn/\"}");
+			GameStart.NewDataDir("WorldStartTests");
+			GameServer server = GameStart.Server();
 			PlayerPreference.Set(PlayerPreference.ePreferences.playedTutorial, "1");
-			// Each scene is its views, as the host builds it.
-			foreach (string scene in new[] { "MicroBootstrap", "Boot", "SplashLoader", "Loader", "Main" })
-			{
-				string name = scene;
-				Host.RegisterScene(name, () =>
-				{
-					foreach (string file in Directory.GetFiles(Path.Combine(Host.ResourcesPath, "Scenes", name), "*.view"))
-					{
-						GameObject view = Resources.Load<GameObject>("Scenes/" + name + "/" + Path.GetFileNameWithoutExtension(file));
-						((GameObject)UnityEngine.Object.Instantiate(view)).name = view.name;
-					}
-				});
-			}
+			GameStart.RegisterScenes("MicroBootstrap", "Boot", "SplashLoader", "Loader", "Main");
 			try
 			{
 				Application.LoadLevel("MicroBootstrap");
