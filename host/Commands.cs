@@ -206,7 +206,7 @@ namespace GameHost
 			UITutorialController tutorial = UnityEngine.Object.FindObjectOfType<UITutorialController>();
 			if (tutorial != null && tutorial.currentStep != null)
 				Console.WriteLine("tutorial " + tutorial.currentStep + " (" + tutorial.currentMode + ")" + Texts(tutorial.transform));
-			StringBuilder b = new StringBuilder("stage " + stage.Resource.Id + " " + stage.State + (stage.Board.InputEnabled ? ", input on" : ", input off") + " time " + stage.PlayTimer.TimeLeft.ToString("0.0", CultureInfo.InvariantCulture) + " score " + stage.Score + " coins " + stage.Coins + " monsters");
+			StringBuilder b = new StringBuilder("stage " + stage.Resource.Id + " " + stage.State + (stage.Board.InputEnabled ? ", input on" : ", input off") + " time " + stage.PlayTimer.TimeLeft.ToString("0.0", CultureInfo.InvariantCulture) + " score " + stage.Score + " coins " + stage.Coins + (stage.IsCandyEvent ? " candy " + stage.Candy : "") + " monsters");
 			foreach (TelreVo.StageMonster m in stage.Monsters)
 			{
 				if (m == null)

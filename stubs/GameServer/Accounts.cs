@@ -40,6 +40,7 @@ namespace TelreVo.Server
 				account.Summary.Language = connect.Language;
 				account.Summary.Device = connect.Device;
 				account.Summary.LastLoginTicks = DateTime.UtcNow.Ticks;
+				Events.Join(server, account);
 				return new AuthenticateUserResponse { SessionId = session, UserName = account.Username };
 			});
 		}

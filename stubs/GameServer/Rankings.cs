@@ -127,7 +127,7 @@ namespace TelreVo.Server
 		/// The players ranked by rating, each entry with the rewards of its rank and the details
 		/// the board shows of them.
 		/// </summary>
-		static GetLeaderboardResponseDto Board(Account account, Leaderboard.Tool.Leaderboard board, List<Account> players, Func<Account, int> rating)
+		internal static GetLeaderboardResponseDto Board(Account account, Leaderboard.Tool.Leaderboard board, List<Account> players, Func<Account, int> rating)
 		{
 			players.Sort((a, b) => rating(b).CompareTo(rating(a)));
 			foreach (Account player in players)
@@ -162,6 +162,8 @@ namespace TelreVo.Server
 		/// </summary>
 		static GetLeaderboardResponseDto Leaderboard(GameServer server, Account account, eRankingId type, bool resultOnly)
 		{
+			if (type == eRankingId.GRK_CANDY_FRIEND || type == eRankingId.GRK_CANDY_WORLD)
+				return Events.Leaderboard(server, account, type);
 			DateTime worldStart, worldEnd;
 			WorldDates(out worldStart, out worldEnd);
 			string weekEnd = Add(WeekStart(), LeaderboardHelper.Config.WeekTimeSpan);

@@ -159,6 +159,11 @@ namespace TelreVo.Tools
 					slots.Add(new StageSlotResource { SlotIndex = index++, BlockType = BlockType.BTY_HERO, BlockId = id });
 				}
 			}
+			// The most candy a candy event stage gives (its snipes' cap and its clear's reward).
+			foreach (Csv row in Rows("StageCandy.csv"))
+			{
+				stages.FindStage(Enum<eStageId>(row, "Stage")).MaxCandy = row.GetInt("MaxCandy");
+			}
 			List<StageJetScore> jets = new List<StageJetScore>();
 			foreach (Csv row in Rows("JetScores.csv"))
 			{
