@@ -19,8 +19,8 @@ namespace TelreVo.Tests
 	[Collection("Host")]
 	public class StagePlayTests : IDisposable
 	{
-		readonly GameServer server;
-		readonly Account account;
+		internal readonly GameServer server;
+		internal readonly Account account;
 
 		public StagePlayTests()
 		{
@@ -71,7 +71,7 @@ namespace TelreVo.Tests
 		/// <summary>
 		/// From MicroBootstrap to the world map, its area and stage buttons set up.
 		/// </summary>
-		void StartToMap()
+		internal void StartToMap()
 		{
 			Application.LoadLevel("MicroBootstrap");
 			Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<UIStageButton>() != null, 1800));
@@ -81,7 +81,7 @@ namespace TelreVo.Tests
 		/// <summary>
 		/// A finger's tap on the active object of that name, through the camera that sees its layer.
 		/// </summary>
-		static void Tap(string name)
+		internal static void Tap(string name)
 		{
 			Transform target = null;
 			foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
@@ -90,7 +90,7 @@ namespace TelreVo.Tests
 			Tap(target);
 		}
 
-		static void Tap(Transform target)
+		internal static void Tap(Transform target)
 		{
 			Assert.NotNull(target);
 			// The camera that sees its layer and the fewest others (the UI camera before the world's).
