@@ -25,6 +25,8 @@ namespace TelreVo.Tests
 					CampaignId = eCampaignId.CANDY_EVENT, StartDate = "2020-01-01T00:00:00.000Z", EndDate = "2099-12-31T23:59:59.000Z", Enabled = true,
 					CampaignParam = new Dictionary<string, object> { { "eAreaId", "ABS_EVENT01_AREA01_00" }, { "MultiplierFriendPercentage", 20 } }
 				});
+				// No campaigns shown yet in this process, as at the start (another test's may linger in the static manager).
+				typeof(CampaignManager).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 				play.StartToMap();
 				// The campaigns come after the map's first load; the urn shows when the map loads again, as after a stage.
 				Assert.True(Host.RunUntil(() => CampaignManager.instance.HasCampaign(eCampaignId.CANDY_EVENT), 600));
