@@ -54,6 +54,12 @@ namespace GameHost
 					GameStateManager.Instance.OnApplicationDidBecomeActive(rest);
 					Host.Run(Settle);
 					return true;
+				case "page":
+					// A message from the shown web page's script (no page runs in the web view's stand-in).
+					foreach (WebViewObject view in UnityEngine.Object.FindObjectsOfType<WebViewObject>())
+						view.SendFromPage(rest);
+					Host.Run(Settle);
+					return true;
 				case "screen":
 					PrintScreen();
 					return true;
@@ -160,7 +166,7 @@ namespace GameHost
 		}
 
 		// The loaded scene, the game states (bottom first), the open panels (top last), the top panel's active
-		// buttons, labels and graphic numbers (the scene's buttons when no panel is open), an open native dialog and
+		// buttons, labels and graphic numbers (the scene's buttons and numbers when no panel is open), an open native dialog and
 		// the pages opened since the last screen.
 		static void PrintScreen()
 		{
@@ -182,8 +188,13 @@ namespace GameHost
 			if (top != null)
 				PrintView(top.transform, top.transform);
 			else
+			{
 				foreach (UIButton button in UnityEngine.Object.FindObjectsOfType<UIButton>())
 					Console.WriteLine("  button " + Path(button.transform, null) + Texts(button.transform));
+				foreach (UIGraphicNumber number in UnityEngine.Object.FindObjectsOfType<UIGraphicNumber>())
+					if (number.gameObject.activeInHierarchy && TelreVo.Stage.Current == null)
+						Console.WriteLine("  number " + Path(number.transform, null) + " " + (number.valueText ?? number.value.ToString()));
+			}
 			PrintBoard();
 			foreach (AndroidMessage m in UnityEngine.Object.FindObjectsOfType<AndroidMessage>())
 				Console.WriteLine("dialog \"" + m.title + "\": " + m.message + " [" + m.ok + "]");

@@ -1,4 +1,4 @@
-// Stands in for the web view plug-in's WebViewObject: keeps (and prints) the page address, margins and visibility; no page is shown or run.
+// Stands in for the web view plug-in's WebViewObject: keeps (and prints) the page address, margins and visibility; no page is shown or run, its script's messages come from the host.
 using System;
 using UnityEngine;
 
@@ -10,11 +10,20 @@ public class WebViewObject : MonoBehaviour
 	private int left, top, right, bottom;
 
 	/// <summary>
-	/// The callback gets the messages of the page's script; no page runs here, so none come.
+	/// The callback gets the messages of the page's script; no page runs here, so only those the host hands over (SendFromPage) come.
 	/// </summary>
 	public void Init(Action<string> cb)
 	{
 		callback = cb;
+	}
+
+	/// <summary>
+	/// A message of the page's script, as the host hands it over.
+	/// </summary>
+	public void SendFromPage(string msg)
+	{
+		if (callback != null)
+			callback(msg);
 	}
 
 	public void LoadURL(string url)
