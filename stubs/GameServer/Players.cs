@@ -36,11 +36,15 @@ namespace TelreVo.Server
 		public static void Register(GameServer server)
 		{
 			// Elixir refilled by the time passed; the game data goes along only when the client holds another version.
+			// The login's boards as the main menu asks for them (the friends' week only when asked; results only else),
+			// each with the league's dates that the invitation shown at login reads.
 			server.Add<GetPlayer, GetPlayerResponseDto>("GetPlayer", (request, account) =>
 			{
 				PlayerHelper.ResolveElixir(account.Player, DateTime.UtcNow.Ticks);
 				GetPlayerResponseDto reply = Reply(account);
 				reply.ActiveGameDataVersion = server.Data.Version;
+				reply.Leaderboards.Add(Rankings.Leaderboard(server, account, eRankingId.GRK_FRIEND, !request.GetBestFriendLeaderboard));
+				reply.Leaderboards.Add(Rankings.Leaderboard(server, account, eRankingId.GRK_WORLD, true));
 				if (server.Data.Data != null && request.GameDataVersion != server.Data.Version)
 				{
 					reply.GameData = new GameDataDto { Version = server.Data.Version, Data = server.Data.Data };

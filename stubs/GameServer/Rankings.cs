@@ -160,7 +160,7 @@ namespace TelreVo.Server
 		/// <summary>
 		/// The board of one ranking; none for results only (the stand-in keeps no ended weeks).
 		/// </summary>
-		static GetLeaderboardResponseDto Leaderboard(GameServer server, Account account, eRankingId type, bool resultOnly)
+		public static GetLeaderboardResponseDto Leaderboard(GameServer server, Account account, eRankingId type, bool resultOnly)
 		{
 			DateTime worldStart, worldEnd;
 			WorldDates(out worldStart, out worldEnd);
