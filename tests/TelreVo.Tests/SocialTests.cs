@@ -283,6 +283,36 @@ namespace TelreVo.Tests
 		}
 
 		[Fact]
+		public void ALoginWithAClaimedLeagueInvitationShowsTheInvitationWithItsLeaguesDates()
+		{
+			RankingConfigDto config = LeaderboardHelper.Config;
+			LeaderboardHelper.Config = new RankingConfigDto { WorldStartOffset = TimeSpan.FromMinutes(1), WorldTimeSpan = TimeSpan.FromDays(6.9) };
+			try
+			{
+				// The week's reward with the invitation, claimed: the invitation waits for A to join.
+				Rankings.Leaderboard(server, A, eRankingId.GRK_FRIEND, false);
+				InboxClaimItemResponseDto claimed = null;
+				Connection.Instance.Server.ClaimInboxItem("ClaimAll", r => claimed = (InboxClaimItemResponseDto)r.Object, null);
+				Assert.True(Host.RunUntil(() => claimed != null, 600));
+
+				// The next login's boards, shown when the campaigns are over, as Friends.OnLogin arranges.
+				GetPlayerResponseDto login = null;
+				Connection.Instance.GetPlayer((dto, latency) => login = dto);
+				Assert.True(Host.RunUntil(() => login != null, 600));
+				Player.Instance.InitializeFromServerLocal(login);
+				Friends.OnLogin(login);
+				Friends.ShowLeaderboards(Friends.LoginLeaderboards);
+				Host.Run(120);
+				Assert.NotNull(Shown(eGUI_Id.GUI_WORLD_RANKING_INVITATION_NOTIFICATION));
+				Assert.Equal(A.Summary.PendingWorldRankingStartDate, login.Leaderboards[0].WorldRankingStartDate);
+			}
+			finally
+			{
+				LeaderboardHelper.Config = config;
+			}
+		}
+
+		[Fact]
 		public void FacebookNeverSignsInSoItsInviteEndsInTheFailedLoginMessageAndNothingIsLinked()
 		{
 			Open(eGUI_Id.GUI_FRIEND_INVITE);
