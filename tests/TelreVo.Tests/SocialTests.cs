@@ -226,6 +226,19 @@ namespace TelreVo.Tests
 		}
 
 		[Fact]
+		public void ClaimAllTakesTheGiftsOfTheInbox()
+		{
+			BefriendThroughInbox();
+			Post<SendElixirGiftResponseDto>("SendElixirGift", new SendElixirGift { ToPlayerId = aId });
+			int elixir = A.Player.Inventory.Elixir;
+			Tap("btnInbox");
+			Tap("claimAllBtn", 4);
+			Assert.NotNull(Shown(eGUI_Id.GUI_MESSAGE_BOX));
+			Assert.Equal(elixir + 1, A.Player.Inventory.Elixir);
+			Assert.Empty(A.Inbox);
+		}
+
+		[Fact]
 		public void TheFriendsBoardRanksBothPlayersByTheirWeeksScore()
 		{
 			BefriendThroughInbox();
