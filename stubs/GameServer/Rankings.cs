@@ -160,7 +160,7 @@ namespace TelreVo.Server
 		/// <summary>
 		/// The board of one ranking; none for results only (the stand-in keeps no ended weeks).
 		/// </summary>
-		static GetLeaderboardResponseDto Leaderboard(GameServer server, Account account, eRankingId type, bool resultOnly)
+		public static GetLeaderboardResponseDto Leaderboard(GameServer server, Account account, eRankingId type, bool resultOnly)
 		{
 			if (type == eRankingId.GRK_CANDY_FRIEND || type == eRankingId.GRK_CANDY_WORLD)
 				return Events.Leaderboard(server, account, type);

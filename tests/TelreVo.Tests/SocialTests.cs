@@ -212,6 +212,19 @@ namespace TelreVo.Tests
 		}
 
 		[Fact]
+		public void ClaimAllTakesTheGiftsOfTheInbox()
+		{
+			BefriendThroughInbox();
+			Post<SendElixirGiftResponseDto>("SendElixirGift", new SendElixirGift { ToPlayerId = aId });
+			int elixir = A.Player.Inventory.Elixir;
+			Tap("btnInbox");
+			Tap("claimAllBtn", 4);
+			Assert.NotNull(Shown(eGUI_Id.GUI_MESSAGE_BOX));
+			Assert.Equal(elixir + 1, A.Player.Inventory.Elixir);
+			Assert.Empty(A.Inbox);
+		}
+
+		[Fact]
 		public void TheFriendsBoardRanksBothPlayersByTheirWeeksScore()
 		{
 			BefriendThroughInbox();
@@ -261,6 +274,36 @@ namespace TelreVo.Tests
 				Tap("joinBtn", 3);
 				UILeaderboard_Item[] rows = Shown(eGUI_Id.GUI_WORLD_LEADERBOARD).GetComponentsInChildren<UILeaderboard_Item>();
 				Assert.Equal(new[] { 900, 0 }, Array.ConvertAll(rows, r => r.score.value));
+			}
+			finally
+			{
+				LeaderboardHelper.Config = config;
+			}
+		}
+
+		[Fact]
+		public void ALoginWithAClaimedLeagueInvitationShowsTheInvitationWithItsLeaguesDates()
+		{
+			RankingConfigDto config = LeaderboardHelper.Config;
+			LeaderboardHelper.Config = new RankingConfigDto { WorldStartOffset = TimeSpan.FromMinutes(1), WorldTimeSpan = TimeSpan.FromDays(6.9) };
+			try
+			{
+				// The week's reward with the invitation, claimed: the invitation waits for A to join.
+				Rankings.Leaderboard(server, A, eRankingId.GRK_FRIEND, false);
+				InboxClaimItemResponseDto claimed = null;
+				Connection.Instance.Server.ClaimInboxItem("ClaimAll", r => claimed = (InboxClaimItemResponseDto)r.Object, null);
+				Assert.True(Host.RunUntil(() => claimed != null, 600));
+
+				// The next login's boards, shown when the campaigns are over, as Friends.OnLogin arranges.
+				GetPlayerResponseDto login = null;
+				Connection.Instance.GetPlayer((dto, latency) => login = dto);
+				Assert.True(Host.RunUntil(() => login != null, 600));
+				Player.Instance.InitializeFromServerLocal(login);
+				Friends.OnLogin(login);
+				Friends.ShowLeaderboards(Friends.LoginLeaderboards);
+				Host.Run(120);
+				Assert.NotNull(Shown(eGUI_Id.GUI_WORLD_RANKING_INVITATION_NOTIFICATION));
+				Assert.Equal(A.Summary.PendingWorldRankingStartDate, login.Leaderboards[0].WorldRankingStartDate);
 			}
 			finally
 			{
