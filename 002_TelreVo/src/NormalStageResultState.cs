@@ -291,6 +291,10 @@ public class NormalStageResultState : GameState {
             ShowStarAcquired();
         }
         
+        if (resDto.ShowMissionComplete) {
+            ShowMissionComplete();
+        }
+        
         if (resDto.TreasureBoxRewardPackId != eRewardPackId.NULL) {
             // PURGE_PREVIOUS is passed for the treasure panel, unlike the other queued panels,
             // which use GUI_NORMAL.

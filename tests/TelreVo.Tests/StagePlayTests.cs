@@ -171,11 +171,12 @@ namespace TelreVo.Tests
 			Assert.True(Host.RunUntil(() => TelreVo.Stage.Current.State == StageState.Play, 1800));
 		}
 
-		[Fact]
-		public void AWonStageGivesItsRewardsAndOpensTheNextStage()
+		/// <summary>
+		/// Every monster that comes is knocked down and finished as the player's hits and taps would; the panels after
+		/// the won stage's level-up are closed as a player would, up to the result.
+		/// </summary>
+		static void WinStageToResult()
 		{
-			StartStage1();
-			// Every monster that comes is knocked down and finished as the player's hits and taps would.
 			Assert.True(Host.RunUntil(() =>
 			{
 				foreach (TelreVo.StageMonster m in TelreVo.Stage.Current.Monsters.ToArray())
@@ -185,9 +186,6 @@ namespace TelreVo.Tests
 						m.OnTouch();
 				return GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_CHARACTER_LEVEL_UP) != null;
 			}, 6000));
-			Assert.True(PlayerHelper.GetStageDto(eStageId.SBS_AREA01_NORMAL_STAGE02, account.Progression) != null);
-			Assert.True(InventoryHelper.GetCharacter(account.Player.Inventory, eCharacterId.CBS_CHAR_FOOD_HERO_001).Level > 1);
-			// The level-up panel goes on by itself; the panels after it are closed as a player would.
 			for (int i = 0; i < 40 && GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_RESULT) == null; i++)
 			{
 				Host.Run(120);
@@ -196,6 +194,15 @@ namespace TelreVo.Tests
 					Tap(top.btnClose.transform);
 			}
 			Assert.NotNull(GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_RESULT));
+		}
+
+		[Fact]
+		public void AWonStageGivesItsRewardsAndOpensTheNextStage()
+		{
+			StartStage1();
+			WinStageToResult();
+			Assert.True(PlayerHelper.GetStageDto(eStageId.SBS_AREA01_NORMAL_STAGE02, account.Progression) != null);
+			Assert.True(InventoryHelper.GetCharacter(account.Player.Inventory, eCharacterId.CBS_CHAR_FOOD_HERO_001).Level > 1);
 			// The lineup runs past the downed monsters, each paying its share of the stage's coins into the label.
 			TextMesh coins = ((UIResult)GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_RESULT)).textCoin.GetComponent<TextMesh>();
 			Assert.True(Host.RunUntil(() => coins.text == TelreVo.Stage.Current.Coins.ToString() && coins.text != "0", 900));
@@ -203,6 +210,27 @@ namespace TelreVo.Tests
 			Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<UIStageButton>() != null, 1800));
 			Host.Run(180);
 			Assert.True(World.Instance.GetStageButton(eStageId.SBS_AREA01_NORMAL_STAGE02.ToString()).available);
+			Assert.Empty(Host.Exceptions);
+		}
+	
+		[Fact]
+		public void AMissionReachedInAStageBringsUpTheAreasBonusStageOnTheMap()
+		{
+			// A mission of one group, counted by the stage's unlock condition and sent with its clear.
+			account.Player.Mission = new MissionDto { Id = eMissionId.GMS_DAILY_MISSION_001, unlockReqType = eUnlockRequireType.URT_JET_COUNT, unlockValues = new[] { "1" }, requiredValue = 1 };
+			StartStage1();
+			DragToMatch();
+			WinStageToResult();
+			Assert.True(account.Player.Mission.currentValue >= 1);
+			Assert.NotNull(PlayerHelper.GetStageDto(eStageId.SBS_AREA01_BONUS_STAGE01, account.Progression));
+			Host.Run(600);
+			Tap("btnBack");
+			Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<UIStageButton>() != null, 1800));
+			UIStageButton bonus = World.Instance.GetStageButton(eStageId.SBS_AREA01_BONUS_STAGE01.ToString());
+			// Hidden as the map loads, then brought up by the submarine sequence.
+			Host.Run(30);
+			Assert.False(bonus.gameObject.activeInHierarchy);
+			Assert.True(Host.RunUntil(() => bonus.gameObject.activeInHierarchy, 1200));
 			Assert.Empty(Host.Exceptions);
 		}
 	

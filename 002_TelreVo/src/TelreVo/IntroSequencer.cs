@@ -127,8 +127,8 @@ namespace TelreVo
 		void
 		TickSimple( float dt )
 		{
-			// Only the first two states are ticked; later states are advanced by the coroutine or
-			// callbacks.
+			// The first two states and the ready text are ticked; the others are advanced by the
+			// coroutine or callbacks.
 			switch( state )
 			{
 				case State.EnemySpawn:
@@ -140,6 +140,12 @@ namespace TelreVo
 				case State.WaitForDialog:
 				{
 					TickPopulateLineup();
+				}
+				break;
+					
+				case State.Ready:
+				{
+					IsDone = TickText( dt );
 				}
 				break;
 			}

@@ -1540,6 +1540,7 @@ namespace TelreVo
 
             StageLogic logicProc = new StageLogic();
             stage.Logic = logicProc;
+            LoadHeroes(stage);
             logicProc.Initialize(stage);
             for (int i = 0; i < stage.Properties.MaxBlockIds; i++)
             {

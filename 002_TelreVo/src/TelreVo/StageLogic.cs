@@ -403,6 +403,7 @@ public class StageLogic
 				Stage.Current.State = StageState.SpawnEnemyWave;
 			} else {
 				Stage.Current.State = StageState.Play;
+				SetPauseStageTimer(false);
 			}
 		}
 
@@ -1050,7 +1051,7 @@ public class StageLogic
 			return true;
 		}
 
-		if (Stage.Current.SkillBar.Skill.IsActive) {
+		if (Stage.Current.SkillBar != null && Stage.Current.SkillBar.Skill.IsActive) {
 			return true;
 		}
 
@@ -1855,7 +1856,7 @@ public class StageLogic
 
 	void UpdateSkillChargeTime(float dt)
 	{
-		if (Stage.Current.PlayTimer.IsPaused || DisableAutoSkillCharge) {
+		if (Stage.Current.PlayTimer.IsPaused || DisableAutoSkillCharge || null == Stage.Current.SkillBar) {
 			return;
 		}
 
