@@ -70,16 +70,17 @@ namespace TelreVo.Tests
             Assert.Equal((int)eCharacterId.COUNT, data.CharacterData.properties.Length);
             Assert.Equal((int)eSkillId.COUNT, data.SkillData.Properties.Length);
             Assert.Equal((int)eRewardPackId.COUNT, data.RewardPackData.rewardPackProperties.Length);
-            Assert.Equal(6, data.StageData.Stages.Count);
+            Assert.Equal(7, data.StageData.Stages.Count);
             Assert.Equal(13, data.StageData.JetScoreTable.Length);
             Assert.Equal(30, data.StampData.rows.Count);
             Assert.Equal(5, data.SnipeBonusData.rows.Count);
             Assert.Equal(2, GameData.LoadProtoBuf<HintData>("GameData/Hints").data.Count);
 
-            // Area 1: each stage after the first unlocks by clearing the one before, and has its row.
+            // Area 1: each stage after the first unlocks by clearing the one before (the last, the bonus stage, by a
+            // mission), and has its row.
             List<EventArea> unlocks = Assert.Single(data.ProgressionData.areas).unlocks.FindAll(u => u.eventType == eEventAreaTypeId.EAT_STAGE);
-            Assert.Equal(6, unlocks.Count);
-            for (int i = 2; i < unlocks.Count; i++)
+            Assert.Equal(7, unlocks.Count);
+            for (int i = 2; i < unlocks.Count - 1; i++)
                 Assert.Equal(new[] { unlocks[i - 1].eventId }, unlocks[i].unlockRequirements[0].param);
             Assert.All(unlocks, u => Assert.NotNull(data.StageData.FindStage((eStageId)Enum.Parse(typeof(eStageId), u.eventId))));
 

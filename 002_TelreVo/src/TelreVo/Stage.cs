@@ -472,7 +472,7 @@ namespace TelreVo
 			}
 			Monsters.Clear();
 
-			for (int i = 0; i < MonsterWaves.Count; i++)
+			for (int i = 0; MonsterWaves != null && i < MonsterWaves.Count; i++)
 			{
 				List<StageMonster> monsters = MonsterWaves[i].Monsters;
 
@@ -485,7 +485,7 @@ namespace TelreVo
                 MonsterWaves[i] = null;
 			}
 
-			MonsterWaves.Clear();
+			if (MonsterWaves != null) MonsterWaves.Clear();
             MonsterWaves = null;
 
 			Current = null;
