@@ -1500,7 +1500,7 @@ public class StageLogic
 		stage.TotalBlocksCleared += removedCount;
 		stage.CurrentBlocksCleared += removedCount;
 
-		if (BlockId.NULL == group.id) {
+		if (BlockId.NULL == group.id && null != Stage.Current.SkillBar) {
 			// Id-less groups charge the skill bar by blocks removed times the leader multiplier.
 			float multiplier = Stage.Current.LeaderAbility.GetMultiplierValue(eSkillPartId.ConvertChargeToGaugeUp);
 			Stage.Current.SkillBar.Charge(removedCount * multiplier);
