@@ -403,6 +403,7 @@ public class StageLogic
 				Stage.Current.State = StageState.SpawnEnemyWave;
 			} else {
 				Stage.Current.State = StageState.Play;
+				SetPauseStageTimer(false);
 			}
 		}
 
@@ -1050,7 +1051,7 @@ public class StageLogic
 			return true;
 		}
 
-		if (Stage.Current.SkillBar.Skill.IsActive) {
+		if (Stage.Current.SkillBar != null && Stage.Current.SkillBar.Skill.IsActive) {
 			return true;
 		}
 
@@ -1499,7 +1500,7 @@ public class StageLogic
 		stage.TotalBlocksCleared += removedCount;
 		stage.CurrentBlocksCleared += removedCount;
 
-		if (BlockId.NULL == group.id) {
+		if (BlockId.NULL == group.id && null != Stage.Current.SkillBar) {
 			// Id-less groups charge the skill bar by blocks removed times the leader multiplier.
 			float multiplier = Stage.Current.LeaderAbility.GetMultiplierValue(eSkillPartId.ConvertChargeToGaugeUp);
 			Stage.Current.SkillBar.Charge(removedCount * multiplier);
@@ -1855,7 +1856,7 @@ public class StageLogic
 
 	void UpdateSkillChargeTime(float dt)
 	{
-		if (Stage.Current.PlayTimer.IsPaused || DisableAutoSkillCharge) {
+		if (Stage.Current.PlayTimer.IsPaused || DisableAutoSkillCharge || null == Stage.Current.SkillBar) {
 			return;
 		}
 
