@@ -48,15 +48,7 @@ namespace TelreVo.Tests
 				Assert.True(Host.RunUntil(() => TelreVo.Stage.Current.State == StageState.Play, 1800));
 				Assert.True(TelreVo.Stage.Current.IsCandyEvent);
 				// The monster is knocked down by the player's hits and finished by a tap; the panels before the result are closed.
-				Assert.True(Host.RunUntil(() =>
-				{
-					foreach (TelreVo.StageMonster m in TelreVo.Stage.Current.Monsters.ToArray())
-						if (!m.IsDead && TelreVo.Stage.Current.State == StageState.Play)
-							m.InflictDamage(null, null, 100000f, m.Position, new DamageMetadata());
-						else if (m.IsDead)
-							m.OnTouch();
-					return GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_CHARACTER_LEVEL_UP) != null;
-				}, 6000));
+				StagePlayTests.KnockDownEveryMonster();
 				int candy = TelreVo.Stage.Current.Candy + 10 + (TelreVo.Stage.Current.Candy + 10) * 20 / 100;
 				Assert.Equal(candy, play.account.Player.Inventory.Candy);
 				UIEventResult result = null;

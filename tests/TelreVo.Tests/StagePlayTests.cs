@@ -139,10 +139,9 @@ namespace TelreVo.Tests
 		}
 
 		/// <summary>
-		/// Every monster that comes is knocked down and finished as the player's hits and taps would; the panels after
-		/// the won stage's level-up are closed as a player would, up to the result.
+		/// Every monster that comes is knocked down by a hit and finished by a tap, until the won stage's level-up shows.
 		/// </summary>
-		static void WinStageToResult()
+		internal static void KnockDownEveryMonster()
 		{
 			Assert.True(Host.RunUntil(() =>
 			{
@@ -153,6 +152,15 @@ namespace TelreVo.Tests
 						m.OnTouch();
 				return GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_CHARACTER_LEVEL_UP) != null;
 			}, 6000));
+		}
+
+		/// <summary>
+		/// Every monster that comes is knocked down and finished as the player's hits and taps would; the panels after
+		/// the won stage's level-up are closed as a player would, up to the result.
+		/// </summary>
+		static void WinStageToResult()
+		{
+			KnockDownEveryMonster();
 			for (int i = 0; i < 40 && GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_RESULT) == null; i++)
 			{
 				Host.Run(120);
