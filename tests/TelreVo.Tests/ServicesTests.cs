@@ -9,9 +9,6 @@ using System.Threading;
 using Billing;
 using TelreVo.Game.ServiceModel.Dtos;
 using TelreVo.Game.Shared;
-using TelreVo.Multiplayer;
-using TelreVo.Multiplayer.Bluetooth;
-using TelreVo.Multiplayer.Photon;
 using TelreVo.Purchase;
 using UnityEngine;
 using Xunit;
@@ -284,58 +281,6 @@ namespace TelreVo.Tests
                     campaign.CampaignNone -= onNone;
                 }
             }
-        }
-
-        [Fact]
-        public void GuestJoinsTheHostsPhotonRoomAndBothTakeTheOthersDevice()
-        {
-            Host.Reset();
-            var go = new GameObject("Multiplayer");
-            go.AddComponent<BtManager>();
-            MultiplayerManager manager = go.AddComponent<MultiplayerManager>();
-            PtManager host = manager.PtManager;
-            var guest = new PtManager();
-            var connected = new List<string>();
-            manager.onPlayerConnected = player => connected.Add(player.PlayerId);
-            string guestSawHost = null;
-            guest.onPtEventDeviceConnected = (id, address) => guestSawHost = id;
-            guest.onPtEventReceivedBroadcast = guest.receivePhotonLobbyPlayerJoined;
-
-            const string hostId = "S^host01", guestId = "C^guest1";
-            byte[] nearby = MultiplayerManager.AppendBytes(MultiplayerManager.AppendBytes(
-                BtStreamHelper.PackInt(manager.VERSION), BtStreamHelper.PackString("player_host")), BtStreamHelper.PackString(hostId));
-
-            manager.CurrentPlayer.PlayerId = hostId;
-            manager.CurrentPlayer.OverwriteBroadcastDataForPlayer(MultiplayerManager.GetBytes("host data"));
-            host.CreateOrJoinRoom(true, nearby);
-            NetworkDevice hostDevice = manager.CurrentPlayer.Device;
-
-            // Both ends share this process's one MultiplayerManager, so its current player is
-            // switched to whichever end acts.
-            manager.CurrentPlayer.PlayerId = guestId;
-            manager.CurrentPlayer.Device = null;
-            manager.CurrentPlayer.OverwriteBroadcastDataForPlayer(MultiplayerManager.GetBytes("guest data"));
-            NetworkDevice guestDevice = manager.CurrentPlayer.Device;
-            guest.CreateOrJoinRoom(false, nearby);
-            guest.Update();
-
-            manager.CurrentPlayer.PlayerId = hostId;
-            manager.CurrentPlayer.Device = hostDevice;
-            Host.Run(2);
-
-            manager.CurrentPlayer.PlayerId = guestId;
-            manager.CurrentPlayer.Device = guestDevice;
-            guest.Update();
-
-            Assert.Equal(hostId, host.CurrentRoom.Name);
-            Assert.Equal(2, guest.CurrentRoom.Players.Count);
-            Assert.Equal(new[] { guestId }, connected);
-            Assert.Equal(BtManager.ECONNECTION_STATE.ECS_CLIENT, BtManager.Instance.getDevice(guestId).ConnectionState);
-            Assert.Equal(hostId, guestSawHost);
-            Assert.Equal("host data", MultiplayerManager.GetString(BtManager.Instance.getDevice(hostId).BroadcastData));
-
-            guest.Stop();
-            host.Stop();
         }
     }
 }

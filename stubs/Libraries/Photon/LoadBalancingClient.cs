@@ -1,4 +1,4 @@
-// Stands in for Photon's LoadBalancingClient: rooms live in this process (no Photon server is reached); clients in a room get each other's joins, leaves and raised events.
+// Stands in for Photon's LoadBalancingClient: rooms live in the relay of the game server's stand-in (RelayClient), whose members get each other's joins, leaves and raised events.
 using System.Collections.Generic;
 
 namespace ExitGames.Client.Photon.LoadBalancing
@@ -8,21 +8,10 @@ namespace ExitGames.Client.Photon.LoadBalancing
 		public const byte JoinEventCode = 255;
 		public const byte LeaveEventCode = 254;
 
-		private class Member
-		{
-			public int ActorNumber;
-			public string NickName;
-			public LoadBalancingClient Client;
-		}
-
-		private class ServerRoom
-		{
-			public int MaxPlayers;
-			public int LastActorNumber;
-			public List<Member> Members = new List<Member>();
-		}
-
-		private static readonly Dictionary<string, ServerRoom> rooms = new Dictionary<string, ServerRoom>();
+		/// <summary>
+		/// The frame of the last call to the relay for this client's events: one a frame.
+		/// </summary>
+		private int polledFrame = -1;
 
 		public LoadBalancingPeer loadBalancingPeer;
 
@@ -59,29 +48,30 @@ namespace ExitGames.Client.Photon.LoadBalancing
 			while (loadBalancingPeer.SendOutgoingCommands())
 			{
 			}
-			while (true)
+			if (CurrentRoom == null || polledFrame == UnityEngine.Time.frameCount)
 			{
-				EventData photonEvent;
-				lock (LoadBalancingPeer.SyncRoot)
-				{
-					if (loadBalancingPeer.Incoming.Count == 0)
-					{
-						return;
-					}
-					photonEvent = loadBalancingPeer.Incoming.Dequeue();
-				}
+				return;
+			}
+			polledFrame = UnityEngine.Time.frameCount;
+			RelayReply reply = RelayClient.Call("relaypoll", new { Room = CurrentRoom.Name, Actor = LocalPlayer.ID });
+			if (reply == null)
+			{
+				return;
+			}
+			foreach (RelayEvent relayEvent in reply.Events)
+			{
 				if (CurrentRoom == null)
 				{
-					continue;
+					return;
 				}
-				if (photonEvent.Code == JoinEventCode)
+				if (relayEvent.Code == JoinEventCode)
 				{
-					CurrentRoom.Players[photonEvent.Sender] = CreatePlayer((string)photonEvent.CustomData, photonEvent.Sender, false, new Hashtable());
+					CurrentRoom.Players[relayEvent.Sender] = CreatePlayer(relayEvent.NickName, relayEvent.Sender, false, new Hashtable());
 				}
-				OnEvent(photonEvent);
-				if (photonEvent.Code == LeaveEventCode)
+				OnEvent(new EventData { Code = relayEvent.Code, Sender = relayEvent.Sender, CustomData = relayEvent.Code == JoinEventCode ? (object)relayEvent.NickName : relayEvent.Data });
+				if (relayEvent.Code == LeaveEventCode)
 				{
-					CurrentRoom.Players.Remove(photonEvent.Sender);
+					CurrentRoom.Players.Remove(relayEvent.Sender);
 				}
 			}
 		}
@@ -91,16 +81,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
 		/// </summary>
 		public bool OpCreateRoom(string roomName, int maxPlayers)
 		{
-			lock (LoadBalancingPeer.SyncRoot)
-			{
-				if (!IsConnected || CurrentRoom != null || rooms.ContainsKey(roomName))
-				{
-					return false;
-				}
-				rooms[roomName] = new ServerRoom { MaxPlayers = maxPlayers };
-				Enter(roomName, rooms[roomName]);
-				return true;
-			}
+			return IsConnected && CurrentRoom == null && Enter(roomName, RelayClient.Call("relaycreateroom", new { Room = roomName, MaxPlayers = maxPlayers, NickName = LocalPlayer.NickName }));
 		}
 
 		/// <summary>
@@ -108,23 +89,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
 		/// </summary>
 		public bool OpJoinRoom(string roomName)
 		{
-			lock (LoadBalancingPeer.SyncRoot)
-			{
-				ServerRoom room;
-				if (!IsConnected || CurrentRoom != null || !rooms.TryGetValue(roomName, out room) || room.Members.Count >= room.MaxPlayers)
-				{
-					return false;
-				}
-				Member me = Enter(roomName, room);
-				foreach (Member other in room.Members)
-				{
-					if (other != me)
-					{
-						other.Client.loadBalancingPeer.Incoming.Enqueue(new EventData { Code = JoinEventCode, Sender = me.ActorNumber, CustomData = me.NickName });
-					}
-				}
-				return true;
-			}
+			return IsConnected && CurrentRoom == null && Enter(roomName, RelayClient.Call("relayjoinroom", new { Room = roomName, NickName = LocalPlayer.NickName }));
 		}
 
 		public bool OpLeaveRoom()
@@ -135,28 +100,15 @@ namespace ExitGames.Client.Photon.LoadBalancing
 				{
 					return false;
 				}
-				ServerRoom room;
-				if (rooms.TryGetValue(CurrentRoom.Name, out room))
-				{
-					Member me = room.Members.Find(m => m.Client == this);
-					room.Members.Remove(me);
-					foreach (Member other in room.Members)
-					{
-						other.Client.loadBalancingPeer.Incoming.Enqueue(new EventData { Code = LeaveEventCode, Sender = me.ActorNumber });
-					}
-					if (room.Members.Count == 0)
-					{
-						rooms.Remove(CurrentRoom.Name);
-					}
-				}
+				RelayClient.Call("relayleaveroom", new { Room = CurrentRoom.Name, Actor = LocalPlayer.ID });
 				CurrentRoom = null;
 				return true;
 			}
 		}
 
 		/// <summary>
-		/// Queues the event for the actors named (all the others when null); it leaves with the next
-		/// SendOutgoingCommands.
+		/// Queues the event (its content a byte[]) for the actors named (all the others when null); it leaves with
+		/// the next SendOutgoingCommands.
 		/// </summary>
 		public bool OpRaiseEvent(byte eventCode, object customEventContent, bool sendReliable, int[] targetActors)
 		{
@@ -166,24 +118,8 @@ namespace ExitGames.Client.Photon.LoadBalancing
 				{
 					return false;
 				}
-				string roomName = CurrentRoom.Name;
-				int sender = LocalPlayer.ID;
-				loadBalancingPeer.Outgoing.Enqueue(() =>
-				{
-					ServerRoom room;
-					if (!rooms.TryGetValue(roomName, out room))
-					{
-						return;
-					}
-					foreach (Member member in room.Members)
-					{
-						bool target = targetActors == null ? member.ActorNumber != sender : System.Array.IndexOf(targetActors, member.ActorNumber) >= 0;
-						if (target)
-						{
-							member.Client.loadBalancingPeer.Incoming.Enqueue(new EventData { Code = eventCode, Sender = sender, CustomData = customEventContent });
-						}
-					}
-				});
+				var request = new { Room = CurrentRoom.Name, Actor = LocalPlayer.ID, Code = eventCode, Data = (byte[])customEventContent, Targets = targetActors };
+				loadBalancingPeer.Outgoing.Enqueue(() => RelayClient.Call("relayraiseevent", request));
 				return true;
 			}
 		}
@@ -197,17 +133,22 @@ namespace ExitGames.Client.Photon.LoadBalancing
 		{
 		}
 
-		private Member Enter(string roomName, ServerRoom room)
+		/// <summary>
+		/// Takes the relay's answer to a create or a join: this client's actor number and the room's members.
+		/// </summary>
+		private bool Enter(string roomName, RelayReply reply)
 		{
-			Member me = new Member { ActorNumber = ++room.LastActorNumber, NickName = LocalPlayer.NickName, Client = this };
-			room.Members.Add(me);
-			LocalPlayer.ChangeLocalID(me.ActorNumber);
-			CurrentRoom = new Room(roomName, room.MaxPlayers);
-			foreach (Member member in room.Members)
+			if (reply == null || reply.Actor == 0)
 			{
-				CurrentRoom.Players[member.ActorNumber] = member == me ? LocalPlayer : CreatePlayer(member.NickName, member.ActorNumber, false, new Hashtable());
+				return false;
 			}
-			return me;
+			LocalPlayer.ChangeLocalID(reply.Actor);
+			CurrentRoom = new Room(roomName, reply.MaxPlayers);
+			foreach (RelayEvent member in reply.Players)
+			{
+				CurrentRoom.Players[member.Sender] = member.Sender == reply.Actor ? LocalPlayer : CreatePlayer(member.NickName, member.Sender, false, new Hashtable());
+			}
+			return true;
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stands in for Photon's LoadBalancingPeer: the client's queues of operations to send and events received; no Photon server is reached.
+// Stands in for Photon's LoadBalancingPeer: the client's queue of operations to send to the relay (RelayClient).
 using System;
 using System.Collections.Generic;
 
@@ -7,12 +7,11 @@ namespace ExitGames.Client.Photon.LoadBalancing
 	public class LoadBalancingPeer
 	{
 		/// <summary>
-		/// Guards every queue and room of the process: the game sends from a timer thread too.
+		/// Guards every client's queue and room: the game sends from a timer thread too.
 		/// </summary>
 		internal static readonly object SyncRoot = new object();
 
 		internal readonly Queue<Action> Outgoing = new Queue<Action>();
-		internal readonly Queue<EventData> Incoming = new Queue<EventData>();
 
 		/// <summary>
 		/// Sends one queued operation; true while more are waiting.

@@ -1,0 +1,96 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using TelreVo.Multiplayer;
+using TelreVo.Multiplayer.Bluetooth;
+using TelreVo.Multiplayer.Photon;
+using TelreVo.Server;
+using UnityEngine;
+using Xunit;
+
+namespace TelreVo.Tests
+{
+	/// <summary>
+	/// Multiplayer: games meet in the rooms of the server stand-in's relay, named by its connection.json.
+	/// </summary>
+	[Collection("Host")]
+	public class MultiplayerTests : IDisposable
+	{
+		readonly GameServer server;
+
+		public MultiplayerTests()
+		{
+			Host.Reset();
+			for (string dir = AppContext.BaseDirectory; Host.ResourcesPath == null; dir = Path.GetDirectoryName(dir))
+				if (File.Exists(Path.Combine(dir, "TelreVo.sln")))
+					Host.ResourcesPath = Path.Combine(dir, "002_TelreVo", "Resources");
+			Host.PersistentDataPath = Path.Combine(Path.GetTempPath(), "MultiplayerTests" + Guid.NewGuid());
+			Directory.CreateDirectory(Host.PersistentDataPath);
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			server = new GameServer(Host.ResourcesPath, null);
+			server.Start(port);
+			File.WriteAllText(Path.Combine(Host.PersistentDataPath, "connection.json"), "{\"Url\":\"" + server.Url + "\"}");
+		}
+
+		public void Dispose()
+		{
+			server.Stop();
+		}
+
+		[Fact]
+		public void GuestJoinsTheHostsPhotonRoomAndBothTakeTheOthersDevice()
+		{
+			var go = new GameObject("Multiplayer");
+			go.AddComponent<BtManager>();
+			MultiplayerManager manager = go.AddComponent<MultiplayerManager>();
+			PtManager host = manager.PtManager;
+			var guest = new PtManager();
+			var connected = new List<string>();
+			manager.onPlayerConnected = player => connected.Add(player.PlayerId);
+			string guestSawHost = null;
+			guest.onPtEventDeviceConnected = (id, address) => guestSawHost = id;
+			guest.onPtEventReceivedBroadcast = guest.receivePhotonLobbyPlayerJoined;
+
+			const string hostId = "S^host01", guestId = "C^guest1";
+			byte[] nearby = MultiplayerManager.AppendBytes(MultiplayerManager.AppendBytes(
+				BtStreamHelper.PackInt(manager.VERSION), BtStreamHelper.PackString("player_host")), BtStreamHelper.PackString(hostId));
+
+			manager.CurrentPlayer.PlayerId = hostId;
+			manager.CurrentPlayer.OverwriteBroadcastDataForPlayer(MultiplayerManager.GetBytes("host data"));
+			host.CreateOrJoinRoom(true, nearby);
+			NetworkDevice hostDevice = manager.CurrentPlayer.Device;
+
+			// Both ends share this process's one MultiplayerManager, so its current player is
+			// switched to whichever end acts.
+			manager.CurrentPlayer.PlayerId = guestId;
+			manager.CurrentPlayer.Device = null;
+			manager.CurrentPlayer.OverwriteBroadcastDataForPlayer(MultiplayerManager.GetBytes("guest data"));
+			NetworkDevice guestDevice = manager.CurrentPlayer.Device;
+			guest.CreateOrJoinRoom(false, nearby);
+			guest.Update();
+
+			manager.CurrentPlayer.PlayerId = hostId;
+			manager.CurrentPlayer.Device = hostDevice;
+			Host.Run(2);
+
+			manager.CurrentPlayer.PlayerId = guestId;
+			manager.CurrentPlayer.Device = guestDevice;
+			guest.Update();
+
+			Assert.Equal(hostId, host.CurrentRoom.Name);
+			Assert.Equal(2, guest.CurrentRoom.Players.Count);
+			Assert.Equal(new[] { guestId }, connected);
+			Assert.Equal(BtManager.ECONNECTION_STATE.ECS_CLIENT, BtManager.Instance.getDevice(guestId).ConnectionState);
+			Assert.Equal(hostId, guestSawHost);
+			Assert.Equal("host data", MultiplayerManager.GetString(BtManager.Instance.getDevice(hostId).BroadcastData));
+
+			guest.Stop();
+			host.Stop();
+		}
+	}
+}
