@@ -228,7 +228,7 @@ public class UIMultiplayerLobby : UIPanel
 
             if (iPlayerIndex >= 0 && iPlayerIndex < PlayerList.Length)
             {
-                PlayerList[i] = np;
+                PlayerList[iPlayerIndex] = np;
             }
         }
     }

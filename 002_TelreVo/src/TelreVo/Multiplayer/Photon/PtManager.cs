@@ -13,7 +13,8 @@ namespace TelreVo.Multiplayer.Photon
     /// joins the room named in the host's nearby broadcast, and the players' names are their device
     /// ids, so messages go to one device (specific) or to all the others (broadcast) by device id.
     /// A guest asks the host to join (EMP_LOBBY_REQUEST_JOIN); the host takes its device and
-    /// answers to all (EMP_LOBBY_PLAYER_JOINED), which makes the guest take the host's device.
+    /// answers to all (EMP_LOBBY_PLAYER_JOINED), which makes the guest take the host's device and open its
+    /// lobby; the host then sends the lobby's players' details (EMB_LOBBY_PLAYER_DETAIL).
     /// </summary>
     public class PtManager : LoadBalancingClient
     {
@@ -122,6 +123,18 @@ namespace TelreVo.Multiplayer.Photon
                 onPtEventDeviceConnected(szGuestId, szGuestId);
 
             NetworkPlayer me = MultiplayerManager.Instance.CurrentPlayer;
+            // The guest takes the next place in the host's lobby: its details go to all (and to the host
+            // itself, as a leave does), then those of the players already there, before the answer that opens
+            // the guest's lobby.
+            MultiplayerManager manager = MultiplayerManager.Instance;
+            NetworkPlayer guest = manager.getNetworkPlayerByDeviceId(szGuestId, manager.ConnectedPeers);
+            int iCount = manager.LobbyPlayers.Count + 1;
+            guest.ConfirmPlayer();
+            guest.CurrentGameState = NetworkPlayer.EMULTIPLAYER_GAMESTATE.EMGS_LOBBY;
+            manager.receiveBroadLobbyLobbyPlayerDetail(me.PlayerId, me.sendBroadLobbyLobbyPlayerDetail(iCount - 1, iCount, guest));
+            for (int i = 0; i < iCount - 1; i++)
+                me.sendBroadLobbyLobbyPlayerDetail(i, iCount, manager.LobbyPlayers[i]);
+
             byte[] byGuestId = BtStreamHelper.PackString(szGuestId);
             byte[] byMine = me.Device != null && me.Device.BroadcastData != null ? me.Device.BroadcastData : new byte[0];
             byte[] byMessage = new byte[1 + byGuestId.Length + byMine.Length];
@@ -146,6 +159,12 @@ namespace TelreVo.Multiplayer.Photon
             BtManager.Instance.createDevice(szSenderId, BtManager.ECONNECTION_STATE.ECS_SERVER, byBroadcast);
             if (onPtEventDeviceConnected != null)
                 onPtEventDeviceConnected(szSenderId, szSenderId);
+
+            // In the host's room: the guest's lobby opens on the host's stage.
+            MultiplayerManager manager = MultiplayerManager.Instance;
+            NetworkPlayer host = manager.getNetworkPlayerByDeviceId(szSenderId, manager.ConnectedPeers);
+            if (manager.onPlayerJoined != null && host != null)
+                manager.onPlayerJoined(manager.CurrentPlayer, host.PlayerDto.Class);
         }
 
         public void DebugPrintAllPlayersInRoom()
