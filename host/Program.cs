@@ -23,6 +23,10 @@ namespace GameHost
 				Assembly.Load(name);
 			Host.ResourcesPath = FindResources();
 			Host.PersistentDataPath = dataDir;
+			// Unity seeds Random anew at each launch; a second argument seeds it, so that two games started side by
+			// side can draw differently (0 when not given, so runs repeat).
+			if (args.Length > 1)
+				UnityEngine.Random.seed = int.Parse(args[1], CultureInfo.InvariantCulture);
 			// The app store sells the game's in-app products: the shop rows paid with money, at their price in dollars.
 			foreach (ShopData.ShopItem item in ProtoBuf.Serializer.Deserialize<ShopData>(new MemoryStream(Resources.Load<TextAsset>("GameData/ShopData").bytes)).data)
 				if (item.payType == eItemTypeId.IAP)
