@@ -67,8 +67,11 @@ namespace TelreVo.Multiplayer.Photon
 
             if (isServer)
             {
+                // The host is confirmed in its own room; the guests are when it takes them.
                 if (!OpCreateRoom(szRoomName, MultiplayerManager.Instance.MaximumPeers))
                     Debug.Log("PtManager.CreateOrJoinRoom: unable to create room " + szRoomName);
+                else
+                    me.ConfirmPlayer();
                 return;
             }
 
