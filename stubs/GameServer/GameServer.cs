@@ -48,6 +48,7 @@ namespace TelreVo.Server
 			LunchBox.Register(this);
 			Stages.Register(this);
 			Map.Register(this);
+			Multiplayer.Register(this);
 			Relay.Register(this);
 		}
 
