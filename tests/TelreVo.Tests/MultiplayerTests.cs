@@ -43,7 +43,7 @@ namespace TelreVo.Tests
 		}
 
 		[Fact]
-		public void GuestJoinsTheHostsPhotonRoomAndBothTakeTheOthersDevice()
+		public void AGuestJoinsTheHostsRoomThroughTheRelayAndTheHostTakesItIntoItsLobby()
 		{
 			var go = new GameObject("Multiplayer");
 			go.AddComponent<BtManager>();
@@ -88,6 +88,7 @@ namespace TelreVo.Tests
 			Assert.Equal(BtManager.ECONNECTION_STATE.ECS_CLIENT, BtManager.Instance.getDevice(guestId).ConnectionState);
 			Assert.Equal(hostId, guestSawHost);
 			Assert.Equal("host data", MultiplayerManager.GetString(BtManager.Instance.getDevice(hostId).BroadcastData));
+			Assert.Contains(manager.LobbyPlayers, player => player.PlayerId == guestId && player.IsConfirmed);
 
 			guest.Stop();
 			host.Stop();

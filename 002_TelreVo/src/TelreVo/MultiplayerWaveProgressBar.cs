@@ -21,7 +21,7 @@ namespace TelreVo {
 		public State CurrentState { get; private set; }
 
 		float widthPerMonster;
-		List<UICharacterIcon> MonsterIcons;
+		List<UICharacterIcon> MonsterIcons = new List<UICharacterIcon>();
 		List<PlayerWaveEntry> PlayerWaveIcons;
 		List<MultiplayerWaveItemIndicator> ItemIndicatorIcons;
 
@@ -76,6 +76,10 @@ namespace TelreVo {
 		public static MultiplayerWaveProgressBar Instance {
 			get;
 			set;
+		}
+
+		void Awake() {
+			Instance = this;
 		}
 
 		void OnDestroy() {
