@@ -70,14 +70,14 @@ namespace TelreVo.Tests
             Assert.Equal((int)eCharacterId.COUNT, data.CharacterData.properties.Length);
             Assert.Equal((int)eSkillId.COUNT, data.SkillData.Properties.Length);
             Assert.Equal((int)eRewardPackId.COUNT, data.RewardPackData.rewardPackProperties.Length);
-            Assert.Equal(6, data.StageData.Stages.Count);
+            Assert.Equal(7, data.StageData.Stages.Count);
             Assert.Equal(13, data.StageData.JetScoreTable.Length);
             Assert.Equal(30, data.StampData.rows.Count);
             Assert.Equal(5, data.SnipeBonusData.rows.Count);
             Assert.Equal(2, GameData.LoadProtoBuf<HintData>("GameData/Hints").data.Count);
 
             // Area 1: each stage after the first unlocks by clearing the one before, and has its row.
-            List<EventArea> unlocks = Assert.Single(data.ProgressionData.areas).unlocks.FindAll(u => u.eventType == eEventAreaTypeId.EAT_STAGE);
+            List<EventArea> unlocks = data.ProgressionData.areas.Find(a => a.areaId == eAreaId.ABS_AREA01_00).unlocks.FindAll(u => u.eventType == eEventAreaTypeId.EAT_STAGE);
             Assert.Equal(6, unlocks.Count);
             for (int i = 2; i < unlocks.Count; i++)
                 Assert.Equal(new[] { unlocks[i - 1].eventId }, unlocks[i].unlockRequirements[0].param);
