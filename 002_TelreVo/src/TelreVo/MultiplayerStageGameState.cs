@@ -94,6 +94,7 @@ public class MultiplayerStageGameState : GameState {
     CharacterPool.Instance.Initialize();
     Stage.Current = Stage.Create(stageId);
     Hud.Instance.Initialize();
+    MultiplayerStageFriendController.Instance.Initialize();
     Hud.Instance.btnSettings.gameObject.SetActive(false);
     BoardHintHelper.Initialize();
 

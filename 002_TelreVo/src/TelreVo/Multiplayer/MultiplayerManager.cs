@@ -2065,6 +2065,7 @@ namespace TelreVo.Multiplayer
 			BtManager.Instance.OpenForConnection = false;
 
 			NearbyStop();
+			GamePlayers = new List<NetworkPlayer>(LobbyPlayers);
 
 			if(CurrentPlayer.MultiplayerRole == NetworkPlayer.EMULTIPLAYER_ROLE.EMR_SERVER)
 			{

@@ -127,7 +127,7 @@ namespace TelreVo.Multiplayer.Photon
 
             NetworkPlayer me = MultiplayerManager.Instance.CurrentPlayer;
             // The guest takes the next place in the host's lobby: its details go to all (and to the host
-            // itself, as a leave does), then those of the players already there, before the answer that opens
+            // itself, as a leave does), then those of the players already there (the host's own index too), before the answer that opens
             // the guest's lobby.
             MultiplayerManager manager = MultiplayerManager.Instance;
             NetworkPlayer guest = manager.getNetworkPlayerByDeviceId(szGuestId, manager.ConnectedPeers);
@@ -136,7 +136,7 @@ namespace TelreVo.Multiplayer.Photon
             guest.CurrentGameState = NetworkPlayer.EMULTIPLAYER_GAMESTATE.EMGS_LOBBY;
             manager.receiveBroadLobbyLobbyPlayerDetail(me.PlayerId, me.sendBroadLobbyLobbyPlayerDetail(iCount - 1, iCount, guest));
             for (int i = 0; i < iCount - 1; i++)
-                me.sendBroadLobbyLobbyPlayerDetail(i, iCount, manager.LobbyPlayers[i]);
+                manager.receiveBroadLobbyLobbyPlayerDetail(me.PlayerId, me.sendBroadLobbyLobbyPlayerDetail(i, iCount, manager.LobbyPlayers[i]));
 
             byte[] byGuestId = BtStreamHelper.PackString(szGuestId);
             byte[] byMine = me.Device != null && me.Device.BroadcastData != null ? me.Device.BroadcastData : new byte[0];
