@@ -43,7 +43,7 @@ namespace TelreVo.Tests
 		}
 
 		[Fact]
-		public void AGuestJoinsTheHostsRoomThroughTheRelayAndTheHostTakesItIntoItsLobby()
+		public void AGuestJoinsTheHostsRoomThroughTheRelayAndTheHostTakesItIntoItsLobbyAndGame()
 		{
 			var go = new GameObject("Multiplayer");
 			go.AddComponent<BtManager>();
@@ -89,6 +89,12 @@ namespace TelreVo.Tests
 			Assert.Equal(hostId, guestSawHost);
 			Assert.Equal("host data", MultiplayerManager.GetString(BtManager.Instance.getDevice(hostId).BroadcastData));
 			Assert.Contains(manager.LobbyPlayers, player => player.PlayerId == guestId && player.IsConfirmed);
+
+			// The host starts the shop: the lobby's players are the game's (the stage's rockets are made of them).
+			manager.CurrentPlayer.MultiplayerRole = NetworkPlayer.EMULTIPLAYER_ROLE.EMR_SERVER;
+			manager.StartShop((int)TelreVo.Game.Shared.eStageId.SBS_MULTIPLAYER_STAGE01);
+			Assert.Equal(manager.LobbyPlayers, manager.GamePlayers);
+			Assert.Contains(manager.GamePlayers, player => player.PlayerId == guestId);
 
 			guest.Stop();
 			host.Stop();
