@@ -49,6 +49,8 @@ namespace TelreVo.Server
 			Stages.Register(this);
 			Map.Register(this);
 			Events.Register(this);
+			Multiplayer.Register(this);
+			Relay.Register(this);
 		}
 
 		/// <summary>

@@ -70,7 +70,7 @@ namespace TelreVo.Tests
             Assert.Equal((int)eCharacterId.COUNT, data.CharacterData.properties.Length);
             Assert.Equal((int)eSkillId.COUNT, data.SkillData.Properties.Length);
             Assert.Equal((int)eRewardPackId.COUNT, data.RewardPackData.rewardPackProperties.Length);
-            Assert.Equal(8, data.StageData.Stages.Count);
+            Assert.Equal(9, data.StageData.Stages.Count);
             Assert.Equal(13, data.StageData.JetScoreTable.Length);
             Assert.Equal(30, data.StampData.rows.Count);
             Assert.Equal(5, data.SnipeBonusData.rows.Count);
