@@ -92,15 +92,7 @@ namespace TelreVo.Tests
 		/// </summary>
 		static void Tap(Transform target)
 		{
-			Camera camera = null;
-			foreach (Camera c in UnityEngine.Object.FindObjectsOfType<Camera>())
-				if ((c.cullingMask & (1 << target.gameObject.layer)) != 0 && (camera == null || c.cullingMask != -1))
-					camera = c;
-			Vector3 point = camera.WorldToScreenPoint(target.position);
-			Host.AddTouch(0, point, TouchPhase.Began, Vector2.zero);
-			Host.Frame();
-			Host.AddTouch(0, point, TouchPhase.Ended, Vector2.zero);
-			Host.Run(10);
+			StagePlayTests.Tap(target);
 		}
 
 		static void Tap(string name)
