@@ -18,10 +18,11 @@ namespace TelreVo.Server
 		public PlayerSummaryDto Summary;
 
 		/// <summary>
-		/// The player's friends and invites, the likes it gave and its inbox (Friends, Inbox).
+		/// The player's friends and invites, the likes it gave, its inbox and its event inbox (Friends, Inbox, Events).
 		/// </summary>
 		public FriendListDto Friends = new FriendListDto();
 		public LikeDto Likes = new LikeDto { Version = LikeDto.CurrentVersion, LikedPlayerIds = new List<string>(), ClaimedPlayerIds = new List<string>() };
 		public List<MessageDto> Inbox = new List<MessageDto>();
+		public List<MessageDto> EventInbox = new List<MessageDto>();
 	}
 }

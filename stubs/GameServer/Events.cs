@@ -13,7 +13,8 @@ namespace TelreVo.Server
 	/// in while it runs gets the area's start progression (PlayerHelper.CreateCandyEventProgression) and joins its
 	/// ranking (Summary.CandyRankingEndDate, the campaign's end). A won event stage gives its candy as the result
 	/// panel counts it, and the candy is the player's rating on the event's boards (PlayerScoreDto.Candy, stats
-	/// whose Id is the event's end).
+	/// whose Id is the event's end). The player whose block was picked for a won event stage gets a candy ticket in its
+	/// event inbox.
 	/// </summary>
 	public static class Events
 	{
@@ -51,7 +52,8 @@ namespace TelreVo.Server
 		/// <summary>
 		/// For StageClear of a won event stage: the candy sniped (up to the stage's MaxCandy), the stage's MaxCandy,
 		/// the bonus of the lunch box's event characters and the friends' share on both, and one candy a ticket held
-		/// (the tickets are spent), into the inventory and the player's rating.
+		/// (the tickets are spent), into the inventory and the player's rating; the owner of the block picked, another
+		/// player, gets a candy ticket ("eStageId;&lt;stage&gt;") in its event inbox.
 		/// </summary>
 		public static void Clear(GameServer server, Account account, StageClear request, StageResource stage, StageClearResponseDto reply)
 		{
@@ -76,6 +78,12 @@ namespace TelreVo.Server
 			}
 			stats.Score += candy;
 			Console.WriteLine("  candy: " + sniped + " sniped + " + stage.MaxCandy + " stage + " + reply.TotalCandyMultiplier + " bonus (" + percentage + "%) + " + reply.OldCandyTicket + " tickets = " + candy + ", total " + player.Inventory.Candy);
+			Account owner = Friends.FindPlayer(server, request.FriendPlayerId);
+			if (owner != null && owner != account)
+			{
+				Inbox.Send(owner, account, eInboxMessageType.CLAIM_ITEM, eItemTypeId.CandyTicket, 1, "Candy ticket", "eStageId;" + request.StageId);
+				Console.WriteLine("  candy ticket to " + owner.Summary.Name + " (" + owner.Summary.PlayerId + "), event inbox " + owner.EventInbox.Count);
+			}
 		}
 
 		static int Rating(Account player, string end)
@@ -135,7 +143,7 @@ namespace TelreVo.Server
 
 		public static void Register(GameServer server)
 		{
-			// The event's hub: the friends' share of the candy bonus and the event inbox's messages (it keeps none).
+			// The event's hub: the friends' share of the candy bonus and the event inbox's messages waiting.
 			server.Add<EventMain, EventResponseDto>("EventMain", (request, account) =>
 			{
 				CampaignDto campaign = Candy(server);
@@ -143,7 +151,7 @@ namespace TelreVo.Server
 				{
 					return new EventResponseDto { status = OperationStatus.NotAvailable };
 				}
-				return new EventResponseDto { status = OperationStatus.Success, MultiplierFriendPercentage = FriendPercentage(campaign), TotalInboxMessage = 0 };
+				return new EventResponseDto { status = OperationStatus.Success, MultiplierFriendPercentage = FriendPercentage(campaign), TotalInboxMessage = account.EventInbox.Count };
 			});
 		}
 	}

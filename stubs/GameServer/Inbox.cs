@@ -10,6 +10,7 @@ namespace TelreVo.Server
 	/// Messages carry their item as the inbox panel reads it: ItemType and ItemCount (with
 	/// "eSkillId;x" / "eCharacterId;x"), an "extraReward;type;n" or ranking "ITY_&lt;type&gt;;n[;skill]"
 	/// parameters. A claim grants them through InventoryHelper / GachaHelper and removes the message.
+	/// A candy ticket goes to the event inbox (the candy event's hub), the rest to the inbox.
 	/// </summary>
 	public static class Inbox
 	{
@@ -22,7 +23,7 @@ namespace TelreVo.Server
 				MessageSubject = subject, MessageContent = string.Empty, MessageParams = new List<string>(messageParams), MessageTimeCreated = DateTime.UtcNow.Ticks,
 				MessageFrom = from == null ? string.Empty : from.Summary.Name, MessageFromId = from == null ? string.Empty : from.Summary.PlayerId
 			};
-			to.Inbox.Add(message);
+			(item == eItemTypeId.CandyTicket ? to.EventInbox : to.Inbox).Add(message);
 			to.Summary.TotalMessages = to.Inbox.Count;
 			return message;
 		}
@@ -100,18 +101,19 @@ namespace TelreVo.Server
 
 		public static void Register(GameServer server)
 		{
-			// The event inbox (candy event) keeps no messages here.
+			// The inbox, or the event inbox (candy event: its candy tickets).
 			server.Add<GetInbox, GetInboxResponseDto>("getinbox", (request, account) =>
 			{
 				account.Summary.TotalMessages = account.Inbox.Count;
-				return new GetInboxResponseDto { Messages = request.IsEventInbox ? new List<MessageDto>() : new List<MessageDto>(account.Inbox), RefreshToken = request.RefreshToken, Updated = true };
+				return new GetInboxResponseDto { Messages = new List<MessageDto>(request.IsEventInbox ? account.EventInbox : account.Inbox), RefreshToken = request.RefreshToken, Updated = true };
 			});
 
-			// One message by key, or every message with items ("ClaimAll"); requests stay.
+			// One message by key, or every message with items ("ClaimAll", the event inbox's "ClaimAllEvent"); requests stay.
 			server.Add<InboxClaimItem, InboxClaimItemResponseDto>("inboxclaimitem", (request, account) =>
 			{
-				bool all = request.MessageContentKey == "ClaimAll";
-				List<MessageDto> claimed = account.Inbox.FindAll(m => all ? m.MessageType != eInboxMessageType.ADD_FRIEND_REQ && m.MessageType != eInboxMessageType.ELIXIR_GIFT_REQ && Rewards(m).Count > 0 : m.MessageContentKey == request.MessageContentKey);
+				bool all = request.MessageContentKey == "ClaimAll" || request.MessageContentKey == "ClaimAllEvent";
+				List<MessageDto> inbox = request.MessageContentKey == "ClaimAllEvent" || account.EventInbox.Exists(m => m.MessageContentKey == request.MessageContentKey) ? account.EventInbox : account.Inbox;
+				List<MessageDto> claimed = inbox.FindAll(m => all ? m.MessageType != eInboxMessageType.ADD_FRIEND_REQ && m.MessageType != eInboxMessageType.ELIXIR_GIFT_REQ && Rewards(m).Count > 0 : m.MessageContentKey == request.MessageContentKey);
 				InboxClaimItemResponseDto reply = new InboxClaimItemResponseDto { Status = claimed.Count > 0 || all ? OperationStatus.Success : OperationStatus.Failure, ClaimedRewardList = new List<InboxClaimItemResponseDto.ClaimedReward>() };
 				foreach (MessageDto message in claimed)
 				{
@@ -119,7 +121,7 @@ namespace TelreVo.Server
 					{
 						Grant(server, account, message, reward, reply);
 					}
-					account.Inbox.Remove(message);
+					inbox.Remove(message);
 				}
 				account.Summary.TotalMessages = account.Inbox.Count;
 				reply.totalInboxClaimed = claimed.Count;
