@@ -193,7 +193,7 @@ namespace GameHost
 					Console.WriteLine("  button " + Path(button.transform, null) + Texts(button.transform));
 				foreach (UIGraphicNumber number in UnityEngine.Object.FindObjectsOfType<UIGraphicNumber>())
 					if (number.gameObject.activeInHierarchy && TelreVo.Stage.Current == null)
-						Console.WriteLine("  number " + Path(number.transform, null) + " " + (number.valueText ?? number.value.ToString()));
+						Console.WriteLine("  number " + Path(number.transform, null) + " " + Shown(number));
 			}
 			PrintBoard();
 			foreach (AndroidMessage m in UnityEngine.Object.FindObjectsOfType<AndroidMessage>())
@@ -258,13 +258,13 @@ namespace GameHost
 				return;
 			if (t.GetComponent<UIButton>() != null)
 			{
-				Console.WriteLine("  button " + Path(t, panel) + Texts(t));
+				Console.WriteLine("  button " + Path(t, panel) + Texts(t) + Numbers(t));
 				return;
 			}
 			UIGraphicNumber number = t.GetComponent<UIGraphicNumber>();
 			if (number != null)
 			{
-				Console.WriteLine("  number " + Path(t, panel) + " " + (number.valueText ?? number.value.ToString()));
+				Console.WriteLine("  number " + Path(t, panel) + " " + Shown(number));
 				return;
 			}
 			if (t.GetComponent<UITextIcon>() != null || t.GetComponent<TextMesh>() != null)
@@ -286,6 +286,21 @@ namespace GameHost
 				if (!string.IsNullOrEmpty(m.text))
 					b.Append(b.Length == 0 ? " \"" : " ").Append(m.text.Replace("\n", " "));
 			return b.Length == 0 ? "" : b.Append('"').ToString();
+		}
+
+		// The graphic numbers shown on a button (a price), each with what it shows.
+		static string Numbers(Transform t)
+		{
+			StringBuilder b = new StringBuilder();
+			foreach (UIGraphicNumber number in t.GetComponentsInChildren<UIGraphicNumber>())
+				b.Append(" number ").Append(number.name).Append(' ').Append(Shown(number));
+			return b.ToString();
+		}
+
+		// What a graphic number shows: the text it was given, else its value.
+		static string Shown(UIGraphicNumber number)
+		{
+			return number.valueText ?? number.value.ToString();
 		}
 
 		// The path of t below root (from its scene root when root is null), as tap takes it.

@@ -158,6 +158,7 @@ public class UIGraphicNumber : MonoBehaviour
     public void SetNumber(string text)
     {
         Initialize();
+        valueText = text;
         // Builds a pattern of digits followed by any of the symbols this atlas has, so only
         // drawable characters are kept; "+" is added only when the text holds one.
         string targetChars = ((texInfo[Plus] != null && text.Contains("+")) ? "+" : string.Empty) +
@@ -267,6 +268,7 @@ public class UIGraphicNumber : MonoBehaviour
     {
         Initialize();
         value = num;
+        valueText = null;
         int digitCount = GetDigitCount(num);
         int i = 0;
         float width = 0;
