@@ -206,7 +206,7 @@ namespace GameHost
 		}
 
 		// A stage while it plays: its tutorial step and texts; the timer, score and monsters (a monster that is down is
-		// tapped to finish it); then the board a row a line from the top: each slot's block (its id without BBS_ for an
+		// tapped to finish it; a finished one is left out); then the board a row a line from the top: each slot's block (its id without BBS_ for an
 		// element block, else its type without BTY_; "-" for none) at its screen point, for taps and drags.
 		static void PrintBoard()
 		{
@@ -220,7 +220,7 @@ namespace GameHost
 			StringBuilder b = new StringBuilder("stage " + stage.Resource.Id + " " + stage.State + (stage.Board.InputEnabled ? ", input on" : ", input off") + " time " + stage.PlayTimer.TimeLeft.ToString("0.0", CultureInfo.InvariantCulture) + " score " + stage.Score + " coins " + stage.Coins + (stage.IsCandyEvent ? " candy " + stage.Candy : "") + " monsters");
 			foreach (TelreVo.StageMonster m in stage.Monsters)
 			{
-				if (m == null)
+				if (m == null || m.IsCollected)
 					continue;
 				Vector3 p = cam.WorldToScreenPoint(m.Position);
 				TelreVo.HexCoord hc = TelreVo.HexUtils.WorldToHex(m.Position);

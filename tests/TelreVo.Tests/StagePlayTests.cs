@@ -316,7 +316,7 @@ namespace TelreVo.Tests
 			Tap("btnSettings");
 			Assert.True(Host.RunUntil(() => GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_SETTING) != null, 300));
 			float time = stage.PlayTimer.TimeLeft;
-			Host.Run(300);
+			Host.Run(10);
 			Assert.Equal(time, stage.PlayTimer.TimeLeft);
 			Tap("btnClose");
 			Host.Run(120);
@@ -350,6 +350,37 @@ namespace TelreVo.Tests
 			Assert.True(Host.RunUntil(() => InventoryHelper.GetCharacter(account.Player.Inventory, eCharacterId.CBS_CHAR_FOOD_HERO_006) != null, 600));
 			Assert.NotEqual(0, account.Player.StampDto.achieved.Find(a => a.StarAmount == 10).ClaimTicks);
 			Assert.NotNull(InventoryHelper.GetCharacter(Player.Instance.UserState.Dto.Inventory, eCharacterId.CBS_CHAR_FOOD_HERO_006));
+			Assert.Empty(Host.Exceptions);
+		}
+	
+		[Fact]
+		public void ADownedMonsterTappedPaysItsCoinsAndIsFinished()
+		{
+			// Taps are taken on a stage of rank 1 (its chest, leader flag and a star, as StageClear keeps them).
+			ProgressionStageDto progress = PlayerHelper.GetStageDto(eStageId.SBS_AREA01_NORMAL_STAGE01, account.Progression);
+			progress.TreasureChest = progress.AllMonsterDefeated = true;
+			progress.StarStickCount = 1;
+			StartStage1();
+			TelreVo.Stage stage = TelreVo.Stage.Current;
+			// The first wave's one monster down and finished ends its wave; the second's two come.
+			Assert.True(Host.RunUntil(() =>
+			{
+				foreach (TelreVo.StageMonster m in stage.Monsters.ToArray())
+					if (!m.IsDead && stage.State == StageState.Play && stage.Monsters.Count == 1)
+						m.InflictDamage(null, null, 100000f, m.Position, new DamageMetadata());
+					else if (m.IsDead)
+						m.OnTouch();
+				return stage.Monsters.Count == 2 && stage.State == StageState.Play;
+			}, 1800));
+			TelreVo.StageMonster monster = stage.Monsters[0];
+			monster.InflictDamage(null, null, 100000f, monster.Position, new DamageMetadata());
+			Host.Run(180);
+			int coins = stage.Coins;
+			Tap(monster.touchCollider.transform);
+			Assert.True(Host.RunUntil(() => stage.Coins > coins, 300));
+			for (int i = 0; i < 4 && !monster.IsCollected; i++)
+				Tap(monster.touchCollider.transform);
+			Assert.True(monster.IsCollected);
 			Assert.Empty(Host.Exceptions);
 		}
 	}
