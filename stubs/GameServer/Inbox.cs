@@ -63,6 +63,9 @@ namespace TelreVo.Server
 			bool isNew;
 			switch (reward.itemType)
 			{
+				case eItemTypeId.CharacterXp:
+					ClaimCharacterXp(server, account, message, reply);
+					return;
 				case eItemTypeId.Character:
 					GachaHelper.AddCharacter(inventory, (eCharacterId)Enum.Parse(typeof(eCharacterId), Param(message, "eCharacterId")), server.Data.Tables, out isNew);
 					break;
@@ -82,6 +85,24 @@ namespace TelreVo.Server
 				reply.ClaimedRewardList.Add(listed = new InboxClaimItemResponseDto.ClaimedReward { itemType = reward.itemType, skillId = reward.skillId });
 			}
 			listed.itemAmount += reward.itemAmount;
+		}
+
+		/// <summary>
+		/// A helper's character XP (a "msg_charxp" message: helpers, main XP, sub XP) raises the main and sub of the
+		/// player's first lunch box (PlayerHelper.GetInboxCharacterXp, within the level its characters' ranks allow);
+		/// the reply carries both level-ups and the XP, as UIClaimFriendCharacterXp plays them.
+		/// </summary>
+		static void ClaimCharacterXp(GameServer server, Account account, MessageDto message, InboxClaimItemResponseDto reply)
+		{
+			PlayerDto player = account.Player;
+			CharacterData characters = server.Data.Tables.CharacterData;
+			int ranks = InventoryHelper.GetCombinedTotalRankValue(player.Inventory, characters, server.Data.Tables.SkillData);
+			LunchBoxItemDto lunchBox = player.LunchBoxSelection[0];
+			reply.CharXPReward = new[] { int.Parse(message.MessageParams[1]), int.Parse(message.MessageParams[2]) };
+			reply.LevelUpMainCharacter = PlayerHelper.GetInboxCharacterXp(player, lunchBox.MainCharacter, reply.CharXPReward[0], ranks, characters);
+			reply.LevelUpSubCharacter = lunchBox.SubCharacter == eCharacterId.NULL ? null : PlayerHelper.GetInboxCharacterXp(player, lunchBox.SubCharacter, reply.CharXPReward[1], ranks, characters);
+			Console.WriteLine("  " + account.Summary.PlayerId + " claims character XP: " + lunchBox.MainCharacter + " level " + reply.LevelUpMainCharacter.FromLevel + " -> " + reply.LevelUpMainCharacter.ToLevel
+				+ (reply.LevelUpSubCharacter == null ? "" : ", " + lunchBox.SubCharacter + " level " + reply.LevelUpSubCharacter.FromLevel + " -> " + reply.LevelUpSubCharacter.ToLevel));
 		}
 
 		/// <summary>

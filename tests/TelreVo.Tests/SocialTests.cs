@@ -311,6 +311,50 @@ namespace TelreVo.Tests
 			}
 		}
 
+		// B plays stage 1 with A's block picked and wins it with the score given: the attacks of A's main count.
+		void BClearsStage1WithAsBlock(int score)
+		{
+			Post<StageStartResponseDto>("StageStart", new StageStart { StageId = eStageId.SBS_AREA01_NORMAL_STAGE01 });
+			Post<StageClearResponseDto>("StageClear", new StageClear
+			{
+				StageId = eStageId.SBS_AREA01_NORMAL_STAGE01, Score = score, FriendPlayerId = aId, FriendMainHeroAttackCount = 2,
+				ElementHeroAttackCount = new System.Collections.Generic.Dictionary<eElementTypeId, int[]> { { eElementTypeId.ETY_FIRE, new[] { 2, 0 } }, { eElementTypeId.ETY_TREE, new[] { 2, 0 } } },
+				AttackerHistory = new System.Collections.Generic.Dictionary<int, AttackerRecordDto> { { 0, new AttackerRecordDto { CharId = eCharacterId.CBS_CHAR_CANDY_MONSTER_001, SkillLevel = 1 } } }
+			});
+		}
+
+		[Fact]
+		public void AStagesInfoHoldsThePlayerAndTheFriendsWhoPlayedItWithTheirBestScores()
+		{
+			BefriendThroughInbox();
+			ProgressionStageDto mine = PlayerHelper.GetStageDto(eStageId.SBS_AREA01_NORMAL_STAGE01, A.Progression);
+			mine.Attempts = 1;
+			mine.Score = 800;
+			BClearsStage1WithAsBlock(1200);
+			// As the start panel asks for it (UIStartStage.FetchStageInfo).
+			StageFriendsDto friends = null;
+			Connection.Instance.Server.StageInfo(eStageId.SBS_AREA01_NORMAL_STAGE01, r => friends = ((StageInfoResponseDto)r.Object).Friends, null);
+			Assert.True(Host.RunUntil(() => friends != null, 600));
+			Assert.Equal(new[] { aId + " 800", bId + " 1200" }, friends.Friends.ConvertAll(f => f.PlayerId + " " + f.Score).ToArray());
+		}
+
+		[Fact]
+		public void AStageWonWithAsBlockGivesAsCharactersTheirXpThroughTheInbox()
+		{
+			int level = InventoryHelper.GetCharacter(A.Player.Inventory, eCharacterId.CBS_CHAR_FOOD_HERO_001).Level;
+			BClearsStage1WithAsBlock(1200);
+			Assert.Contains(A.Inbox, m => m.ItemType == eItemTypeId.CharacterXp);
+			Tap("btnInbox");
+			Tap("btnClaim", 4);
+			Assert.NotNull(Shown(eGUI_Id.GUI_CLAIM_FRIEND_CHAR_XP));
+			Assert.True(InventoryHelper.GetCharacter(A.Player.Inventory, eCharacterId.CBS_CHAR_FOOD_HERO_001).Level > level);
+			// The gauges fill the client's character up to the level the server gave, then OK shows.
+			Assert.True(Host.RunUntil(() => ((UIClaimFriendCharacterXp)Shown(eGUI_Id.GUI_CLAIM_FRIEND_CHAR_XP)).btnOk.gameObject.activeSelf, 900));
+			Assert.Equal(InventoryHelper.GetCharacter(A.Player.Inventory, eCharacterId.CBS_CHAR_FOOD_HERO_001).Level, InventoryHelper.GetCharacter(Player.Instance.UserState.Dto.Inventory, eCharacterId.CBS_CHAR_FOOD_HERO_001).Level);
+			Tap("btnOk");
+			Assert.Null(Shown(eGUI_Id.GUI_CLAIM_FRIEND_CHAR_XP));
+		}
+
 		[Fact]
 		public void FacebookNeverSignsInSoItsInviteEndsInTheFailedLoginMessageAndNothingIsLinked()
 		{
