@@ -47,7 +47,8 @@ public class GuiManager : MonoBehaviour {
 
 	public static GuiManager Instance { get; private set; }
 	private void Awake() {
-		if (null == Instance) {
+		// The loading screen's manager (for the offline message box) gives way to the scene loaded over it.
+		if (null == Instance || Instance.tag == "Loader") {
 			Instance = this;
 
 			for (int i = 0; i < 9; ++i)
@@ -102,7 +103,7 @@ public class GuiManager : MonoBehaviour {
 		panelOpenQueue.Clear ();
 
 		activeCamera = null;
-		Instance = null;
+		if (Instance == this) Instance = null;
 	}
 
 	private bool refresh;

@@ -318,15 +318,6 @@ namespace TelreVo.Tests
             Assert.DoesNotContain("/json/reply/GetPlayer", service.Paths());
         }
 
-        [Fact]
-        public void WithoutAServiceAddressTheLoginFailsAtOnce()
-        {
-            WriteBundledData();
-
-            Assert.Equal(OperationStatus.FailedToGetPlayer, Login().Status);
-            Assert.Empty(service.Paths());
-        }
-
         static string GameDataZip(int characterCount)
         {
             using (MemoryStream output = new MemoryStream())

@@ -43,5 +43,37 @@ namespace TelreVo.Tests
 				typeof(LoginGameState).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			}
 		}
+
+		/// <summary>
+		/// The service down: the login's first request fails on the loading screen, which shows the game's offline message
+		/// box; its retry, once the server stand-in listens, resends the request and the game logs in to the world map.
+		/// </summary>
+		[Fact]
+		public void WithTheServiceDownTheOfflineMessageRetriesOnceItIsUp()
+		{
+			GameStart.NewDataDir("WorldStartTests");
+			GameServer server = GameStart.Server();
+			server.Stop();
+			PlayerPreference.Set(PlayerPreference.ePreferences.playedTutorial, "1");
+			GameStart.RegisterScenes("MicroBootstrap", "Boot", "SplashLoader", "Loader", "Main");
+			try
+			{
+				Application.LoadLevel("MicroBootstrap");
+				Assert.True(Host.RunUntil(() => GuiManager.Instance != null && GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_MESSAGE_BOX) != null && !GuiManager.Instance.isPanelTransitionPlaying, 1800));
+				Assert.IsType<OfflineRetryGameState>(GameStateManager.Instance.GetStateInStack(typeof(OfflineRetryGameState)));
+
+				server.Start(new Uri(server.Url).Port);
+				StagePlayTests.Tap("btnOkay");
+				Assert.True(Host.RunUntil(() => GuiManager.Instance != null && GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_CHARACTER_SELECTION) != null, 1800));
+				Assert.Equal(Connection.eStage.online, Connection.Instance.Status);
+				Assert.True(TelreVo.InputManager.Instance != null);
+				Assert.Empty(Host.Exceptions);
+			}
+			finally
+			{
+				server.Stop();
+				typeof(LoginGameState).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			}
+		}
 	}
 }

@@ -11,7 +11,7 @@ namespace TelreVo
     /// <summary>
     /// The game's line to its service: owns the service client and the CDN data client, signs the
     /// player in and fetches the player. The addresses are settings read from connection.json under
-    /// the persistent data path; without them the game plays offline.
+    /// the persistent data path; one left out is NoAddress, where the game finds no service.
     /// </summary>
     public class Connection
     {
@@ -28,6 +28,8 @@ namespace TelreVo
         }
 
         private const string SettingsFile = "connection.json";
+        // A name reserved never to resolve (RFC 2606): a request there fails as on a phone without network.
+        private const string NoAddress = "http://service.invalid/";
         private const double KeepAliveIntervalSec = 15d;
 
         private static readonly Connection instance = new Connection();
@@ -98,11 +100,11 @@ namespace TelreVo
             }
 
             address = GetSetting(settings, "Config", null) == Config.Live.ToString() ? Config.Live : Config.Local;
-            Url = GetSetting(settings, "Url", null);
+            Url = GetSetting(settings, "Url", NoAddress);
             FallbackUrl = GetSetting(settings, "FallbackUrl", Url);
             // Asset paths are appended straight to the CDN root, so it ends with a slash.
-            CdnUrl = GetSetting(settings, "CdnUrl", null);
-            if (CdnUrl != null && !CdnUrl.EndsWith("/"))
+            CdnUrl = GetSetting(settings, "CdnUrl", NoAddress + "cdn/");
+            if (!CdnUrl.EndsWith("/"))
             {
                 CdnUrl += "/";
             }
@@ -117,15 +119,8 @@ namespace TelreVo
             return settings.TryGetValue(key, out value) && !string.IsNullOrEmpty(value) ? value : fallback;
         }
 
-        /// <summary>
-        /// Without a service address there is nothing to pump, and the login fails at once.
-        /// </summary>
         public void BeginMessagePump()
         {
-            if (string.IsNullOrEmpty(Server.ServiceUrl))
-            {
-                return;
-            }
             Server.BeginMessagePump();
         }
 
@@ -141,12 +136,6 @@ namespace TelreVo
                 callback(new GetPlayerResponseDto(), 0);
                 return true;
             };
-
-            if (string.IsNullOrEmpty(Server.ServiceUrl))
-            {
-                onError(null);
-                return;
-            }
 
             Dictionary<string, string> credentials = PlayerPreference.GetHash(PlayerPreference.ePreferences.credentials);
             if (credentials != null && credentials.ContainsKey("username") && credentials.ContainsKey("password"))

@@ -46,7 +46,8 @@ namespace TelreVo
 
 		void Awake()
 		{
-			if (null == Instance)
+			// The loading screen's input (for the offline message box) gives way to the scene loaded over it.
+			if (null == Instance || Instance.tag == "Loader")
 			{
 				Instance = this;
 			}
