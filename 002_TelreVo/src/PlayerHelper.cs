@@ -149,13 +149,13 @@ public static class PlayerHelper
 	public static T GetInnerFromEventArea<T>( eEventAreaId eventArea , ProgressionData progressionData )
 	{
 		// Any other T leaves the type as NA, so only entries of type NA can match.
-		eEventAreaTypeId type = eEventAreaTypeId.NULL;
+		eEventAreaTypeId type = eEventAreaTypeId.NA;
 		if ( typeof( T ) == typeof( eStageId ) )
-			type = eEventAreaTypeId.EAT_STAGE;
+			type = eEventAreaTypeId.Stage;
 		else if ( typeof( T ) == typeof( eCharacterId ) )
-			type = eEventAreaTypeId.EAT_SEALED_CHARACTER;
+			type = eEventAreaTypeId.SealedCharacter;
 		else if ( typeof( T ) == typeof( eRewardPackId ) )
-			type = eEventAreaTypeId.EAT_REWARD;
+			type = eEventAreaTypeId.Reward;
 
 		foreach ( var area in progressionData.areas )
 		{
@@ -180,21 +180,21 @@ public static class PlayerHelper
 		// For any other T, the name stays empty and the type stays NA.
 		string name = string.Empty;
 		Type t = typeof( T );
-		eEventAreaTypeId type = eEventAreaTypeId.NULL;
+		eEventAreaTypeId type = eEventAreaTypeId.NA;
 		if ( t == typeof( eStageId ) )
 		{
 			name = value.ToString();
-			type = eEventAreaTypeId.EAT_STAGE;
+			type = eEventAreaTypeId.Stage;
 		}
 		else if ( t == typeof( eCharacterId ) )
 		{
 			name = value.ToString();
-			type = eEventAreaTypeId.EAT_SEALED_CHARACTER;
+			type = eEventAreaTypeId.SealedCharacter;
 		}
 		else if ( t == typeof( eRewardPackId ) )
 		{
 			name = value.ToString();
-			type = eEventAreaTypeId.EAT_REWARD;
+			type = eEventAreaTypeId.Reward;
 		}
 
 		foreach ( var area in progressionData.areas )
@@ -455,7 +455,7 @@ public static class PlayerHelper
 			for ( iUnlock = 0 ; iUnlock < area.unlocks.Count ; ++iUnlock  )
 			{
 				EventArea eventArea = area.unlocks[ iUnlock ];
-				if ( eventArea.eventType != eEventAreaTypeId.EAT_STAGE )
+				if ( eventArea.eventType != eEventAreaTypeId.Stage )
 					continue;	//not a SBS_STAGE event area
 				
 				if ( eventArea.eventId == stageIdStr )
@@ -480,7 +480,7 @@ public static class PlayerHelper
 			for ( ; iUnlock >= 0 ; --iUnlock  )
 			{
 				EventArea eventArea = area.unlocks[ iUnlock ];
-				if ( eventArea.eventType != eEventAreaTypeId.EAT_STAGE )
+				if ( eventArea.eventType != eEventAreaTypeId.Stage )
 					continue;	//not a SBS_STAGE event area
 				
 				//convert to stage id
@@ -526,7 +526,7 @@ public static class PlayerHelper
 			for ( iUnlock = 0 ; iUnlock < area.unlocks.Count ; ++iUnlock  )
 			{
 				EventArea eventArea = area.unlocks[ iUnlock ];
-				if ( eventArea.eventType != eEventAreaTypeId.EAT_STAGE )
+				if ( eventArea.eventType != eEventAreaTypeId.Stage )
 					continue;	//not a SBS_STAGE event area
 				
 				if ( eventArea.eventId == stageIdStr )
@@ -549,7 +549,7 @@ public static class PlayerHelper
 			for ( ; iUnlock >= 0 ; --iUnlock  )
 			{
 				EventArea eventArea = area.unlocks[ iUnlock ];
-				if ( eventArea.eventType != eEventAreaTypeId.EAT_STAGE )
+				if ( eventArea.eventType != eEventAreaTypeId.Stage )
 					continue;	//not a SBS_STAGE event area
 				
 				//convert to stage id
@@ -677,7 +677,7 @@ public static class PlayerHelper
 				targetEvent.UnlockedEventAreas.Add(ea.ToString());
 
 			//SBS_AREA0_NEW_STAGE1
-			if ( areaEventData.eventType == eEventAreaTypeId.EAT_STAGE )
+			if ( areaEventData.eventType == eEventAreaTypeId.Stage )
 			{
 				// Has it already been unlocked?
 				if ( targetEvent.UnlockedStages.Exists(e=>e.Id.ToString() == areaEventData.eventId ) == false )
@@ -697,7 +697,7 @@ public static class PlayerHelper
 			}
                 
 			//SBS_AREA0_NEW_REWARD1
-			else if ( areaEventData.eventType == eEventAreaTypeId.EAT_REWARD )
+			else if ( areaEventData.eventType == eEventAreaTypeId.Reward )
 			{
 				// Has it already been unlocked?
 				if ( targetEvent.UnlockedRewards.Exists(e=>e.Id.ToString() == areaEventData.eventId) == false )
@@ -710,7 +710,7 @@ public static class PlayerHelper
 			}
             
 			//SBS_PRACTICE0
-			else if ( areaEventData.eventType == eEventAreaTypeId.EAT_SEALED_CHARACTER )
+			else if ( areaEventData.eventType == eEventAreaTypeId.SealedCharacter )
 			{
 				// The default is overwritten when the parse succeeds. If the id does not parse,
 				// nothing is added.
@@ -737,7 +737,7 @@ public static class PlayerHelper
 			{
 				EventArea areaEventData = areaData.unlocks[ iUnlock ];
 
-				if ( areaEventData.eventType != eEventAreaTypeId.EAT_STAGE )
+				if ( areaEventData.eventType != eEventAreaTypeId.Stage )
 					continue;
 				
 				// A stage entry with no requirements, or with NA as its first requirement type,
@@ -1083,7 +1083,7 @@ public static class PlayerHelper
 		foreach( AreaData area in progressionData.areas )
 		{
 			// The first area whose unlock table lists the stage is returned.
-			if ( area.unlocks.Exists( e => e.eventType == eEventAreaTypeId.EAT_STAGE && e.eventId == stageId.ToString() ) )
+			if ( area.unlocks.Exists( e => e.eventType == eEventAreaTypeId.Stage && e.eventId == stageId.ToString() ) )
 				return area.areaId;
 		}
 		// should not get to this point
@@ -1113,7 +1113,7 @@ public static class PlayerHelper
 
 			foreach( EventArea eventArea in area.unlocks )
 			{
-				if ( eventArea.eventType != eEventAreaTypeId.EAT_STAGE )
+				if ( eventArea.eventType != eEventAreaTypeId.Stage )
 					continue;
 
 				// Same rule as OnMissionComplete, so both agree on which stage is the area's bonus

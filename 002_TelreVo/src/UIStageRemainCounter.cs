@@ -54,7 +54,7 @@ public class UIStageRemainCounter : MonoBehaviour
         bool found = false;
         for (int i = 0; i < stageList.Count; ++i)
         {
-            if (stageList[i].eventType != eEventAreaTypeId.EAT_STAGE)
+            if (stageList[i].eventType != eEventAreaTypeId.Stage)
                 continue;
 
             // Only stage entries are counted, so index is the position of the farthest stage among
@@ -112,7 +112,7 @@ public class UIStageRemainCounter : MonoBehaviour
         // collect non-bonus stages from unlocks.
         for (int i = 0; i < targetAreaData.unlocks.Count; ++i)
         {
-            if (targetAreaData.unlocks[i].eventType != eEventAreaTypeId.EAT_STAGE)
+            if (targetAreaData.unlocks[i].eventType != eEventAreaTypeId.Stage)
                 continue;
 
             // Bonus stages are left out of the list and so out of the count.

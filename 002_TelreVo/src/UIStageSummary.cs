@@ -67,7 +67,7 @@ public class UIStageSummary : UIPanel
 			{
 				// Bonus stages are left out. Ids with no match in the player's stage data are
 				// skipped silently.
-				if(item.eventType == eEventAreaTypeId.EAT_STAGE && item.eventId.ToString().Contains("BONUS_") == false) // Get all stage resource in this area
+				if(item.eventType == eEventAreaTypeId.Stage && item.eventId.ToString().Contains("BONUS_") == false) // Get all stage resource in this area
 				{
 					foreach(var stage in myStageData)
 					{
@@ -78,7 +78,7 @@ public class UIStageSummary : UIPanel
 						}
 					}
 				}
-				else if(item.eventType == eEventAreaTypeId.EAT_REWARD && GraveHelperAdded == false) // get reward resource(Grave Helpler Img) in this area
+				else if(item.eventType == eEventAreaTypeId.Reward && GraveHelperAdded == false) // get reward resource(Grave Helpler Img) in this area
 				{
 					GraveHelperAdded = true;
 					rewardSpriteList.Add(Resources.Load<Sprite>("World/"+item.eventId.ToString()) as Sprite);
