@@ -1,4 +1,4 @@
-// Stands in for the service's map requests: claimmapreward, AreaCompleted, claimstampreward and getfriendsprogression.
+// Stands in for the service's map requests: claimmapreward, AreaCompleted and claimstampreward.
 using System;
 using System.Collections.Generic;
 using TelreVo.Game.ServiceModel.Dtos;
@@ -63,18 +63,6 @@ namespace TelreVo.Server
 				Stages.Give(account.Player, row.rewardTypeId, row.rewardId, row.rewardAmount, data, "ClaimStampReward");
 				stamp.ClaimTicks = DateTime.UtcNow.Ticks;
 				return new ClaimStampRewardResponseDto { status = OperationStatus.Success, player = account.Player, playerSummary = account.Summary };
-			});
-
-			// The progression of each player asked for, in the order asked; an unknown player has none.
-			server.Add<GetFriendsProgression, GetFriendsProgressionResponseDto>("getfriendsprogression", (request, account) =>
-			{
-				GetFriendsProgressionResponseDto reply = new GetFriendsProgressionResponseDto { Progression = new List<List<ProgressionDto>>() };
-				foreach (string id in request.FriendsPlayerId ?? new List<string>())
-				{
-					Account friend = new List<Account>(server.Store.All).Find(a => a.Player.Id == id);
-					reply.Progression.Add(friend != null ? friend.Progression : new List<ProgressionDto>());
-				}
-				return reply;
 			});
 		}
 	}

@@ -24,7 +24,7 @@ namespace TelreVo.Server
 					result.Reward = reward.RewardType;
 					result.RewardId = reward.RewardId;
 					result.RewardAmount = reward.RewardAmount;
-					Account player = server.Store.All.FirstOrDefault(a => a.Summary.PlayerId == result.PlayerId);
+					Account player = Friends.FindPlayer(server, result.PlayerId);
 					if (player != null)
 					{
 						Stages.Give(player.Player, reward.RewardType, reward.RewardId, reward.RewardAmount, data, "MultiplayerStageClear");
