@@ -17,8 +17,6 @@ namespace UnityEngine
 		public static int targetFrameRate = -1;
 
 		public static void LoadLevel(string name) { Loop.LoadLevel(name, false); }
-		public static void LoadLevelAdditive(string name) { Loop.LoadLevel(name, true); }
-		public static AsyncOperation LoadLevelAsync(string name) { return Loop.LoadLevel(name, false); }
 		public static AsyncOperation LoadLevelAdditiveAsync(string name) { return Loop.LoadLevel(name, true); }
 
 		public static void OpenURL(string url) { Host.OpenedURLs.Add(url); }

@@ -77,12 +77,6 @@ namespace UnityEngine
 			Input.s_PendingButtons.Add(button);
 		}
 
-		public static void SetScreen(int width, int height)
-		{
-			Screen.s_Width = width;
-			Screen.s_Height = height;
-		}
-
 		/// <summary>Sends OnApplicationQuit and saves PlayerPrefs, as quitting the application does.</summary>
 		public static void Quit()
 		{
