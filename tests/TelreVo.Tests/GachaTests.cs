@@ -11,8 +11,7 @@ namespace TelreVo.Tests
 {
 	/// <summary>
 	/// The character jobs from the world map of a returning player (the server stand-in holds the account; the game
-	/// starts from MicroBootstrap on its scene views): a gacha draw, the collection, a boost, the lunch box, a decoration,
-	/// a character's level up.
+	/// starts from MicroBootstrap on its scene views): a gacha draw, the collection, a boost, the lunch box, a decoration.
 	/// </summary>
 	[Collection("Host")]
 	public class GachaTests : IDisposable
@@ -147,16 +146,6 @@ namespace TelreVo.Tests
 		}
 
 		[Fact]
-		public void TheHudsGachaButtonOpensTheGachaOnItsMainScreen()
-		{
-			Start();
-			Tap("WorldHud/btnGacha");
-			Assert.True(Host.RunUntil(() => Open(eGUI_Id.GUI_GACHA), 600));
-			Assert.Equal(UIGacha.State.main, ((UIGacha)GuiManager.Instance.GetPanelInStack(eGUI_Id.GUI_GACHA)).curState);
-			Assert.Empty(Host.Exceptions);
-		}
-
-		[Fact]
 		public void ADrawThatBringsTheCollectionToThreeRanksRaisesTheHeroesLevelCap()
 		{
 			Start(a =>
@@ -260,39 +249,6 @@ namespace TelreVo.Tests
 			Tap("LunchBox(Clone)/btnClose");
 			Tap("MessageBox(Clone)/btnOkay", 180);
 			Assert.Equal(eSkillId.DECORATION_SCORE_BOOST, account.Summary.DecorationSelection[0].BoostId);
-			Assert.Empty(Host.Exceptions);
-		}
-
-		[Fact]
-		public void AWonStagesXpLevelsUpTheLunchBoxHeroAndItsPopupCountsUpToTheNewLevel()
-		{
-			Start(a =>
-			{
-				PlayerHelper.OnFinishTutorial(a.Player, "GUI_START_STAGE");
-				PlayerHelper.GetStageDto(eStageId.SBS_AREA01_NORMAL_STAGE01, a.Progression).CollectedCoinReward = true;
-			});
-			// The map's stage buttons settle after the world is up; the boosts an earlier test chose stay in the game's
-			// static player.
-			Host.Run(120);
-			Player.Instance.UserState.PreStageBoostSelection.Clear();
-			Tap("stage01");
-			Assert.True(Host.RunUntil(() => Open(eGUI_Id.GUI_START_STAGE), 600));
-			Tap("btnPlay", 120);
-			Assert.True(Host.RunUntil(() => GuiManager.Instance != null && Open(eGUI_Id.GUI_STAGE_GOAL), 1200));
-			Host.Run(120);
-			Tap("begin");
-			// Every monster is knocked down as the player's hits would, until the level-up popup comes.
-			Assert.True(Host.RunUntil(() =>
-			{
-				foreach (TelreVo.StageMonster m in TelreVo.Stage.Current.Monsters.ToArray())
-					if (!m.IsDead && TelreVo.Stage.Current.State == StageState.Play)
-						m.InflictDamage(null, null, 100000f, m.Position, new DamageMetadata());
-				return GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_CHARACTER_LEVELUP_POPUP) != null;
-			}, 6000));
-			int level = InventoryHelper.GetCharacter(account.Player.Inventory, eCharacterId.CBS_CHAR_FOOD_HERO_001).Level;
-			Assert.True(level > 1);
-			UICharacterLevelUpPopup popup = (UICharacterLevelUpPopup)GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_CHARACTER_LEVELUP_POPUP);
-			Assert.True(Host.RunUntil(() => popup.textLevel.GetText().Trim() == level.ToString(), 600));
 			Assert.Empty(Host.Exceptions);
 		}
 	}

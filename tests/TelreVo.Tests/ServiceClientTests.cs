@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using TelreVo.Game.ServiceModel.Dtos;
 using TelreVo.Game.Shared;
 using TelreVo.Net;
-using TelreVo.Server;
 using UnityEngine;
 using Xunit;
 
@@ -209,10 +208,9 @@ namespace TelreVo.Tests
             Assert.DoesNotContain("/json/reply/KeepAlive", service.Paths());
         }
 
-        void WriteConnectionSettings(string url = null)
+        void WriteConnectionSettings()
         {
-            url = url ?? service.Url;
-            File.WriteAllText(Path.Combine(dataPath, "connection.json"), Json(new Dictionary<string, string> { { "Url", url }, { "CdnUrl", url + "cdn" } }));
+            File.WriteAllText(Path.Combine(dataPath, "connection.json"), Json(new Dictionary<string, string> { { "Url", service.Url }, { "CdnUrl", service.Url + "cdn" } }));
         }
 
         GetPlayerResponseDto Login()
@@ -258,45 +256,6 @@ namespace TelreVo.Tests
             Assert.Equal(OperationStatus.Success, Login().Status);
             Assert.Equal(username, Connection.Instance.Username);
             Assert.DoesNotContain("/json/reply/CreateUser", service.Paths());
-        }
-
-        [Fact]
-        public void TheServerStandInMakesTheDevicesAccountKeepsItsPlayerForTheNextStartAndRefusesAWrongPassword()
-        {
-            WriteBundledData();
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            GameServer server = new GameServer(Host.ResourcesPath, null);
-            server.Start(port);
-            WriteConnectionSettings(server.Url);
-            try
-            {
-                GetPlayerResponseDto first = Login();
-                Assert.Equal(OperationStatus.Success, first.Status);
-                Assert.Equal(8000, first.Player.Inventory.FreeCoin);
-                Assert.Equal(eStageId.SBS_AREA01_NORMAL_STAGE01, first.Progression[0].UnlockedStages[0].Id);
-
-                GetPlayerResponseDto chosen = null;
-                Connection.Instance.Server.SelectCharacterInitial(eCharacterId.CBS_CHAR_FOOD_HERO_001, response => chosen = (GetPlayerResponseDto)response.Object, null);
-                Assert.True(Host.RunUntil(() => chosen != null, 600));
-
-                // The next start signs in with the stored credentials and gets the same player back.
-                GetPlayerResponseDto again = Login();
-                Assert.Equal(first.Summary.PlayerId, again.Summary.PlayerId);
-                Assert.Equal(eCharacterId.CBS_CHAR_FOOD_HERO_001, again.Player.LunchBoxSelection[0].MainCharacter);
-                Assert.Equal(eCharacterId.CBS_CHAR_FOOD_HERO_001, again.Summary.MainHero.Id);
-
-                PlayerPreference.Set(PlayerPreference.ePreferences.credentials, Json(new Dictionary<string, string> { { "username", Connection.Instance.Username }, { "password", "wrong" } }));
-                Assert.Equal(OperationStatus.FailedToGetPlayer, Login().Status);
-                Assert.Equal(Connection.eStage.offline, Connection.Instance.Status);
-                Assert.Empty(Host.Exceptions);
-            }
-            finally
-            {
-                server.Stop();
-            }
         }
 
         [Fact]

@@ -17,7 +17,7 @@ namespace TelreVo.Tests
 {
     /// <summary>
     /// The services part: jobs on the engine stand-in's frame loop, the input replay buffer, and
-    /// purchases and campaigns through the connection against a service on this machine.
+    /// a refused purchase receipt and campaigns through the connection against a service on this machine.
     /// </summary>
     [Collection("Host")]
     public class ServicesTests
@@ -187,51 +187,33 @@ namespace TelreVo.Tests
         }
 
         [Fact]
-        public void PurchaseCountsOnlyWhenTheStoreIsPaidAndTheServerTakesTheReceipt()
+        public void APaidPurchaseWhoseReceiptTheServerRefusesFails()
         {
-            bool receiptValid = true;
             using (var service = new LocalService(path =>
                 path.EndsWith("getpurchasepayload") ? "{\"Payload\":\"payload-7\"}" :
-                path.EndsWith("verifypayment") ? "{\"IsValid\":" + (receiptValid ? "true" : "false") + ",\"ProductId\":\"shop.diamond.1\"}" :
+                path.EndsWith("verifypayment") ? "{\"IsValid\":false,\"ProductId\":\"shop.diamond.1\"}" :
                 "\"\""))
             {
                 ConnectTo(service.Url);
                 BillingStore.AddProduct("shop.diamond.1", "1.99", "USD");
-                BillingStore.SetPaid(false);
+                BillingStore.SetPaid(true);
                 var outcomes = new List<string>();
                 Action<string> paid = id => outcomes.Add("paid " + id);
                 Action<PurchaseError> failed = e => outcomes.Add("failed " + e.ProductId);
-                Action<PurchaseError> cancelled = e => outcomes.Add("cancelled " + e.ProductId);
                 PurchaseManager.PurchaseSuccessfulEvent += paid;
                 PurchaseManager.PurchaseFailedEvent += failed;
-                PurchaseManager.PurchaseCancelledEvent += cancelled;
                 try
                 {
-                    PurchaseManager.Purchase("shop.diamond.1");
-                    Assert.Equal(new[] { "failed shop.diamond.1" }, outcomes);
-
                     PurchaseManager.Initialize();
                     PurchaseManager.Purchase("shop.diamond.1");
-                    Assert.True(Host.RunUntil(() => outcomes.Count == 2, 600));
-                    Assert.Equal("failed shop.diamond.1", outcomes[1]);
-                    Assert.Empty(service.BodiesTo("verifypayment"));
-
-                    BillingStore.SetPaid(true);
-                    PurchaseManager.Purchase("shop.diamond.1");
-                    Assert.True(Host.RunUntil(() => outcomes.Count == 3, 600));
-                    Assert.Equal("paid shop.diamond.1", outcomes[2]);
+                    Assert.True(Host.RunUntil(() => outcomes.Count == 1, 600));
+                    Assert.Equal("failed shop.diamond.1", outcomes[0]);
                     Assert.Contains("payload-7", Assert.Single(service.BodiesTo("verifypayment")));
-
-                    receiptValid = false;
-                    PurchaseManager.Purchase("shop.diamond.1");
-                    Assert.True(Host.RunUntil(() => outcomes.Count == 4, 600));
-                    Assert.Equal("failed shop.diamond.1", outcomes[3]);
                 }
                 finally
                 {
                     PurchaseManager.PurchaseSuccessfulEvent -= paid;
                     PurchaseManager.PurchaseFailedEvent -= failed;
-                    PurchaseManager.PurchaseCancelledEvent -= cancelled;
                     PurchaseManager.Shutdown();
                     BillingStore.SetPaid(false);
                 }

@@ -371,17 +371,11 @@ namespace TelreVo.Tests
 			});
 			Tap("boss");
 			Play();
-			// Every monster that comes is knocked down and finished as the player's hits and taps would; the panels after it
-			// (the result, the gacha the area clear opens) are left as a player leaves them.
+			StagePlayTests.KnockDownEveryMonster();
+			// The panels after it (the level-up, the result, the gacha the area clear opens) are left as a player leaves them.
 			for (int i = 0; i < 200 && (GuiManager.Instance == null || GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_REVIEW_INVITE) == null); i++)
 			{
 				Host.Run(30);
-				if (TelreVo.Stage.Current != null && TelreVo.Stage.Current.State == StageState.Play)
-					foreach (TelreVo.StageMonster m in TelreVo.Stage.Current.Monsters.ToArray())
-						if (!m.IsDead)
-							m.InflictDamage(null, null, 100000f, m.Position, new DamageMetadata());
-						else
-							m.OnTouch();
 				string button = Array.Find(new[] { "btnBack", "btnGoBack", "btnClose" }, b => GameObject.Find(b) != null);
 				if (button != null)
 					Tap(button);

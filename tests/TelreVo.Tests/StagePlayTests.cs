@@ -175,9 +175,14 @@ namespace TelreVo.Tests
 		public void AWonStageGivesItsRewardsAndOpensTheNextStage()
 		{
 			StartStage1();
+			KnockDownEveryMonster();
+			// The XP levels up the lunch box's hero; its popup counts up to the new level.
+			int level = InventoryHelper.GetCharacter(account.Player.Inventory, eCharacterId.CBS_CHAR_FOOD_HERO_001).Level;
+			Assert.True(level > 1);
+			Assert.True(Host.RunUntil(() => GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_CHARACTER_LEVELUP_POPUP) is UICharacterLevelUpPopup popup
+				&& popup.textLevel.GetText().Trim() == level.ToString(), 1200));
 			WinStageToResult();
 			Assert.True(PlayerHelper.GetStageDto(eStageId.SBS_AREA01_NORMAL_STAGE02, account.Progression) != null);
-			Assert.True(InventoryHelper.GetCharacter(account.Player.Inventory, eCharacterId.CBS_CHAR_FOOD_HERO_001).Level > 1);
 			// The lineup runs past the downed monsters, each paying its share of the stage's coins into the label.
 			TextMesh coins = ((UIResult)GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_RESULT)).textCoin.GetComponent<TextMesh>();
 			Assert.True(Host.RunUntil(() => coins.text == TelreVo.Stage.Current.Coins.ToString() && coins.text != "0", 900));
