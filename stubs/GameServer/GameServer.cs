@@ -174,6 +174,9 @@ namespace TelreVo.Server
 			Console.WriteLine(context.Request.HttpMethod + " " + path + " " + context.Response.StatusCode + refusal);
 			if (bytes != null)
 			{
+				// Its length given, the reply leaves with its headers in one write: a chunked reply's last chunk, written
+				// alone, waited for the client's delayed acknowledgement (about 40 ms a request on a kept-alive connection).
+				context.Response.ContentLength64 = bytes.Length;
 				context.Response.OutputStream.Write(bytes, 0, bytes.Length);
 			}
 			context.Response.Close();
