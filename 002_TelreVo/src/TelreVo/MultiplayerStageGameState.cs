@@ -467,7 +467,7 @@ public class MultiplayerStageGameState : GameState {
           Source = DamageSource.HERO,
           EnableDamageLabel = false
         };
-        monsterForDamage.InflictDamage(attacker, null, damageToBeSent, Vector3.zero, meta, true, true);
+        monsterForDamage.InflictDamage(attacker, null, damageToBeSent, Vector3.zero, meta, true, true, false);
         damageEntry.LastDamage = damageToBeSent;
       }
     }
@@ -495,7 +495,7 @@ public class MultiplayerStageGameState : GameState {
             Source = DamageSource.HERO,
             EnableDamageLabel = false
           };
-          bossMonster.InflictDamage(attacker, null, damage, Vector3.zero, meta, true, true);
+          bossMonster.InflictDamage(attacker, null, damage, Vector3.zero, meta, true, true, false);
         }
       }
       else {

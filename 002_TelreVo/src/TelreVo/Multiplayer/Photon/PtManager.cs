@@ -98,9 +98,11 @@ namespace TelreVo.Multiplayer.Photon
 
             foreach (Player player in CurrentRoom.Players.Values)
             {
+                // The host's messages to the server (itself) go nowhere: each sender handles them at once, beside the send.
                 if (player.NickName == szDeviceId)
                 {
-                    OpRaiseEvent(EventSpecific, byData, true, new int[] { player.ID });
+                    if (player != LocalPlayer)
+                        OpRaiseEvent(EventSpecific, byData, true, new int[] { player.ID });
                     return;
                 }
             }
