@@ -90,6 +90,15 @@ namespace TelreVo.Tests
 			Assert.Equal("host data", MultiplayerManager.GetString(BtManager.Instance.getDevice(hostId).BroadcastData));
 			Assert.Contains(manager.LobbyPlayers, player => player.PlayerId == guestId && player.IsConfirmed);
 
+			// The host's message to the server, itself, stays home: the game handles it beside each send.
+			Action<byte[]> received = host.onPtEventDataReceived;
+			int own = 0;
+			host.onPtEventDataReceived = data => own++;
+			host.DataSendToSpecific(hostId, new byte[] { 0 });
+			Host.Run(2);
+			host.onPtEventDataReceived = received;
+			Assert.Equal(0, own);
+
 			// The host starts the shop: the lobby's players are the game's (the stage's rockets are made of them).
 			manager.CurrentPlayer.MultiplayerRole = NetworkPlayer.EMULTIPLAYER_ROLE.EMR_SERVER;
 			manager.StartShop((int)TelreVo.Game.Shared.eStageId.SBS_MULTIPLAYER_STAGE01);
@@ -98,6 +107,41 @@ namespace TelreVo.Tests
 
 			guest.Stop();
 			host.Stop();
+		}
+
+		[Fact]
+		public void TheResultsRankingBarShowsItsRankAndItsChest()
+		{
+			GameObject panel = (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>("UI/MULTIPLAYER_RESULT_SCORE"));
+			UIMultiplayerResultRankingBar bar = panel.GetComponent<UIMultiplayerResultScore>().PrefabRankingBar;
+			bar.gameObject.SetActive(true);
+			bar.ShowTreasureChest(5, (int)UIMultiplayerResultRankingBar.TreasureBoxRewardType.ERT_WOOD, false);
+			Assert.True(bar.GroupTreasureBox.activeInHierarchy);
+			Assert.Equal("5th", bar.TextRankingArray[4].GetComponentInChildren<TextMesh>().text);
+			Assert.Empty(Host.Exceptions);
+		}
+
+		[Fact]
+		public void TheBossHealthTheAuthorityVerifiedIsTakenWithoutBeingSentBackAsTheLocalPlayersHit()
+		{
+			StagePlayTests stagePlay = new StagePlayTests();
+			try
+			{
+				stagePlay.StartStage1();
+				StageMonster monster = Stage.Current.Monsters[0];
+				int hits = 0;
+				Stage.Current.Logic.MonsterDamagedEvent += (m, attacker, damage, meta) => hits++;
+				MultiplayerStageGameState state = new MultiplayerStageGameState(TelreVo.Game.Shared.eStageId.SBS_MULTIPLAYER_STAGE01);
+				typeof(MultiplayerStageGameState).GetProperty("IsFightingBoss").SetValue(state, true);
+				float health = monster.Health;
+				state.syncHealthForEntry(new MultiplayerStageGameState.MPBossHealthSyncEntry { SlotId = monster.StartingSlotIndex, CurrentHealth = (int)health - 5 }, null);
+				Assert.Equal(health - 5, monster.Health);
+				Assert.Equal(0, hits);
+			}
+			finally
+			{
+				stagePlay.Dispose();
+			}
 		}
 	}
 }

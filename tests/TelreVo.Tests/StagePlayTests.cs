@@ -118,7 +118,7 @@ namespace TelreVo.Tests
 		/// <summary>
 		/// From the map into stage 1 (its goal panel tapped away), until the stage is playing.
 		/// </summary>
-		void StartStage1()
+		internal void StartStage1()
 		{
 			ProgressionStageDto stage = PlayerHelper.GetStageDto(eStageId.SBS_AREA01_NORMAL_STAGE01, account.Progression);
 			stage.CollectedCoinReward = true;
