@@ -293,7 +293,9 @@ public class WaveSequencer
 				TelreVo.Hud.Instance.enemyWaveLabel.ShowWaveLabel(stage.CurrentMonsterWaveIndex + 1, stage.MonsterWaves.Count);
 			}
 		}
-		else if(!monsterIntroDone)
+		// As in the wait for the monsters in place, a defeated multiplayer boss ends the wait for the apex (a monster
+		// killed on the way never reaches it).
+		else if(!monsterIntroDone && !stage.MultiplayerBossDefeated)
 		{
 			TickMonsters(dt);
 			int index = GetMonsterIndexAtApex();
