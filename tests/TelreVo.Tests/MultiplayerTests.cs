@@ -143,5 +143,30 @@ namespace TelreVo.Tests
 				stagePlay.Dispose();
 			}
 		}
+
+		[Fact]
+		public void AWaveWhoseMonstersAreKilledOnTheirWayInEndsItsIntroOnceTheSharedBossIsDown()
+		{
+			StagePlayTests stagePlay = new StagePlayTests();
+			try
+			{
+				stagePlay.StartStage1();
+				WaveSequencer sequencer = new WaveSequencer();
+				sequencer.Begin();
+				foreach (StageMonster monster in Stage.Current.Monsters.ToArray())
+					monster.DieForReal();
+				Stage.Current.MultiplayerBossDefeated = true;
+				for (int i = 0; i < 600 && !sequencer.IsDone; i++)
+				{
+					sequencer.Tick(Time.deltaTime);
+					Host.Frame();
+				}
+				Assert.True(sequencer.IsDone);
+			}
+			finally
+			{
+				stagePlay.Dispose();
+			}
+		}
 	}
 }
