@@ -108,12 +108,14 @@ namespace TelreVo.Tools
 			StageData stages = new StageData { Stages = new List<StageResource>() };
 			foreach (Csv row in Rows("Stages.csv"))
 			{
+				// The chest's requirement (Treasure, its values split by '|'), the same at each star level.
+				StageTreasureBoxUnlockReq treasure = new StageTreasureBoxUnlockReq { ReqType = Enum<eUnlockRequireType>(row, "Treasure"), ReqValues = row.Get("TreasureParams").Split('|') };
 				StageResource stage = new StageResource
 				{
 					Id = Enum<eStageId>(row, "Stage"),
 					Name = Enum<eLocalizationId>(row, "Name"),
 					Type = Enum<eStageTypeId>(row, "Type"),
-					TreasureBoxUnlockReq = new StageTreasureBoxUnlockReq(),
+					TreasureBoxUnlockReq = treasure,
 					TreasureBoxId = Enum<eRewardPackId>(row, "TreasureBox"),
 					UnlockCoinReward = row.GetInt("UnlockCoinReward"),
 				};
@@ -122,7 +124,7 @@ namespace TelreVo.Tools
 					stage.Properties.Add(new StagePropertiesResource
 					{
 						StarstickUnlock = new StageStarstickUnlockReq { ReqType = eUnlockRequireType.URT_STAGE_SCORE, ReqValues = new[] { int.Parse(score) } },
-						TreasureBoxActualUnlock = new StageTreasureBoxUnlockReq(),
+						TreasureBoxActualUnlock = treasure,
 						Duration = row.GetFloat("Duration"),
 						StartTime = row.GetFloat("Duration"),
 						BlockIdPriorityList = Enums<BlockId>(row.Get("Blocks"), '|'),
