@@ -359,6 +359,29 @@ namespace TelreVo.Tests
 		}
 	
 		[Fact]
+		public void StageOnesChestComesOutAfterThreeGroupsAndIsWonByThreeBlasts()
+		{
+			// A new player's stage 1: three groups removed (bomb blasts in a corner) drop its chest, three blasts on it win it.
+			StartStage1();
+			TelreVo.Stage stage = TelreVo.Stage.Current;
+			int frame = 0;
+			Assert.True(Host.RunUntil(() =>
+			{
+				StageTreasure chest = UnityEngine.Object.FindObjectOfType<StageTreasure>();
+				if (++frame % 90 == 0 && stage.State == StageState.Play && (chest == null || !chest.IsLocked))
+				{
+					Slot slot = chest == null ? stage.Board.activeSlots[0] : stage.Board.GetSlot(chest.Hc);
+					stage.Logic.SpawnBomb(BlockType.BTY_BOMB, BlockId.BBS_BOMB, slot);
+					slot.block.OnRelease();
+				}
+				return stage.GotTreasureBox;
+			}, 3600));
+			KnockDownEveryMonster();
+			Assert.True(PlayerHelper.GetStageDto(eStageId.SBS_AREA01_NORMAL_STAGE01, account.Progression).TreasureChest);
+			Assert.Empty(Host.Exceptions);
+		}
+
+		[Fact]
 		public void ADownedMonsterTappedPaysItsCoinsAndIsFinished()
 		{
 			// Taps are taken on a stage of rank 1 (its chest, leader flag and a star, as StageClear keeps them).
