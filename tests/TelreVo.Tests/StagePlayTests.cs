@@ -382,6 +382,24 @@ namespace TelreVo.Tests
 		}
 
 		[Fact]
+		public void FourBombsMatchedLeaveARouletteBombThatGoesOffByItself()
+		{
+			// Four bombs of one kind side by side match as one group; its removal leaves a roulette bomb, which spins its
+			// colours and goes off by itself.
+			StartStage1();
+			TelreVo.Stage stage = TelreVo.Stage.Current;
+			for (int r = 0; r < 4; r++)
+			{
+				stage.Logic.SpawnBomb(BlockType.BTY_BOMB, BlockId.BBS_BOMB, stage.Board.GetSlot(3, r));
+				stage.Board.GetSlot(3, r).block.IsInPlace = true;
+			}
+			RouletteBombBlock roulette = null;
+			Assert.True(Host.RunUntil(() => (roulette = UnityEngine.Object.FindObjectOfType<RouletteBombBlock>()) != null, 600));
+			Assert.True(Host.RunUntil(() => roulette.IsDestroyed, 900));
+			Assert.Empty(Host.Exceptions);
+		}
+
+		[Fact]
 		public void ADownedMonsterTappedPaysItsCoinsAndIsFinished()
 		{
 			// Taps are taken on a stage of rank 1 (its chest, leader flag and a star, as StageClear keeps them).
