@@ -170,6 +170,8 @@ namespace TelreVo.Tests
 				Assert.True(Host.RunUntil(() => play.account.Player.Inventory.CandyTicket == 1, 300));
 				Host.Run(60);
 				Assert.Empty(play.account.EventInbox);
+				// The count of tickets waiting goes with the claim-all button.
+				Assert.False(hub.inboxPanel.graphicTotalCandyTicket.gameObject.activeInHierarchy);
 				// The ticket held counts toward the next event stage's candy, as the hub shows it.
 				Assert.Equal("20% + 1", hub.graphicBonus.valueText);
 				Assert.Empty(Host.Exceptions);
