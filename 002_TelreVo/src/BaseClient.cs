@@ -299,8 +299,9 @@ public abstract class BaseClient : MonoBehaviour
                 continue;
             }
 
-            // After login the session id from the response body is appended to the cookie header;
-            // a body that fails to parse is ignored and only the header cookie below is kept.
+            // After login the session id from the response body is set in the cookie header,
+            // replacing any earlier one; a body that fails to parse is ignored and only the header
+            // cookie below is kept.
             if(request.Url.Contains("auth/credentials"))
             {
                 try {
@@ -312,13 +313,7 @@ public abstract class BaseClient : MonoBehaviour
 
                     if (response != null)
                     {
-                        string cookie = string.Empty;
-                        if (clientHeaders.ContainsKey("COOKIE"))
-                        {
-                            cookie = clientHeaders["COOKIE"] + "; ";
-                        }
-                        
-                        clientHeaders["COOKIE"] = cookie + "ss-id=" + response.SessionId;
+                        SetCookie("ss-id=" + response.SessionId);
                     }
 
                 }
@@ -330,8 +325,8 @@ public abstract class BaseClient : MonoBehaviour
             try {
                 string value = pair.Value;
                 // Only the first name=value pair of each Set-Cookie header is kept; later parts
-                // are attributes. Each kept cookie is appended to the header, so repeated logins
-                // add to it.
+                // are attributes. Each kept cookie replaces any earlier cookie of the same name
+                // in the header.
                 string[] cookies = value.Split(new char[] { ';', ',' },
                     StringSplitOptions.RemoveEmptyEntries);
                 if (0 == cookies.Length)
@@ -339,14 +334,30 @@ public abstract class BaseClient : MonoBehaviour
                     continue;
                 }
 
-                string cookie = string.Empty;
-                if (clientHeaders.ContainsKey("COOKIE"))
-                {
-                    cookie = clientHeaders["COOKIE"] + "; ";
-                }
-                clientHeaders["COOKIE"] = cookie + cookies[0];
+                SetCookie(cookies[0]);
             } catch (Exception) {}
         }
+    }
+
+    private void SetCookie(string nameValue)
+    {
+        string name = nameValue.Split('=')[0].Trim();
+        List<string> parts = new List<string>();
+        string existing;
+        if (clientHeaders.TryGetValue("COOKIE", out existing))
+        {
+            foreach (string part in existing.Split(';'))
+            {
+                string trimmed = part.Trim();
+                if (trimmed.Length == 0 || trimmed.Split('=')[0].Trim() == name)
+                {
+                    continue;
+                }
+                parts.Add(trimmed);
+            }
+        }
+        parts.Add(nameValue.Trim());
+        clientHeaders["COOKIE"] = string.Join("; ", parts.ToArray());
     }
 
     private byte[] PrepareRequest(Request request)
