@@ -50,10 +50,13 @@ public class BlockDestroyDetonator : BombDetonator
                 detonationBlockInfo.clearDelaySeconds = initialDelaySeconds;
             }
 
-            // When the centre block was added, blocks[0] is that same entry, so these values
-            // override the ones just set for it.
-            detonatedBlockGroup.blocks[0].clearPriority = 1;
-            detonatedBlockGroup.blocks[0].clearDelaySeconds = 0.8f;
+            // When the centre block was added, blocks[0] is that same entry, so it keeps
+            // the values just set for it.
+            if (detonatedBlockGroup.blocks[0] != detonationBlockInfo)
+            {
+                detonatedBlockGroup.blocks[0].clearPriority = 1;
+                detonatedBlockGroup.blocks[0].clearDelaySeconds = 0.8f;
+            }
         }
 
         for (int i = 0; i < detonatedBlockGroup.blocks.Count; ++i)
