@@ -43,6 +43,7 @@ public class CountHint : MonoBehaviour
         this.transform.localScale = Vector3.one;
         this.textCount.transform.localPosition = Vector3.zero;
         this.timer = 0;
+        this.textCount.gameObject.SetActive(count > 0);
         this.SetCount(count);
     }
 
