@@ -110,6 +110,7 @@ public class DragCountHint : MonoBehaviour
         this.timer = PopDuration;
 
         this.textCount.gameObject.SetActive(false);
+        this.count = 0;
 
         this.Commit();
     }
