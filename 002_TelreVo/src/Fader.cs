@@ -21,8 +21,8 @@ public class Fader : MonoBehaviour {
 	{
 		if (instant)
 		{
-			// The instant path always uses opaque black, ignoring the colour passed in.
-			fullScreenSprite.color = Color.black;
+			// The instant path applies the colour passed in straight away.
+			fullScreenSprite.color = color;
 			fullScreenSprite.gameObject.renderer.enabled = true;
 			if (callback != null)
 			{
