@@ -278,9 +278,12 @@ public class FluidUIPanel : MonoBehaviour
         // The indexes are computed before recursing because a child can be reparented to an anchor
         // during the loop, which shifts the child list.
         List<int> same_name_indexes = GetSameNameIndexArray(element);
+        List<Transform> children = new List<Transform>();
         for (int i = 0; i < element.childCount; ++i)
+            children.Add(element.GetChild(i));
+        for (int i = 0; i < children.Count; ++i)
         {
-            var child = element.GetChild(i);
+            var child = children[i];
             ApplyLayout(child, config, elementName, same_name_indexes[i], cachedAnchorTransforms);
         }
 
