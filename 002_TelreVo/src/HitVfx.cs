@@ -211,6 +211,7 @@ public class HitVfx : MonoBehaviour
         }
 
         UpdateFire(dt);
+        UpdateFaceColor(dt);
 
         if (followParent != null)
         {
