@@ -491,6 +491,7 @@ public class MPMultitakeWaveAnimator : MonoBehaviour
     private void SetupBoardAnimator()
     {
         boardSlotId = 0;
+        boardIsIdle = false;
         boardDelay = new Timer();
         boardDelay.Set(0);
         boardSlots = Stage.Current.Board.Slots;
