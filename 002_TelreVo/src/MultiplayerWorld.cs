@@ -286,6 +286,7 @@ public class MultiplayerWorld : World
 		// Fires the sound before the zooming check, so a tap during a running zoom still plays the
 		// sound but does not move.
 		AudioUtils.FireCustomEvent("MapWorldTransitionZoom");
+		moveState = 0;
 		
 		if(zooming)
 			return;
@@ -307,6 +308,7 @@ public class MultiplayerWorld : World
 	
 	public void ZoomOut() {
 		AudioUtils.FireCustomEvent("MapWorldTransitionZoom");
+		moveState = 0;
 		
 		if(zooming)
 			return;
@@ -461,7 +463,7 @@ public class MultiplayerWorld : World
 		planetPrev2.position = planetPrev2Pos;
 		planetPrev2.localScale = planetPrev2Scale;
 
-		btnArrowUp.SetActive (true);
+		btnArrowUp.SetActive (currentIndex < lastIndex);
 		btnArrowDown.SetActive (true);
 
 		planetPrev.SetActive (true);
@@ -571,6 +573,7 @@ public class MultiplayerWorld : World
 		SetPlanetState();
 		
 		planetNext.SetActive(true);
+		btnArrowUp.SetActive(true);
 		if(currentIndex <= 0) {
 			planetPrev.SetActive(false);
 			btnArrowDown.SetActive(false);
