@@ -29,8 +29,9 @@ public class ObjectPool : MonoBehaviour
     
     void OnDestroy()
     {
-        // Clears Instance even when a duplicate is destroyed.
-        Instance = null;
+        // Clears Instance only when the registered instance is destroyed.
+        if (Instance == this)
+            Instance = null;
     }
     
     /// <summary>
