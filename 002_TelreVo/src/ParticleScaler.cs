@@ -10,6 +10,7 @@ public class ParticleScaler : MonoBehaviour
 	public	Transform			refTransform;
 	public	ParticleSystem[] 	particleSystems;
 	
+	[SerializeField, HideInInspector]
 	private float currentScaleFactor = 1.0f;
 	
 	private void Awake()
