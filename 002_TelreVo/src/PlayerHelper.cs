@@ -1961,11 +1961,16 @@ public static class PlayerHelper
 		{
 			tempXP -= reqProperty.reqXP;
 			dto.Level++;
-			reqProperty = charData.GetRequireProperties( cp , dto.Level );
-			// Returns without adding a result row when the next level has no requirement data. Any
-			// levels gained in the loop are kept on the dto.
-			if ( reqProperty == null )
-				return;
+			CharacterRequireProperties nextReq = charData.GetRequireProperties( cp , dto.Level );
+			// When the next level has no requirement data, the level step and its XP are undone,
+			// and the character stays at the last level that has data.
+			if ( nextReq == null )
+			{
+				tempXP += reqProperty.reqXP;
+				dto.Level--;
+				break;
+			}
+			reqProperty = nextReq;
 		}
 
 		// Set the remaining xp to be stored in the dto
@@ -2040,7 +2045,7 @@ public static class PlayerHelper
 			// block score of 9 gives 4.
 			plDto.DeadPenaltyScore = resData.DeadPenalty == 0 ? 0 : (plDto.BlockClearCountScore >> 1);
 			
-			plDto.TotalScore = plDto.BlockClearCountScore + plDto.DamageDoneScore + plDto.EnemyTapCountScore + plDto.FlagGetCountScore;
+			plDto.TotalScore = plDto.BlockClearCountScore + plDto.DamageDoneScore + plDto.EnemyTapCountScore + plDto.FlagGetCountScore - plDto.DeadPenaltyScore;
 		
 			response.result.Add( plDto );
 		}
