@@ -102,9 +102,9 @@ public class PlayerState
 			Social.Instance.LoadUserProfilePicture();
 		}
 
-		// Reads Summary without the null check used above, so a response without a summary throws
-		// here.
-		Transaction.PlayerId = dto.Summary.PlayerId;
+		// Keeps the previous player id when the response has no summary.
+		if (Summary != null)
+			Transaction.PlayerId = Summary.PlayerId;
 		Transaction.GameCenterId = GameCenterId;
 
 		// Totals are refreshed only here; offline loads leave them at their defaults.
