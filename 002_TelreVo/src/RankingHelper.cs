@@ -20,10 +20,10 @@ public static class RankingHelper
 
     public static PlayerScoreDto.Stats FindStatsByDateId(List<PlayerScoreDto.Stats> statsList, string statsDateId)
     {
-        // Scans newest first and returns the first record whose Id sorts at or after statsDateId
+        // Scans oldest first and returns the first record whose Id sorts at or after statsDateId
         // by ordinal-like string compare. ISO-8601 ids sort by date, so this finds a record for
         // that week or later. Returns null when none qualify.
-        for (int i = statsList.Count - 1; i >= 0; --i)
+        for (int i = 0; i < statsList.Count; ++i)
         {
             PlayerScoreDto.Stats newRecord = statsList[i];
 
