@@ -493,10 +493,10 @@ public class ResourcesManager : MonoBehaviour
                 RetryCount = 0;
                 if (!String.IsNullOrEmpty(CurrentRequestURL))
                 {
-                    // Also cancels any other coroutine running on this component, including asset
-                    // download and game data loading.
-                    StopAllCoroutines();
-                    StartCoroutine(Downloader());
+                    // Stops only a previous downloader run. Other coroutines on this component,
+                    // such as asset download and game data loading, keep running.
+                    StopCoroutine("Downloader");
+                    StartCoroutine("Downloader");
                 }
             }
         }
@@ -514,8 +514,8 @@ public class ResourcesManager : MonoBehaviour
                 {
                     if (!String.IsNullOrEmpty(CurrentRequestURL))
                     {
-                        StopAllCoroutines();
-                        StartCoroutine(Downloader());
+                        StopCoroutine("Downloader");
+                        StartCoroutine("Downloader");
                     }
                 }
                 else
@@ -856,6 +856,10 @@ public class ResourcesManager : MonoBehaviour
             for (int i = 0; i < zip.Count; i++)
             {
                 ZipEntry e = zip[i];
+                if (e.IsDirectory)
+                {
+                    continue;
+                }
                 // Resolves the entry's full path so entries containing ".." or absolute paths can
                 // be checked and skipped if they fall outside the cache.
                 string entryPath = Path.GetFullPath(AssetCacheDir + e.FileName);
