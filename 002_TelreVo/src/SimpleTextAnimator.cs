@@ -89,6 +89,10 @@ public class SimpleTextAnimator : MonoBehaviour {
 	}
  
 
+	void Start() {
+		startPosition = transform.position;
+	}
+
 	void Update() {
 		if(keepInView)
 			ClampToScreen();
