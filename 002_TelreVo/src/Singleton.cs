@@ -63,7 +63,9 @@ public class Singleton<T> : MonoBehaviour where T : Singleton<T>
 
     protected virtual void OnDestroy() 
     {
-        // Any destroyed instance clears the field, even a duplicate that was never registered.
-        s_Instance = null;
+        // Only the registered instance clears the field; a destroyed duplicate leaves it as is.
+        if( s_Instance == this ) {
+            s_Instance = null;
+        }
     }
 }
