@@ -47,7 +47,8 @@ public class StageButtonDropIn : MonoBehaviour
 		}
 		else
 		{
-			StartCoroutine(StretchAnimNoSound());
+			stretchAnim = StretchAnimNoSound();
+			StartCoroutine(stretchAnim);
 		}
 	}
 
