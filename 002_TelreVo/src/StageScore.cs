@@ -269,9 +269,9 @@ public class StageScore
 	            return recordPool[i];
 	        }
 		}
-		// New records start inactive and are not marked active, so a later request may hand the
-		// same one out again.
+		// New records are marked active before being handed out.
 		Record newRecord = new Record();
+		newRecord.active = true;
         recordPool.Add(newRecord);
         return newRecord;
 	}
