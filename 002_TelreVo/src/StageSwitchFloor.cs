@@ -18,6 +18,7 @@ public class StageSwitchFloor : StageElement
 
     private bool toggle;
     private bool isActive;
+    private bool isOn;
 
     public static StageSwitchFloor Create(Vector3 position, bool toggle, int state)
     {
@@ -52,6 +53,7 @@ public class StageSwitchFloor : StageElement
         floor.color = GameConfig.Instance.GetSwitchFloorColor(state);
 
         isActive = false;
+        isOn = false;
 
         // The first hit negates this to +1, so the first change always turns the floor on.
         direction = -1;
@@ -97,8 +99,10 @@ public class StageSwitchFloor : StageElement
         // The tile stays active until the timer reaches either end, 0 (off) or 1 (on).
         isActive = !(t == 0 || t == 1);
 
-        if (!isActive)
+        if (!isActive && (t == 1) != isOn)
         {
+            isOn = t == 1;
+
             var prev = Stage.Current.SwitchFloorOnCount;
 
             // Direction is +1 or -1, so the on-count follows the final state.
