@@ -304,6 +304,8 @@ public class TargetingManager
 		{
 			for (int index = 0; index < group.blocks.Count; index++) {
 				var holder = group.blocks [index];
+				if (slots [holder.hc.r] [holder.hc.q] != null)
+					return true; // this group overlaps the island
 				// Six neighbours per hex; neighbours off the board have no slot and are skipped
 				// before indexing.
 				for (int n = 0; n < 6; n++) { // for all neighbours
@@ -312,8 +314,7 @@ public class TargetingManager
 					if (slot == null)
 						continue;
 
-					// Matches only slots next to the group; a group overlapping an island but with
-					// no marked neighbour is not counted as connected.
+					// Matches slots next to the group; overlapping slots are checked above.
 					if (slots [hc.r] [hc.q] != null)
 						return true; // this group is in the island
 				}
