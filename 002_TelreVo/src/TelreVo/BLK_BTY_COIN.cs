@@ -62,15 +62,15 @@ namespace TelreVo
                 // Roll 0 to 100; the first band gives a bag, the next band a big coin, the rest a
                 // plain coin.
                 var dice = UnityEngine.Random.value * 100f;
-                if (dice < GameDefinitions.DEF_STAGE_BONUS_COIN_BIG_DROP_PERCENT)
+                if (dice < GameDefinitions.DEF_STAGE_BONUS_COIN_BAG_DROP_PERCENT)
                 {
                     this.SetVisual(eCoinVisualType.COIN_BAG);
                 }
                 else
                 {
                     // Subtracting the first band lets the second test against its own percentage.
-                    dice -= GameDefinitions.DEF_STAGE_BONUS_COIN_BIG_DROP_PERCENT;
-                    if (dice < GameDefinitions.DEF_STAGE_BONUS_COIN_BAG_DROP_PERCENT)
+                    dice -= GameDefinitions.DEF_STAGE_BONUS_COIN_BAG_DROP_PERCENT;
+                    if (dice < GameDefinitions.DEF_STAGE_BONUS_COIN_BIG_DROP_PERCENT)
                     {
                         this.SetVisual(eCoinVisualType.BIG_COIN);
                     }
