@@ -31,7 +31,7 @@ namespace TelreVo
             {
                 var pos = swapSlot.Position;
                 if (!swapBlock.IsInPlace)
-                    pos.y = swapBlock.Position.y;
+                    pos.y = swapToPos.y;
                 swapBlock.Position = pos;
             }
 
