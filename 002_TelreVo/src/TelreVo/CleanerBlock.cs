@@ -369,7 +369,7 @@ namespace TelreVo
             s.Board.InputEnabled = enable;
             s.Board.BlockFallingEnabled = enable;
             s.PlayTimer.Pause(!enable);
-            s.Logic.DisableBlockInvalidEvent = enable;
+            s.Logic.DisableBlockInvalidEvent = !enable;
 
             Hud.Instance.darkField.gameObject.SetActive(!enable);
         }
