@@ -92,6 +92,7 @@ namespace TelreVo
 
             if (active)
             {
+                GooBlocks.Clear();
                 InitializeGoo(autoClearDuration, reqJetCount);
             }
         }
@@ -147,8 +148,8 @@ namespace TelreVo
         }
 
         /// <summary>
-        /// Runs on every SetActive(true), so each call adds new entries to GooBlocks instead of
-        /// replacing the old ones.
+        /// Runs on every SetActive(true), which empties GooBlocks first, so each call replaces the
+        /// old entries with the newly placed lock tiles.
         /// </summary>
         bool InitializeGoo(float autoClearDuration, int reqJetCount)
         {
