@@ -285,8 +285,9 @@ namespace TelreVo
             }
             // OnFree clears the charge state, so ChargeOn is read before it; the sound plays only
             // for a charged release.
+            bool wasCharged = this.ChargeOn;
             OnFree();
-            if (this.ChargeOn)
+            if (wasCharged)
                 AudioUtils.FireCustomEvent("BlockChargeSnipe");
         }
 
