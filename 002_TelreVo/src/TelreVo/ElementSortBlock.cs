@@ -51,7 +51,7 @@ namespace TelreVo
         public override void OnRelease()
         {
             // A second release while the skill is running is ignored.
-            if (skill.IsActive)
+            if (skill == null || skill.IsActive)
                 return;
 
             Stage.Current.CancelAllSkills();
