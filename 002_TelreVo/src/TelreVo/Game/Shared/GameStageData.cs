@@ -111,9 +111,9 @@ namespace TelreVo.Game.Shared
                 var setup = setups[i];
                 var mw = setup.MonsterWaves;
 
-                // A setup without monster waves ends the search with false, even if later setups
-                // would contain a boss.
-                if ( mw == null || mw.Count == 0 ) return false;
+                // A setup without monster waves is skipped, so later setups are still searched
+                // for a boss.
+                if ( mw == null || mw.Count == 0 ) continue;
 
                 for ( int j = 0; j< mw.Count; j++ ) {
 
