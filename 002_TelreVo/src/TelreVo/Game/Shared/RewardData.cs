@@ -249,9 +249,9 @@ namespace TelreVo.Game.Shared
 						return string.Format( str, characterNameStr, stageNameStr, reqValues[2] );
 
 					default:
-						// The fallback needs at least three values; with fewer, the index throws
-						// and the catch returns the raw template.
-						return string.Format( str, reqValues[0], reqValues[1], reqValues[2] );
+						// The fallback passes every value in order; a template slot with no
+						// matching value throws and the catch returns the raw template.
+						return string.Format( str, (object[])reqValues );
 				}
 			}
 			catch ( Exception )
