@@ -56,9 +56,11 @@ namespace TelreVo
 
         void OnDestroy()
         {
-            // Clears Instance even when this object is not the one stored, so a duplicate being
-            // destroyed leaves Instance null.
-            Instance = null;
+            // Clears Instance only when this object is the one stored.
+            if (Instance == this)
+            {
+                Instance = null;
+            }
         }
         // Use this for initialization
         void Start()
