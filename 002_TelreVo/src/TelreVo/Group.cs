@@ -399,6 +399,8 @@ public class Group
 		for(int index = JetDamageTargets.Count - 1; index >= 0; --index)
 		{
 			StageMonster monster = JetDamageTargets[index] as StageMonster;				// should be list of monster.
+			if(monster == null)
+				continue;
 			float dmg = CalculateAttackPower(blockIndex, 
 			                                 GetBlockFromIndex(blockIndex).barrageBonusIndex, 
 			                                 attacker, 
@@ -500,7 +502,7 @@ public class Group
 	private void SetupAttackerMergeSequence(float initialDelay)
 	{
 		float clearDelay = GameConfig.Instance.NormalJetIceBreakDelay;
-		if(this.Targets[0] != null)
+		if(HasTarget)
 		{
 			if(!SetupAttackerSequence(Targets[0]))
 				return;
