@@ -127,8 +127,8 @@ namespace TelreVo
 			if (Hero.face != null)
 			{
 				Hero.face.transform.localScale = (Hero.IsRentalEgg ? HeroEggIdleScale : HeroFaceIdleScale);
+				Hero.face.transform.localPosition = HeroFacePosition;
 			}
-			Hero.face.transform.localPosition = HeroFacePosition;
 		}
 		/// <summary>
 		/// Swaps the block id and props in place and keeps the current Hero. A sub that already
@@ -236,6 +236,7 @@ namespace TelreVo
 			}
 		
 			RegisterSkill();
+			ChargeSkillBar(group);
 
 			var stage = Stage.Current;
 
