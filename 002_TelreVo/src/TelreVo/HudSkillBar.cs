@@ -233,8 +233,9 @@ namespace TelreVo
 		
 		public void DepleteMeter(float duration)
 		{
-			// Stops any running gem activation as well; isAnimatingProgress is left as it was.
+			// Stops any running gem activation as well; isAnimatingProgress is cleared.
 			StopAllCoroutines();
+			isAnimatingProgress = false;
 			StartCoroutine(AnimateDepleteMeter(duration));
 		}
 		
