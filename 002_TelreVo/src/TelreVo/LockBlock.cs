@@ -116,6 +116,9 @@ namespace TelreVo
 			
 			// Both matching and appending feed OnGroupMatched; handlers are removed in
 			// OnGroupMatched and OnGroupRemoved once the lock opens.
+			Stage.Current.Logic.GroupMatchedEvent -= OnGroupMatched;
+			Stage.Current.Logic.OnBlockAppendedToGroupEvent -= OnGroupMatched;
+			Stage.Current.Logic.GroupRemovedEvent -= OnGroupRemoved;
 			Stage.Current.Logic.GroupMatchedEvent += OnGroupMatched;
 			Stage.Current.Logic.OnBlockAppendedToGroupEvent += OnGroupMatched;
 			Stage.Current.Logic.GroupRemovedEvent += OnGroupRemoved;
@@ -385,13 +388,12 @@ namespace TelreVo
 			Vector3 pos = Slot.Position;
 			
 			DestroyOnFree = true;
+			// The held block is detached before Free so OnFree does not free it.
+			Block heldBlock = LockedBlock;
+			LockedBlock = null;
 			BlockPool.Instance.Free( this );
 			
-			// Called before LockedBlock is nulled; after that OnFree no longer frees the held
-			// block.
-			SpawnBlock( LockedBlock, pos );
-			
-			LockedBlock = null;
+			SpawnBlock( heldBlock, pos );
 			
 			JetsLeft = 0;
 			
