@@ -1072,7 +1072,9 @@ namespace TelreVo
                 state = State.Countdown;
                 // The countdown restarts from AutoClearDuration when the move finishes, so travel
                 // time and delay never eat into the expiry time.
-                timer.Set(((BlockProps_BTY_LOCK_TAP)Props).AutoClearDuration);
+                float autoClearDuration = ((BlockProps_BTY_LOCK_TAP)Props).AutoClearDuration;
+                timer.Set(autoClearDuration);
+                timer.IsEnabled = autoClearDuration > 0f;
                 StartShake(fromPos);
 
                 // The sprite snaps to toPos because the last lerped frame may stop short of t = 1.
