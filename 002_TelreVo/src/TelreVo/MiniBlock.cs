@@ -103,6 +103,10 @@ namespace TelreVo
                 }
 
                 MiniBlock nblock = (MiniBlock)n.block;
+                if ( GetBlockCount() + nblock.GetBlockCount() > 4 )
+                {
+                    continue;
+                }
                 // The absorbed tile's slot is emptied and locked, so nothing drops into it until
                 // the child reaches its anchor and releases it.
                 n.block = null;
