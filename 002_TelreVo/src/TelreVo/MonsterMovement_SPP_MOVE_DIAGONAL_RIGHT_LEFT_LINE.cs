@@ -93,8 +93,8 @@ namespace TelreVo
 
         private void OnMonsterDamage(StageMonster monster, StageCharacter attacker, float damage, DamageMetadata meta)
         {
-            // Reacts to damage on any monster, not just this one, while the movement is active.
-            if (!IsActive)
+            // Reacts only to damage on this monster, while the movement is active.
+            if (!IsActive || monster != Monster)
                 return;
             
             visibility = 0;
