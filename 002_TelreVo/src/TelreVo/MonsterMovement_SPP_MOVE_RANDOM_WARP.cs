@@ -71,6 +71,22 @@ namespace TelreVo
 		{
 			base.Reset();
 
+			// Undo what the disappear, warp and appear phases switched off.
+			if (State.Idle != state)
+			{
+				if (State.Warp == state)
+				{
+					Monster.SetActive(true);
+				}
+
+				Monster.skillTrigger.SkillDisabled = false;
+				Monster.TakeDamageEnabled = true;
+				Monster.BitchSlapEnabled = true;
+				Monster.CanImpact = true;
+				Monster.healthBar.Enable(true);
+				Monster.PlayIdleAnim(false);
+			}
+
 			if (warpVfx != null)
 			{
 				warpVfx.Stop(true);
