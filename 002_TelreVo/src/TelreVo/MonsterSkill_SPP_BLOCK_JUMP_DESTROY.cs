@@ -102,7 +102,10 @@ namespace TelreVo
             // left as it was.
             Slot slot = Stage.Current.Logic.FindAvailableElementSlot(false, false);
             if (null == slot || null == slot.block)
+            {
+                IsActive = false;
                 return;
+            }
 
             fromPos = Monster.Position;
             toPos = slot.Position;
