@@ -454,7 +454,7 @@ namespace TelreVo
         /// </summary>
         void OrientToTarget(float dt)
         {
-            if (!IsActive)
+            if (!IsActive || state == State.PendingActivate)
             {
                 return;
             }
