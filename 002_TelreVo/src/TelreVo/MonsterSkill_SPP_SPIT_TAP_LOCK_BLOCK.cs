@@ -423,13 +423,17 @@ namespace TelreVo {
                 AllocateLine(centerSlot.hc, (d3 + 3) % 6, length);
             }
 
+            if (lockBlocks.Count == 0) {
+                return false;
+            }
+
             // Either the last cleared block gets the bandaid, or one random block becomes the
             // critical tap.
             if (showBandaidOnLastBlock) {
                 BossTapBlock.LastBlockMonster = Monster;
             } else {
                 // Cells rejected by GetSlot are skipped, so fewer blocks than the line length may
-                // exist; an empty lockBlocks list would make this range empty.
+                // exist; an empty lockBlocks list returns false above, so the spit is retried.
                 int index = Stage.Current.Rand.RangeInt(0, lockBlocks.Count);
                 lockBlocks[index].SetCriticalTap(Monster);
             }
