@@ -207,6 +207,8 @@ namespace TelreVo.Multiplayer.Bluetooth
             intPos++;
             //5. put data
             BtStreamHelper.WriteBytes(ref byMessage, ref intPos, byData);
+
+            Bluetooth.Instance.Send(szRemoteDevId, byMessage, true, true);
         }
 
         #endregion
