@@ -95,8 +95,8 @@ namespace TelreVo.Multiplayer
         }
 
         /// <summary>
-        /// The cap counts characters, but the prefix counts UTF-8 bytes. For example, 200
-        /// three-byte characters make 600 bytes, and (byte)600 gives 88.
+        /// The cap counts characters first, then the string is shortened until its UTF-8 bytes
+        /// fit the one-byte prefix. For example, 200 three-byte characters make 600 bytes.
         /// </summary>
         public static byte[] PackString(string value)
         {
@@ -110,6 +110,19 @@ namespace TelreVo.Multiplayer
             }
 
             byte[] bValue = GetBytes(szNormalized);
+            if (bValue.Length > 255)
+            {
+                Debug.LogError("[BtManager] PackString ERROR! String too long in bytes!");
+            }
+            while (bValue.Length > 255)
+            {
+                szNormalized = szNormalized.Substring(0, szNormalized.Length - 1);
+                if (szNormalized.Length > 0 && char.IsHighSurrogate(szNormalized[szNormalized.Length - 1]))
+                {
+                    szNormalized = szNormalized.Substring(0, szNormalized.Length - 1);
+                }
+                bValue = GetBytes(szNormalized);
+            }
             byte byLength = (byte)bValue.Length;
             byte[] data = new byte[bValue.Length + 1];
             data[0] = byLength;
