@@ -745,6 +745,7 @@ namespace TelreVo.Multiplayer
 				{
 					player.disconnect();
 					ConnectedPeers.Remove(player);
+					i--;
 				}
 			}
 			DebugPrintNetworkPlayer(LobbyPlayers);
@@ -755,6 +756,7 @@ namespace TelreVo.Multiplayer
 				{
 					player.disconnect();
 					LobbyPlayers.Remove(player);
+					i--;
 				}
 			}
 			
@@ -766,6 +768,7 @@ namespace TelreVo.Multiplayer
 				{
 					player.disconnect();
 					GamePlayers.Remove(player);
+					i--;
 				}
 			}
 			DebugPrintNetworkPlayer(AllPlayers);
@@ -776,6 +779,7 @@ namespace TelreVo.Multiplayer
 				{
 					player.disconnect();
 					AllPlayers.Remove(player);
+					i--;
 				}
 			}
 		}
@@ -812,6 +816,7 @@ namespace TelreVo.Multiplayer
 			
 			//I am server or I am pServer already left, go broadcast myself
 			NetworkPlayer pServer = getNetworkPlayerConnectedServer();
+			if(pServer == null) { pServer = CurrentPlayer; }
 			if(CurrentPlayer.MultiplayerRole == NetworkPlayer.EMULTIPLAYER_ROLE.EMR_SERVER 
 				|| pServer.PlayerId.Equals(CurrentPlayer.PlayerId))
 			{
@@ -840,6 +845,7 @@ namespace TelreVo.Multiplayer
 			}
 			
 			NetworkPlayer pServer = getNetworkPlayerConnectedServer();
+			if(pServer == null) { pServer = CurrentPlayer; }
 			byte[] byMessage = CurrentPlayer.sendAllLobbyReadyToShop(pServer.PlayerId, CurrentPlayer.PlayerId, bReady);
 			if(CurrentPlayer.MultiplayerRole == NetworkPlayer.EMULTIPLAYER_ROLE.EMR_SERVER)
 			{
@@ -2860,7 +2866,7 @@ namespace TelreVo.Multiplayer
 				if(bAllPlayerReady)
 				{
 					byte[] byMessage = CurrentPlayer.sendBroadEndgameReadyToShowResult();
-					receiveBroadEndgamePlayerResultScore(CurrentPlayer.PlayerId, byMessage);
+					receiveBroadEndgameReadyToShowResult(CurrentPlayer.PlayerId, byMessage);
 				}
 			}
 		}
