@@ -807,7 +807,7 @@ namespace TelreVo.Multiplayer
 
 		//NETWORK_MESSAGE_TYPE.INGAME_COMPRESSED_INT
 		public string sendSpecificIngameCompressedInt(string szToServer, int[] iValue) {
-			string szFormat = MultiplayerManager.MessageSequence[51] + "~";
+			string szFormat = MultiplayerManager.MessageSequence[52] + "~";
 			int iLength = (iValue.Length + 1) * sizeof(int);
 			byte[] Data = new byte[iLength];
 			byte[] lengthArray = System.BitConverter.GetBytes(iValue.Length);
@@ -863,6 +863,9 @@ namespace TelreVo.Multiplayer
 		public byte[] sendBroadIngamePlayerDie(string szDeadPlayerId)
         {
 			NetworkPlayer pDeadPlayer = MultiplayerManager.Instance.getNetworkPlayerByDeviceId(szDeadPlayerId, MultiplayerManager.Instance.GamePlayers);
+			if(pDeadPlayer == null) {
+				return null;
+			}
 			if(MultiplayerManager.Instance.CurrentPlayer.MultiplayerRole == NetworkPlayer.EMULTIPLAYER_ROLE.EMR_SERVER) {
 				if(!pDeadPlayer.IsDead() && !pDeadPlayer.WaitCollect) {
 					pDeadPlayer.BlocksToHeal = MaxBlocksToHeal;
@@ -1040,7 +1043,7 @@ namespace TelreVo.Multiplayer
 
 		//NETWORK_MESSAGE_TYPE.INGAME_FRIENDPIC_MOVE
 		public string sendSpecificIngameMoveFriendPic(string szToServer, int iSlotId) {
-			System.Text.StringBuilder szMessage = new System.Text.StringBuilder(MultiplayerManager.MessageSequence[52]);
+			System.Text.StringBuilder szMessage = new System.Text.StringBuilder(MultiplayerManager.MessageSequence[53]);
 			szMessage.Append("~");
 			szMessage.Append(iSlotId);
 
@@ -1050,7 +1053,7 @@ namespace TelreVo.Multiplayer
 		
 		//NETWORK_MESSAGE_TYPE.INGAME_FRIENDPIC_MOVE_BROADCAST
 		public string sendBroadcastIngameMoveFriendPic(string szPlayerId, int iSlotId) {
-			System.Text.StringBuilder szMessage = new System.Text.StringBuilder(MultiplayerManager.MessageSequence[53]);
+			System.Text.StringBuilder szMessage = new System.Text.StringBuilder(MultiplayerManager.MessageSequence[54]);
 			szMessage.Append("~");
 			szMessage.Append(szPlayerId);
 			szMessage.Append("~");
