@@ -167,6 +167,8 @@ namespace TelreVo.Multiplayer.Photon
             byBuffer[iIdx] = byCommand;
             iIdx++;
             BtStreamHelper.WriteBytes(ref byBuffer, ref iIdx, byData);
+
+            Bluetooth.Instance.Send(szRemoteDevId, byBuffer, true, true);
         }
     }
 }
