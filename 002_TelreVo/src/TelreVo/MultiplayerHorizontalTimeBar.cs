@@ -93,7 +93,8 @@ namespace TelreVo
 				this.healthTickTimer.Update(dt);
 			}
 
-			float fPercentage = (this.healthTickTimer.Duration - this.healthTickTimer.CurrentTime) / this.healthTickTimer.Duration;
+			Timer activeTimer = this.state == State.ShowRescue ? this.rescuePercentageTimer : this.healthTickTimer;
+			float fPercentage = (activeTimer.Duration - activeTimer.CurrentTime) / activeTimer.Duration;
 
 			setBarPercentage(fPercentage);
 		}
