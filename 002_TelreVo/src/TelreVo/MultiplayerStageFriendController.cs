@@ -166,10 +166,11 @@ namespace TelreVo
 
         private void uninstantiateNewStageFriends()
         {
-            // The references are only dropped here; the rocket objects themselves stay in the
-            // scene.
+            // The rocket objects are destroyed and their references dropped here.
             for (int i = 0; i < MultiplayerManager.Instance.MaximumPeers; ++i)
             {
+                if (stageFriends[i] != null)
+                    Destroy(stageFriends[i].gameObject);
                 stageFriends[i] = null;
             }
         }
