@@ -1144,6 +1144,7 @@ public class MultiplayerStageGameState : GameState {
   } // end of method DebugAllMonsterState
 
   public void OnMultiplayerSlotTouched (Slot slot) {
+    isDragged = true;
     MultiplayerManager.Instance.DebugPrintNetworkPlayer(MultiplayerManager.Instance.GamePlayers);
   }
 
