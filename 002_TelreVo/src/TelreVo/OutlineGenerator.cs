@@ -94,9 +94,9 @@ namespace TelreVo
             numSegments = 0;
             float scale = 1f;
 
-            // Reads scale from element 0, so the list must not be empty when UseSameBlockScale is
-            // set.
-            if (UseSameBlockScale)
+            // Reads scale from element 0 when UseSameBlockScale is set and the list is not
+            // empty.
+            if (UseSameBlockScale && numBlocks > 0)
                 scale = GetBlockScale(blockInfos != null ? blockInfos[0].block : blocks[0]);
 
             for (int i = 0; i < numBlocks; i++)
