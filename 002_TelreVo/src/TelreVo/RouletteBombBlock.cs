@@ -72,6 +72,8 @@ namespace TelreVo
             
 
             finalFlash = false;
+            isSwap = false;
+            ring.gameObject.SetActive(false);
 		}
 
 		protected void InitializeBombVisual( BlockId id )
@@ -83,9 +85,8 @@ namespace TelreVo
 				sprite.gameObject.SetActive (false);
 				sprite = bombs[spriteIndex];
 				sprite.gameObject.SetActive (true);
-                  // The belt is chosen by BlockIdToBeltIndex using the bomb id. Bomb ids fall
-                  // through to index 0.
-                  selectedBelt = belts[BlockIdToBeltIndex(id)];
+                  // The belt is chosen by the same index as the bomb sprite.
+                  selectedBelt = belts[spriteIndex];
 			}
 		}
         //for presents that have a roulette bomb.  
@@ -96,7 +97,7 @@ namespace TelreVo
             if (spriteIndex >= 0)
             {
                 sprite = bombs[spriteIndex];
-                selectedBelt = belts[BlockIdToBeltIndex(id)];
+                selectedBelt = belts[spriteIndex];
             }
         }
 
