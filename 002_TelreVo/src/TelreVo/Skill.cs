@@ -417,11 +417,10 @@ namespace TelreVo
 				for (int i=0; i<extraScreenVfx.Count; ++i)
 				{
 					GameObject vfx = extraScreenVfx[i];
-					if ( vfx!=null )
+					if ( vfx!=null && vfx!=ActiveScreenVfx )
 					{
-						// ActiveScreenVfx is normally element 0 of this list. It is released here,
-						// and the check below guards against releasing it a second time only if it
-						// is also null.
+						// ActiveScreenVfx is normally element 0 of this list. It is skipped here
+						// and released once below.
 						ObjectPool.Instance.ReleaseObject(extraScreenVfx[i]);
                         extraScreenVfx[i] = null;
 					}
@@ -470,7 +469,7 @@ namespace TelreVo
 
 			if (go != null)
 			{
-				go.transform.position = pos + Vector3.one * UIDepthDefinition.SkillScreenVfx;
+				go.transform.position = pos + Vector3.forward * UIDepthDefinition.SkillScreenVfx;
 
 				SkillVfx vfx = go.GetComponent<SkillVfx>();
 				// A CHARFALL prefab must carry a SkillVfx component, or this throws.
