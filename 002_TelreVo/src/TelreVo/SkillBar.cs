@@ -135,6 +135,10 @@ namespace TelreVo
 					{
 						ActivateRank = rank;
 					}
+					else if (IsInSkillMode && !Skill.IsActive)
+					{
+						ExitSkillMode();
+					}
 				});
 		}
 
