@@ -169,13 +169,11 @@ namespace TelreVo
 			if(TriggerValue > 0)
 			{
 				timer -= dt;
-				if(timer > 0)
+				if(timer <= 0)
 				{
-					return;
+					Trigger();
+					timer = TriggerValue;
 				}
-
-				Trigger();
-				timer = TriggerValue;
 			}
 
 			if(!Skill.IsActive && attackTimer.IsEnabled)
