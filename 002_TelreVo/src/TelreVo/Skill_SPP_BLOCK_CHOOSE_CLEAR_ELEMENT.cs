@@ -108,6 +108,9 @@ namespace TelreVo
 				if ( delayTimer <= 0f )
 				{
 					ClearElements2();
+					// Rounds still to come need taps to pick colours again, not start drags.
+					if ( count > 0 )
+						LockAllSlots( true );
 				}
 				return;
 			}
