@@ -143,6 +143,7 @@ namespace TelreVo
 				GameObject.Destroy(hexList[i].gameObject);
 			}
 			hexList.Clear();
+			showLockHexList.Clear();
 		}
 
 		public override void TickFunction(float dt)
@@ -238,7 +239,10 @@ namespace TelreVo
 								for (int i = 0; i < _neighbours.Count; ++i)
 								{
 									Slot neighbourSlot = board.GetSlot(_neighbours[i]);
-									SelectSlot(neighbourSlot);
+									if (CanSelect(neighbourSlot))
+									{
+										SelectSlot(neighbourSlot);
+									}
 								}
 							}
 							break;
