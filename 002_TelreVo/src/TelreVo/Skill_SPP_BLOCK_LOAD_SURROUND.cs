@@ -51,11 +51,10 @@ namespace TelreVo
 				for (int j = 0; j < groups[i].blocks.Count; j++)
 				{
 					Slot s = groups[i].blocks[j].slot;
-					// A null or repeated slot ends the whole scan early, and the slots collected
-					// so far are left unused because FindSlot is never reached.
+					// A null or repeated slot is skipped, and the scan goes on to the next block.
 					if (null == s || selectedSlots.Contains(s))
 					{
-						return;
+						continue;
 					}
 					selectedSlots.Add(s);
 				}
