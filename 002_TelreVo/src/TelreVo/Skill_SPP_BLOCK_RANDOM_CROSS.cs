@@ -131,6 +131,7 @@ namespace TelreVo
 		void FindSlot()
 		{
 			targetSlots.Clear();
+			blockCount = GetParam(Rank, 1).GetInt();
 			List<StageMonster> monsters = new List<StageMonster>(Stage.Current.Monsters);
 			// Highest health first. The difference is cast to int, so enemies whose health differs
 			// by less than 1 count as equal.
@@ -171,12 +172,13 @@ namespace TelreVo
 			List<Slot> all = new List<Slot>(Stage.Current.Board.Slots);
 			// Makes up to Slots.Count random draws. A rejected draw is not removed, so it can be
 			// drawn again, and fewer than blockCount tiles may be found. An enemy slot picked
-			// above can also be drawn here a second time.
+			// above is rejected here.
 			for (int i = all.Count - 1; i >= 0; i--)
 			{
 				int nRand = UnityEngine.Random.Range(0, all.Count);
 				Slot slot = all[nRand];
 				if (null == slot
+					|| targetSlots.Contains(slot)
 					|| slot.isLocked
 					|| null == slot.block
 					|| !slot.block.CanDetonate	//	CanDetonate includes glow diamond
@@ -194,7 +196,7 @@ namespace TelreVo
 			}
 
 			// Lowers blockCount to the number actually found, so the tick loop never indexes past
-			// the list. The lowered value also applies to later passes.
+			// the list. Each pass starts again from the parameter value.
 			if (targetSlots.Count < blockCount)
 			{
 				blockCount = targetSlots.Count;
