@@ -66,6 +66,11 @@ namespace TelreVo
 				return;
 			}
 			delayTimer = DelayBetweenBlocks;
+			if (this.completeCount >= this.targetBlocks.Count)
+			{
+				delayToExit = DelayBetweenBlocks;
+				return;
+			}
 			// completeCount indexes the next target. The exit delay is armed as soon as it reaches
 			// Count, so this read never runs past the list.
 			var slot = this.targetBlocks[this.completeCount].Slot;
@@ -204,6 +209,9 @@ namespace TelreVo
 					break;
 				default:
 					{
+						this.targetBlocks.Clear();
+						this.completeCount = 0;
+						delayToExit = DelayBetweenBlocks;
 						return;
 					}
 			}
