@@ -64,7 +64,7 @@ namespace TelreVo
 				this.bombList.RemoveAt(0);
 				LevelUpBomb(block);
 			}
-			else
+			else if (this.convertList.Count > 0)
 			{
 				var block = this.convertList[0];
 				this.convertList.RemoveAt(0);
@@ -75,8 +75,8 @@ namespace TelreVo
 			AudioUtils.FireCustomEvent("SecretFloorClear01");
 			this.completeCount++;
 
-			// Exits half a second after both lists are empty. The else branch assumes convertList
-			// is non-empty whenever bombList is empty.
+			// Exits half a second after both lists are empty. The conversion branch only runs
+			// while convertList is non-empty.
 			if (this.bombList.Count == 0 && this.convertList.Count == 0)
 			{
 				delayToExit = DelayBetweenBlocks;
