@@ -78,7 +78,7 @@ namespace TelreVo
                 completeCount++;
                 // Only count focus points are set, so processing stops before reading an unset
                 // focus point.
-                if (completeCount >= count)
+                if (completeCount >= Mathf.Min(count, hexFocusPt.Length))
                 {
                     SkillProgessEnding();
                     return;
