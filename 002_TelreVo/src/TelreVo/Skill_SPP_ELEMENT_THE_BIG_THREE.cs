@@ -92,6 +92,7 @@ namespace TelreVo
                 // newly dropped blocks are picked up.
                 allowConvert = false;
                 ConvertBlockToFire();
+                groupOutline.Enable(true);
             }
 
             // Ensure block are not connected to ensure the cross does not 
