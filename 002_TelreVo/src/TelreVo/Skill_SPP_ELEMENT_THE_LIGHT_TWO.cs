@@ -93,6 +93,7 @@ namespace TelreVo
                 // newly dropped blocks are picked up.
                 allowConvert = false;
                 ConvertBlockToLight();
+                groupOutline.Enable(true);
             }
 
             // Ensure block are not connected to ensure the cross does not 
