@@ -62,6 +62,7 @@ namespace TelreVo
                     {
                         if (convertList[i].vfx != null)
                             ObjectPool.Instance.ReleaseObject(convertList[i].vfx);
+                        convertList[i].vfx = null;
                     }
 
                     Deactivate();
@@ -132,6 +133,7 @@ namespace TelreVo
                 var slot = p.block.Slot;
                 var position = p.block.Position;
                 BlockPool.Instance.Free(p.block);
+                p.block = null;
 
                 Block block = BlockPool.Instance.Allocate(BlockType.BTY_HERO, p.convertTo, position, null, true, slot);
                 slot.block = block;
