@@ -53,7 +53,8 @@ namespace TelreVo
             replacingMonsters.Clear();
             monsters.Clear();
 
-            ReplaceMonsters();
+            if (switchCharId != eCharacterId.NULL)
+                ReplaceMonsters();
 
             // Ends at once when no enemy qualified, so the jet handler is never subscribed for an
             // empty switch.
@@ -201,7 +202,7 @@ namespace TelreVo
 
         StageCharacter LoadCharacterTemplate(StageCharacter baseTemplate, eCharacterId characterId, int level, int skillLevel, bool isBoss, Transform parentTransform, CharacterRole role, BlockId blockId)
         {
-            // A NULL kind yields no template; SpawnMonster then uses this null as the template.
+            // A NULL kind yields no template.
             if (characterId == eCharacterId.NULL)
                 return null;
 
@@ -232,19 +233,17 @@ namespace TelreVo
                 holder.monster.face.sprite = holder.face;
                 holder.monster.face.color = Color.white;
 
-                // Original skill, trigger and movement are put back only where the current one is
-                // not null.
+                // Original skill, trigger and movement are always put back; the current skill is
+                // reset first when present.
                 if (holder.monster.Skill != null)
                 {
                     holder.monster.Skill.Reset();
-                    holder.monster.Skill = holder.skill;
                 }
+                holder.monster.Skill = holder.skill;
 
-                if (holder.monster.skillTrigger != null)
-                    holder.monster.skillTrigger = holder.trigger;
+                holder.monster.skillTrigger = holder.trigger;
 
-                if (holder.monster.movement != null)
-                    holder.monster.movement = holder.movement;
+                holder.monster.movement = holder.movement;
 
                 holder.monster.maxHealth = holder.maxHealth;
                 holder.monster.healthBar.Initialize(
