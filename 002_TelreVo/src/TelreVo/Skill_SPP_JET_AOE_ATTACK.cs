@@ -47,6 +47,12 @@ namespace TelreVo
                 return;
             }
 
+            if (completeCount >= targetSlots.Count)
+            {
+                delayToExit = DelayBetweenBlocks;
+                return;
+            }
+
             if (delayTimer > 0)
             {
                 delayTimer -= dt;
@@ -54,7 +60,7 @@ namespace TelreVo
             }
             delayTimer = DelayBetweenBlocks;
 
-            // Assumes at least one target; with none this index is out of range.
+            // The check above ensures a target remains at this index.
             var neighbours = HexUtils.GetNeighbours(targetSlots[completeCount].hc, radius);
             for (var n = 0; n < neighbours.Count; ++n)
             {
