@@ -59,9 +59,11 @@ namespace TelreVo
 			}
 
 			delayTimer = delayPerCount;
-            // Unlike the crossing variant, there is no null check on ActiveScreenVfx here.
-            ActiveScreenVfx.SetActive(true);
-            ActiveScreenVfx.particleSystem.Play();
+            // ActiveScreenVfx is optional and only played when configured.
+            if (ActiveScreenVfx != null) {
+                ActiveScreenVfx.SetActive(true);
+                ActiveScreenVfx.particleSystem.Play();
+            }
             SearchDetonateCoords(0);
             Detonate(lastHc);
 			if (count <= 0) {
