@@ -279,7 +279,7 @@ namespace TelreVo
             for (int i = 0; i < stage.Board.activeSlots.Count; i++)
             {
                 Slot slot = stage.Board.activeSlots[i];
-                if (this.CanSelect(slot))
+                if (this.CanSelect(slot) || (slot.block != null && this.selectedBlocks.Contains(slot.block)))
                 {
                     maxCountAvailable++;
                 }
