@@ -109,12 +109,13 @@ namespace TelreVo
             if (stage.Board.touchBlock!=null)
                 stage.Board.touchBlock.wasSkillModified = true;
 
-            // The half-second delay lets the last drag settle before Deactivate turns matching
-            // back on.
+            // Matching is turned back on here, and the half-second delay keeps the skill active
+            // while the resulting groups match before Deactivate.
             if (blocksLeft<=0)
             {
                 doneDelay = 0.5f;
                 isDone = true;
+                stage.Logic.IsBlockMatchingEnabled = true;
             }
         }
 
