@@ -162,7 +162,10 @@ namespace TelreVo
                 // The skill ends only once a removal tick finds no neighbours queued for a next
                 // step.
                 if (breakingList.Count<=0)
+                {
+                    enableBreaking = false;
                     Deactivate();
+                }
             }            
         }
 
