@@ -61,6 +61,7 @@ namespace TelreVo
             if (count <= 0)
             {
                  delayToExit = 0.5f;
+                 Stage.Current.Board.TouchSlotEvent -= OnTouchSlot;
             }
         }
 
