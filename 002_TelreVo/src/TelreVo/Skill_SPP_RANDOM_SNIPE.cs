@@ -142,6 +142,7 @@ namespace TelreVo
                 for (int j = 0; j < snipableTargets.Count && remain > 0; j++)
                 {
                     int sendAmount = Mathf.Min(remain, perTargetRemain);
+                    remain -= sendAmount;
                     snipableTargets[j].count += sendAmount;
                 }
 		        if (remain > 0) {
@@ -293,6 +294,7 @@ namespace TelreVo
             {
                 if (targetCrossHair[i] == null) continue;
                 ObjectPool.Instance.ReleaseObject(targetCrossHair[i].gameObject);
+                targetCrossHair[i] = null;
             }
 
             snipedTargets.Clear();
@@ -367,6 +369,7 @@ namespace TelreVo
             {
                 if (targetCrossHair[i] == null) continue;
                 ObjectPool.Instance.ReleaseObject(targetCrossHair[i].gameObject);
+                targetCrossHair[i] = null;
             }
             
             Stage.Current.Logic.GroupBlocksRemovedEvent -= OnGroupBlocksRemoved;
