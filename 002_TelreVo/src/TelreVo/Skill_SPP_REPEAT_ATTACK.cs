@@ -145,6 +145,11 @@ namespace TelreVo
                 return;
             }
 
+            if ( state != State.Intro && targetList.Count <= 0 ) {
+                delayToExit = 0.5f;
+                return ;
+            }
+
             if ( state == State.Intro ) {
                 if ( TickIntro(dt) ) {
                     circulateTime = 0.0f;
