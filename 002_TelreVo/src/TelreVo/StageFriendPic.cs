@@ -325,7 +325,7 @@ namespace TelreVo
         }
         public override void SetActive (bool enable)
         {
-            bool activeFriend = false;
+            bool activeFriend = enable;
             if (activeFriend != gameObject.activeSelf) {
                 gameObject.SetActive (activeFriend);
             }
