@@ -1380,7 +1380,7 @@ public class StageLogic
 
 		for (int i = 0; i < slots.Count; ++i) {
 			Slot slot = slots[i];
-			if (null == slot.block) {
+			if (null == slot.block || !slot.block.IsInPlace) {
 				continue;
 			}
 
@@ -2289,6 +2289,7 @@ public class StageLogic
 		float baseTimer = 0.8f / additionalBlocks;
 		baseTimer = Mathf.Max(baseTimer, 0.15f);
 
+		int heroIndex = 0;
 		for (int i = startIndex; i < group.blocks.Count; ++i) {
 			Block e = group.blocks[i].block;
 			if (e.Type != BlockType.BTY_HERO) {
@@ -2297,7 +2298,7 @@ public class StageLogic
 
 			StageHero hero = Stage.Current.AddHero(e.Id, CharacterRole.Main);
 
-			if (i == additionalBlocks - 1) {
+			if (heroIndex++ == additionalBlocks - 1) {
 				group.SquadLeader = hero;
 				group.SetLastHero(hero, true);
 			}
@@ -2408,7 +2409,7 @@ public class StageLogic
 			if (Stage.Current.MultiplayerBossKiller != MultiplayerManager.Instance.CurrentPlayer) {
 				return;
 			}
-		} else if (Stage.Current.Progression.AllMonsterDefeated) {
+		} else if (Stage.Current.Progression != null && Stage.Current.Progression.AllMonsterDefeated) {
 			return;
 		}
 
@@ -2697,7 +2698,7 @@ public class StageLogic
 
 		if (jetGroup != null) {
 			List<StageCharacter> snipeTargets = jetGroup.JetDamageTargets;
-			if (snipeTargets.Count > 0) {
+			if (snipeTargets.Count > 0 && snipeTargets[0] is StageMonster) {
 				// display damage#
 				StageMonster mon = snipeTargets[0] as StageMonster;
 				Vector3 pos = mon.face.transform.position;
@@ -3118,6 +3119,7 @@ public class StageLogic
 			float tmp = (HexUtils.HexToWorld(hc.q, hc.r) - m.Position).sqrMagnitude;
 			if (nearest.IsDead || tmp < sqrDist) {
 				nearest = m;
+				sqrDist = tmp;
 			}
 		}
 
