@@ -1303,6 +1303,9 @@ namespace TelreVo {
                 // A dead monster prefers to land on an idle, non-boss monster, which turns the
                 // landing into a slam. A living one picks a free jump slot.
                 Slot finalTarget = IsDead ? FindAndMarkMonsterSlapDestination(PreviousSnipeAttackerGroup) : FindSlapDestination(PreviousSnipeAttackerGroup);
+                if (finalTarget == null) {
+                    finalTarget = Stage.Current.Board.GetSlot(bitchSlapFinalHC);
+                }
                 finalTarget.markedAsMonsterDestination = true;
                 bitchSlapFinalHC = finalTarget.hc;
             }
@@ -1425,6 +1428,9 @@ namespace TelreVo {
             state = State.BitchSlapped;
             stage.Board.GetSlot(bitchSlapFinalHC).markedAsMonsterDestination = false;
             Slot newDestination = FindSlapDestination(PreviousSnipeAttackerGroup);
+            if (newDestination == null) {
+                newDestination = stage.Board.GetSlot(bitchSlapFinalHC);
+            }
             newDestination.markedAsMonsterDestination = true;
             bitchSlapFinalHC = newDestination.hc;
             return true;
