@@ -115,7 +115,7 @@ namespace TelreVo
                         if (blockMoveLeft <= 0)
                         {
                             Slot slot = Stage.Current.Board.GetSlot(Hc);
-                            if (!slot.isLocked && slot.block != null && slot.block.IsInPlace && slot.block.CanDetonate)
+                            if (slot != null && !slot.isLocked && slot.block != null && slot.block.IsInPlace && slot.block.CanDetonate)
                             {
                                 if (slot.block.Characters == null || slot.block.Characters.Count == 0)
                                 {
