@@ -108,6 +108,7 @@ namespace TelreVo
 		public override void Shutdown()
 		{
 			Stage.Current.Logic.GroupMatchedEvent -= OnGroupMatched;
+			Stage.Current.Logic.BoardClearedEvent -= OnBoardCleared;
 		}
 
 		public override bool Tick(float dt)
