@@ -27,7 +27,8 @@ namespace TelreVo
 		    props.isGimmick = true;
 
 		    base.Initialize(id, props);
-		    Hero.face.transform.localScale = HeroScale;
+		    if (Hero.face != null)
+			    Hero.face.transform.localScale = HeroScale;
 		    Hero.SpawnSuperBlockDamageFx = true;
 
             EnableAttack = false;
@@ -59,7 +60,7 @@ namespace TelreVo
 
 		    var p = Props as BlockProps_BTY_SUPER_BLOCK;
 		    // Damage is attack power times the multiplier, e.g. 100 × 2.5 = 250 to each monster.
-		    var dmg = Hero.LevelProps.attackPower * p.DamageMultiplier;
+		    var dmg = hero.LevelProps.attackPower * p.DamageMultiplier;
 		    var stage = Stage.Current;
 		    for (var i = 0; i < stage.Monsters.Count; i++)
 		    {
