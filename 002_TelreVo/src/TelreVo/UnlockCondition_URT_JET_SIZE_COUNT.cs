@@ -35,14 +35,8 @@ namespace TelreVo
 
         bool OnGroupRemoved(Group group)
         {
-			var stage = Stage.Current;
-			// The total is recomputed from stage counters on every removal, so once it reaches
-			// reqSize every later removal adds another success.
-			currentSize = 0;
-			for(int i = 1; i < 6; i++)
-			{
-				currentSize += stage.ElementHeroAttackCount[i, 0] + stage.ElementHeroAttackCount[i, 1];
-			}
+			// Only a removed group of at least reqSize blocks adds a success.
+			currentSize = group.blocks.Count;
 			if(currentSize >= reqSize)
 			{
 				++currentCount;
