@@ -623,8 +623,9 @@ public class TutorialController : MonoBehaviour
         {
             if (dialogOverrideClick != null)
             {
-                dialogOverrideClick(btn);
+                var handler = dialogOverrideClick;
                 dialogOverrideClick = null;
+                handler(btn);
                 return;
             }
 
