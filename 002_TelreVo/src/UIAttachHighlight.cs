@@ -41,6 +41,7 @@ public class UIAttachHighlight : MonoBehaviour
 				disableTimer += Time.deltaTime;
 				if (disableTimer >= selfDisableTime)
 				{
+					disableTimer = 0.0f;
 					gameObject.SetActive(false);
 				}
 			}
