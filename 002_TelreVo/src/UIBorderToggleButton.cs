@@ -5,6 +5,7 @@ public class UIBorderToggleButton : UIButton
     public GameObject on;
     public GameObject off;
     public GameObject inactive;
+    private bool lastState = true;
 
     public override string debugName()
     {
@@ -22,6 +23,7 @@ public class UIBorderToggleButton : UIButton
     /// </summary>
     public void SetState(bool on)
     {
+        lastState = on;
         this.on.SetActive(on);
         off.SetActive(!on);
         
@@ -40,9 +42,8 @@ public class UIBorderToggleButton : UIButton
         inactive.SetActive(disable);
         isEnabled = !disable;
 
-        // Here on is the field, so this compares the GameObject to null rather than reading the
-        // last SetState value.
-        on.SetActive(!disable && on);
-        off.SetActive(!disable && !on);
+        // Restores the last SetState value when leaving the disabled state.
+        on.SetActive(!disable && lastState);
+        off.SetActive(!disable && !lastState);
     }
 }
