@@ -22,6 +22,7 @@ public class UICharacterCollection : UIGrid
         {
             var obj = Append();
             var item = obj.GetComponent<UICharacterCollection_Item>();
+            item.id = charId;
             var charDto = InventoryHelper.GetCharacter(list, charId);
 
             // Unowned characters show level 0 and skill level 1.
@@ -70,8 +71,7 @@ public class UICharacterCollection : UIGrid
         UIEntity item = _list.Find(delegate(UIEntity item_)
         {
             var c = item_ as UICharacterCollection_Item;
-            // Matches on the item's id field; SetCharacterList does not assign it, so only items
-            // set via Set or SetEnemy are found.
+            // Matches on the item's id field, which SetCharacterList, Set and SetEnemy assign.
             return c != null && c.id == charId;
         });
         return item as UICharacterCollection_Item;
