@@ -196,7 +196,7 @@ public class UICharacterIcon : UIClippingSpriteWrapper {
 		// to 5 hides the badge.
 		var grade = d.powerGrades[visualRank - 1];
 		
-		if(this.gradeTextureArray == null)
+		if(this.gradeTextureArray == null || this.gradeTextureArray.Length == 0)
 			this.gradeTextureArray = GetGradeTextureArray(this.atlasHud);
 		
 		var index = grade - 1;
