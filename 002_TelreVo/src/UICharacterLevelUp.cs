@@ -286,13 +286,13 @@ public class UICharacterLevelUp : UIPanel
         // dequeues them one after another into ScoreBonusEXP.
         if (score > 0)
         {
-            var levelDetails = string.Format(format, charName, attLabel, levelPropPrev.baseScore, levelPropThis.baseScore);
+            var levelDetails = string.Format(format, charName, scoreLabel, levelPropPrev.baseScore, levelPropThis.baseScore);
             levelUpNotice.Enqueue(levelDetails);
         }
 
         if (power > 0)
         {
-            var levelDetails = string.Format(format, charName, scoreLabel, levelPropPrev.attackPower, levelPropThis.attackPower);
+            var levelDetails = string.Format(format, charName, attLabel, levelPropPrev.attackPower, levelPropThis.attackPower);
             levelUpNotice.Enqueue(levelDetails);
         }
 
