@@ -439,6 +439,8 @@ public class UICharacterLevelUpItem : MonoBehaviour
                         }
                         // Reaching the cap ends every remaining segment, because it forces the
                         // loop condition to fail.
+                        charDto.XP = currentXp;
+                        charDto.Level = currentLevel;
                         iLoop = (int)fromXp.Count;
                         break;
                     }
