@@ -117,7 +117,7 @@ public class UICharacterLevelUpPopup : UIPanel
 	{
 		// The handler is detached and isInterrupt raised while the jump runs, so Update skips Tick
 		// and a second tap cannot advance the index twice.
-		if(isInterrupt == false) {
+		if(isInterrupt == false && curState != State.WAIT) {
 			tapInput.evClick -= OnTapInputClicked;
 			isInterrupt = true; 
 
