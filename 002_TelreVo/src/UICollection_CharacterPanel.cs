@@ -439,6 +439,12 @@ public class UICollection_CharacterPanel: UIEntity {
 
       // scroll to char
       int row_idx = sortedList.IndexOf(rec.characterId);
+      if (row_idx < 0) {
+        // other side's character: not in this list, only mark as new
+        PlayerState.UpdateNewCollection(rec.characterId, rec.visualRank, true);
+        UICollection.gachaRecords.RemoveAt(0);
+        continue;
+      }
       int item_idx = row_idx * 4 + (rec.visualRank - 1);
       var scroll_view = characters.gameObject.GetComponent<UIScrollView>();
       scroll_view.FocusToIndex(item_idx, 1.0f);
