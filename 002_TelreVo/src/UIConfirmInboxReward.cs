@@ -150,14 +150,14 @@ public class UIConfirmInboxReward : UIPanel
         if (Message.ItemType != TelreVo.Game.Shared.eItemTypeId.Character)
         {
             // Only the first two gift strings are shown; with more, the extra array slots stay
-            // empty and OnShow would pass a null icon for them.
+            // empty and OnShow skips them.
             if (itemList.Count > 1)
             {
                 iconObjectArray[0] = getdisplayDetails(itemList[0], icon_left, textAmount_left, 0);
                 iconObjectArray[1] = getdisplayDetails(itemList[1], icon_right, textAmount_right, 1);
 
             }
-            else
+            else if (itemList.Count > 0)
             {
                 iconObjectArray[0] = getdisplayDetails(itemList[0], icon_middle, textAmount_middle, 0);
             }
@@ -168,7 +168,7 @@ public class UIConfirmInboxReward : UIPanel
         }
         textTitle.SetText(eLocalizationId.LOC_WORLD_INBOX_TITLE, 500);
         textDescription.SetText(descriptionString, 850, UITextIcon.eHintBubble.WHITE_BUBBLE);
-        if (Message.MessageType == TelreVo.Game.Shared.eInboxMessageType.GIFT_PROMO_ITEM || Message.ItemType == TelreVo.Game.Shared.eItemTypeId.Character)
+        if (Message.MessageType == TelreVo.Game.Shared.eInboxMessageType.GIFT_PROMO_ITEM || Message.ItemType == TelreVo.Game.Shared.eItemTypeId.Character || itemList.Count == 0)
             activateButton();
     }
 
@@ -192,7 +192,8 @@ public class UIConfirmInboxReward : UIPanel
                     // it lands.
                     if (i >= iconObjectArray.Length - 1)
                         isEnd = true;
-                    StartFlyingReward(itemTypeArray[i], iconObjectArray[i], itemAmountArray[i]);
+                    if (iconObjectArray[i] != null)
+                        StartFlyingReward(itemTypeArray[i], iconObjectArray[i], itemAmountArray[i]);
                 }
                 this.isAnimationPlayed = true;
             }
