@@ -188,6 +188,7 @@ public class UIElixirRequest_Panel : UIListDynamic
 			},
 			delegate()
 			{
+				isInit = false;
 			}
 			);
 			// Set right after the request starts, before its callback, so the callback's Clear can
@@ -256,6 +257,8 @@ public class UIElixirRequest_Panel : UIListDynamic
 				{
 					// Set friends existing rewards
 					var responseDto     = response.Object as FriendsInvitedGetResponseDto;
+					if (responseDto == null)
+						return;
 					// One clock reading is used for all entries so they share the same cutoff.
 					long ticks = WorldClock.Instance.Ticks;
 
