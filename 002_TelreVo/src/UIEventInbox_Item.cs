@@ -94,8 +94,8 @@ public class UIEventInbox_Item : UIEntity
 						}
 					});
 
-				// Each message is counted as one ticket here, whatever its ItemCount.
-				Panel.RefreshClaimAllBtn(1);
+				// The total drops by this message's ItemCount.
+				Panel.RefreshClaimAllBtn(Message.ItemCount);
 				Panel.Remove(this);
 			}
 			else
