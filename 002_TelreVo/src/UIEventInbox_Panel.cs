@@ -186,6 +186,8 @@ public class UIEventInbox_Panel : UIListDynamic
 			GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_WAIT, eGUI_Control.GUI_NORMAL, true);
 
 			HandleResponse(response);
+			if (response.Status != OperationStatus.Success)
+				return;
 
 			string title = loc.Get (eLocalizationId.CLAIM_ALL);
 			// totalCandyTicket still holds the pre-claim total because FetchMessages runs only
