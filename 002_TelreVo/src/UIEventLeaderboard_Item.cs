@@ -44,7 +44,8 @@ public class UIEventLeaderboard_Item : UIEntity, ISocialEntity
 		if(Player.Instance.UserState.Summary.PlayerId != entry.PlayerId) {
 			// Other players need a PlayerDetailsDto; GetPlayerDetails returns null when no details
 			// match the entry's PlayerId.
-			profile.SetFriendProfile(playerDetails.FacebookProfilePictureId, playerDetails.Name, mainDto.Id, mainDto.SkillLevel, subDto.Id, subDto.SkillLevel);
+			if(playerDetails != null)
+				profile.SetFriendProfile(playerDetails.FacebookProfilePictureId, playerDetails.Name, mainDto.Id, mainDto.SkillLevel, subDto.Id, subDto.SkillLevel);
 		} else {
 			profile.SetPlayerProfile();
 		}
