@@ -323,8 +323,8 @@ public class UIEventMain : UIPanel
 			GetLeaderboardResponseDto res = (GetLeaderboardResponseDto)response.Object;
 			if(res == null || res.Status != OperationStatus.Success)
 			{
-				// On a null or failed response the wait panel stays open, because only the success
-				// path and the error callback close it.
+				// On a null or failed response the wait panel is closed and nothing else is done.
+				GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_WAIT);
 				return; // do nothing
 			}
 			
