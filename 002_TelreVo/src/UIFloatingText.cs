@@ -39,8 +39,8 @@ public class UIFloatingText : MonoBehaviour
     }
     public void SetText(string text, bool onHold = false)
     {
-        // Only restarts the pop when not already hiding; otherwise the text is swapped in place.
-        if (state != State.Hide)
+        // Only restarts the pop when not already showing; otherwise the text is swapped in place.
+        if (state != State.Show)
         {
             Show(onHold);
         }
@@ -63,6 +63,7 @@ public class UIFloatingText : MonoBehaviour
     public void OneShot(string text, Color c, float duration)
     {
         textObject.transform.localPosition = -Vector3.forward * 25f;
+        gameObject.SetActive(true);
         textObject.SetActive(true);
         textObject.SetColor(c);
         textObject.SetText(text);
