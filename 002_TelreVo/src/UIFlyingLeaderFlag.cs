@@ -187,6 +187,6 @@ public class UIFlyingLeaderFlag : UIStageElement
 		base.transform.Rotate(0f, 0f, 2f);
 		// The element stays while the flag is in the HUD viewport and ends once it falls out of
 		// view.
-		return GameUtils.IsInViewport(TelreVo.Hud.Instance.camera2d, base.transform.position, 1f);
+		return !GameUtils.IsInViewport(TelreVo.Hud.Instance.camera2d, base.transform.position, 1f);
 	}
 }
