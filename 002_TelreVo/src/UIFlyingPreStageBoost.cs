@@ -44,6 +44,10 @@ public class UIFlyingPreStageBoost : TelreVo.StageElement
 
 	public override bool Tick(float dt)
 	{
+		if (this.column == -1)
+		{
+			return true;
+		}
 		// Constant acceleration of 7000 units/s². Speed is reset to 0 on landing so a reused block
 		// does not keep its speed.
 		this.block.Speed += 7000f * dt;
