@@ -167,8 +167,8 @@ public class UIFriendDetails : UIPanel
 
     /// <summary>
     /// Rebinds the panel to another friend. isReady is cleared here and set again only when the
-    /// like status request succeeds, so every guarded button stays dead until then; if that request
-    /// fails, the panel stays unresponsive.
+    /// like status request succeeds, so every guarded button stays dead until then; a failed
+    /// request is offered for retry.
     /// </summary>
     public void Initialize(Friend friend, Texture profileTexture)
     {
@@ -681,7 +681,7 @@ public class UIFriendDetails : UIPanel
     		(ErrorResponse error) =>
 			{
 				return false;
-			}, true
+			}, false
     		);
     }
     
