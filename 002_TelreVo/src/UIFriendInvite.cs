@@ -92,6 +92,12 @@ public class UIFriendInvite : UIPanel
 
 		Connection.Instance.Server.GetFriendsInvited(delegate(Response response) {
 			FriendsInvitedGetResponseDto dto = response.Object as FriendsInvitedGetResponseDto;
+			if (dto == null)
+			{
+				GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_WAIT);
+				init = false;
+				return;
+			}
 			current = dto.SuccessfullyInvitedCount;
 			// Bar shows progress within the current block of delta; with current 7 and delta 5
 			// that is 2/5, or 40.
