@@ -37,6 +37,12 @@ public class UIFriendInviteResult_Item : UIEntity
 	/// </summary>
 	private void ShowLoadingIcon(bool show)
 	{
+		// The item may be destroyed before a request callback calls this.
+		if (this == null)
+		{
+			return;
+		}
+
 		fbname.SetActive(!show);
 		profilePicture.gameObject.SetActive(!show);
 
