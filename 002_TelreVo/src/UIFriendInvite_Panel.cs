@@ -50,11 +50,12 @@ public class UIFriendInvite_Panel : UIListDynamic
 
     public override bool Remove(UIEntity e)
     {
-        // Expects inbox-item entities; the message is dropped from the cached inbox before the
-        // entity is removed.
+        // For inbox-item entities, the message is dropped from the cached inbox (when one is held)
+        // before the entity is removed.
         UIInbox_Item item = e as UIInbox_Item;
 
-        inbox.Messages.Remove(item.Message);
+        if (item != null && inbox != null)
+            inbox.Messages.Remove(item.Message);
 
         return base.Remove(e);
     }
