@@ -68,8 +68,8 @@ public class UIFriendRankingOvertake : UIPanel
     {
         base.OnClose();
 
-        Destroy(this.topItem);
-        Destroy(this.bottomItem);
+        Destroy(this.topItem.gameObject);
+        Destroy(this.bottomItem.gameObject);
     }
 
     private UIFriendRankingOvertake_Item CreateItem(Vector3 pos, RankingUpDto.Entry entry)
