@@ -47,6 +47,10 @@ public class UIGenericTextFlasher : UIGenericObjectFlasher
         {
             SetHeight(customY);
             InternalPlay(text);
+            if (unicode != null)
+            {
+                unicode.SetText(string.Empty);
+            }
         }
     }
 
