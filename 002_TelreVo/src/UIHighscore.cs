@@ -141,6 +141,8 @@ public class UIHighscore : UIPanel
 
         // Both curves are sampled at time / duration, e.g. at 0.75 s they are read at 0.5.
         float duration = 1.5f;
+        isPlatformStop = false;
+        time = 0;
 
         AudioUtils.FireCustomEvent("HighScorePlatformRise");
 
