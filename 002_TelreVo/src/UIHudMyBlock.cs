@@ -365,6 +365,7 @@ public class UIHudMyBlock : MonoBehaviour
             main.transform.localPosition = myblockStartPos;
             main.transform.localScale = myblockStartScale;
             main.transform.localEulerAngles = Vector3.zero;
+            state = AnimState.Idle;
         }
     }
 
