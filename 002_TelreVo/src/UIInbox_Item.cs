@@ -99,6 +99,7 @@ public class UIInbox_Item : UIEntity
 		worldInviteEnd = string.Empty;
 
 		isRequireFB = false;
+		friendFacebookProfilePictureId = string.Empty;
 
 		switch ( Message.MessageType )
 		{
@@ -601,7 +602,7 @@ public class UIInbox_Item : UIEntity
                 exTextureInfo texinfo = geInboxItemTexture(itemListOrder[0], eIconPosition.POS_MIDDLE, itemListCount[0], itemSkillBoostId[0]);
 				addItemList(itemListCount[0], itemListOrder[0], texinfo);
 			}
-			else
+			else if(itemListOrder.Count > 1)
 			{
                 exTextureInfo texinfo = geInboxItemTexture(itemListOrder[0], eIconPosition.POS_LEFT, itemListCount[0], itemSkillBoostId[0]);
 				addItemList(itemListCount[0], itemListOrder[0], texinfo);
@@ -631,7 +632,14 @@ public class UIInbox_Item : UIEntity
 		}
 		else
 		{
-			name = GameData.Instance.Localization.Get((TelreVo.Game.Shared.eLocalizationId)System.Enum.Parse(typeof(TelreVo.Game.Shared.eLocalizationId), name));
+			if(string.IsNullOrEmpty(name) == false)
+			{
+				name = GameData.Instance.Localization.Get((TelreVo.Game.Shared.eLocalizationId)System.Enum.Parse(typeof(TelreVo.Game.Shared.eLocalizationId), name));
+			}
+			else
+			{
+				name = Message.MessageFrom;
+			}
 			
 			profileMainCharacter.gameObject.SetActive(true);
 			profilePicture.gameObject.SetActive(false);
@@ -717,7 +725,7 @@ public class UIInbox_Item : UIEntity
 				
 				string name = string.Empty;
 				
-				if((name = Message.MessageParams.Find(x=> x.StartsWith("mainCharName"))) != string.Empty)
+				if((name = Message.MessageParams.Find(x=> x.StartsWith("mainCharName")) ?? string.Empty) != string.Empty)
 				{
 					string[] paraArr2 = name.Split(';');
 					name = paraArr2[1];
