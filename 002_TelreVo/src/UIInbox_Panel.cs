@@ -68,6 +68,10 @@ public class UIInbox_Panel : UIListDynamic
             var output = res.Object as InboxClaimItemResponseDto;
             GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_WAIT, eGUI_Control.GUI_NORMAL, true);
             HandleResponse(output);
+            if (output.Status != OperationStatus.Success)
+            {
+                return;
+            }
             string title = loc.Get(eLocalizationId.MSG_BTN_CLAIM);
             string msg = string.Empty;
             // With nothing claimed, only the prolonged-claim tip is shown.
