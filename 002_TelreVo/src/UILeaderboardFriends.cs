@@ -192,6 +192,9 @@ public class UILeaderboardFriends : UILeaderboard
 
     private void OnClickRewardBtn(UIButton src)
     {
+        if (Dto == null)
+            return;
+
         UILeaderboardRewardInfo info = (UILeaderboardRewardInfo)GuiManager.Instance.OpenUIPanel(eGUI_Id.GUI_FRIEND_RANKING_REWARD_INFO);
         info.Initialize(Dto.Leaderboard.RewardsTable);
     }
