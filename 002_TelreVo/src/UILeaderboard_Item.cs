@@ -63,8 +63,8 @@ public class UILeaderboard_Item : UIEntity, ISocialEntity {
 
     public void HandleRank4Vfx(Vector2 viewSize)
     {
-        HandleRank4Vfx(viewSize, mainCharacter, mainDto, ref mainVisible);
-        HandleRank4Vfx(viewSize, subCharacter, subDto, ref subVisible);
+        HandleRank4Vfx(viewSize, mainCharacter, isNpc ? null : mainDto, ref mainVisible);
+        HandleRank4Vfx(viewSize, subCharacter, isNpc ? null : subDto, ref subVisible);
         if (profileMainCharacter.gameObject.activeSelf)
         {
             HandleRank4Vfx(viewSize, profileMainCharacter, mainDto, ref profileVisible);
@@ -129,7 +129,7 @@ public class UILeaderboard_Item : UIEntity, ISocialEntity {
         {
             playerName.SetText(GameData.Instance.Localization.Get(eLocalizationId.You));
         }
-        else
+        else if (playerDetails != null)
         {
             playerName.SetText(isNpc ? GameData.Instance.Localization.Get(playerDetails.Name) : playerDetails.Name);
         }
@@ -139,8 +139,8 @@ public class UILeaderboard_Item : UIEntity, ISocialEntity {
 
         SetRankRewards();
         rankDisplay.Initialize(entry.Rank);
-        SetCharacter(mainCharacter, entry.MainCharacter, true);
-        SetCharacter(subCharacter, entry.SubCharacter, true);
+        SetCharacter(mainCharacter, isNpc ? null : entry.MainCharacter, true);
+        SetCharacter(subCharacter, isNpc ? null : entry.SubCharacter, true);
 
         // Stored after SetCharacter so that HandleRank4Vfx and SetCharacters can restore the icons
         // later.
@@ -148,7 +148,7 @@ public class UILeaderboard_Item : UIEntity, ISocialEntity {
         subDto = entry.SubCharacter;
         HandleRank4Vfx(viewSize);
 
-        if (!isNpc)
+        if (!isNpc && playerDetails != null)
         {
             Social.LoadCachedFacebookProfilePicture(this, playerDetails.FacebookProfilePictureId, profilePicture, defaultProfileTexture);
         }
@@ -191,8 +191,8 @@ public class UILeaderboard_Item : UIEntity, ISocialEntity {
 
     public void SetCharacters()
     {
-        SetCharacter(mainCharacter, mainDto, true);
-        SetCharacter(subCharacter, subDto, true);
+        SetCharacter(mainCharacter, isNpc ? null : mainDto, true);
+        SetCharacter(subCharacter, isNpc ? null : subDto, true);
     }
 
     private void SetCharacter(UICharacterIcon charIcon, CharacterDto character, bool useMiniFace)
@@ -284,9 +284,13 @@ public class UILeaderboard_Item : UIEntity, ISocialEntity {
             return;
         }
 
-        // Extra rewards past the number of slots are dropped, and slots past the reward count keep
-        // their earlier state.
+        // Extra rewards past the number of slots are dropped, and slots past the reward count are
+        // cleared.
         int visibleRewardCount = Mathf.Min(rankRewards.Length, entry.Rewards.Count);
+        for (int rewardIndex = visibleRewardCount; rewardIndex < rankRewards.Length; rewardIndex++)
+        {
+            rankRewards[rewardIndex].Initialize(0, eItemTypeId.NULL, 0);
+        }
         for(int rewardIndex = 0; rewardIndex < visibleRewardCount; rewardIndex++)
         {
             LeaderboardDto.Reward reward = entry.Rewards[rewardIndex];
