@@ -56,6 +56,7 @@ public class UILunchBox_MedalShop : UIBoostCollection
 	void GatherData()
 	{
 		InventoryDto inventory = Player.Instance.UserState.Dto.Inventory;
+		itemList.Clear();
 		List<DecorationDto> decoSelection = Player.Instance.UserState.Summary.DecorationSelection;		
 		List<BoostDto> shopDecoData = Player.Instance.UserState.Dto.Inventory.DecorationBoosts;
 		
