@@ -146,7 +146,7 @@ public class UIMultiplayerRocket : UIEntity {
         
         // Unity's overloaded equality makes this true once the component has been destroyed, so a
         // late ready update doesn't touch dead objects.
-        if (gameObject == null || this == null) {
+        if (this == null || gameObject == null) {
             return;
         }
 
