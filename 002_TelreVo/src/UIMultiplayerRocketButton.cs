@@ -20,6 +20,8 @@ public class UIMultiplayerRocketButton : UIButton {
 
     public SpriteRenderer rocketSprite;
     public UIMultiplayerRocket rocketItem;
+
+    private bool isLaunching;
     
     public override void Start() {
         base.Start();
@@ -39,6 +41,10 @@ public class UIMultiplayerRocketButton : UIButton {
     }
     
     private void OnClickLoadScene(UIButton src) {
+        if (isLaunching) {
+            return;
+        }
+        isLaunching = true;
         StartCoroutine(RocketLaunch());
     }
 
@@ -90,6 +96,7 @@ public class UIMultiplayerRocketButton : UIButton {
         } else {
             MultiplayerManager.Instance.GoToMultiplayerMain(StartMultiplayerMapMusic);
         }
+        isLaunching = false;
         
         
     }
