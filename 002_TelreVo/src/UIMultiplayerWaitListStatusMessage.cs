@@ -13,6 +13,7 @@ public class UIMultiplayerWaitListStatusMessage : MonoBehaviour
 	public delegate void		OnCountdownTick(int secondsleft);
 	
 	private string				szStatusCountdown;
+	private Coroutine			countdownRoutine;
 
 	#region Public Funtions
 	
@@ -75,6 +76,11 @@ public class UIMultiplayerWaitListStatusMessage : MonoBehaviour
 	/// </summary>
 	public void SetStatusCountdown( string szStatus, int iSecond, OnCountdownFinish finishCallback, OnCountdownTick tickCallback)
 	{
+		if( countdownRoutine != null )
+		{
+			StopCoroutine( countdownRoutine );
+			countdownRoutine = null;
+		}
 		szStatusCountdown = szStatus;
 		if( iSecond < 0 )
 		{
@@ -85,8 +91,8 @@ public class UIMultiplayerWaitListStatusMessage : MonoBehaviour
 		// The plain status text is cleared so it does not overlap the countdown.
 		uiStatusText.SetText ( string.Empty );
 		uiStatusCountdown.SetActive ( true );
-		// Each call starts a new coroutine; earlier countdowns are not stopped.
-		StartCoroutine( StartStatusCountdown( iSecond, finishCallback, tickCallback ) );
+		// Each call starts a new coroutine; any earlier countdown was stopped above.
+		countdownRoutine = StartCoroutine( StartStatusCountdown( iSecond, finishCallback, tickCallback ) );
 	}
 	
 	#endregion
@@ -111,6 +117,7 @@ public class UIMultiplayerWaitListStatusMessage : MonoBehaviour
 			yield return new WaitForSeconds( 1.0f );
 		}
 		while( iTimeLeft >= 0 );
+		countdownRoutine = null;
 		
 
 		if( finishCallback != null ) {
