@@ -67,7 +67,8 @@ public class UIPage : UIPanel
         {
             for ( int i = 0; i < pageButtons.Length; ++i )
             {
-                GameObject.Destroy( pageButtons[ i ].gameObject );
+                if ( pageButtons[ i ] != null )
+                    GameObject.Destroy( pageButtons[ i ].gameObject );
                 pageButtons[ i ] = null;
             }
             pageButtons = null;
@@ -79,7 +80,8 @@ public class UIPage : UIPanel
         {
             for ( int i = 0; i < pages.Length; ++i )
             {
-                pages[ i ].SetActive( false );
+                if ( pages[ i ] != null )
+                    pages[ i ].SetActive( false );
             }
             pages = null;
         }
