@@ -304,7 +304,7 @@ public class UIPanel : UIEntity
             result.y = -size.y * 0.5f;
             break;
         case Anchor.TopRight:
-            result.x = size.x * 0.5f;
+            result.x = -size.x * 0.5f;
             result.y = -size.y * 0.5f;
             break;
         case Anchor.MidLeft:
