@@ -1029,6 +1029,22 @@ public class UIResult_Lineup : UIBoxCommon {
     }
 
 	public void Refresh(StageClearResponseDto resDto) {
+		exClipping clipping = GetComponent<exClipping>();
+		foreach (var item in items) {
+			if (item == iconRankedFriend) {
+				continue;
+			}
+			if (item.pole != null) {
+				clipping.Remove(item.pole.gameObject);
+				Destroy(item.pole.gameObject);
+			}
+			Destroy(item.gameObject);
+		}
+		items.Clear();
+		monsterDeadItems.Clear();
+		monsterAliveItems.Clear();
+		collectedItems.Clear();
+		monsterDead.Clear();
 		Init(resDto);
 		scrollView.RefreshView();
 		GuiManager.Instance.RefreshCache();
