@@ -306,6 +306,10 @@ public class UIResult_ScoreProgressBar : UIEntity
         }
         
         bool hitFlag = false; 
+        if (barItems == null)
+        {
+            return hitFlag;
+        }
         float local = transform.InverseTransformPoint(hit.point).x;
         foreach (UIResult_ScoreProgressBarItem item in barItems)
         {
