@@ -190,6 +190,7 @@ public class UIRewardButton : UIMapClickable
 
         if (oneEach)
         {
+            int landed = 0;
             for (int i = 0; i < amount; i++)
             {
                 WorldElement we = World.Instance.AddWorldElement(flyingCoin, position, null);
@@ -206,7 +207,7 @@ public class UIRewardButton : UIMapClickable
                     AudioUtils.FireCustomEvent("GachaInstallmentKaching");
 
                     // The callback runs once and is then cleared so it cannot fire a second time.
-                    if (callback != null && i == amount)
+                    if (callback != null && ++landed == amount)
                     {
                         callback();
                         callback = null;
