@@ -48,6 +48,9 @@ public class UIRoulette : UIPanel
 
 	RouletteSpinResponseDto resDto = null;
     List<RouletteItemProperty> rearrangedItems = new List<RouletteItemProperty>();
+    private GameObject wheelObject;
+    private Mesh wheelMesh;
+    private Material wheelMaterial;
 
 	public override void OnPushed()
 	{
@@ -215,6 +218,13 @@ public class UIRoulette : UIPanel
             colors[idx_inner_next] = col;
         }
         
+        if (wheelObject != null)
+        {
+            Destroy(wheelMesh);
+            Destroy(wheelMaterial);
+            Destroy(wheelObject);
+        }
+
         GameObject roulleteWheel = new GameObject("RouletteWheel", new Type[] { typeof(MeshRenderer) });
         MeshFilter mf = roulleteWheel.AddComponent<MeshFilter>();
         Mesh mesh = new Mesh();
@@ -231,6 +241,9 @@ public class UIRoulette : UIPanel
         roulleteWheel.renderer.material = mt;
         roulleteWheel.transform.parent = RouletteObj.transform;
         roulleteWheel.transform.localPosition = Vector3.forward;
+        wheelObject = roulleteWheel;
+        wheelMesh = mesh;
+        wheelMaterial = mt;
     }
 
     /// <summary>
