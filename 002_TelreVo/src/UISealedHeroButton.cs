@@ -217,7 +217,7 @@ public class UISealedHeroButton : UIMapClickable {
                         msgBox.btnCancel.SetActive(false);
                         msgBox.btnClose.SetActive(false);
                         
-                        msgBox.text.SetText(resDto.status.ToString(), UITextIcon.eHintBubble.WHITE_BUBBLE);
+                        msgBox.text.SetText(resDto != null ? resDto.status.ToString() : String.Empty, UITextIcon.eHintBubble.WHITE_BUBBLE);
                     };
                     GuiManager.Instance.OpenUIPanel(eGUI_Id.GUI_MESSAGE_BOX, eGUI_Control.GUI_NORMAL, initialize);
                     this.evClick += OnClick;
