@@ -124,8 +124,8 @@ public class UIShopItem : UIButton
 
             if(campaignId == eCampaignId.BEGINNER_SALE)
             {
-	            // BeginnerIcon is used here without the null check the other branches make.
-	            BeginnerIcon.gameObject.SetActive(true);
+	            // BeginnerIcon is optional, so it is checked for null as in the other branches.
+	            if ( BeginnerIcon != null ) BeginnerIcon.gameObject.SetActive(true);
 	            SaleIcon.gameObject.SetActive(false);
             }
             else
@@ -168,6 +168,8 @@ public class UIShopItem : UIButton
 		{
 			if (BeginnerIcon != null)
 				BeginnerIcon.gameObject.SetActive(false);
+			SaleIcon.gameObject.SetActive(false);
+			CampaignBonus.gameObject.SetActive(false);
 		}
 
         // Base bonus is how much itemAmount exceeds baseAmount: base 100, item 120 gives +20%.
