@@ -485,6 +485,10 @@ public class UIStageButton : UIMapClickable
                 });
                 evClick += OnClick;
             }
+            else
+            {
+                evClick += OnClick;
+            }
         });
     }
 
