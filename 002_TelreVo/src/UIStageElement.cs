@@ -35,6 +35,7 @@ public class UIStageElement : StageElement
 	private float targetScale = -1;
 	
 	private float duration = 0;
+	private float physicsDuration = 0;
 	private float time = 0;
 	
 	private Vector3 velocity = Vector3.zero;
@@ -101,6 +102,8 @@ public class UIStageElement : StageElement
 		path = new Spline.Path();
 		path.path = points;
 		this.easing = easing;
+		this.easeIn = easeIn;
+		this.easeOut = easeOut;
 		elementVisual.SetActive(true);
 		state = State.animate;
 	}
@@ -153,6 +156,7 @@ public class UIStageElement : StageElement
 		this.velocity = launchVelocity;
 		this.spinSpeed = spinSpeed;
 		this.targetScale = targetScale;
+		this.physicsDuration = physicsDuration;
 		this.targetPos = targetPosition;
 		completeCallback = callback;
 		elementVisual.SetActive(true);
@@ -250,7 +254,7 @@ public class UIStageElement : StageElement
 		if (targetScale > -1)
 		{
 			// Shrinks toward targetScale as the physics time counts down.
-			float normed = (duration - time) / duration;
+			float normed = physicsDuration > 0 ? (physicsDuration - time) / physicsDuration : 1;
 			transform.localScale = Vector3.Lerp(Vector3.one, new Vector3(targetScale, targetScale, 1), normed);
 		}
 		
