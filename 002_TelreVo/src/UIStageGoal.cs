@@ -94,6 +94,8 @@ public class UIStageGoal : UIPanel
     {
         base.OnDestroy();
 
+        TelreVo.Multiplayer.MultiplayerManager.Instance.onEventGameStarted -= OnMultiplayerGameStarted;
+
         Instance = null;
     }
 
