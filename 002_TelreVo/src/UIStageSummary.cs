@@ -244,6 +244,8 @@ public class UIStageSummary : UIPanel
 		// Rebuilds all lists on every focus because progress can change while the panel is away.
 		this.Initialize ();
 
+		this.lineCollection.Clear();
+
 		this.displayArea();
 	}
 	
