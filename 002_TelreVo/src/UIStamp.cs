@@ -94,9 +94,21 @@ public class UIStamp : UIPanel
     public static int GetStampVolume()
     {
         var maxstar = PlayerHelper.GetAllStarStickCount( Player.Instance.UserState.Progression );
-        // Looks for a row whose reqStarCount exactly equals the player's total star count. A
-        // player with zero stars gets volume 1.
-        var volume = maxstar <= 0 ? 1 : GameData.Instance.StampData.rows.Find(e => e.reqStarCount == maxstar).volume;
+        // Looks for the row with the highest reqStarCount not above the player's total star count. A
+        // player with zero stars, or with no such row, gets volume 1.
+        var volume = 1;
+        if (maxstar > 0)
+        {
+            int best = int.MinValue;
+            foreach (var row in GameData.Instance.StampData.rows)
+            {
+                if (row.reqStarCount <= maxstar && row.reqStarCount > best)
+                {
+                    best = row.reqStarCount;
+                    volume = row.volume;
+                }
+            }
+        }
         return volume;
     }
 
