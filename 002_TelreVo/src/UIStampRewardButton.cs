@@ -282,10 +282,11 @@ public class UIStampRewardButton : UIMapClickable
         if (this.rewardList.Count == 0)
         {
             this.SetActive(false);
+            this.evClick += this.OnClick;
         }
         else
         {
-            // Re-subscribes only while rewards remain, to allow the next claim.
+            // Re-subscribes to allow the next claim.
             this.evClick += this.OnClick;
         }
     }
@@ -293,7 +294,7 @@ public class UIStampRewardButton : UIMapClickable
     private void OnClick(UIButton src)
     {
         // Unsubscribing first blocks repeat clicks while the request is pending. Every path below
-        // re-subscribes except an empty list after a successful claim.
+        // re-subscribes.
         src.evClick -= this.OnClick;
 
         GuiManager.Instance.OpenUIPanel(eGUI_Id.GUI_WAIT);
