@@ -240,8 +240,8 @@ public class UITextMeshShadow : MonoBehaviour
         }
         else if (mainTextMesh.anchor == TextAnchor.MiddleCenter)
         {
-            // With curPos.x = 20 and width 100, nextText lands at 20 + 10 + 100 + additionPos.
-            float length = curPos.x / 2.0f;
+            // With curPos.x = 20 and width 100, nextText lands at 20 + 50 + 100 + additionPos.
+            float length = curSize.x / 2.0f;
             float addition = curPos.x + length + curSize.x;
             nextPos.x = addition + additionPos;
         }
@@ -411,6 +411,7 @@ public class UITextMeshShadow : MonoBehaviour
         {
             SetText_(targetText);
             transform.localScale = Vector3.one;
+            targetText = null;
         }
     }
 
