@@ -542,6 +542,7 @@ public class UITotalGachaPointUp : UIPanel
         charaSelect.ingredientText.SetText(ingredientText);
 
         yield return StartCoroutine(GuiHelper.ScaleTo(btnInfo.gameObject, Vector3.one * 1, 0.5f, EasingType.Quadratic));
+        btnInfo.collider2D.enabled = true;
 
         // Wait till the smoke clears away
         yield return StartCoroutine(
@@ -895,6 +896,7 @@ public class UITotalGachaPointUp : UIPanel
         {
             // Leftover points start a new round. That round recomputes the next threshold from
             // currGachaPoint and rebuilds nextCharacters.
+            nextCharacterIndex = 0;
             ShowTitleAndGacha();
         }
         else
