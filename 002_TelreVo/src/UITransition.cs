@@ -119,7 +119,7 @@ public class UITransition : MonoBehaviour
         {
             if (curTime < transitionDuration)
             {
-                curTime += Time.deltaTime * speed;
+                curTime += Time.deltaTime;
                 // Without a curve or CurveHelper the value is a plain linear ratio clamped to
                 // 0..1.
                 if (curveType == TransitionCurveType.NULL ||
@@ -132,7 +132,7 @@ public class UITransition : MonoBehaviour
 	                AnimationCurve curve = CurveHelper.Instance.UIPanelTransitionIn;
 	                // The curve is evaluated at curTime as scaled by speed, so its time axis
 	                // covers its own length rather than transitionDuration.
-	                curValue = curve.Evaluate(curTime);
+	                curValue = curve.Evaluate(curTime * speed);
 				}
                 OnTransition();
                 // OnTransition has already run with the last value, so listeners see the final
@@ -156,7 +156,7 @@ public class UITransition : MonoBehaviour
             // the in animation.
             if (curTime > 0)
             {
-                curTime -= Time.deltaTime * speed;
+                curTime -= Time.deltaTime;
                 if (curveType == TransitionCurveType.NULL ||
                     CurveHelper.Instance == null)
                 {
@@ -165,7 +165,7 @@ public class UITransition : MonoBehaviour
 				else if(curveType == TransitionCurveType.PANEL_TRANSITION)
 				{
 	                AnimationCurve curve = CurveHelper.Instance.UIPanelTransitionIn;
-	                curValue = curve.Evaluate(curTime);
+	                curValue = curve.Evaluate(curTime * speed);
 				}
 
                 OnTransition();
