@@ -289,6 +289,7 @@ public class UITutorialStepCharge : UITutorialStep {
 		if(!isPhase2)
 			return;
 		// Matching is only re-enabled once phase 2 is reached, on the next drag.
+		Stage.Current.Board.EnableCharge = true;
 		Stage.Current.Board.MatchingEnabled = true;
 		Stage.Current.Board.EnableRemovers = true;
 	}
