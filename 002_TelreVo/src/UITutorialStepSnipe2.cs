@@ -37,6 +37,10 @@ public class UITutorialStepSnipe2 : UITutorialStep
 		overlay.FlyInset(UITutorialOverlay.FlyMode.Out, () =>
 		{
 			IsDone = true;
+			if (complete && Stage.Current.Board.IsIdle)
+			{
+				Singleton<UITutorialController>.Instance.GetNextStep();
+			}
 		}, 0f, true);
 	}
 
