@@ -22,6 +22,9 @@ public class UIWarningPopup : MonoBehaviour
 
     public OnOKHandler onOKClicked;
 
+    private bool okPressed;
+    private Vector3 okScale;
+
 
 
     void Update()
@@ -63,9 +66,14 @@ public class UIWarningPopup : MonoBehaviour
             {
                 onOKClicked();
                 // The collider is turned off right after the callback, so a second touch cannot
-                // fire it twice; Show does not turn it back on.
+                // fire it twice; Show turns it back on.
                 btnOK.gameObject.collider.enabled = false;
                 Vector3 prevScale = btnOK.transform.localScale;
+                if (!okPressed)
+                {
+                    okScale = prevScale;
+                    okPressed = true;
+                }
                 prevScale.x = 1.2f;
                 prevScale.y = 1.2f;
                 btnOK.transform.localScale = prevScale;
@@ -108,6 +116,12 @@ public class UIWarningPopup : MonoBehaviour
         else
         {
             onOKClicked = okCallback;
+            if (okPressed)
+            {
+                btnOK.gameObject.collider.enabled = true;
+                btnOK.transform.localScale = okScale;
+                okPressed = false;
+            }
             btnOK.gameObject.SetActive(true);
         }
     }
