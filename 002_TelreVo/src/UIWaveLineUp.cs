@@ -101,18 +101,19 @@ public class UIWaveLineUp : MonoBehaviour
 	}
 
 	/// <summary>
-	/// All waves are spawned in one pass from the entry anchor, using the monster's slot within its
-	/// wave as the index. Setting the duration to zero afterwards makes every later spawn skip the
+	/// All waves are spawned in one pass from the entry anchor, using the monster's position across
+	/// all waves as the index. Setting the duration to zero afterwards makes every later spawn skip the
 	/// fly-in.
 	/// </summary>
 	public void Populate(List<MonsterWave> waves)
 	{
+		int index = 0;
 		for (int waveIndex = 0; waveIndex < waves.Count; waveIndex++)
 		{
 			for (int m = 0; m < waves[waveIndex].Monsters.Count; m++)
 			{
 				var monster = waves[waveIndex].Monsters[m];
-				SpawnIn(null, monster.characterId, monster.skillLevel, Hud.Instance.GetWaveLineUpAnchor(Anchors.Entry).position, m , waveIndex, false);
+				SpawnIn(null, monster.characterId, monster.skillLevel, Hud.Instance.GetWaveLineUpAnchor(Anchors.Entry).position, index++ , waveIndex, false);
 			}
 		}
 		// Nodes spawned just above still read this value on each tick, so they also land on their
