@@ -375,6 +375,7 @@ public class WaveSequencer
 	void SetupBoardAnimator ()
 	{
 		boardSlotId = 0;
+		boardIsIdle = false;
 		boardDelay = new TelreVo.Timer();
 		boardDelay.Set(0f);
 		boardSlots = TelreVo.Stage.Current.Board.Slots;
