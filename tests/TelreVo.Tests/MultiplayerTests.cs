@@ -122,6 +122,24 @@ namespace TelreVo.Tests
 		}
 
 		[Fact]
+		public void APlayerWhoDiedLosesItsDeathPenaltyFromTheScoreThatRanksIt()
+		{
+			var request = new TelreVo.Game.ServiceModel.Dtos.MultiplayerStageClear
+			{
+				StageId = TelreVo.Game.Shared.eStageId.SBS_MULTIPLAYER_STAGE01,
+				resultData = new List<TelreVo.Game.ServiceModel.Dtos.MultiplayerStageClear.ResultData>
+				{
+					new TelreVo.Game.ServiceModel.Dtos.MultiplayerStageClear.ResultData { PlayerID = "dead", PlayerIndex = 0, BlockClearCount = 10, DeadPenalty = 1 },
+					new TelreVo.Game.ServiceModel.Dtos.MultiplayerStageClear.ResultData { PlayerID = "alive", PlayerIndex = 1, BlockClearCount = 8 },
+				}
+			};
+			var reply = new TelreVo.Game.ServiceModel.Dtos.MultiplayerStageClearResponseDto();
+			PlayerHelper.CalculateMultiplayerReward(request, ref reply, null);
+			Assert.Equal(new[] { "alive", "dead" }, reply.result.ConvertAll(r => r.PlayerId));
+			Assert.Equal(5, reply.result[1].TotalScore);
+		}
+
+		[Fact]
 		public void TheBossHealthTheAuthorityVerifiedIsTakenWithoutBeingSentBackAsTheLocalPlayersHit()
 		{
 			StagePlayTests stagePlay = new StagePlayTests();

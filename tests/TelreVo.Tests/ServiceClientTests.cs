@@ -256,6 +256,16 @@ namespace TelreVo.Tests
             Assert.Equal(OperationStatus.Success, Login().Status);
             Assert.Equal(username, Connection.Instance.Username);
             Assert.DoesNotContain("/json/reply/CreateUser", service.Paths());
+
+            // Signing in again on the same client sends the new session in place of the old one.
+            service.Calls.Clear();
+            session = "session-2";
+            GetPlayerResponseDto again = null;
+            Connection.Instance.Login((dto, latency) => again = dto);
+            Assert.True(Host.RunUntil(() => again != null, 600));
+            cookie = service.Calls.Find(c => c.Path.EndsWith("/GetPlayer")).Cookie;
+            Assert.Contains("ss-id=session-2", cookie);
+            Assert.DoesNotContain("ss-id=session-1", cookie);
         }
 
         [Fact]
