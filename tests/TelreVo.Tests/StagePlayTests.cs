@@ -292,6 +292,34 @@ namespace TelreVo.Tests
 		}
 
 		[Fact]
+		public void ACountedSkillTakesNoMoreTapsThanItsCount()
+		{
+			// A skill of one tap, one column wide; a second tap while its last laser plays clears nothing.
+			StartStage1();
+			TelreVo.Stage stage = TelreVo.Stage.Current;
+			SkillLevelProperties level = new SkillLevelProperties { Rank = 1, ReqRankGaugeValue = 100f,
+				Params = new System.Collections.Generic.List<SkillParam> { new SkillParam { Value = "1" }, new SkillParam { Value = "1" } } };
+			GameData.Instance.SkillData.Properties[(int)eSkillId.SBS_SKILL00_CHAR_FOOD_HERO_011] = new SkillProperties { Id = eSkillId.SBS_SKILL00_CHAR_FOOD_HERO_011,
+				PartId = eSkillPartId.SPP_JET_VERTICAL_COUNT, LevelProps = new System.Collections.Generic.List<SkillLevelProperties> { null, level } };
+			Assert.True(Host.RunUntil(() => stage.Board.IsIdle, 600));
+			TelreVo.Skill skill = stage.CreateBlockSkill(eSkillId.SBS_SKILL00_CHAR_FOOD_HERO_011, 1);
+			skill.Activate(1, HexCoord.Zero);
+			Slot second = stage.Board.GetSlot(5, 2);
+			Block kept = second.block;
+			Camera camera = TelreVo.Hud.Instance.camera2d;
+			foreach (Slot slot in new[] { stage.Board.GetSlot(1, 2), second })
+			{
+				Host.AddTouch(0, camera.WorldToScreenPoint(slot.transform.position), TouchPhase.Began, Vector2.zero);
+				Host.Frame();
+				Host.AddTouch(0, camera.WorldToScreenPoint(slot.transform.position), TouchPhase.Ended, Vector2.zero);
+				Host.Run(5);
+			}
+			Assert.Same(kept, second.block);
+			Assert.True(Host.RunUntil(() => !skill.IsActive, 120));
+			Assert.Empty(Host.Exceptions);
+		}
+
+		[Fact]
 		public void APaidContinueClosesItsPanelAndPlayGoesOn()
 		{
 			InventoryDto inventory = account.Player.Inventory;
