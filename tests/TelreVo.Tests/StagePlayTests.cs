@@ -257,6 +257,25 @@ namespace TelreVo.Tests
 		}
 
 		[Fact]
+		public void AStagesGoalLinesUpFourOfItsMonstersAndCountsTheRest()
+		{
+			PlayerHelper.OnClearStage(account.Progression, eStageId.SBS_AREA01_NORMAL_STAGE01, server.Data.Tables, server.Data.Tables.ProgressionData, server.Data.Tables.RewardPackData);
+			PlayerHelper.GetStageDto(eStageId.SBS_AREA01_NORMAL_STAGE01, account.Progression).CollectedCoinReward = true;
+			StartToMap();
+			Tap("stage02");
+			Assert.True(Host.RunUntil(() => GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_START_STAGE) != null, 300));
+			Host.Run(120);
+			Tap("btnPlay");
+			Assert.True(Host.RunUntil(() => GuiManager.Instance != null && GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_STAGE_GOAL) != null, 1200));
+			Host.Run(120);
+			// Stage 2's two waves bring five monsters: four stand in the line-up, the fifth is counted on the token.
+			UIWaveLineUp lineUp = TelreVo.Hud.Instance.GetWaveLineUp();
+			Assert.True(lineUp.home.gameObject.activeInHierarchy);
+			Assert.Equal("1", lineUp.excessCounter.GetText());
+			Assert.Empty(Host.Exceptions);
+		}
+
+		[Fact]
 		public void AStagePlaysUntilItsTimeRunsOutAndIsLost()
 		{
 			StartStage1();
