@@ -110,6 +110,26 @@ namespace TelreVo.Tests
 		}
 
 		[Fact]
+		public void APlayersFriendPictureMoveReachesTheHostAndTheHostsBroadcastReachesTheOthers()
+		{
+			var go = new GameObject("Multiplayer");
+			go.AddComponent<BtManager>();
+			MultiplayerManager manager = go.AddComponent<MultiplayerManager>();
+			var moves = new List<int>();
+			manager.onGameEventMoveFriendPic = (player, slot) => moves.Add(slot);
+
+			// The host takes a guest's move and shows it on its own board.
+			manager.CurrentPlayer.MultiplayerRole = NetworkPlayer.EMULTIPLAYER_ROLE.EMR_SERVER;
+			string toHost = manager.CurrentPlayer.sendSpecificIngameMoveFriendPic("S^host01", 7);
+			manager.OnBluetoothReceivedSpecific("C^guest1", MultiplayerManager.GetBytes(toHost));
+			// A guest takes the host's broadcast of a move.
+			string toAll = manager.CurrentPlayer.sendBroadcastIngameMoveFriendPic("C^guest1", 9);
+			manager.OnBluetoothReceivedBroadcast("S^host01", MultiplayerManager.GetBytes(toAll));
+
+			Assert.Equal(new[] { 7, 9 }, moves);
+		}
+
+		[Fact]
 		public void TheResultsRankingBarShowsItsRankAndItsChest()
 		{
 			GameObject panel = (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>("UI/MULTIPLAYER_RESULT_SCORE"));
