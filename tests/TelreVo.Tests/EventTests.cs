@@ -177,5 +177,27 @@ namespace TelreVo.Tests
 				Assert.Empty(Host.Exceptions);
 			}
 		}
+
+		[Fact]
+		public void AClaimedMessageOfTwoTicketsTakesBothFromTheCountWaiting()
+		{
+			using (StagePlayTests play = WithTheEvent())
+			{
+				Account other = Players.Create(new CreateUser { Username = "other", Password = "other" }, play.server.Data, 2);
+				play.server.Store.Add(other);
+				TelreVo.Server.Inbox.Send(play.account, other, eInboxMessageType.CLAIM_ITEM, eItemTypeId.CandyTicket, 2, "Candy ticket", "eStageId;" + eStageId.SBS_EVENT01_STAGE01);
+				TelreVo.Server.Inbox.Send(play.account, other, eInboxMessageType.CLAIM_ITEM, eItemTypeId.CandyTicket, 1, "Candy ticket", "eStageId;" + eStageId.SBS_EVENT01_STAGE01);
+				MapWithTheUrn(play);
+				UIEventMain hub = OpenTheHub();
+				StagePlayTests.Tap("btnTab[1]");
+				Assert.True(Host.RunUntil(() => hub.inboxPanel.graphicTotalCandyTicket.valueText == "+3", 300));
+				UIEventInbox_Item two = Array.Find(UnityEngine.Object.FindObjectsOfType<UIEventInbox_Item>(), i => i.gameObject.activeInHierarchy && i.graphicAmount.valueText == "+2");
+				StagePlayTests.Tap(two.btnClaim.transform);
+				Assert.True(Host.RunUntil(() => play.account.Player.Inventory.CandyTicket == 2, 300));
+				Host.Run(60);
+				Assert.Equal("+1", hub.inboxPanel.graphicTotalCandyTicket.valueText);
+				Assert.Empty(Host.Exceptions);
+			}
+		}
 	}
 }
