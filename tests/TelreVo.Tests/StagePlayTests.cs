@@ -194,6 +194,25 @@ namespace TelreVo.Tests
 		}
 	
 		[Fact]
+		public void TappingThroughTheLevelUpPopupShowsEveryCharacterThatLevelled()
+		{
+			// A second hero as the lunch box's tree main levels up with the first.
+			InventoryHelper.CreateCharacter(account.Player.Inventory, eCharacterId.CBS_CHAR_FOOD_HERO_002, 1);
+			account.Player.LunchBoxSelection.Find(b => b.ElementType == eElementTypeId.ETY_TREE).MainCharacter = eCharacterId.CBS_CHAR_FOOD_HERO_002;
+			StartStage1();
+			KnockDownEveryMonster();
+			Assert.True(Host.RunUntil(() => GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_CHARACTER_LEVELUP_POPUP) != null, 1200));
+			UICharacterLevelUpPopup popup = (UICharacterLevelUpPopup)GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_CHARACTER_LEVELUP_POPUP);
+			Assert.Equal(eCharacterId.CBS_CHAR_FOOD_HERO_001, popup.charIcon.characterId);
+			// Once it has opened, a first tap ends the first hero's count and a second falls in the pause before the next one.
+			Host.Run(90);
+			Tap(popup.tapInput.transform);
+			Tap(popup.tapInput.transform);
+			Assert.True(Host.RunUntil(() => popup.charIcon.characterId == eCharacterId.CBS_CHAR_FOOD_HERO_002, 300));
+			Assert.Empty(Host.Exceptions);
+		}
+	
+		[Fact]
 		public void AMissionReachedInAStageBringsUpTheAreasBonusStageOnTheMap()
 		{
 			// A mission of one group, counted by the stage's unlock condition and sent with its clear.
