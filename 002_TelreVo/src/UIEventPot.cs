@@ -182,6 +182,7 @@ public class UIEventPot : MonoBehaviour
 			GetLeaderboardsResponseDto res = (GetLeaderboardsResponseDto)response.Object;
 			if(res == null || res.Status != OperationStatus.Success)
 			{
+				GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_WAIT);
 				return; // do nothing
 			}
 			
