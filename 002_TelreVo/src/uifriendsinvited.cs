@@ -54,6 +54,11 @@ public class UIFriendsInvited : UIPanel
 		Connection.Instance.Server.GetFriendsInvited( new ResponseCallback( (response) => {
 			
 			FriendsInvitedGetResponseDto getResponse = response.Object as FriendsInvitedGetResponseDto;
+			if (getResponse == null)
+			{
+				GuiManager.Instance.CloseUIPanel( eGUI_Id.GUI_WAIT );
+				return;
+			}
 			
 			long nowTicks = WorldClock.Instance.Ticks;
 			
