@@ -73,6 +73,7 @@ public class UIResult : UIPanel {
         scoreProgressBar.Initalize();
         scoreProgressBar.SetActive(false);
         scrollLineup.Refresh(resDto);
+        scrollLineup.CoinCollectEvent -= OnCoinCollectEvent;
         scrollLineup.CoinCollectEvent += OnCoinCollectEvent;
         var stageId = TelreVo.Stage.Current.Resource.Id;
         var progStageDto = PlayerHelper.GetStageDto(stageId, Player.Instance.UserState.Progression);
