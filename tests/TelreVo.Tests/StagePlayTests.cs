@@ -123,19 +123,27 @@ namespace TelreVo.Tests
 			ProgressionStageDto stage = PlayerHelper.GetStageDto(eStageId.SBS_AREA01_NORMAL_STAGE01, account.Progression);
 			stage.CollectedCoinReward = true;
 			stage.Attempts = 1;
-			StartToMap();
-			Tap("stage01");
-			Assert.True(Host.RunUntil(() => GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_START_STAGE) != null, 300));
-			Host.Run(120);
-			Tap("btnPlay");
-			Assert.True(Host.RunUntil(() => GuiManager.Instance != null && GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_STAGE_GOAL) != null, 1200));
-			Host.Run(120);
+			ToStageGoal("stage01");
 			Tap("begin");
 			// A second try is offered the secret shop first.
 			Assert.True(Host.RunUntil(() => GuiManager.Instance.GetPanelInStack(eGUI_Id.GUI_SECRET_SHOP) != null, 600));
 			Host.Run(120);
 			Tap(GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_SECRET_SHOP).btnClose.transform);
 			Assert.True(Host.RunUntil(() => TelreVo.Stage.Current.State == StageState.Play, 1800));
+		}
+
+		/// <summary>
+		/// From the map through the stage's start panel to its goal panel.
+		/// </summary>
+		void ToStageGoal(string stageButton)
+		{
+			StartToMap();
+			Tap(stageButton);
+			Assert.True(Host.RunUntil(() => GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_START_STAGE) != null, 300));
+			Host.Run(120);
+			Tap("btnPlay");
+			Assert.True(Host.RunUntil(() => GuiManager.Instance != null && GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_STAGE_GOAL) != null, 1200));
+			Host.Run(120);
 		}
 
 		/// <summary>
@@ -280,13 +288,7 @@ namespace TelreVo.Tests
 		{
 			PlayerHelper.OnClearStage(account.Progression, eStageId.SBS_AREA01_NORMAL_STAGE01, server.Data.Tables, server.Data.Tables.ProgressionData, server.Data.Tables.RewardPackData);
 			PlayerHelper.GetStageDto(eStageId.SBS_AREA01_NORMAL_STAGE01, account.Progression).CollectedCoinReward = true;
-			StartToMap();
-			Tap("stage02");
-			Assert.True(Host.RunUntil(() => GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_START_STAGE) != null, 300));
-			Host.Run(120);
-			Tap("btnPlay");
-			Assert.True(Host.RunUntil(() => GuiManager.Instance != null && GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_STAGE_GOAL) != null, 1200));
-			Host.Run(120);
+			ToStageGoal("stage02");
 			// Stage 2's two waves bring five monsters: four stand in the line-up, the fifth is counted on the token.
 			UIWaveLineUp lineUp = TelreVo.Hud.Instance.GetWaveLineUp();
 			Assert.True(lineUp.home.gameObject.activeInHierarchy);
