@@ -50,6 +50,7 @@ public class World : MonoBehaviour {
     protected Vector2 areaScrollVelocity;
     protected float dampenTime;
     protected MinMaxToggle cameraToggleMode;
+    protected Coroutine zoomCoroutine;
 
     protected Vector2 shakePos;
     protected float shakeMagnitude;
@@ -221,23 +222,23 @@ public class World : MonoBehaviour {
     }
 
     public void RequestZoom(float delta) {
-        // Stops any running zoom or camera animation so it cannot overwrite this change on the
+        // Stops any running zoom animation so it cannot overwrite this change on the
         // next frame.
-        StopAllCoroutines();
+        if (zoomCoroutine != null) StopCoroutine(zoomCoroutine);
         logicalOrthoSize = Mathf.Clamp(logicalOrthoSize + delta, minOrthoSize, maxOrthoSize);
         SetOrthographicSize();
         ClampAreaToScreen();
     }
 
     public void ToggleMinMaxZoom() {
-        StopAllCoroutines();
+        if (zoomCoroutine != null) StopCoroutine(zoomCoroutine);
 
         // Each call flips between min and max and animates over 0.3 seconds from the current size.
         cameraToggleMode = (cameraToggleMode == MinMaxToggle.max) ? MinMaxToggle.min : MinMaxToggle.max;
         if (cameraToggleMode == MinMaxToggle.min) {
-            StartCoroutine(AnimateZoomIn(logicalOrthoSize, minOrthoSize, 0.3f, false, Vector3.zero));
+            zoomCoroutine = StartCoroutine(AnimateZoomIn(logicalOrthoSize, minOrthoSize, 0.3f, false, Vector3.zero));
         } else {
-            StartCoroutine(AnimateZoomIn(logicalOrthoSize, maxOrthoSize, 0.3f, false, Vector3.zero));
+            zoomCoroutine = StartCoroutine(AnimateZoomIn(logicalOrthoSize, maxOrthoSize, 0.3f, false, Vector3.zero));
         }
     }
 
@@ -449,9 +450,9 @@ public class World : MonoBehaviour {
 
                 // The zoom always starts from the max size and animates to the last saved zoom,
                 // which OnDestroy writes as text.
-                StartCoroutine(AnimateZoomIn(maxOrthoSize, last_zoom, 1.0f, has_focus_pos, focus_pos));
+                zoomCoroutine = StartCoroutine(AnimateZoomIn(maxOrthoSize, last_zoom, 1.0f, has_focus_pos, focus_pos));
             } else {
-                StartCoroutine(AnimateZoomIn(maxOrthoSize, maxOrthoSize, 1.0f, has_focus_pos, focus_pos));
+                zoomCoroutine = StartCoroutine(AnimateZoomIn(maxOrthoSize, maxOrthoSize, 1.0f, has_focus_pos, focus_pos));
             }
         }
     }
