@@ -531,7 +531,7 @@ public static class GuiHelper
 
 	/// <summary>
 	/// Each hop takes 1.5 seconds and is charged against the duration, so at least one hop always
-	/// happens while a free slot exists. A frame spent waiting for a free slot is charged its own time.
+	/// happens.
 	/// </summary>
 	public static IEnumerator FlyAroundSlots(GameObject gameObj, float duration)
 	{
@@ -539,12 +539,6 @@ public static class GuiHelper
 		do
 		{
 			slot = Stage.Current.Logic.FindAvailableElementSlot(false);
-			if (null == slot)
-			{
-				duration -= Time.deltaTime;
-				yield return null;
-				continue;
-			}
 			Vector3 slotPosition = HexUtils.HexToWorld(ref slot.hc);
 			yield return JobManager.Instance.StartCoroutine(JobManager.Create(FlyTo(gameObj, new Vector3(slotPosition.x, slotPosition.y, UIDepthDefinition.StageStarstick), 1.5f)).startAsCoroutine());
 			duration -= Time.deltaTime + 1.5f;
@@ -558,12 +552,6 @@ public static class GuiHelper
 		do
 		{
 			slot = Stage.Current.Logic.FindAvailableElementSlot(false);
-			if (null == slot)
-			{
-				duration -= Time.deltaTime;
-				yield return null;
-				continue;
-			}
 			Vector3 slotPosition = HexUtils.HexToWorld(ref slot.hc);
 			yield return JobManager.Instance.StartCoroutine(JobManager.Create(FlyTo(gameObj, new Vector3(slotPosition.x, slotPosition.y + 50f, UIDepthDefinition.StageStarstick), 1.5f, EasingType.Linear)).startAsCoroutine());
 			duration -= Time.deltaTime + 1.5f;

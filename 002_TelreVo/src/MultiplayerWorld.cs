@@ -286,7 +286,6 @@ public class MultiplayerWorld : World
 		// Fires the sound before the zooming check, so a tap during a running zoom still plays the
 		// sound but does not move.
 		AudioUtils.FireCustomEvent("MapWorldTransitionZoom");
-		moveState = 0;
 		
 		if(zooming)
 			return;
@@ -308,7 +307,6 @@ public class MultiplayerWorld : World
 	
 	public void ZoomOut() {
 		AudioUtils.FireCustomEvent("MapWorldTransitionZoom");
-		moveState = 0;
 		
 		if(zooming)
 			return;

@@ -100,11 +100,10 @@ public class PlayerState
 			Dto.Id = Summary.PlayerId;
 			Dto.Name = Summary.Name;
 			Social.Instance.LoadUserProfilePicture();
+			// Without a summary the previous player id is kept.
+			Transaction.PlayerId = Summary.PlayerId;
 		}
 
-		// Keeps the previous player id when the response has no summary.
-		if (Summary != null)
-			Transaction.PlayerId = Summary.PlayerId;
 		Transaction.GameCenterId = GameCenterId;
 
 		// Totals are refreshed only here; offline loads leave them at their defaults.

@@ -493,10 +493,9 @@ public class ResourcesManager : MonoBehaviour
                 RetryCount = 0;
                 if (!String.IsNullOrEmpty(CurrentRequestURL))
                 {
-                    // Stops only a previous downloader run. Other coroutines on this component,
-                    // such as asset download and game data loading, keep running.
-                    StopCoroutine("Downloader");
-                    StartCoroutine("Downloader");
+                    // Other coroutines on this component, such as asset download and game data
+                    // loading, keep running.
+                    StartCoroutine(Downloader());
                 }
             }
         }
@@ -514,8 +513,7 @@ public class ResourcesManager : MonoBehaviour
                 {
                     if (!String.IsNullOrEmpty(CurrentRequestURL))
                     {
-                        StopCoroutine("Downloader");
-                        StartCoroutine("Downloader");
+                        StartCoroutine(Downloader());
                     }
                 }
                 else

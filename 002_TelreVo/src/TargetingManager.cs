@@ -304,7 +304,7 @@ public class TargetingManager
 		{
 			for (int index = 0; index < group.blocks.Count; index++) {
 				var holder = group.blocks [index];
-				if (slots [holder.hc.r] [holder.hc.q] != null)
+				if (Contains(holder.hc))
 					return true; // this group overlaps the island
 				// Six neighbours per hex; neighbours off the board have no slot and are skipped
 				// before indexing.

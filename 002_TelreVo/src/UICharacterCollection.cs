@@ -22,7 +22,6 @@ public class UICharacterCollection : UIGrid
         {
             var obj = Append();
             var item = obj.GetComponent<UICharacterCollection_Item>();
-            item.id = charId;
             var charDto = InventoryHelper.GetCharacter(list, charId);
 
             // Unowned characters show level 0 and skill level 1.
@@ -34,7 +33,7 @@ public class UICharacterCollection : UIGrid
                 skillLevel = charDto.SkillLevel;
             }
 
-            item.icon.Set(charId, level, skillLevel, UICharacterIconSetOptions.None, false, false, true);
+            item.Set(charId, level, skillLevel);
 
             // Optional callback lets the caller customize each item after it is filled.
             if (func != null) func(item);

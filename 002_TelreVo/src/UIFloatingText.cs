@@ -39,11 +39,8 @@ public class UIFloatingText : MonoBehaviour
     }
     public void SetText(string text, bool onHold = false)
     {
-        // Only restarts the pop when not already showing; otherwise the text is swapped in place.
-        if (state != State.Show)
-        {
-            Show(onHold);
-        }
+        // Restarts the pop, also while hiding.
+        Show(onHold);
 
         textObject.SetText(text);
         timeToHide = 1f;

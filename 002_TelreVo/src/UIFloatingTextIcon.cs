@@ -62,7 +62,6 @@ public class UIFloatingTextIcon : MonoBehaviour
 
     public void OneShot(string text, Color c, float duration)
     {
-        gameObject.SetActive(true);
         textObject.transform.localPosition = -Vector3.forward * 25f;
         textObject.SetActive(true);
         textObject.SetText(text, UITextIcon.eHintBubble.WHITE_BUBBLE);

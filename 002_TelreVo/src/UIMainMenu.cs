@@ -131,19 +131,12 @@ public class UIMainMenu : UIPanel {
         // campaign loads.
         GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_NULL, eGUI_Control.GUI_NORMAL, true);
         GuiManager.Instance.OpenUIPanel(eGUI_Id.GUI_WAIT, eGUI_Control.GUI_PURGE_ALL, null, null);
-        // The loaded handler is removed before it is added and removes itself when it fires, so
-        // CampaignLoaded holds at most one copy.
-        CampaignManager.instance.CampaignLoaded -= (TelreVo.VoidEventHandler)OnNotificationLoaded;
-        CampaignManager.instance.CampaignLoaded += (TelreVo.VoidEventHandler)OnNotificationLoaded;
+        // The wait panel is closed by CampaignManager once the campaigns are loaded.
         // Both callbacks remove themselves when they fire, so repeated clicks do not pile them up,
         // as long as one of them runs.
         CampaignManager.instance.CampaignComplete += OnNotificationComplete;
         CampaignManager.instance.CampaignNone += OnNotificationNone;
         CampaignManager.instance.ShowOngoingCampaignForce();
-    }
-    private void OnNotificationLoaded() {
-        CampaignManager.instance.CampaignLoaded -= (TelreVo.VoidEventHandler)OnNotificationLoaded;
-        GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_WAIT, eGUI_Control.GUI_NORMAL, true);
     }
     private void OnNotificationComplete() {
         CampaignManager.instance.CampaignComplete -= OnNotificationComplete;

@@ -80,8 +80,7 @@ public class UIPage : UIPanel
         {
             for ( int i = 0; i < pages.Length; ++i )
             {
-                if ( pages[ i ] != null )
-                    pages[ i ].SetActive( false );
+                pages[ i ].SetActive( false );
             }
             pages = null;
         }

@@ -1043,7 +1043,6 @@ public class UIResult_Lineup : UIBoxCommon {
 		items.Clear();
 		monsterDeadItems.Clear();
 		monsterAliveItems.Clear();
-		collectedItems.Clear();
 		monsterDead.Clear();
 		Init(resDto);
 		scrollView.RefreshView();

@@ -244,6 +244,7 @@ public class UIRewardButton : UIMapClickable
         // Medals fly to the main avatar, offset 50 units toward the camera.
         Vector3 avatarDestination = avatarPosition.transform.position - Vector3.forward * 50;
 
+        int landed = 0;
         for (int i = 0; i < amount; i++)
         {
             WorldElement we = World.Instance.AddWorldElement(flyingMedal, position, null);
@@ -262,7 +263,7 @@ public class UIRewardButton : UIMapClickable
             we.Play(shift, avatarDestination, UnityEngine.Random.Range(0.5f, 0.666f), 0.5f, delegate ()
             {
                 AudioUtils.FireCustomEvent("GachaInstallmentKaching");
-                if (callback != null && i == amount) { callback(); callback = null; }
+                if (callback != null && ++landed == amount) { callback(); callback = null; }
             });
         }
     }

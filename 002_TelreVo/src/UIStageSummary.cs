@@ -244,9 +244,7 @@ public class UIStageSummary : UIPanel
 		// Rebuilds all lists on every focus because progress can change while the panel is away.
 		this.Initialize ();
 
-		this.lineCollection.Clear();
-
-		this.displayArea();
+		this.Refresh();
 	}
 	
 	public override void Refresh ()

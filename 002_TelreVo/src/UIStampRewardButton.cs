@@ -282,13 +282,9 @@ public class UIStampRewardButton : UIMapClickable
         if (this.rewardList.Count == 0)
         {
             this.SetActive(false);
-            this.evClick += this.OnClick;
         }
-        else
-        {
-            // Re-subscribes to allow the next claim.
-            this.evClick += this.OnClick;
-        }
+        // Re-subscribes to allow the next claim.
+        this.evClick += this.OnClick;
     }
 
     private void OnClick(UIButton src)

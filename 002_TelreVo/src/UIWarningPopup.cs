@@ -69,11 +69,8 @@ public class UIWarningPopup : MonoBehaviour
                 // fire it twice; Show turns it back on.
                 btnOK.gameObject.collider.enabled = false;
                 Vector3 prevScale = btnOK.transform.localScale;
-                if (!okPressed)
-                {
-                    okScale = prevScale;
-                    okPressed = true;
-                }
+                okScale = prevScale;
+                okPressed = true;
                 prevScale.x = 1.2f;
                 prevScale.y = 1.2f;
                 btnOK.transform.localScale = prevScale;

@@ -14,7 +14,6 @@ namespace UnityEngine
 		[NonSerialized] internal Action m_FixedUpdate;
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return Loop.StartCoroutine(this, routine, null); }
-		public Coroutine StartCoroutine(string methodName) { return Loop.StartCoroutine(this, Loop.Call(this, methodName) as IEnumerator, methodName); }
 
 		public void StopCoroutine(IEnumerator routine) { Loop.StopCoroutines(this, routine, null); }
 		public void StopCoroutine(string methodName) { Loop.StopCoroutines(this, null, methodName); }

@@ -127,9 +127,6 @@ public class Board {
         // them.
         this.tmpGroup.blocks = new List<BlockInfo>(HexUtils.Columns * HexUtils.MaxRows);
         this.tmpSlots = new List<Slot>(HexUtils.Columns * HexUtils.MaxRows);
-        this.removerList = this.removerList ?? new BlockRemoverList();
-        this.blockSwapAnimations = this.blockSwapAnimations ?? new List<BlockSwapAnimation>();
-        this.tmpGroupList = new List<Group>(GroupListCacheSize);
         // Fills the cache to its capacity (GroupListCacheSize) with reusable groups for
         // GetAnyGroupWithMinBlockCount.
         for (int i = 0; i < this.tmpGroupList.Capacity; ++i)

@@ -399,8 +399,6 @@ public class Group
 		for(int index = JetDamageTargets.Count - 1; index >= 0; --index)
 		{
 			StageMonster monster = JetDamageTargets[index] as StageMonster;				// should be list of monster.
-			if(monster == null)
-				continue;
 			float dmg = CalculateAttackPower(blockIndex, 
 			                                 GetBlockFromIndex(blockIndex).barrageBonusIndex, 
 			                                 attacker, 

@@ -168,7 +168,6 @@ namespace TelreVo
             // behind it.
             Stage.Current.Board.EndDragInput();
             InputManager.Instance.Touches.Clear();
-            allowStageContinue = true;
             GuiManager.Instance.OpenUIPanel(
                eGUI_Id.GUI_CONTINUE_STAGE, eGUI_Control.GUI_NORMAL,
                delegate(UIPanel p)

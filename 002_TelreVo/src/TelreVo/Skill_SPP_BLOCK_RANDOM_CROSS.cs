@@ -227,7 +227,6 @@ namespace TelreVo
 			targetSlots.Clear();
 			base.ActivateFunction();
 			count = GetParam(Rank, 0).GetInt();
-			blockCount = GetParam(Rank, 1).GetInt();
 			FindSlot();
 
 			completeCount = 0;

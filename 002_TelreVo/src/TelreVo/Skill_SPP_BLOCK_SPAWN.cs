@@ -210,7 +210,6 @@ namespace TelreVo
 				default:
 					{
 						this.targetBlocks.Clear();
-						this.completeCount = 0;
 						delayToExit = DelayBetweenBlocks;
 						return;
 					}

@@ -184,10 +184,7 @@ namespace TelreVo
             faceVfx.particleSystem.startLifetime = 1.0f;
             faceVfx.particleSystem.loop = false;
             if (barVfx != null)
-            {
                 ObjectPool.Instance.ReleaseObject(barVfx.gameObject);
-                barVfx = null;
-            }
             barVfx = ObjectPool.Instance.SpawnObject(BoardVfx.Instance.mushroomGoldFlickerFx, faceTr.position, null, null).transform;
             barVfx.parent = Hud.Instance.stageTimer.transform;
             barVfx.localScale = new Vector3(0.1f, 0.1f, 1.0f);

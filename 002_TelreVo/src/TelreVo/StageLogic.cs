@@ -2698,7 +2698,7 @@ public class StageLogic
 
 		if (jetGroup != null) {
 			List<StageCharacter> snipeTargets = jetGroup.JetDamageTargets;
-			if (snipeTargets.Count > 0 && snipeTargets[0] is StageMonster) {
+			if (snipeTargets.Count > 0) {
 				// display damage#
 				StageMonster mon = snipeTargets[0] as StageMonster;
 				Vector3 pos = mon.face.transform.position;

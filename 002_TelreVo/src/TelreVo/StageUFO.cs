@@ -107,8 +107,7 @@ namespace TelreVo
 
 		public override void Shutdown()
 		{
-			Stage.Current.Logic.GroupMatchedEvent -= OnGroupMatched;
-			Stage.Current.Logic.BoardClearedEvent -= OnBoardCleared;
+			UnregisterEvent();
 		}
 
 		public override bool Tick(float dt)
