@@ -1,68 +1,145 @@
-using System;
-using System.Collections.Generic;
 using UnityEngine;
-
-using TelreVo.Game.ServiceModel.Dtos;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using Store.Model;
 using TelreVo.Game.Shared;
 
-[Serializable]
-public class StageNodeData
-{	
-	public string name;		
-	public eEventAreaId id;	
-	public Vector3 iconPosition;
-	public Vector3 nodePosition;
-	public Vector3 friendAnchorPosition;
-	public Sprite iconSprite;
-	
-	public StageNodeData  (eEventAreaId _id)
-	{
-		this.name = _id.ToString ();
-		this.id = _id;
-	}
-}
+public class AreaSceneData : ScriptableObject
+{
+	public List<AreaNodeData> AreaList;
 
-[Serializable]
-public class AreaNodeData
-{	
-	public string name;		
-	public eAreaId id;	
-	
-	public List<StageNodeData> StageNodeList;
-	public List<SealedHeroNodeData> SealedHeroNodeList;
-
-	public AreaNodeData (eAreaId _id)
+	public AreaSceneData()
 	{
-		this.name = _id.ToString ();
-		this.id = _id;
-		StageNodeList = new List<StageNodeData> ();
-		SealedHeroNodeList = new List<SealedHeroNodeData> ();
+
 	}
 
-	public StageNodeData GetStageNodeData (eEventAreaId eventAreaId)
+	public AreaNodeData GetAreaNodeData( eEventAreaId eventAreaId )
 	{
-		// Get-or-create: an unknown id adds a fresh empty node, so lookups never return null but
-		// do grow the list.
-		var node = StageNodeList.Find (_data => _data.id == eventAreaId);
-		if (node == null)
+		// The event id's name must hold "AREA" plus digits, and that match is turned into an area
+		// name of the form ABS_<match>_00.
+		Regex eventNameregex = new Regex(@"AREA\d+");
+		string eventNameStr = eventNameregex.Match(eventAreaId.ToString()).ToString();
+		if (string.IsNullOrEmpty(eventNameStr))
 		{
-			node = new StageNodeData (eventAreaId);
-			StageNodeList.Add (node);
+			return null;
+		}
+		eventNameStr = "ABS_" + eventNameStr + "_00";
+		return GetAreaNodeData(eventNameStr);
+	}
+
+	public AreaNodeData GetAreaNodeData( string areaIdStr )
+	{
+		// Enum.Parse throws when the string names no eAreaId member, and the default member counts
+		// as no area.
+		eAreaId areaId = (eAreaId)System.Enum.Parse(typeof(eAreaId), areaIdStr);
+		if (areaId == default(eAreaId))
+			return null;
+		return GetAreaNodeData(areaId);
+	}
+	
+	/// <summary>
+	/// A lookup that finds nothing adds an empty AreaNodeData for the id, so this never returns
+	/// null and a miss grows AreaList.
+	/// </summary>
+	public AreaNodeData GetAreaNodeData( eAreaId areaId)
+	{
+		AreaNodeData areaNodeData = null;
+
+		if( AreaList == null )
+			AreaList = new List<AreaNodeData>();
+
+		areaNodeData = AreaList.Find( (data) => data.id == areaId );
+
+		if( areaNodeData == null )
+		{
+			areaNodeData = new AreaNodeData(areaId);
+			AreaList.Add(areaNodeData);
 		}
 
-		return node;
+		return areaNodeData;
 	}
 
-	public SealedHeroNodeData GetSealedHeroNodeData (string charId)
+	public StageNodeData GetStageNodeData( eEventAreaId eventAreaId )
 	{
-		// Same get-or-create rule, keyed by character id string.
-		var node = SealedHeroNodeList.Find (_data => _data.id == charId);
-		if (node == null)
-		{
-			node = new SealedHeroNodeData (charId);
-			SealedHeroNodeList.Add (node);
-		}
+		AreaNodeData afd = GetAreaNodeData(eventAreaId);
 		
-		return node;
+		if( afd == null)
+			return null;
+
+		// Stages are looked up only inside the area that the event id's name maps to.
+		return afd.StageNodeList.Find( (data) => data.id == eventAreaId );
+	}
+
+	/// <summary>
+	/// The search runs across areas in list order and returns the first hero with this id. AreaList
+	/// must not be null here, because this path never creates it.
+	/// </summary>
+	public SealedHeroNodeData GetSealedHeroNodeData( string charId )
+	{
+		SealedHeroNodeData sealedHeroData = null;
+		for (int i = 0; i < AreaList.Count; ++i)
+		{
+			sealedHeroData = AreaList[i].SealedHeroNodeList.Find( (data) => data.id == charId );
+			if (sealedHeroData != null)
+				return sealedHeroData;
+		}
+
+		return null;
+	}
+
+	/// <summary>
+	/// Returns false and leaves pos untouched when there is no such stage.
+	/// </summary>
+	public bool GetStagePosition( eEventAreaId eventAreaId, ref Vector3 pos )
+	{
+		StageNodeData sndata = GetStageNodeData(eventAreaId);
+		if( sndata == null)
+			return false;
+
+		pos = sndata.iconPosition;
+
+		return true;
+	}
+
+	public bool GetNodePosition( eEventAreaId eventAreaId, ref Vector3 pos )
+	{
+		StageNodeData sndata = GetStageNodeData(eventAreaId);
+		if( sndata == null)
+			return false;
+		
+		pos = sndata.nodePosition;
+		
+		return true;
+	}
+
+	public bool GetFriendAnchorPosition( eEventAreaId eventAreaId, ref Vector3 pos )
+	{
+		StageNodeData sndata = GetStageNodeData(eventAreaId);
+		if( sndata == null)
+			return false;
+
+		pos = sndata.friendAnchorPosition;
+		
+		return true;
+	}
+
+	public Sprite GetStageIconSprite( eEventAreaId eventAreaId )
+	{
+		StageNodeData sndata = GetStageNodeData(eventAreaId);
+		if( sndata == null)
+			return null;
+		
+		return sndata.iconSprite;
+	}
+
+	public bool GetSealedHeroPosition( string charId, ref Vector3 pos )
+	{
+		SealedHeroNodeData shdata = GetSealedHeroNodeData(charId);
+		if( shdata == null)
+			return false;
+
+		pos = shdata.position;
+		
+		return true;
 	}
 }
