@@ -76,11 +76,11 @@ namespace GameHost
 		{
 			for (string dir = AppContext.BaseDirectory; dir != null; dir = Path.GetDirectoryName(dir))
 			{
-				string res = Path.Combine(dir, "002_TelreVo", "Resources");
+				string res = Path.Combine(dir, "TelreVo", "Resources");
 				if (Directory.Exists(res))
 					return res;
 			}
-			return Path.GetFullPath(Path.Combine("002_TelreVo", "Resources"));
+			return Path.GetFullPath(Path.Combine("TelreVo", "Resources"));
 		}
 	}
 }

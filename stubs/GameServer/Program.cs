@@ -12,7 +12,7 @@ namespace TelreVo.Server
 	{
 		/// <summary>
 		/// Serves until stopped (Ctrl+C). The game data comes from the repository's
-		/// 002_TelreVo/Resources unless another folder is given; the CDN files from stubs/GameServer/cdn; the campaigns
+		/// TelreVo/Resources unless another folder is given; the CDN files from stubs/GameServer/cdn; the campaigns
 		/// on offer (none without it) from a JSON list of the game's CampaignDto, such as stubs/GameServer/campaigns.json.
 		/// </summary>
 		public static void Main(string[] args)
@@ -22,7 +22,7 @@ namespace TelreVo.Server
 			{
 				root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
 			}
-			string resources = args.Length > 1 ? args[1] : Path.Combine(root, "002_TelreVo", "Resources");
+			string resources = args.Length > 1 ? args[1] : Path.Combine(root, "TelreVo", "Resources");
 			GameServer server = new GameServer(resources, Path.Combine(root, "stubs", "GameServer", "cdn"));
 			if (args.Length > 2)
 				server.Store.Campaigns.AddRange(JsonReader.Deserialize<List<CampaignDto>>(File.ReadAllText(args[2])));

@@ -25,7 +25,7 @@ namespace TelreVo.Tests
 			Host.Reset();
 			for (string dir = AppContext.BaseDirectory; Host.ResourcesPath == null; dir = Path.GetDirectoryName(dir))
 				if (File.Exists(Path.Combine(dir, "TelreVo.sln")))
-					Host.ResourcesPath = Path.Combine(dir, "002_TelreVo", "Resources");
+					Host.ResourcesPath = Path.Combine(dir, "TelreVo", "Resources");
 			Host.PersistentDataPath = Path.Combine(Path.GetTempPath(), "MultiplayerTests" + Guid.NewGuid());
 			Directory.CreateDirectory(Host.PersistentDataPath);
 			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);

@@ -18,9 +18,9 @@ namespace TelreVo.Tests
 		static string ResourcesDir()
 		{
 			for (string dir = AppContext.BaseDirectory; dir != null; dir = Path.GetDirectoryName(dir))
-				if (Directory.Exists(Path.Combine(dir, "002_TelreVo", "Resources")))
-					return Path.Combine(dir, "002_TelreVo", "Resources");
-			throw new DirectoryNotFoundException("002_TelreVo/Resources");
+				if (Directory.Exists(Path.Combine(dir, "TelreVo", "Resources")))
+					return Path.Combine(dir, "TelreVo", "Resources");
+			throw new DirectoryNotFoundException("TelreVo/Resources");
 		}
 
 		/// <summary>

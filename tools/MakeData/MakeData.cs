@@ -1,4 +1,4 @@
-// Builds the game's data files from the readable sources in 002_TelreVo/Data, through the game's own classes.
+// Builds the game's data files from the readable sources in TelreVo/Data, through the game's own classes.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -11,7 +11,7 @@ namespace TelreVo.Tools
 {
 	/// <summary>
 	/// Reads the CSV sources (ShopData.Parse for the shop, TelreVo.Csv for the rest, enum cells by
-	/// member name) into the game's table classes and writes, under 002_TelreVo/Resources:
+	/// member name) into the game's table classes and writes, under TelreVo/Resources:
 	/// GameData/GameData (base64 of a zip of the 11 protobuf tables), GameData/ShopData,
 	/// GameData/Hints, a language bundle per eLanguages member (its table and a blank font under the name the
 	/// labels ask for: the font table's fallback "Arial"), and Build/_TelreVoVersion, whose
@@ -30,8 +30,8 @@ namespace TelreVo.Tools
 			string root = Directory.GetCurrentDirectory();
 			while (!File.Exists(Path.Combine(root, "TelreVo.sln")))
 				root = Path.GetDirectoryName(root);
-			data = Path.Combine(root, "002_TelreVo", "Data");
-			resources = Path.Combine(root, "002_TelreVo", "Resources");
+			data = Path.Combine(root, "TelreVo", "Data");
+			resources = Path.Combine(root, "TelreVo", "Resources");
 			GameDataCommon.InitializeProtobufEnumPassthru();
 
 			// Entry names and order as ResourcesManager.LoadServerGameData reads them.
