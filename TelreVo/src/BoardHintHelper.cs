@@ -63,7 +63,7 @@ public class BoardHintHelper
             return false;
         }
 
-        TelreVo.BlockInfo snapInfo = (TelreVo.BlockInfo)null;
+        TelreVo.BlockInfo snapInfo = null;
         // The first group block, in list order, that is adjacent to the touch block wins; later
         // matches are ignored.
         for (int i = 0; i < group.blocks.Count; i++)

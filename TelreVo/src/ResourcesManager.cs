@@ -386,8 +386,8 @@ public class ResourcesManager : MonoBehaviour
         FontSizeElement fontElement = null;
         if (GameData.Instance.FontSizeMapping.TryGetValue(font_key, out fontElement))
         {
-            thickness = (float)fontElement.thickness;
-            textureSize = (int)fontElement.textureSize;
+            thickness = fontElement.thickness;
+            textureSize = fontElement.textureSize;
         }
 
         // Example: thickness 3 over texture 1000 gives w = 0.003, y = 0.545 and z = 0.2. y is

@@ -499,7 +499,7 @@ namespace TelreVo
 			// UNITY_ANDROID or UNITY_IPHONE 매크로 처리 시 StageMaker 미리보기시 문제 발생함.
 			GameObject go = ObjectPool.Instance.SpawnObject(BoardVfx.Instance.fxBreakBlock, cachedTransform.position + Vector3.forward * -10f);
 			Color breakColor = GameConfig.Instance.GetBlockIdColor(Id);
-			IceBreak ice = (IceBreak)go.GetComponent<IceBreak>();
+			IceBreak ice = go.GetComponent<IceBreak>();
 			ice.SetColor(breakColor);
 
 			AudioUtils.FireCustomEvent("iceBreak");

@@ -140,7 +140,7 @@ namespace TelreVo
                 {
                     var slot = board.GetSlot(hc);
                     slot.isLocked = true;
-                    hc = HexUtils.GetNeighbour(hc, (int)i);
+                    hc = HexUtils.GetNeighbour(hc, i);
                 }
             }
 
@@ -163,7 +163,7 @@ namespace TelreVo
             {
                 // The step to the next ring slot sits in the loop header so that it still runs
                 // when a slot is skipped by continue.
-                for (int k = 0; k < 1; ++k, hc = HexUtils.GetNeighbour(hc, (int)i))
+                for (int k = 0; k < 1; ++k, hc = HexUtils.GetNeighbour(hc, i))
                 {
                     // Goo slot에 random 블록 배치
                     var slot = board.GetSlot(hc);
@@ -216,7 +216,7 @@ namespace TelreVo
                         return false;
                     }
 
-                    hc = HexUtils.GetNeighbour(hc, (int)i);
+                    hc = HexUtils.GetNeighbour(hc, i);
                 }
             }
 

@@ -232,7 +232,7 @@ namespace TelreVo.Game.Shared
                 if (!use_avg_total)
                 {
                     value += dto.TotalValue;
-                    count += (int)dto.Count;
+                    count += dto.Count;
                 }
                 else
                 {
