@@ -450,7 +450,7 @@ public class AvatarManager : MonoBehaviour
         // With nothing collected, stage id 1 is used so the avatar still gets a node.
         if (farthestStageId == 0)
         {
-            farthestStageId = (eStageId)1;
+            farthestStageId = eStageId.SBS_AREA01_NORMAL_STAGE01;
         }
         //Get eventAreaId from inner
         farthestEventAreaId = PlayerHelper.GetEventAreaFromInner(farthestStageId, GameData.Instance.ProgressionData);

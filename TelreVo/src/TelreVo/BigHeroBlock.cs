@@ -122,7 +122,7 @@ namespace TelreVo
 
                     var block = slot.block;
                     BlockPool.Instance.Free(block);
-                    block = BlockPool.Instance.Allocate(BlockType.NULL, (BlockId)0, slot.Position, null, true);
+                    block = BlockPool.Instance.Allocate(BlockType.NULL, BlockId.NULL, slot.Position, null, true);
                     block.Attributes = Attributes;
                     block.Id = Id;
                     block.IsMatchingEnabled = false;

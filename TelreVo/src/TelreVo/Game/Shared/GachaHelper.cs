@@ -529,15 +529,15 @@ namespace TelreVo.Game.Shared
         /// <summary>
         /// Returns the first unowned character in ascending point order. If all are owned, it
         /// returns the first owned one. With an empty list, or when the first entry has enum value
-        /// 0, it returns (eCharacterId)0.
+        /// 0, it returns eCharacterId.NULL.
         /// </summary>
         public static eCharacterId GetNextCharacterInLine(InventoryDto invDto, bool is_hero, CharacterData charData)
         {
             // ガチャ対象のものをソートして取得
             List<eCharacterId> sorted_char_list = GachaHelper.GetSortedGachaPossibleList(is_hero, charData);
 
-            eCharacterId owned_char  = (eCharacterId)0;
-            eCharacterId gacha_char = (eCharacterId)0;
+            eCharacterId owned_char  = eCharacterId.NULL;
+            eCharacterId gacha_char = eCharacterId.NULL;
 
             // リストの中から一番最初に所持していないものを返す
             for (int char_idx = 0; char_idx < sorted_char_list.Count; char_idx++)
@@ -551,16 +551,16 @@ namespace TelreVo.Game.Shared
                 else
                 {
                     // 一旦すでにポイント範囲内にあるものを所持している場合に確保しておく
-                    if (owned_char == (eCharacterId)0)
+                    if (owned_char == eCharacterId.NULL)
                         owned_char = sorted_char_list[char_idx];
                 }
             }
 
             // その時点でポイント範囲内にガチャていないものがない場合
-            if (gacha_char == (eCharacterId)0)
+            if (gacha_char == eCharacterId.NULL)
             {
                 // すでにポイント範囲内にあるものを所持しているなら優先
-                if (owned_char != (eCharacterId)0)   gacha_char = owned_char;
+                if (owned_char != eCharacterId.NULL)   gacha_char = owned_char;
             }
             return gacha_char;
         }

@@ -528,7 +528,7 @@ namespace TelreVo.Game.Shared
     public class StageCharacterResource
     {
         public StageCharacterResource() {
-            this.Id = (eCharacterId)0;
+            this.Id = eCharacterId.NULL;
         }
 
         [ProtoMember(1)]

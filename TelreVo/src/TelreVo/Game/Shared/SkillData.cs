@@ -235,9 +235,9 @@ namespace TelreVo.Game.Shared
 				if ( int.TryParse( param0, out param_val ) == false ) {
 					// 数値じゃない場合は 文字列として扱う
 
-					BlockId blockId = (BlockId)(0);
-					eElementTypeId elementTypeId = (eElementTypeId)(0);
-					eCharacterId characterId = (eCharacterId)(0);
+					BlockId blockId = BlockId.NULL;
+					eElementTypeId elementTypeId = eElementTypeId.NULL;
+					eCharacterId characterId = eCharacterId.NULL;
 
 					// blockId
 					// 数値に変換不可の値は文字列

@@ -279,17 +279,17 @@ namespace TelreVo.Game.Shared
         //　リリースエリア ( ここにないエリアは、デバッグ中） 
         public static eAreaId[] LiveAreas = new eAreaId[]
         {
-            (eAreaId)1,
-            (eAreaId)2,
-			(eAreaId)3,
-            (eAreaId)11,
-            (eAreaId)12,
+            eAreaId.ABS_AREA01_00,
+            eAreaId.ABS_AREA02_00,
+			eAreaId.ABS_AREA03_00,
+            eAreaId.ABS_MULTIPLAYER_AREA01_00,
+            eAreaId.ABS_EVENT01_AREA01_00,
          };
 
         //　リリース済みのマルチプレイステージ ( ここにないステージは、デバッグ中！） 
         public static eStageId[] LiveMultiplayerStage = new eStageId[]
         {
-        	(eStageId)37, (eStageId)38, (eStageId)39,
+        	eStageId.SBS_MULTIPLAYER_STAGE01, eStageId.SBS_MULTIPLAYER_STAGE02, eStageId.SBS_MULTIPLAYER_STAGE03,
         };
 
         public ProgressionData ProgressionData	{ get; set; }
