@@ -210,9 +210,9 @@ public class AvatarManager : MonoBehaviour
                 // missing key.
                 stages.RemoveAll(s => !friendsGrouped.ContainsKey(s));
 
-                var tmpVec = Vector3.zero;
-                GameObject tmpObj;
-                UIAvatar tmpAvatar;
+                var stagePosition = Vector3.zero;
+                GameObject avatarObject;
+                UIAvatar avatar;
                 for (int s = 0; s < stages.Count; s++)
                 {
                     if (!friendsAvatarGrouped.ContainsKey(stages[s]))
@@ -222,16 +222,16 @@ public class AvatarManager : MonoBehaviour
 
                     // Every avatar of a stage starts at the same anchor, so the group looks like
                     // one stack until expanded.
-                    tmpVec = GetFriendPosition(stages[s]);
+                    stagePosition = GetFriendPosition(stages[s]);
                     for (var j = 0; j < friendsGrouped[stages[s]].Count; j++)
                     {
-                        tmpObj = Instantiate(avatarPrefab) as GameObject;
-                        tmpObj.transform.parent = this.transform;
-                        tmpAvatar = tmpObj.GetComponent<UIAvatar>();
-                        tmpAvatar.Initialize(friendsGrouped[stages[s]][j]);
-                        tmpAvatar.evtAreaId = stages[s];
-                        tmpAvatar.SetPosition(tmpVec);
-                        friendsAvatarGrouped[stages[s]].Add(tmpAvatar);
+                        avatarObject = Instantiate(avatarPrefab) as GameObject;
+                        avatarObject.transform.parent = this.transform;
+                        avatar = avatarObject.GetComponent<UIAvatar>();
+                        avatar.Initialize(friendsGrouped[stages[s]][j]);
+                        avatar.evtAreaId = stages[s];
+                        avatar.SetPosition(stagePosition);
+                        friendsAvatarGrouped[stages[s]].Add(avatar);
                     }
                     // Snapshot of the stage's avatars for swipe navigation in the details panel.
                     var friendList = new List<UIAvatar>(friendsAvatarGrouped[stages[s]]);

@@ -211,12 +211,12 @@ public static class CampaignHelper
 			string[] data = output.ToString().Split ( new[] { ';' } );
 			for ( int i = 0; i < data.Length; i++ )
 			{
-				string[] d1 = data[i].Split ( new[] { ':' } );
+				string[] entry = data[i].Split ( new[] { ':' } );
 
 				try
 				{
-					eCharacterTypeId charaId = ( eCharacterTypeId )System.Enum.Parse( typeof( eCharacterTypeId ), d1[0] );
-					multiplierList[( int )charaId] = int.Parse ( d1[1] );
+					eCharacterTypeId charaId = ( eCharacterTypeId )System.Enum.Parse( typeof( eCharacterTypeId ), entry[0] );
+					multiplierList[( int )charaId] = int.Parse ( entry[1] );
 				}
 				catch ( Exception )
 				{

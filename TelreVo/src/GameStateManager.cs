@@ -237,12 +237,12 @@ GameStateManager
 		Type type
 	)
 	{
-		var array = stateStack.ToArray();
+		var states = stateStack.ToArray();
 		// ToArray lists the top first, so walking from the end returns the lowest matching state.
 		// Matches the exact type only, not subclasses.
-		for( int i = array.Length - 1 ; i >= 0 ; i-- )
+		for( int i = states.Length - 1 ; i >= 0 ; i-- )
 		{
-			var state = array[i];
+			var state = states[i];
 			if( state.GetType() == type )
 			{
 				return state;

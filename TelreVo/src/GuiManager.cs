@@ -1029,15 +1029,15 @@ public class GuiManager : MonoBehaviour {
 		if(string.IsNullOrEmpty(transitionName))
 			return null;
 		UITransition uit = null;
-		GameObject qq = Resources.Load("UI/Transition/" + transitionName) as GameObject;
-		if(qq == null)
+		GameObject transitionPrefab = Resources.Load("UI/Transition/" + transitionName) as GameObject;
+		if(transitionPrefab == null)
 			return null;
-		GameObject bgtrans_ret = Instantiate(qq) as GameObject;
-		uit = bgtrans_ret.GetComponent<UITransition>();
+		GameObject transitionObject = Instantiate(transitionPrefab) as GameObject;
+		uit = transitionObject.GetComponent<UITransition>();
 		if(uit == null)
 			return null;
-		bgtrans_ret.transform.parent = null;
-		bgtrans_ret.SetActive(false);
+		transitionObject.transform.parent = null;
+		transitionObject.SetActive(false);
 		return uit;
 	}
 

@@ -28,11 +28,11 @@ public struct HSLColor
 	
 	public HSLColor(Color c)
 	{
-		HSLColor temp = FromRGBA (c);
-		h = temp.h;
-		s = temp.s;
-		l = temp.l;
-		a = temp.a;
+		HSLColor hsl = FromRGBA (c);
+		h = hsl.h;
+		s = hsl.s;
+		l = hsl.l;
+		a = hsl.a;
 	}
 
 	public static HSLColor FromRGBA (Color c)

@@ -179,10 +179,10 @@ public class LoginGameState : GameState
     {
         if (loadProgressBar == null)
         {
-            GameObject tempObj = GameObject.Find("loadingPanel");
-            if (null != tempObj)
+            GameObject loadingPanel = GameObject.Find("loadingPanel");
+            if (null != loadingPanel)
             {
-                loadProgressBar = tempObj.GetComponent<LoadingProgressBar>();
+                loadProgressBar = loadingPanel.GetComponent<LoadingProgressBar>();
                 loadProgressBar.StartDotAnimation();                
             }
         }

@@ -27,10 +27,10 @@ public class StageButtonDropIn : MonoBehaviour
 	{
 		if (disable)
 		{
-			OnParticleEndDelete temp = tapLoopControl.GetComponent<OnParticleEndDelete>();
-			if (temp != null)
+			OnParticleEndDelete particleEndDelete = tapLoopControl.GetComponent<OnParticleEndDelete>();
+			if (particleEndDelete != null)
 			{
-				temp.ManualRelease();
+				particleEndDelete.ManualRelease();
 				tapLoopControl = null;
 			}
 		}

@@ -884,14 +884,14 @@ namespace TelreVo
 
             for (int i = 0; i < board.Slots.Length; ++i)
             {
-                Slot s0 = board.Slots[i];
+                Slot slot = board.Slots[i];
 
-                if (s0 == null || s0.isLocked || s0.block == null || !s0.block.IsMatchingEnabled)
+                if (slot == null || slot.isLocked || slot.block == null || !slot.block.IsMatchingEnabled)
                 {
                     continue;
                 }
 
-                if (s0.block.Id == group.id && HasPotentialMatchDestination(group, board, s0.block))
+                if (slot.block.Id == group.id && HasPotentialMatchDestination(group, board, slot.block))
                 {
                     return true;
                 }
@@ -1053,8 +1053,8 @@ namespace TelreVo
                     HexCoord n = HexUtils.GetNeighbour(hc, j);
                     // Find scans the whole group for every direction, so this costs six times the
                     // square of the group size.
-                    BlockInfo b1 = group.blocks.Find((BlockInfo bi) => { return bi.hc == n; });
-                    if (b1 == null || null == b1.block || b1.block.gameObject == null || null == b1.block.gameObject || !b1.block.gameObject.activeSelf)
+                    BlockInfo neighbourInfo = group.blocks.Find((BlockInfo bi) => { return bi.hc == n; });
+                    if (neighbourInfo == null || null == neighbourInfo.block || neighbourInfo.block.gameObject == null || null == neighbourInfo.block.gameObject || !neighbourInfo.block.gameObject.activeSelf)
                     {
                         continue;
                     }

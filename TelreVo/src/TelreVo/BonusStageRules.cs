@@ -44,22 +44,22 @@ namespace TelreVo
 			Board board = stage.Board;
 			// Coin bags and big coins beyond the configured caps are turned back into plain coins.
 			// Slots keep board order, so the first N found keep their special look.
-			Slot[] array = Array.FindAll<Slot>(board.Slots, (Slot s) => this.CheckCoinVisualType(s, eCoinVisualType.COIN_BAG));
-			Slot[] array2 = Array.FindAll<Slot>(board.Slots, (Slot s) => this.CheckCoinVisualType(s, eCoinVisualType.BIG_COIN));
-			int num = (int)GameDefinitions.DEF_STAGE_BONUS_COIN_BAG_MAX_COUNT;
+			Slot[] coinBagSlots = Array.FindAll<Slot>(board.Slots, (Slot s) => this.CheckCoinVisualType(s, eCoinVisualType.COIN_BAG));
+			Slot[] bigCoinSlots = Array.FindAll<Slot>(board.Slots, (Slot s) => this.CheckCoinVisualType(s, eCoinVisualType.BIG_COIN));
+			int coinBagIndex = (int)GameDefinitions.DEF_STAGE_BONUS_COIN_BAG_MAX_COUNT;
 			// Starting the index at the cap means nothing changes when there are no more than the
 			// cap's count of such tiles.
-			while (num < array.Length)
+			while (coinBagIndex < coinBagSlots.Length)
 			{
-				CoinBlock coinBlock = array[num].block as CoinBlock;
+				CoinBlock coinBlock = coinBagSlots[coinBagIndex].block as CoinBlock;
 				coinBlock.SetVisual(eCoinVisualType.COIN);
-				num++;
+				coinBagIndex++;
 			}
 			int i = (int)GameDefinitions.DEF_STAGE_BONUS_COIN_BIG_MAX_COUNT;
-			while (i < array2.Length)
+			while (i < bigCoinSlots.Length)
 			{
-				CoinBlock coinBlock2 = array2[i].block as CoinBlock;
-				coinBlock2.SetVisual(eCoinVisualType.COIN);
+				CoinBlock bigCoinBlock = bigCoinSlots[i].block as CoinBlock;
+				bigCoinBlock.SetVisual(eCoinVisualType.COIN);
 				i++;
 			}
 		}

@@ -221,11 +221,11 @@ namespace TelreVo
                 return;
             }
 
-            var temp = Vector3.one;
-            temp.x = scale;
-            temp.y = scale;
-            temp.z = 1f;
-            cachedSpriteTransform.localScale = temp;
+            var spriteScale = Vector3.one;
+            spriteScale.x = scale;
+            spriteScale.y = scale;
+            spriteScale.z = 1f;
+            cachedSpriteTransform.localScale = spriteScale;
         }
 
 
@@ -322,13 +322,13 @@ namespace TelreVo
             var c = HexUtils.WorldToHex(this.Position);
             // Starts at distance radius in direction 5, then walks radius steps along each of the
             // six sides; ring 2 yields 12 slots.
-            var c0 = HexUtils.GetNeighbourRadius(c, 5, radius);
+            var ringCoord = HexUtils.GetNeighbourRadius(c, 5, radius);
             for (int n = 0; n < HexUtils.MaxNeighbours; n++)
             {
                 for (int i = 0; i < radius; i++)
                 {
-                    slotPositions.Add(HexUtils.HexToWorld(ref c0));
-                    c0 = HexUtils.GetNeighbour(c0, (n + 1) % HexUtils.MaxNeighbours);
+                    slotPositions.Add(HexUtils.HexToWorld(ref ringCoord));
+                    ringCoord = HexUtils.GetNeighbour(ringCoord, (n + 1) % HexUtils.MaxNeighbours);
                 }
             }
         }

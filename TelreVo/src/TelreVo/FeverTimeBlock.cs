@@ -35,9 +35,9 @@ namespace TelreVo
         {
             base.OnRemoved(group, blockIndex, subBlockIndex);
 
-            Vector3 temp = Position;
-            temp.z = UIDepthDefinition.StageElements;
-            ObjectPool.Instance.SpawnObject(BoardVfx.Instance.fxDetonateFeverBomb, temp, null, null);
+            Vector3 fxPosition = Position;
+            fxPosition.z = UIDepthDefinition.StageElements;
+            ObjectPool.Instance.SpawnObject(BoardVfx.Instance.fxDetonateFeverBomb, fxPosition, null, null);
             ObjectPool.Instance.ReleaseObject(fxIdle);
             // Fever time is started with the logic's own duration on every detonation.
             Stage.Current.Logic.EnableFeverTime(Stage.Current.Logic.FeverDuration);

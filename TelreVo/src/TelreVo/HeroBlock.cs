@@ -503,10 +503,10 @@ namespace TelreVo
 
 		private void SpawnBonusMainAttack(Group group, int bonusIndex)
 		{
-			var temp = SpawnHero();
-			if (null != temp)
+			var hero = SpawnHero();
+			if (null != hero)
 			{
-				Hero = temp;
+				Hero = hero;
 				IncrementAttackerCount(group, true);
 				Hero.transform.position = Position + new Vector3(80, -50f, 0);
 				Hero.transform.localScale = Vector3.one;
@@ -600,12 +600,12 @@ namespace TelreVo
 
 		private StageHero SpawnHero()
 		{
-			var temp = Stage.Current.AddHero(Id, CharacterRole.Main);
-			if (null != temp)
+			var hero = Stage.Current.AddHero(Id, CharacterRole.Main);
+			if (null != hero)
 			{
-				temp.transform.parent = anchor;
-				temp.Initialize(Slot);
-				return temp;
+				hero.transform.parent = anchor;
+				hero.Initialize(Slot);
+				return hero;
 			}
 			return null;
 		}
