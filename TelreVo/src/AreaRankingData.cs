@@ -108,9 +108,7 @@ public class AreaRankingData
 		{
 			eAreaId areaId = (eAreaId)Enum.Parse(typeof(eAreaId), areaIdSearchString);
 
-			AreaRankingData areaRankingData = AreaRankingData.Get(areaId);
-
-			return areaRankingData;
+			return AreaRankingData.Get(areaId);
 		}
 		catch (SystemException)
 		{

@@ -472,8 +472,7 @@ using Random = UnityEngine.Random;
         /// </summary>
         public static Slot GetBombSlot(Stage current, Group group)
         {
-            Slot bombSlot = group.blocks[group.blocks.Count - 1].slot;
-            return bombSlot;
+            return group.blocks[group.blocks.Count - 1].slot;
         }
 
         /// <summary>

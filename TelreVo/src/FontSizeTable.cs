@@ -55,8 +55,7 @@ public class FontSizeTable : ScriptableObject
     /// </summary>
     public FontSizeElement GetFontSize(string font_name)
     {
-        var elem = sizeTable.Find(e => e.name == font_name);
-        return elem;
+        return sizeTable.Find(e => e.name == font_name);
     }
 
     /// <summary>

@@ -180,8 +180,7 @@ public class GameData : GameDataCommon
             // end.
             m.Seek(0, SeekOrigin.Begin);
 
-            T result = ProtoBuf.Serializer.Deserialize<T>(m);
-            return result;
+            return ProtoBuf.Serializer.Deserialize<T>(m);
         }
     }
 

@@ -433,8 +433,7 @@ public class MonsterGooPlanet : UIMultiplayerStageButton
 	public bool IsAllMonstersDefeated()
 	{
 		TelreVo.Game.ServiceModel.Dtos.ProgressionStageDto stageDto = PlayerHelper.GetStageDto(StageId, Player.Instance.UserState.Progression);
-		bool isAllMonsterDefeated = ( stageDto == null ) ? false : stageDto.AllMonsterDefeated;
-		return isAllMonsterDefeated;
+		return ( stageDto == null ) ? false : stageDto.AllMonsterDefeated;
 	}
 
     /// <summary>
@@ -476,8 +475,7 @@ public class MonsterGooPlanet : UIMultiplayerStageButton
 	public bool IsCollectedCoinReward()
 	{
 		TelreVo.Game.ServiceModel.Dtos.ProgressionStageDto stageDto = PlayerHelper.GetStageDto(StageId, Player.Instance.UserState.Progression);
-		bool isCollectedCoinReward = ( stageDto == null ) ? false : stageDto.CollectedCoinReward;
-		return isCollectedCoinReward;
+		return ( stageDto == null ) ? false : stageDto.CollectedCoinReward;
 	}
 
     /// <summary>

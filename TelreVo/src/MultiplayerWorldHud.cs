@@ -58,9 +58,7 @@ public class MultiplayerWorldHud : WorldHud
     {
         if ( MultiplayerPasscodeGenButton != null )
         {
-            string passcode = MultiplayerPasscodeGenButton.GeneratedPasscode;
-
-            return passcode;
+            return MultiplayerPasscodeGenButton.GeneratedPasscode;
         }
 
         return TelreVo.Multiplayer.NetworkPlayer.DEFAULT_PASSCODE;

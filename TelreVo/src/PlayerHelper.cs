@@ -980,8 +980,7 @@ public static class PlayerHelper
 		if ( allDtos == null )
 			return null;
 
-		ProgressionDto multiplayerProgression = allDtos.Find( p => p.AreaId == eAreaId.ABS_MULTIPLAYER_AREA01_00 );
-		return multiplayerProgression;
+		return allDtos.Find( p => p.AreaId == eAreaId.ABS_MULTIPLAYER_AREA01_00 );
 	}
 
 	/// <summary>

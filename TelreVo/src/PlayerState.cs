@@ -137,8 +137,7 @@ public class PlayerState
 
 	public float GetRescueBlockAppearChance()
 	{
-		float default_appear_chance = GameDefinitions.DEF_SHOP_MEDAL_MP_LUCKY_BOMB_DEFAULT_PERCENT;
-		return default_appear_chance;
+		return GameDefinitions.DEF_SHOP_MEDAL_MP_LUCKY_BOMB_DEFAULT_PERCENT;
     }
 
 	public void ConsumeElixir()
@@ -235,8 +234,7 @@ public class PlayerState
             string for_load = PlayerPreference.Get(PlayerPreference.ePreferences.newFlags);
             try
             {
-                NewFlags flags = JSONWrapper.Deserialize<NewFlags>(for_load);
-                return flags;
+                return JSONWrapper.Deserialize<NewFlags>(for_load);
             }
             catch (System.Exception exc)
             {
@@ -246,8 +244,7 @@ public class PlayerState
         }
 
         // No NewFlags, new one
-        NewFlags flagsNew = new NewFlags();
-        return flagsNew;
+        return new NewFlags();
     }
 
     public static void UpdateNewDecoration(eSkillId boostId, int lv, bool add)

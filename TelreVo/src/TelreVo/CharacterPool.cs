@@ -117,9 +117,7 @@ namespace TelreVo
 
 		public StageFriendPic AllocateFriendPicInstance(int q, int r, Multiplayer.NetworkPlayer pPlayer)
 		{
-			StageFriendPic newInstance = StageFriendPic.CreateNewInstance (baseFriendTemplate, q, r, pPlayer);
-
-			return newInstance;
+			return StageFriendPic.CreateNewInstance (baseFriendTemplate, q, r, pPlayer);
 		}
 
         public void LoadHeroTemplate(CharacterRole role, eCharacterId characterId, int level, int skillLevel)

@@ -751,8 +751,7 @@ namespace TelreVo.Game.Shared
 			totalRank += GetCharacterTotalRankValueOfType(invDto, eCharacterTypeId.CTY_CHAR_FOOD_HERO, charData, skillData);
 			totalRank += GetCharacterTotalRankValueOfType(invDto, eCharacterTypeId.CTY_CHAR_BOSS_MONSTER, charData, skillData);
 			totalRank += GetCharacterTotalRankValueOfType(invDto, eCharacterTypeId.CTY_CHAR_CANDY_MONSTER, charData, skillData);
-			int maxLevelFromCharacterRankValueCount = charData.GetMaxLevelFromCharacterRankValueCount(totalRank, char_type);
-			return maxLevelFromCharacterRankValueCount;
+			return charData.GetMaxLevelFromCharacterRankValueCount(totalRank, char_type);
 		}
 
 		/// <summary>

@@ -51,8 +51,7 @@ namespace TelreVo.Game.Shared
 		/// </summary>
 		public RankingPlayerRange GetGroup(int playerCount)
 		{
-			var group = rewards.Find(r => r.Min <= playerCount && playerCount <= r.Max);
-			return group;
+			return rewards.Find(r => r.Min <= playerCount && playerCount <= r.Max);
 		}
 
 		/// <summary>
@@ -74,8 +73,7 @@ namespace TelreVo.Game.Shared
 		/// </summary>
 		public RankRange GetRankRange(RankingPlayerRange group, int rank)
 		{
-			var rankRange = group.Ranks.Find(r => r.Min <= rank && rank <= r.Max);
-			return rankRange;
+			return group.Ranks.Find(r => r.Min <= rank && rank <= r.Max);
 		}
 	}
 }
