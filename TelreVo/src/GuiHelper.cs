@@ -36,21 +36,21 @@ public static class GuiHelper
 			ResponseStayOffline = stayOffline;
 			ResponseRetry = retry;
 			// A purge opens the message box with three-level control instead of normal control.
-			eGUI_Control eGUI_Control2 = ((!purge) ? eGUI_Control.GUI_NORMAL : eGUI_Control.GUI_3_LEVELS);
-			GuiManager.Instance.OpenUIPanel(eGUI_Id.GUI_MESSAGE_BOX, eGUI_Control2, delegate(UIPanel panel)
+			eGUI_Control control = ((!purge) ? eGUI_Control.GUI_NORMAL : eGUI_Control.GUI_3_LEVELS);
+			GuiManager.Instance.OpenUIPanel(eGUI_Id.GUI_MESSAGE_BOX, control, delegate(UIPanel panel)
 			{
-				UIMessageBox uIMessageBox = panel as UIMessageBox;
+				UIMessageBox messageBox = panel as UIMessageBox;
 				Localization localization = GameData.Instance.Localization;
 				// Retry is wired to the confirm slot and stay-offline to the second slot, so
 				// swapping the two handler arguments swaps the button meanings.
-				uIMessageBox._Show(localization.Get(eLocalizationId.LOCALIZATION_635), localization.Get(eLocalizationId.LOCALIZATION_636), delay_callback, HandleRetry, HandleStayOffline, null, localization.Get(eLocalizationId.LOCALIZATION_637), localization.Get(eLocalizationId.LOCALIZATION_7352), false, false);
-				uIMessageBox.btnClose.SetActive(false);
-				Vector3 position = uIMessageBox.gameObject.transform.position;
+				messageBox._Show(localization.Get(eLocalizationId.LOCALIZATION_635), localization.Get(eLocalizationId.LOCALIZATION_636), delay_callback, HandleRetry, HandleStayOffline, null, localization.Get(eLocalizationId.LOCALIZATION_637), localization.Get(eLocalizationId.LOCALIZATION_7352), false, false);
+				messageBox.btnClose.SetActive(false);
+				Vector3 position = messageBox.gameObject.transform.position;
 				// The box is pushed to z = -3000 so that it draws in front of the rest of the
 				// interface.
 				position.z = -3000f;
-				uIMessageBox.gameObject.transform.position = position;
-				uIMessageBox.SetActive(false);
+				messageBox.gameObject.transform.position = position;
+				messageBox.SetActive(false);
 			});
 		}
 	}
@@ -334,9 +334,9 @@ public static class GuiHelper
 			}
 			for (int j = 0; j < sprites.Length; j++)
 			{
-				Color color2 = sprites[j].color;
-				color2.a = blend_a;
-				sprites[j].color = color2;
+				Color spriteColor = sprites[j].color;
+				spriteColor.a = blend_a;
+				sprites[j].color = spriteColor;
 			}
 			yield return null;
 		}
@@ -419,8 +419,8 @@ public static class GuiHelper
 			}
 			for (int j = 0; j < ex3dSprites.Length; j++)
 			{
-				Color color2 = ex3dSprites[j].color;
-				ex3dSprites[j].color = new Color(color2.r, color2.g, color2.b, newAlpha);
+				Color spriteColor = ex3dSprites[j].color;
+				ex3dSprites[j].color = new Color(spriteColor.r, spriteColor.g, spriteColor.b, newAlpha);
 			}
 			for (int k = 0; k < uiTxts.Length; k++)
 			{

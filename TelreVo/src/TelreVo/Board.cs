@@ -1042,12 +1042,12 @@ public class Board {
     void RestoreUndoBlocks() {
         for (int i = 0; i < Slots.Length; ++i) {
             UndoBlock undoBlock = undoBlocks[i];
-            Block undoBlock2 = undoBlock.block;
+            Block savedBlock = undoBlock.block;
             // Restoring moves each saved block back to its saved slot position and marks the board
             // as restored.
-            if (undoBlock2 != null && undoBlock2.IsInPlace) {
-                undoBlock2.Position = undoBlock.position;
-                Slots[i].block = undoBlock2;
+            if (savedBlock != null && savedBlock.IsInPlace) {
+                savedBlock.Position = undoBlock.position;
+                Slots[i].block = savedBlock;
                 WasRestored = true;
             }
             undoBlock.block = null;
