@@ -532,11 +532,11 @@ using Random = UnityEngine.Random;
             int targetQ = targetHc.q;
             for (int size = 0; size < radius; size++)
             {
-                int vHC = vBombLeft + size;
+                int column = vBombLeft + size;
                 // Columns wrap around the board's edge, so a band near one edge continues on the
                 // other.
-                vHC %= HexUtils.Columns;
-                if (vHC == targetQ)
+                column %= HexUtils.Columns;
+                if (column == targetQ)
                     return true;
             }
 

@@ -220,10 +220,10 @@ public class GameData : GameDataCommon
           eLanguages previousLanguage = eLanguages.en;
           if (PlayerPrefs.HasKey(PlayerPreference.ePreferences.previousLanguage.ToString()))
           {
-              string test = PlayerPrefs.GetString(PlayerPreference.ePreferences.previousLanguage.ToString());
+              string storedLanguage = PlayerPrefs.GetString(PlayerPreference.ePreferences.previousLanguage.ToString());
               try
               {
-                  previousLanguage = (eLanguages)Enum.Parse(typeof(eLanguages), test);
+                  previousLanguage = (eLanguages)Enum.Parse(typeof(eLanguages), storedLanguage);
               }
               catch (Exception)
               {
@@ -255,10 +255,10 @@ public class GameData : GameDataCommon
 
         if (PlayerPreference.HasKey(PlayerPreference.ePreferences.language))
         {
-            string test = PlayerPrefs.GetString(PlayerPreference.ePreferences.language.ToString());
+            string storedLanguage = PlayerPrefs.GetString(PlayerPreference.ePreferences.language.ToString());
             try
             {
-                preferredLanguage = (eLanguages)Enum.Parse(typeof(eLanguages), test);
+                preferredLanguage = (eLanguages)Enum.Parse(typeof(eLanguages), storedLanguage);
             }
             catch (Exception)
             {

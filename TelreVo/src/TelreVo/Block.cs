@@ -696,13 +696,13 @@ namespace TelreVo
 			{
 				for (int i = 0; i < Characters.Count; i++)
 				{
-					StageCharacter cSC = Characters[i];
-					StageMonster cSM = cSC as StageMonster;
-					if (cSM == null)
+					StageCharacter character = Characters[i];
+					StageMonster monster = character as StageMonster;
+					if (monster == null)
 						continue;
-					if ((cSM.IsDead) || (cSM.IsCollected))
+					if ((monster.IsDead) || (monster.IsCollected))
 						continue;
-					cSM.SetHintScale(enable, jump, reset);
+					monster.SetHintScale(enable, jump, reset);
 				}
 			}
 		}

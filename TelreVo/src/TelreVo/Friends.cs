@@ -416,9 +416,9 @@ namespace TelreVo {
                     // Non-best-friend lists sort by combined closeness, highest first; for example
                     // 3+4=7 comes before 5+1=6.
                     dlist.Sort((l, r) => {
-                        int rInt = r.Dto.MyCloseness + r.Dto.TheirCloseness;
-                        int lInt = l.Dto.MyCloseness + l.Dto.TheirCloseness;
-                        return rInt.CompareTo(lInt);
+                        int rightCloseness = r.Dto.MyCloseness + r.Dto.TheirCloseness;
+                        int leftCloseness = l.Dto.MyCloseness + l.Dto.TheirCloseness;
+                        return rightCloseness.CompareTo(leftCloseness);
                     });
                 }
                 if (doneCallback != null) {
