@@ -93,8 +93,8 @@ public class AreaRankingData
 	public static AreaRankingData Get(eStageId stageId)
 	{
 		string pattern = @"AREA\d+";
-		Regex pv = new Regex(pattern);
-		string areaIdSearchString = pv.Match(stageId.ToString()).ToString();
+		Regex areaRegex = new Regex(pattern);
+		string areaIdSearchString = areaRegex.Match(stageId.ToString()).ToString();
 		if (string.IsNullOrEmpty(areaIdSearchString))
 		{
 			return null;

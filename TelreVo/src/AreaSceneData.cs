@@ -61,13 +61,13 @@ public class AreaSceneData : ScriptableObject
 
 	public StageNodeData GetStageNodeData( eEventAreaId eventAreaId )
 	{
-		AreaNodeData afd = GetAreaNodeData(eventAreaId);
+		AreaNodeData areaNodeData = GetAreaNodeData(eventAreaId);
 		
-		if( afd == null)
+		if( areaNodeData == null)
 			return null;
 
 		// Stages are looked up only inside the area that the event id's name maps to.
-		return afd.StageNodeList.Find( (data) => data.id == eventAreaId );
+		return areaNodeData.StageNodeList.Find( (data) => data.id == eventAreaId );
 	}
 
 	/// <summary>

@@ -2415,9 +2415,9 @@ public class Board {
 
     void RefreshMonsterAlpha() {
         for (int j = 0; j < Stage.Current.Monsters.Count; ++j) {
-            StageMonster mr = Stage.Current.Monsters[j];
-            if (mr.isBoss) continue;
-            mr.SetOnPlayerInput();
+            StageMonster monster = Stage.Current.Monsters[j];
+            if (monster.isBoss) continue;
+            monster.SetOnPlayerInput();
         }
     }
 

@@ -200,18 +200,18 @@ public class Group
 
 	private void SpawnBonusMain(int subBlockIndex, float mainDelay)
 	{
-		StageHero sub = Stage.Current.AddHero(id, CharacterRole.Main);
-		if(sub != null)
+		StageHero hero = Stage.Current.AddHero(id, CharacterRole.Main);
+		if(hero != null)
 		{
 			// increment the right type!
-			IncrementSubSpawnCount(sub);
+			IncrementSubSpawnCount(hero);
 
-			sub.Initialize(null);
-			sub.transform.position = HexUtils.HexToWorld(SubSpawnLocation.q, SubSpawnLocation.r);
-			sub.transform.localScale = Vector3.one;
-			sub.SetAttackParameters(mainDelay + GameConfig.Instance.NormalJetIceBreakDelay + subBlockIndex * 0.1f, 1.1f, 1, subBlockIndex, this);
-			sub.Attack(Targets, this, true);
-			SetLastHero(sub, true);
+			hero.Initialize(null);
+			hero.transform.position = HexUtils.HexToWorld(SubSpawnLocation.q, SubSpawnLocation.r);
+			hero.transform.localScale = Vector3.one;
+			hero.SetAttackParameters(mainDelay + GameConfig.Instance.NormalJetIceBreakDelay + subBlockIndex * 0.1f, 1.1f, 1, subBlockIndex, this);
+			hero.Attack(Targets, this, true);
+			SetLastHero(hero, true);
 		}
 	}
 
