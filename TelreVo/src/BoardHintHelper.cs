@@ -69,7 +69,7 @@ public class BoardHintHelper
         for (int i = 0; i < group.blocks.Count; i++)
         {
             TelreVo.BlockInfo blockInfo = group.blocks[i];
-            for (int dir = 0; dir < 6; dir++)
+            for (int dir = 0; dir < TelreVo.HexUtils.MaxNeighbours; dir++)
             {
                 if (TelreVo.HexUtils.GetNeighbour(touchBlock.Slot.hc, dir) ==
                     blockInfo.block.Slot.hc)

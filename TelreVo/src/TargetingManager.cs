@@ -308,7 +308,7 @@ public class TargetingManager
 					return true; // this group overlaps the island
 				// Six neighbours per hex; neighbours off the board have no slot and are skipped
 				// before indexing.
-				for (int n = 0; n < 6; n++) { // for all neighbours
+				for (int n = 0; n < HexUtils.MaxNeighbours; n++) { // for all neighbours
 					HexCoord hc = HexUtils.GetNeighbour( holder.hc.q, holder.hc.r, n );
 					Slot slot = TelreVo.Stage.Current.Board.GetSlot (hc);
 					if (slot == null)

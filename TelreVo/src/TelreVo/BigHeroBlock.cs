@@ -112,7 +112,7 @@ namespace TelreVo
             Blocks = new List<Block>();
             var board = Stage.Current.Board;
             var hc = HexUtils.GetNeighbourRadius(centerHc, 4, radius);
-            for (int dir = 0; dir < 6; dir++)
+            for (int dir = 0; dir < HexUtils.MaxNeighbours; dir++)
             {
                 for (int i = 0; i < radius; i++, hc = HexUtils.GetNeighbour(hc, dir))
                 {

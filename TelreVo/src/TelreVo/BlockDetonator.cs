@@ -107,7 +107,7 @@ namespace TelreVo
             // Starts at distance radius in direction 4, then walks radius steps along each of the
             // six directions, tracing exactly the 6 * radius hexes of that ring.
             HexCoord hc = HexUtils.GetNeighbourRadius(centerHc, 4, radius);
-            for (int j = 0; j < 6; ++j)
+            for (int j = 0; j < HexUtils.MaxNeighbours; ++j)
             {
                 for (int i = 0; i < radius; ++i)
                 {

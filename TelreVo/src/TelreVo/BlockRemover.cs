@@ -768,7 +768,7 @@ namespace TelreVo
 
                 HexCoord hc = slot.hc;
 
-                for (int j = 0; j < 6; j++)
+                for (int j = 0; j < HexUtils.MaxNeighbours; j++)
                 {
                     HexCoord n = HexUtils.GetNeighbour(hc.q, hc.r, j);
                     Slot nslot = board.GetSlot(n);
@@ -916,7 +916,7 @@ namespace TelreVo
                     continue;
                 }
 
-                for (int j = 0; j < 6; ++j)
+                for (int j = 0; j < HexUtils.MaxNeighbours; ++j)
                 {
                     HexCoord n = HexUtils.GetNeighbour(bi.hc, j);
 
@@ -954,7 +954,7 @@ namespace TelreVo
             slot.isLocked = true;
 
             int ret = 0;
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < HexUtils.MaxNeighbours; i++)
             {
                 HexCoord hc = HexUtils.GetNeighbour(slot.hc.q, slot.hc.r, i);
                 Slot nslot = board.GetSlot(hc);
@@ -1048,7 +1048,7 @@ namespace TelreVo
 
                 HexCoord hc = blockInfo.hc;
                 int connections = 0;
-                for (int j = 0; j < 6; j++)
+                for (int j = 0; j < HexUtils.MaxNeighbours; j++)
                 {
                     HexCoord n = HexUtils.GetNeighbour(hc, j);
                     // Find scans the whole group for every direction, so this costs six times the

@@ -946,7 +946,7 @@ public class Board {
         HexCoord hc = slot.hc;
         blockInfos.Add(new BlockInfo(slot, ShiftHintDelay));
 
-        for (int i = 0; i < 6; ++i) {
+        for (int i = 0; i < HexUtils.MaxNeighbours; ++i) {
             HexCoord direction = HexUtils.GetNeighbour(hc.q, hc.r, i);
             Slot next = GetSlot(direction);
             if (next != null && !next.isLocked)
@@ -970,7 +970,7 @@ public class Board {
         HexCoord hc = slot.hc;
         blockInfos.Add(new BlockInfo(slot, ShiftHintDelay));
 
-        for (int i = 0; i < 6; ++i) {
+        for (int i = 0; i < HexUtils.MaxNeighbours; ++i) {
             HexCoord direction = HexUtils.GetNeighbour(hc.q, hc.r, i);
             Slot next = GetSlot(direction);
             if (next != null && !next.isRecursiveLocked)
@@ -1216,7 +1216,7 @@ public class Board {
                 // each slot will have its unique fromBasePos, we need to be sure we use the correct one.
 
                 // Calculate neighbors with candidate match.
-                for (int i = 0; i < 6; ++i) {
+                for (int i = 0; i < HexUtils.MaxNeighbours; ++i) {
                     HexCoord n = HexUtils.GetNeighbour(hc.q, hc.r, i);
                     Slot s = GetSlot(n);
                     // A target must be swappable and of a different Id. Swapping with a same-Id
@@ -2220,7 +2220,7 @@ public class Board {
                 HexCoord hc = slot.hc;
                 int connectionMask = 0;
                 // Update neighbor connections.
-                for (int i = 0; i < 6; ++i) {
+                for (int i = 0; i < HexUtils.MaxNeighbours; ++i) {
                     HexCoord nhc = HexUtils.GetNeighbour(hc, i);
                     Slot neighbor = GetSlot(nhc);
                     if (null == neighbor || null == neighbor.block || !neighbor.block.gameObject.activeSelf || !neighbor.block.IsInPlace || !neighbor.block.IsMatchingEnabled)
@@ -2608,7 +2608,7 @@ public class Board {
             HexCoord hc = fromSlot.hc;
             int fromGroupConnections = 0;
             // Check each neighbour block if the dude is same as the group.
-            for (int j = 0; j < 6; ++j) {
+            for (int j = 0; j < HexUtils.MaxNeighbours; ++j) {
                 HexCoord nhc = HexUtils.GetNeighbour(hc, j);
                 Slot neighbor = GetSlot(nhc);
                 if (null == neighbor || null == neighbor.block || neighbor.block.Id != id)

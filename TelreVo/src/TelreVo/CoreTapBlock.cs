@@ -134,7 +134,7 @@ namespace TelreVo
 
             // Walks the ring of radius 1: it starts at neighbour direction 4 and steps once in
             // each of the six directions, which visits all six neighbours once.
-            for (int i = 0; i < 6; ++i)
+            for (int i = 0; i < HexUtils.MaxNeighbours; ++i)
             {
                 for (int k = 0; k < 1; ++k)
                 {
@@ -159,7 +159,7 @@ namespace TelreVo
             var hc = HexUtils.GetNeighbourRadius(centerHc, 4, 1);
             var position = this.Slot.Position;
 
-            for (int i = 0; i < 6; ++i)
+            for (int i = 0; i < HexUtils.MaxNeighbours; ++i)
             {
                 // The step to the next ring slot sits in the loop header so that it still runs
                 // when a slot is skipped by continue.
@@ -205,7 +205,7 @@ namespace TelreVo
 
             var hc = HexUtils.GetNeighbourRadius(centerHc, 4, radius);
 
-            for (int i = 0; i < 6; ++i)
+            for (int i = 0; i < HexUtils.MaxNeighbours; ++i)
             {
                 for (int k = 0; k < radius; ++k)
                 {

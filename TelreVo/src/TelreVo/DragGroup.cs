@@ -337,7 +337,7 @@ namespace TelreVo
                 DragInfo a = this.dragInfos[i];
                 HexCoord ahc = a.fromSlot.hc;
                 int connections = 0;
-                for (int neighbourIndex = 0; neighbourIndex < 6; ++neighbourIndex)
+                for (int neighbourIndex = 0; neighbourIndex < HexUtils.MaxNeighbours; ++neighbourIndex)
                 {
                     HexCoord hc = HexUtils.GetNeighbour(ahc, neighbourIndex);
                     // Finds a neighbour only among dragged blocks, so connections describe the

@@ -965,7 +965,7 @@ public class Group
 			
 			Slot slot = bi.slot;
 			HexCoord slotHc = slot.hc;
-			for(int dir = 0; dir < 6; ++dir)
+			for(int dir = 0; dir < HexUtils.MaxNeighbours; ++dir)
 			{
 				HexCoord neighbourHc = HexUtils.GetNeighbour(slotHc.q, slotHc.r, dir);
 				Slot neighbourSlot = board.GetSlot(neighbourHc);

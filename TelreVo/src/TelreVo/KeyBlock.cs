@@ -45,7 +45,7 @@ namespace TelreVo
 				return door;
 			board = Stage.Current.Board;
 			// Checks this slot first, then its six hex neighbours.
-			for (int i = 0; i < 6; i++)
+			for (int i = 0; i < HexUtils.MaxNeighbours; i++)
 			{
 				var nhc = HexUtils.GetNeighbour(slot.hc, i);
 				var ns = board.GetSlot(nhc);
