@@ -539,8 +539,7 @@ public class GuiManager : MonoBehaviour {
 		// A call made during a transition is buffered and replayed by Update once the transition
 		// ends; the panel is returned straight away so the caller can set it up.
 		if (isPanelTransitionPlaying) {
-			UIPanelBufferItem item = new UIPanelBufferItem() { panel = p, control = gui_control, bgTransition = Background_transition };
-			panelOpenBuffer.Add(item);
+			panelOpenBuffer.Add(new UIPanelBufferItem() { panel = p, control = gui_control, bgTransition = Background_transition });
 			return p;
 		}
 		StartCoroutine(UIPanelOpenTransition(p, gui_control, Background_transition));

@@ -212,8 +212,7 @@ public class MultiplayerFriendResultState : GameState
         }
         parseResultDataFromServer(resp);
         // The server's player data replaces the local state before the results are broadcast.
-        var dto = resp.GetPlayerResponseDto;
-        Player.Instance.InitializeFromServerLocal(dto);
+        Player.Instance.InitializeFromServerLocal(resp.GetPlayerResponseDto);
 
         //--for non-host
         MultiplayerManager.Instance.SendActEndGameServerResultScore(ResultDataFromServer);

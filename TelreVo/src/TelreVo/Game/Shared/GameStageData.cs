@@ -143,8 +143,7 @@ namespace TelreVo.Game.Shared
 
             if ( stage != null )
             {
-                var properties = stage.Properties;
-                foreach (StagePropertiesResource prop in properties)
+                foreach (StagePropertiesResource prop in stage.Properties)
                 {
                     // Requires at least one entry in ReqValues whenever ReqType is not None; the
                     // first value must be non-zero to count as having star sticks.
