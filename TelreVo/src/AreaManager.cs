@@ -316,7 +316,7 @@ public class AreaManager : MonoBehaviour
 		eStageId stageId = (eStageId) Enum.Parse (typeof(eStageId), stageIdStr);
 		// A zero stage id counts as no stage; unknown names make Enum.Parse throw before this
 		// check.
-		if (stageId == 0)
+		if (stageId == eStageId.NULL)
 			return false;
 
 		eEventAreaId eventAreaId = PlayerHelper.GetEventAreaFromInner<eStageId>(stageId, GameData.Instance.ProgressionData);
@@ -330,7 +330,7 @@ public class AreaManager : MonoBehaviour
 			return false;
 
 		eStageId stageId = (eStageId) Enum.Parse (typeof(eStageId), stageIdStr);
-		if (stageId == 0) 
+		if (stageId == eStageId.NULL) 
 			return false;
 		
 		eEventAreaId eventAreaId = PlayerHelper.GetEventAreaFromInner<eStageId>(stageId, GameData.Instance.ProgressionData);

@@ -441,14 +441,14 @@ public class AvatarManager : MonoBehaviour
             }
 
             // Stops at the latest progression entry holding a qualifying stage.
-            if (farthestStageId != 0)
+            if (farthestStageId != eStageId.NULL)
             {
                 break;
             }
         }
 
         // With nothing collected, stage id 1 is used so the avatar still gets a node.
-        if (farthestStageId == 0)
+        if (farthestStageId == eStageId.NULL)
         {
             farthestStageId = eStageId.SBS_AREA01_NORMAL_STAGE01;
         }
@@ -465,7 +465,7 @@ public class AvatarManager : MonoBehaviour
         var farthestStageId = PlayerState.GetFarthestClearedStage(progression, eStageTypeId.STY_NORMAL, eStageTypeId.STY_BONUS);
         //Get eventAreaId from inner
         var farthestEventAreaId = PlayerHelper.GetEventAreaFromInner(farthestStageId, GameData.Instance.ProgressionData);
-        if (farthestEventAreaId == 0)
+        if (farthestEventAreaId == eEventAreaId.NULL)
         {
             //The player doesn't not reach the first evtArea yet
             return eEventAreaId.SBS_AREA01_NEW_STAGE01;

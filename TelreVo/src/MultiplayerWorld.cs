@@ -329,7 +329,7 @@ public class MultiplayerWorld : World
 	{
 		// bossCharacterIdList is indexed by stage position, so it has to hold at least as many
 		// entries as stageIdArray; an id of 0 means no boss portrait.
-		if (bossCharacterIdList [currentIndex] != 0) {
+		if (bossCharacterIdList [currentIndex] != eCharacterId.NULL) {
 			planetMain.monsterIcon.gameObject.SetActive (true);
 			StageCharacter.LoadFaceIntoSprite (planetMain.monsterIcon, World.bossCharacterIdList[currentIndex], World.bossSkillIdList[currentIndex], World.bossSkillLevelList[currentIndex]);
 		} else {
@@ -343,7 +343,7 @@ public class MultiplayerWorld : World
 			nextIndex = 0;
 		}
 
-		if (bossCharacterIdList [nextIndex] != 0) {
+		if (bossCharacterIdList [nextIndex] != eCharacterId.NULL) {
 			planetNext.monsterIcon.gameObject.SetActive (true);
 			StageCharacter.LoadFaceIntoSprite (planetNext.monsterIcon, World.bossCharacterIdList[nextIndex], World.bossSkillIdList[nextIndex], World.bossSkillLevelList[nextIndex]);
 		} else {
@@ -355,7 +355,7 @@ public class MultiplayerWorld : World
 			nextIndex2 = 0;
 		}
 			
-		if (bossCharacterIdList [nextIndex2] != 0) {
+		if (bossCharacterIdList [nextIndex2] != eCharacterId.NULL) {
 			planetNext2.monsterIcon.gameObject.SetActive (true);
 			StageCharacter.LoadFaceIntoSprite (planetNext2.monsterIcon, World.bossCharacterIdList[nextIndex2], World.bossSkillIdList[nextIndex2], World.bossSkillLevelList[nextIndex2]);
 		} else {
@@ -367,7 +367,7 @@ public class MultiplayerWorld : World
 			prevIndex = lastIndex;
 		}
 
-		if (bossCharacterIdList [prevIndex] != 0) {
+		if (bossCharacterIdList [prevIndex] != eCharacterId.NULL) {
 			planetPrev.monsterIcon.gameObject.SetActive (true);
 			StageCharacter.LoadFaceIntoSprite (planetPrev.monsterIcon, World.bossCharacterIdList[prevIndex], World.bossSkillIdList[prevIndex], World.bossSkillLevelList[prevIndex]);
 		} else {

@@ -12,7 +12,7 @@ public class StageDependantEffect : MonoBehaviour {
 
         // An event area of zero always shows the effect; otherwise the effect shows only once the
         // player's progression has unlocked that area.
-        if (eventAreaId == 0 || PlayerHelper.IsEventAreaAvailable(this.eventAreaId, Player.Instance.UserState.Progression)) {
+        if (eventAreaId == eEventAreaId.NULL || PlayerHelper.IsEventAreaAvailable(this.eventAreaId, Player.Instance.UserState.Progression)) {
             vfx.Play();
         } else {
             gameObject.SetActive(false);
