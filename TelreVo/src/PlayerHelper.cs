@@ -1245,7 +1245,7 @@ public static class PlayerHelper
 		List<LunchBoxItemDto> result = new List<LunchBoxItemDto>();
 		// Creates one slot for each element value from 1 to 5, so a default selection always has
 		// five slots in that order.
-		for ( int iElem = 1; iElem < 6; ++iElem )
+		for ( int iElem = 1; iElem < (int)eElementTypeId.COUNT; ++iElem )
 		{
 			eElementTypeId elemType = ( eElementTypeId ) iElem;
 			LunchBoxItemDto sel = new LunchBoxItemDto();

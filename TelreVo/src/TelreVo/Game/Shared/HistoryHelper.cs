@@ -155,7 +155,7 @@ namespace TelreVo.Game.Shared
             // エレメント別平均コンボ数データから、一番多いエレメントを取得
             eElementTypeId ret = eElementTypeId.ETY_FIRE;
             float max = -1;
-            for (int elem_type_idx = 0; elem_type_idx < 6; elem_type_idx++)
+            for (int elem_type_idx = 0; elem_type_idx < (int)eElementTypeId.COUNT; elem_type_idx++)
             {
                 eElementTypeId elem_type = (eElementTypeId)elem_type_idx;
                 if (elem_type == eElementTypeId.NULL)
