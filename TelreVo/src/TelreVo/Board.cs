@@ -2325,26 +2325,26 @@ public class Board {
         }
 
         List<Block> blocks = new List<Block>();
-        List<Block> blocks2 = new List<Block>();
+        List<Block> allBlocks = new List<Block>();
 
         List<Group> sources = new List<Group>();
         Color dragColor = BoardConfig.Instance.JoinToDragGroupHighlightColor;
         float flashDuration = 0.3f;
         dragGroup.Flash(dragColor, flashDuration);
         GetBlocksMatchingDragGroup(blocks, sources);
-        GetRemovedBlocksMatchingDragGroup(blocks2, sources);
-        blocks2.AddRange(blocks);
-        if (blocks2.Count == 0) {
+        GetRemovedBlocksMatchingDragGroup(allBlocks, sources);
+        allBlocks.AddRange(blocks);
+        if (allBlocks.Count == 0) {
             dragGroup.EnableOutline(true);
             dragGroup.DrawOutline();
             return;
         }
 
         // Mark only the blocks that have found the right predecessors
-        if ((dragGroup.dragInfos[0].block != null) && blocks2.Count >= Stage.Current.Logic.ValidMatchCountForId(dragGroup.dragInfos[0].block.Id)) {
-            for (int i = 0; i < blocks2.Count; i++) {
-                if (blocks2[i] != null) {
-                    blocks2[i].ShowCrack(true);
+        if ((dragGroup.dragInfos[0].block != null) && allBlocks.Count >= Stage.Current.Logic.ValidMatchCountForId(dragGroup.dragInfos[0].block.Id)) {
+            for (int i = 0; i < allBlocks.Count; i++) {
+                if (allBlocks[i] != null) {
+                    allBlocks[i].ShowCrack(true);
                 }
             }
         }
@@ -2355,7 +2355,7 @@ public class Board {
             DragInfo dragInfo = dragGroup.dragInfos[i];
             // Ignore the snapped blocks as they dont't have highlighting outline.
             if (dragInfo.block != null && dragInfo.fromSlot.Position != dragInfo.block.Position) {
-                blocks2.Remove(dragInfo.block);
+                allBlocks.Remove(dragInfo.block);
                 enable = true;
                 ++numInDragGroup;
             }
@@ -2366,29 +2366,29 @@ public class Board {
             Color color = dragGroup.dragInfos[0].block.GetColor();
             color.a = 1;
             //Remove the invalid blocks using blockSwapAnimation
-            for (int i = blocks2.Count - 1; i >= 0; --i) {
+            for (int i = allBlocks.Count - 1; i >= 0; --i) {
                 // Blocks in a swap animation are removed from the outline but still count toward
                 // the match size.
-                if (null != blockSwapAnimations.Find(b => b.swapBlock == blocks2[i])) {
-                    blocks2.RemoveAt(i);
+                if (null != blockSwapAnimations.Find(b => b.swapBlock == allBlocks[i])) {
+                    allBlocks.RemoveAt(i);
                     ++numInDragGroup;
                 }
             }
 
             if (DragGroupRefreshEvent != null)
-                DragGroupRefreshEvent(blocks2);
+                DragGroupRefreshEvent(allBlocks);
             groupOutline.Enable(true);
 
-            bool isEqual = groupOutline.IsEqualToBlocks(blocks2, color);
-            groupOutline.SetPoints(blocks2, color);
+            bool isEqual = groupOutline.IsEqualToBlocks(allBlocks, color);
+            groupOutline.SetPoints(allBlocks, color);
             
             StageLogic stageLogic = Stage.Current.Logic;
             // Charging needs an outline unchanged since last tick, enough blocks for the stage
             // minimum including the drag blocks, and EnableCharge.
-            bool canCharge = isEqual && blocks2.Count + numInDragGroup >= stageLogic.MinMatchBlockCount && EnableCharge;
+            bool canCharge = isEqual && allBlocks.Count + numInDragGroup >= stageLogic.MinMatchBlockCount && EnableCharge;
             
             if (canCharge) {
-                bool allowComplete = dragGroup.UpdateCharge(dt, blocks, blocks2, potentialMatches);
+                bool allowComplete = dragGroup.UpdateCharge(dt, blocks, allBlocks, potentialMatches);
                 if (allowComplete) {
                     stageLogic.OnChargeComplete();
                 }

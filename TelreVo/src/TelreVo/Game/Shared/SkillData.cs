@@ -220,19 +220,19 @@ namespace TelreVo.Game.Shared
 		// ----------------------------------------
 
 		/// ArgsをPramに適用する
-		public string ApplyValueToPraram( ref string param0, SkillLevelProperties lv_prop, int multiplier ) {
+		public string ApplyValueToPraram( ref string paramText, SkillLevelProperties lv_prop, int multiplier ) {
 
 			Localization loc = GameData.Instance.Localization;
 
 			// Null or empty parameters are returned unchanged.
-			if ( string.IsNullOrEmpty( param0 ) != false ) {
+			if ( string.IsNullOrEmpty( paramText ) != false ) {
 				// nop.
 			} else {
 				int param_val;
 				// Non-numeric parameters are tried as a block id, then an element type, then a
 				// character id; the first enum that parses wins, and one matching none stays as
 				// written.
-				if ( int.TryParse( param0, out param_val ) == false ) {
+				if ( int.TryParse( paramText, out param_val ) == false ) {
 					// 数値じゃない場合は 文字列として扱う
 
 					BlockId blockId = BlockId.NULL;
@@ -241,20 +241,20 @@ namespace TelreVo.Game.Shared
 
 					// blockId
 					// 数値に変換不可の値は文字列
-					if ( DrUtils.GetEnum( out blockId, param0, false ) ) {
-						param0 = loc.Get( blockId );
+					if ( DrUtils.GetEnum( out blockId, paramText, false ) ) {
+						paramText = loc.Get( blockId );
 					}
 					// elementTypeId
-					else if ( DrUtils.GetEnum( out elementTypeId, param0, false ) ) {
-						param0 = loc.Get( elementTypeId );
+					else if ( DrUtils.GetEnum( out elementTypeId, paramText, false ) ) {
+						paramText = loc.Get( elementTypeId );
 					}
 					// characterId
-					else if ( DrUtils.GetEnum( out characterId, param0, false ) ) {
+					else if ( DrUtils.GetEnum( out characterId, paramText, false ) ) {
 						// A character name is looked up through a key built as "MSG_NAME_" plus
 						// the id; Enum.Parse throws if that key is missing from eLocalizationId.
-						string locName = "MSG_NAME_" + param0;
+						string locName = "MSG_NAME_" + paramText;
 						eLocalizationId id = (eLocalizationId)Enum.Parse( typeof( eLocalizationId), locName );
-						param0 = loc.Get( id );
+						paramText = loc.Get( id );
 					}
 
 				} else { // 数値に変換できた場合は 設定されたレベル基礎値と掛ける
@@ -262,13 +262,13 @@ namespace TelreVo.Game.Shared
 					// Numeric values are only rewritten when scaled; for example "15" with
 					// multiplier 2 becomes "30".
 					if ( multiplier != 1 ) {
-						param0 = ( param_val * multiplier ).ToString();
+						paramText = ( param_val * multiplier ).ToString();
 					}
 				}
 
 			}
 
-			return param0;
+			return paramText;
 		}
 
 
