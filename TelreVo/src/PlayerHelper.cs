@@ -1174,9 +1174,9 @@ public static class PlayerHelper
 
 				int unlocked = 0;
 				int total = 0;
-				for ( int index1 = 0; index1 < unlock.unlockRequirements.Count; index1++ )
+				for ( int requireIndex = 0; requireIndex < unlock.unlockRequirements.Count; requireIndex++ )
 				{
-					UnlockRequireData requireData = unlock.unlockRequirements[ index1 ];
+					UnlockRequireData requireData = unlock.unlockRequirements[ requireIndex ];
 
 					if ( requireData.typeId != eUnlockRequireType.URT_STAGE_CLEAR_ID )
 						continue;

@@ -51,13 +51,13 @@ namespace TelreVo.Game.Shared
 			if(splittedValues == null)
 				return null;
 
-			int[] array = new int[splittedValues.Length];
+			int[] values = new int[splittedValues.Length];
 			for(int i = 0; i < splittedValues.Length; i ++)
 			{
-				array[i] = int.Parse(splittedValues[i]);
+				values[i] = int.Parse(splittedValues[i]);
 			}
 
-			return array;
+			return values;
 		}
 
 		public float[] GetFloatArray()
@@ -66,13 +66,13 @@ namespace TelreVo.Game.Shared
 			if(splittedValues == null)
 				return null;
 			
-			float[] array = new float[splittedValues.Length];
+			float[] values = new float[splittedValues.Length];
 			for(int i = 0; i < splittedValues.Length; i ++)
 			{
-				array[i] = float.Parse(splittedValues[i]);
+				values[i] = float.Parse(splittedValues[i]);
 			}
 			
-			return array;
+			return values;
 		}
 
 		/// <summary>
@@ -85,7 +85,7 @@ namespace TelreVo.Game.Shared
 			if(splittedValues == null)
 				return null;
 			
-			T[] array = new T[splittedValues.Length];
+			T[] values = new T[splittedValues.Length];
 			for(int i = 0; i < splittedValues.Length; ++i)
 			{
 				T currEnum;
@@ -94,10 +94,10 @@ namespace TelreVo.Game.Shared
 					if(!String.IsNullOrEmpty(defaultEnum))
 						currEnum = (T)Enum.Parse(typeof(T), defaultEnum);
 				}
-				array[i] = currEnum;
+				values[i] = currEnum;
 			}
 			
-			return array;
+			return values;
 		}
 
 		/// <summary>
