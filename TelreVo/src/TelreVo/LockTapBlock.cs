@@ -1654,9 +1654,9 @@ namespace TelreVo
         {
             // Scale wobble blends from MaxShakeScale (0.4) at full amplitude to MaxIdleScale (0.1)
             // at rest. The x and y wobble use sin and cos, so they pulse out of phase.
-            float t = (0.5f * Mathf.Sin(shakeT) + 0.5f) *
+            float wobbleX = (0.5f * Mathf.Sin(shakeT) + 0.5f) *
                        (shakeAmplitudeT * MaxShakeScale + MaxIdleScale * (1f - shakeAmplitudeT));
-            float t2 = (0.5f * Mathf.Cos(shakeT) + 0.5f) *
+            float wobbleY = (0.5f * Mathf.Cos(shakeT) + 0.5f) *
                         (shakeAmplitudeT * MaxShakeScale + MaxIdleScale * (1f - shakeAmplitudeT)) * 1.05f;
 
             float scaleOpenEffect = 1f;
@@ -1669,7 +1669,7 @@ namespace TelreVo
                 scaleOpenEffect = 2f * (l * l * l - l * l) + 1f;
             }
 
-            Vector3 scale = scaleOpenEffect * (GooScale + new Vector3(t, t2, 0f));
+            Vector3 scale = scaleOpenEffect * (GooScale + new Vector3(wobbleX, wobbleY, 0f));
             scale.z = 1f;
 
             if (null != cachedLockTransform)

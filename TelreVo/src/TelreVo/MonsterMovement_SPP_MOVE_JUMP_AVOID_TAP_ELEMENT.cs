@@ -333,8 +333,8 @@ namespace TelreVo
 
             float normalized = jumpTimer.Normalized();
 
-            float const1 = 1600f;
-            float yOffset = const1 * 4 * (-normalized * normalized + normalized);
+            float leapHeight = 1600f;
+            float yOffset = leapHeight * 4 * (-normalized * normalized + normalized);
             Vector3 position = Vector3.Lerp(fromPos, toPos, normalized);
             Vector3 shadowPos = position;
             position.y += yOffset;
@@ -379,8 +379,8 @@ namespace TelreVo
 
             float normalized = jumpTimer.Normalized();
 
-            float const1 = 1600f;
-            float yOffset = const1 * 4 * (-normalized * normalized + normalized);
+            float leapHeight = 1600f;
+            float yOffset = leapHeight * 4 * (-normalized * normalized + normalized);
             Vector3 position = Vector3.Lerp(fromPos, toPos, normalized);
             Vector3 shadowPos = position;
             position.y += yOffset;

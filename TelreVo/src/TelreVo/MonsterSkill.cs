@@ -1022,8 +1022,8 @@ namespace TelreVo
 
         private void FireProjectile(Slot toSlot)
         {
-            GameObject obj = ObjectPool.Instance.SpawnObject(projectileEffectPrefab, Monster.Position);
-            StageMonsterProjectile.Create(obj, Monster.Position, toSlot, 2000f, delegate(StageMonsterProjectile projectile)
+            GameObject projectileVisual = ObjectPool.Instance.SpawnObject(projectileEffectPrefab, Monster.Position);
+            StageMonsterProjectile.Create(projectileVisual, Monster.Position, toSlot, 2000f, delegate(StageMonsterProjectile projectile)
             {
                 DestroyBlock(projectile.ToSlot, timeReduction);
                 ObjectPool.Instance.ReleaseObject(projectile.Visual);

@@ -402,25 +402,25 @@ namespace TelreVo {
             // direction over makes a cross.
             if (sizes == null || sizes.Length == 1) {
                 if (successIndex < 2) {
-                    int d1 = Stage.Current.Rand.RangeInt(0, 6);
-                    AllocateLine(centerSlot.hc, d1, HexUtils.Columns);
+                    int direction = Stage.Current.Rand.RangeInt(0, 6);
+                    AllocateLine(centerSlot.hc, direction, HexUtils.Columns);
                     // Adding 3 modulo 6 gives the opposite hex direction, e.g. 4 -> 1.
-                    AllocateLine(centerSlot.hc, (d1 + 3) % 6, HexUtils.Columns);
+                    AllocateLine(centerSlot.hc, (direction + 3) % 6, HexUtils.Columns);
                 } else {
-                    int d2 = Stage.Current.Rand.RangeInt(0, 6);
-                    AllocateLine(centerSlot.hc, d2, HexUtils.Columns);
-                    AllocateLine(centerSlot.hc, (d2 + 3) % 6, HexUtils.Columns);
-                    d2 = (d2 + 1) % 6;
-                    AllocateLine(centerSlot.hc, d2, HexUtils.Columns);
-                    AllocateLine(centerSlot.hc, (d2 + 3) % 6, HexUtils.Columns);
+                    int direction = Stage.Current.Rand.RangeInt(0, 6);
+                    AllocateLine(centerSlot.hc, direction, HexUtils.Columns);
+                    AllocateLine(centerSlot.hc, (direction + 3) % 6, HexUtils.Columns);
+                    direction = (direction + 1) % 6;
+                    AllocateLine(centerSlot.hc, direction, HexUtils.Columns);
+                    AllocateLine(centerSlot.hc, (direction + 3) % 6, HexUtils.Columns);
                 }
             } else {
                 // Two half lines share the center, so a size of 5 gives length (int)(0.5 + 2.5) =
                 // 3 per side: center plus two cells each way, five cells in total.
                 int length = (int)(0.5f + sizes[successIndex] * 0.5f);
-                int d3 = Stage.Current.Rand.RangeInt(0, 6);
-                AllocateLine(centerSlot.hc, d3, length);
-                AllocateLine(centerSlot.hc, (d3 + 3) % 6, length);
+                int direction = Stage.Current.Rand.RangeInt(0, 6);
+                AllocateLine(centerSlot.hc, direction, length);
+                AllocateLine(centerSlot.hc, (direction + 3) % 6, length);
             }
 
             if (lockBlocks.Count == 0) {
