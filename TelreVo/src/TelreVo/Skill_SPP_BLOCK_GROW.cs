@@ -187,8 +187,8 @@ namespace TelreVo
 				}
 			}
 
-			System.Random r2 = new System.Random();
-			int index = r2.Next(0, blockHeros.Count);
+			System.Random random = new System.Random();
+			int index = random.Next(0, blockHeros.Count);
 
 			selectedBlock = blockHeros[index];
 

@@ -299,18 +299,18 @@ namespace TelreVo
 			PlayBlockVisual(Rank, slot.block);
 
 			Transform tr = HexUtils.CreateHexMesh();
-			Vector3 v3 = slot.Position;
-			v3.z = slot.block.Position.z - 10f;
-			tr.position = v3;
+			Vector3 hexPosition = slot.Position;
+			hexPosition.z = slot.block.Position.z - 10f;
+			tr.position = hexPosition;
 			tr.localScale = hexScale;
 			tr.renderer.material.color = hexColor;
 			hexList.Add(tr);
 			tr.gameObject.SetActive(false);
 
-			ShowLockHex temp = new ShowLockHex();
-			temp.hex = tr;
-			temp.countDown = countDown;
-			showLockHexList.Add(temp);
+			ShowLockHex showLockHex = new ShowLockHex();
+			showLockHex.hex = tr;
+			showLockHex.countDown = countDown;
+			showLockHexList.Add(showLockHex);
 		}
 	}
 }

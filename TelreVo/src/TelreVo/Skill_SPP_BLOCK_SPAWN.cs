@@ -78,20 +78,20 @@ namespace TelreVo
 			// holds two blocks.
 			BlockPool.Instance.Free(slot.block);
 
-			var block2 = BlockPool.Instance.Allocate(this.blockType, this.blockId, Vector3.zero);
+			var newBlock = BlockPool.Instance.Allocate(this.blockType, this.blockId, Vector3.zero);
 			// Spawned at the lifted depth so it matches the other targets; the exit phase lowers
 			// it through targetBlocks.
-			block2.Position = slot.Position + (Vector3.forward * (UIDepthDefinition.SkillScreenVfx));
-			block2.Slot = slot;
+			newBlock.Position = slot.Position + (Vector3.forward * (UIDepthDefinition.SkillScreenVfx));
+			newBlock.Slot = slot;
 
-			slot.block = block2;
+			slot.block = newBlock;
 			// Storing the new block keeps the exit phase working on live blocks rather than freed
 			// ones.
-			this.targetBlocks[this.completeCount] = block2;
+			this.targetBlocks[this.completeCount] = newBlock;
 
-			PlayBlockVisual(rank, block2);
+			PlayBlockVisual(rank, newBlock);
 
-			ObjectPool.Instance.SpawnObject(BoardVfx.Instance.bombAppear, block2.Position);
+			ObjectPool.Instance.SpawnObject(BoardVfx.Instance.bombAppear, newBlock.Position);
 
 			this.completeCount++;
 			if (completeCount >= this.targetBlocks.Count)

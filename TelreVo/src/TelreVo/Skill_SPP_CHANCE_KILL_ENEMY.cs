@@ -153,17 +153,17 @@ namespace TelreVo
 				return;
 			}
 			System.Random generator = new System.Random();
-			int num;
+			int index;
 			// Builds a random permutation of indices by rejection sampling, so every monster is
 			// visited exactly once.
 			for (int i = 0; i < this.toDamage.Count; i++)
 			{
 				do
 				{
-					num = generator.Next(0, this.toDamage.Count);
-				} while (generated.Exists(val => val == num));
+					index = generator.Next(0, this.toDamage.Count);
+				} while (generated.Exists(val => val == index));
 
-				this.generated.Add(num);
+				this.generated.Add(index);
 			}
 
 			TintBackground(dark);

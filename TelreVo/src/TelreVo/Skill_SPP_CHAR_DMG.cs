@@ -91,8 +91,8 @@ namespace TelreVo
 				var offsetX = UnityEngine.Random.Range(-100.0f, 100.0f);
 				var offsetY = UnityEngine.Random.Range(-100.0f, 100.0f);
 
-				Vector3 pos2 = pos + new Vector3(offsetX, offsetY);
-				ObjectPool.Instance.SpawnObject(BoardVfx.Instance.fxHitMid, pos2);
+				Vector3 hitPos = pos + new Vector3(offsetX, offsetY);
+				ObjectPool.Instance.SpawnObject(BoardVfx.Instance.fxHitMid, hitPos);
 			}
 
 			if (completeCount >= this.generated.Count)
@@ -119,13 +119,13 @@ namespace TelreVo
 			this.count = GetParam(this.rank, 0).GetInt();
 			// Parameter is a whole percent; 25 becomes 0.25.
 			this.dmgPercent = GetParam(this.rank, 1).GetInt() / 100.0f;
-			var temp = new List<StageMonster>(Stage.Current.Monsters);
+			var monsters = new List<StageMonster>(Stage.Current.Monsters);
 			// Sorted by health, descending. The int cast truncates, so differences under 1 compare
 			// as equal.
-			temp.Sort((m1, m2) => (int)(m2.Health - m1.Health));
-			for (int i = 0; i < temp.Count; i++)
+			monsters.Sort((m1, m2) => (int)(m2.Health - m1.Health));
+			for (int i = 0; i < monsters.Count; i++)
 			{
-				var m = temp[i];
+				var m = monsters[i];
 				// A monster is skipped only if it is both dead and collected.
 				if (m.IsDead && m.IsCollected)
 				{
@@ -144,15 +144,15 @@ namespace TelreVo
 				return;
 			}
 			System.Random generator = new System.Random();
-			int num;
+			int index;
 			for (int i = 0; i < this.toDamage.Count; i++)
 			{
 				do
 				{
-					num = generator.Next(0, this.toDamage.Count);
-				} while (generated.Exists(val => val == num));
+					index = generator.Next(0, this.toDamage.Count);
+				} while (generated.Exists(val => val == index));
 
-				this.generated.Add(num);
+				this.generated.Add(index);
 			}
 
 			this.completeCount = 0;

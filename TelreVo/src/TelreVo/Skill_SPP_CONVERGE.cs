@@ -120,10 +120,10 @@ namespace TelreVo
         private void SetupElement(int priorityId)
         {
             HexCoord hc = hexFocusPt[priorityId];
-            List<Block> temp = elementBlocks[priorityId];
+            List<Block> blocks = elementBlocks[priorityId];
             // An element with no usable blocks just waits the longer element delay and is skipped
             // on the next step.
-            if (temp.Count == 0)
+            if (blocks.Count == 0)
             {
                 delayTimer = DelayBetweenElements;
                 return;
@@ -131,7 +131,7 @@ namespace TelreVo
 
             // Sorts farthest first from the focus point, so the last entry is the nearest and
             // becomes the focus block.
-            temp.Sort((Block a, Block b) =>
+            blocks.Sort((Block a, Block b) =>
             {
                 Vector2 positionA = (Vector2)((Vector3)HexUtils.HexToWorld(ref a.Slot.hc));
                 Vector2 positionB = (Vector2)((Vector3)HexUtils.HexToWorld(ref b.Slot.hc));
@@ -140,12 +140,12 @@ namespace TelreVo
                 return ((position - positionB).sqrMagnitude).CompareTo((position - positionA).sqrMagnitude);
             });
 
-            for (int i = 0; i < temp.Count; i++)
+            for (int i = 0; i < blocks.Count; i++)
             {
-                Vector3 localPosition = temp[i].transform.localPosition;
+                Vector3 localPosition = blocks[i].transform.localPosition;
                 localPosition.z = UIDepthDefinition.SkillScreenVfx;
-                temp[i].transform.localPosition = localPosition;
-                temp[i].ConnectionLayer = 1;
+                blocks[i].transform.localPosition = localPosition;
+                blocks[i].ConnectionLayer = 1;
             }
 
             SetNewFocusBlock(priorityId);

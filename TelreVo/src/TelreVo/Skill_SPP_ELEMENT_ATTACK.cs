@@ -113,14 +113,14 @@ namespace TelreVo
             // generated holds each toDamage index once, in random order, and completeCount walks
             // through it.
             var index = generated[completeCount];
-            var monster2 = toDamage[index];
+            var targetMonster = toDamage[index];
             // Each target takes two ticks, each after a delay: the visual and shake first, then
             // the damage on the next step.
             if (isEffectPhase)
             {
-                var visual = PlayTargetVisual(Rank, monster2);
+                var visual = PlayTargetVisual(Rank, targetMonster);
                 visual.particleSystem.Play();
-                ObjectPool.Instance.SpawnObject(BoardVfx.Instance.bombSplode, monster2.Position + Vector3.forward * UIDepthDefinition.SkillScreenVfx, null, null);
+                ObjectPool.Instance.SpawnObject(BoardVfx.Instance.bombSplode, targetMonster.Position + Vector3.forward * UIDepthDefinition.SkillScreenVfx, null, null);
                 BoardVfx.Instance.cameraShake.Shake(100.0f, 0.5f);
                 isEffectPhase = false;
 
@@ -141,9 +141,9 @@ namespace TelreVo
 
                 // Current health divided by the remaining health fraction gives full health. For
                 // example, 300 health at 0.5 gives 600, and a damagePercent of 0.25 deals 150.
-                var damage = (monster2.Health / monster2.HealthPercent) * damagePercent;
-                monster2.OnDamage((StageCharacter)null, damage, monster2.transform.position, meta);
-                monster2.DisplayDamage((int)damage, true, 2.0f, 0, meta);
+                var damage = (targetMonster.Health / targetMonster.HealthPercent) * damagePercent;
+                targetMonster.OnDamage((StageCharacter)null, damage, targetMonster.transform.position, meta);
+                targetMonster.DisplayDamage((int)damage, true, 2.0f, 0, meta);
                 isEffectPhase = true;
 
                 // The exit delay starts only after the last target has been damaged.

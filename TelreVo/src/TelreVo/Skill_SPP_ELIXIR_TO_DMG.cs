@@ -34,20 +34,20 @@ namespace TelreVo
             // driven only by this class.
             text = (UnityEngine.Object.Instantiate(BoardVfx.Instance.textTechnicalBonus.gameObject) as GameObject).GetComponent<SimpleTextAnimator>();
 
-            var obj = new GameObject();
-            obj.SetActive(false);
+            var textObject = new GameObject();
+            textObject.SetActive(false);
 
-            text.textItemA = obj.AddComponent<UITextMeshShadow>();
+            text.textItemA = textObject.AddComponent<UITextMeshShadow>();
             text.textItemA.skinColor = UITextMeshShadow.SkinColor.Red;
             text.textItemA._characterSize = 60;
             text.textItemA._alignment = TextAlignment.Right;
             text.textItemA._anchor = TextAnchor.MiddleRight;
             text.textItemA.dropShadow = false; // font defalut is drop shadow .. 
 
-            obj.SetActive(true);
-            obj.transform.parent = text.localizedElement.transform.parent;
-            obj.transform.localPosition = Vector3.zero;
-            obj.transform.localScale = Vector3.one;
+            textObject.SetActive(true);
+            textObject.transform.parent = text.localizedElement.transform.parent;
+            textObject.transform.localPosition = Vector3.zero;
+            textObject.transform.localScale = Vector3.one;
 
             text.gameObject.SetActive(false);
             text.graphicNumItemA.gameObject.SetActive(false);

@@ -89,7 +89,7 @@ namespace TelreVo
 				// Centers the band of lines on the base row; width 3 gives offsets -1, 0 and 1.
 				int offsetJ = i - (width / 2);
 				int j = HexUtils.EvenRows - 1 + offsetJ;
-				int j2 = j;
+				int startRow = j;
 				// The first pass walks right to left and the second left to right from the same
 				// start row, giving two crossing diagonals.
 				for (int q = HexUtils.Columns - 1; q >= 0; q--) {
@@ -102,7 +102,7 @@ namespace TelreVo
 					j -= q & 1;
 				}
 				// Restores the start row, because the first pass has moved j.
-				j = j2;
+				j = startRow;
 				for (int q = 0; q < HexUtils.Columns; q++) {
 					int rows = HexUtils.NumRows(q);
 					if (j >= 0 && j < rows) {

@@ -144,8 +144,8 @@ namespace TelreVo
                     // before it is removed.
                     block.Slot.isLocked = true;
 
-                    GameObject obj = SpawnBlockVisual (Rank);
-                    obj.transform.position = block.Position;
+                    GameObject blockVisual = SpawnBlockVisual (Rank);
+                    blockVisual.transform.position = block.Position;
 
                     AudioUtils.FireCustomEvent("BlockCrack");
                     AudioUtils.FireCustomEvent("BlockTapDark");

@@ -322,8 +322,8 @@ namespace TelreVo
             for (int i = 0; i < allAvailableBlocks.Count; i++)
             {
                 Block b = allAvailableBlocks[i];
-                Vector2 pos2 = HexUtils.HexToWorld(ref b.Slot.hc);
-                float dist = (isoZero - pos2).sqrMagnitude;
+                Vector2 candidatePos = HexUtils.HexToWorld(ref b.Slot.hc);
+                float dist = (isoZero - candidatePos).sqrMagnitude;
                 // A strict > places the block after others at equal distance, which keeps the list
                 // sorted by distance from the focus, nearest first.
                 if (dist > targetPosDist)
@@ -401,12 +401,12 @@ namespace TelreVo
                 Localization loc = GameData.Instance.Localization;
 
                 effectPos.z = UIDepthDefinition.SkillScreenVfx;
-                GameObject obj2 = ObjectPool.Instance.SpawnObject(floatingText, effectPos);
-                obj2.GetComponent<UIFloatingTextIcon>().OneShot(loc.Get(eLocalizationId.MODE_ATTACK) + "^FONTPIC_ICON_WHITE_ARROW^" + (multiplier* 100) + "%", Color.white, 2);
+                GameObject attackText = ObjectPool.Instance.SpawnObject(floatingText, effectPos);
+                attackText.GetComponent<UIFloatingTextIcon>().OneShot(loc.Get(eLocalizationId.MODE_ATTACK) + "^FONTPIC_ICON_WHITE_ARROW^" + (multiplier* 100) + "%", Color.white, 2);
 
                 effectPos.y -= 100f;
-                GameObject obj = ObjectPool.Instance.SpawnObject(floatingText, effectPos);
-                obj.GetComponent<UIFloatingTextIcon>().OneShot(loc.Get(eLocalizationId.SCORE) + "^FONTPIC_ICON_WHITE_ARROW^" + (multiplier* 100)  + "%", Color.white, 2);
+                GameObject scoreText = ObjectPool.Instance.SpawnObject(floatingText, effectPos);
+                scoreText.GetComponent<UIFloatingTextIcon>().OneShot(loc.Get(eLocalizationId.SCORE) + "^FONTPIC_ICON_WHITE_ARROW^" + (multiplier* 100)  + "%", Color.white, 2);
 
                 AudioUtils.FireCustomEvent("GachaCollectedChar02");
             }

@@ -19,9 +19,9 @@ namespace TelreVo
 
 		public Skill_SPP_TIME_ADD_VALUE(SkillProperties props, int level) : base(props, level)
 		{
-			GameObject obj = new GameObject("AdditionalTime");
-			obj.SetActive(false);
-			additionalTimeText = obj.AddComponent<UITextMeshShadow>();
+			GameObject textObject = new GameObject("AdditionalTime");
+			textObject.SetActive(false);
+			additionalTimeText = textObject.AddComponent<UITextMeshShadow>();
 			additionalTimeText.SetSkinColor(UITextMeshShadow.SkinColor.WhiteNoShadow);
 			additionalTimeText.SetCharacterSize(60f);
 			additionalTimeText._anchor = TextAnchor.MiddleCenter;
