@@ -897,27 +897,27 @@ namespace TelreVo
         }
 
 		public int GetCollectedCount() {
-			int num = 0;
+			int collectedCount = 0;
 			for (int i = 0; i < Monsters.Count; i++) {
 				StageMonster sm = Monsters[i];
-				if (sm.IsDead && sm.IsCollected) ++num;
+				if (sm.IsDead && sm.IsCollected) ++collectedCount;
 			}
-			return num;
+			return collectedCount;
 		}
 
 		public int GetReadyToCollectCount() {
-			int num = 0;
+			int readyCount = 0;
 			for (int i = 0; i < Monsters.Count; i++) {
 				StageMonster sm = Monsters[i];
-				if (sm.IsDead && !sm.IsCollected) ++num;
+				if (sm.IsDead && !sm.IsCollected) ++readyCount;
 			}
-			return num;
+			return readyCount;
 		}
 
 		public int GetMonsterCount(bool alive)
 		{
 			if (MonsterWaves == null) return 0;
-			int num = 0;
+			int monsterCount = 0;
 			for (int i = 0; i < MonsterWaves.Count; i++)
 			{
 				var monsterWave = MonsterWaves[i];
@@ -925,10 +925,10 @@ namespace TelreVo
 				{
 					StageMonster sm = monsterWave.Monsters[j];
 					if ((alive && !sm.IsDead) || (!alive && sm.IsDead))
-						++num;
+						++monsterCount;
 				}
 			}
-			return num;
+			return monsterCount;
 		}
 		
         public void SetMonsterWave(int waveIndex)

@@ -299,21 +299,21 @@ namespace TelreVo
 			Vector3 parentPosition = ParentBlock.transform.position;
 			parentPosition.z = 0 - 1;
 
-			// Entering a block runs at 1.2x. Movement starts only in the second half, where t2
+			// Entering a block runs at 1.2x. Movement starts only in the second half, where diveT
 			// remaps 0.5–1 to 0–1 on the dive curve.
 			attackT += dt * 1.2f;
 
 			if (attackT > 0.5f)
 			{
-				float t2 = attackT * 2 - 1;
-				float v = DiveBombSpeed.Evaluate(t2);
+				float diveT = attackT * 2 - 1;
+				float v = DiveBombSpeed.Evaluate(diveT);
 				SetLocalScale(Vector3.Lerp(currentScale, originalScale, v));
 				transform.position = Vector3.Lerp(startPosition, parentPosition, v);
 			}
 
 			aimTimer += dt;
-			float v1 = (aimTimer / aimDuration);
-			transform.localRotation = Quaternion.AngleAxis(Mathf.Lerp(0, targetAngle, v1), Vector3.forward);
+			float aimT = (aimTimer / aimDuration);
+			transform.localRotation = Quaternion.AngleAxis(Mathf.Lerp(0, targetAngle, aimT), Vector3.forward);
 
 			if (attackT >= 1.0f)
 			{
@@ -764,10 +764,10 @@ namespace TelreVo
 			
 			if (attackT < 0.5f)
 			{
-				float v1 = attackT * 2.0f;
+				float jumpT = attackT * 2.0f;
 				transform.position = Vector3.Lerp(startPosition, startPosition + Vector3.up * 40, BoardVfx.Instance.heroJumpCurve.Evaluate(attackT/0.5f));
-				SetLocalScale(new Vector3(originalScale.x - Mathf.Sin(2.0f * v1 * Mathf.PI) * 0.3f, 
-	                              originalScale.y + Mathf.Sin(2.0f * v1 * Mathf.PI) * 0.3f, 1f));
+				SetLocalScale(new Vector3(originalScale.x - Mathf.Sin(2.0f * jumpT * Mathf.PI) * 0.3f, 
+	                              originalScale.y + Mathf.Sin(2.0f * jumpT * Mathf.PI) * 0.3f, 1f));
 			}
 			else
 			{
@@ -802,8 +802,8 @@ namespace TelreVo
 			if (aimDuration > 0)
 			{
 				aimTimer += dt;
-				float v1 = (aimTimer / aimDuration);
-				transform.localRotation = Quaternion.AngleAxis(Mathf.Lerp(0, targetAngle, v1), Vector3.forward);
+				float aimT = (aimTimer / aimDuration);
+				transform.localRotation = Quaternion.AngleAxis(Mathf.Lerp(0, targetAngle, aimT), Vector3.forward);
 			}
 
 			if( PreserveScale == false && !float.IsNaN(v) )
