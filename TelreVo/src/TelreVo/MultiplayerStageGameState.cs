@@ -1010,9 +1010,9 @@ public class MultiplayerStageGameState : GameState {
   /// </summary>
   public void OnMultiplayerMonsterDamagedByMe (StageMonster monster, StageCharacter attacker, float damage,  DamageMetadata meta ) {
     int newValue = MyResultData.GetScore(MultiplayerFriendResultState.ResultScoreData.ScoreType.RSDT_DAMAGEDONE) + (int)damage;
-    MultiplayerFriendResultState.ResultScoreData tmp = MyResultData;
-    tmp.SetScore(MultiplayerFriendResultState.ResultScoreData.ScoreType.RSDT_DAMAGEDONE, newValue);
-    _MyResultData = tmp;
+    MultiplayerFriendResultState.ResultScoreData resultData = MyResultData;
+    resultData.SetScore(MultiplayerFriendResultState.ResultScoreData.ScoreType.RSDT_DAMAGEDONE, newValue);
+    _MyResultData = resultData;
 
     int eventDamage = (int)damage;
 
@@ -1055,9 +1055,9 @@ public class MultiplayerStageGameState : GameState {
   /// </summary>
   public void OnMultiplayerMonsterCollectedByMe (StageMonster monster) {
     int newValue = MyResultData.GetScore(MultiplayerFriendResultState.ResultScoreData.ScoreType.RSDT_ENEMYTAPCOUNT) + 1;
-    MultiplayerFriendResultState.ResultScoreData tmp = MyResultData;
-    tmp.SetScore(MultiplayerFriendResultState.ResultScoreData.ScoreType.RSDT_ENEMYTAPCOUNT, newValue);
-    _MyResultData = tmp;
+    MultiplayerFriendResultState.ResultScoreData resultData = MyResultData;
+    resultData.SetScore(MultiplayerFriendResultState.ResultScoreData.ScoreType.RSDT_ENEMYTAPCOUNT, newValue);
+    _MyResultData = resultData;
 
     bool bAllMonsterDead = Stage.Current.Monsters.TrueForAll(delegate(StageMonster m) {
       return m.IsDead;

@@ -2647,13 +2647,13 @@ namespace TelreVo.Multiplayer
 				int[] dmgs = new int[iCount * 3];
 				for(int i = 0; i < iCount; i++) 
 				{
-					int itPos1 = BtStreamHelper.ReadInt(pbyMessage, ref iOffset);
-					int iIntVal2 = BtStreamHelper.ReadInt(pbyMessage, ref iOffset);
-					int iSubmergedHp = BtStreamHelper.ReadInt(pbyMessage, ref iOffset);
+					int iMonsterId = BtStreamHelper.ReadInt(pbyMessage, ref iOffset);
+					int iDamageDone = BtStreamHelper.ReadInt(pbyMessage, ref iOffset);
+					int iMonsterHealth = BtStreamHelper.ReadInt(pbyMessage, ref iOffset);
 					
-					dmgs[i*3+0] = itPos1;
-					dmgs[i*3+1] = iIntVal2;
-					dmgs[i*3+2] = iSubmergedHp;
+					dmgs[i*3+0] = iMonsterId;
+					dmgs[i*3+1] = iDamageDone;
+					dmgs[i*3+2] = iMonsterHealth;
 				}
 				
 				if (onGameEventMonsterDamagedServerOnly != null)

@@ -442,11 +442,11 @@ namespace TelreVo.Multiplayer
 			byte[] byFacebookId = BtStreamHelper.PackString(szFacebookId);
             byte[] byStageId = BtStreamHelper.PackInt(iSelectedLevel);
             byte[] byPlayerName = BtStreamHelper.PackString(szPlayerName);
-            byte[] iD5 = BtStreamHelper.PackInt(-1);
+            byte[] byPackedInt = BtStreamHelper.PackInt(-1);
             // Size is 1 version byte, plus each packed string and the packed level, plus six
-            // packed ints. iD5 only supplies the width of one packed int. For example, if a packed
+            // packed ints. byPackedInt only supplies the width of one packed int. For example, if a packed
             // int is 4 bytes, the six character ints take 24 bytes.
-            int iByteCount = 1 + byPlayerUniqueIdentifier.Length + byPasscode.Length + byFacebookId.Length + byStageId.Length + byPlayerName.Length + iD5.Length * 6;
+            int iByteCount = 1 + byPlayerUniqueIdentifier.Length + byPasscode.Length + byFacebookId.Length + byStageId.Length + byPlayerName.Length + byPackedInt.Length * 6;
             int iIndex = 0;
             byte[] byContent = new byte[iByteCount];
             byContent[0] = byVersion;
