@@ -728,7 +728,7 @@ namespace TelreVo
             // IsActive stays true while the state remains unchanged.
             if (Monster.skillTrigger.GetType() == typeof(SkillTrigger_STT_TIMER_OR_ATTACK_END) && Monster.skillTrigger.TriggerValue == 0)
             {
-                int attackCount = (int)Props.LevelProps[Monster.skillLevel].Params[3].GetInt();
+                int attackCount = Props.LevelProps[Monster.skillLevel].Params[3].GetInt();
                 (Monster.skillTrigger as SkillTrigger_STT_TIMER_OR_ATTACK_END).Reset(attackCount);
             }
             else

@@ -34,8 +34,8 @@ namespace TelreVo
             if (Props != null && null != Props.LevelProps)
             {
                 SkillLevelProperties levelProps = Props.LevelProps[monster.skillLevel];
-                activateProbability = (float)levelProps.Params[0].GetFloat() / 100f;
-                timeReduction = (float)levelProps.Params[1].GetFloat();
+                activateProbability = levelProps.Params[0].GetFloat() / 100f;
+                timeReduction = levelProps.Params[1].GetFloat();
             }
         }
 

@@ -45,12 +45,12 @@ namespace TelreVo
             
             if (bHealth)
 			{
-				vec.Set ((float)(player_timer.TimeLeft / player_timer.Duration), 0f, 1f, 1f);
+				vec.Set (player_timer.TimeLeft / player_timer.Duration, 0f, 1f, 1f);
 			}
 			else
 			{
 				// Health passes the fraction only in x; rescue passes it in x and y.
-				vec.Set ((float)(player_timer.TimeLeft / player_timer.Duration), (float)(player_timer.TimeLeft / player_timer.Duration), 1f, 1f);
+				vec.Set (player_timer.TimeLeft / player_timer.Duration, player_timer.TimeLeft / player_timer.Duration, 1f, 1f);
 			}
 			timerBarMaterial.SetVector ("_ElixirControl", vec);
 
@@ -83,7 +83,7 @@ namespace TelreVo
 			{
 				// Zero rescued advances by the full max, leaving no time and an empty bar.
 				rescuePercentageTimer.Set((float)iMaxRescued);
-                rescuePercentageTimer.Add((float)((float)iMaxRescued));
+                rescuePercentageTimer.Add((float)iMaxRescued);
 
 				this.UpdateElixirVisual(rescuePercentageTimer, false);
 				return;
@@ -92,7 +92,7 @@ namespace TelreVo
 			int iAddtionalRescued = iMaxRescued - iRescued;
 			rescuePercentageTimer.Set((float)iMaxRescued);
             // Advancing by max - rescued leaves rescued as time left, e.g. 3 of 10 gives 0.3.
-            rescuePercentageTimer.Add((float)((float)iAddtionalRescued));
+            rescuePercentageTimer.Add((float)iAddtionalRescued);
 			this.UpdateElixirVisual(rescuePercentageTimer, false);
 		}
 
@@ -103,7 +103,7 @@ namespace TelreVo
 			if (iRescued == 0)
 			{
 				healthTickTimer.Set((float)iMaxRescued);
-                healthTickTimer.Add((float)((float)iMaxRescued));
+                healthTickTimer.Add((float)iMaxRescued);
 
 				this.UpdateElixirVisual(healthTickTimer, true);
 				return;
@@ -111,7 +111,7 @@ namespace TelreVo
 
 			int iAddtionalRescued = iMaxRescued - iRescued;
 			healthTickTimer.Set((float)iMaxRescued);
-            healthTickTimer.Add((float)((float)iAddtionalRescued));
+            healthTickTimer.Add((float)iAddtionalRescued);
 			this.UpdateElixirVisual(healthTickTimer, true);
 		}
 		

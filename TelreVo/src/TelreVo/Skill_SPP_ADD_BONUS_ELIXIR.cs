@@ -270,7 +270,7 @@ namespace TelreVo {
 				{
 					elixirExpandEffect[i].transform.position = elixirTearDrop.transform.position;
 					elixirExpandEffect[i].gameObject.SetActive(true);
-					elixirExpandEffect[i].StartCoroutine(AnimElixirEffect(elixirExpandEffect[i].transform, (Vector3)(elixirExpandPos[i])));
+					elixirExpandEffect[i].StartCoroutine(AnimElixirEffect(elixirExpandEffect[i].transform, elixirExpandPos[i]));
 				}
 			}			
 		}
@@ -281,7 +281,7 @@ namespace TelreVo {
 			float duration = 0.1f;
 
 			Vector3 startPos = elixirTr.position;
-			Vector3 endPos = elixirTr.parent.position + (Vector3)targetPos;
+			Vector3 endPos = elixirTr.parent.position + targetPos;
 
 			while(time < duration)
 			{

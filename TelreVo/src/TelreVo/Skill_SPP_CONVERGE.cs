@@ -133,9 +133,9 @@ namespace TelreVo
             // becomes the focus block.
             blocks.Sort((Block a, Block b) =>
             {
-                Vector2 positionA = (Vector2)((Vector3)HexUtils.HexToWorld(ref a.Slot.hc));
-                Vector2 positionB = (Vector2)((Vector3)HexUtils.HexToWorld(ref b.Slot.hc));
-                Vector2 position = (Vector2)((Vector3)HexUtils.HexToWorld(ref hc));
+                Vector2 positionA = (Vector2)HexUtils.HexToWorld(ref a.Slot.hc);
+                Vector2 positionB = (Vector2)HexUtils.HexToWorld(ref b.Slot.hc);
+                Vector2 position = (Vector2)HexUtils.HexToWorld(ref hc);
                 // Reversed compare (B before A) gives descending distance.
                 return ((position - positionB).sqrMagnitude).CompareTo((position - positionA).sqrMagnitude);
             });
@@ -186,7 +186,7 @@ namespace TelreVo
             position.z = UIDepthDefinition.SkillScreenVfx;
             mainBlock.Position = position;
             mainBlock.ConnectionLayer = 1;
-            Vector2 hc = (Vector2)((Vector3)HexUtils.HexToWorld(ref hexFocusPt[priorityId]));
+            Vector2 hc = (Vector2)HexUtils.HexToWorld(ref hexFocusPt[priorityId]);
 
             float oriDist = ((Vector2)mainBlock.Position - hc).sqrMagnitude;
             float swapDist = ((Vector2)changer.Position - hc).sqrMagnitude;
@@ -240,17 +240,17 @@ namespace TelreVo
         {
             allAvailableBlocks.Sort((Block a, Block b) =>
             {
-                Vector2 positionA = (Vector2)((Vector3)HexUtils.HexToWorld(ref a.Slot.hc));
-                Vector2 positionB = (Vector2)((Vector3)HexUtils.HexToWorld(ref b.Slot.hc));
-                Vector2 position = (Vector2)((Vector3)HexUtils.HexToWorld(ref hc)); ;
+                Vector2 positionA = (Vector2)HexUtils.HexToWorld(ref a.Slot.hc);
+                Vector2 positionB = (Vector2)HexUtils.HexToWorld(ref b.Slot.hc);
+                Vector2 position = (Vector2)HexUtils.HexToWorld(ref hc); ;
                 return ((position - positionA).sqrMagnitude).CompareTo((position - positionB).sqrMagnitude);
             });
         }
 
         private void InsertAvailableBlock(Block block)
         {
-            Vector2 focusPos = (Vector2)((Vector3)HexUtils.HexToWorld(ref focusBlock.Slot.hc));
-            Vector2 pos = (Vector2)((Vector3)HexUtils.HexToWorld(ref block.Slot.hc));
+            Vector2 focusPos = (Vector2)HexUtils.HexToWorld(ref focusBlock.Slot.hc);
+            Vector2 pos = (Vector2)HexUtils.HexToWorld(ref block.Slot.hc);
             float sqrDistMoving = (focusPos - pos).sqrMagnitude;
 
             // Keeps allAvailableBlocks sorted by distance to the focus block, inserting before the
@@ -258,7 +258,7 @@ namespace TelreVo
             for (int i = 0; i < allAvailableBlocks.Count; i++)
             {
                 Block iterator = allAvailableBlocks[i];
-                Vector2 iteratorPos = (Vector2)((Vector3)HexUtils.HexToWorld(ref iterator.Slot.hc));
+                Vector2 iteratorPos = (Vector2)HexUtils.HexToWorld(ref iterator.Slot.hc);
                 float iteratorDist = (focusPos - iteratorPos).sqrMagnitude;
                 if (iteratorDist > sqrDistMoving)
                 {
@@ -278,8 +278,8 @@ namespace TelreVo
         {
             // Expects allAvailableBlocks to be non-empty; SetNewFocusBlock ends the skill when it
             // is empty.
-            Vector2 targetPos = (Vector2)((Vector3)HexUtils.HexToWorld(ref allAvailableBlocks[0].Slot.hc));
-            Vector2 lockedPos = (Vector2)((Vector3)HexUtils.HexToWorld(ref focusBlock.Slot.hc));
+            Vector2 targetPos = (Vector2)HexUtils.HexToWorld(ref allAvailableBlocks[0].Slot.hc);
+            Vector2 lockedPos = (Vector2)HexUtils.HexToWorld(ref focusBlock.Slot.hc);
             float shortestSqrDist = (targetPos - lockedPos).sqrMagnitude;
 
             Block result = null;
@@ -296,7 +296,7 @@ namespace TelreVo
 
                 result = elementBlocks[completeCount][0];
                 elementBlocks[completeCount].RemoveAt(0);
-                Vector2 testPos = (Vector2)((Vector3)HexUtils.HexToWorld(ref result.Slot.hc));
+                Vector2 testPos = (Vector2)HexUtils.HexToWorld(ref result.Slot.hc);
                 testSqrDist = (testPos - lockedPos).sqrMagnitude;
             } while (testSqrDist < shortestSqrDist);
 

@@ -65,8 +65,8 @@ namespace TelreVo
             timerLabelBack.name = "skillTimerBg";
             timerLabelBack.textureInfo = Hud.Instance.iconTreasureBox.atlas.GetTextureInfoByName("ribbon_Gray");
             timerLabelBack.spriteType = exSpriteType.Sliced;
-            timerLabelBack.width = (int)300;
-            timerLabelBack.height = (int)170;
+            timerLabelBack.width = 300;
+            timerLabelBack.height = 170;
             timerLabelBack.color = Color.white;
             timerLabelBack.gameObject.SetActive(true);
 

@@ -229,7 +229,7 @@ namespace TelreVo
         {
             // Flies to the point at radius 500 right of the first target, where the circle at
             // theta 0 begins, so circling starts without a jump.
-            Vector3 srcPos = (Vector3)targetList[0].transform.position + Vector3.right * 500.0f;
+            Vector3 srcPos = targetList[0].transform.position + Vector3.right * 500.0f;
             faceTr.position = Vector3.MoveTowards(faceTr.position, srcPos, 5000f * dt);
             faceTr.rotation = Quaternion.LookRotation(Vector3.forward, srcPos - faceTr.position);
             if ( (faceTr.position-srcPos).sqrMagnitude <= 10.0f ) {

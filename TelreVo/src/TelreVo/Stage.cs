@@ -567,7 +567,7 @@ namespace TelreVo
 		
 		public StageDeadMonster AddDeadMonster(StageDeadMonster deadMonster, Vector3 position, StageMonster monster)
 		{
-            StageDeadMonster mDeadMonster = ObjectPool.Instance.SpawnObject(((Component)deadMonster).gameObject, position, null, null).GetComponent<StageDeadMonster>();
+            StageDeadMonster mDeadMonster = ObjectPool.Instance.SpawnObject(deadMonster.gameObject, position, null, null).GetComponent<StageDeadMonster>();
             if (null == mDeadMonster)
                 return null;
             int coin = GetCoinRewardForMonster(monster);

@@ -1235,7 +1235,7 @@ namespace TelreVo
 			
 			float skillAttackMultiplier = Stage.Current.Logic.AttackDamageModifierBySkill;
 			float chargeMultiplier      = this.activeGroup != null && this.activeGroup.WasCharged
-									? (float)GameDefinitions.DEF_CHARGED_ATTACK_MULTIPLIER
+									? GameDefinitions.DEF_CHARGED_ATTACK_MULTIPLIER
 									: 1f;
 
 			float skillLevelBonus		= SkillLevelProps != null ? SkillLevelProps.AttackBonusPercent : 0f;
