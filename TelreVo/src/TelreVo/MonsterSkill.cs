@@ -1016,8 +1016,7 @@ namespace TelreVo
                 return null;
             }
             int index = Stage.Current.Rand.RangeInt(0, tmpSlots.Count);
-            Slot slot = tmpSlots[index];
-            return slot;
+            return tmpSlots[index];
         }
 
         private void FireProjectile(Slot toSlot)

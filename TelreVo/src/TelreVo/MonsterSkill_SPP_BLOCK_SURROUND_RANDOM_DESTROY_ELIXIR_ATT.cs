@@ -204,8 +204,7 @@ namespace TelreVo
                 return null;
 
             int randomIndex = Stage.Current.Rand.RangeInt(0, tmpSlots.Count);
-            Slot slot = MonsterSkill.tmpSlots[randomIndex];
-            return slot;
+            return MonsterSkill.tmpSlots[randomIndex];
         }
 
         private void ReleaseItem(int index)

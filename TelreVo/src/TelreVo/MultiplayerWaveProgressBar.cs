@@ -432,18 +432,15 @@ namespace TelreVo {
 		}
 
 		public Vector3 GetPlayerLocalPositionAt(int iIndex) {
-			Vector3 vLocalPos = GetMonsterLocalPositionAt(iIndex);
-			return vLocalPos;
+			return GetMonsterLocalPositionAt(iIndex);
 		}
 
 		public PlayerWaveEntry GetPlayerEntry(NetworkPlayer pPlayer) {
-			PlayerWaveEntry pwe = PlayerWaveIcons.Find(p => p.Player.PlayerId == pPlayer.PlayerId);
-			return pwe;
+			return PlayerWaveIcons.Find(p => p.Player.PlayerId == pPlayer.PlayerId);
 		}
 
 		public PlayerWaveEntry GetPlayerEntryByWaveId(int iWaveId) {
-			PlayerWaveEntry pwe = PlayerWaveIcons.Find(p => p.WaveIndex == iWaveId);
-			return pwe;
+			return PlayerWaveIcons.Find(p => p.WaveIndex == iWaveId);
 		}
 
 		public void StartPlayerFlyIn() {

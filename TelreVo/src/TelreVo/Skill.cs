@@ -321,8 +321,7 @@ namespace TelreVo
 		protected GameObject PlayScreenVisual(int rank)
 		{
 			GameObject template = VisualTemplate[rank][(int)eVisualCategory.SCREEN];
-            GameObject go = SpawnVfx(template);
-			return go;
+			return SpawnVfx(template);
 		}
 
 		/// <summary>
@@ -444,8 +443,7 @@ namespace TelreVo
 			{
 				// Spawned at SkillScreenVfx depth along z with no parent. Returns null when no
 				// template exists for the rank or category.
-				GameObject go = ObjectPool.Instance.SpawnObject(template, Vector3.forward * UIDepthDefinition.SkillScreenVfx, null, null);
-                return go;
+                return ObjectPool.Instance.SpawnObject(template, Vector3.forward * UIDepthDefinition.SkillScreenVfx, null, null);
 			}
 			
 			return null;

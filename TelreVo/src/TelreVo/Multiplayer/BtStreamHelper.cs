@@ -22,8 +22,7 @@ namespace TelreVo.Multiplayer
         public static int ReadInt(byte[] byStream, ref int iIndex)
         {
             byte[] byOutput = ReadBytes(byStream, ref iIndex, 4);
-            int iValue = UnpackInt(byOutput, 0);
-            return iValue;
+            return UnpackInt(byOutput, 0);
         }
 
         public static void WriteString(ref byte[] byStream, ref int iIndex, string szValue)
@@ -46,8 +45,7 @@ namespace TelreVo.Multiplayer
             byte byLength = byStream[iIndex];
             // The length byte is read again by UnpackString, so 1 is added to cover it.
             byte[] byOutput = ReadBytes(byStream, ref iIndex, byLength + 1);
-            string szOutput = UnpackString(byOutput, 0);
-            return szOutput;
+            return UnpackString(byOutput, 0);
         }
 
         /// <summary>
@@ -90,8 +88,7 @@ namespace TelreVo.Multiplayer
 
         public static byte[] PackInt(int value)
         {
-            byte[] data = BitConverter.GetBytes(value);
-            return data;
+            return BitConverter.GetBytes(value);
         }
 
         /// <summary>
@@ -157,14 +154,12 @@ namespace TelreVo.Multiplayer
         {
             byte[] value = new byte[4];
             Buffer.BlockCopy(byMessage, iOffset, value, 0, value.Length);
-            int output = BitConverter.ToInt32(value, 0);
-            return output;
+            return BitConverter.ToInt32(value, 0);
         }
 
         public static byte[] GetBytes(string str)
         {
-            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(str);
-            return bytes;
+            return System.Text.Encoding.UTF8.GetBytes(str);
         }
 
         /// <summary>
@@ -175,8 +170,7 @@ namespace TelreVo.Multiplayer
             if (bytes == null || bytes.Length == 0)
                 return null;
 
-            string str = System.Text.Encoding.UTF8.GetString(bytes);
-            return str;
+            return System.Text.Encoding.UTF8.GetString(bytes);
         }
 
         public static byte[] AppendBytes(byte[] byFirst, byte[] bySecond)

@@ -184,8 +184,7 @@ namespace TelreVo.Multiplayer
 		public static string[] SplitString (string szData)
 		{
 			char[] token	= {'~'};
-			string[] values	= szData.Split (token);
-			return values;
+			return szData.Split (token);
 		}
 
 		public static bool MatchKey(string key, string message)
@@ -1421,20 +1420,17 @@ namespace TelreVo.Multiplayer
 		
 		public NetworkPlayer getNetworkPlayerByDeviceId(string szDeviceId, List<NetworkPlayer> playerList)
 		{
-			NetworkPlayer player = playerList.Find((NetworkPlayer peer)=>{return peer.PlayerId == szDeviceId;});
-			return player;
+			return playerList.Find((NetworkPlayer peer)=>{return peer.PlayerId == szDeviceId;});
 		}
 		
 		public NetworkPlayer getNetworkPlayerByPlayerIndex(int iPlayerIndex, List<NetworkPlayer> playerList)
 		{
-			NetworkPlayer player = playerList.Find((NetworkPlayer peer)=>{return peer.PlayerIndex == iPlayerIndex;});
-			return player;
+			return playerList.Find((NetworkPlayer peer)=>{return peer.PlayerIndex == iPlayerIndex;});
 		}
 		
 		public NetworkPlayer CreatePlayer(string actorName, int actorNumber, bool isLocal, ExitGames.Client.Photon.Hashtable actorProperties)
 		{
-			NetworkPlayer player = new NetworkPlayer(actorName, actorNumber, isLocal, actorProperties);
-			return player;
+			return new NetworkPlayer(actorName, actorNumber, isLocal, actorProperties);
 		}
 		
 		public NetworkPlayer createNetworkPlayer(string szDeviceId, List<NetworkPlayer> playerList, bool bCreateWithoutDevice, NetworkPlayer.EMULTIPLAYER_ROLE eRole)
