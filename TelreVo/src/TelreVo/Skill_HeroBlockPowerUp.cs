@@ -118,7 +118,7 @@ namespace TelreVo
 				// Undoes the depth push and connection layer applied in TickFunction. Any block
 				// not reached yet also gets this offset subtracted.
 				heroBlocks[i].ParentBlock.Position -= Vector3.forward * UIDepthDefinition.SkillScreenVfx;
-				heroBlocks[i].ParentBlock.ConnectionLayer = 0;
+				heroBlocks[i].ParentBlock.ConnectionLayer = (int)ConnectionLayer.Below;
 				heroBlocks[i].ParentBlock.Slot.isLocked = false;
 			}
 
@@ -170,7 +170,7 @@ namespace TelreVo
 				heroBlocks[completeCount].BaseScoreMultiplier += scoreBonusMultiplier;
 				heroBlocks[completeCount].BaseAttackMultiplier += scoreBonusMultiplier;
 				heroBlocks[completeCount].ParentBlock.Position += Vector3.forward * UIDepthDefinition.SkillScreenVfx;
-				heroBlocks[completeCount].ParentBlock.ConnectionLayer = 1;
+				heroBlocks[completeCount].ParentBlock.ConnectionLayer = (int)ConnectionLayer.Above;
 
 				if(DestroyBlock)
 				{

@@ -120,7 +120,7 @@ namespace TelreVo
 					
 					var newBlock = BlockPool.Instance.Allocate( BlockType.BTY_HERO, SkillOwnerBlockId, position, null, true, slot );
 					slot.block = newBlock;
-					newBlock.ConnectionLayer = 1;
+					newBlock.ConnectionLayer = (int)ConnectionLayer.Above;
                     newBlock.wasSkillModified = true;
 
 					newBlocks.Add( newBlock );
@@ -233,7 +233,7 @@ namespace TelreVo
 				blocks.RemoveAt( index );
 				
 				block.Position += Vector3.forward * UIDepthDefinition.SkillScreenVfx;
-				block.ConnectionLayer = 1;
+				block.ConnectionLayer = (int)ConnectionLayer.Above;
 				toConvert.Add( block );
 				
 				if( toConvert.Count >= count )
@@ -266,7 +266,7 @@ namespace TelreVo
 				// Undoes the depth and layer change made when the block was picked; blocks that
 				// were freed and replaced are reset again through newBlocks.
 				block.Position -= Vector3.forward * UIDepthDefinition.SkillScreenVfx;
-				block.ConnectionLayer = 0;
+				block.ConnectionLayer = (int)ConnectionLayer.Below;
 			}
 			
 			toConvert.Clear();
@@ -278,7 +278,7 @@ namespace TelreVo
 					continue;
 				
 				block.Position -= Vector3.forward * UIDepthDefinition.SkillScreenVfx;
-				block.ConnectionLayer = 0;
+				block.ConnectionLayer = (int)ConnectionLayer.Below;
 			}
 			
 			newBlocks.Clear();

@@ -32,7 +32,7 @@ namespace TelreVo
                 block = toAddLoad[genIdx];
                 if (null == block) continue;
                 block.transform.position -= Vector3.forward * UIDepthDefinition.SkillScreenVfx;
-                block.ConnectionLayer = 0;
+                block.ConnectionLayer = (int)ConnectionLayer.Below;
             }
 
             base.Deactivate();
@@ -99,7 +99,7 @@ namespace TelreVo
             }
 
             block.AddMatchStreakBonus(loadCount, true, true);
-            block.ConnectionLayer = 1;
+            block.ConnectionLayer = (int)ConnectionLayer.Above;
         }
 
         protected override void OnPlayVfx(int completeCount)

@@ -92,14 +92,14 @@ namespace TelreVo
 					// Bombs are not skipped here, unlike in the load variant.
 					group.blocks.Add(new BlockInfo(s, 0));
 					PlayBombGlowEffect(s.block);
-					s.block.ConnectionLayer = 1;
+					s.block.ConnectionLayer = (int)ConnectionLayer.Above;
 				}
 
 				//	detonate the main bomb
 				if (null != targetSlots[blockIndex].block)
 				{
 					PlayBlockVisual(Rank, targetSlots[blockIndex].block);
-					targetSlots[blockIndex].block.ConnectionLayer = 1;
+					targetSlots[blockIndex].block.ConnectionLayer = (int)ConnectionLayer.Above;
 				}
 				group.blocks.Add(new BlockInfo(targetSlots[blockIndex], 0));
 				PlayBombGlowEffect(targetSlots[blockIndex].block);

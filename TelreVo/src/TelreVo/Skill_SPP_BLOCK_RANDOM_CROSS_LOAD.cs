@@ -46,7 +46,7 @@ namespace TelreVo
 					continue;
 				}
 				affectedBlocks[i].transform.position -= Vector3.forward * UIDepthDefinition.SkillScreenVfx;
-				affectedBlocks[i].ConnectionLayer = 0;
+				affectedBlocks[i].ConnectionLayer = (int)ConnectionLayer.Below;
 			}
 			for (int i = 0; i < blockVisualList.Count; i++)
 			{
@@ -159,7 +159,7 @@ namespace TelreVo
 			if (!affectedBlocks.Contains(block))
 			{
 				block.transform.position += Vector3.forward * UIDepthDefinition.SkillScreenVfx;
-				block.ConnectionLayer = 1;
+				block.ConnectionLayer = (int)ConnectionLayer.Above;
 				affectedBlocks.Add(block);
 			}
 

@@ -183,7 +183,7 @@ namespace TelreVo
 			var block = BlockPool.Instance.Allocate(blockType, blockId, Vector3.zero);
 			block.Position = slot.Position + (Vector3.forward * (UIDepthDefinition.SkillScreenVfx));
 			// ConnectionLayer 1 marks blocks owned by the skill; Deactivate resets it to 0.
-			block.ConnectionLayer = 1;
+			block.ConnectionLayer = (int)ConnectionLayer.Above;
 			block.Slot = slot;
 
 			slot.block = block;
@@ -260,12 +260,12 @@ namespace TelreVo
 			for (int i = 0; i < this.bombList.Count; i++)
 			{
 				this.bombList[i].transform.position += (Vector3.forward * (UIDepthDefinition.SkillScreenVfx));
-				this.bombList[i].ConnectionLayer = 1;
+				this.bombList[i].ConnectionLayer = (int)ConnectionLayer.Above;
 			}
 			for (int i = 0; i < this.convertList.Count; i++)
 			{
 				this.convertList[i].transform.position += (Vector3.forward * (UIDepthDefinition.SkillScreenVfx));
-				this.convertList[i].ConnectionLayer = 1;
+				this.convertList[i].ConnectionLayer = (int)ConnectionLayer.Above;
 			}
 
 			this.completeCount = 0;
@@ -286,7 +286,7 @@ namespace TelreVo
 					continue;
 				}
 				block.transform.position -= (Vector3.forward * (UIDepthDefinition.SkillScreenVfx));
-				block.ConnectionLayer = 0;
+				block.ConnectionLayer = (int)ConnectionLayer.Below;
 			}
 			this.bombList.Clear();
 
@@ -298,7 +298,7 @@ namespace TelreVo
 					continue;
 				}
 				block.transform.position -= (Vector3.forward * (UIDepthDefinition.SkillScreenVfx));
-				block.ConnectionLayer = 0;
+				block.ConnectionLayer = (int)ConnectionLayer.Below;
 			}
 			this.convertList.Clear();
 
@@ -310,7 +310,7 @@ namespace TelreVo
 					continue;
 				}
 				block.transform.position -= (Vector3.forward * (UIDepthDefinition.SkillScreenVfx));
-				block.ConnectionLayer = 0;
+				block.ConnectionLayer = (int)ConnectionLayer.Below;
 			}
 			this.affectedList.Clear();
 

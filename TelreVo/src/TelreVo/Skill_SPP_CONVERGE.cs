@@ -145,7 +145,7 @@ namespace TelreVo
                 Vector3 localPosition = blocks[i].transform.localPosition;
                 localPosition.z = UIDepthDefinition.SkillScreenVfx;
                 blocks[i].transform.localPosition = localPosition;
-                blocks[i].ConnectionLayer = 1;
+                blocks[i].ConnectionLayer = (int)ConnectionLayer.Above;
             }
 
             SetNewFocusBlock(priorityId);
@@ -185,7 +185,7 @@ namespace TelreVo
             Vector3 position = mainBlock.Position;
             position.z = UIDepthDefinition.SkillScreenVfx;
             mainBlock.Position = position;
-            mainBlock.ConnectionLayer = 1;
+            mainBlock.ConnectionLayer = (int)ConnectionLayer.Above;
             Vector2 hc = (Vector2)HexUtils.HexToWorld(ref hexFocusPt[priorityId]);
 
             float oriDist = ((Vector2)mainBlock.Position - hc).sqrMagnitude;
@@ -208,8 +208,8 @@ namespace TelreVo
             changer.Slot = hcTemp;
             mainBlock.Slot.block = mainBlock;
             changer.Slot.block = changer;
-            mainBlock.ConnectionLayer = 1;
-            changer.ConnectionLayer = 1;
+            mainBlock.ConnectionLayer = (int)ConnectionLayer.Above;
+            changer.ConnectionLayer = (int)ConnectionLayer.Above;
             BlockSwapAnimation anim = new BlockSwapAnimation();
             anim.Initialize(mainBlock.Slot);
             anim.swapToPos.z = UIDepthDefinition.SkillScreenVfx;
@@ -429,7 +429,7 @@ namespace TelreVo
                     Vector3 localPosition = allLockedBlocks[i].transform.localPosition;
                     localPosition.z = 0f;
                     allLockedBlocks[i].transform.localPosition = localPosition;
-                    allLockedBlocks[i].ConnectionLayer = 0;
+                    allLockedBlocks[i].ConnectionLayer = (int)ConnectionLayer.Below;
                     allLockedBlocks[i].IsLocked = false;
                 }
 

@@ -137,7 +137,7 @@ namespace TelreVo
 
                 Block block = BlockPool.Instance.Allocate(BlockType.BTY_HERO, p.convertTo, position, null, true, slot);
                 slot.block = block;
-                block.ConnectionLayer = 1;
+                block.ConnectionLayer = (int)ConnectionLayer.Above;
                 block.wasSkillModified = true;
 
                 newBlocks.Add(block);
@@ -289,7 +289,7 @@ namespace TelreVo
                 // Shifting the block forward keeps it drawn above the others during the effect;
                 // Deactivate subtracts the same amount.
                 member.block.Position += Vector3.forward * UIDepthDefinition.SkillScreenVfx; // 일단 다른 블럭들보다 앞쪽으로 보내준다
-                member.block.ConnectionLayer = 1;
+                member.block.ConnectionLayer = (int)ConnectionLayer.Above;
                 convertList.Add(member);
             }
 
@@ -317,7 +317,7 @@ namespace TelreVo
                 if (b != null)
                 {
                     b.Position -= Vector3.forward * UIDepthDefinition.SkillScreenVfx;
-                    b.ConnectionLayer = 0;
+                    b.ConnectionLayer = (int)ConnectionLayer.Below;
                 }
 
                 if (convertList[i].vfx != null)
@@ -333,7 +333,7 @@ namespace TelreVo
                     continue;
 
                 b.Position -= Vector3.forward * UIDepthDefinition.SkillScreenVfx;
-                b.ConnectionLayer = 0;
+                b.ConnectionLayer = (int)ConnectionLayer.Below;
             }
 
             newBlocks.Clear();

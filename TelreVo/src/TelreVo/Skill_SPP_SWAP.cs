@@ -161,7 +161,7 @@ namespace TelreVo
 		
 			swapAnim.Add(anim);
 			// Layer 1 is set for the swap and put back to 0 in SkillProgessEnding.
-			block.ConnectionLayer = 1;
+			block.ConnectionLayer = (int)ConnectionLayer.Above;
 		}
 
 		void SkillProgessEnding()
@@ -170,8 +170,8 @@ namespace TelreVo
 			// blocks.
 			slot1.block.Position -= Vector3.forward * UIDepthDefinition.SkillScreenVfx;
 			slot2.block.Position -= Vector3.forward * UIDepthDefinition.SkillScreenVfx;
-			slot1.block.ConnectionLayer = 0;
-			slot2.block.ConnectionLayer = 0;
+			slot1.block.ConnectionLayer = (int)ConnectionLayer.Below;
+			slot2.block.ConnectionLayer = (int)ConnectionLayer.Below;
 
 			ParticleSystem ps = slot1.block.GetComponentInChildren<ParticleSystem>();
 			ObjectPool.Instance.ReleaseObject(ps.gameObject);

@@ -278,7 +278,7 @@ namespace TelreVo
 		private void AddBlock(Block block)
 		{
 			block.transform.position += Vector3.forward * UIDepthDefinition.SkillScreenVfx;
-			block.ConnectionLayer = 1;
+			block.ConnectionLayer = (int)ConnectionLayer.Above;
 			
 			// Locking the slot keeps the block out of HasSlotInColumn and other searches until
 			// ReleaseBlock.
@@ -298,7 +298,7 @@ namespace TelreVo
 			pos.z = 0;
 			block.transform.localPosition = pos;
 
-			block.ConnectionLayer = 0;
+			block.ConnectionLayer = (int)ConnectionLayer.Below;
 			block.Slot.isLocked = false;
 		}
 
