@@ -254,7 +254,7 @@ public class MultiplayerStageGameState : GameState {
   private void TickShowMultiplayerFriends(float dt) {
     // State 0 of the progress bar is treated as idle. The stage starts only once the friends'
     // fly-in has finished.
-    if ((int)MultiplayerWaveProgressBar.Instance.CurrentState == 0) {
+    if (MultiplayerWaveProgressBar.Instance.CurrentState == MultiplayerWaveProgressBar.State.Idle) {
       Stage.Current.Logic.OnStageStart();
       Stage.Current.State = StageState.SpawnEnemyWave;
     }
@@ -1376,7 +1376,7 @@ public class MultiplayerStageGameState : GameState {
       return;
     }
 
-    if ( (int)MultiplayerWaveProgressBar.Instance.CurrentState != 0 ) {
+    if ( MultiplayerWaveProgressBar.Instance.CurrentState != MultiplayerWaveProgressBar.State.Idle ) {
       return;
     }
 
