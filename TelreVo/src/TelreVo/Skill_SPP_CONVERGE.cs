@@ -186,10 +186,10 @@ namespace TelreVo
             position.z = UIDepthDefinition.SkillScreenVfx;
             mainBlock.Position = position;
             mainBlock.ConnectionLayer = (int)ConnectionLayer.Above;
-            Vector2 hc = (Vector2)HexUtils.HexToWorld(ref hexFocusPt[priorityId]);
+            Vector2 focusPos = (Vector2)HexUtils.HexToWorld(ref hexFocusPt[priorityId]);
 
-            float oriDist = ((Vector2)mainBlock.Position - hc).sqrMagnitude;
-            float swapDist = ((Vector2)changer.Position - hc).sqrMagnitude;
+            float oriDist = ((Vector2)mainBlock.Position - focusPos).sqrMagnitude;
+            float swapDist = ((Vector2)changer.Position - focusPos).sqrMagnitude;
 
             // A swap only happens when it moves the block closer to the focus point; otherwise the
             // partner stays listed.
