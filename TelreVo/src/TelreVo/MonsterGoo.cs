@@ -142,7 +142,7 @@ namespace TelreVo
             // Below three splats the jet is never reached.
             if(splats.Count < 3){ return false; }
             
-            BlockId monsterGooId = (BlockId)0;
+            BlockId monsterGooId = BlockId.NULL;
             int groupcountby_id = 0;
             bool hasmonsterInGoo = false;
             int decideThreshold = 0;
