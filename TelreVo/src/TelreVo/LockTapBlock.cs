@@ -1692,7 +1692,7 @@ namespace TelreVo
 
             Board board = Stage.Current.Board;
             HexCoord start = HexUtils.GetNeighbourRadius(centerHc, 4, radius);
-            for (int direction = 0; direction < 6; ++direction)
+            for (int direction = 0; direction < HexUtils.MaxNeighbours; ++direction)
             {
                 for (int i = 0; i < radius; ++i)
                 {
@@ -1733,7 +1733,7 @@ namespace TelreVo
         {
             Board board = Stage.Current.Board;
             HexCoord start = HexUtils.GetNeighbourRadius(centerHc, 4, radius);
-            for (int direction = 0; direction < 6; ++direction)
+            for (int direction = 0; direction < HexUtils.MaxNeighbours; ++direction)
             {
                 for (int i = 0; i < radius; ++i)
                 {
@@ -1866,7 +1866,7 @@ namespace TelreVo
             // directions to visit all six adjacent tiles.
             HexCoord hc = HexUtils.GetNeighbourRadius(Slot.hc, 4, 1);
 
-            for (int i = 0; i < 6; ++i)
+            for (int i = 0; i < HexUtils.MaxNeighbours; ++i)
             {
                 // hc is updated before the comparison, so the start tile itself is reached only by
                 // the last step.
@@ -1982,7 +1982,7 @@ namespace TelreVo
             Board board = Stage.Current.Board;
             HexCoord start = HexUtils.GetNeighbourRadius(Slot.hc, 4, 1);
             LockedSlots.Clear();
-            for (int direction = 0; direction < 6; ++direction)
+            for (int direction = 0; direction < HexUtils.MaxNeighbours; ++direction)
             {
                 // With radius 1, the loop visits each of the six neighbours once. The step runs
                 // after the body, so it moves to the next tile.
@@ -2068,7 +2068,7 @@ namespace TelreVo
             }
 
             Board board = Stage.Current.Board;
-            for (int direction = 0; direction < 6; ++direction)
+            for (int direction = 0; direction < HexUtils.MaxNeighbours; ++direction)
             {
                 HexCoord otherHc = HexUtils.GetNeighbour(hc.q, hc.r, direction);
                 Slot otherSlot = board.GetSlot(otherHc);

@@ -121,7 +121,7 @@ namespace TelreVo
                 // target hexcoord
                 if(Contains( blockInfo.hc, id )){ return true; }
                 
-                for(int iDir = 0; iDir < 6; iDir++)
+                for(int iDir = 0; iDir < HexUtils.MaxNeighbours; iDir++)
                 {
                     HexCoord hc = HexUtils.GetNeighbour(blockInfo.hc, iDir);
                     Slot slot = Stage.Current.Board.GetSlot(hc);
@@ -419,7 +419,7 @@ namespace TelreVo
             // Recursion depth can reach the splat count.
             splat.RecursiveLock = true;
 
-            for(int i = 0; i < 6; i++)
+            for(int i = 0; i < HexUtils.MaxNeighbours; i++)
             {
                 HexCoord hc = HexUtils.GetNeighbour(splat.Hc, i);
                 

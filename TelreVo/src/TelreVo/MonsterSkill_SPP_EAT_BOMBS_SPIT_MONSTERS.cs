@@ -228,7 +228,7 @@ namespace TelreVo
 			for(int r = 1; r <= eatBombRadius; ++r)
 			{
 				HexCoord t = HexUtils.GetNeighbourRadius(hc, 4, r);
-				for(int d = 0; d < 6; ++d)
+				for(int d = 0; d < HexUtils.MaxNeighbours; ++d)
 				{
 					for(int i = 0; i < r; ++i)
 					{

@@ -115,7 +115,7 @@ namespace TelreVo
 
             // Emits one edge for each side with no adjacent cell in the set, which leaves only the
             // boundary edges.
-            for (int d = 0; d < 6; d++)
+            for (int d = 0; d < HexUtils.MaxNeighbours; d++)
             {
                 if (HasNeighbour(hc, bp, d))
                     continue;
