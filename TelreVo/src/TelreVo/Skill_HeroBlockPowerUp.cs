@@ -57,13 +57,13 @@ namespace TelreVo
 		private float faceFadeOff;
 		private SpriteRenderer face;
 
-		private GameObject block2Vfx;
+		private GameObject blockMarkVfx;
 
 		public Skill_HeroBlockPowerUp(Game.Shared.SkillProperties props, int level)
 		: base(props, level)
 		{
 			floatingText = Resources.Load<GameObject>("UI/Stage/FloatingTextIconSmall");
-			block2Vfx = Resources.Load<GameObject>("Skills/Visual/SBS_SKILL00_CHAR_FOOD_HERO_052_BLOCK_RANK1");
+			blockMarkVfx = Resources.Load<GameObject>("Skills/Visual/SBS_SKILL00_CHAR_FOOD_HERO_052_BLOCK_RANK1");
 		}
 
 		protected override void ActivateFunction()
@@ -182,7 +182,7 @@ namespace TelreVo
 				}
 				else
 				{
-					GameObject vfx = ObjectPool.Instance.SpawnObject(block2Vfx, heroBlocks[completeCount].ParentBlock.Position, null, null);
+					GameObject vfx = ObjectPool.Instance.SpawnObject(blockMarkVfx, heroBlocks[completeCount].ParentBlock.Position, null, null);
 					vfx.particleSystem.Play();
 					vfx.transform.parent = heroBlocks[completeCount].ParentBlock.transform;
 				}

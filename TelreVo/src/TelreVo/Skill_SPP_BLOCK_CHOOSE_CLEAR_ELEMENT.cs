@@ -17,7 +17,7 @@ namespace TelreVo
 	{
 		public Skill_SPP_BLOCK_CHOOSE_CLEAR_ELEMENT( SkillProperties props, int level ) : base(props, level)
 		{
-			block2Vfx = Resources.Load<GameObject>("Skills/Visual/SBS_SKILL00_CHAR_FOOD_HERO_052_BLOCK_RANK1");
+			blockMarkVfx = Resources.Load<GameObject>("Skills/Visual/SBS_SKILL00_CHAR_FOOD_HERO_052_BLOCK_RANK1");
 		}
 
 		private int mode = 0;
@@ -29,13 +29,13 @@ namespace TelreVo
 		private float delayTimer = 0f;
 
 		private UIGraphicNumber jetCountdown;
-		private GameObject block2Vfx;
+		private GameObject blockMarkVfx;
 		private static readonly Color jetCountdownColor = new Color( 98 / 255f, 216 / 255f, 1f, 1f );
 
 		private List<Slot> affectedSlots = new List<Slot>();
 		private List<BlockId> excludedElements = new List<BlockId>();
 		private List<Block> toClearBlocks = new List<Block>();
-		private List<GameObject> block2VfxList = new List<GameObject>();
+		private List<GameObject> blockMarkVfxList = new List<GameObject>();
 
 		protected override void ActivateFunction()
 		{
@@ -157,9 +157,9 @@ namespace TelreVo
 
 			if ( elementCount <= 0 )
 			{
-				for ( int i = 0; i < block2VfxList.Count; i++ )
-					ObjectPool.Instance.ReleaseObject( block2VfxList[i] );
-				block2VfxList.Clear();
+				for ( int i = 0; i < blockMarkVfxList.Count; i++ )
+					ObjectPool.Instance.ReleaseObject( blockMarkVfxList[i] );
+				blockMarkVfxList.Clear();
 
 				// Selection is restored before the clear so that the blocks listed in
 				// affectedSlots are still alive when CanSelect is set back.
@@ -220,10 +220,10 @@ namespace TelreVo
 
 		private void SelectSlot( Slot slot )
 		{
-			GameObject block2VfxObj = ObjectPool.Instance.SpawnObject( block2Vfx, slot.Position, null, null );
+			GameObject blockMarkVfxObj = ObjectPool.Instance.SpawnObject( blockMarkVfx, slot.Position, null, null );
 
-			block2VfxObj.particleSystem.Play();
-			block2VfxList.Add( block2VfxObj );
+			blockMarkVfxObj.particleSystem.Play();
+			blockMarkVfxList.Add( blockMarkVfxObj );
 		}
 
 		private void ClearElements()

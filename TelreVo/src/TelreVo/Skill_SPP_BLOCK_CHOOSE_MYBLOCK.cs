@@ -17,7 +17,7 @@ namespace TelreVo
 	{
 		public Skill_SPP_BLOCK_CHOOSE_MYBLOCK( SkillProperties props, int level ) : base(props, level)
 		{
-			block2Vfx = Resources.Load<GameObject>("Skills/Visual/SBS_SKILL00_CHAR_FOOD_HERO_052_BLOCK_RANK1");
+			blockMarkVfx = Resources.Load<GameObject>("Skills/Visual/SBS_SKILL00_CHAR_FOOD_HERO_052_BLOCK_RANK1");
 		}
 
 		private int count = 0;
@@ -32,10 +32,10 @@ namespace TelreVo
 		private bool begin;
 		private bool waitForVfx;
 
-		private GameObject block2Vfx;
+		private GameObject blockMarkVfx;
 		private List<Block> toConvert = new List<Block>();
 		private List<Block> newBlocks = new List<Block>();
-		private List<GameObject> block2VfxList = new List<GameObject>();
+		private List<GameObject> blockMarkVfxList = new List<GameObject>();
 
 		public override void TickFunction( float dt )
 		{
@@ -47,9 +47,9 @@ namespace TelreVo
 				
 				if( delayToExit <= 0f )
 				{
-					for ( int i = 0; i < block2VfxList.Count; i++ )
-						ObjectPool.Instance.ReleaseObject( block2VfxList[i] );
-					block2VfxList.Clear();
+					for ( int i = 0; i < blockMarkVfxList.Count; i++ )
+						ObjectPool.Instance.ReleaseObject( blockMarkVfxList[i] );
+					blockMarkVfxList.Clear();
 
 					Deactivate();
 				}
@@ -103,10 +103,10 @@ namespace TelreVo
 			{
                 AudioUtils.FireCustomEvent("BlockCombo");
 				waitForVfx = false;
-				GameObject block2VfxObj = ObjectPool.Instance.SpawnObject( block2Vfx, block.Position, null, null );
-				block2VfxObj.transform.parent = block.transform;
-				block2VfxObj.particleSystem.Play();
-				block2VfxList.Add( block2VfxObj );
+				GameObject blockMarkVfxObj = ObjectPool.Instance.SpawnObject( blockMarkVfx, block.Position, null, null );
+				blockMarkVfxObj.transform.parent = block.transform;
+				blockMarkVfxObj.particleSystem.Play();
+				blockMarkVfxList.Add( blockMarkVfxObj );
 							
 				HeroBlock heroBlock = block as HeroBlock; 
 				if ( heroBlock == null )
@@ -191,7 +191,7 @@ namespace TelreVo
 		protected override void ActivateFunction()
 		{
 			toConvert.Clear();
-			block2VfxList.Clear();
+			blockMarkVfxList.Clear();
 
 			base.ActivateFunction();
 			count = GetParam( Rank, 1 ).GetInt();

@@ -15,7 +15,7 @@ namespace TelreVo
         private int rank;
         private float delayToExit;
         private bool allowConvert;
-        private GameObject block2Vfx;
+        private GameObject blockMarkVfx;
         private BlocksOutline groupOutline;
         private List<Block> affectedBlocks = new List<Block>();
 

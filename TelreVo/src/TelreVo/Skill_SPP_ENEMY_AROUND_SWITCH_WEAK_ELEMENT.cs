@@ -40,12 +40,12 @@ namespace TelreVo
         List<BlockConvert> convertList = new List<BlockConvert>();
 
         List<Block> newBlocks = new List<Block>();
-        GameObject block2Vfx;
+        GameObject blockMarkVfx;
 
         public Skill_SPP_ENEMY_AROUND_SWITCH_WEAK_ELEMENT(SkillProperties props, int level)
             : base(props, level)
         {
-            block2Vfx = Resources.Load<GameObject>("Skills/Visual/SBS_SKILL00_CHAR_FOOD_HERO_052_BLOCK_RANK1");
+            blockMarkVfx = Resources.Load<GameObject>("Skills/Visual/SBS_SKILL00_CHAR_FOOD_HERO_052_BLOCK_RANK1");
         }
 
         public override void TickFunction(float dt)
@@ -120,7 +120,7 @@ namespace TelreVo
 
             // play vfx effect
             AudioUtils.FireCustomEvent("BlockCombo");
-            GameObject vfx = ObjectPool.Instance.SpawnObject(block2Vfx, p.block.Position);
+            GameObject vfx = ObjectPool.Instance.SpawnObject(blockMarkVfx, p.block.Position);
             vfx.transform.parent = p.block.transform;
             vfx.particleSystem.Play();
             p.vfx = vfx;

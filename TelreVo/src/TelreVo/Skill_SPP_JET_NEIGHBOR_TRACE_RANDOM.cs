@@ -16,7 +16,7 @@ namespace TelreVo
         private int blockCount;
         private float delayTimer;
         private List<Block> breakingList = new List<Block>();
-        private GameObject block2Vfx;
+        private GameObject blockMarkVfx;
 
         private bool enableBreaking;
         private int smartSearchCount;
@@ -26,7 +26,7 @@ namespace TelreVo
         public Skill_SPP_JET_NEIGHBOR_TRACE_RANDOM(SkillProperties props, int level)
             : base(props, level)
         {
-            block2Vfx = Resources.Load<GameObject>("Skills/Visual/SBS_SKILL00_CHAR_FOOD_HERO_052_BLOCK_RANK1");
+            blockMarkVfx = Resources.Load<GameObject>("Skills/Visual/SBS_SKILL00_CHAR_FOOD_HERO_052_BLOCK_RANK1");
         }
 
         protected override void ActivateFunction()
@@ -208,7 +208,7 @@ namespace TelreVo
         private void SelectBlock( Block block )
         {
             // Spawn visual
-            GameObject visual = ObjectPool.Instance.SpawnObject( block2Vfx, block.Position );
+            GameObject visual = ObjectPool.Instance.SpawnObject( blockMarkVfx, block.Position );
             visual.particleSystem.Play();
             visual.transform.parent = block.transform;            
         }
