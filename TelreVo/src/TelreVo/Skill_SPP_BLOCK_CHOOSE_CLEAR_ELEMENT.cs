@@ -107,7 +107,7 @@ namespace TelreVo
 
 				if ( delayTimer <= 0f )
 				{
-					ClearElements2();
+					ClearCollectedBlocks();
 					// Rounds still to come need taps to pick colours again, not start drags.
 					if ( count > 0 )
 						LockAllSlots( true );
@@ -130,7 +130,7 @@ namespace TelreVo
 			if ( elementCount <= 0 || count <= 0 )
 				return;
 
-			// A non-empty toClearBlocks means the 1 second delay before ClearElements2 is still
+			// A non-empty toClearBlocks means the 1 second delay before ClearCollectedBlocks is still
 			// running, so no new picks are taken.
 			if ( toClearBlocks.Count > 0 )
 				return;
@@ -278,7 +278,7 @@ namespace TelreVo
 		/// Hero blocks go through a BlockRemover so their heroes can act on removal; other blocks
 		/// are scored and freed at once.
 		/// </summary>
-		private void ClearElements2()
+		private void ClearCollectedBlocks()
 		{
 			Group overall = new Group();
 			overall.id = BlockId.NULL;
