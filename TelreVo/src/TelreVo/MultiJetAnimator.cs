@@ -44,10 +44,10 @@ namespace TelreVo
 
 			for (int i = 0; i < nodes.Count; ++i) {
 				
-				float a = angle + i*angularStep;
-				a %= 360f;
+				float nodeAngle = angle + i*angularStep;
+				nodeAngle %= 360f;
 				
-				var NormVec = Quaternion.AngleAxis(a, Vector3.forward) * Vector3.up;
+				var NormVec = Quaternion.AngleAxis(nodeAngle, Vector3.forward) * Vector3.up;
 				
 				var newPos = pivot.Position + NormVec * distance;
 				// Each node takes the z of the pivot's face rather than the pivot position's z.

@@ -121,18 +121,18 @@ namespace TelreVo
          if(stage.MultiplayerBossDefeated)
          {
             MonsterWave wave = stage.MonsterWaves[stage.MonsterWaves.Count - 1];
-            bool b = true;
+            bool allBossesDead = true;
             for(int i = 0; i < wave.Monsters.Count; ++i)
             {
                StageMonster monster = wave.Monsters[i];
                if(monster.isBoss && !monster.IsDead)
                {
-                  b = false;
+                  allBossesDead = false;
                   break;
                }
 
             }
-            return b;
+            return allBossesDead;
          }
          // Cleared when no live monsters and nothing waiting to be collected remain.
          return (0 == (stage.GetMonsterCount(true) + stage.GetReadyToCollectCount()));

@@ -341,12 +341,12 @@ namespace TelreVo {
 
             // The next wave only starts once the board, pending elements, heroes and removers are
             // all idle and the stage is not paused.
-            bool b = !stage.Board.IsIdle
+            bool isBusy = !stage.Board.IsIdle
                 || stage.HasPendingElements()
                 || !stage.HeroesAllIdle()
                 || stage.Pause
                 || (stage.Board.removerList.GetActiveRemoverCount() > 0);
-            if (b) {
+            if (isBusy) {
                 return;
             }
 
@@ -395,8 +395,8 @@ namespace TelreVo {
 
             // Waits only while the board is busy and both matching and falling are enabled; if
             // either is disabled, the wait ends at once.
-            bool b = !stage.Board.IsIdle && stage.Board.MatchingEnabled && stage.Board.BlockFallingEnabled;
-            if (b) {
+            bool isBoardBusy = !stage.Board.IsIdle && stage.Board.MatchingEnabled && stage.Board.BlockFallingEnabled;
+            if (isBoardBusy) {
                 return;
             }
 

@@ -340,9 +340,9 @@ namespace TelreVo
             // SP blocks are stored under NONE, the same index CollectBlocks used for them.
             eElementTypeId elementType = focusBlock.Id == BlockId.BBS_FRIEND ? eElementTypeId.NULL : (eElementTypeId)focusBlock.ElementType();
             int elementTypeId = (int)elementType;
-            Vector2 a = HexUtils.HexToWorld(ref allAvailableBlocks[0].Slot.hc);
-            Vector2 b = HexUtils.HexToWorld(ref focusBlock.Slot.hc);
-            float blockDiff = (a - b).sqrMagnitude;
+            Vector2 targetPos = HexUtils.HexToWorld(ref allAvailableBlocks[0].Slot.hc);
+            Vector2 lockedPos = HexUtils.HexToWorld(ref focusBlock.Slot.hc);
+            float blockDiff = (targetPos - lockedPos).sqrMagnitude;
             Block result;
             float diff;
             // Skips element blocks already nearer than the next free slot. Because the list is
@@ -359,7 +359,7 @@ namespace TelreVo
                 elementBlocks[elementTypeId].RemoveAt(0);
 
                 Vector2 pos = HexUtils.HexToWorld(ref result.Slot.hc);
-                diff = (pos - b).sqrMagnitude;
+                diff = (pos - lockedPos).sqrMagnitude;
 
             } while (diff < blockDiff);
             return result;
