@@ -459,8 +459,7 @@ namespace TelreVo
                 return;
             }
 
-            Vector3 a = startPos;
-            Vector3 diff = a - targetPos;
+            Vector3 diff = startPos - targetPos;
 
             // add 90 degrees since facing is vertical (pointing up towards 0,1,0)
             diff = Quaternion.Euler(0, 0, Mathf.Rad2Deg * 0.5f * Mathf.PI) * diff;

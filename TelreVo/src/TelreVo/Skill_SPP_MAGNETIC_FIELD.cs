@@ -338,7 +338,7 @@ namespace TelreVo
         Block GetNextUnconnectedBlock()
         {
             // SP blocks are stored under NONE, the same index CollectBlocks used for them.
-            eElementTypeId elementType = focusBlock.Id == BlockId.BBS_FRIEND ? eElementTypeId.NULL : (eElementTypeId)focusBlock.ElementType();
+            eElementTypeId elementType = focusBlock.Id == BlockId.BBS_FRIEND ? eElementTypeId.NULL : focusBlock.ElementType();
             int elementTypeId = (int)elementType;
             Vector2 targetPos = HexUtils.HexToWorld(ref allAvailableBlocks[0].Slot.hc);
             Vector2 lockedPos = HexUtils.HexToWorld(ref focusBlock.Slot.hc);
@@ -519,7 +519,7 @@ namespace TelreVo
             Stage.Current.Logic.IsBlockMatchingEnabled = false;
             Hud.Instance.darkField.gameObject.SetActive(true);
             touchHex = slot.hc;
-            eElementTypeId elementType = slot.block.Id == BlockId.BBS_FRIEND ? eElementTypeId.NULL : (eElementTypeId)slot.block.ElementType();
+            eElementTypeId elementType = slot.block.Id == BlockId.BBS_FRIEND ? eElementTypeId.NULL : slot.block.ElementType();
             CollectBlocks();
             SetupElement((int)elementType);
 
