@@ -160,8 +160,8 @@ namespace TelreVo
                 skill.VisualElementTemplate = new GameObject[5][];
                 // Rank 1 uses the ESPER visual for all six elements. Ranks 2 to 4 load a visual
                 // per element.
-                skill.VisualElementTemplate[1] = new GameObject[6];
-                for (int k = 0; k < 6; ++k)
+                skill.VisualElementTemplate[1] = new GameObject[(int)eElementTypeId.COUNT];
+                for (int k = 0; k < (int)eElementTypeId.COUNT; ++k)
                 {
                     skill.VisualElementTemplate[1][k] = LoadElementVisual(eElementTypeId.NULL, 1);
                 }
@@ -170,8 +170,8 @@ namespace TelreVo
                 // At rank 2 that is the ESPER copy from rank 1.
                 for (int i = 2; i < 5; ++i)
 				{
-                    skill.VisualElementTemplate[i] = new GameObject[6];
-					for (int j = 0; j < 6; ++j)
+                    skill.VisualElementTemplate[i] = new GameObject[(int)eElementTypeId.COUNT];
+					for (int j = 0; j < (int)eElementTypeId.COUNT; ++j)
 					{
 						skill.VisualElementTemplate[i][j] = LoadElementVisual((eElementTypeId)j, i);
 

@@ -194,7 +194,7 @@ namespace TelreVo
         /// </summary>
         BlockId FindWeakness(eElementTypeId monsterElement)
         {
-            for (int element = 1; element < 6; ++element)
+            for (int element = (int)eElementTypeId.ETY_FIRE; element < (int)eElementTypeId.COUNT; ++element)
             {
                 if (GameData.Instance.CharacterData.GetElementAttackBonus((eElementTypeId)element, monsterElement) > 0f)
                 {
