@@ -105,10 +105,10 @@ namespace TelreVo
 			this.targetBlocks.Clear();
 			// The out order maps each element list to its enum index; MyBlockElement then picks
 			// one by casting to int.
-			var myArray = new List<Block>[6];
+			var elementBlocks = new List<Block>[6];
             var blocks = Stage.Current.Board.GetElementBlocks(
-                 out myArray[1], out myArray[3], out myArray[2], out myArray[4], out myArray[5], out myArray[0]);
-			var blockList = myArray[(int)Stage.Current.MyBlockElement];
+                 out elementBlocks[1], out elementBlocks[3], out elementBlocks[2], out elementBlocks[4], out elementBlocks[5], out elementBlocks[0]);
+			var blockList = elementBlocks[(int)Stage.Current.MyBlockElement];
 
             // Random draw without replacement. Each pass removes one entry, so the loop runs at
             // most once per original item.
