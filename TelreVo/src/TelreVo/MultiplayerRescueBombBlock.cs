@@ -25,7 +25,7 @@ namespace TelreVo
             MultiplayerStageFriend[] multiBattleFriends = MultiplayerStageFriendController.Instance.GetStageFriendsByElementType();
             // Six counters, indexed by element type, matching the friend array returned by
             // element.
-            int[] friendRescueCnt = new int[6];
+            int[] friendRescueCnt = new int[(int)eElementTypeId.COUNT];
 
             for (int i = 0; i < group.blocks.Count; ++i)
             {

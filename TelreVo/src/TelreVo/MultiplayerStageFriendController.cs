@@ -289,7 +289,7 @@ namespace TelreVo
         /// two rockets share an element, the later slot replaces the earlier one.
         /// </summary>
         public MultiplayerStageFriend[] GetStageFriendsByElementType() {
-            MultiplayerStageFriend[] results = new MultiplayerStageFriend[6];
+            MultiplayerStageFriend[] results = new MultiplayerStageFriend[(int)eElementTypeId.COUNT];
             for (int idx = 0; idx < stageFriends.Length; idx++) {
                 if(stageFriends[idx] != null) {
                     results[(int)stageFriends[idx].ElementType] = stageFriends[idx];

@@ -105,9 +105,9 @@ namespace TelreVo
 			this.targetBlocks.Clear();
 			// The out order maps each element list to its enum index; MyBlockElement then picks
 			// one by casting to int.
-			var elementBlocks = new List<Block>[6];
+			var elementBlocks = new List<Block>[(int)eElementTypeId.COUNT];
             var blocks = Stage.Current.Board.GetElementBlocks(
-                 out elementBlocks[1], out elementBlocks[3], out elementBlocks[2], out elementBlocks[4], out elementBlocks[5], out elementBlocks[0]);
+                 out elementBlocks[(int)eElementTypeId.ETY_FIRE], out elementBlocks[(int)eElementTypeId.ETY_WATER], out elementBlocks[(int)eElementTypeId.ETY_TREE], out elementBlocks[(int)eElementTypeId.ETY_DARK], out elementBlocks[(int)eElementTypeId.ETY_LIGHT], out elementBlocks[(int)eElementTypeId.NULL]);
 			var blockList = elementBlocks[(int)Stage.Current.MyBlockElement];
 
             // Random draw without replacement. Each pass removes one entry, so the loop runs at

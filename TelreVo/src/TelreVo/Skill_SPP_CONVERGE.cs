@@ -35,7 +35,7 @@ namespace TelreVo
            : base(props, level)
         {
             // One list per element type, indexed by ElementTypes and later sorted by size.
-            elementBlocks = new List<Block>[6];
+            elementBlocks = new List<Block>[(int)eElementTypeId.COUNT];
             swapAnim = new List<BlockSwapAnimation>();
         }
 

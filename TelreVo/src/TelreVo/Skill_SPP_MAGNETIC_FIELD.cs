@@ -21,7 +21,7 @@ namespace TelreVo
         /// Indexed by eElementTypeId cast to int; index 0 holds SP blocks, whose element is treated
         /// as NONE.
         /// </summary>
-        List<Block>[] elementBlocks = new List<Block>[6];
+        List<Block>[] elementBlocks = new List<Block>[(int)eElementTypeId.COUNT];
 
         List<Block> allAvailableBlocks;
         List<Block> allLockedBlocks;
@@ -164,7 +164,7 @@ namespace TelreVo
         {
             // The out order maps each element list to its eElementTypeId index. Only these slots
             // are kept in sync with ElementType(); the order is not alphabetical.
-            allAvailableBlocks = Stage.Current.Board.GetElementBlocks(out elementBlocks[1], out elementBlocks[3], out elementBlocks[2], out elementBlocks[4], out elementBlocks[5], out elementBlocks[0]);
+            allAvailableBlocks = Stage.Current.Board.GetElementBlocks(out elementBlocks[(int)eElementTypeId.ETY_FIRE], out elementBlocks[(int)eElementTypeId.ETY_WATER], out elementBlocks[(int)eElementTypeId.ETY_TREE], out elementBlocks[(int)eElementTypeId.ETY_DARK], out elementBlocks[(int)eElementTypeId.ETY_LIGHT], out elementBlocks[(int)eElementTypeId.NULL]);
             
             for (int i = 0; i < elementBlocks.Length; i++)
             {
