@@ -105,7 +105,7 @@ namespace TelreVo
             Vector3 vecTo = Vector3.right * 1000f;
 
             mpSpawnTick += dt;
-            RocketObject.transform.position = Vector3.Lerp(vecFrom, vecTo, (float)mpSpawnTick/5f);
+            RocketObject.transform.position = Vector3.Lerp(vecFrom, vecTo, mpSpawnTick/5f);
             // The timer is cleared before the state changes so that a later return to this state
             // starts the sweep again from the left.
             if (mpSpawnTick >= 5f) {
