@@ -92,19 +92,19 @@ public class UIFlyingStageReward : TelreVo.StageElement
 		targetPosition.z = this.elementVisual.transform.position.z;
 		this.time = 0f;
 		this.path = new Spline.Path();
-		Vector3 vector = TelreVo.Hud.Instance.camera2d.WorldToViewportPoint(base.transform.position);
+		Vector3 viewportPos = TelreVo.Hud.Instance.camera2d.WorldToViewportPoint(base.transform.position);
 		// A viewport y of 2 is a full screen height above the top edge, and x is then centred at
 		// 0, so the exit path leaves upward out of view.
-		vector.y = 2f;
-		Vector3 position2 = TelreVo.Hud.Instance.camera2d.ViewportToWorldPoint(vector);
-		Vector3 a = base.transform.position;
-		Vector3 vector2 = position2;
-		vector2.x = 0f;
-		vector2.z = a.z;
+		viewportPos.y = 2f;
+		Vector3 aboveScreen = TelreVo.Hud.Instance.camera2d.ViewportToWorldPoint(viewportPos);
+		Vector3 startPoint = base.transform.position;
+		Vector3 exitPoint = aboveScreen;
+		exitPoint.x = 0f;
+		exitPoint.z = startPoint.z;
 		Vector3[] path = new Vector3[]
 		{
-			a,
-			vector2
+			startPoint,
+			exitPoint
 		};
 		this.path.path = path;
 		// Only TREASURE runs the offscreen leg first; STAR and FLAG start directly at their hold
@@ -238,29 +238,29 @@ public class UIFlyingStageReward : TelreVo.StageElement
 	private bool FlyOffscreen(float dt)
 	{
 		this.Fly(dt, UIFlyingStageReward.State.animate);
-		Vector3 vector = TelreVo.Hud.Instance.camera2d.WorldToViewportPoint(base.transform.position);
-		bool result = vector.x < -1f || vector.x > 1f || vector.y < -1f || vector.y > 1f;
+		Vector3 viewportPos = TelreVo.Hud.Instance.camera2d.WorldToViewportPoint(base.transform.position);
+		bool result = viewportPos.x < -1f || viewportPos.x > 1f || viewportPos.y < -1f || viewportPos.y > 1f;
 		return result;
 	}
 
 	private void Fly(float dt, UIFlyingStageReward.State nextState = UIFlyingStageReward.State.idle)
 	{
-		float num = 0.3f;
+		float splineDuration = 0.3f;
 		// The spline finishes at 0.3 s, but the state changes only at 1 s. The element holds at
 		// the end point for the remaining 0.7 s.
-		float t = Mathf.Clamp01((this.time + dt) / num);
+		float t = Mathf.Clamp01((this.time + dt) / splineDuration);
 		this.setter = Spline.Interp(this.path, t, EasingType.Linear, true, true);
 		base.transform.position = this.setter;
 		this.time += dt;
 		if (this.time >= 1f)
 		{
 			this.state = nextState;
-			Vector3 vector = TelreVo.Hud.Instance.camera2d.WorldToViewportPoint(base.transform.position);
-			vector.y = 1f;
-			vector = TelreVo.Hud.Instance.camera2d.ViewportToWorldPoint(vector);
+			Vector3 topEdge = TelreVo.Hud.Instance.camera2d.WorldToViewportPoint(base.transform.position);
+			topEdge.y = 1f;
+			topEdge = TelreVo.Hud.Instance.camera2d.ViewportToWorldPoint(topEdge);
 			// The element is moved to the mirror of the top edge, the bottom edge, so the next leg
 			// rises from below the screen.
-			base.transform.position = new Vector3(base.transform.position.x, vector.y * -1f, base.transform.position.z);
+			base.transform.position = new Vector3(base.transform.position.x, topEdge.y * -1f, base.transform.position.z);
 			this.getRibbon.SetActive(true);
 			this.getRibbon.transform.localScale = Vector3.one;
 			this.path.path = new Vector3[]
@@ -316,21 +316,21 @@ public class UIFlyingStageReward : TelreVo.StageElement
 
 	private void Animate(float dt)
 	{
-		float num = 0.5f;
+		float riseDuration = 0.5f;
 		// This uses Time.deltaTime instead of dt, so any scaling of dt by the stage does not reach
 		// this leg.
 		this.time += Time.deltaTime;
-		float t = this.time / num;
+		float t = this.time / riseDuration;
 		float y = Mathf.Lerp(this.path.path[0].y, this.path.path[1].y, t);
 		Vector3 position = this.path.path[1];
 		position.y = y;
 		base.transform.position = position;
-		if (this.time / num > 0.5f)
+		if (this.time / riseDuration > 0.5f)
 		{
 			this.getRibbon.SetActive(true);
 			this.getRibbon.transform.localScale = Vector3.one;
 		}
-		if (this.time / num >= 1f)
+		if (this.time / riseDuration >= 1f)
 		{
 			this.state = UIFlyingStageReward.State.animateFlashy;
 			this.path.path = new Vector3[]
@@ -351,11 +351,11 @@ public class UIFlyingStageReward : TelreVo.StageElement
 	{
 		// time is normalised: with animToIconDuration 0.3 it reaches 1 after 0.3 s.
 		this.time += dt / this.animToIconDuration;
-		Vector3 vector = this.targetPosition;
+		Vector3 flightPos = this.targetPosition;
 		// posCurveY shapes only the height, so the path can arc while x moves linearly.
-		vector.y = TelreVo.Math.Utils.Lerp(0f, vector.y, this.posCurveY.Evaluate(this.time), false);
-		vector.z = UIDepthDefinition.LeaderFlag;
-		this.elementVisual.transform.position = TelreVo.Math.Utils.Lerp(this.startPos, vector, this.time, false);
+		flightPos.y = TelreVo.Math.Utils.Lerp(0f, flightPos.y, this.posCurveY.Evaluate(this.time), false);
+		flightPos.z = UIDepthDefinition.LeaderFlag;
+		this.elementVisual.transform.position = TelreVo.Math.Utils.Lerp(this.startPos, flightPos, this.time, false);
 		if (this.time > 1f)
 		{
 			AudioUtils.FireCustomEvent("GachaInstallmentWink");
@@ -371,10 +371,10 @@ public class UIFlyingStageReward : TelreVo.StageElement
 	private void AnimateFlagFlashy(float dt)
 	{
 		this.time += dt / this.animToIconDuration;
-		Vector3 vector = this.targetPosition;
-		vector.y = TelreVo.Math.Utils.Lerp(0f, vector.y, this.posCurveY.Evaluate(this.time), false);
-		vector.z = UIDepthDefinition.LeaderFlag;
-		this.elementVisual.transform.position = TelreVo.Math.Utils.Lerp(this.startPos, vector, this.time, false);
+		Vector3 flightPos = this.targetPosition;
+		flightPos.y = TelreVo.Math.Utils.Lerp(0f, flightPos.y, this.posCurveY.Evaluate(this.time), false);
+		flightPos.z = UIDepthDefinition.LeaderFlag;
+		this.elementVisual.transform.position = TelreVo.Math.Utils.Lerp(this.startPos, flightPos, this.time, false);
 		// The flag group shrinks to half its captured scale while it flies to the icon.
 		this.elementVisual.transform.Find("StarFlagGroup/FlagSpriteGroup").localScale = TelreVo.Math.Utils.Lerp(this.startFlagScale, this.startFlagScale / 2f, this.time, false);
 		if (this.time > 1f)
@@ -394,16 +394,16 @@ public class UIFlyingStageReward : TelreVo.StageElement
 		// This leg is normalised by the duration passed to Play, unlike the 0.3 s star and flag
 		// legs.
 		this.time += dt / this.duration;
-		Vector3 vector = this.targetPosition;
-		vector.y = TelreVo.Math.Utils.Lerp(0f, vector.y, this.posCurveY.Evaluate(this.time), false);
-		vector.z = UIDepthDefinition.LeaderFlag;
+		Vector3 flightPos = this.targetPosition;
+		flightPos.y = TelreVo.Math.Utils.Lerp(0f, flightPos.y, this.posCurveY.Evaluate(this.time), false);
+		flightPos.z = UIDepthDefinition.LeaderFlag;
 		// The ribbon shrinks out in the first quarter of the flight: at time 0.25 its scale
 		// reaches 0.
 		this.getRibbon.transform.localScale = Vector3.one * Mathf.Clamp01(1f - this.time * 4f);
-		this.elementVisual.transform.position = TelreVo.Math.Utils.Lerp(this.startPos, vector, this.time, false);
-		Vector3 vector2 = this.startScale * this.scaleCurve.Evaluate(this.time);
-		vector2.z = 1f;
-		this.elementVisual.transform.localScale = vector2;
+		this.elementVisual.transform.position = TelreVo.Math.Utils.Lerp(this.startPos, flightPos, this.time, false);
+		Vector3 flightScale = this.startScale * this.scaleCurve.Evaluate(this.time);
+		flightScale.z = 1f;
+		this.elementVisual.transform.localScale = flightScale;
 		if (this.time > 1f)
 		{
 			AudioUtils.FireCustomEvent("GachaInstallmentWink");
