@@ -124,12 +124,12 @@ public class UIFlyingLeaderFlag : UIStageElement
 		// The next tick can overshoot past 1 before the check below.
 		float y = Mathf.Sin(this.animationTime / 1.5f * 3.14159274f * 0.5f);
 		base.transform.position = Vector3.Lerp(this.startPosition, Vector3.zero + Vector3.forward * (float)UIDepthDefinition.FloatingText, y);
-		float z = Mathf.Lerp(0f, -360f, y);
-		base.transform.localRotation = Quaternion.AngleAxis(z, Vector3.forward);
-		float num = Mathf.Lerp(0f, 2f, y) * this.startScale;
+		float angle = Mathf.Lerp(0f, -360f, y);
+		base.transform.localRotation = Quaternion.AngleAxis(angle, Vector3.forward);
+		float scaleGain = Mathf.Lerp(0f, 2f, y) * this.startScale;
 		// The +1 makes the final scale 1 + 2*startScale. For example, a startScale of 1 gives 3,
 		// which then becomes beginAnimateScale.
-		base.transform.localScale = Vector3.one * num + Vector3.one;
+		base.transform.localScale = Vector3.one * scaleGain + Vector3.one;
 		if (this.animationTime >= 1.5f)
 		{
 			base.transform.localRotation = Quaternion.identity;
@@ -145,7 +145,7 @@ public class UIFlyingLeaderFlag : UIStageElement
 			});
 			// The scale shrink starts from the exact scale the spin ended at, so nothing jumps at
 			// the switch to get.
-			base.transform.localScale = (this.beginAnimateScale = Vector3.one * num + Vector3.one);
+			base.transform.localScale = (this.beginAnimateScale = Vector3.one * scaleGain + Vector3.one);
 			this.endAnimateScale = Vector3.one * 0.5f;
 			this.elementVisual.gameObject.SetActive(!this.ShowFlagCase);
 		}
