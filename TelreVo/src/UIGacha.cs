@@ -170,10 +170,10 @@ public class UIGacha : UIPanel
 		this.btnList.AddUniqueEventHandler(new UIButton.ButtonEventHandler(this.OnBtnListClick));
 		this.btnGoBack.AddUniqueEventHandler(new UIButton.ButtonEventHandler(this.OnBtnGoBackClick));
 		this.btnPosterToggle.AddUniqueEventHandler(new UIButton.ButtonEventHandler(this.OnBtnPosterToggle));
-		eCharacterId characterId = GachaHelper.GetNextCharacterInLine(Player.Instance.UserState.Dto.Inventory, true, GameData.Instance.CharacterData);
-		eCharacterId characterId2 = GachaHelper.GetNextCharacterInLine(Player.Instance.UserState.Dto.Inventory, false, GameData.Instance.CharacterData);
-		this.heroGachaIcon.SetVisualRank(characterId, 1, false);
-		this.monsterGachaIcon.SetVisualRank(characterId2, 1, false);
+		eCharacterId nextHeroId = GachaHelper.GetNextCharacterInLine(Player.Instance.UserState.Dto.Inventory, true, GameData.Instance.CharacterData);
+		eCharacterId nextMonsterId = GachaHelper.GetNextCharacterInLine(Player.Instance.UserState.Dto.Inventory, false, GameData.Instance.CharacterData);
+		this.heroGachaIcon.SetVisualRank(nextHeroId, 1, false);
+		this.monsterGachaIcon.SetVisualRank(nextMonsterId, 1, false);
 		this.comingSoon.Init();
 		FluidUICamera fluidUICamera = FluidUICamera.GetFluidUICamera();
 		if (fluidUICamera != null)
@@ -225,14 +225,14 @@ public class UIGacha : UIPanel
 			{
 				GuiManager.Instance.OpenUIPanel(eGUI_Id.GUI_MESSAGE_BOX, eGUI_Control.GUI_KEEP_PREVIOUS_ACTIVE, delegate(UIPanel p)
 				{
-					UIMessageBox uIMessageBox = p as UIMessageBox;
-					uIMessageBox.extraInfo.SetActive(false);
-					uIMessageBox.title.SetText(GameData.Instance.Localization.Get(eLocalizationId.TUT_LUNCH_TEXT_ID_04_TITLE), UITextIcon.eHintBubble.WHITE_BUBBLE);
-					uIMessageBox.text.SetText(GameData.Instance.Localization.Get(eLocalizationId.TUT_LUNCH_TEXT_ID_04_BODY), UITextIcon.eHintBubble.WHITE_BUBBLE);
-					uIMessageBox.btnCancel.SetActive(false);
-					uIMessageBox.btnClose.SetActive(false);
-					uIMessageBox.RefreshButtonPosition();
-					uIMessageBox.evOnPopped += delegate
+					UIMessageBox messageBox = p as UIMessageBox;
+					messageBox.extraInfo.SetActive(false);
+					messageBox.title.SetText(GameData.Instance.Localization.Get(eLocalizationId.TUT_LUNCH_TEXT_ID_04_TITLE), UITextIcon.eHintBubble.WHITE_BUBBLE);
+					messageBox.text.SetText(GameData.Instance.Localization.Get(eLocalizationId.TUT_LUNCH_TEXT_ID_04_BODY), UITextIcon.eHintBubble.WHITE_BUBBLE);
+					messageBox.btnCancel.SetActive(false);
+					messageBox.btnClose.SetActive(false);
+					messageBox.RefreshButtonPosition();
+					messageBox.evOnPopped += delegate
 					{
 						UILunchBox uILunchBox = GuiManager.Instance.OpenUILunchBox(eGUI_Control.GUI_NORMAL, null);
 						uILunchBox.chooseHeroTutorial = true;
@@ -245,14 +245,14 @@ public class UIGacha : UIPanel
 				this.TutorialFinger.gameObject.SetActive(false);
 				GuiManager.Instance.OpenUIPanel(eGUI_Id.GUI_MESSAGE_BOX, eGUI_Control.GUI_KEEP_PREVIOUS_ACTIVE, delegate(UIPanel p)
 				{
-					UIMessageBox uIMessageBox = p as UIMessageBox;
-					uIMessageBox.extraInfo.SetActive(false);
-					uIMessageBox.title.SetText(GameData.Instance.Localization.Get(eLocalizationId.TUT_LUNCH_TEXT_ID_06_TITLE), UITextIcon.eHintBubble.WHITE_BUBBLE);
-					uIMessageBox.text.SetText(GameData.Instance.Localization.Get(eLocalizationId.TUT_LUNCH_TEXT_ID_06_BODY), UITextIcon.eHintBubble.WHITE_BUBBLE);
-					uIMessageBox.btnCancel.SetActive(false);
-					uIMessageBox.btnClose.SetActive(false);
-					uIMessageBox.RefreshButtonPosition();
-					uIMessageBox.evOnPopped += delegate
+					UIMessageBox messageBox = p as UIMessageBox;
+					messageBox.extraInfo.SetActive(false);
+					messageBox.title.SetText(GameData.Instance.Localization.Get(eLocalizationId.TUT_LUNCH_TEXT_ID_06_TITLE), UITextIcon.eHintBubble.WHITE_BUBBLE);
+					messageBox.text.SetText(GameData.Instance.Localization.Get(eLocalizationId.TUT_LUNCH_TEXT_ID_06_BODY), UITextIcon.eHintBubble.WHITE_BUBBLE);
+					messageBox.btnCancel.SetActive(false);
+					messageBox.btnClose.SetActive(false);
+					messageBox.RefreshButtonPosition();
+					messageBox.evOnPopped += delegate
 					{
 						UILunchBox uILunchBox = GuiManager.Instance.OpenUILunchBox(eGUI_Control.GUI_NORMAL, null);
 						uILunchBox.swapSubWithMainTutorial = true;
@@ -366,14 +366,14 @@ public class UIGacha : UIPanel
 	/// </summary>
 	public void OnOrientationChanged(DeviceOrientation ort)
 	{
-		float num = 270f;
+		float targetSplit = 270f;
 		if (ort == DeviceOrientation.LandscapeLeft)
 		{
-			num = 470f;
+			targetSplit = 470f;
 		}
-		if (Mathf.Abs(this.splitDistance - num) > 1f)
+		if (Mathf.Abs(this.splitDistance - targetSplit) > 1f)
 		{
-			this.splitDistance = num;
+			this.splitDistance = targetSplit;
 			Vector3 localPosition = this.btnHeroGacha.transform.localPosition;
 			localPosition.x = -this.splitDistance;
 			this.btnHeroGacha.transform.localPosition = localPosition;
@@ -435,21 +435,21 @@ public class UIGacha : UIPanel
 		if (this.btnHeroGacha.activeSelf())
 		{
 			// The badge counts tickets plus unseen unlocks, so it can show even with zero tickets.
-			int num = inventory.HeroGachaTicket + newFlags.NewHeroUnlockList.Count;
-			this.textTotalHeroTicket.SetActive(num > 0);
-			this.textTotalHeroTicket.SetText(num.ToString());
+			int heroBadgeCount = inventory.HeroGachaTicket + newFlags.NewHeroUnlockList.Count;
+			this.textTotalHeroTicket.SetActive(heroBadgeCount > 0);
+			this.textTotalHeroTicket.SetText(heroBadgeCount.ToString());
 		}
 		if (this.btnMonsterGacha.activeSelf())
 		{
-			int num2 = inventory.MonsterGachaTicket + newFlags.NewMonsterUnlockList.Count;
-			this.textTotalMonsterTicket.SetActive(num2 > 0);
-			this.textTotalMonsterTicket.SetText(num2.ToString());
+			int monsterBadgeCount = inventory.MonsterGachaTicket + newFlags.NewMonsterUnlockList.Count;
+			this.textTotalMonsterTicket.SetActive(monsterBadgeCount > 0);
+			this.textTotalMonsterTicket.SetText(monsterBadgeCount.ToString());
 		}
 		if (this.btnList.activeSelf())
 		{
-			int num3 = (!this.IsHeroGacha) ? newFlags.NewMonsterUnlockList.Count : newFlags.NewHeroUnlockList.Count;
-			this.textListAmount.SetActive(num3 > 0);
-			this.textListAmount.SetText(num3.ToString());
+			int newUnlockCount = (!this.IsHeroGacha) ? newFlags.NewMonsterUnlockList.Count : newFlags.NewHeroUnlockList.Count;
+			this.textListAmount.SetActive(newUnlockCount > 0);
+			this.textListAmount.SetText(newUnlockCount.ToString());
 		}
 		// If the skill-level-up poster has no character to show, it falls back to the
 		// new-character poster. This must run before the poster visibility below is set.
@@ -457,12 +457,12 @@ public class UIGacha : UIPanel
 		{
 			this.currentPosterState = UIGacha.State.newCharacterColletion;
 		}
-		bool flag = this.curState == UIGacha.State.characterSkillLvUp || this.curState == UIGacha.State.newCharacterColletion;
-		this.characterSkillLvUp.SetActive(flag && this.currentPosterState == UIGacha.State.characterSkillLvUp);
-		this.newCharacterCollection.SetActive(flag && this.currentPosterState == UIGacha.State.newCharacterColletion);
+		bool isMachineOpen = this.curState == UIGacha.State.characterSkillLvUp || this.curState == UIGacha.State.newCharacterColletion;
+		this.characterSkillLvUp.SetActive(isMachineOpen && this.currentPosterState == UIGacha.State.characterSkillLvUp);
+		this.newCharacterCollection.SetActive(isMachineOpen && this.currentPosterState == UIGacha.State.newCharacterColletion);
 		this.candidateList.SetActive(this.curState == UIGacha.State.candidateList);
 		this.comingSoon.SetActive(this.curState == UIGacha.State.comingSoon);
-		this.btnPosterToggle.SetActive(flag);
+		this.btnPosterToggle.SetActive(isMachineOpen);
 		this.retryText.SetActive(false);
 		switch (this.currentPosterState)
 		{
