@@ -170,17 +170,17 @@ public class UIEventResult : UIPanel
                 {
                     // The value before advancing time is kept so the tick sound plays only when
                     // the displayed integer increases.
-                    int earnedNumFlag = (int)Mathf.Lerp(from, to, time / duration);
+                    int previousCount = (int)Mathf.Lerp(from, to, time / duration);
 
                     time += Time.deltaTime;
 
                     float progress = (time / duration);
-                    int num = (int)Mathf.Lerp(from, to, progress);
-                    if (num > earnedNumFlag)
+                    int shownCount = (int)Mathf.Lerp(from, to, progress);
+                    if (shownCount > previousCount)
                     {
                         AudioUtils.FireCustomEvent("MPTolalScoreCount");
                     }                    
-                    graphicCandyEarned.SetNumber(num);
+                    graphicCandyEarned.SetNumber(shownCount);
                     // The pulse starts at 1.5 times size and settles back toward 1 with a small
                     // wobble; the clamp keeps the first term between 0 and 1.
                     graphicCandyEarned.transform.localScale = Vector3.one * (1 + Mathf.Clamp01(3f * Mathf.Cos(Mathf.PI * 0.5f * progress)) * 0.5f + 0.0666f * Mathf.Cos(5.0f * Mathf.PI * progress));
@@ -219,17 +219,17 @@ public class UIEventResult : UIPanel
                 SetDuration(candyFromStageReward);
                 if (time < duration)
                 {
-                    int earnedNumFlag = (int)Mathf.Lerp(from, to, time / duration);
+                    int previousCount = (int)Mathf.Lerp(from, to, time / duration);
 
                     time += Time.deltaTime;
 
                     float progress = (time / duration);
-                    int num = (int)Mathf.Lerp(from, to, progress);
-                    if (num > earnedNumFlag)
+                    int shownCount = (int)Mathf.Lerp(from, to, progress);
+                    if (shownCount > previousCount)
                     {
                         AudioUtils.FireCustomEvent("MPTolalScoreCount");
                     }                    
-                    graphicCandyEarned.SetNumber(num);
+                    graphicCandyEarned.SetNumber(shownCount);
                     graphicCandyEarned.transform.localScale = Vector3.one * (1 + Mathf.Clamp01(3f * Mathf.Cos(Mathf.PI * 0.5f * progress)) * 0.5f + 0.0666f * Mathf.Cos(5.0f * Mathf.PI * progress));
                 }
                 else
@@ -290,17 +290,17 @@ public class UIEventResult : UIPanel
 
                 if (time < duration)
                 {
-                    int earnedNumFlag = (int)Mathf.Lerp(from, to, time / duration);
+                    int previousCount = (int)Mathf.Lerp(from, to, time / duration);
 
                     time += Time.deltaTime;
 
                     float progress = (time / duration);
-                    int num = (int)Mathf.Lerp(from, to, progress);
-                    if (num > earnedNumFlag)
+                    int shownCount = (int)Mathf.Lerp(from, to, progress);
+                    if (shownCount > previousCount)
                     {
                         AudioUtils.FireCustomEvent("MPTolalScoreCount");
                     }                    
-                    graphicCandyEarned.SetNumber(num);
+                    graphicCandyEarned.SetNumber(shownCount);
                     Vector3 scale = earnedOriginScale * (1 + Mathf.Clamp01(3f * Mathf.Cos(Mathf.PI * 0.5f * progress)) * 0.5f + 0.0666f * Mathf.Cos(5.0f * Mathf.PI * progress));
                     graphicCandyEarned.transform.localScale = scale;
                 }
@@ -366,17 +366,17 @@ public class UIEventResult : UIPanel
 
                 if (time < duration)
                 {
-                    int earnedNumFlag = (int)Mathf.Lerp(from, to, time / duration);
+                    int previousCount = (int)Mathf.Lerp(from, to, time / duration);
 
                     time += Time.deltaTime;
 
                     float progress = (time / duration);
-                    int num = (int)Mathf.Lerp(from, to, progress);
-                    if (num > earnedNumFlag)
+                    int shownCount = (int)Mathf.Lerp(from, to, progress);
+                    if (shownCount > previousCount)
                     {
                         AudioUtils.FireCustomEvent("MPTolalScoreCount");
                     }                       
-                    graphicCandyEarned.SetNumber(num);
+                    graphicCandyEarned.SetNumber(shownCount);
                     Vector3 scale = earnedOriginScale * (1 + Mathf.Clamp01(3f * Mathf.Cos(Mathf.PI * 0.5f * progress)) * 0.5f + 0.0666f * Mathf.Cos(5.0f * Mathf.PI * progress));
                     graphicCandyEarned.transform.localScale = scale;
                 }
@@ -422,28 +422,28 @@ public class UIEventResult : UIPanel
             // same amount to the total, so the total changes once for every two frames.
             if (!isTotal)        //promote candyEarned to totalCandy
             {          
-                int earnedNumFlag = (int)Mathf.Lerp(from, to, time / duration);
+                int previousCount = (int)Mathf.Lerp(from, to, time / duration);
 
                 time += Time.deltaTime;
 
                 float progress = (time / duration);
-                int num = (int)Mathf.Lerp(from, to, progress);  // - count backwards
-                if (num < earnedNumFlag)
+                int shownCount = (int)Mathf.Lerp(from, to, progress);  // - count backwards
+                if (shownCount < previousCount)
                 {
                     AudioUtils.FireCustomEvent("GachaCollectedChar02");
                 }
 
                 // increment is the amount removed from the earned counter this frame, and the next
                 // frame adds it to the total.
-                increment = this.graphicCandyEarned.value - num;
+                increment = this.graphicCandyEarned.value - shownCount;
 
-                graphicCandyEarned.SetNumber(num);
+                graphicCandyEarned.SetNumber(shownCount);
                 graphicCandyEarned.transform.localScale = earnedOriginScale * (1 + Mathf.Clamp01(3f * Mathf.Cos(Mathf.PI * 0.5f * progress)) * 0.5f + 0.0666f * Mathf.Cos(5.0f * Mathf.PI * progress));
                 
                 isTotal = true;
 
-                // num counts down from candyEarned, so this condition is never true.
-                if (num > from)
+                // shownCount counts down from candyEarned, so this condition is never true.
+                if (shownCount > from)
                 {
                     AudioUtils.FireCustomEvent("MPTolalScoreCount");
                 }
