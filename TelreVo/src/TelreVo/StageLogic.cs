@@ -2752,17 +2752,17 @@ public class StageLogic
 		while (tries > 0 && slot == null) {
 			tries--;
 			int slotIndex = UnityEngine.Random.Range(0, board.activeSlots.Count);
-			Slot tmp = board.activeSlots[slotIndex];
-			if (tmp == null || tmp.block == null || tmp.isLocked) {
+			Slot candidate = board.activeSlots[slotIndex];
+			if (candidate == null || candidate.block == null || candidate.isLocked) {
 				continue;
 			}
-			if (tmp.block.Type != BlockType.BTY_HERO && !BombHelper.IsAnyBomb(tmp.block.Id) && tmp.block.Type != BlockType.BTY_HERO) {
+			if (candidate.block.Type != BlockType.BTY_HERO && !BombHelper.IsAnyBomb(candidate.block.Id) && candidate.block.Type != BlockType.BTY_HERO) {
 				continue;
 			}
-			if (BombHelper.IsBomb(tmp.block.Type)) {
+			if (BombHelper.IsBomb(candidate.block.Type)) {
 				continue;
 			}
-			slot = tmp;
+			slot = candidate;
 		}
 
 		// With no slot found, fever time delays the bomb to the next fever tick. Outside fever it
@@ -3116,10 +3116,10 @@ public class StageLogic
 				continue;
 			}
 
-			float tmp = (HexUtils.HexToWorld(hc.q, hc.r) - m.Position).sqrMagnitude;
-			if (nearest.IsDead || tmp < sqrDist) {
+			float candidateSqrDist = (HexUtils.HexToWorld(hc.q, hc.r) - m.Position).sqrMagnitude;
+			if (nearest.IsDead || candidateSqrDist < sqrDist) {
 				nearest = m;
-				sqrDist = tmp;
+				sqrDist = candidateSqrDist;
 			}
 		}
 
