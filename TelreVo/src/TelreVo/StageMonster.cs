@@ -484,8 +484,8 @@ namespace TelreVo {
 
                 if (Stage.Current.State != StageState.Shutdown) {
                     float xDir      = UnityEngine.Random.Range(-i / n, i / n) * n * 200.0f;
-                    UIFlyingMonsterItem object_UIFlyingMonsterItem1 = UIFlyingMonsterItem.Create(uiPosition, uiPosition, (Vector3.right * xDir), Stage.Current.Rand.RangeFloat(0.75f, 1.0f), 0.5f, block);
-                    object_UIFlyingMonsterItem1.PlayBoing(0.5f, 2f);
+                    UIFlyingMonsterItem flyingItem = UIFlyingMonsterItem.Create(uiPosition, uiPosition, (Vector3.right * xDir), Stage.Current.Rand.RangeFloat(0.75f, 1.0f), 0.5f, block);
+                    flyingItem.PlayBoing(0.5f, 2f);
                 }
             }
 
@@ -1093,8 +1093,8 @@ namespace TelreVo {
             SetAnimatorScale(1);
             PlayDeadEffect();
             OnDeadCooldownTimer = OnDeadCooldown;
-            GameObject fxFlashLight5 = ObjectPool.Instance.SpawnObject(BoardVfx.Instance.secretDoorDisappear, face.transform.position - Vector3.forward, null);
-            fxFlashLight5.particleSystem.Play();
+            GameObject disappearFx = ObjectPool.Instance.SpawnObject(BoardVfx.Instance.secretDoorDisappear, face.transform.position - Vector3.forward, null);
+            disappearFx.particleSystem.Play();
             // Each tap in the dead phase pays this fixed coin amount.
             DeadCoinAmountPerTouch = (int)GameDefinitions.DEF_COIN_ON_DEAD_MONSTER_TAP;
             DeadFlash = false;
