@@ -60,10 +60,10 @@ public class UIFlyingPreStageBoost : TelreVo.StageElement
 		}
 		this.block.Speed = 0f;
 		// The block snaps to the exact slot because the last step usually overshoots yTargetPos.
-		Vector3 position2 = TelreVo.HexUtils.HexToWorld(this.column, TelreVo.StageUtils.GetValidPendingRow(this.column));
-		this.block.Position = position2;
+		Vector3 slotPosition = TelreVo.HexUtils.HexToWorld(this.column, TelreVo.StageUtils.GetValidPendingRow(this.column));
+		this.block.Position = slotPosition;
 		TelreVo.Stage.Current.Logic.AddPendingBlockToColumn(this.column, this.block);
-		ObjectPool.Instance.SpawnObject(TelreVo.BoardVfx.Instance.bombAppear, position2, null, null);
+		ObjectPool.Instance.SpawnObject(TelreVo.BoardVfx.Instance.bombAppear, slotPosition, null, null);
 		return true;
 	}
 
