@@ -143,9 +143,9 @@ public class UIFriendList_Item : UIEntity, ISocialEntity
 			}
 
 			textHint.SetText(tag);
-			BoxCollider2D tag2 = (BoxCollider2D) hintAnchor.collider2D;
-			boxCollider.center = tag2.center;
-			boxCollider.size = tag2.size;
+			BoxCollider2D hintCollider = (BoxCollider2D) hintAnchor.collider2D;
+			boxCollider.center = hintCollider.center;
+			boxCollider.size = hintCollider.size;
 		}
 		else
 		{
