@@ -376,7 +376,7 @@ public class UICharacterLevelUpItem : MonoBehaviour
             }
             // Only the XP actually shown is added to the stored totals, so any overflow past the
             // cap is not counted.
-            for (int i = 0; i < (int)fromXp.Count; ++i) {
+            for (int i = 0; i < fromXp.Count; ++i) {
                 int diff = toXp[i] - fromXp[i];
                 totalXp += diff;
                 if (main) {
@@ -394,7 +394,7 @@ public class UICharacterLevelUpItem : MonoBehaviour
             float time = 0.0f;
             int iLoop = 0;
             
-            while (totalTime / totalDuration < 1.0f && iLoop < (int)fromXp.Count) {
+            while (totalTime / totalDuration < 1.0f && iLoop < fromXp.Count) {
                 float deltaTime = Time.deltaTime;
                 if (GuiHelper.SkipRequest) {
                 	// A skip request makes time run ten times faster but keeps the same level-up
@@ -405,7 +405,7 @@ public class UICharacterLevelUpItem : MonoBehaviour
                 time += deltaTime;
                 float speed = xpGainCurve.Evaluate(time / duration);
 
-                int newXp = (int)Mathf.RoundToInt(Mathf.Lerp((float)fromXp[iLoop], (float)toXp[iLoop], speed));
+                int newXp = Mathf.RoundToInt(Mathf.Lerp((float)fromXp[iLoop], (float)toXp[iLoop], speed));
                 currentXp = newXp;
 
                 // The level-up happens when the animated value reaches that level's cost, which
@@ -441,7 +441,7 @@ public class UICharacterLevelUpItem : MonoBehaviour
                         // loop condition to fail.
                         charDto.XP = currentXp;
                         charDto.Level = currentLevel;
-                        iLoop = (int)fromXp.Count;
+                        iLoop = fromXp.Count;
                         break;
                     }
                 }

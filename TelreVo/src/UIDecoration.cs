@@ -104,8 +104,8 @@ public class UIDecoration : UIPanel
                     cParamValue += (int)GameDefinitions.DEF_SHOP_MEDAL_COIN_ELIXIR_DEFAULT_PERCENT;
                     nParamValue += (int)GameDefinitions.DEF_SHOP_MEDAL_COIN_ELIXIR_DEFAULT_PERCENT;
 
-                    cParamValue = (int)(cParamValue/100f * (float)GameDefinitions.DEF_MAX_COIN_SODA);
-                    nParamValue = (int)(nParamValue/100f * (float)GameDefinitions.DEF_MAX_COIN_SODA);
+                    cParamValue = (int)(cParamValue/100f * GameDefinitions.DEF_MAX_COIN_SODA);
+                    nParamValue = (int)(nParamValue/100f * GameDefinitions.DEF_MAX_COIN_SODA);
                 }
 
                 string format_desc = string.Format(desc, cParamValue, nParamValue);

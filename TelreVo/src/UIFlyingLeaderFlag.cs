@@ -118,12 +118,12 @@ public class UIFlyingLeaderFlag : UIStageElement
 
 	private bool TickGetAgain(float dt)
 	{
-		this.startPosition.z = (float)UIDepthDefinition.FloatingText;
+		this.startPosition.z = UIDepthDefinition.FloatingText;
 		this.animationTime += dt;
 		// Quarter sine ease-out over 1.5 s: y goes 0 to 1, fast at first and slow near the end.
 		// The next tick can overshoot past 1 before the check below.
 		float y = Mathf.Sin(this.animationTime / 1.5f * 3.14159274f * 0.5f);
-		base.transform.position = Vector3.Lerp(this.startPosition, Vector3.zero + Vector3.forward * (float)UIDepthDefinition.FloatingText, y);
+		base.transform.position = Vector3.Lerp(this.startPosition, Vector3.zero + Vector3.forward * UIDepthDefinition.FloatingText, y);
 		float angle = Mathf.Lerp(0f, -360f, y);
 		base.transform.localRotation = Quaternion.AngleAxis(angle, Vector3.forward);
 		float scaleGain = Mathf.Lerp(0f, 2f, y) * this.startScale;
@@ -138,7 +138,7 @@ public class UIFlyingLeaderFlag : UIStageElement
 			this.AwardScore();
 			this.animationTime = 0f;
 			this.innerState = UIFlyingLeaderFlag.InnerState.get;
-			base.Play(base.transform.position + Vector3.forward * (float)UIDepthDefinition.FloatingText, TelreVo.Hud.Instance.iconAllClear.gameObject.transform.position + Vector3.forward * (float)UIDepthDefinition.FloatingText, 1.5f, 0f, delegate
+			base.Play(base.transform.position + Vector3.forward * UIDepthDefinition.FloatingText, TelreVo.Hud.Instance.iconAllClear.gameObject.transform.position + Vector3.forward * UIDepthDefinition.FloatingText, 1.5f, 0f, delegate
 			{
 				ObjectPool.Instance.SpawnObject(TelreVo.BoardVfx.Instance.starBurstFx, TelreVo.Hud.Instance.iconAllClear.gameObject.transform.position, null, null);
 				TelreVo.Hud.Instance.iconAllClear.SetState(1);

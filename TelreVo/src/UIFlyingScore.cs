@@ -8,8 +8,8 @@ public class UIFlyingScore : UIStageElement
 {
 	private static readonly Vector3[] flightPathUp = new Vector3[]
 	{
-		new Vector3(0f, 200f, (float)UIDepthDefinition.FloatingText),
-		new Vector3(0f, 100f, (float)UIDepthDefinition.FloatingText)
+		new Vector3(0f, 200f, UIDepthDefinition.FloatingText),
+		new Vector3(0f, 100f, UIDepthDefinition.FloatingText)
 	};
 
 	public UIGraphicNumber scoreLabel;

@@ -164,7 +164,7 @@ public class StageLogic
 		StageExp = new StageExp();
 		DropBlocks = new List<BlockDesc>();
 		FixedRandomBlocks = new Dictionary<BlockId, BlockDesc>();
-		stage.PlayTimer.Set((float)stage.Properties.Duration, (float)stage.Properties.StartTime);
+		stage.PlayTimer.Set(stage.Properties.Duration, stage.Properties.StartTime);
 		StageScore.expBonusStartTime = stage.PlayTimer.CurrentTime;
 		stage.PlayTimer.Pause(true);
 

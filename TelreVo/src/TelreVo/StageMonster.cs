@@ -1326,7 +1326,7 @@ namespace TelreVo {
                 // The target is recomputed from the hex each frame. If something retargets
                 // bitchSlapFinalHC mid-flight, the arc bends toward the new slot instead of
                 // jumping.
-                Vector3 initialPos = (Vector3)HexUtils.HexToWorld(bitchSlapFinalHC.q, bitchSlapFinalHC.r);
+                Vector3 initialPos = HexUtils.HexToWorld(bitchSlapFinalHC.q, bitchSlapFinalHC.r);
                 initialPos.z = lastPosition.z;
                 Vector3 tgtPos2d = Vector3.Lerp(lastPosition, initialPos, t);
                 Quaternion rot = Quaternion.Euler(0f, 0f, bitchSlapAngle);
@@ -2431,7 +2431,7 @@ namespace TelreVo {
             // A monster slain mid-flight is snapped to its target hex, and that slot's reservation
             // is cleared.
             if (state == State.BitchSlapped || state == State.Toss) {
-                Vector3 pos = (Vector3)HexUtils.HexToWorld(bitchSlapFinalHC.q, bitchSlapFinalHC.r);
+                Vector3 pos = HexUtils.HexToWorld(bitchSlapFinalHC.q, bitchSlapFinalHC.r);
                 Slot finalTarget = Stage.Current.Board.GetSlot(bitchSlapFinalHC);
                 finalTarget.markedAsMonsterDestination = false;
                 Position = setter = pos;

@@ -40,7 +40,7 @@ namespace TelreVo
             CanDetonate = false;
             
             // The countdown is armed but paused until touched. The label stays hidden until then.
-            timer.Set((float)GameDefinitions.DEF_BLOCK_TIME_STOP_DURATION);
+            timer.Set(GameDefinitions.DEF_BLOCK_TIME_STOP_DURATION);
             timer.Pause(true);
             label.gameObject.SetActive(false);
 
