@@ -77,8 +77,7 @@ public class UIBoxCommon : UIContainer
         {
             var rect = itemObject.GetRect();
             var basePos = itemAnchorTransform.position;
-            var pos = new Vector3(rect.width / 2f + basePos.x, rect.height / 2f + basePos.y, basePos.z);
-            return pos;
+            return new Vector3(rect.width / 2f + basePos.x, rect.height / 2f + basePos.y, basePos.z);
         }
         else
         {

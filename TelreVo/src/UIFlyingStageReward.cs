@@ -239,8 +239,7 @@ public class UIFlyingStageReward : TelreVo.StageElement
 	{
 		this.Fly(dt, UIFlyingStageReward.State.animate);
 		Vector3 viewportPos = TelreVo.Hud.Instance.camera2d.WorldToViewportPoint(base.transform.position);
-		bool result = viewportPos.x < -1f || viewportPos.x > 1f || viewportPos.y < -1f || viewportPos.y > 1f;
-		return result;
+		return viewportPos.x < -1f || viewportPos.x > 1f || viewportPos.y < -1f || viewportPos.y > 1f;
 	}
 
 	private void Fly(float dt, UIFlyingStageReward.State nextState = UIFlyingStageReward.State.idle)

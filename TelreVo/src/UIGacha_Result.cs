@@ -377,8 +377,7 @@ public class UIGacha_Result : UIPanel
     private int GetVisualSkillMaxRankLevel(eSkillId skillId, int displayRank)
     {
         SkillProperties skill_prop = GameData.Instance.SkillData.GetProperties(skillId);
-        int skill_maxlevel = GameData.Instance.SkillData.GetMaxLevelForVisualRank(skill_prop.Id, displayRank);
-        return skill_maxlevel;
+        return GameData.Instance.SkillData.GetMaxLevelForVisualRank(skill_prop.Id, displayRank);
     }
     
     /// <summary>

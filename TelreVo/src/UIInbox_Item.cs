@@ -245,8 +245,7 @@ public class UIInbox_Item : UIEntity
 		var diff = System.TimeSpan.FromTicks(WorldClock.Instance.Ticks - ticks);
 		// Convert.ToInt32 rounds to the nearest second. It throws OverflowException if the age
 		// exceeds the int range of about 68 years.
-		int i = System.Convert.ToInt32(diff.TotalSeconds);
-		return i;
+		return System.Convert.ToInt32(diff.TotalSeconds);
 	}
 	
 	private void InitializeBaseMessage()

@@ -1830,8 +1830,7 @@ public class StageLogic
 
 	public Block CreateBomb(BlockType type, BlockId id)
 	{
-		BombBlockBase block = (BombBlockBase)BlockPool.Instance.Allocate(type, id, Vector3.zero, null);
-		return block;
+		return (BombBlockBase)BlockPool.Instance.Allocate(type, id, Vector3.zero, null);
 	}
 
 	public bool IsValidMatch(Group group)
@@ -3508,8 +3507,7 @@ public class StageLogic
 		BlockProps_BTY_EMPTY_PRESENT_BLOCK props = new BlockProps_BTY_EMPTY_PRESENT_BLOCK();
 		props.CoinAmount = amount;
 		props.CoinDropPercent = 100; // required!
-		var block = BlockPool.Instance.Allocate(BlockType.BTY_EMPTY_PRESENT_BLOCK, element, position, props);
-		return block;
+		return BlockPool.Instance.Allocate(BlockType.BTY_EMPTY_PRESENT_BLOCK, element, position, props);
 	}
 
 	void SpawnEmptyBombPresentBlockEx(BlockType type, BlockId id, Group group, int more_bomb_count, BlockId extra_bomb_id)
@@ -3534,8 +3532,7 @@ public class StageLogic
 		block.Type = type;
 		props.Block = block;
 		props.BlockDropPercent = 0;
-		var target = BlockPool.Instance.Allocate(BlockType.BTY_EMPTY_PRESENT_BLOCK, group.id, position, props);
-		return target;
+		return BlockPool.Instance.Allocate(BlockType.BTY_EMPTY_PRESENT_BLOCK, group.id, position, props);
 	}
 
 	void SpawnEmptyBombPresentBlock(BlockType type, BlockId id, Group group, Slot slot)
