@@ -122,7 +122,7 @@ public class UIFlyingLeaderFlag : UIStageElement
 		this.animationTime += dt;
 		// Quarter sine ease-out over 1.5 s: y goes 0 to 1, fast at first and slow near the end.
 		// The next tick can overshoot past 1 before the check below.
-		float y = Mathf.Sin(this.animationTime / 1.5f * 3.14159274f * 0.5f);
+		float y = Mathf.Sin(this.animationTime / 1.5f * Mathf.PI * 0.5f);
 		base.transform.position = Vector3.Lerp(this.startPosition, Vector3.zero + Vector3.forward * UIDepthDefinition.FloatingText, y);
 		float angle = Mathf.Lerp(0f, -360f, y);
 		base.transform.localRotation = Quaternion.AngleAxis(angle, Vector3.forward);
