@@ -41,15 +41,15 @@ public class UIFlyingLeaderFlag : UIStageElement
 	{
 		// The depth goes into z, so the flag sorts against other stage elements by its z position.
 		position.z = UIDepthDefinition.LeaderFlag;
-		UIFlyingLeaderFlag uIFlyingLeaderFlag = TelreVo.Stage.Current.AddElement(TelreVo.BoardVfx.Instance.flyingLeaderFlag, position, new object[0]) as UIFlyingLeaderFlag;
-		uIFlyingLeaderFlag.innerState = UIFlyingLeaderFlag.InnerState.idle;
+		UIFlyingLeaderFlag leaderFlag = TelreVo.Stage.Current.AddElement(TelreVo.BoardVfx.Instance.flyingLeaderFlag, position, new object[0]) as UIFlyingLeaderFlag;
+		leaderFlag.innerState = UIFlyingLeaderFlag.InnerState.idle;
 		// On a stage that was cleared before, the flag case is shown in place of the plain flag
 		// visual.
-		uIFlyingLeaderFlag.ShowFlagCase = TelreVo.Stage.ClearedCurrentStageBefore();
-		uIFlyingLeaderFlag.elementVisual.gameObject.SetActive(!uIFlyingLeaderFlag.ShowFlagCase);
-		uIFlyingLeaderFlag.leaderFlagCase.gameObject.SetActive(uIFlyingLeaderFlag.ShowFlagCase);
-		uIFlyingLeaderFlag.blingVfx.Play();
-		return uIFlyingLeaderFlag;
+		leaderFlag.ShowFlagCase = TelreVo.Stage.ClearedCurrentStageBefore();
+		leaderFlag.elementVisual.gameObject.SetActive(!leaderFlag.ShowFlagCase);
+		leaderFlag.leaderFlagCase.gameObject.SetActive(leaderFlag.ShowFlagCase);
+		leaderFlag.blingVfx.Play();
+		return leaderFlag;
 	}
 
 	public override void Initialize(params object[] args)

@@ -21,9 +21,9 @@ public class UIFlyingMonsterItem : UIStageElement
 		{
 			UIFlyingMonsterItem.prefab = (Resources.Load("UI/Stage/FlyingMonsterItem") as GameObject);
 		}
-		UIFlyingMonsterItem uIFlyingMonsterItem = TelreVo.Stage.Current.AddElement(UIFlyingMonsterItem.prefab, spawnPos, new object[0]) as UIFlyingMonsterItem;
-		uIFlyingMonsterItem.Initialize(from, offset, duration, delay, block);
-		return uIFlyingMonsterItem;
+		UIFlyingMonsterItem flyingItem = TelreVo.Stage.Current.AddElement(UIFlyingMonsterItem.prefab, spawnPos, new object[0]) as UIFlyingMonsterItem;
+		flyingItem.Initialize(from, offset, duration, delay, block);
+		return flyingItem;
 	}
 
 	public void Initialize(Vector3 from, Vector3 offset, float duration, float delay, TelreVo.Block block)

@@ -20,9 +20,9 @@ public class UIFlyingPreStageBoost : TelreVo.StageElement
 		{
 			UIFlyingPreStageBoost.prefab = (Resources.Load("UI/Stage/FlyingPreStageBoost") as GameObject);
 		}
-		UIFlyingPreStageBoost uIFlyingPreStageBoost = TelreVo.Stage.Current.AddElement(UIFlyingPreStageBoost.prefab, Vector3.zero, new object[0]) as UIFlyingPreStageBoost;
-		uIFlyingPreStageBoost.Initialize(block);
-		return uIFlyingPreStageBoost;
+		UIFlyingPreStageBoost boostElement = TelreVo.Stage.Current.AddElement(UIFlyingPreStageBoost.prefab, Vector3.zero, new object[0]) as UIFlyingPreStageBoost;
+		boostElement.Initialize(block);
+		return boostElement;
 	}
 
 	public void Initialize(TelreVo.Block block)
@@ -36,10 +36,10 @@ public class UIFlyingPreStageBoost : TelreVo.StageElement
 			TelreVo.BlockPool.Instance.Free(block);
 			return;
 		}
-		Vector3 vector = TelreVo.HexUtils.HexToWorld(this.column, TelreVo.StageUtils.GetValidPendingRow(this.column));
-		this.yTargetPos = vector.y;
-		vector.y += 400f;
-		block.Position = vector;
+		Vector3 dropPosition = TelreVo.HexUtils.HexToWorld(this.column, TelreVo.StageUtils.GetValidPendingRow(this.column));
+		this.yTargetPos = dropPosition.y;
+		dropPosition.y += 400f;
+		block.Position = dropPosition;
 	}
 
 	public override bool Tick(float dt)

@@ -24,14 +24,14 @@ public class UIFlyingScore : UIStageElement
 
 	public static UIFlyingScore Create(StageScore.Record record, Vector3 from, Vector3 to)
 	{
-		UIFlyingScore uIFlyingScore = TelreVo.Stage.Current.AddElement(TelreVo.BoardVfx.Instance.blockScoreFx, from, new object[]
+		UIFlyingScore flyingScore = TelreVo.Stage.Current.AddElement(TelreVo.BoardVfx.Instance.blockScoreFx, from, new object[]
 		{
 			to
 		}) as UIFlyingScore;
 		// The destination is passed both as an AddElement arg and here; this path uses the
 		// Initialize parameter.
-		uIFlyingScore.Initialize(record, from, to);
-		return uIFlyingScore;
+		flyingScore.Initialize(record, from, to);
+		return flyingScore;
 	}
 
 	public void Initialize(StageScore.Record record, Vector3 fromPosition, Vector3 destination)

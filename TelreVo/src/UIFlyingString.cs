@@ -9,17 +9,17 @@ public class UIFlyingString : UIStageElement
 
 	public static UIFlyingString Create(string inner, Vector3 fromPosition)
 	{
-		UIFlyingString uIFlyingString = TelreVo.Stage.Current.AddElement(TelreVo.BoardVfx.Instance.flyingString, fromPosition, new object[0]) as UIFlyingString;
-		uIFlyingString.content.SetText(inner);
-		return uIFlyingString;
+		UIFlyingString flyingString = TelreVo.Stage.Current.AddElement(TelreVo.BoardVfx.Instance.flyingString, fromPosition, new object[0]) as UIFlyingString;
+		flyingString.content.SetText(inner);
+		return flyingString;
 	}
 
 	public static UIFlyingString Create(string inner, Vector3 from, float size)
 	{
-		UIFlyingString uIFlyingString = TelreVo.Stage.Current.AddElement(TelreVo.BoardVfx.Instance.flyingString, from, new object[0]) as UIFlyingString;
+		UIFlyingString flyingString = TelreVo.Stage.Current.AddElement(TelreVo.BoardVfx.Instance.flyingString, from, new object[0]) as UIFlyingString;
 		// characterSize needs a TextMesh on the content object.
-		uIFlyingString.content.GetComponent<TextMesh>().characterSize = size;
-		uIFlyingString.content.SetText(inner);
-		return uIFlyingString;
+		flyingString.content.GetComponent<TextMesh>().characterSize = size;
+		flyingString.content.SetText(inner);
+		return flyingString;
 	}
 }

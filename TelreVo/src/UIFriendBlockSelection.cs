@@ -40,21 +40,21 @@ public class UIFriendBlockSelection : UIPanel
 	{
 		// The tutorial highlight targets the first entry. With an empty list no tutorial is
 		// checked.
-		UIFriendBlockSelection_Item uIFriendBlockSelection_Item = this.friendList.GetEntityByIndex(0) as UIFriendBlockSelection_Item;
-		if (uIFriendBlockSelection_Item != null)
+		UIFriendBlockSelection_Item firstItem = this.friendList.GetEntityByIndex(0) as UIFriendBlockSelection_Item;
+		if (firstItem != null)
 		{
 			TutorialController.CheckTutorial(this.GUI_Id.ToString(), delegate(BaseTutorial t)
 			{
-				Tutorial_ShowDialogue tutorial_ShowDialogue = t as Tutorial_ShowDialogue;
-				if (tutorial_ShowDialogue != null)
+				Tutorial_ShowDialogue dialogue = t as Tutorial_ShowDialogue;
+				if (dialogue != null)
 				{
-					tutorial_ShowDialogue.TutorialName = this.GUI_Id.ToString();
-					tutorial_ShowDialogue.texts.Add(GameData.Instance.Localization.Get(eLocalizationId.H_TUTORIAL_SELECT_FRIEND));
-					tutorial_ShowDialogue.focusInputOnHighlight = true;
-					tutorial_ShowDialogue.highlightTransform = uIFriendBlockSelection_Item.transform;
-					tutorial_ShowDialogue.highlightRadius = 100f;
+					dialogue.TutorialName = this.GUI_Id.ToString();
+					dialogue.texts.Add(GameData.Instance.Localization.Get(eLocalizationId.H_TUTORIAL_SELECT_FRIEND));
+					dialogue.focusInputOnHighlight = true;
+					dialogue.highlightTransform = firstItem.transform;
+					dialogue.highlightRadius = 100f;
 					// Tapping the highlighted friend also closes the tutorial dialogue.
-					uIFriendBlockSelection_Item.evClick += delegate(UIButton src)
+					firstItem.evClick += delegate(UIButton src)
 					{
 						TutorialController.Instance.CloseDialogue(true);
 					};

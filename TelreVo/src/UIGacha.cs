@@ -234,8 +234,8 @@ public class UIGacha : UIPanel
 					messageBox.RefreshButtonPosition();
 					messageBox.evOnPopped += delegate
 					{
-						UILunchBox uILunchBox = GuiManager.Instance.OpenUILunchBox(eGUI_Control.GUI_NORMAL, null);
-						uILunchBox.chooseHeroTutorial = true;
+						UILunchBox lunchBox = GuiManager.Instance.OpenUILunchBox(eGUI_Control.GUI_NORMAL, null);
+						lunchBox.chooseHeroTutorial = true;
 					};
 					return;
 				}, null, null);
@@ -254,8 +254,8 @@ public class UIGacha : UIPanel
 					messageBox.RefreshButtonPosition();
 					messageBox.evOnPopped += delegate
 					{
-						UILunchBox uILunchBox = GuiManager.Instance.OpenUILunchBox(eGUI_Control.GUI_NORMAL, null);
-						uILunchBox.swapSubWithMainTutorial = true;
+						UILunchBox lunchBox = GuiManager.Instance.OpenUILunchBox(eGUI_Control.GUI_NORMAL, null);
+						lunchBox.swapSubWithMainTutorial = true;
 					};
 					return;
 				}, null, null);
@@ -288,19 +288,19 @@ public class UIGacha : UIPanel
 	/// </summary>
 	public static void SetState(UIGacha.State s)
 	{
-		UIGacha uIGacha = GuiManager.Instance.GetPanelInStack(eGUI_Id.GUI_GACHA) as UIGacha;
-		if (uIGacha != null && uIGacha.DidGetFirstMonster && s == UIGacha.State.comingSoon)
+		UIGacha gachaPanel = GuiManager.Instance.GetPanelInStack(eGUI_Id.GUI_GACHA) as UIGacha;
+		if (gachaPanel != null && gachaPanel.DidGetFirstMonster && s == UIGacha.State.comingSoon)
 		{
 			s = UIGacha.State.main;
 		}
-		if (uIGacha != null)
+		if (gachaPanel != null)
 		{
-			uIGacha.curState = s;
-			if (s == UIGacha.State.main && uIGacha.gachaBg != null)
+			gachaPanel.curState = s;
+			if (s == UIGacha.State.main && gachaPanel.gachaBg != null)
 			{
-				uIGacha.gachaBg.Refresh(0);
+				gachaPanel.gachaBg.Refresh(0);
 			}
-			uIGacha.Refresh();
+			gachaPanel.Refresh();
 		}
 	}
 
@@ -313,10 +313,10 @@ public class UIGacha : UIPanel
 	{
 		if (this.gachaBg == null)
 		{
-			UITransitionPackageWithBg uITransitionPackageWithBg = GuiManager.Instance.GetCurrentBackgroundTransition() as UITransitionPackageWithBg;
-			if (uITransitionPackageWithBg != null)
+			UITransitionPackageWithBg bgTransition = GuiManager.Instance.GetCurrentBackgroundTransition() as UITransitionPackageWithBg;
+			if (bgTransition != null)
 			{
-				this.gachaBg = uITransitionPackageWithBg.gachaBg;
+				this.gachaBg = bgTransition.gachaBg;
 				if (this.gachaBg != null && this.curState == UIGacha.State.main)
 				{
 					this.gachaBg.Refresh(0);
