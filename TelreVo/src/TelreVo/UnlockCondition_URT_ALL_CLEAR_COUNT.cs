@@ -20,16 +20,16 @@ namespace TelreVo
 		/// </summary>
 		public override void OnCreate()
 		{			
-			string s1 = GetValue(0);			
-			if (!string.IsNullOrEmpty(s1))
+			string stageVal = GetValue(0);			
+			if (!string.IsNullOrEmpty(stageVal))
 			{
-				stage = (eStageId)Enum.Parse(typeof(eStageId), s1);					
+				stage = (eStageId)Enum.Parse(typeof(eStageId), stageVal);					
 			}
 			
-			string s2 = GetValue(1);
-			if (!string.IsNullOrEmpty(s2))
+			string countVal = GetValue(1);
+			if (!string.IsNullOrEmpty(countVal))
 			{
-				reqCount = int.Parse(s2);		
+				reqCount = int.Parse(countVal);		
 			}
 			
 			// Needs a current stage while being created.

@@ -17,16 +17,16 @@ namespace TelreVo
 		
 		public override void OnCreate ()
 		{			
-			string s1 = GetValue(0);		
-			if (!string.IsNullOrEmpty(s1))
+			string areaVal = GetValue(0);		
+			if (!string.IsNullOrEmpty(areaVal))
 			{
-				reqAreaId = (eAreaId)Enum.Parse(typeof(eAreaId), s1);						
+				reqAreaId = (eAreaId)Enum.Parse(typeof(eAreaId), areaVal);						
 			}	
 			
-			string s2 = GetValue(1);
-			if (!string.IsNullOrEmpty(s2))
+			string countVal = GetValue(1);
+			if (!string.IsNullOrEmpty(countVal))
 			{
-				characterReqCount = int.Parse(s2);		
+				characterReqCount = int.Parse(countVal);		
 			}
 			
 			// Area is fixed when created, so the check uses the stage active at that time.

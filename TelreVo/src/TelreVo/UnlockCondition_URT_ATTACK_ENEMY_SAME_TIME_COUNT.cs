@@ -23,16 +23,16 @@ namespace TelreVo
 		
 		public override void OnCreate ()
 		{		
-			string s1 = GetValue(0);			
-			if (!string.IsNullOrEmpty(s1))
+			string val = GetValue(0);			
+			if (!string.IsNullOrEmpty(val))
 			{
-				totalHitReqCount = int.Parse(s1);		
+				totalHitReqCount = int.Parse(val);		
 			}	
 			
-			s1 = GetValue(1);			
-			if (!string.IsNullOrEmpty(s1))
+			val = GetValue(1);			
+			if (!string.IsNullOrEmpty(val))
 			{
-				numEnemyReqCount = int.Parse(s1);		
+				numEnemyReqCount = int.Parse(val);		
 			}	
 
 			Stage.Current.Logic.MonsterDamagedEvent += OnDamaged;

@@ -43,8 +43,8 @@ public class UnlockCondition_URT_GIMMICK_POISON_ELIXIR_NO_CLEAR_SNIPE_COUNT : Un
 			if( history.Contains(meta.Id)) return;
 			history.Add(meta.Id);
 
-			var num = meta.AttackGroup.CountBlockType(BlockType.BTY_POISON_ELIXIR_BLOCK);
-			if ( num > 0)
+			var poisonCount = meta.AttackGroup.CountBlockType(BlockType.BTY_POISON_ELIXIR_BLOCK);
+			if ( poisonCount > 0)
 			{
 				// Poison elixir after the goal is met no longer fails the condition.
 				if ( curCount < reqCount) fail = true;

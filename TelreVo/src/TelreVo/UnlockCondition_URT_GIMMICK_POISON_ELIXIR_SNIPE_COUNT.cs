@@ -37,13 +37,13 @@ public class UnlockCondition_URT_GIMMICK_POISON_ELIXIR_SNIPE_COUNT : UnlockCondi
 			// Each attack id counts once though it may damage several monsters; attacks without
 			// poison elixir are not recorded.
 			if( history.Contains(meta.Id)) return;
-			var num = meta.AttackGroup.CountBlockType(BlockType.BTY_POISON_ELIXIR_BLOCK);
-			if ( num > 0)
+			var poisonCount = meta.AttackGroup.CountBlockType(BlockType.BTY_POISON_ELIXIR_BLOCK);
+			if ( poisonCount > 0)
 			{
 				history.Add(meta.Id);
 				// Adds the number of blocks, so one jet with 2 poison elixirs meets the default
 				// reqCount of 2.
-				curCount+=num;
+				curCount+=poisonCount;
 				CheckCondition();
 			}
 		}

@@ -40,9 +40,9 @@ public class UnlockCondition_URT_GIMMICK_PRESENT_BOX_SAME_TIME_COUNT : UnlockCon
 	}
 	private bool OnGroupRemoved(Group group)
 	{
-		var num = group.CountBlockType(BlockType.BTY_PRESENT_BLOCK);
+		var presentCount = group.CountBlockType(BlockType.BTY_PRESENT_BLOCK);
 		// Each qualifying group counts once, however many present boxes exceed the minimum.
-		if(num >= numBlockReqCount)
+		if(presentCount >= numBlockReqCount)
 		{
 			++curCount;
 			CheckCondition();
