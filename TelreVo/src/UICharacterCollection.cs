@@ -17,12 +17,12 @@ public class UICharacterCollection : UIGrid
 
     public void SetCharacterList(List<eCharacterId> charList, Action<UICharacterCollection_Item> func = null)
     {
-        var list = Player.Instance.UserState.Dto.Inventory;
+        var inventory = Player.Instance.UserState.Dto.Inventory;
         foreach (var charId in charList)
         {
             var obj = Append();
             var item = obj.GetComponent<UICharacterCollection_Item>();
-            var charDto = InventoryHelper.GetCharacter(list, charId);
+            var charDto = InventoryHelper.GetCharacter(inventory, charId);
 
             // Unowned characters show level 0 and skill level 1.
             int level = 0;
