@@ -181,13 +181,13 @@ public class UIClaimFriendCharacterXp : UIPanel
         //result
         var subXpTo = (subLevelUp == null) ? 1 : characterData.GetTotalXpFromStart(subLevelUp.Id, subLevelUp.ToLevel, subLevelUp.ToXp);
 
-        var hasSubSkill = 1;
+        var subSkillLevel = 1;
         if( hasSub)
         {
             // With a sub in the lunch box this reads subLevelUp.Id, so the response must carry a
             // sub level-up whenever hasSub is true.
             var subHeroTo = InventoryHelper.GetCharacter(Player.Instance.UserState.Dto.Inventory, subLevelUp.Id);
-            hasSubSkill = subHeroTo.SkillLevel;
+            subSkillLevel = subHeroTo.SkillLevel;
 
         }
         var nodeObject = bento;
@@ -196,7 +196,7 @@ public class UIClaimFriendCharacterXp : UIPanel
             nodeObject.SetHasSub(hasSub);
             nodeObject.element = defaultLunchBox.ElementType;
             nodeObject.Initialize(mainCharacter, mainLevel, mainXp, mainXpTo, true, mainSkillLevel,
-                subCharacter, subLevel, subXp, subXpTo, hasSub, hasSubSkill);
+                subCharacter, subLevel, subXp, subXpTo, hasSub, subSkillLevel);
 
 
             // Handlers are added on each call and never removed here; repeat calls on the same
