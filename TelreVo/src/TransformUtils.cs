@@ -196,10 +196,10 @@ public static class TransformUtils {
 		path.path[0] = from;
 		path.path[2] = to;
 		
-		Vector3 temp = from - to;
+		Vector3 offset = from - to;
 		// Swapped components, not a true perpendicular. The control point sits 0.4 of this offset
 		// from the midpoint.
-		Vector3 perpendicular = new Vector3(temp.y, temp.x, 0f);
+		Vector3 perpendicular = new Vector3(offset.y, offset.x, 0f);
 		Vector3 middle = (from + to) * 0.5f;
 		
 		path.path[1] = middle + perpendicular * 0.4f;
