@@ -583,7 +583,7 @@ public class UICharacterLevelUp : UIPanel
         job.startConcurrently();
     }
 
-    private void DisplayLunchboxesComplete(Job j, bool obj)
+    private void DisplayLunchboxesComplete(Job j, bool killed)
     {
         JobManager.CreateAndStart(GuiHelper.WaitForThenAction(0.5f, DisplayLevelUpTitle));
     }
@@ -632,12 +632,12 @@ public class UICharacterLevelUp : UIPanel
         job.start();
     }
 
-    private void DisplayTitleComplete(Job j, bool obj)
+    private void DisplayTitleComplete(Job j, bool killed)
     {
         JobManager.CreateAndStart(GuiHelper.WaitForThenAction(2f, AnimateRescueIncrease));
     }
 
-    private void DisplayCharacterXPBoostTitleComplete(Job j, bool obj)
+    private void DisplayCharacterXPBoostTitleComplete(Job j, bool killed)
     {
         JobManager.CreateAndStart(GuiHelper.WaitForThenAction(2f, AnimateBoostXPIncrease));
     }
@@ -735,7 +735,7 @@ public class UICharacterLevelUp : UIPanel
         job.jobComplete += OnAnimateRescueIncreaseComplete;
     }
 
-    private void OnAnimateRescueIncreaseComplete(Job job, bool obj)
+    private void OnAnimateRescueIncreaseComplete(Job job, bool killed)
     {
         // The boost step runs only when the stage has a character XP boost, but
         // AnimateBoostXPIncrease still falls through to the flag step when no slot got BoostXp.
@@ -801,7 +801,7 @@ public class UICharacterLevelUp : UIPanel
         }
     }
 
-    private void OnAnimateBoostXPIncreaseComplete(Job job, bool obj)
+    private void OnAnimateBoostXPIncreaseComplete(Job job, bool killed)
     {
         JobManager.CreateAndStart(GuiHelper.WaitForThenAction(0.3f, AnimateFlagIncrease));
     }
@@ -840,7 +840,7 @@ public class UICharacterLevelUp : UIPanel
         }
     }
 
-    private void OnAnimateFlagIncreaseComplete(Job job, bool obj)
+    private void OnAnimateFlagIncreaseComplete(Job job, bool killed)
     {
         // Gacha points are shown only when the total rose; otherwise the screen waits 1 second and
         // goes straight to the popup or close.

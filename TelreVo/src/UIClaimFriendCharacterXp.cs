@@ -419,7 +419,7 @@ public class UIClaimFriendCharacterXp : UIPanel
         xpCoroutines.jobComplete += DisplayBreakComplete;
     }
 
-    void DisplayHeroComplete(Job j, bool obj)
+    void DisplayHeroComplete(Job j, bool killed)
     {
         JobManager.CreateAndStart(GuiHelper.WaitForThenAction(0.5f, DisplayHero));
     }
@@ -452,7 +452,7 @@ public class UIClaimFriendCharacterXp : UIPanel
         return animateBreak;
     }
 
-    void DisplayBreakIncrease(Job j, bool obj)
+    void DisplayBreakIncrease(Job j, bool killed)
     {
         var commitBreak = AnimateCommitBreakCount(2f);
         commitBreak.startConcurrently();
@@ -474,7 +474,7 @@ public class UIClaimFriendCharacterXp : UIPanel
         return animateBreak;
     }
 
-    void DisplayBreakComplete(Job j, bool obj)
+    void DisplayBreakComplete(Job j, bool killed)
     {
         btnOk.SetActive(true);
     }
