@@ -726,8 +726,8 @@ public class UIInbox_Item : UIEntity
 				
 				if((name = Message.MessageParams.Find(x=> x.StartsWith("mainCharName")) ?? string.Empty) != string.Empty)
 				{
-					string[] paraArr2 = name.Split(';');
-					name = paraArr2[1];
+					string[] nameParams = name.Split(';');
+					name = nameParams[1];
 				}
 				
 				LoadDisplayPicture(false, paraArr[1], name);
