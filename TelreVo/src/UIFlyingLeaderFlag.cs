@@ -111,7 +111,7 @@ public class UIFlyingLeaderFlag : UIStageElement
 	{
 		// t goes past 1 once animationTime exceeds 1.5, so this Lerp needs no clamp; Unity's
 		// Vector3.Lerp clamps t.
-		float t = this.animationTime / 1.5f;
+		float t = this.animationTime / ScaleDownDuration;
 		base.transform.localScale = Vector3.Lerp(this.beginAnimateScale, this.endAnimateScale, t);
 		this.animationTime += dt;
 	}

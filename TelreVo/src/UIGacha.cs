@@ -15,13 +15,11 @@ public class UIGacha : UIPanel
 
 	/// <summary>
 	/// Horizontal offset of the hero and monster buttons from the centre in portrait.
-	/// OnOrientationChanged uses the same value as a literal.
 	/// </summary>
 	private const float portraitSplitDist = 270f;
 
 	/// <summary>
-	/// Horizontal offset used only for DeviceOrientation.LandscapeLeft. OnOrientationChanged uses
-	/// the same value as a literal.
+	/// Horizontal offset used only for DeviceOrientation.LandscapeLeft.
 	/// </summary>
 	private const float landscapeSplitDist = 470f;
 
@@ -151,7 +149,7 @@ public class UIGacha : UIPanel
 	/// Starts at the portrait value, so the first portrait notification moves nothing and the scene
 	/// layout is taken to be portrait.
 	/// </summary>
-	private float splitDistance = 270f;
+	private float splitDistance = portraitSplitDist;
 
 	public event UIGacha.OnGetNewCharacterEventHandler OnGetNewCharacterEvent;
 
@@ -366,10 +364,10 @@ public class UIGacha : UIPanel
 	/// </summary>
 	public void OnOrientationChanged(DeviceOrientation ort)
 	{
-		float targetSplit = 270f;
+		float targetSplit = portraitSplitDist;
 		if (ort == DeviceOrientation.LandscapeLeft)
 		{
-			targetSplit = 470f;
+			targetSplit = landscapeSplitDist;
 		}
 		if (Mathf.Abs(this.splitDistance - targetSplit) > 1f)
 		{
@@ -510,7 +508,7 @@ public class UIGacha : UIPanel
 			this.Refresh();
 			if (!this.IsTutorialFreeSpin)
 			{
-				base.Invoke("SwitchPosterScreen", 4f);
+				base.Invoke("SwitchPosterScreen", durationBetweenPosters);
 			}
 		}
 	}
