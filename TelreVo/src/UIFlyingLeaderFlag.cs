@@ -166,8 +166,7 @@ public class UIFlyingLeaderFlag : UIStageElement
 
 	private void AwardScore()
 	{
-		TelreVo.Stage current = TelreVo.Stage.Current;
-		current.GotLeaderFlag = true;
+		TelreVo.Stage.Current.GotLeaderFlag = true;
 	}
 
 	private System.Collections.IEnumerator FadeOut()

@@ -782,8 +782,7 @@ public class UIGacha : UIPanel
 			this.btnStartPremiumGacha.collider2D.enabled = false;
 			this.btnList.collider2D.enabled = false;
 			this.btnPosterToggle.collider2D.enabled = false;
-			Transform parent = this.TutorialFinger.transform.parent;
-			parent.gameObject.SetActive(true);
+			this.TutorialFinger.transform.parent.gameObject.SetActive(true);
 			this.TutorialFinger.gameObject.SetActive(true);
 			Color white = Color.white;
 			white.a = 0.4f;
