@@ -101,12 +101,11 @@ public class UIFlyingStageReward : TelreVo.StageElement
 		Vector3 exitPoint = aboveScreen;
 		exitPoint.x = 0f;
 		exitPoint.z = startPoint.z;
-		Vector3[] path = new Vector3[]
+		this.path.path = new Vector3[]
 		{
 			startPoint,
 			exitPoint
 		};
-		this.path.path = path;
 		// Only TREASURE runs the offscreen leg first; STAR and FLAG start directly at their hold
 		// in animate.
 		switch (rewardType)
