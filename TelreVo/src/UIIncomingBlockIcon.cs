@@ -189,9 +189,9 @@ public class UIIncomingBlockIcon : MonoBehaviour
     {
         for (int i = 0; i < iconQueue.Count; ++i)
         {
-            IconObject obj = iconQueue[i];
+            IconObject queuedIcon = iconQueue[i];
             // Diagonal layout, e.g. index 2 goes to (80, 80, 80).
-            obj.ObjectTransform.localPosition = Vector3.one * (i * 40.0f);
+            queuedIcon.ObjectTransform.localPosition = Vector3.one * (i * 40.0f);
         }
     }
 

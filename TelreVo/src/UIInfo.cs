@@ -230,10 +230,10 @@ public class UIInfo : UIPanel
 
             // Progress counts from the previous rank's top level. For example, if rank 1 tops at 5
             // and rank 2 at 10, level 7 on rank 2 shows 2/6.
-            int ha1 = skillLv - curLv;
-            int ha2 = maxLv - curLv;
+            int levelInRank = skillLv - curLv;
+            int levelsInRank = maxLv - curLv;
 
-            visualRank = visualRank + ha1 + "/" + ha2;
+            visualRank = visualRank + levelInRank + "/" + levelsInRank;
         }
 
         skillLvText.SetText(visualRank);

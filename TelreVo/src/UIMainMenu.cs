@@ -85,17 +85,17 @@ public class UIMainMenu : UIPanel {
         NewFlags newFlags = PlayerState.GetNewFlags();
         // The collection badge counts new heroes and new monsters together. For example, 2 new
         // heroes and 1 new monster show "3".
-        int num = newFlags.NewHeroCollection.Count + newFlags.NewMonsterCollection.Count;
+        int collectionNewCount = newFlags.NewHeroCollection.Count + newFlags.NewMonsterCollection.Count;
         // The friends badge sums new friends, followers and followings.
-        int num2 = TelreVo.Friends.totalNewFriend + TelreVo.Friends.totalNewFollower + TelreVo.Friends.totalNewFollowing;
+        int friendNewCount = TelreVo.Friends.totalNewFriend + TelreVo.Friends.totalNewFollower + TelreVo.Friends.totalNewFollowing;
         // A badge's parent object is hidden when its count is zero, so no "0" badge ever appears.
-        txtFriendNewCount.transform.parent.gameObject.SetActive(num2 > 0);
-        txtCollectionNewCount.transform.parent.gameObject.SetActive(num > 0);
-        if (num2 > 0) {
-            txtFriendNewCount.SetText(num2.ToString());
+        txtFriendNewCount.transform.parent.gameObject.SetActive(friendNewCount > 0);
+        txtCollectionNewCount.transform.parent.gameObject.SetActive(collectionNewCount > 0);
+        if (friendNewCount > 0) {
+            txtFriendNewCount.SetText(friendNewCount.ToString());
         }
-        if (num > 0) {
-            txtCollectionNewCount.SetText(num.ToString());
+        if (collectionNewCount > 0) {
+            txtCollectionNewCount.SetText(collectionNewCount.ToString());
         }
         RefreshLikeStatus();
     }
