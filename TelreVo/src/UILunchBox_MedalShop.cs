@@ -39,9 +39,9 @@ public class UILunchBox_MedalShop : UIBoostCollection
 
     void AddToggleButton()
     {
-        GameObject obj = Append();
+        GameObject toggleRow = Append();
 
-        UIBoostCollection_Item item = obj.GetComponent<UIBoostCollection_Item>();
+        UIBoostCollection_Item item = toggleRow.GetComponent<UIBoostCollection_Item>();
 
         item.SetNULL();
 
@@ -510,12 +510,12 @@ public class UILunchBox_MedalShop : UIBoostCollection
 				UnityEngine.Object.Destroy(box);
 			}
 
-			UIBoostCollection_Item item2 = go.GetComponent<UIBoostCollection_Item> ();
-			item2.SetNew (false, string.Empty);
+			UIBoostCollection_Item draggedItem = go.GetComponent<UIBoostCollection_Item> ();
+			draggedItem.SetNew (false, string.Empty);
 			
-			UnityEngine.Object.Destroy(item2.costText.transform.parent.gameObject);
+			UnityEngine.Object.Destroy(draggedItem.costText.transform.parent.gameObject);
 			
-			GameObject divider = item2.FindChild ("divider");
+			GameObject divider = draggedItem.FindChild ("divider");
 			if (divider != null)
 			{
 				UnityEngine.Object.Destroy(divider);
@@ -527,20 +527,20 @@ public class UILunchBox_MedalShop : UIBoostCollection
 			int amount = item.amount;			
 
 			// Set runs after the strip-down so the copy shows the picked boost and level.
-			item2.Set(boostId, amount);
+			draggedItem.Set(boostId, amount);
 			if(ui != null)
 			{
 				ui.centerBox.CheckDuplicatedDecoration(boostId, amount);
 				ui.newFlags.UpdateNewDecoration(boostId, amount, false);						
 				ui.RefreshNewDecorationCount ();
 				
-				ui.centerBox.decoSlot.Refresh(boostId, item2);
+				ui.centerBox.decoSlot.Refresh(boostId, draggedItem);
 			}
 			
-			if(item2.bg != null)
-				item2.bg.gameObject.SetActive(false); 
+			if(draggedItem.bg != null)
+				draggedItem.bg.gameObject.SetActive(false); 
 							
-			return item2;
+			return draggedItem;
 		}
 		
 		return null;

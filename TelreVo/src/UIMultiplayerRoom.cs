@@ -230,10 +230,10 @@ public class UIMultiplayerRoom : UIPanel {
 
             } else if (lobbyPanel != null) {
                 
-                UIMultiplayerLobby temp = lobbyPanel.GetComponent<UIMultiplayerLobby>();
-                if (temp != null) {
-                    temp.SelectedLevel = iSelectedLevel;
-                    temp.SyncPlayers();
+                UIMultiplayerLobby lobby = lobbyPanel.GetComponent<UIMultiplayerLobby>();
+                if (lobby != null) {
+                    lobby.SelectedLevel = iSelectedLevel;
+                    lobby.SyncPlayers();
                 }
             }
         }

@@ -39,25 +39,25 @@ public class UIPage : UIPanel
 
             // The template button is cloned; each clone is laid out right of the template's
             // position, advancing by its width plus padding.
-            GameObject temp = GameObject.Instantiate( pageButton.gameObject ) as GameObject;
-            temp.SetActive( true );
-            temp.transform.parent = gameObject.transform;
-            temp.name = "PageButton_" + page.pageName;
-            UIPageButton pageButton_ = temp.GetComponent< UIPageButton >();
-            if ( pageButton_ == null ) continue;
+            GameObject clone = GameObject.Instantiate( pageButton.gameObject ) as GameObject;
+            clone.SetActive( true );
+            clone.transform.parent = gameObject.transform;
+            clone.name = "PageButton_" + page.pageName;
+            UIPageButton cloneButton = clone.GetComponent< UIPageButton >();
+            if ( cloneButton == null ) continue;
 
-            pageButtons[ i ] = pageButton_;
-            pageButton_.locId = page.pageName;
-            pageButton_.SetLabelFromLocId();
-            pageButton_.pageId = i;
+            pageButtons[ i ] = cloneButton;
+            cloneButton.locId = page.pageName;
+            cloneButton.SetLabelFromLocId();
+            cloneButton.pageId = i;
             // The button keeps its page index so OnClick can show that page.
-            pageButton_.evClick += OnClick;
+            cloneButton.evClick += OnClick;
 
             Vector3 newPGpos = new Vector3( pageButton.transform.position.x + offsetX, pageButton.transform.position.y,
                                             pageButton.transform.position.z );
-            temp.transform.position = newPGpos;
+            clone.transform.position = newPGpos;
 
-            offsetX += pageButton_.GetSize().x + pageButtonPadding;
+            offsetX += cloneButton.GetSize().x + pageButtonPadding;
         }
     }
 

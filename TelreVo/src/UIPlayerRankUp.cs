@@ -116,10 +116,10 @@ public class UIPlayerRankUp : UIPanel
 		
 		foreach (Transform t in aligner.Anchor)
 		{
-			Vector3 temp = t.localPosition;
+			Vector3 localPos = t.localPosition;
 			// Pulls each aligned row one unit forward in z so it draws in front.
-			--temp.z;
-			t.localPosition = temp;
+			--localPos.z;
+			t.localPosition = localPos;
 		}
 		
 		path = new Spline.Path();

@@ -994,9 +994,9 @@ public class UIStartStage : UIPanel
 	IEnumerator ExpandButtonToScreen()
 	{
 		btnPlay.label.SetActive(false);
-		Vector3 temp = btnPlay.transform.localPosition;
-		temp.z = -20;
-		btnPlay.transform.localPosition = temp;
+		Vector3 localPos = btnPlay.transform.localPosition;
+		localPos.z = -20;
+		btnPlay.transform.localPosition = localPos;
 		float time = 0.0f;
 		float duration = 0.5f;
 		
@@ -1091,12 +1091,12 @@ public class UIStartStage : UIPanel
 			// so we need to restore it after calling InitializeFromServerLocal() by calling it first
 			// then we set the variable back to its original value from the result object.
 			int tmpGoldElixirPercent = result.GetPlayerResponseDto.Player.GoldElixirPercent;
-			GetPlayerResponseDto tmp = result.GetPlayerResponseDto;
+			GetPlayerResponseDto playerResponse = result.GetPlayerResponseDto;
 			
-			Player.Instance.InitializeFromServerLocal(tmp);
+			Player.Instance.InitializeFromServerLocal(playerResponse);
 			Player.Instance.UserState.Dto.GoldElixirPercent = tmpGoldElixirPercent;
 			
-			Notifier.RefreshAllLocalNotifications(tmp.Player);
+			Notifier.RefreshAllLocalNotifications(playerResponse.Player);
 			
 			Friends.SetFriendBlockSelection(result.FriendBlockSelection);
 			
