@@ -474,9 +474,9 @@ public class UIResult_Lineup : UIBoxCommon {
         return item;
     }
 
-    private ex3DSprite AddShadow(Transform obj, Vector2 size) {
+    private ex3DSprite AddShadow(Transform anchor, Vector2 size) {
         ex3DSprite newShadow = Instantiate(shadow) as ex3DSprite;
-        newShadow.transform.parent = obj.transform;
+        newShadow.transform.parent = anchor.transform;
         Vector3 pos = Vector3.zero;
         // The shadow's top is aligned to the bottom edge of the given size, and it matches that
         // size's width.
@@ -824,15 +824,15 @@ public class UIResult_Lineup : UIBoxCommon {
                 if (collectedItems[i].TypeId == UIResult_LineupItem.ItemType.Treasure) {
                     for (int j = 1; j < collectedItems.Count; j++) {
                         if (collectedItems[j].TypeId == UIResult_LineupItem.ItemType.StarStick) {
-                            var temp = collectedItems[i];
+                            var swapItem = collectedItems[i];
                             collectedItems[i] = collectedItems[j];
-                            collectedItems[j] = temp;
-                            var temp2 = parent[i];
+                            collectedItems[j] = swapItem;
+                            var swapParent = parent[i];
                             parent[i] = parent[j];
-                            parent[j] = temp2;
-                            var temp3 = position[i];
+                            parent[j] = swapParent;
+                            var swapPosition = position[i];
                             position[i] = position[j];
-                            position[j] = temp3;
+                            position[j] = swapPosition;
                             break;
                         }
                     }
@@ -1113,15 +1113,15 @@ public class UIResult_Lineup : UIBoxCommon {
 		}
 	}
 
-	private string GetRankTerm(int num) {
+	private string GetRankTerm(int rank) {
 		// This picks a suffix index from the rank. Ranks up to 21 use rank - 1, and higher ranks
 		// use (rank - 1) % 10. The result is clamped to 0..3. For example, 1 → 0, 2 → 1, 12 → 11 →
 		// 3, 22 → 1, 23 → 2, 25 → 4 → 3.
-		int numOfRankNumeralSuffixLocalization = (num - 1 > 20 ? (num - 1) % 10 : num - 1);
-		numOfRankNumeralSuffixLocalization = Mathf.Clamp(numOfRankNumeralSuffixLocalization, 0, LocSuffixes.Length - 1);
+		int suffixIndex = (rank - 1 > 20 ? (rank - 1) % 10 : rank - 1);
+		suffixIndex = Mathf.Clamp(suffixIndex, 0, LocSuffixes.Length - 1);
 		// The localized pattern is formatted with an empty argument, so only the suffix text is
 		// returned, without the number.
-		var suffixTerm = string.Format( GameData.Instance.Localization.Get(LocSuffixes[numOfRankNumeralSuffixLocalization]),string.Empty);
+		var suffixTerm = string.Format( GameData.Instance.Localization.Get(LocSuffixes[suffixIndex]),string.Empty);
 		return suffixTerm;
 	}
 }
