@@ -1121,7 +1121,6 @@ public class UIResult_Lineup : UIBoxCommon {
 		suffixIndex = Mathf.Clamp(suffixIndex, 0, LocSuffixes.Length - 1);
 		// The localized pattern is formatted with an empty argument, so only the suffix text is
 		// returned, without the number.
-		var suffixTerm = string.Format( GameData.Instance.Localization.Get(LocSuffixes[suffixIndex]),string.Empty);
-		return suffixTerm;
+		return string.Format( GameData.Instance.Localization.Get(LocSuffixes[suffixIndex]),string.Empty);
 	}
 }
