@@ -453,22 +453,22 @@ public class UIPostStartStageAnimation : UIPanel
 		sr.sprite = faces[elementId][0];	
 	}
 	
-	IEnumerator CharIconAnimation(Transform obj, Transform hex, float duration)
+	IEnumerator CharIconAnimation(Transform icon, Transform hex, float duration)
 	{
 		Spline.Path path = new Spline.Path();
 		path.path = new Vector3[4];
 		// Scale path starts and ends at the current scale with 2x and 3x between, giving a pop;
 		// the final assignment restores the starting scale.
-		path.path[0] = path.path[path.path.Length - 1] = obj.localScale;
+		path.path[0] = path.path[path.path.Length - 1] = icon.localScale;
 		path.path[1] = path.path[0] * 2;
 		path.path[2] = path.path[0] * 3;
 		
 		Vector3 hexStartScale = hex.localScale;
 		Vector3 hexEndScale = new Vector3(300, 300, 1);
 		
-		Vector3 pos = obj.localPosition;
+		Vector3 pos = icon.localPosition;
 		pos.z = -2;
-		obj.localPosition = pos;
+		icon.localPosition = pos;
 		pos.z = -1;
 		hex.localPosition = pos;
 		
@@ -477,7 +477,7 @@ public class UIPostStartStageAnimation : UIPanel
 		while(time < duration && !skipToEnd)
 		{
 			float mid = time / duration;
-			obj.localScale = Spline.Interp(path, mid, EasingType.Linear, true, true);
+			icon.localScale = Spline.Interp(path, mid, EasingType.Linear, true, true);
 			
 			// Hex tiles shrink from 5000 to 300 while the icon pops.
 			hex.localScale = Vector3.Slerp(hexStartScale, hexEndScale, mid);
@@ -485,13 +485,13 @@ public class UIPostStartStageAnimation : UIPanel
 			yield return new WaitForEndOfFrame();
 			time += Time.deltaTime;
 		}
-		obj.localScale = path.path[0];
+		icon.localScale = path.path[0];
 		hex.localScale = hexEndScale;
 	}
 	
-	IEnumerator ShakeIcon(Transform obj, float duration)
+	IEnumerator ShakeIcon(Transform icon, float duration)
 	{
-		Vector3 anchor = obj.localPosition;
+		Vector3 anchor = icon.localPosition;
 		float time = 0;
 		float range = 2;
 		// The shaken object is not reset to its anchor after the loop ends.
@@ -499,7 +499,7 @@ public class UIPostStartStageAnimation : UIPanel
 		{
 			Vector3 offset = new Vector3(UnityEngine.Random.Range(-range, range), UnityEngine.Random.Range(-range, range), 0);
 			
-			obj.localPosition = anchor + offset;
+			icon.localPosition = anchor + offset;
 			yield return new WaitForEndOfFrame();
 			time += Time.deltaTime;
 		}

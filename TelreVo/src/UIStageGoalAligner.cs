@@ -21,27 +21,27 @@ public class UIStageGoalAligner : MonoBehaviour
 
 	public bool IsDone { get; private set; }
 
-	public void Add(Transform obj)
+	public void Add(Transform icon)
 	{
-		obj.parent = Anchor;
-		minions.Add( obj );
+		icon.parent = Anchor;
+		minions.Add( icon );
 
-		obj.gameObject.SetActive(false);
+		icon.gameObject.SetActive(false);
 	}
 
-	public void AddMidBoss(Transform obj)
+	public void AddMidBoss(Transform icon)
 	{
-		obj.parent = Anchor;
-		midBoss = obj;
-		obj.gameObject.SetActive(false);
+		icon.parent = Anchor;
+		midBoss = icon;
+		icon.gameObject.SetActive(false);
 	}
 
-	public void AddBigBoss(Transform obj)
+	public void AddBigBoss(Transform icon)
 	{
-		obj.parent = Anchor;
-		bigBoss = obj;
+		icon.parent = Anchor;
+		bigBoss = icon;
 
-		obj.gameObject.SetActive(false);
+		icon.gameObject.SetActive(false);
 	}
 
 	/// <summary>

@@ -593,11 +593,11 @@ public class UITotalGachaPointUp : UIPanel
         // Info or Exit.
         PlayerState.UpdateNewCharacterUnlock(nextCharacters[nextCharacterIndex], true, isHero);
 
-        string temp = isHero ? "Hero" : "Monster";
+        string typeLabel = isHero ? "Hero" : "Monster";
 
         string headerText = GameData.Instance.Localization.Get(eLocalizationId.gacha_total_gacha_up_header_title);
         // Set header to HERO or MONSTER
-        header.SetText(temp + "\n" + headerText);
+        header.SetText(typeLabel + "\n" + headerText);
 
         // Set loalized word next
         next.SetText(eLocalizationId.gacha_total_gacha_up_cast);

@@ -400,28 +400,28 @@ public class UITreasureGet : UIPanel
             yield return null;
         }
         treasureAnchor.gameObject.SetActive(false);
-        float t2 = 0f;
-        float duration2 = 0.1f;
-        while (t2 < 1f)
+        float squashT = 0f;
+        float squashDuration = 0.1f;
+        while (squashT < 1f)
         {
-            t2 += Time.deltaTime / duration2;
+            squashT += Time.deltaTime / squashDuration;
             // Raising t to the 0.3 power front-loads the change, e.g. t 0.1 gives about 0.5.
-            float t_temp = Mathf.Pow(t2, 0.3f);
+            float easedT = Mathf.Pow(squashT, 0.3f);
             Vector3 tempTargetScale = Vector3.one;
-            tempTargetScale.x = Utils.Lerp(inboxStartScale.x, inboxTargetScale.x, t_temp);
-            tempTargetScale.y = Utils.Lerp(inboxStartScale.y, inboxTargetScale.y, t_temp);
+            tempTargetScale.x = Utils.Lerp(inboxStartScale.x, inboxTargetScale.x, easedT);
+            tempTargetScale.y = Utils.Lerp(inboxStartScale.y, inboxTargetScale.y, easedT);
             inbox.localScale = tempTargetScale;
             yield return null;
         }
-        float t3 = 0f;
-        float duration2_ = 0.1f;
-        while (t3 < 1f)
+        float releaseT = 0f;
+        float releaseDuration = 0.1f;
+        while (releaseT < 1f)
         {
-            t3 += Time.deltaTime / duration2_;
+            releaseT += Time.deltaTime / releaseDuration;
             Vector3 tempTargetScale = Vector3.one;
-            float t_temp = Mathf.Pow(t3, 0.3f);
-            tempTargetScale.x = Utils.Lerp(inboxTargetScale.x, inboxStartScale.x, t_temp);
-            tempTargetScale.y = Utils.Lerp(inboxTargetScale.y, inboxStartScale.y, t_temp);
+            float easedT = Mathf.Pow(releaseT, 0.3f);
+            tempTargetScale.x = Utils.Lerp(inboxTargetScale.x, inboxStartScale.x, easedT);
+            tempTargetScale.y = Utils.Lerp(inboxTargetScale.y, inboxStartScale.y, easedT);
             inbox.localScale = tempTargetScale;
             yield return null;
         }
@@ -459,11 +459,11 @@ public class UITreasureGet : UIPanel
                             sprite = textureSource[j].imageSprite;
                             Localization localization = GameData.Instance.Localization;
                             name = localization.Get("MSG_NAME_" + typeId);
-                            string text2 = localization.Get(eLocalizationId.UI_TEXT_TREASURE_NAMING);
+                            string namingTemplate = localization.Get(eLocalizationId.UI_TEXT_TREASURE_NAMING);
                             // Each "!" in the template becomes " {0}{1}", the amount followed by
                             // the "received" text.
-                            text2 = text2.Replace("!", " {0}{1}");
-                            desc = string.Format(text2, amount, localization.Get(eLocalizationId.UI_TEXT_RECEIVED));
+                            namingTemplate = namingTemplate.Replace("!", " {0}{1}");
+                            desc = string.Format(namingTemplate, amount, localization.Get(eLocalizationId.UI_TEXT_RECEIVED));
                             break;
                         }
                     }
