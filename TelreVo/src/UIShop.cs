@@ -170,33 +170,33 @@ public class UIShop : UIPanel
 
 	private void CreatePayButton(string id, string name, int buttonIndex, UIButton.ButtonEventHandler handler, bool bCampaign = false, string altname = "", int diamondCost = 0)
 	{
-		GameObject gameObject = UnityEngine.Object.Instantiate(ButtonTemplate) as GameObject;
-		UIButton component = gameObject.GetComponent<UIButton>();
-		gameObject.transform.parent = base.transform;
-		gameObject.transform.localPosition = ButtonAnchor + Vector3.down * 215f * buttonIndex;
-		component.name = id;
-		gameObject.SetActive(true);
-		component.SetText(name);
-		component.evClick += handler;
+		GameObject buttonObject = UnityEngine.Object.Instantiate(ButtonTemplate) as GameObject;
+		UIButton button = buttonObject.GetComponent<UIButton>();
+		buttonObject.transform.parent = base.transform;
+		buttonObject.transform.localPosition = ButtonAnchor + Vector3.down * 215f * buttonIndex;
+		button.name = id;
+		buttonObject.SetActive(true);
+		button.SetText(name);
+		button.evClick += handler;
 		if (bCampaign)
 		{
-			UIOverrideText component2 = gameObject.GetComponent<UIOverrideText>();
-			if (component2 != null)
+			UIOverrideText overrideText = buttonObject.GetComponent<UIOverrideText>();
+			if (overrideText != null)
 			{
-				((Component)component2.StrikeOut).gameObject.SetActive(true);
-				((Component)component2.OverrideText).gameObject.SetActive(true);
-				component2.OverrideText.SetText(altname);
+				((Component)overrideText.StrikeOut).gameObject.SetActive(true);
+				((Component)overrideText.OverrideText).gameObject.SetActive(true);
+				overrideText.OverrideText.SetText(altname);
 			}
 		}
-		UIShopPrice component3 = gameObject.GetComponent<UIShopPrice>();
-		if (component3 != null)
+		UIShopPrice shopPrice = buttonObject.GetComponent<UIShopPrice>();
+		if (shopPrice != null)
 		{
-			((Component)component3.Price).gameObject.SetActive(true);
-			((Component)component3.Diamond).gameObject.SetActive(true);
-			component3.Price.SetText(diamondCost.ToString());
-			if (component3.imageSprite != null)
+			((Component)shopPrice.Price).gameObject.SetActive(true);
+			((Component)shopPrice.Diamond).gameObject.SetActive(true);
+			shopPrice.Price.SetText(diamondCost.ToString());
+			if (shopPrice.imageSprite != null)
 			{
-				component3.imageSprite.textureInfo = component3.imageAtlas.GetTextureInfoByName("puzzle_shop_Coin01");
+				shopPrice.imageSprite.textureInfo = shopPrice.imageAtlas.GetTextureInfoByName("puzzle_shop_Coin01");
 			}
 		}
 	}
@@ -378,23 +378,23 @@ public class UIShop : UIPanel
 	public override void OnPreShow()
 	{
 		PopulateButtons();
-		GameObject gameObject = DrUtils.FindChildWithName(base.transform, "lineButton");
-		if (gameObject != null)
+		GameObject lineButtonObject = DrUtils.FindChildWithName(base.transform, "lineButton");
+		if (lineButtonObject != null)
 		{
-			UIButton component = gameObject.gameObject.GetComponent<UIButton>();
-			component.AddUniqueEventHandler(OnLINEInviteClick);
-			RefreshButtonShareStatus(((Component)component).gameObject, shared: true, 0, 0, isLineInvite: true, lineSharedImage);
+			UIButton lineButton = lineButtonObject.gameObject.GetComponent<UIButton>();
+			lineButton.AddUniqueEventHandler(OnLINEInviteClick);
+			RefreshButtonShareStatus(((Component)lineButton).gameObject, shared: true, 0, 0, isLineInvite: true, lineSharedImage);
 		}
-		GameObject gameObject2 = DrUtils.FindChildWithName(base.transform, "fbButton");
-		if (gameObject2 != null)
+		GameObject fbButtonObject = DrUtils.FindChildWithName(base.transform, "fbButton");
+		if (fbButtonObject != null)
 		{
-			UIButton component2 = gameObject2.gameObject.GetComponent<UIButton>();
-			component2.AddUniqueEventHandler(OnFacebookInviteClick);
-			RefreshButtonShareStatus(((Component)component2).gameObject, shared: false, 0, 0, isLineInvite: false, fbSharedImage);
+			UIButton fbButton = fbButtonObject.gameObject.GetComponent<UIButton>();
+			fbButton.AddUniqueEventHandler(OnFacebookInviteClick);
+			RefreshButtonShareStatus(((Component)fbButton).gameObject, shared: false, 0, 0, isLineInvite: false, fbSharedImage);
 		}
 		GetShareStatus();
-		GameObject gameObject3 = DrUtils.FindChildWithName(base.transform, "connectButton");
-		if (gameObject3 != null)
+		GameObject connectButtonObject = DrUtils.FindChildWithName(base.transform, "connectButton");
+		if (connectButtonObject != null)
 		{
 			if (CampaignManager.instance.GetCampaign(eCampaignId.SOCIAL_INVITE) != null)
 			{
@@ -410,32 +410,32 @@ public class UIShop : UIPanel
 			}
 			else
 			{
-				gameObject3.SetActive(false);
+				connectButtonObject.SetActive(false);
 			}
 		}
-		GameObject gameObject4 = DrUtils.FindChildWithName(base.transform, "inviteButton");
-		if (!(gameObject4 != null))
+		GameObject inviteButtonObject = DrUtils.FindChildWithName(base.transform, "inviteButton");
+		if (!(inviteButtonObject != null))
 		{
 			return;
 		}
 		if (CampaignManager.instance.GetCampaign(eCampaignId.SOCIAL_INVITE) != null)
 		{
-			UIButton component3 = gameObject4.gameObject.GetComponent<UIButton>();
-			component3.AddUniqueEventHandler(OnInviteClick);
-			GameObject gameObject5 = DrUtils.FindChildWithName(((Component)component3).transform, "bonusCoin");
-			if (!(gameObject5 != null))
+			UIButton inviteButton = inviteButtonObject.gameObject.GetComponent<UIButton>();
+			inviteButton.AddUniqueEventHandler(OnInviteClick);
+			GameObject bonusCoinObject = DrUtils.FindChildWithName(((Component)inviteButton).transform, "bonusCoin");
+			if (!(bonusCoinObject != null))
 			{
 				return;
 			}
-			UITextMeshShadow component4 = gameObject5.gameObject.GetComponent<UITextMeshShadow>();
-			if (component4 != null)
+			UITextMeshShadow bonusCoinText = bonusCoinObject.gameObject.GetComponent<UITextMeshShadow>();
+			if (bonusCoinText != null)
 			{
-				component4.SetText(SocialHelper.GetDiamondRewardAmount(CampaignManager.instance.GetActiveCampaigns()).ToString());
+				bonusCoinText.SetText(SocialHelper.GetDiamondRewardAmount(CampaignManager.instance.GetActiveCampaigns()).ToString());
 			}
 		}
 		else
 		{
-			gameObject4.SetActive(false);
+			inviteButtonObject.SetActive(false);
 		}
 	}
 
@@ -461,9 +461,9 @@ public class UIShop : UIPanel
 		Localization localization = GameData.Instance.Localization;
 		if (!FB.IsLoggedIn)
 		{
-			string text = localization.Get(eLocalizationId.Common_LoginFeed_Header);
-			string text2 = localization.Get(eLocalizationId.Common_LoginFeed_Message);
-			UIMessageBox.Open(text, text2, true, delegate
+			string title = localization.Get(eLocalizationId.Common_LoginFeed_Header);
+			string message = localization.Get(eLocalizationId.Common_LoginFeed_Message);
+			UIMessageBox.Open(title, message, true, delegate
 			{
 				Social.Instance.Login(delegate
 				{
@@ -499,10 +499,10 @@ public class UIShop : UIPanel
 			}
 		});
 		Localization localization = GameData.Instance.Localization;
-		string text = "https://www.puzzlegame.example/appstore?r=" + Player.Instance.UserState.Summary.PlayerId.Replace("player_", string.Empty) + "&c=line";
-		string text2 = string.Format(localization.Get(eLocalizationId.Common_LineMessage), localization.Get(eCharacterId.CBS_CHAR_FOOD_HERO_001, 1), text);
-		text2 = DrUtils.UrlEncode(text2);
-		Application.OpenURL("http://line.me/R/msg/text/?" + text2);
+		string inviteUrl = "https://www.puzzlegame.example/appstore?r=" + Player.Instance.UserState.Summary.PlayerId.Replace("player_", string.Empty) + "&c=line";
+		string lineMessage = string.Format(localization.Get(eLocalizationId.Common_LineMessage), localization.Get(eCharacterId.CBS_CHAR_FOOD_HERO_001, 1), inviteUrl);
+		lineMessage = DrUtils.UrlEncode(lineMessage);
+		Application.OpenURL("http://line.me/R/msg/text/?" + lineMessage);
 	}
 
 	private void GetShareStatus()
@@ -536,38 +536,38 @@ public class UIShop : UIPanel
 		}, null);
 	}
 
-	private void RefreshButtonShareStatus(GameObject gameObj, bool shared, int coinReward, int elixirReward, bool isLineInvite, GameObject sharedImageObj)
+	private void RefreshButtonShareStatus(GameObject shareButtonObject, bool shared, int coinReward, int elixirReward, bool isLineInvite, GameObject sharedImageObj)
 	{
 		if (CampaignManager.instance.GetCampaign(eCampaignId.SOCIAL_INVITE) == null)
 		{
-			gameObj.SetActive(false);
+			shareButtonObject.SetActive(false);
 			return;
 		}
 		if (sharedImageObj != null)
 		{
 			sharedImageObj.SetActive(false);
 		}
-		gameObj.SetActive(!shared);
+		shareButtonObject.SetActive(!shared);
 		if (isLineInvite && sharedImageObj.activeSelf)
 		{
-			gameObj.SetActive(false);
+			shareButtonObject.SetActive(false);
 		}
-		GameObject gameObject = DrUtils.FindChildWithName(gameObj.transform, "bonusCoin", recursive: true);
-		if (gameObject != null)
+		GameObject bonusCoinObject = DrUtils.FindChildWithName(shareButtonObject.transform, "bonusCoin", recursive: true);
+		if (bonusCoinObject != null)
 		{
-			UITextMeshShadow component = gameObject.gameObject.GetComponent<UITextMeshShadow>();
-			if (component != null)
+			UITextMeshShadow bonusCoinText = bonusCoinObject.gameObject.GetComponent<UITextMeshShadow>();
+			if (bonusCoinText != null)
 			{
-				component.SetText(coinReward.ToString());
+				bonusCoinText.SetText(coinReward.ToString());
 			}
 		}
-		GameObject gameObject2 = DrUtils.FindChildWithName(gameObj.transform, "bonusElixir", recursive: true);
-		if (gameObject2 != null)
+		GameObject bonusElixirObject = DrUtils.FindChildWithName(shareButtonObject.transform, "bonusElixir", recursive: true);
+		if (bonusElixirObject != null)
 		{
-			UITextMeshShadow component2 = gameObject2.gameObject.GetComponent<UITextMeshShadow>();
-			if (component2 != null)
+			UITextMeshShadow bonusElixirText = bonusElixirObject.gameObject.GetComponent<UITextMeshShadow>();
+			if (bonusElixirText != null)
 			{
-				component2.SetText(elixirReward.ToString());
+				bonusElixirText.SetText(elixirReward.ToString());
 			}
 		}
 	}
