@@ -55,7 +55,7 @@ public class UIShop : UIPanel
 	private IEnumerator Animate()
 	{
 		GameObject animation = DrUtils.FindChildWithName(base.transform, "load_animation");
-		animation.transform.position = new Vector3(TextLoading.renderer.bounds.size.x / 2f + 5f, animation.transform.position.y, animation.transform.position.z);
+		animation.transform.position = new Vector3(TextLoading.renderer.bounds.size.x / 2f + loadPadding, animation.transform.position.y, animation.transform.position.z);
 		UITextMeshShadow loadAnimation = animation.GetComponent<UITextMeshShadow>();
 		string loadString = string.Empty;
 		while (TextLoading.activeSelf)
@@ -173,7 +173,7 @@ public class UIShop : UIPanel
 		GameObject buttonObject = UnityEngine.Object.Instantiate(ButtonTemplate) as GameObject;
 		UIButton button = buttonObject.GetComponent<UIButton>();
 		buttonObject.transform.parent = base.transform;
-		buttonObject.transform.localPosition = ButtonAnchor + Vector3.down * 215f * buttonIndex;
+		buttonObject.transform.localPosition = ButtonAnchor + Vector3.down * ButtonYSpace * buttonIndex;
 		button.name = id;
 		buttonObject.SetActive(true);
 		button.SetText(name);
