@@ -146,7 +146,7 @@ public class UIMainMenu : UIPanel {
         CampaignManager.instance.CampaignNone -= OnNotificationNone;
         // GuiManager may already be destroyed when the callback arrives late, for example during a
         // scene change.
-        if (!((UnityEngine.Object)GuiManager.Instance == (UnityEngine.Object)null)) {
+        if (!(GuiManager.Instance == null)) {
             GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_WAIT, eGUI_Control.GUI_NORMAL, true);
             TelreVo.Localization localization = GameData.Instance.Localization;
             UIMessageBox.Open(localization.Get(eLocalizationId.LC_COUPON_ERROR_NO_ACTIVE), localization.Get(eLocalizationId.LC_COUPON_ERROR_NO_ACTIVE_MES), true, delegate {
@@ -230,7 +230,7 @@ public class UIMainMenu : UIPanel {
     }
     private void SetProfilePicture(UnityEngine.Texture texture) {
         // A null texture leaves the current picture unchanged.
-        if (!((UnityEngine.Object)null == (UnityEngine.Object)texture)) {
+        if (!(null == texture)) {
             UnityEngine.MaterialPropertyBlock materialPropertyBlock = new UnityEngine.MaterialPropertyBlock();
             profilePicture.GetPropertyBlock(materialPropertyBlock);
             materialPropertyBlock.AddTexture("_MainTex", texture);

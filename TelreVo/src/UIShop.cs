@@ -183,16 +183,16 @@ public class UIShop : UIPanel
 			UIOverrideText overrideText = buttonObject.GetComponent<UIOverrideText>();
 			if (overrideText != null)
 			{
-				((Component)overrideText.StrikeOut).gameObject.SetActive(true);
-				((Component)overrideText.OverrideText).gameObject.SetActive(true);
+				overrideText.StrikeOut.gameObject.SetActive(true);
+				overrideText.OverrideText.gameObject.SetActive(true);
 				overrideText.OverrideText.SetText(altname);
 			}
 		}
 		UIShopPrice shopPrice = buttonObject.GetComponent<UIShopPrice>();
 		if (shopPrice != null)
 		{
-			((Component)shopPrice.Price).gameObject.SetActive(true);
-			((Component)shopPrice.Diamond).gameObject.SetActive(true);
+			shopPrice.Price.gameObject.SetActive(true);
+			shopPrice.Diamond.gameObject.SetActive(true);
 			shopPrice.Price.SetText(diamondCost.ToString());
 			if (shopPrice.imageSprite != null)
 			{
@@ -383,14 +383,14 @@ public class UIShop : UIPanel
 		{
 			UIButton lineButton = lineButtonObject.gameObject.GetComponent<UIButton>();
 			lineButton.AddUniqueEventHandler(OnLINEInviteClick);
-			RefreshButtonShareStatus(((Component)lineButton).gameObject, shared: true, 0, 0, isLineInvite: true, lineSharedImage);
+			RefreshButtonShareStatus(lineButton.gameObject, shared: true, 0, 0, isLineInvite: true, lineSharedImage);
 		}
 		GameObject fbButtonObject = DrUtils.FindChildWithName(base.transform, "fbButton");
 		if (fbButtonObject != null)
 		{
 			UIButton fbButton = fbButtonObject.gameObject.GetComponent<UIButton>();
 			fbButton.AddUniqueEventHandler(OnFacebookInviteClick);
-			RefreshButtonShareStatus(((Component)fbButton).gameObject, shared: false, 0, 0, isLineInvite: false, fbSharedImage);
+			RefreshButtonShareStatus(fbButton.gameObject, shared: false, 0, 0, isLineInvite: false, fbSharedImage);
 		}
 		GetShareStatus();
 		GameObject connectButtonObject = DrUtils.FindChildWithName(base.transform, "connectButton");
@@ -422,7 +422,7 @@ public class UIShop : UIPanel
 		{
 			UIButton inviteButton = inviteButtonObject.gameObject.GetComponent<UIButton>();
 			inviteButton.AddUniqueEventHandler(OnInviteClick);
-			GameObject bonusCoinObject = DrUtils.FindChildWithName(((Component)inviteButton).transform, "bonusCoin");
+			GameObject bonusCoinObject = DrUtils.FindChildWithName(inviteButton.transform, "bonusCoin");
 			if (!(bonusCoinObject != null))
 			{
 				return;
@@ -451,7 +451,7 @@ public class UIShop : UIPanel
 		{
 			if (FB.IsLoggedIn)
 			{
-				((Component)src).gameObject.SetActive(false);
+				src.gameObject.SetActive(false);
 			}
 		});
 	}
@@ -495,7 +495,7 @@ public class UIShop : UIPanel
 			SharedViaLineResponseDto sharedViaLineResponseDto = response.Object as SharedViaLineResponseDto;
 			if (sharedViaLineResponseDto != null && sharedViaLineResponseDto.status == OperationStatus.Success)
 			{
-				RefreshButtonShareStatus(((Component)src).gameObject, shared: true, 0, 0, isLineInvite: true, lineSharedImage);
+				RefreshButtonShareStatus(src.gameObject, shared: true, 0, 0, isLineInvite: true, lineSharedImage);
 			}
 		});
 		Localization localization = GameData.Instance.Localization;

@@ -376,7 +376,7 @@ public class UITextMeshShadow : MonoBehaviour
             if (shadowIndex >= 0)
             {
                 shInd = (byte)shadowIndex;
-                alphaCode += (byte)shInd;
+                alphaCode += shInd;
             }
 
             c.a = alphaCode;

@@ -274,10 +274,10 @@ public class UIWaveLineUp : MonoBehaviour
 	{
 		Vector3 setter = Vector3.forward;
 		var size2 = sr2.transform.localScale;
-		size2.x *= ((float)sr2.sprite.textureRect.width / sr2.sprite.pixelsPerUnit);
-		size2.y *= ((float)sr2.sprite.textureRect.height / sr2.sprite.pixelsPerUnit);
-		setter.x = size2.x / ((float)sr1.sprite.textureRect.width / sr1.sprite.pixelsPerUnit);
-		setter.y = size2.y / ((float)sr1.sprite.textureRect.height / sr1.sprite.pixelsPerUnit);
+		size2.x *= (sr2.sprite.textureRect.width / sr2.sprite.pixelsPerUnit);
+		size2.y *= (sr2.sprite.textureRect.height / sr2.sprite.pixelsPerUnit);
+		setter.x = size2.x / (sr1.sprite.textureRect.width / sr1.sprite.pixelsPerUnit);
+		setter.y = size2.y / (sr1.sprite.textureRect.height / sr1.sprite.pixelsPerUnit);
 		return setter;
 	}
 	
