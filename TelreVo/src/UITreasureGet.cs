@@ -80,11 +80,11 @@ public class UITreasureGet : UIPanel
         // chest drops.
         treasureShadow.color = new Color(0f, 0f, 0f, 0f);
         spotLightDefaultPos = spotlight.localPosition;
-        Vector3 localPosition2 = spotLightDefaultPos;
+        Vector3 spotlightPos = spotLightDefaultPos;
         // Offsets the spotlight by the chest's resting height; ShowItemGet restores
         // spotLightDefaultPos once the chest sits at treasureDefaultPos again.
-        localPosition2.y -= treasureDefaultPos.y;
-        spotlight.localPosition = localPosition2;
+        spotlightPos.y -= treasureDefaultPos.y;
+        spotlight.localPosition = spotlightPos;
         textTap.gameObject.SetActive(false);
         textName.SetActive(false);
         textDesc.SetActive(false);
@@ -113,25 +113,25 @@ public class UITreasureGet : UIPanel
         // that CheckLockToDisplay searches for.
         UIMultiplayerResultRankingBar.TreasureBoxRewardType treasureBoxRewardType = (UIMultiplayerResultRankingBar.TreasureBoxRewardType)myData.GetScore(MultiplayerFriendResultState.ResultScoreData.ScoreType.RSDT_RANK_TYPE);
         StringTreasureBoxRewardType = treasureBoxRewardType.ToString();
-        eItemTypeId score = (eItemTypeId)myData.GetScore(MultiplayerFriendResultState.ResultScoreData.ScoreType.RSDT_ITEMTYPE);
-        TreasureBoxItemTypeId = score;
-        int score2 = myData.GetScore(MultiplayerFriendResultState.ResultScoreData.ScoreType.RSDT_ITEMID);
-        int score3 = myData.GetScore(MultiplayerFriendResultState.ResultScoreData.ScoreType.RSDT_ITEMAMOUNT);
-        TreasureBoxItemAmount = score3;
+        eItemTypeId itemTypeId = (eItemTypeId)myData.GetScore(MultiplayerFriendResultState.ResultScoreData.ScoreType.RSDT_ITEMTYPE);
+        TreasureBoxItemTypeId = itemTypeId;
+        int itemId = myData.GetScore(MultiplayerFriendResultState.ResultScoreData.ScoreType.RSDT_ITEMID);
+        int itemAmount = myData.GetScore(MultiplayerFriendResultState.ResultScoreData.ScoreType.RSDT_ITEMAMOUNT);
+        TreasureBoxItemAmount = itemAmount;
         // Only character and skill ids are turned into enum names. GetData uses the id only for
         // those two types, so other types get a placeholder.
-        switch (score)
+        switch (itemTypeId)
         {
             case eItemTypeId.Character:
                 {
-                    eCharacterId eCharacterId2 = (eCharacterId)score2;
-                    StringTreasureBoxItemId = eCharacterId2.ToString();
+                    eCharacterId characterId = (eCharacterId)itemId;
+                    StringTreasureBoxItemId = characterId.ToString();
                     break;
                 }
             case eItemTypeId.Skill:
                 {
-                    eSkillId eSkillId2 = (eSkillId)score2;
-                    StringTreasureBoxItemId = eSkillId2.ToString();
+                    eSkillId skillId = (eSkillId)itemId;
+                    StringTreasureBoxItemId = skillId.ToString();
                     break;
                 }
             default:
@@ -348,21 +348,21 @@ public class UITreasureGet : UIPanel
         textTap.transform.Find("Open").gameObject.SetActive(false);
         time = 0f;
         duration = 0.2f;
-        Vector3 pt = new Vector3(0.8f, 0.8f, 1f);
-        Vector3 pt2 = new Vector3(0.6f, 0.6f, 1f);
+        Vector3 fromScale = new Vector3(0.8f, 0.8f, 1f);
+        Vector3 toScale = new Vector3(0.6f, 0.6f, 1f);
         // Loops until the coroutine is stopped or the panel is destroyed: after the close tap, the
         // tap hint keeps pulsing between 0.8 and 0.6 scale, swapping ends every 0.2 seconds.
         while (true)
         {
-            textTap.transform.localScale = Vector3.Lerp(pt, pt2, time / duration);
+            textTap.transform.localScale = Vector3.Lerp(fromScale, toScale, time / duration);
             yield return new WaitForEndOfFrame();
             time += Time.deltaTime;
             if (time > duration)
             {
                 time = 0f;
-                Vector3 vector = pt2;
-                pt2 = pt;
-                pt = vector;
+                Vector3 swap = toScale;
+                toScale = fromScale;
+                fromScale = swap;
             }
         }
     }
@@ -488,8 +488,8 @@ public class UITreasureGet : UIPanel
                 {
                     // Character faces load from Resources by id name. A missing asset leaves the
                     // sprite null, which skips the scaling above.
-                    string path2 = "Characters/" + itemId + "/Images/Face_1";
-                    sprite = Resources.Load<Sprite>(path2);
+                    string facePath = "Characters/" + itemId + "/Images/Face_1";
+                    sprite = Resources.Load<Sprite>(facePath);
                     name = GameData.Instance.Localization.Get("MSG_NAME_" + itemId);
                     desc = GameData.Instance.Localization.Get("MSG_DESC_" + itemId);
                     break;
@@ -500,13 +500,13 @@ public class UITreasureGet : UIPanel
     private void GetSpellNameDesc(string itemId, ref string name, ref string desc, int amount)
     {
         // Enum.Parse throws if itemId is not an eSkillId name.
-        eSkillId eSkillId2 = (eSkillId)(int)System.Enum.Parse(typeof(eSkillId), itemId);
-        SkillProperties properties = GameData.Instance.SkillData.GetProperties(eSkillId2);
+        eSkillId skillId = (eSkillId)(int)System.Enum.Parse(typeof(eSkillId), itemId);
+        SkillProperties properties = GameData.Instance.SkillData.GetProperties(skillId);
         name = GameData.Instance.Localization.Get(properties.Names[0]);
         desc = GameData.Instance.Localization.Get(properties.Desc);
         // Only the gold-increase skill's description takes the amount as its {0} argument. All
         // others return with the plain text.
-        switch (eSkillId2)
+        switch (skillId)
         {
             default:
                 return;
