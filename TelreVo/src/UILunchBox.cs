@@ -686,22 +686,22 @@ public class UILunchBox : UIPanel
 			eElementTypeId id = (eElementTypeId)(i + 1);
 			bool isMainHeroNew = false;
 			bool isSubHeroNew = false;
-			int res1 = GetNewCharacterCount(id, true, ref isMainHeroNew);	// hero
-			int res2 = GetNewCharacterCount(id, false, ref isSubHeroNew);	// monster
-			int res = res1 + res2;
-			allElementBtns[i].SetNewText(res);
+			int newHeroCount = GetNewCharacterCount(id, true, ref isMainHeroNew);	// hero
+			int newMonsterCount = GetNewCharacterCount(id, false, ref isSubHeroNew);	// monster
+			int newCount = newHeroCount + newMonsterCount;
+			allElementBtns[i].SetNewText(newCount);
 
 			if (id == selectedElementType)
 			{
 				// The marker on the category button leaves out a new character already placed in
 				// the current main or sub slot, since that slot shows its own new flag. This
 				// subtracts one per category, not per matching character.
-				if (isMainHeroNew) {res1--;}
-				if (isSubHeroNew) {res2--;}
-				txtHeroNew.transform.parent.gameObject.SetActive(res1 > 0);
-				txtHeroNew.SetText(res1.ToString());
-				txtMonsterNew.transform.parent.gameObject.SetActive(res2 > 0);
-				txtMonsterNew.SetText(res2.ToString());
+				if (isMainHeroNew) {newHeroCount--;}
+				if (isSubHeroNew) {newMonsterCount--;}
+				txtHeroNew.transform.parent.gameObject.SetActive(newHeroCount > 0);
+				txtHeroNew.SetText(newHeroCount.ToString());
+				txtMonsterNew.transform.parent.gameObject.SetActive(newMonsterCount > 0);
+				txtMonsterNew.SetText(newMonsterCount.ToString());
 			}
 		}
 	}

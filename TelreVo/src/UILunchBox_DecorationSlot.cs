@@ -339,13 +339,13 @@ public class UILunchBox_DecorationSlot : MonoBehaviour
 		}
 
 		// normalize nearest index to 0 or 2
-		int nearestSlotId1 = nearestSlotId % 2 == 0 ? nearestSlotId : nearestSlotId - 1;
+		int nearestPairSlotId = nearestSlotId % 2 == 0 ? nearestSlotId : nearestSlotId - 1;
 
 		// only if empty or the boost is same, show both top and bottom hint
-		if (slots[nearestSlotId1].decoration == null 
-			|| (slots[nearestSlotId1+1].decoration == null && slots[nearestSlotId1].decoration.item.icon.sprite.textureInfo == dragItemTexInfo))
+		if (slots[nearestPairSlotId].decoration == null 
+			|| (slots[nearestPairSlotId+1].decoration == null && slots[nearestPairSlotId].decoration.item.icon.sprite.textureInfo == dragItemTexInfo))
 		{
-			nearestSlotId = nearestSlotId1;
+			nearestSlotId = nearestPairSlotId;
 		}
 
 		slots[nearestSlotId].hint.SetState((int)UIMultiStateIcon.State.OVER);

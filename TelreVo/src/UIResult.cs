@@ -155,9 +155,9 @@ public class UIResult : UIPanel {
         if(lastSetupResource != null) {
             // Setups are compared by hash code, so two distinct setups with equal hashes are
             // treated as the last one and block the upgrade.
-            var hashCode1 = TelreVo.Stage.Current.Setup.GetHashCode();
-            var hashCode2 = lastSetupResource.GetHashCode();
-            if(hashCode1 == hashCode2) {
+            var currentSetupHash = TelreVo.Stage.Current.Setup.GetHashCode();
+            var lastSetupHash = lastSetupResource.GetHashCode();
+            if(currentSetupHash == lastSetupHash) {
                 return false;
             }
         }

@@ -12,12 +12,12 @@ public class UITilePattern : MonoBehaviour
 	
     void Start() 
 	{
-		ex3DSprite ex3 = GetComponent<ex3DSprite>();
-		if (ex3 == null) {
+		ex3DSprite sprite = GetComponent<ex3DSprite>();
+		if (sprite == null) {
 			return;
 		}
 		// .material creates a per-renderer instance, so the tiling does not affect other sprites.
-		Material m = ex3.renderer.material;
+		Material m = sprite.renderer.material;
 		
 		m.SetTexture("_TileTex", tileTexture);
 		m.SetTextureScale("_TileTex", new Vector2(tiling.x, tiling.y));

@@ -120,7 +120,7 @@ public class UITotalGachaPointUp : UIPanel
         }
 
         Job jobStart = GachaBallEnterStart();
-        jobStart.jobComplete += (obj, success) =>
+        jobStart.jobComplete += (j, killed) =>
             {
                 DropPointsToMidStart();
             };
@@ -216,7 +216,7 @@ public class UITotalGachaPointUp : UIPanel
         
         if (jobText != null)
         {
-            jobText.jobComplete += (j, success) =>
+            jobText.jobComplete += (j, killed) =>
                 {
                     DropPointsToMidEnd();
                 };
@@ -283,7 +283,7 @@ public class UITotalGachaPointUp : UIPanel
         Job jobAnimator = JobManager.Create(WaitForAnimFinished(animator, "TotalGachaWrapperFlyIn"));
         jobAnimator.startOnFirstFrame = true;
 
-        jobAnimator.jobComplete += (j, success) =>
+        jobAnimator.jobComplete += (j, killed) =>
             {
                 GachaTitleEnterEnd();
             };
@@ -341,7 +341,7 @@ public class UITotalGachaPointUp : UIPanel
         Job jobAnimator = JobManager.Create(WaitForAnimFinished(animator, "TotalGachaWrapperFlyIn"));
         jobAnimator.startOnFirstFrame = true;
 
-        jobAnimator.jobComplete += (j, success) =>
+        jobAnimator.jobComplete += (j, killed) =>
             {
                 GachaBallEnterEnd();
             };
@@ -484,7 +484,7 @@ public class UITotalGachaPointUp : UIPanel
 
         AudioUtils.FireCustomEvent("WrapperShake");
 
-        jobShiver.jobComplete += (j, obj) =>
+        jobShiver.jobComplete += (j, killed) =>
         {
             gachaBallText.SetActive(false);
 
@@ -502,7 +502,7 @@ public class UITotalGachaPointUp : UIPanel
             AudioUtils.FireCustomEvent("WrapperTear");
             AudioUtils.FireCustomEvent("StarterHeroSelect");
 
-            jobWrapper.jobComplete += (arg1, arg2) =>
+            jobWrapper.jobComplete += (wrapperJob, wrapperKilled) =>
             {
                 ShowWrapperEnd();
             };
@@ -567,7 +567,7 @@ public class UITotalGachaPointUp : UIPanel
         //Show new character hud. named progression? "NEW MONSTER" OR "NEW HERO"
         Job newJob = JobManager.Create(ShowNewCharaTitleAndLight());
 
-        newJob.jobComplete += (Job j, bool ob) =>
+        newJob.jobComplete += (Job j, bool killed) =>
         {
             ShowNewCharaHudEnd();
         };
