@@ -192,8 +192,8 @@ public class UIMainMenu : UIPanel {
     }
     private void OnCollectionClicked(UIButton src) {
         GuiManager.Instance.OpenUIPanel(eGUI_Id.GUI_COLLECTION, eGUI_Control.GUI_NORMAL, delegate(UIPanel p) {
-            UICollection uICollection = p as UICollection;
-            uICollection.characterPanel.btnGoBack.gameObject.SetActive(true);
+            UICollection collection = p as UICollection;
+            collection.characterPanel.btnGoBack.gameObject.SetActive(true);
         }, null, null);
     }
     private void OnClearlistClicked(UIButton src) {

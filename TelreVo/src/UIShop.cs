@@ -322,12 +322,12 @@ public class UIShop : UIPanel
 		SetModalWait(enable: false);
 		GuiManager.Instance.OpenUIPanel(eGUI_Id.GUI_MESSAGE_BOX, eGUI_Control.GUI_NORMAL, delegate(UIPanel e)
 		{
-			UIMessageBox uIMessageBox = e as UIMessageBox;
-			uIMessageBox.extraInfo.SetActive(false);
-			uIMessageBox.title.SetText(GameData.Instance.Localization.Get(eLocalizationId.UIMessageBox_DefaultTitle), UITextIcon.eHintBubble.WHITE_BUBBLE);
-			uIMessageBox.text.SetText(GameData.Instance.Localization.Get(eLocalizationId.IAP_Failed), UITextIcon.eHintBubble.WHITE_BUBBLE);
-			uIMessageBox.btnCancel.SetActive(false);
-			uIMessageBox.btnClose.SetActive(false);
+			UIMessageBox messageBox = e as UIMessageBox;
+			messageBox.extraInfo.SetActive(false);
+			messageBox.title.SetText(GameData.Instance.Localization.Get(eLocalizationId.UIMessageBox_DefaultTitle), UITextIcon.eHintBubble.WHITE_BUBBLE);
+			messageBox.text.SetText(GameData.Instance.Localization.Get(eLocalizationId.IAP_Failed), UITextIcon.eHintBubble.WHITE_BUBBLE);
+			messageBox.btnCancel.SetActive(false);
+			messageBox.btnClose.SetActive(false);
 		});
 	}
 
@@ -336,12 +336,12 @@ public class UIShop : UIPanel
 		SetModalWait(enable: false);
 		GuiManager.Instance.OpenUIPanel(eGUI_Id.GUI_MESSAGE_BOX, eGUI_Control.GUI_NORMAL, delegate(UIPanel e)
 		{
-			UIMessageBox uIMessageBox = e as UIMessageBox;
-			uIMessageBox.extraInfo.SetActive(false);
-			uIMessageBox.title.SetText(GameData.Instance.Localization.Get(eLocalizationId.IAP_Cancelled_Title), UITextIcon.eHintBubble.WHITE_BUBBLE);
-			uIMessageBox.text.SetText(GameData.Instance.Localization.Get(eLocalizationId.IAP_Cancelled_Message), UITextIcon.eHintBubble.WHITE_BUBBLE);
-			uIMessageBox.btnCancel.SetActive(false);
-			uIMessageBox.btnClose.SetActive(false);
+			UIMessageBox messageBox = e as UIMessageBox;
+			messageBox.extraInfo.SetActive(false);
+			messageBox.title.SetText(GameData.Instance.Localization.Get(eLocalizationId.IAP_Cancelled_Title), UITextIcon.eHintBubble.WHITE_BUBBLE);
+			messageBox.text.SetText(GameData.Instance.Localization.Get(eLocalizationId.IAP_Cancelled_Message), UITextIcon.eHintBubble.WHITE_BUBBLE);
+			messageBox.btnCancel.SetActive(false);
+			messageBox.btnClose.SetActive(false);
 		});
 	}
 
