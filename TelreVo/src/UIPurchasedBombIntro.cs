@@ -334,14 +334,14 @@ public class UIPurchasedBombIntro
 	static float GetXOffset(int total, int index)
 	{
 		// With up to 6 items there is one centred row: for 3 items x is -170, 0 and 170.
-		if (total <= 6) {
+		if (total <= MaxPerRow) {
 			return -(((float)total - 1.0f) / 2.0f * DistanceBetweenItem) + index * DistanceBetweenItem;
 		}
 		else {
 			// With over 6 items, indices 0–5 fill a full row and the rest form a second row,
 			// centred on its own count; 8 items put the second row at -85 and 85.
-			int i = (index >= 6) ? index - 6 : index;
-			int t = (index >= 6) ? total - 6 : 6;
+			int i = (index >= MaxPerRow) ? index - MaxPerRow : index;
+			int t = (index >= MaxPerRow) ? total - MaxPerRow : MaxPerRow;
 			return -(((float)t - 1.0f) / 2.0f * DistanceBetweenItem) + i * DistanceBetweenItem;
 		}
 	}
@@ -349,9 +349,9 @@ public class UIPurchasedBombIntro
 	static float GetYOffset(int total, int index)
 	{
 		// Exactly 6 items still split into two heights (-85), although x lays them out in one row.
-		if (total < 6) {
+		if (total < MaxPerRow) {
 			return 0.0f;
-		} else if (index < 6) {
+		} else if (index < MaxPerRow) {
 			return -85.0f;
 		} else {
 			return 85.0f;

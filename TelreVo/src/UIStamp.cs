@@ -145,7 +145,7 @@ public class UIStamp : UIPanel
                 if (!skipAnimation)
                 {
                     // Only Item rewards carry a character. Other reward types pass 0.
-                    eCharacterId characterId = (eCharacterId)0;
+                    eCharacterId characterId = eCharacterId.NULL;
                     if (item.rewardTypeId == eItemTypeId.Character)
                     {
                         characterId = (eCharacterId)System.Enum.Parse(typeof(eCharacterId), item.rewardId);
