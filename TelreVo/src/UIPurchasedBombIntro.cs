@@ -340,9 +340,9 @@ public class UIPurchasedBombIntro
 		else {
 			// With over 6 items, indices 0–5 fill a full row and the rest form a second row,
 			// centred on its own count; 8 items put the second row at -85 and 85.
-			int i = (index >= MaxPerRow) ? index - MaxPerRow : index;
-			int t = (index >= MaxPerRow) ? total - MaxPerRow : MaxPerRow;
-			return -(((float)t - 1.0f) / 2.0f * DistanceBetweenItem) + i * DistanceBetweenItem;
+			int column = (index >= MaxPerRow) ? index - MaxPerRow : index;
+			int rowCount = (index >= MaxPerRow) ? total - MaxPerRow : MaxPerRow;
+			return -(((float)rowCount - 1.0f) / 2.0f * DistanceBetweenItem) + column * DistanceBetweenItem;
 		}
 	}
 
