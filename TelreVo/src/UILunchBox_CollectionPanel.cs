@@ -697,8 +697,8 @@ public class UILunchBox_CollectionPanel : UIGrid
 		ul.centerBox.rightEle.characterIcon.sprite.color = c;
         ul.centerBox.mainSlotIndicator.gameObject.SetActive(show);
         ul.centerBox.subSlotIndicator.gameObject.SetActive(show);
-        ul.centerBox.mainSlotIndicator.SetState(0);
-        ul.centerBox.subSlotIndicator.SetState(0);
+        ul.centerBox.mainSlotIndicator.SetState((int)UIMultiStateIcon.State.DEFAULT);
+        ul.centerBox.subSlotIndicator.SetState((int)UIMultiStateIcon.State.DEFAULT);
 
 		if(show)
 		{

@@ -91,9 +91,9 @@ public class UIMultiplayerLobby : UIPanel
 
         // A mode of 0 is replaced with 2, which then takes the host path: the server OK button, a
         // passcode and a reconnect.
-        if (World.MultiplayerSelectedMode == 0)
+        if (World.MultiplayerSelectedMode == (int)World.MULTIPLAYER_SELECTED_MODE.CLOSE)
         {
-            World.MultiplayerSelectedMode = 2;
+            World.MultiplayerSelectedMode = (int)World.MULTIPLAYER_SELECTED_MODE.CREATE;
         }
         InitialLoad(stageId);
         SyncPlayers();
@@ -142,7 +142,7 @@ public class UIMultiplayerLobby : UIPanel
             StageCharacter.LoadFaceIntoSprite(charBoss, m_eBossId, m_eBossSkillId, m_iBossSkillLevel, false);
         }
 
-        if (World.MultiplayerSelectedMode == 2)
+        if (World.MultiplayerSelectedMode == (int)World.MULTIPLAYER_SELECTED_MODE.CREATE)
         {
             btnOkServer.SetActive(true);
             btnOkClient.SetActive(false);
@@ -725,7 +725,7 @@ public class UIMultiplayerLobby : UIPanel
 
         // On the host path the entry cost is refunded and the map stage buttons come back. Other
         // modes only refresh the room panel.
-        if (World.MultiplayerSelectedMode == 2)
+        if (World.MultiplayerSelectedMode == (int)World.MULTIPLAYER_SELECTED_MODE.CREATE)
         {
             WorldHud.Instance.elixirGroup.RefundElixir();
 
@@ -854,7 +854,7 @@ public class UIMultiplayerLobby : UIPanel
         EREADYMSG ermServerReady = EREADYMSG.ERM_CLIENT_SERVER_READY;
         EREADYMSG ermConflict = EREADYMSG.ERM_CLIENT_CONFLICT;
 
-        if(World.MultiplayerSelectedMode == 2)
+        if(World.MultiplayerSelectedMode == (int)World.MULTIPLAYER_SELECTED_MODE.CREATE)
         {
             ermInitial = EREADYMSG.ERM_SERVER_INITIAL;
             ermServerReady = EREADYMSG.ERM_SERVER_CLIENTS_READY;
@@ -916,7 +916,7 @@ public class UIMultiplayerLobby : UIPanel
         // The host can press OK only when all are ready. A client can press it only while not
         // ready, so it works as a ready button.
         bool bEnableOk = true;
-        if (World.MultiplayerSelectedMode == 2)
+        if (World.MultiplayerSelectedMode == (int)World.MULTIPLAYER_SELECTED_MODE.CREATE)
         {           
             bEnableOk = AllReady; // if all ready then allow to click ok to start
         }

@@ -33,7 +33,7 @@ public class UIMultiplayerPasscodeGenButton : UIButton
 		}
 		
 		// The generate button exists only in selected mode 2.
-		if(World.MultiplayerSelectedMode == 2) {
+		if(World.MultiplayerSelectedMode == (int)World.MULTIPLAYER_SELECTED_MODE.CREATE) {
 			gameObject.SetActive(true);
 		} else {
 			gameObject.SetActive(false);
