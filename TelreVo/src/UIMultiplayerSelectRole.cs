@@ -92,19 +92,19 @@ public class UIMultiplayerSelectRole : UIPanel
     
     private void OnBtnClosedClicked(UIButton btn)
     {
-		World.MultiplayerSelectedMode = 0;
+		World.MultiplayerSelectedMode = (int)World.MULTIPLAYER_SELECTED_MODE.CLOSE;
         GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_NULL, eGUI_Control.GUI_NORMAL);
     }	
 	
 	private void OnBtnServerClicked(UIButton btn)
     {
-		World.MultiplayerSelectedMode = 2;
+		World.MultiplayerSelectedMode = (int)World.MULTIPLAYER_SELECTED_MODE.CREATE;
         GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_NULL, eGUI_Control.GUI_NORMAL);
     }
 	
 	private void OnBtnClientClicked_Original(UIButton btn)
     {
-		World.MultiplayerSelectedMode = 1;
+		World.MultiplayerSelectedMode = (int)World.MULTIPLAYER_SELECTED_MODE.JOIN;
         GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_NULL, eGUI_Control.GUI_NORMAL);
     }
     
@@ -120,7 +120,7 @@ public class UIMultiplayerSelectRole : UIPanel
 	
 	void OnNearbyPermissionCancel()
 	{
-		World.MultiplayerSelectedMode = 0;
+		World.MultiplayerSelectedMode = (int)World.MULTIPLAYER_SELECTED_MODE.CLOSE;
         GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_NULL, eGUI_Control.GUI_NORMAL);
 	}
 }
