@@ -249,8 +249,7 @@ public class UIWaveLineUp : MonoBehaviour
 
 		if (Stage.Current.IsMultiplayer)
 		{
-			var pos = MultiplayerWaveProgressBar.Instance.GetMonsterPositionAt(index);
-			return pos;
+			return MultiplayerWaveProgressBar.Instance.GetMonsterPositionAt(index);
 		}
 		else
 		{
