@@ -339,8 +339,7 @@ public class UILunchBox_MedalShop : UIBoostCollection
 					item.SetNew (hasNew, string.Empty);					
 
 					item.costText.SetText(payCost.ToString());
-					UITextMeshShadow.SkinColor color = UITextMeshShadow.SkinColor.WhiteNoShadow;                	
-					item.costText.SetSkinColor(color);
+					item.costText.SetSkinColor(UITextMeshShadow.SkinColor.WhiteNoShadow);
 			}			
 			++index;
 		}		

@@ -543,8 +543,7 @@ public class UIMultiplayerLobby : UIPanel
         memberCountHint.SetText(message);
 
         memberCountHintReward.SetActive(true);
-        string rewardmessage = localization.Get(eLocalizationId.MULTI_LOBBY_DAMAGE_REWARD);
-        memberCountHintReward.SetText(rewardmessage);
+        memberCountHintReward.SetText(localization.Get(eLocalizationId.MULTI_LOBBY_DAMAGE_REWARD));
     }
 
     private void OnEventPlayerJoined(TelreVo.Multiplayer.NetworkPlayer pPlayer, int iSelectedLevel)

@@ -549,8 +549,7 @@ public class UIMultiplayerResultScore : UIPanel {
             break;
 
         }
-        string strTitle = GameData.Instance.Localization.Get(id);
-        uiTextTitle.SetText(strTitle);
+        uiTextTitle.SetText(GameData.Instance.Localization.Get(id));
     }
 
     /// <summary>

@@ -323,8 +323,7 @@ public class UIMultiplayerRocket : UIEntity {
         
         // LID_p1 is a format string whose {0} is the 1-based slot number, so slot 2 gives, for
         // example, "P2".
-        string strPlayerNumber = string.Format(GameData.Instance.Localization.Get(eLocalizationId.LID_p1), playerNumber.ToString());
-        textPlayerNumber.SetText(strPlayerNumber);
+        textPlayerNumber.SetText(string.Format(GameData.Instance.Localization.Get(eLocalizationId.LID_p1), playerNumber.ToString()));
 
         //body animations
         if (pPlayer != null) {

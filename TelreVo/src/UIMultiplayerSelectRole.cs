@@ -109,8 +109,7 @@ public class UIMultiplayerSelectRole : UIPanel
     }
     
     private void OnBtnClientClicked(UIButton btn) {
-		var mManager = MultiplayerManager.Instance;
-		mManager.MultiplayerPopupNearbyPermission(OnNearbyPermissionOk, OnNearbyPermissionCancel);
+		MultiplayerManager.Instance.MultiplayerPopupNearbyPermission(OnNearbyPermissionOk, OnNearbyPermissionCancel);
     }
     
 	void OnNearbyPermissionOk()

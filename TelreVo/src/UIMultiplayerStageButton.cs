@@ -26,8 +26,7 @@ public class UIMultiplayerStageButton : UIButton
     public virtual void OnClickShowStartStage(UIButton src)
     {
         if(planetLocation == ePlanetLocation.LOC_MAIN){
-			var manager = MultiplayerManager.Instance;
-			manager.MultiplayerPopupNearbyPermission(OnNearbyPermissionOk, OnNearbyPermissionCancel);
+			MultiplayerManager.Instance.MultiplayerPopupNearbyPermission(OnNearbyPermissionOk, OnNearbyPermissionCancel);
 		}
 		else if(planetLocation == ePlanetLocation.LOC_NEXT ||
 		        planetLocation == ePlanetLocation.LOC_NEXT2){

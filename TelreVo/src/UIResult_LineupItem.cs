@@ -204,8 +204,7 @@ public class UIResult_LineupItem : UIEntity, IComparable
 			}
 
 			Vector3 lookDir = Vector3.Lerp(rotateStart, rotateEnd, rotateMid);
-			Quaternion rot = Quaternion.LookRotation(Vector3.forward, lookDir);
-			transform.rotation = rot;
+			transform.rotation = Quaternion.LookRotation(Vector3.forward, lookDir);
 
 			Vector3 newPos = Vector3.Lerp(moveStart, moveEnd, moveMid);
 			transform.localPosition = newPos;

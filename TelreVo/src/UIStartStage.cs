@@ -663,8 +663,7 @@ public class UIStartStage : UIPanel
 		{
 			eSkillId skillId = preStageBoostSel[preStageBoostSel.Count-1];
 			SkillProperties properties = GameData.Instance.SkillData.GetProperties(skillId);
-			string txt = GameData.Instance.SkillData.GetDesc(properties,1);
-			boostDescText.SetText(txt, UITextIcon.eHintBubble.WHITE_BUBBLE);
+			boostDescText.SetText(GameData.Instance.SkillData.GetDesc(properties,1), UITextIcon.eHintBubble.WHITE_BUBBLE);
 		}
 	}
 
