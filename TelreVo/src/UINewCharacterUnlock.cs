@@ -237,27 +237,27 @@ public class UINewCharacterUnlock : UIPanel
 		
 		List<eCharacterId> excludeList = new List<eCharacterId>();
 		
-		eCharacterId sameLvlPickTemp = eCharacterId.NULL;
-		eCharacterId pickTemp = eCharacterId.NULL;
+		eCharacterId fallbackPick = eCharacterId.NULL;
+		eCharacterId pick = eCharacterId.NULL;
 		// First choice is the earliest pool entry that is not bought with points and is not owned
 		// yet; everything skipped goes to excludeList.
 		for(int i=0;i<pool.Count;i++)
 		{ // new 표시를 붙일 캐릭터 고르기
-			eCharacterId charIdTemp = pool[i];
-			CharacterProperties chProp = charData.GetProperties(charIdTemp);
+			eCharacterId charId = pool[i];
+			CharacterProperties chProp = charData.GetProperties(charId);
 			if(chProp.gachaReqType != eUnlockRequireType.NULL)
 			{
-				CharacterDto chDto = InventoryHelper.GetCharacter(inv, charIdTemp);
+				CharacterDto chDto = InventoryHelper.GetCharacter(inv, charId);
 				if(chDto == null)
 				{
-					pickTemp = charIdTemp;
+					pick = charId;
 					break;
 				}
 			}
-			excludeList.Add(charIdTemp);
+			excludeList.Add(charId);
 		}
 		
-		if(pickTemp == eCharacterId.NULL)
+		if(pick == eCharacterId.NULL)
 		{
 			// Ascending by requiredGachaLevelUpPoints, so the backwards loop below tries the
 			// highest requirement first.
@@ -271,31 +271,31 @@ public class UINewCharacterUnlock : UIPanel
 				CharacterDto chDto = InventoryHelper.GetCharacter(inv, excludeList[i]);
 				if(chDto == null)
 				{
-					pickTemp = excludeList[i];
+					pick = excludeList[i];
 					break;
 				}
 				// Keeps the highest-requirement character as a fallback when every excluded
 				// character is owned.
-				if(sameLvlPickTemp == eCharacterId.NULL)
+				if(fallbackPick == eCharacterId.NULL)
 				{
-					sameLvlPickTemp = excludeList[i];
+					fallbackPick = excludeList[i];
 				}
 			}
 			
-			// If the pool is empty, pickTemp stays eCharacterId.NULL and is passed to
+			// If the pool is empty, pick stays eCharacterId.NULL and is passed to
 			// GetProperties below.
-			if(pickTemp == eCharacterId.NULL)
+			if(pick == eCharacterId.NULL)
 			{
-				pickTemp = sameLvlPickTemp;
+				pick = fallbackPick;
 			}
 		}
 		
-		CharacterProperties pickProp = charData.GetProperties(pickTemp);
+		CharacterProperties pickProp = charData.GetProperties(pick);
 		gachaSprite.textureInfo = btnGatcha.atlas.GetTextureInfoByName(CharacterData.IsHero(pickProp.type)?
 			"Gacha_Hero":"Gacha_Monster");
 		gachaFaceSprite.textureInfo = btnGatcha.atlas.GetTextureInfoByName(CharacterData.IsHero(pickProp.type)?"tab_hero":"tab_monster");
 		gachaFaceOutline.textureInfo = btnGatcha.atlas.GetTextureInfoByName(CharacterData.IsHero(pickProp.type)?"tab_hero":"tab_monster");
 
-		PlayerState.UpdateNewCharacterUnlock(pickTemp, true, CharacterData.IsHero(pickProp.type));
+		PlayerState.UpdateNewCharacterUnlock(pick, true, CharacterData.IsHero(pickProp.type));
 	}
 }

@@ -129,8 +129,8 @@ public class UIPage : UIPanel
 			UIPagePanel page= pages[ i ];
             if ( page == null ) continue;
 
-            UIPageButton pageButtons_ = pageButtons[ i ];
-            if ( pageButtons_ == null ) continue;
+            UIPageButton button = pageButtons[ i ];
+            if ( button == null ) continue;
             
             page.OnEndPreLoad();
             page.gameObject.SetActive( false );
