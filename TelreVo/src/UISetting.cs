@@ -298,8 +298,8 @@ public class UISetting : UIPause
 
     private void OnBtnMusicClick(UIButton src)
     {
-        bool empty = AudioUtils.PlaylistsMuted;
-        AudioUtils.PlaylistsMuted = !empty;
+        bool playlistsMuted = AudioUtils.PlaylistsMuted;
+        AudioUtils.PlaylistsMuted = !playlistsMuted;
         AudioUtils.SavePreferences();
 
         btnMusic.SetActive(!btnMusic.activeSelf());

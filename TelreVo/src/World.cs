@@ -263,19 +263,19 @@ public class World : MonoBehaviour {
     void MoveArea(Vector2 delta) {
         if (IsMultiplayer) return;
 
-        Vector3 u = worldCamera.transform.position;
-        u.x -= delta.x;
-        u.y -= delta.y;
-        worldCamera.transform.position = u;
+        Vector3 camPos = worldCamera.transform.position;
+        camPos.x -= delta.x;
+        camPos.y -= delta.y;
+        worldCamera.transform.position = camPos;
 
         ClampAreaToScreen();
     }
 
     public void MoveTo(Vector2 targetPos) {
-        Vector3 u = worldCamera.transform.position;
-        u.x = targetPos.x;
-        u.y = targetPos.y;
-        worldCamera.transform.position = u;
+        Vector3 camPos = worldCamera.transform.position;
+        camPos.x = targetPos.x;
+        camPos.y = targetPos.y;
+        worldCamera.transform.position = camPos;
 
         ClampAreaToScreen();
     }
