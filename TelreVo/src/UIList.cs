@@ -21,11 +21,11 @@ public class UIList : UIBoxCommon
     public override void SetViewRect(Vector2 cur_pos, Rect view_rect, bool force = false)
     {
         // Padding is in local units, so it is scaled by the world scale along the layout axis.
-        float pl = padding * ( verticalAligned ? transform.lossyScale.y : transform.lossyScale.x );
-        Vector3 ac = GetItemWorldPos();
-        float init_x = ac.x + cur_pos.x;
-        float init_y = ac.y + cur_pos.y;
-        float init_z = ac.z;
+        float world_padding = padding * ( verticalAligned ? transform.lossyScale.y : transform.lossyScale.x );
+        Vector3 anchor_pos = GetItemWorldPos();
+        float init_x = anchor_pos.x + cur_pos.x;
+        float init_y = anchor_pos.y + cur_pos.y;
+        float init_z = anchor_pos.z;
 
         // With a view rect, items start from its top edge (vertical) or left edge (horizontal)
         // instead of the item anchor.
@@ -62,11 +62,11 @@ public class UIList : UIBoxCommon
 
             if ( verticalAligned )
             {
-                init_y = init_y - size.y - pl;
+                init_y = init_y - size.y - world_padding;
             }
             else
             {
-                init_x = init_x + size.x + pl;
+                init_x = init_x + size.x + world_padding;
             }
         }
 

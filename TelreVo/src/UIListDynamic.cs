@@ -12,17 +12,17 @@ public class UIListDynamic : UIBoxCommonDynamic
 
 	public override void SetViewRect(Vector2 cur_pos, Rect view_rect, bool force = false)
 	{
-		float pl = padding * ( verticalAligned ? transform.lossyScale.y : transform.lossyScale.x );
+		float world_padding = padding * ( verticalAligned ? transform.lossyScale.y : transform.lossyScale.x );
 		float sc_x = transform.lossyScale.x;
 		float sc_y = transform.lossyScale.y;
 
 		//determine which item should be hide or not
-		Vector3 ac = GetItemWorldPos();
-		float init_z = ac.z;
+		Vector3 anchor_pos = GetItemWorldPos();
+		float init_z = anchor_pos.z;
 		Vector2 pos = cur_pos;
 		
-		pos.x += ac.x;
-		pos.y += ac.y;
+		pos.x += anchor_pos.x;
+		pos.y += anchor_pos.y;
 		if ( view_rect.size != Vector2.zero )
 		{
 			if ( verticalAligned )
@@ -87,13 +87,13 @@ public class UIListDynamic : UIBoxCommonDynamic
 			{
 				// Advances even for hidden items, so positions and total length stay the same
 				// whether or not entities exist.
-				pos.y -= item.size.y * sc_y + pl;
-				length += item.size.y * sc_y + pl;
+				pos.y -= item.size.y * sc_y + world_padding;
+				length += item.size.y * sc_y + world_padding;
 			}
 			else
 			{
-				pos.x += item.size.x * sc_x + pl;
-				length += item.size.x * sc_x + pl;
+				pos.x += item.size.x * sc_x + world_padding;
+				length += item.size.x * sc_x + world_padding;
 			}
 		}
 
@@ -115,7 +115,7 @@ public class UIListDynamic : UIBoxCommonDynamic
 	}
 	public override Vector2 GetFocusOffsetByIndex( int idx )
 	{
-		float pl = padding * ( verticalAligned ? transform.lossyScale.y : transform.lossyScale.x );
+		float world_padding = padding * ( verticalAligned ? transform.lossyScale.y : transform.lossyScale.x );
 		float sc_x = transform.lossyScale.x;
 		float sc_y = transform.lossyScale.y;
 		
@@ -127,13 +127,13 @@ public class UIListDynamic : UIBoxCommonDynamic
 		{
 			if ( verticalAligned )
 			{
-				offset += _itemList[ i ].size.y * sc_y + pl;
+				offset += _itemList[ i ].size.y * sc_y + world_padding;
 			}
 			else 
 			{
 				// Horizontal offsets are negative because content moves left to bring later items
 				// into view.
-				offset -= _itemList[ i ].size.x * sc_x + pl;
+				offset -= _itemList[ i ].size.x * sc_x + world_padding;
 			}
 		}
 		
