@@ -26,7 +26,7 @@ namespace TelreVo.Tests
 		/// <summary>
 		/// Panels that open only with what their caller gives them (a stage and its result, the stage's blocks, a friend, a
 		/// list, a message, a board's rewards, an overtake, the world map's HUD, a stage's offer, a draw and its result, a
-		/// level cap, the lunch box asking the server); the issue tests open them through their callers.
+		/// level cap, the lunch box asking the server); other tests open them through their callers.
 		/// </summary>
 		static readonly string[] OpenedByCallers = { "CONFIRM_INBOX_REWARD", "CLAIM_FRIEND_CHAR_XP", "FRIEND_BLOCK_SELECTION", "FRIEND_DETAILS", "FRIEND_LIST", "FRIEND_RANKING_OVERTAKE", "FRIEND_RANKING_REWARD_INFO", "FRIEND_REQUEST", "INBOX", "WORLD_RANKING_REWARD_INFO", "SECRET_SHOP",
 			"CHARACTER_MAX_LV_UP", "GACHA", "GACHA_IN_PORGRESS", "GACHA_RESULT", "LUNCH_BOX",
