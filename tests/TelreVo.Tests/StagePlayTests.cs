@@ -248,7 +248,7 @@ namespace TelreVo.Tests
 		{
 			Board board = TelreVo.Stage.Current.Board;
 			foreach (Slot a in board.Slots)
-				for (int d = 0; a != null && a.block != null && a.block.Type == BlockType.BTY_HERO && d < 6; d++)
+				for (int d = 0; a != null && a.block != null && a.block.Type == BlockType.BTY_HERO && d < HexUtils.MaxNeighbours; d++)
 				{
 					Slot b = board.GetSlot(HexUtils.GetNeighbour(a.hc, d));
 					if (b == null || b.block == null || b.block.Id == a.block.Id || GroupSize(board, b, a) < 4)
@@ -274,7 +274,7 @@ namespace TelreVo.Tests
 			Func<Slot, BlockId> kind = s => s == b ? a.block.Id : s == a ? b.block.Id : s.block != null && s.block.Type == BlockType.BTY_HERO ? s.block.Id : BlockId.NULL;
 			System.Collections.Generic.List<Slot> group = new System.Collections.Generic.List<Slot> { b };
 			for (int i = 0; i < group.Count; i++)
-				for (int d = 0; d < 6; d++)
+				for (int d = 0; d < HexUtils.MaxNeighbours; d++)
 				{
 					Slot n = board.GetSlot(HexUtils.GetNeighbour(group[i].hc, d));
 					if (n != null && !group.Contains(n) && kind(n) == a.block.Id)
