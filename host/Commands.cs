@@ -17,23 +17,23 @@ namespace GameHost
 		/// <summary>Runs one command line; false ends the input.</summary>
 		public static bool Run(string line)
 		{
-			string[] a = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-			if (a.Length == 0 || a[0].StartsWith("#"))
+			string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0 || words[0].StartsWith("#"))
 				return true;
-			string rest = line.Substring(a[0].Length).Trim();
-			switch (a[0])
+			string rest = line.Substring(words[0].Length).Trim();
+			switch (words[0])
 			{
 				case "wait":
-					Host.Run((int)Math.Round(F(a[1]) * 60f));
+					Host.Run((int)Math.Round(ParseFloat(words[1]) * 60f));
 					return true;
 				case "tap":
 					Tap(rest);
 					return true;
 				case "touch":
-					Touch(new Vector2(F(a[1]), F(a[2])), new Vector2(F(a[1]), F(a[2])));
+					Touch(new Vector2(ParseFloat(words[1]), ParseFloat(words[2])), new Vector2(ParseFloat(words[1]), ParseFloat(words[2])));
 					return true;
 				case "drag":
-					Touch(new Vector2(F(a[1]), F(a[2])), new Vector2(F(a[3]), F(a[4])));
+					Touch(new Vector2(ParseFloat(words[1]), ParseFloat(words[2])), new Vector2(ParseFloat(words[3]), ParseFloat(words[4])));
 					return true;
 				case "back":
 					Host.PressKey(KeyCode.Escape);
@@ -66,12 +66,12 @@ namespace GameHost
 				case "quit":
 					return false;
 				default:
-					Console.WriteLine("unknown command " + a[0]);
+					Console.WriteLine("unknown command " + words[0]);
 					return true;
 			}
 		}
 
-		static float F(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+		static float ParseFloat(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
 
 		// A touch from one screen point to another: began, a moved step a frame, ended, then the frames it settles in.
 		static void Touch(Vector2 from, Vector2 to)
