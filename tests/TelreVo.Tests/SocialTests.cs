@@ -26,7 +26,7 @@ namespace TelreVo.Tests
 		}
 
 		readonly GameServer server;
-		readonly HttpClient b = new HttpClient();
+		readonly HttpClient bClient = new HttpClient();
 		readonly string bId;
 		readonly string aId;
 
@@ -35,10 +35,10 @@ namespace TelreVo.Tests
 			GameStart.NewDataDir("SocialTests");
 			server = GameStart.Server();
 
-			b.BaseAddress = new Uri(server.Url + "json/reply/");
+			bClient.BaseAddress = new Uri(server.Url + "json/reply/");
 			Post<CreateUserResponseDto>("CreateUser", new CreateUser { Username = "b", Password = "p" });
 			string session = Post<AuthenticateUserResponse>("auth/credentials", new AuthenticateUser { UserName = JsonWriter.Serialize(new ConnectDto { UserName = "b" }), Password = "p" }).SessionId;
-			b.DefaultRequestHeaders.Add("Cookie", "ss-id=" + session);
+			bClient.DefaultRequestHeaders.Add("Cookie", "ss-id=" + session);
 			bId = Post<GetPlayerResponseDto>("selectinitialcharacter", new SelectInitialCharacter { InitialCharacter = eCharacterId.CBS_CHAR_FOOD_HERO_002 }).Summary.PlayerId;
 
 			new GameObject("Clock").AddComponent<WorldClock>();
@@ -72,14 +72,14 @@ namespace TelreVo.Tests
 		public void Dispose()
 		{
 			server.Stop();
-			b.Dispose();
+			bClient.Dispose();
 			Assert.Empty(Host.Exceptions);
 			Host.Reset();
 		}
 
 		T Post<T>(string name, object request)
 		{
-			HttpResponseMessage reply = b.PostAsync(name, new StringContent(JsonWriter.Serialize(request))).Result;
+			HttpResponseMessage reply = bClient.PostAsync(name, new StringContent(JsonWriter.Serialize(request))).Result;
 			return JsonReader.Deserialize<T>(reply.Content.ReadAsStringAsync().Result);
 		}
 
