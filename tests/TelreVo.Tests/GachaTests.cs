@@ -92,15 +92,15 @@ namespace TelreVo.Tests
 
 		static void Drag(Transform from, string to)
 		{
-			Vector2 a = ScreenPoint(from), b = ScreenPoint(Find(to));
-			Host.AddTouch(0, a, TouchPhase.Began, Vector2.zero);
+			Vector2 start = ScreenPoint(from), end = ScreenPoint(Find(to));
+			Host.AddTouch(0, start, TouchPhase.Began, Vector2.zero);
 			Host.Frame();
 			for (int i = 1; i <= 10; i++)
 			{
-				Host.AddTouch(0, Vector2.Lerp(a, b, i / 10f), TouchPhase.Moved, Vector2.zero);
+				Host.AddTouch(0, Vector2.Lerp(start, end, i / 10f), TouchPhase.Moved, Vector2.zero);
 				Host.Frame();
 			}
-			Host.AddTouch(0, b, TouchPhase.Ended, Vector2.zero);
+			Host.AddTouch(0, end, TouchPhase.Ended, Vector2.zero);
 			Host.Run(30);
 		}
 
