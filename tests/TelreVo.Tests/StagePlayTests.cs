@@ -247,14 +247,14 @@ namespace TelreVo.Tests
 		static void DragToMatch()
 		{
 			Board board = TelreVo.Stage.Current.Board;
-			foreach (Slot a in board.Slots)
-				for (int d = 0; a != null && a.block != null && a.block.Type == BlockType.BTY_HERO && d < HexUtils.MaxNeighbours; d++)
+			foreach (Slot picked in board.Slots)
+				for (int d = 0; picked != null && picked.block != null && picked.block.Type == BlockType.BTY_HERO && d < HexUtils.MaxNeighbours; d++)
 				{
-					Slot b = board.GetSlot(HexUtils.GetNeighbour(a.hc, d));
-					if (b == null || b.block == null || b.block.Id == a.block.Id || GroupSize(board, b, a) < 4)
+					Slot target = board.GetSlot(HexUtils.GetNeighbour(picked.hc, d));
+					if (target == null || target.block == null || target.block.Id == picked.block.Id || GroupSize(board, target, picked) < 4)
 						continue;
 					Camera camera = TelreVo.Hud.Instance.camera2d;
-					Vector2 from = camera.WorldToScreenPoint(a.transform.position), to = camera.WorldToScreenPoint(b.transform.position);
+					Vector2 from = camera.WorldToScreenPoint(picked.transform.position), to = camera.WorldToScreenPoint(target.transform.position);
 					Host.AddTouch(0, from, TouchPhase.Began, Vector2.zero);
 					Host.Frame();
 					for (int i = 1; i <= 10; i++, Host.Frame())
@@ -267,17 +267,17 @@ namespace TelreVo.Tests
 		}
 
 		/// <summary>
-		/// The group a's block would join at b, were the two swapped.
+		/// The group picked's block would join at target, were the two swapped.
 		/// </summary>
-		static int GroupSize(Board board, Slot b, Slot a)
+		static int GroupSize(Board board, Slot target, Slot picked)
 		{
-			Func<Slot, BlockId> kind = s => s == b ? a.block.Id : s == a ? b.block.Id : s.block != null && s.block.Type == BlockType.BTY_HERO ? s.block.Id : BlockId.NULL;
-			System.Collections.Generic.List<Slot> group = new System.Collections.Generic.List<Slot> { b };
+			Func<Slot, BlockId> kind = s => s == target ? picked.block.Id : s == picked ? target.block.Id : s.block != null && s.block.Type == BlockType.BTY_HERO ? s.block.Id : BlockId.NULL;
+			System.Collections.Generic.List<Slot> group = new System.Collections.Generic.List<Slot> { target };
 			for (int i = 0; i < group.Count; i++)
 				for (int d = 0; d < HexUtils.MaxNeighbours; d++)
 				{
 					Slot n = board.GetSlot(HexUtils.GetNeighbour(group[i].hc, d));
-					if (n != null && !group.Contains(n) && kind(n) == a.block.Id)
+					if (n != null && !group.Contains(n) && kind(n) == picked.block.Id)
 						group.Add(n);
 				}
 			return group.Count;
