@@ -21,8 +21,8 @@ namespace TelreVo.Tools
 	public static class MakeData
 	{
 		static readonly DateTime ZipTime = new DateTime(2000, 1, 1);
-		static string data;
-		static string resources;
+		static string dataDir;
+		static string resourcesDir;
 
 		public static void Main()
 		{
@@ -30,8 +30,8 @@ namespace TelreVo.Tools
 			string root = Directory.GetCurrentDirectory();
 			while (!File.Exists(Path.Combine(root, "TelreVo.sln")))
 				root = Path.GetDirectoryName(root);
-			data = Path.Combine(root, "TelreVo", "Data");
-			resources = Path.Combine(root, "TelreVo", "Resources");
+			dataDir = Path.Combine(root, "TelreVo", "Data");
+			resourcesDir = Path.Combine(root, "TelreVo", "Resources");
 			GameDataCommon.InitializeProtobufEnumPassthru();
 
 			// Entry names and order as ResourcesManager.LoadServerGameData reads them.
@@ -463,7 +463,7 @@ namespace TelreVo.Tools
 
 		static string Read(string file)
 		{
-			return File.ReadAllText(Path.Combine(data, file));
+			return File.ReadAllText(Path.Combine(dataDir, file));
 		}
 
 		/// <summary>
@@ -497,7 +497,7 @@ namespace TelreVo.Tools
 
 		static string Output(string path)
 		{
-			string file = Path.Combine(resources, path);
+			string file = Path.Combine(resourcesDir, path);
 			Directory.CreateDirectory(Path.GetDirectoryName(file));
 			return file;
 		}
