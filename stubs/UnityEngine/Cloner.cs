@@ -51,28 +51,28 @@ namespace UnityEngine
 			dst.m_ActiveSelf = src.m_ActiveSelf;
 			dst.layer = src.layer;
 			dst.tag = src.tag;
-			Transform st = src.m_Transform, t = dst.m_Transform;
-			t.m_LocalPosition = st.m_LocalPosition;
-			t.m_LocalRotation = st.m_LocalRotation;
-			t.m_LocalScale = st.m_LocalScale;
+			Transform srcTransform = src.m_Transform, dstTransform = dst.m_Transform;
+			dstTransform.m_LocalPosition = srcTransform.m_LocalPosition;
+			dstTransform.m_LocalRotation = srcTransform.m_LocalRotation;
+			dstTransform.m_LocalScale = srcTransform.m_LocalScale;
 			if (parent != null)
 			{
-				t.m_Parent = parent;
-				parent.m_Children.Add(t);
+				dstTransform.m_Parent = parent;
+				parent.m_Children.Add(dstTransform);
 			}
 			map[src] = dst;
-			map[st] = t;
+			map[srcTransform] = dstTransform;
 			foreach (Component c in src.m_Components)
 			{
 				if (c is Transform || c.m_Destroyed)
 					continue;
-				Component n = (Component)Create(c.GetType());
-				n.m_GameObject = dst;
-				dst.m_Components.Add(n);
-				map[c] = n;
+				Component copy = (Component)Create(c.GetType());
+				copy.m_GameObject = dst;
+				dst.m_Components.Add(copy);
+				map[c] = copy;
 			}
-			foreach (Transform child in st.m_Children)
-				CloneTree(child.m_GameObject, t, map);
+			foreach (Transform child in srcTransform.m_Children)
+				CloneTree(child.m_GameObject, dstTransform, map);
 			foreach (Component c in dst.m_Components)
 				if (c is MonoBehaviour && !dst.m_IsAsset)
 					Loop.AddBehaviour((MonoBehaviour)c);
@@ -118,13 +118,13 @@ namespace UnityEngine
 		// The fields Unity serializes of a game class: public or [SerializeField], not static, readonly or [NonSerialized].
 		internal static List<FieldInfo> SerializedFields(Type type)
 		{
-			List<FieldInfo> r = new List<FieldInfo>();
+			List<FieldInfo> fields = new List<FieldInfo>();
 			for (Type t = type; t != null && t != typeof(Component) && t != typeof(Object) && t != typeof(object) && !IsEngine(t); t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(Fields))
 					if (!f.IsStatic && !f.IsLiteral && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false)
 						&& (f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
-						r.Add(f);
-			return r;
+						fields.Add(f);
+			return fields;
 		}
 
 		// Gives the serialized fields left null Unity's defaults: empty arrays and lists, "" strings, new [Serializable] objects (also inside [Serializable] structs).
