@@ -76,13 +76,13 @@ namespace UnityEngine
 
 		static object CallMethod(object target, MethodInfo m, object[] args)
 		{
-			ParameterInfo[] ps = m.GetParameters();
-			object[] a = new object[ps.Length];
-			for (int i = 0; i < ps.Length; i++)
-				a[i] = args != null && i < args.Length ? args[i] : (ps[i].ParameterType.IsValueType ? Activator.CreateInstance(ps[i].ParameterType) : null);
+			ParameterInfo[] parameters = m.GetParameters();
+			object[] callArgs = new object[parameters.Length];
+			for (int i = 0; i < parameters.Length; i++)
+				callArgs[i] = args != null && i < args.Length ? args[i] : (parameters[i].ParameterType.IsValueType ? Activator.CreateInstance(parameters[i].ParameterType) : null);
 			try
 			{
-				return m.Invoke(target, a);
+				return m.Invoke(target, callArgs);
 			}
 			catch (Exception e)
 			{
@@ -333,12 +333,12 @@ namespace UnityEngine
 
 		internal static void Invoke(MonoBehaviour mb, string method, float time, float repeat)
 		{
-			Invocation i = new Invocation();
-			i.owner = mb;
-			i.method = method;
-			i.time = Time.time + time;
-			i.repeat = repeat;
-			invokes.Add(i);
+			Invocation invocation = new Invocation();
+			invocation.owner = mb;
+			invocation.method = method;
+			invocation.time = Time.time + time;
+			invocation.repeat = repeat;
+			invokes.Add(invocation);
 		}
 
 		internal static void CancelInvoke(MonoBehaviour mb, string method)
@@ -353,20 +353,20 @@ namespace UnityEngine
 
 		static void RunInvokes()
 		{
-			foreach (Invocation i in invokes.ToArray())
+			foreach (Invocation invocation in invokes.ToArray())
 			{
-				if (i.owner.m_Destroyed)
+				if (invocation.owner.m_Destroyed)
 				{
-					invokes.Remove(i);
+					invokes.Remove(invocation);
 					continue;
 				}
-				if (Time.time + Epsilon < i.time || !i.owner.m_GameObject.activeInHierarchy || !invokes.Contains(i))
+				if (Time.time + Epsilon < invocation.time || !invocation.owner.m_GameObject.activeInHierarchy || !invokes.Contains(invocation))
 					continue;
-				if (i.repeat > 0f)
-					i.time += i.repeat;
+				if (invocation.repeat > 0f)
+					invocation.time += invocation.repeat;
 				else
-					invokes.Remove(i);
-				Call(i.owner, i.method);
+					invokes.Remove(invocation);
+				Call(invocation.owner, invocation.method);
 			}
 		}
 
