@@ -306,10 +306,10 @@ namespace UnityEngine
 			}
 			if (type.IsEnum)
 			{
-				long v = 0;
+				long flags = 0;
 				foreach (string p in s.Split('|'))
-					v |= System.Convert.ToInt64(Enum.Parse(type, p.Trim()));
-				return Enum.ToObject(type, v);
+					flags |= System.Convert.ToInt64(Enum.Parse(type, p.Trim()));
+				return Enum.ToObject(type, flags);
 			}
 			if (type == typeof(bool))
 				return bool.Parse(s);
@@ -317,19 +317,19 @@ namespace UnityEngine
 				return System.Convert.ChangeType(double.Parse(s, CultureInfo.InvariantCulture), type, CultureInfo.InvariantCulture);
 			if (type == typeof(Vector2) || type == typeof(Vector3) || type == typeof(Vector4) || type == typeof(Color) || type == typeof(Rect))
 			{
-				float[] v = new float[4];
+				float[] numbers = new float[4];
 				string[] parts = s.Split(',');
 				for (int i = 0; i < parts.Length && i < 4; i++)
-					v[i] = float.Parse(parts[i], CultureInfo.InvariantCulture);
+					numbers[i] = float.Parse(parts[i], CultureInfo.InvariantCulture);
 				if (type == typeof(Vector2))
-					return new Vector2(v[0], v[1]);
+					return new Vector2(numbers[0], numbers[1]);
 				if (type == typeof(Vector3))
-					return new Vector3(v[0], v[1], v[2]);
+					return new Vector3(numbers[0], numbers[1], numbers[2]);
 				if (type == typeof(Vector4))
-					return new Vector4(v[0], v[1], v[2], v[3]);
+					return new Vector4(numbers[0], numbers[1], numbers[2], numbers[3]);
 				if (type == typeof(Rect))
-					return new Rect(v[0], v[1], v[2], v[3]);
-				return new Color(v[0], v[1], v[2], parts.Length > 3 ? v[3] : 1f);
+					return new Rect(numbers[0], numbers[1], numbers[2], numbers[3]);
+				return new Color(numbers[0], numbers[1], numbers[2], parts.Length > 3 ? numbers[3] : 1f);
 			}
 			if (s[0] == '{' && IsSerializable(type))
 			{
