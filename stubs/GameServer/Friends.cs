@@ -44,16 +44,16 @@ namespace TelreVo.Server
 		/// </summary>
 		public static FriendDetailsDto Details(Account account, Account other)
 		{
-			PlayerSummaryDto s = other.Summary;
-			FriendDto f = account.Friends.Friends.Find(r => r.PlayerId == s.PlayerId) ?? new FriendDto(s.PlayerId);
+			PlayerSummaryDto summary = other.Summary;
+			FriendDto f = account.Friends.Friends.Find(r => r.PlayerId == summary.PlayerId) ?? new FriendDto(summary.PlayerId);
 			return new FriendDetailsDto
 			{
-				PlayerId = s.PlayerId, Name = s.Name, Xp = s.Xp, Class = s.Class, FacebookId = s.FacebookId, FacebookProfilePictureId = s.FacebookId,
+				PlayerId = summary.PlayerId, Name = summary.Name, Xp = summary.Xp, Class = summary.Class, FacebookId = summary.FacebookId, FacebookProfilePictureId = summary.FacebookId,
 				MyCloseness = f.MyCloseness, TheirCloseness = f.TheirCloseness, IsFavourite = f.IsFavourite, IsFriend = f.IsFriend,
 				IsFacebookFriend = f.IsFacebookFriend, IsFollower = f.IsFollower, IsFollowing = f.IsFollowing,
-				MainCharacter = s.MainHero, SubCharacter = s.SubHero, DecorationSelection = s.DecorationSelection,
-				TotalStarstick = s.TotalStarstick, TotalTreasure = s.TotalTreasure, TotalAllClear = s.TotalAllClear,
-				WeeklyHighScore = Rankings.WeeklyScore(s), AllTimeHighScore = s.Score.AllTimeHigh.Score, LastLoginTicks = s.LastLoginTicks,
+				MainCharacter = summary.MainHero, SubCharacter = summary.SubHero, DecorationSelection = summary.DecorationSelection,
+				TotalStarstick = summary.TotalStarstick, TotalTreasure = summary.TotalTreasure, TotalAllClear = summary.TotalAllClear,
+				WeeklyHighScore = Rankings.WeeklyScore(summary), AllTimeHighScore = summary.Score.AllTimeHigh.Score, LastLoginTicks = summary.LastLoginTicks,
 				CanReceiveElixir = f.IsFriend, ElixirCooldownEndTicks = f.ElixirCooldownEndTicks, RequestElixirCooldownEndTicks = f.RequestElixirCooldownEndTicks,
 				IsNewFriend = f.IsNewFriend, IsNewFollower = f.IsNewFollower, IsNewFollowing = f.IsNewFollowing
 			};

@@ -59,24 +59,24 @@ namespace TelreVo.Server
 		/// </summary>
 		public static RankingUpDto AddScore(GameServer server, Account account, int score)
 		{
-			PlayerSummaryDto s = account.Summary;
-			int before = WeeklyScore(s);
-			AddTo(s.Score.Weekly, Add(WeekStart(), LeaderboardHelper.Config.WeekTimeSpan), score);
-			if (!string.IsNullOrEmpty(s.WorldRankingEndDate) && s.WorldRankingEndDate.FromIso8601String() > DateTime.UtcNow)
+			PlayerSummaryDto summary = account.Summary;
+			int before = WeeklyScore(summary);
+			AddTo(summary.Score.Weekly, Add(WeekStart(), LeaderboardHelper.Config.WeekTimeSpan), score);
+			if (!string.IsNullOrEmpty(summary.WorldRankingEndDate) && summary.WorldRankingEndDate.FromIso8601String() > DateTime.UtcNow)
 			{
-				AddTo(s.Score.World, s.WorldRankingEndDate, score);
+				AddTo(summary.Score.World, summary.WorldRankingEndDate, score);
 			}
-			int after = WeeklyScore(s);
-			List<int> friends = new List<int>();
+			int after = WeeklyScore(summary);
+			List<int> friendScores = new List<int>();
 			Account passed = null;
 			foreach (FriendDto f in account.Friends.Friends)
 			{
 				Account other = f.IsFriend ? Friends.FindPlayer(server, f.PlayerId) : null;
 				if (other != null)
 				{
-					int w = WeeklyScore(other.Summary);
-					friends.Add(w);
-					passed = before <= w && w < after && (passed == null || w > WeeklyScore(passed.Summary)) ? other : passed;
+					int friendScore = WeeklyScore(other.Summary);
+					friendScores.Add(friendScore);
+					passed = before <= friendScore && friendScore < after && (passed == null || friendScore > WeeklyScore(passed.Summary)) ? other : passed;
 				}
 			}
 			if (passed == null)
@@ -86,18 +86,18 @@ namespace TelreVo.Server
 			int rating = WeeklyScore(passed.Summary);
 			return new RankingUpDto
 			{
-				Me = Entry(account, 1 + friends.FindAll(w => w > before).Count, 1 + friends.FindAll(w => w > after).Count, before, after),
-				Friend = Entry(passed, 1 + friends.FindAll(w => w > rating).Count + (before > rating ? 1 : 0), 2 + friends.FindAll(w => w > rating).Count, rating, rating)
+				Me = Entry(account, 1 + friendScores.FindAll(w => w > before).Count, 1 + friendScores.FindAll(w => w > after).Count, before, after),
+				Friend = Entry(passed, 1 + friendScores.FindAll(w => w > rating).Count + (before > rating ? 1 : 0), 2 + friendScores.FindAll(w => w > rating).Count, rating, rating)
 			};
 		}
 
 		static RankingUpDto.Entry Entry(Account player, int prevRank, int rank, int prevRating, int rating)
 		{
-			PlayerSummaryDto s = player.Summary;
+			PlayerSummaryDto summary = player.Summary;
 			return new RankingUpDto.Entry
 			{
-				PlayerId = s.PlayerId, Name = s.Name, FacebookId = s.FacebookId, PrevRank = prevRank, Rank = rank, PrevRating = prevRating, Rating = rating,
-				MainCharacter = s.MainHero, SubCharacter = s.SubHero
+				PlayerId = summary.PlayerId, Name = summary.Name, FacebookId = summary.FacebookId, PrevRank = prevRank, Rank = rank, PrevRating = prevRating, Rating = rating,
+				MainCharacter = summary.MainHero, SubCharacter = summary.SubHero
 			};
 		}
 
@@ -255,15 +255,15 @@ namespace TelreVo.Server
 			// The claimed invitation's league becomes the player's.
 			server.Add<JoinWorldRanking, JoinWorldRankingResponseDto>("JoinWorldRanking", (request, account) =>
 			{
-				PlayerSummaryDto s = account.Summary;
-				if (string.IsNullOrEmpty(s.PendingWorldRankingEndDate) || s.PendingWorldRankingEndDate.FromIso8601String() < DateTime.UtcNow)
+				PlayerSummaryDto summary = account.Summary;
+				if (string.IsNullOrEmpty(summary.PendingWorldRankingEndDate) || summary.PendingWorldRankingEndDate.FromIso8601String() < DateTime.UtcNow)
 				{
 					return new JoinWorldRankingResponseDto { Status = OperationStatus.Failure };
 				}
-				s.WorldRankingStartDate = s.PendingWorldRankingStartDate;
-				s.WorldRankingEndDate = s.PendingWorldRankingEndDate;
-				s.PendingWorldRankingStartDate = s.PendingWorldRankingEndDate = null;
-				return new JoinWorldRankingResponseDto { Status = OperationStatus.Success, WorldRankingStartDate = s.WorldRankingStartDate, WorldRankingEndDate = s.WorldRankingEndDate };
+				summary.WorldRankingStartDate = summary.PendingWorldRankingStartDate;
+				summary.WorldRankingEndDate = summary.PendingWorldRankingEndDate;
+				summary.PendingWorldRankingStartDate = summary.PendingWorldRankingEndDate = null;
+				return new JoinWorldRankingResponseDto { Status = OperationStatus.Success, WorldRankingStartDate = summary.WorldRankingStartDate, WorldRankingEndDate = summary.WorldRankingEndDate };
 			});
 
 			server.Add<SendWeeklyRankOvertakeShareReward, SendWeeklyRankOvertakeShareRewardResponseDto>("sendweeklyrankovertakesharereward", (request, account) =>
