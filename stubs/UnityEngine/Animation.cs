@@ -109,9 +109,9 @@ namespace UnityEngine
 				System.Reflection.MethodInfo m = c is MonoBehaviour ? Loop.FindMethod(c.GetType(), e.functionName) : null;
 				if (m == null)
 					continue;
-				System.Reflection.ParameterInfo[] ps = m.GetParameters();
-				Type t = ps.Length == 0 ? null : ps[0].ParameterType;
-				object arg = t == typeof(string) ? e.stringParameter : t == typeof(float) ? e.floatParameter : t == typeof(int) ? e.intParameter : (object)e;
+				System.Reflection.ParameterInfo[] parameters = m.GetParameters();
+				Type parameterType = parameters.Length == 0 ? null : parameters[0].ParameterType;
+				object arg = parameterType == typeof(string) ? e.stringParameter : parameterType == typeof(float) ? e.floatParameter : parameterType == typeof(int) ? e.intParameter : (object)e;
 				Loop.Call(c, e.functionName, arg);
 			}
 		}

@@ -50,13 +50,13 @@ namespace UnityEngine
 
 		public Object Load(string name, Type type)
 		{
-			KeyValuePair<string, byte[]> e;
-			if (!m_Entries.TryGetValue(name, out e))
+			KeyValuePair<string, byte[]> entry;
+			if (!m_Entries.TryGetValue(name, out entry))
 				return null;
 			string key = name + ":" + type.Name;
 			Object asset;
 			if (!m_Loaded.TryGetValue(key, out asset))
-				m_Loaded[key] = asset = Resources.FromBytes(name, e.Key, e.Value, type);
+				m_Loaded[key] = asset = Resources.FromBytes(name, entry.Key, entry.Value, type);
 			return asset;
 		}
 

@@ -11,8 +11,8 @@ namespace UnityEngine
 
 		public static bool IsVersionCached(string url, int version)
 		{
-			KeyValuePair<int, byte[]> e;
-			return s_Cache.TryGetValue(url, out e) && e.Key == version;
+			KeyValuePair<int, byte[]> entry;
+			return s_Cache.TryGetValue(url, out entry) && entry.Key == version;
 		}
 	}
 }
