@@ -309,7 +309,7 @@ using Random = UnityEngine.Random;
                     return BlockId.BBS_SUPER_BOMB;
 
                 case BlockId.BBS_CROSS_BOMB:
-                    return BlockId.BBS_COIN_ULTRA_BOMB;
+                    return BlockId.BBS_ULTRA_BOMB;
 
                 case BlockId.BBS_SUPER_BOMB:
                 case BlockId.BBS_ULTRA_BOMB:

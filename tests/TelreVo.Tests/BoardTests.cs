@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using TelreVo.Game.Shared;
 using UnityEngine;
 using Xunit;
 
@@ -59,6 +60,14 @@ namespace TelreVo.Tests
                 previous = hc;
                 j -= q & 1;
             }
+        }
+
+        [Fact]
+        public void TheFixedUpgradeTableKeepsABaseCrossBombInTheBaseFamily()
+        {
+            Assert.Equal(BlockId.BBS_SUPER_BOMB, BombHelper.UpgradeSuperSeven(BlockId.BBS_BOMB));
+            Assert.Equal(BlockId.BBS_ULTRA_BOMB, BombHelper.UpgradeSuperSeven(BlockId.BBS_CROSS_BOMB));
+            Assert.Equal(BlockId.BBS_LEGEND_BOMB, BombHelper.UpgradeSuperSeven(BlockId.BBS_SUPER_BOMB));
         }
     }
 }
