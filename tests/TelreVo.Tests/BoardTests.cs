@@ -69,5 +69,55 @@ namespace TelreVo.Tests
             Assert.Equal(BlockId.BBS_ULTRA_BOMB, BombHelper.UpgradeSuperSeven(BlockId.BBS_CROSS_BOMB));
             Assert.Equal(BlockId.BBS_LEGEND_BOMB, BombHelper.UpgradeSuperSeven(BlockId.BBS_SUPER_BOMB));
         }
+
+        static T Template<T>(string name) where T : Block
+        {
+            GameObject go = new GameObject(name);
+            go.SetActive(false);
+            T block = go.AddComponent<T>();
+            block.anchor = new GameObject("Anchor").transform;
+            block.anchor.parent = go.transform;
+            block.sprite = new GameObject("Sprite").AddComponent<SpriteRenderer>();
+            block.sprite.transform.parent = block.anchor;
+            BlockPool.Instance.blockTemplates.Add(block);
+            return block;
+        }
+
+        [Fact]
+        public void AKeyThatOpensTheDoorBesideItLeavesTheStagesHiddenDoorAlone()
+        {
+            using (var play = new StagePlayTests())
+            {
+                play.StartStage1();
+                Board board = Stage.Current.Board;
+                Template<KeyBlock>("KeyBlock");
+                SecretDoorBlock doorTemplate = Template<SecretDoorBlock>("SecretDoorBlock");
+                doorTemplate.doorLeft = new GameObject("DoorLeft").AddComponent<SpriteRenderer>();
+                doorTemplate.doorRight = new GameObject("DoorRight").AddComponent<SpriteRenderer>();
+                Slot doorSlot = board.GetSlot(2, 0), keySlot = board.GetSlot(2, 1);
+                BlockPool.Instance.Free(doorSlot.block);
+                Block door = BlockPool.Instance.Allocate(BlockType.BTY_SECRET_DOOR, BlockId.NULL, doorSlot.Position, new BlockProps_BTY_SECRET_DOOR(), true, doorSlot);
+                doorSlot.block = door;
+                Stage.Current.Logic.SpawnBomb(BlockType.BTY_KEY, BlockId.NULL, keySlot);
+                Block key = keySlot.block;
+                door.IsInPlace = key.IsInPlace = true;
+                // A second door of the stage, still hidden under a block across the board.
+                GameObject hidden = new GameObject("HiddenDoor");
+                hidden.SetActive(false);
+                StageHiddenDoor hiddenTemplate = hidden.AddComponent<StageHiddenDoor>();
+                hiddenTemplate.doorVisual = new GameObject("Door").AddComponent<SpriteRenderer>();
+                hiddenTemplate.keyVisual = new GameObject("Key").AddComponent<SpriteRenderer>();
+                BlockPool.Instance.hiddenDoorTemplate = hidden;
+                Stage.Current.Logic.SpawnHiddenDoor(false, false, eStageId.NULL, 6, 0);
+                StageElement secondDoor = Stage.Current.Elements[Stage.Current.Elements.Count - 1];
+
+                key.OnRelease();
+                Assert.True(Host.RunUntil(() => key.IsDestroyed && door.IsDestroyed, 600));
+                Host.Run(60);
+                // The door opened; no failed unlock follows to blow up the hidden one.
+                Assert.Contains(secondDoor, Stage.Current.Elements);
+                Assert.Empty(Host.Exceptions);
+            }
+        }
     }
 }

@@ -10,6 +10,8 @@ namespace TelreVo
 	/// </summary>
 	public class KeyBlock : BombBlock
 	{
+		bool unlockTried;
+
 		public KeyBlock()
 			: base(BlockType.BTY_KEY)
 		{
@@ -87,6 +89,11 @@ namespace TelreVo
 
 		private void TryUnlockDoor()
 		{
+			// Only the first attempt counts, so the key's removal after a release or a match does
+			// not try again.
+			if (unlockTried)
+				return;
+			unlockTried = true;
 			// A door is opened only during play and only when one is in reach. Anything else
 			// counts as a failed unlock.
 			bool isStageStateOk = Stage.Current.State == StageState.Play;
