@@ -97,5 +97,30 @@ namespace TelreVo.Tests
             Assert.Equal(1, unlocked);
             Assert.Equal(2, partial);
         }
+
+        [Fact]
+        public void CharMoveBottomConditionAddsUpArrivalsOnTheBottomRowAcrossTicks()
+        {
+            Board board = BoardStageTests.BuildBoard();
+            var manager = new UnlockManager();
+            UnlockCondition condition = manager.AddConditionWithProps(eUnlockRequireType.URT_CHAR_MOVE_BOTTOM_COUNT, "{\"charId\":\"CBS_CHAR_CANDY_MONSTER_001\",\"count\":2}");
+            Assert.IsType<UnlockCondition_URT_CHAR_MOVE_BOTTOM_COUNT>(condition);
+            StageMonster monster = new GameObject("Monster").AddComponent<StageMonster>();
+            monster.characterId = eCharacterId.CBS_CHAR_CANDY_MONSTER_001;
+            Stage.Current.Monsters.Add(monster);
+            BoardVfx.Instance.cameraShake = new GameObject("CameraShake").AddComponent<CameraShake>();
+            BoardVfx.Instance.midCenterAnchor = new GameObject("MidCenterAnchor").AddComponent<exScreenPosition>();
+
+            // The monster reaches the bottom row, climbs off it, and reaches it again a few ticks later.
+            int[] rows = { 0, 0, 3, 3, 0 };
+            for (int i = 0; i < rows.Length; ++i)
+            {
+                monster.Position = board.GetSlot(2, rows[i]).Position;
+                Stage.Current.Logic.AddTime(0f);
+            }
+
+            Assert.Equal(2f, condition.GetCurrentProgress());
+            Assert.True(condition.IsUnlocked);
+        }
     }
 }

@@ -9,8 +9,8 @@ public class UnlockProps_URT_CHAR_MOVE_BOTTOM_COUNT : UnlockProperties
 }
 
 /// <summary>
-/// Counts how many of the chosen character's monsters stand on the board's lowest row, rechecked on
-/// every stage time change.
+/// Counts the chosen character's monsters' arrivals on the board's lowest row, checked on every
+/// stage time change, and unlocks once they reach the required count.
 /// </summary>
 public class UnlockCondition_URT_CHAR_MOVE_BOTTOM_COUNT : UnlockCondition
 {
@@ -39,6 +39,7 @@ public class UnlockCondition_URT_CHAR_MOVE_BOTTOM_COUNT : UnlockCondition
 		Stage.Current.Logic.StageTimeChangedEvent += PerformCheck;
 
 		lastSuccessHc = HexCoord.Null;
+		currentCount = 0;
 	}
 
 	public override void Clear()
@@ -67,9 +68,6 @@ public class UnlockCondition_URT_CHAR_MOVE_BOTTOM_COUNT : UnlockCondition
 		if (isUnlocked) return;
 		var stage = Stage.Current;
 		var lowestR = GetLowestRow(stage.Board);
-		// The count is rebuilt on every tick rather than accumulated, so it reflects only this
-		// tick's matches.
-		currentCount = 0;
 		for (int i = 0, len = stage.Monsters.Count; i < len; ++i)
 		{
 			StageMonster monster = stage.Monsters[i];
