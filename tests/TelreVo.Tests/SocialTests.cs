@@ -1,6 +1,7 @@
 using System;
 using System.Net.Http;
 using JsonFx.Json;
+using TelreVo.Extensions;
 using TelreVo.Game.ServiceModel.Dtos;
 using TelreVo.Game.Shared;
 using TelreVo.Server;
@@ -309,6 +310,18 @@ namespace TelreVo.Tests
 			{
 				LeaderboardHelper.Config = config;
 			}
+		}
+
+		[Fact]
+		public void ALoginWithoutBoardsAndAClaimedLeagueInvitationShowsNoInvitation()
+		{
+			// The invitation waits for A to join, and the login brings no boards, so no league dates to show it with.
+			PlayerSummaryDto summary = Player.Instance.UserState.Summary;
+			summary.PendingWorldRankingStartDate = DateTime.UtcNow.ToIso8601String();
+			summary.PendingWorldRankingEndDate = DateTime.UtcNow.AddDays(6).ToIso8601String();
+			Friends.ShowLeaderboards(new System.Collections.Generic.List<GetLeaderboardResponseDto>());
+			Host.Run(120);
+			Assert.Null(Shown(eGUI_Id.GUI_WORLD_RANKING_INVITATION_NOTIFICATION));
 		}
 
 		// B plays stage 1 with A's block picked and wins it with the score given: the attacks of A's main count.

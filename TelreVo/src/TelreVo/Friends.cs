@@ -590,11 +590,11 @@ namespace TelreVo {
             // Candy event results are queued first and on their own; QueueLeaderboards skips those
             // ranking types.
             QueueCandyEventLeaderboard(responses);
-			if(!HasResultLoginLeaderboard(responses) && 
+			if(responses.Count > 0 && !HasResultLoginLeaderboard(responses) && 
                  (LeaderboardHelper.HasUnclaimedWorldRankingInvite(playerSummary) || LeaderboardHelper.HasPendingWorldRankingInvite(playerSummary))) {
 
-				// Assumes the list has at least one element; the invitation dates are read from
-				// the first response.
+				// The invitation dates are read from the first response, so an empty list shows
+				// no invitation.
 				DateTime leaderboardStartDate = responses[0].WorldRankingStartDate.FromIso8601String();
 				DateTime leaderboardEndDate = responses[0].WorldRankingEndDate.FromIso8601String();
                 UIWorldRankingInvitationNotification.OpenNormal(leaderboardStartDate, leaderboardEndDate, () => QueueLeaderboards(responses));
