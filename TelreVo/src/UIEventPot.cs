@@ -210,7 +210,7 @@ public class UIEventPot : MonoBehaviour
 					
 					if(rankInfo == null)
 					{
-						return;
+						continue;
 					}
 					
 					++count;

@@ -59,6 +59,23 @@ namespace TelreVo.Tests
 			return (UIEventMain)GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_EVENT_MAIN);
 		}
 
+		/// <summary>
+		/// The ended event's results as the server gives them: the boards of the types given, each showing its result;
+		/// the player is on the board of the type ranked only, third.
+		/// </summary>
+		static void EventResults(StagePlayTests play, eRankingId ranked, params eRankingId[] boards)
+		{
+			play.server.Add<GetLeaderboards, GetLeaderboardsResponseDto>("GetLeaderboards", (request, account) => new GetLeaderboardsResponseDto
+			{
+				Status = OperationStatus.Success,
+				ResponseList = new List<eRankingId>(boards).ConvertAll(type => new GetLeaderboardResponseDto
+				{
+					Status = OperationStatus.Success, Summary = account.Summary, ShowCandyFriendRankingResult = true, ShowCandyWorldRankingResult = true,
+					Leaderboard = new LeaderboardDto { Type = type, Entries = type == ranked ? new List<LeaderboardDto.Entry> { new LeaderboardDto.Entry { PlayerId = account.Summary.PlayerId, Rank = 3 } } : new List<LeaderboardDto.Entry>() }
+				})
+			});
+		}
+
 		[Fact]
 		public void AWonEventStagesCandyIsCountedShownAndRanked()
 		{
@@ -196,6 +213,22 @@ namespace TelreVo.Tests
 				Assert.True(Host.RunUntil(() => play.account.Player.Inventory.CandyTicket == 2, 300));
 				Host.Run(60);
 				Assert.Equal("+1", hub.inboxPanel.graphicTotalCandyTicket.valueText);
+				Assert.Empty(Host.Exceptions);
+			}
+		}
+
+		[Fact]
+		public void TheEndedEventsResultsSkipABoardWithoutThePlayer()
+		{
+			using (StagePlayTests play = WithTheEvent())
+			{
+				UIEventPot urn = MapWithTheUrn(play);
+				// The friends' board lacks the player; the world's ranks it.
+				EventResults(play, eRankingId.GRK_CANDY_WORLD, eRankingId.GRK_CANDY_FRIEND, eRankingId.GRK_CANDY_WORLD);
+				urn.ShowEventLeaderboardResult();
+				Assert.True(Host.RunUntil(() => GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_EVENT_RANK_RESULT_POPUP) != null, 300));
+				Host.Run(60);
+				Assert.True(((UIEventRankResultPopup)GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_EVENT_RANK_RESULT_POPUP)).worldRankingSprite.gameObject.activeSelf);
 				Assert.Empty(Host.Exceptions);
 			}
 		}
