@@ -230,7 +230,7 @@ public class UIEventPot : MonoBehaviour
 					
 					if(rankInfo == null)
 					{
-						return;
+						continue;
 					}
 					
 					++count;

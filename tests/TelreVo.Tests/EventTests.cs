@@ -229,6 +229,14 @@ namespace TelreVo.Tests
 				Assert.True(Host.RunUntil(() => GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_EVENT_RANK_RESULT_POPUP) != null, 300));
 				Host.Run(60);
 				Assert.True(((UIEventRankResultPopup)GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_EVENT_RANK_RESULT_POPUP)).worldRankingSprite.gameObject.activeSelf);
+				// The world's board alone, without the player (ranked below its rows): the event's end is shown.
+				GuiManager.Instance.CloseUIPanel(eGUI_Id.GUI_NULL, eGUI_Control.GUI_PURGE_ALL);
+				Host.Run(60);
+				EventResults(play, eRankingId.NULL, eRankingId.GRK_CANDY_WORLD);
+				urn.ShowEventLeaderboardResult();
+				Assert.True(Host.RunUntil(() => GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_EVENT_RANK_RESULT_POPUP) != null, 300));
+				Host.Run(60);
+				Assert.True(((UIEventRankResultPopup)GuiManager.Instance.GetUIPanel(eGUI_Id.GUI_EVENT_RANK_RESULT_POPUP)).textEventEnded.gameObject.activeSelf);
 				Assert.Empty(Host.Exceptions);
 			}
 		}
