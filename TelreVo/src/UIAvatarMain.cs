@@ -177,10 +177,13 @@ public class UIAvatarMain : MonoBehaviour
 	}
 
 	private void AreaTransition(UIAreaMap areaMap, eEventAreaId from, eEventAreaId to) {
-		// The previous area is taken as areaId minus one; when that is NONE, MoveEndedEvent is
-		// never raised.
+		// The previous area is taken as areaId minus one; when that is NONE there is no area to
+		// come from, so the move ends at once.
 		var nextAreaId = (eAreaId)(areaMap.areaId - 1);
-		if (nextAreaId == eAreaId.NULL) return;
+		if (nextAreaId == eAreaId.NULL) {
+			if (MoveEndedEvent != null) MoveEndedEvent(this);
+			return;
+		}
 
 		var lastStageId = eStageId.NULL;
 		var progression = Player.Instance.UserState.Progression;
