@@ -204,11 +204,14 @@ public class UIAvatarMain : MonoBehaviour
 		}
 
 		var prevAreaMap = World.Instance.areaManager.GetAreaMap(nextAreaId.ToString());
-		// Each call adds another handler that is never removed, so repeated transitions on the
-		// same map raise MoveEndedEvent more than once.
-		prevAreaMap.AreaTransitionEndedEvent += () => {
+		// The handler removes itself when the transition ends, so repeated transitions on the
+		// same map raise MoveEndedEvent once each.
+		UIAreaMap.AreaTransitionEnded onTransitionEnded = null;
+		onTransitionEnded = () => {
+			prevAreaMap.AreaTransitionEndedEvent -= onTransitionEnded;
 			if (MoveEndedEvent != null) MoveEndedEvent(this);
 		};
+		prevAreaMap.AreaTransitionEndedEvent += onTransitionEnded;
 		prevAreaMap.StartAreaTransition(from, areaMap, to);
 	}
 

@@ -45,6 +45,44 @@ namespace TelreVo.Tests
 		}
 
 		/// <summary>
+		/// The avatar's move onto a map from another area: on the first area it ends at once, and on a later area each
+		/// flight from the previous area ends once, however many flights that map has had.
+		/// </summary>
+		[Fact]
+		public void AnAvatarMoveFromAnotherAreaEndsOnceEachTime()
+		{
+			GameStart.NewDataDir("WorldStartTests");
+			GameServer server = GameStart.Server();
+			GameStart.Player(server, null, "ABS_AREA01_00");
+			GameStart.RegisterScenes("MicroBootstrap", "Boot", "SplashLoader", "Loader", "Main");
+			try
+			{
+				Application.LoadLevel("MicroBootstrap");
+				Assert.True(Host.RunUntil(() => GameStateManager.Instance != null && GameStateManager.Instance.current is WorldGameState, 1800));
+				Assert.True(Host.RunUntil(() => !World.Instance.waitForSetup && World.Instance.areaManager.GetAreaMap("ABS_AREA02_00") != null, 600));
+				UIAvatarMain avatar = World.Instance.avatarManager.mainAvatar;
+				int ended = 0;
+				avatar.MoveEndedEvent += a => ended++;
+
+				avatar.MoveTo(World.Instance.areaManager.GetAreaMap("ABS_AREA01_00"), eEventAreaId.NULL, eEventAreaId.SBS_AREA01_NEW_STAGE01);
+				Assert.Equal(1, ended);
+				UIAreaMap area2 = World.Instance.areaManager.GetAreaMap("ABS_AREA02_00");
+				for (int flight = 2; flight <= 3; flight++)
+				{
+					avatar.MoveTo(area2, eEventAreaId.NULL, eEventAreaId.SBS_AREA02_NEW_STAGE01);
+					Host.Run(900);
+					Assert.Equal(flight, ended);
+				}
+				Assert.Empty(Host.Exceptions);
+			}
+			finally
+			{
+				server.Stop();
+				typeof(LoginGameState).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			}
+		}
+
+		/// <summary>
 		/// The service down: the login's first request fails on the loading screen, which shows the game's offline message
 		/// box; its retry, once the server stand-in listens, resends the request and the game logs in to the world map.
 		/// </summary>
