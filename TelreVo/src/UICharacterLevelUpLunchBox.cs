@@ -63,12 +63,14 @@ public class UICharacterLevelUpLunchBox : MonoBehaviour {
 
     private void CharacterEnable(bool enable) {
         this.leftEle.gameObject.SetActive(enable);
-        // The right frame is shown only when a sub exists, but it is always hidden. HasSub then
-        // reapplies the layout, which hides the right frame again if there is no sub.
+        // The right frame is shown only when a sub exists, and is always hidden. On show, HasSub
+        // then reapplies the layout, which hides the right frame again if there is no sub.
         if (hasSub || !enable) {
             this.rightEle.gameObject.SetActive(enable);
         }
-        HasSub(hasSub);
+        if (enable) {
+            HasSub(hasSub);
+        }
 
         return;
     }

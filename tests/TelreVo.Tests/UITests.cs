@@ -201,6 +201,26 @@ namespace TelreVo.Tests
 			Assert.Empty(Host.Exceptions);
 		}
 
+		[Fact]
+		public void HidingALevelUpLunchBoxHidesItsSub()
+		{
+			Host.Reset();
+			GameObject go = new GameObject("lunchBox");
+			go.SetActive(false);
+			var box = go.AddComponent<UICharacterLevelUpLunchBox>();
+			box.mainFlag = new GameObject("mainFlag").AddComponent<ex3DSprite>();
+			box.leftEle = new GameObject("leftEle").AddComponent<UICharacterLevelUpLunchBoxCharacter>();
+			box.rightEle = new GameObject("rightEle").AddComponent<UICharacterLevelUpLunchBoxCharacter>();
+			go.SetActive(true);
+
+			box.HasSub(true);
+			box.HideCharacters();
+			Assert.False(box.rightEle.gameObject.activeSelf);
+			box.ShowCharacters();
+			Assert.True(box.rightEle.gameObject.activeSelf);
+			Assert.Empty(Host.Exceptions);
+		}
+
 		static UITransition Step(string name, Transform parent, List<string> log)
 		{
 			var step = new GameObject(name).AddComponent<UITransition>();
