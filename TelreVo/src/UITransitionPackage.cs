@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Paper-tear transition in three phases of curValue: scale over 0 to 0.3, tear over 0.3 to 0.7,
-/// teeth over 0.7 to 1. Exit only runs scale and then teeth.
+/// teeth over 0.7 to 1. Exit only runs teeth and then scale.
 /// </summary>
 public class UITransitionPackage : UITransitionScale
 {
@@ -82,9 +82,9 @@ public class UITransitionPackage : UITransitionScale
 
 	public override void SetState(UITransition.State s)
 	{
-		// Every entry or exit restarts from the scale phase; it is set before the base call
-		// because that call already runs OnTransition.
-		tickState = TickState.Scale;
+		// An entry restarts from the scale phase and an exit from the teeth phase; it is set before
+		// the base call because that call already runs OnTransition.
+		tickState = (s == State.transitionOut ? TickState.Teeth : TickState.Scale);
 		base.SetState(s);
 	}
 	
@@ -223,11 +223,9 @@ public class UITransitionPackage : UITransitionScale
 				}
 				t = Mathf.Clamp01(curValue / 0.5f);
 				TickScale(t);
-				// Since t here is never below curValue / 0.5, the teeth phase is reached only once
-				// curValue falls to 0.
 				if(t <= 0)
 				{
-					tickState = TickState.Teeth;
+					tickState = TickState.None;
 				}
 				break;
 			case TickState.Teeth:
@@ -235,7 +233,7 @@ public class UITransitionPackage : UITransitionScale
 				TickTeeth(t);
 				if(t <= 0)
 				{
-					tickState = TickState.None;
+					tickState = TickState.Scale;
 				}
 				break;
 			}

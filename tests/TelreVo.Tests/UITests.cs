@@ -202,6 +202,36 @@ namespace TelreVo.Tests
 		}
 
 		[Fact]
+		public void APackageTransitionClosesItsTeethOnTheWayOut()
+		{
+			Host.Reset();
+			GameObject camGo = new GameObject("UICamera");
+			camGo.AddComponent<Camera>();
+			camGo.AddComponent<ex2DRenderer>();
+			camGo.AddComponent<FluidUICamera>();
+			var package = new GameObject("package").AddComponent<UITransitionPackage>();
+			package.curveType = UITransition.TransitionCurveType.NULL;
+			package.useLastUIPosOnCreate = false;
+			package.desiredTeethGapHeightPortrait = package.desiredTeethGapHeightLandscape = 400f;
+			package.topTeeth = new GameObject("top").transform;
+			package.bottomTeeth = new GameObject("bottom").transform;
+			package.centerTear = new GameObject("tear").transform;
+			package.tearClipping = new GameObject("clip").AddComponent<exClipping>();
+			package.centerSprite = new GameObject("center").AddComponent<ex3DSprite>();
+			package.tearOffSprite = new GameObject("tearOff").AddComponent<ex3DSprite>();
+			package.OnCreated();
+
+			package.TransitIn();
+			Assert.True(Host.RunUntil(() => package.curState == UITransition.State.done, 200));
+			Assert.Equal(200f, package.topTeeth.position.y, 2);
+			package.TransitOut();
+			Assert.True(Host.RunUntil(() => package.curState == UITransition.State.done, 200));
+			Assert.Equal(10f, package.topTeeth.position.y, 2);
+			Assert.Equal(-10f, package.bottomTeeth.position.y, 2);
+			Assert.Empty(Host.Exceptions);
+		}
+
+		[Fact]
 		public void HidingALevelUpLunchBoxHidesItsSub()
 		{
 			Host.Reset();
