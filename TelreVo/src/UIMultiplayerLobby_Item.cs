@@ -128,8 +128,8 @@ public class UIMultiplayerLobby_Item : UIEntity
 			
 			charMain.gameObject.SetActive(true);			
 			charSub.gameObject.SetActive(true);
-			StageCharacter.LoadFaceIntoSprite(charMain, pPlayer.PlayerDto.MainHero.Id, (eSkillId)pPlayer.PlayerDto.MainHero.Level, pPlayer.PlayerDto.MainHero.SkillLevel, false);
-			StageCharacter.LoadFaceIntoSprite(charSub, pPlayer.PlayerDto.SubHero.Id, (eSkillId)pPlayer.PlayerDto.SubHero.Level, pPlayer.PlayerDto.SubHero.SkillLevel, false);
+			StageCharacter.LoadFaceIntoSprite(charMain, pPlayer.PlayerDto.MainHero.Id, GameData.Instance.CharacterData.GetProperties(pPlayer.PlayerDto.MainHero.Id).skillId, pPlayer.PlayerDto.MainHero.SkillLevel, false);
+			StageCharacter.LoadFaceIntoSprite(charSub, pPlayer.PlayerDto.SubHero.Id, GameData.Instance.CharacterData.GetProperties(pPlayer.PlayerDto.SubHero.Id).skillId, pPlayer.PlayerDto.SubHero.SkillLevel, false);
 			loadFacebookProfilePic(pPlayer.PlayerDto.FacebookId);
 			
 		} else {

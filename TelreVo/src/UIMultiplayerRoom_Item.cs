@@ -80,11 +80,11 @@ public class UIMultiplayerRoom_Item : UIEntity{
 		charSub.gameObject.SetActive(true);
 		StageCharacter.LoadFaceIntoSprite(charMain, 
 			host.PlayerDto.MainHero.Id, 
-			(eSkillId)host.PlayerDto.MainHero.Level,
+			GameData.Instance.CharacterData.GetProperties(host.PlayerDto.MainHero.Id).skillId,
 			host.PlayerDto.MainHero.SkillLevel);
 		StageCharacter.LoadFaceIntoSprite(charSub, 
 			host.PlayerDto.SubHero.Id, 
-			(eSkillId)host.PlayerDto.SubHero.Level,
+			GameData.Instance.CharacterData.GetProperties(host.PlayerDto.SubHero.Id).skillId,
 			host.PlayerDto.SubHero.SkillLevel);
 		
 		sharedObject.transform.parent = targetParent;

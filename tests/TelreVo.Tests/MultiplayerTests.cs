@@ -129,6 +129,37 @@ namespace TelreVo.Tests
 			Assert.Equal(new[] { 7, 9 }, moves);
 		}
 
+		/// <summary>
+		/// A nearby player as its broadcast data gives it: heroes 001 and 002 at level 11, skill level 1.
+		/// </summary>
+		static NetworkPlayer BroadcastPlayer(string id, NetworkPlayer.EMULTIPLAYER_ROLE role)
+		{
+			var player = new NetworkPlayer { PlayerId = id, MultiplayerRole = role };
+			player.OverwriteBroadcastDataForPlayer(NetworkPlayer.ConstructBroadcastData(id, NetworkPlayer.DEFAULT_PASSCODE, "-1", (int)TelreVo.Game.Shared.eStageId.SBS_MULTIPLAYER_STAGE01, "player",
+				(int)TelreVo.Game.Shared.eCharacterId.CBS_CHAR_FOOD_HERO_001, 11, 1, (int)TelreVo.Game.Shared.eCharacterId.CBS_CHAR_FOOD_HERO_002, 11, 1));
+			return player;
+		}
+
+		[Fact]
+		public void ARoomShowsItsHostsHeroesByTheirSkills()
+		{
+			StagePlayTests stagePlay = new StagePlayTests();
+			try
+			{
+				stagePlay.StartToMap();
+				GameObject panel = (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>("UI/MULTIPLAYER_ROOM"));
+				UIMultiplayerRoom_Item item = panel.GetComponentsInChildren<UIMultiplayerRoom_Item>(true)[0];
+				item.Initialize(BroadcastPlayer("S^host01", NetworkPlayer.EMULTIPLAYER_ROLE.EMR_SERVER));
+				Assert.Equal("Face_1", item.charMain.sprite.name);
+				Assert.Equal("Face_1", item.charSub.sprite.name);
+				Assert.Empty(Host.Exceptions);
+			}
+			finally
+			{
+				stagePlay.Dispose();
+			}
+		}
+
 		[Fact]
 		public void TheResultsRankingBarShowsItsRankAndItsChest()
 		{

@@ -143,10 +143,8 @@ namespace TelreVo
                 SubHeroId = this.Player.PlayerDto.SubHero.Id;
                 ElementType = GameData.Instance.CharacterData.GetCharacterElementType(this.Player.PlayerDto.MainHero.Id);
 
-                // The hero Level is cast to eSkillId and passed as the skill id, so the face index
-                // comes from that value.
-                StageCharacter.LoadFaceIntoSprite(SpriteMainHero, this.Player.PlayerDto.MainHero.Id, (eSkillId)this.Player.PlayerDto.MainHero.Level, this.Player.PlayerDto.MainHero.SkillLevel);
-                StageCharacter.LoadFaceIntoSprite(SpriteSubHero, this.Player.PlayerDto.SubHero.Id, (eSkillId)this.Player.PlayerDto.SubHero.Level, this.Player.PlayerDto.SubHero.SkillLevel);
+                StageCharacter.LoadFaceIntoSprite(SpriteMainHero, this.Player.PlayerDto.MainHero.Id, GameData.Instance.CharacterData.GetProperties(this.Player.PlayerDto.MainHero.Id).skillId, this.Player.PlayerDto.MainHero.SkillLevel);
+                StageCharacter.LoadFaceIntoSprite(SpriteSubHero, this.Player.PlayerDto.SubHero.Id, GameData.Instance.CharacterData.GetProperties(this.Player.PlayerDto.SubHero.Id).skillId, this.Player.PlayerDto.SubHero.SkillLevel);
 
                 SetElementColor(ElementType);
 
