@@ -144,6 +144,9 @@ public class UIMultiplayerLobby_Item : UIEntity
 			
 			bubbleOK.SetActive(false);
 			bubbleX.SetActive(false);
+			bubbleDot.SetActive(false);
+			rocketOverlay.gameObject.SetActive(false);
+			profilePicture.gameObject.SetActive(false);
 		}
 		
 		Player = pPlayer;

@@ -160,6 +160,53 @@ namespace TelreVo.Tests
 			}
 		}
 
+		static T Part<T>(GameObject parent, string name) where T : Component
+		{
+			var go = new GameObject(name);
+			go.transform.parent = parent.transform;
+			return go.AddComponent<T>();
+		}
+
+		[Fact]
+		public void ALobbySlotLeftByItsPlayerShowsNoneOfItsPicture()
+		{
+			StagePlayTests stagePlay = new StagePlayTests();
+			try
+			{
+				stagePlay.StartToMap();
+				GameObject go = new GameObject("slot");
+				go.SetActive(false);
+				var item = go.AddComponent<UIMultiplayerLobby_Item>();
+				item.rocketAnim = go.AddComponent<Animation>();
+				item.charMain = Part<SpriteRenderer>(go, "charMain");
+				item.charSub = Part<SpriteRenderer>(go, "charSub");
+				item.profilePicture = Part<SpriteRenderer>(go, "profilePicture");
+				item.rocketSprite = Part<ex3DSprite>(go, "rocketSprite");
+				item.rocketBelt = Part<ex3DSprite>(go, "rocketBelt");
+				item.ribbon = Part<ex3DSprite>(go, "ribbon");
+				item.profileOutline = Part<ex3DSprite>(go, "profileOutline");
+				item.rocketOverlay = Part<ex3DSprite>(go, "rocketOverlay");
+				item.textPlayerNumber = Part<UITextMeshShadow>(go, "textPlayerNumber");
+				item.textPlayerName = Part<UITextMeshShadow>(go, "textPlayerName");
+				item.textHost = Part<UITextMeshShadow>(go, "textHost");
+				item.bubbleOK = Part<Transform>(go, "bubbleOK").gameObject;
+				item.bubbleX = Part<Transform>(go, "bubbleX").gameObject;
+				item.bubbleDot = Part<Transform>(go, "bubbleDot").gameObject;
+				go.SetActive(true);
+				item.Initialize();
+
+				item.LoadPlayer(BroadcastPlayer("C^guest1", NetworkPlayer.EMULTIPLAYER_ROLE.EMR_CLIENT), 2);
+				Assert.True(item.profilePicture.gameObject.activeSelf && item.bubbleDot.activeSelf && item.rocketOverlay.gameObject.activeSelf);
+				item.LoadPlayer(null, 2);
+				Assert.False(item.profilePicture.gameObject.activeSelf || item.bubbleDot.activeSelf || item.rocketOverlay.gameObject.activeSelf);
+				Assert.Empty(Host.Exceptions);
+			}
+			finally
+			{
+				stagePlay.Dispose();
+			}
+		}
+
 		[Fact]
 		public void TheResultsRankingBarShowsItsRankAndItsChest()
 		{
