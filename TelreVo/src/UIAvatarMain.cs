@@ -177,10 +177,13 @@ public class UIAvatarMain : MonoBehaviour
 	}
 
 	private void AreaTransition(UIAreaMap areaMap, eEventAreaId from, eEventAreaId to) {
-		// The previous area is taken as areaId minus one; when that is NONE, MoveEndedEvent is
-		// never raised.
+		// The previous area is taken as areaId minus one; when that is NONE there is no area to
+		// come from, so the move ends at once.
 		var nextAreaId = (eAreaId)(areaMap.areaId - 1);
-		if (nextAreaId == eAreaId.NULL) return;
+		if (nextAreaId == eAreaId.NULL) {
+			if (MoveEndedEvent != null) MoveEndedEvent(this);
+			return;
+		}
 
 		var lastStageId = eStageId.NULL;
 		var progression = Player.Instance.UserState.Progression;
@@ -201,11 +204,14 @@ public class UIAvatarMain : MonoBehaviour
 		}
 
 		var prevAreaMap = World.Instance.areaManager.GetAreaMap(nextAreaId.ToString());
-		// Each call adds another handler that is never removed, so repeated transitions on the
-		// same map raise MoveEndedEvent more than once.
-		prevAreaMap.AreaTransitionEndedEvent += () => {
+		// The handler removes itself when the transition ends, so repeated transitions on the
+		// same map raise MoveEndedEvent once each.
+		UIAreaMap.AreaTransitionEnded onTransitionEnded = null;
+		onTransitionEnded = () => {
+			prevAreaMap.AreaTransitionEndedEvent -= onTransitionEnded;
 			if (MoveEndedEvent != null) MoveEndedEvent(this);
 		};
+		prevAreaMap.AreaTransitionEndedEvent += onTransitionEnded;
 		prevAreaMap.StartAreaTransition(from, areaMap, to);
 	}
 

@@ -129,6 +129,84 @@ namespace TelreVo.Tests
 			Assert.Equal(new[] { 7, 9 }, moves);
 		}
 
+		/// <summary>
+		/// A nearby player as its broadcast data gives it: heroes 001 and 002 at level 11, skill level 1.
+		/// </summary>
+		static NetworkPlayer BroadcastPlayer(string id, NetworkPlayer.EMULTIPLAYER_ROLE role)
+		{
+			var player = new NetworkPlayer { PlayerId = id, MultiplayerRole = role };
+			player.OverwriteBroadcastDataForPlayer(NetworkPlayer.ConstructBroadcastData(id, NetworkPlayer.DEFAULT_PASSCODE, "-1", (int)TelreVo.Game.Shared.eStageId.SBS_MULTIPLAYER_STAGE01, "player",
+				(int)TelreVo.Game.Shared.eCharacterId.CBS_CHAR_FOOD_HERO_001, 11, 1, (int)TelreVo.Game.Shared.eCharacterId.CBS_CHAR_FOOD_HERO_002, 11, 1));
+			return player;
+		}
+
+		[Fact]
+		public void ARoomShowsItsHostsHeroesByTheirSkills()
+		{
+			StagePlayTests stagePlay = new StagePlayTests();
+			try
+			{
+				stagePlay.StartToMap();
+				GameObject panel = (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>("UI/MULTIPLAYER_ROOM"));
+				UIMultiplayerRoom_Item item = panel.GetComponentsInChildren<UIMultiplayerRoom_Item>(true)[0];
+				item.Initialize(BroadcastPlayer("S^host01", NetworkPlayer.EMULTIPLAYER_ROLE.EMR_SERVER));
+				Assert.Equal("Face_1", item.charMain.sprite.name);
+				Assert.Equal("Face_1", item.charSub.sprite.name);
+				Assert.Empty(Host.Exceptions);
+			}
+			finally
+			{
+				stagePlay.Dispose();
+			}
+		}
+
+		static T Part<T>(GameObject parent, string name) where T : Component
+		{
+			var go = new GameObject(name);
+			go.transform.parent = parent.transform;
+			return go.AddComponent<T>();
+		}
+
+		[Fact]
+		public void ALobbySlotLeftByItsPlayerShowsNoneOfItsPicture()
+		{
+			StagePlayTests stagePlay = new StagePlayTests();
+			try
+			{
+				stagePlay.StartToMap();
+				GameObject go = new GameObject("slot");
+				go.SetActive(false);
+				var item = go.AddComponent<UIMultiplayerLobby_Item>();
+				item.rocketAnim = go.AddComponent<Animation>();
+				item.charMain = Part<SpriteRenderer>(go, "charMain");
+				item.charSub = Part<SpriteRenderer>(go, "charSub");
+				item.profilePicture = Part<SpriteRenderer>(go, "profilePicture");
+				item.rocketSprite = Part<ex3DSprite>(go, "rocketSprite");
+				item.rocketBelt = Part<ex3DSprite>(go, "rocketBelt");
+				item.ribbon = Part<ex3DSprite>(go, "ribbon");
+				item.profileOutline = Part<ex3DSprite>(go, "profileOutline");
+				item.rocketOverlay = Part<ex3DSprite>(go, "rocketOverlay");
+				item.textPlayerNumber = Part<UITextMeshShadow>(go, "textPlayerNumber");
+				item.textPlayerName = Part<UITextMeshShadow>(go, "textPlayerName");
+				item.textHost = Part<UITextMeshShadow>(go, "textHost");
+				item.bubbleOK = Part<Transform>(go, "bubbleOK").gameObject;
+				item.bubbleX = Part<Transform>(go, "bubbleX").gameObject;
+				item.bubbleDot = Part<Transform>(go, "bubbleDot").gameObject;
+				go.SetActive(true);
+				item.Initialize();
+
+				item.LoadPlayer(BroadcastPlayer("C^guest1", NetworkPlayer.EMULTIPLAYER_ROLE.EMR_CLIENT), 2);
+				Assert.True(item.profilePicture.gameObject.activeSelf && item.bubbleDot.activeSelf && item.rocketOverlay.gameObject.activeSelf);
+				item.LoadPlayer(null, 2);
+				Assert.False(item.profilePicture.gameObject.activeSelf || item.bubbleDot.activeSelf || item.rocketOverlay.gameObject.activeSelf);
+				Assert.Empty(Host.Exceptions);
+			}
+			finally
+			{
+				stagePlay.Dispose();
+			}
+		}
+
 		[Fact]
 		public void TheResultsRankingBarShowsItsRankAndItsChest()
 		{
