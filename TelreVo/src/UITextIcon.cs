@@ -174,14 +174,14 @@ public class UITextIcon : UIEntity
 
     public void SetSkinColor(UITextMeshShadow.SkinColor c)
     {
-        if (textMeshes == null)
-            return;
-
         // Meshes created later copy skinColor, so the field is kept in step with the meshes.
         if (skinColor == c)
             return;
 
         skinColor = c;
+
+        if (textMeshes == null)
+            return;
 
         for (int i = 0; i < textMeshes.Count; ++i)
         {
