@@ -39,8 +39,8 @@ public class UIFloatingTextIcon : MonoBehaviour
     }
     public void SetText(string text, bool onHold = false)
     {
-        // Only restarts the pop when not already hiding; otherwise the text is swapped in place.
-        if (state != State.Hide)
+        // Only restarts the pop when not already showing; otherwise the text is swapped in place.
+        if (state != State.Show)
         {
             Show(onHold);
         }
