@@ -388,13 +388,13 @@ public class UITextIcon : UIEntity
         switch (_anchor)
         {
             case TextAnchor.LowerLeft:
-                AnchorText(-1, 1);
+                AnchorText(-1, -1);
                 break;
             case TextAnchor.LowerCenter:
-                AnchorText(0, 1);
+                AnchorText(0, -1);
                 break;
             case TextAnchor.LowerRight:
-                AnchorText(1, 1);
+                AnchorText(1, -1);
                 break;
             case TextAnchor.MiddleLeft:
                 AnchorText(-1, 0);
@@ -407,13 +407,13 @@ public class UITextIcon : UIEntity
                 break;
 
             case TextAnchor.UpperLeft:
-                AnchorText(-1, -1);
+                AnchorText(-1, 1);
                 break;
             case TextAnchor.UpperCenter:
-                AnchorText(0, -1);
+                AnchorText(0, 1);
                 break;
             case TextAnchor.UpperRight:
-                AnchorText(1, -1);
+                AnchorText(1, 1);
                 break;
         }
 

@@ -33,8 +33,8 @@ namespace TelreVo.Tests
 			"AREA_CLEAR", "CHARACTER_LEVEL_UP", "CHARACTER_LEVELUP_POPUP", "CONTINUE_STAGE", "HIGHSCORE", "PLAYER_RANK_UP", "RESULT", "ROULETTE", "STAGE_GOAL", "STAGE_SUMMARY", "STAGE_UPGRADE", "STAMP", "START_STAGE", "TREASURE_GET", "EVENT_MAIN", "EVENT_RANK_RESULT_POPUP",
 			"MULTIPLAYER_LOBBY", "MULTIPLAYER_PASSCODE_INPUT", "MULTIPLAYER_ROOM", "MULTIPLAYER_SELECT_ELEMENT", "MULTIPLAYER_SELECT_ROLE", "MULTIPLAYER_RESULT_SCORE" };
 
-		[Fact]
-		public void EveryShippedPanelOpensAndCloses()
+		// The game's data, language and player as at the start, and the GUI with its camera and input.
+		static GuiManager StartGui()
 		{
 			Host.Reset();
 			Host.ResourcesPath = ResourcesDir();
@@ -72,7 +72,13 @@ namespace TelreVo.Tests
 			gm.cameras = new Camera[] { cam };
 			guiGo.SetActive(true);
 			Host.Run(2);
+			return gm;
+		}
 
+		[Fact]
+		public void EveryShippedPanelOpensAndCloses()
+		{
+			GuiManager gm = StartGui();
 			int opened = 0;
 			foreach (GuiEnumMapping row in Resources.Load<GuiNameTable>("UI/_GuiNameTable").nameTable)
 			{
@@ -88,6 +94,39 @@ namespace TelreVo.Tests
 				opened++;
 			}
 			Assert.True(opened >= 3);
+			Assert.Empty(Host.Exceptions);
+		}
+
+		/// <summary>
+		/// Text labels: an upper-anchored label hangs below its origin, a colour asked before the first text is the text's,
+		/// and a floating label pops its first text and pops again for a second one while the first fades.
+		/// </summary>
+		[Fact]
+		public void LabelsAnchorColourAndPopTheirTextAsAsked()
+		{
+			StartGui();
+			exAtlas atlas = Resources.Load<exAtlas>("UI/Atlas/Blank");
+			UITextIcon label = new GameObject("label").AddComponent<UITextIcon>();
+			label.atlas = atlas;
+			label._anchor = TextAnchor.UpperCenter;
+			label.SetSkinColor(UITextMeshShadow.SkinColor.WhiteNoShadow);
+			label.SetText("First line\nsecond line");
+			BoxCollider2D box = label.GetComponent<BoxCollider2D>();
+			Assert.True(box.size.y > 0 && box.center.y == -box.size.y / 2);
+			UITextMeshShadow[] meshes = label.GetComponentsInChildren<UITextMeshShadow>();
+			Assert.NotEmpty(meshes);
+			Assert.All(meshes, m => Assert.Equal(UITextMeshShadow.SkinColor.WhiteNoShadow, m.skinColor));
+
+			UIFloatingTextIcon pop = new GameObject("pop").AddComponent<UIFloatingTextIcon>();
+			pop.textObject = new GameObject("popText").AddComponent<UITextIcon>();
+			pop.textObject.atlas = atlas;
+			pop.textObject.transform.parent = pop.transform;
+			pop.SetText("+10");
+			Assert.Equal(UIFloatingTextIcon.State.Show, pop.state);
+			Host.Run(40);
+			Assert.Equal(UIFloatingTextIcon.State.Hide, pop.state);
+			pop.SetText("+20");
+			Assert.Equal(UIFloatingTextIcon.State.Show, pop.state);
 			Assert.Empty(Host.Exceptions);
 		}
 	}
