@@ -55,6 +55,12 @@ public class UIMessageBox : UIPanel
     {
         base.OnPopped();
 
+        // The gacha and close-only boxes and _Show change these buttons, so the reused box gets the
+        // view's buttons back before a handler below can open it again.
+        btnOkay.SetActive(true);
+        btnGacha.SetActive(false);
+        btnClose.SetActive(true);
+
         // With delayed callbacks, the chosen button's handler runs only here, after the panel is
         // gone, so it can open other panels; with -1 none runs.
         if (_delayCallback)
@@ -416,8 +422,8 @@ public class UIMessageBox : UIPanel
             btnOkay.transform.localPosition = new Vector3(0, yPos, -3);
         }
 
-        // The close button is only hidden, never shown here, so a reused box keeps it hidden until
-        // something else turns it on.
+        // The close button is only hidden, never shown here; OnPopped shows it again for the reused
+        // box.
         if (closeCallback == null)
         {
             btnClose.SetActive(false);
