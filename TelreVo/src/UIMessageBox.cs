@@ -65,32 +65,34 @@ public class UIMessageBox : UIPanel
         // gone, so it can open other panels; with -1 none runs.
         if (_delayCallback)
         {
-            switch (_curSelection)
-            {
-                case 0:
-                    if (onCloseClicked != null)
-                    {
-                        onCloseClicked();
-                    }
-                    break;
-                case 1:
-                    if (onOKClicked != null)
-                    {
-                        onOKClicked();
-                    }
-                    break;
-                case 2:
-                    if (onCancelClicked != null)
-                    {
-                        onCancelClicked();
-                    }
-                    break;
-            }
-
-            // Cleared after use, so the reused box never fires an old caller's handler.
+            // Cleared before use, so the reused box never fires an old caller's handler and a box
+            // that the handler opens on this panel keeps its own.
+            OnOKHandler closeClicked = onCloseClicked, okClicked = onOKClicked, cancelClicked = onCancelClicked;
             onOKClicked = null;
             onCancelClicked = null;
             onCloseClicked = null;
+
+            switch (_curSelection)
+            {
+                case 0:
+                    if (closeClicked != null)
+                    {
+                        closeClicked();
+                    }
+                    break;
+                case 1:
+                    if (okClicked != null)
+                    {
+                        okClicked();
+                    }
+                    break;
+                case 2:
+                    if (cancelClicked != null)
+                    {
+                        cancelClicked();
+                    }
+                    break;
+            }
         }
 
         btnClose.evClick -= _OnClose;

@@ -98,6 +98,30 @@ namespace TelreVo.Tests
 		}
 
 		/// <summary>
+		/// The message box kept for reuse: a close-only box's close button opens a plain box on the same panel as it pops,
+		/// which shows its OK button and whose OK runs its own handler.
+		/// </summary>
+		[Fact]
+		public void AMessageBoxOpenedAgainOnItsPanelShowsAndRunsItsOwnButtons()
+		{
+			GuiManager gm = StartGui();
+			gm.PreloadUIPanel(eGUI_Id.GUI_MESSAGE_BOX);
+			bool okRan = false;
+			UIMessageBox closeOnly = UIMessageBox.OpenWithCloseButtonOnly("Inbox", "Claimed.", true,
+				() => UIMessageBox.Open("Notice", "Next.", true, () => okRan = true));
+			Host.Run(60);
+			StagePlayTests.Tap(closeOnly.btnClose.transform);
+			Host.Run(60);
+			UIMessageBox box = gm.GetPanelInStack(eGUI_Id.GUI_MESSAGE_BOX) as UIMessageBox;
+			Assert.Same(closeOnly, box);
+			Assert.True(box.btnOkay.gameObject.activeInHierarchy);
+			StagePlayTests.Tap(box.btnOkay.transform);
+			Host.Run(60);
+			Assert.True(okRan);
+			Assert.Empty(Host.Exceptions);
+		}
+
+		/// <summary>
 		/// Text labels: an upper-anchored label hangs below its origin, a colour asked before the first text is the text's,
 		/// and a floating label pops its first text and pops again for a second one while the first fades.
 		/// </summary>
