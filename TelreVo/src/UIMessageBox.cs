@@ -55,36 +55,44 @@ public class UIMessageBox : UIPanel
     {
         base.OnPopped();
 
+        // The gacha and close-only boxes and _Show change these buttons, so the reused box gets the
+        // view's buttons back before a handler below can open it again.
+        btnOkay.SetActive(true);
+        btnGacha.SetActive(false);
+        btnClose.SetActive(true);
+
         // With delayed callbacks, the chosen button's handler runs only here, after the panel is
         // gone, so it can open other panels; with -1 none runs.
         if (_delayCallback)
         {
-            switch (_curSelection)
-            {
-                case 0:
-                    if (onCloseClicked != null)
-                    {
-                        onCloseClicked();
-                    }
-                    break;
-                case 1:
-                    if (onOKClicked != null)
-                    {
-                        onOKClicked();
-                    }
-                    break;
-                case 2:
-                    if (onCancelClicked != null)
-                    {
-                        onCancelClicked();
-                    }
-                    break;
-            }
-
-            // Cleared after use, so the reused box never fires an old caller's handler.
+            // Cleared before use, so the reused box never fires an old caller's handler and a box
+            // that the handler opens on this panel keeps its own.
+            OnOKHandler closeClicked = onCloseClicked, okClicked = onOKClicked, cancelClicked = onCancelClicked;
             onOKClicked = null;
             onCancelClicked = null;
             onCloseClicked = null;
+
+            switch (_curSelection)
+            {
+                case 0:
+                    if (closeClicked != null)
+                    {
+                        closeClicked();
+                    }
+                    break;
+                case 1:
+                    if (okClicked != null)
+                    {
+                        okClicked();
+                    }
+                    break;
+                case 2:
+                    if (cancelClicked != null)
+                    {
+                        cancelClicked();
+                    }
+                    break;
+            }
         }
 
         btnClose.evClick -= _OnClose;
@@ -416,8 +424,8 @@ public class UIMessageBox : UIPanel
             btnOkay.transform.localPosition = new Vector3(0, yPos, -3);
         }
 
-        // The close button is only hidden, never shown here, so a reused box keeps it hidden until
-        // something else turns it on.
+        // The close button is only hidden, never shown here; OnPopped shows it again for the reused
+        // box.
         if (closeCallback == null)
         {
             btnClose.SetActive(false);
