@@ -63,8 +63,8 @@ public class UIMultiplayerPasscodeInput : UIPause
 				
 			// 보스 아바타 세팅-
 			StageCharacter.LoadFaceIntoSprite(SpriteMainBoss, eBoss, eSkill, iSkillLevel);
-			StageCharacter.LoadFaceIntoSprite(SpriteMainHero, pServer.PlayerDto.MainHero.Id, (eSkillId)pServer.PlayerDto.MainHero.Level, pServer.PlayerDto.MainHero.SkillLevel);
-			StageCharacter.LoadFaceIntoSprite(SpriteSubHero, pServer.PlayerDto.SubHero.Id, (eSkillId)pServer.PlayerDto.SubHero.Level, pServer.PlayerDto.SubHero.SkillLevel);
+			StageCharacter.LoadFaceIntoSprite(SpriteMainHero, pServer.PlayerDto.MainHero.Id, GameData.Instance.CharacterData.GetProperties(pServer.PlayerDto.MainHero.Id).skillId, pServer.PlayerDto.MainHero.SkillLevel);
+			StageCharacter.LoadFaceIntoSprite(SpriteSubHero, pServer.PlayerDto.SubHero.Id, GameData.Instance.CharacterData.GetProperties(pServer.PlayerDto.SubHero.Id).skillId, pServer.PlayerDto.SubHero.SkillLevel);
 			
 			textTitle.SetText(pServer.GetPlayerName(false));
 			textBossLevel.SetText("" + iLevel);

@@ -125,12 +125,12 @@ public class UIMultiplayerResultRankingBar : MonoBehaviour
 
             TelreVo.StageCharacter.LoadFaceIntoSprite(spriteMainHero, 
                                                               pPlayer.PlayerDto.MainHero.Id,
-                                                              (eSkillId)pPlayer.PlayerDto.MainHero.Level,
+                                                              GameData.Instance.CharacterData.GetProperties(pPlayer.PlayerDto.MainHero.Id).skillId,
                                                               pPlayer.PlayerDto.MainHero.SkillLevel, false);
 
             TelreVo.StageCharacter.LoadFaceIntoSprite(spriteSubHero, 
                                                               pPlayer.PlayerDto.SubHero.Id,
-                                                              (eSkillId)pPlayer.PlayerDto.SubHero.Level,
+                                                              GameData.Instance.CharacterData.GetProperties(pPlayer.PlayerDto.SubHero.Id).skillId,
                                                               pPlayer.PlayerDto.SubHero.SkillLevel, false);
         }
         else

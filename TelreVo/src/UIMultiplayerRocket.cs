@@ -222,12 +222,12 @@ public class UIMultiplayerRocket : UIEntity {
                              eCharacterId subHeroId, int subHeroLevel, int subHeroSkillLevel) {
         charMain.gameObject.SetActive(true);
         StageCharacter.LoadFaceIntoSprite(
-            charMain, mainHeroId, (eSkillId)mainHeroLevel, mainHeroSkillLevel, false);
+            charMain, mainHeroId, GameData.Instance.CharacterData.GetProperties(mainHeroId).skillId, mainHeroSkillLevel, false);
 
         if (subHeroId != eCharacterId.NULL) {
             charSub.gameObject.SetActive(true);
             StageCharacter.LoadFaceIntoSprite(
-                charSub, subHeroId, (eSkillId)subHeroLevel, subHeroSkillLevel, false);
+                charSub, subHeroId, GameData.Instance.CharacterData.GetProperties(subHeroId).skillId, subHeroSkillLevel, false);
         } else {
             charSub.gameObject.SetActive(false);
         }

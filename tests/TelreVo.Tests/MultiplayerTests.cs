@@ -152,6 +152,9 @@ namespace TelreVo.Tests
 				item.Initialize(BroadcastPlayer("S^host01", NetworkPlayer.EMULTIPLAYER_ROLE.EMR_SERVER));
 				Assert.Equal("Face_1", item.charMain.sprite.name);
 				Assert.Equal("Face_1", item.charSub.sprite.name);
+				UIMultiplayerRocket rocket = UnityEngine.Object.FindObjectOfType<UIAreaMap>().rocketItem;
+				rocket.SetCharacter(TelreVo.Game.Shared.eCharacterId.CBS_CHAR_FOOD_HERO_001, 11, 1, TelreVo.Game.Shared.eCharacterId.CBS_CHAR_FOOD_HERO_002, 11, 1);
+				Assert.Equal("Face_1", rocket.charSub.sprite.name);
 				Assert.Empty(Host.Exceptions);
 			}
 			finally
