@@ -526,6 +526,8 @@ public class UITextIcon : UIEntity
         for (int i = startPointer; i < endPointer; ++i)
         {
             offset += textIcons[i].Bound.size.x;
+            if (textIcons[i].isIcon)
+                offset += _characterSize / 4f;
         }
 
         // Example: with maxLineWidth 300 and a line 200 wide, Right moves the line by 100 and

@@ -153,5 +153,22 @@ namespace TelreVo.Tests
 			Assert.Equal(UIFloatingTextIcon.State.Show, pop.state);
 			Assert.Empty(Host.Exceptions);
 		}
+
+		/// <summary>
+		/// A right-aligned label of two lines, one with an icon: both lines end at the same x, the icon's gap counted.
+		/// </summary>
+		[Fact]
+		public void ARightAlignedLabelEndsALineWithAnIconWhereItsOtherLinesEnd()
+		{
+			StartGui();
+			UITextIcon label = new GameObject("label").AddComponent<UITextIcon>();
+			label.atlas = Resources.Load<exAtlas>("UI/Atlas/Blank");
+			label._alignment = TextAlignment.Right;
+			label.SetText("Cost ^FONTPIC_ITY_COIN^\nTotal");
+			ex3DSprite icon = label.GetComponentsInChildren<ex3DSprite>(true).Single(s => s.name == "textIcon");
+			UITextMeshShadow second = label.GetComponentsInChildren<UITextMeshShadow>().Single(m => m.GetText() == "Total");
+			Assert.Equal(second.transform.localPosition.x + second.GetSize().x, icon.transform.localPosition.x + icon.width, 3);
+			Assert.Empty(Host.Exceptions);
+		}
 	}
 }
